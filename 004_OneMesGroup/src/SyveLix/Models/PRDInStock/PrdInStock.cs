@@ -1,0 +1,16 @@
+using Apewer;
+using Apewer.Source.MsSqlCe;
+using Apewer.Web;
+using One.MesGroup.Server;
+using SyveLixWebApi.Authorizations;
+
+namespace One.MesGroup.SyveLix.Models.PRDInStock
+{
+    public class PrdInStock
+    {
+        /// <summary>
+        /// Form identifier for production receipts; BillQueryRequest uses the same default.
+        /// </summary>
+        private readonly string FormId = "PRD_INSTOCK";
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using Apewer;
+using Apewer.Source;
+
+namespace One.MesReport.Cron
+{
+    internal static class Extensions
+    {
+        /// <summary>
+        /// Items with a null or empty-string key are skipped. On a duplicate key the first item is
+        /// kept, and a null input gives an empty dictionary.
+        /// </summary>
+        internal static Dictionary<TKey, TValue> Dictify<TKey, TValue>(this IEnumerable<TValue> items, Func<TValue, TKey> keyGetter)
+        {
+            var dict = new Dictionary<TKey, TValue>();
+            if (items != null)
+            {
+                foreach (var item in items)
+                {
+                    var key = keyGetter(item);
+                    if (key == null) continue;
+
+                    var text = key as string;
+                    if (text != null && text.IsEmpty()) continue;
+
+                    if (!dict.ContainsKey(key)) dict.Add(key, item);
+                }
+            }
+            return dict;
+        }
+
+        /// <summary>
+        /// This returns the table name from the TableAttribute on the type, or null when the type
+        /// has none.
+        /// </summary>
+        internal static string Table(this Type type)
+        {
+            var attribute = TableAttribute.Parse(type, true, false);
+            if (attribute != null) return attribute.Name;
+            return null;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Apewer;
+using Apewer.ConsoleUtility;
+using One.Level2;
+using One.MesReport.Fetcher;
+using Apewer.Source;
+
+namespace One.MesReport.Cron.Level2
+{
+    /// <summary>
+    /// Returns whether the sync for the given area succeeded.
+    /// </summary>
+    public delegate bool SyncLaminationInArea(int areaNo, IDbClient eap, IDbClient mesLevel2);
+}

@@ -1,0 +1,26 @@
+using SelvaNor.DAL;
+using MES.Models.Common;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Warehouse.DAL.Report
+{
+    public class CellBatchRateDal
+    {
+        /// <summary>
+        /// 电池批次合格率
+        /// </summary>
+        /// <returns></returns>
+        public List<object> CellBatchRate(string sale_order, string workorder, string area_code)
+        {
+            using (var db = new mesModel())
+            {
+                ReportDal service = new ReportDal();
+                string strSql = service.CellBatchRateSql(sale_order, workorder,area_code);
+                var rlist = db.DynamicListFromSql(strSql, null).ToList();
+
+                return rlist;
+            }
+        }
+    }
+}

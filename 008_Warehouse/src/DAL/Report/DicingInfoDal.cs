@@ -1,0 +1,6 @@
+namespace Warehouse.DAL.Report
+{
+    public class DicingInfoDal
+    {
+    }
+}

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Warehouse.BLL;
+using Warehouse.DAL;
+using Warehouse.Models;
+using Warehouse.Models.SearchModel;
+
+namespace Warehouse.DAL.Report
+{
+    /// <summary>
+    /// Runs report queries whose SQL text comes from SelvaNor.DAL.ReportDal. Each call opens and
+    /// disposes its own mesModel context.
+    /// </summary>
+    public class LinePositionsDal
+    {
+        public List<object> LinePositions(string sale_order, string workorder)
+        {
+            using (var db = new mesModel())
+            {
+                SelvaNor.DAL.ReportDal dal = new SelvaNor.DAL.ReportDal();
+                string sql = dal.LinePositionsSql(sale_order, workorder);
+                var a = db.DynamicListFromSql(sql);
+                return a.ToList();
+            }
+        }
+
+        /// <summary>
+        /// Only non-null string values of defect_position are kept. Rows where that column is
+        /// missing or of another type are dropped by OfType.
+        /// </summary>
+        public List<string> GetDefectPosition(SearchModel search)
+        {
+            using (var db = new mesModel())
+            {
+                SelvaNor.DAL.ReportDal dal = new SelvaNor.DAL.ReportDal();
+                string sql = dal.GetDefectPositions(search);
+                var temp = db.DynamicListFromSql(sql).Select(x => ((dynamic)x).defect_position).OfType<string>().ToList();
+                return temp;
+            }
+        }
+
+        /// <summary>
+        /// Returns the largest cell_qty among products that have defects in the optional date
+        /// range.
+        /// </summary>
+        public int GetProductCellQty2(DefSearchModel2 search)
+        {
+            using (var db = new mesModel())
+            {
+                SelvaNor.DAL.ReportDal dal = new SelvaNor.DAL.ReportDal();
+                string sql = "SELECT max(c.cell_qty) as cell_qty FROM mes_main.dbo.defects a\r\n                            INNER JOIN mes_main.dbo.assembly_status b on b.serial_nbr = a.serial_nbr\r\n                            INNER JOIN mes_main.dbo.config_products c on c.product_code = b.product_code\r\n                            where 1=1";
+                if (!string.IsNullOrEmpty(search.startDate))
+                {
+                    // Dates are parsed and reformatted as yyyy-MM-dd HH:mm:ss, so an unparsable
+                    // value throws a FormatException here instead of reaching the query.
+                    sql = sql + " AND a.create_date >= '" + Convert.ToDateTime(search.startDate).ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                }
+                if (!string.IsNullOrEmpty(search.endDate))
+                {
+                    sql = sql + " AND a.create_date <= '" + Convert.ToDateTime(search.endDate).ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                }
+                var defPos = db.DynamicListFromSql(sql);
+                int count = 0;
+                // MAX over no matching rows still returns one row, holding NULL. In that case the
+                // dynamic assignment to int fails, and the 144 default is not used for it.
+                if (defPos.Count() > 0)
+                {
+                    count = ((dynamic)defPos[0]).cell_qty;
+                }
+                else
+                {
+                    count = 144;
+                }
+
+                return count;
+            }
+        }
+
+        /// <summary>
+        /// Returns cell_qty of the first matching product, or 0 when the product code is not found.
+        /// </summary>
+        public int GetProductCellQty(string productCode)
+        {
+            using (var db = new mesModel())
+            {
+                SelvaNor.DAL.ReportDal dal = new SelvaNor.DAL.ReportDal();
+                string sql = "select * from mes_main.dbo.config_products where product_code = '"+ (productCode == null ? productCode : productCode.Replace("'", "''")) +"'";
+                var defPos = db.DynamicListFromSql(sql);
+                int count = 0;
+                if (defPos.Count() > 0)
+                {
+                    count = ((dynamic)defPos[0]).cell_qty;
+                }
+                return count;
+            }
+        }
+        public List<object> GetProductList()
+        {
+            using (var db = new mesModel())
+            {
+                SelvaNor.DAL.ReportDal dal = new SelvaNor.DAL.ReportDal();
+                string sql = dal.GetProductList();
+                var a = db.DynamicListFromSql(sql);
+                return a.ToList();
+            }
+        }
+    }
+}

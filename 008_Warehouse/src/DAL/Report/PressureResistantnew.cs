@@ -1,0 +1,366 @@
+using System;
+using One;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Warehouse.DAL.Report
+{
+    /// <summary>
+    /// 电压表
+    /// </summary>
+    public class PressureResistantnew
+    {
+        /// <summary>
+        /// Under the sytatia profile the SQL is rebuilt against YD9860_Data with create_time as the
+        /// date column; all other profiles use PVM_Data filtered on finish.
+        /// </summary>
+        public List<dynamic> QueryDatanew(string lot, string bt, string et)
+        {
+            using (var mdb = new mesModel())
+            {
+                string where = "";
+                // Both bounds are inclusive. A null bt throws, and an empty bt drops the whole
+                // date filter even when et is set.
+                if (!string.IsNullOrEmpty(bt.ToString()))
+                {
+                    where += "and [finish] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
+                    where += "and [finish] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
+
+                }
+                where += string.IsNullOrEmpty(lot) ? "" : " AND [barcode] in (" + ToInList(lot) + ")";
+                string sql = @"
+SELECT [id]
+      ,[barcode]
+      ,[line_no]
+      ,[para1]
+      ,[set11]
+      ,[test11]
+      ,[set2hi1]
+      ,[set2lo1]
+      ,[test21]
+      ,[result1]
+      ,[para2]
+      ,[set12]
+      ,[test12]
+      ,[set2hi2]
+      ,[set2lo2]
+      ,[test22]
+      ,[result2]
+      ,[para3]
+      ,[set13]
+      ,[test13]
+      ,[set2hi3]
+      ,[set2lo3]
+      ,[test23]
+      ,[result3]
+      ,[para4]
+      ,[set14]
+      ,[test14]
+      ,[set2hi4]
+      ,[set2lo4]
+      ,[test24]
+      ,[result4]
+      ,[start]
+      ,[finish]
+      ,[total_sec]
+      ,[result]
+  FROM [mes_level2_iface].[dbo].[PVM_Data]
+where 1=1  " + where;
+                // where is reset first so the finish filter is not carried over into the
+                // create_time query.
+                if (OneProgram.ProfileName == "sytatia")
+                {
+                    where = "";
+                    if (!string.IsNullOrEmpty(bt.ToString()))
+                    {
+                        where += "and [create_time] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
+                        where += "and [create_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
+
+                    }
+                    where += string.IsNullOrEmpty(lot) ? "" : " AND [barcode] in (" + ToInList(lot) + ")";
+                     sql = @"
+SELECT [id]
+      ,[barcode]
+      ,[line_no]
+      ,[para1]
+      ,[set11]
+      ,[test11]
+      ,[set2hi1]
+      ,[set2lo1]
+      ,[test21]
+      ,[result1]
+      ,[para2]
+      ,[set12]
+      ,[test12]
+      ,[set2hi2]
+      ,[set2lo2]
+      ,[test22]
+      ,[result2]
+      ,[para3]
+      ,[set13]
+      ,[test13]
+      ,[set2hi3]
+      ,[set2lo3]
+      ,[test23]
+      ,[result3]
+      ,[para4]
+      ,[set14]
+      ,[test14]
+      ,[set2hi4]
+      ,[set2lo4]
+      ,[test24]
+      ,[result4]
+      ,[start]
+      ,[finish]
+      ,[total_sec]
+      ,[result]
+  FROM [mes_level2_iface].[dbo].[YD9860_Data]
+where 1=1  " + where;
+                }
+                return mdb.DynamicListFromSql(sql, null).ToList();
+            }
+        }
+        /// <summary>
+        /// 电压表
+        /// </summary>
+        /// <param name="lot"></param>
+        /// <param name="bt"></param>
+        /// <param name="et"></param>
+        /// <returns></returns>
+        public List<dynamic> QueryDataDLZXnew(string lot, string bt, string et, List<string> wo)
+        {
+            // Uses six test steps and modify_time. wo is accepted but not used in the filter.
+            using (var mdb = new mesModel())
+            {
+                string where = "";
+                // The date range is used only when bt is non-empty; a null bt throws here.
+                if (!string.IsNullOrEmpty(bt.ToString()))
+                {
+                    where += "and a.[modify_time] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
+                    where += "and a.[modify_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
+                }
+                where += string.IsNullOrEmpty(lot) ? "" : " AND [barcode] in (" + ToInList(lot) + ")";
+                string sql = @"
+SELECT [id]
+      ,[barcode]
+      ,[line_no]
+      ,[para1]
+      ,[set11]
+      ,[test11]
+      ,[set2hi1]
+      ,[set2lo1]
+      ,[test21]
+      ,[result1]
+      ,[para2]
+      ,[set12]
+      ,[test12]
+      ,[set2hi2]
+      ,[set2lo2]
+      ,[test22]
+      ,[result2]
+      ,[para3]
+      ,[set13]
+      ,[test13]
+      ,[set2hi3]
+      ,[set2lo3]
+      ,[test23]
+      ,[result3]
+      ,[para4]
+      ,[set14]
+      ,[test14]
+      ,[set2hi4]
+      ,[set2lo4]
+      ,[test24]
+      ,[result4]
+      ,[para5]
+      ,[set15]
+      ,[test15]
+      ,[set2hi5]
+      ,[set2lo5]
+      ,[test25]
+      ,[result5]
+      ,[para6]
+      ,[set16]
+      ,[test16]
+      ,[set2hi6]
+      ,[set2lo6]
+      ,[test26]
+      ,[result6]
+      ,[start]
+      ,[finish]
+      ,CONVERT(varchar(100),total_sec,120) total_sec
+      ,[result]
+      ,[modify_time]
+    FROM [mes_level2_iface].[dbo].[PVM_Data] a
+  left join mes_main.dbo.assembly_status b
+  on a.barcode = b.serial_nbr
+where 1=1 and barcode !='' " + where;
+                return mdb.DynamicListFromSql(sql, null).ToList();
+            }
+        }
+
+        /// <summary>
+        /// 电压表（按工单、销售单号）
+        /// </summary>
+        /// <param name="lot"></param>
+        /// <param name="bt"></param>
+        /// <param name="et"></param>
+        /// <returns></returns>
+        public List<dynamic> QueryDataBBYLnew(string lot, string bt, string et, List<string> wo, List<string> od)
+        {
+            // Unlike the other queries, the SQL is built before the context is opened.
+            string where = "";
+            if (!string.IsNullOrEmpty(bt.ToString()))
+            {
+                where += "and a.[modify_time] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
+                where += "and a.[modify_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
+            }
+
+            //工单
+            if (wo != null)
+            {
+                var inClause = string.Join("','", wo.Select(w => w?.Replace("'", "''"))); // 将字符串用单引号包裹并用逗号连接
+                where += $" AND a.workorder IN ('{inClause}')";
+            }
+            //销售单号
+            if (od != null)
+            {
+                var inClause = string.Join("','", od.Select(o => o?.Replace("'", "''"))); // 将字符串用单引号包裹并用逗号连接
+                where += $" AND c.sale_order IN ('{inClause}')";
+            }
+            where += string.IsNullOrEmpty(lot) ? "" : " AND [barcode] in (" + ToInList(lot) + ")";
+            string sql = @"SELECT [id],c.[sale_order],c.[workorder],a.[barcode]
+			,a.[para1],a.[set11],a.[test11],a.[set2hi1],a.[set2lo1],a.[test21],a.[result1]
+			,a.[para2],a.[set12],a.[test12],a.[set2hi2],a.[set2lo2],a.[test22],a.[result2]
+			,a.[para3],a.[set13],a.[test13],a.[set2hi3],a.[set2lo3],a.[test23],a.[result3]
+      ,a.[start],a.[finish],a.[total_sec],a.[result]
+    FROM [mes_level2_iface].[dbo].[PVM_Data] a
+  left join mes_main.dbo.assembly_status b
+  on a.barcode = b.serial_nbr
+  left join mes_main.dbo.wo_mfg c
+  on b.workorder = c.workorder
+where 1=1 and barcode !='' " + where;
+            using(var mdb = new mesModel())
+            {
+                return mdb.DynamicListFromSql(sql, null).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The ixvodor profile filters on and returns modify_time; other profiles use create_time.
+        /// Either way the column is returned under the name create_time so callers see one column
+        /// name.
+        /// </summary>
+        public List<dynamic> QueryDataJXnew(string lot, string bt, string et, List<string> wo)
+        {
+            using (var mdb = new mesModel())
+            {
+                string where = "";
+                // Both bounds are inclusive, and a null bt throws.
+                if (!string.IsNullOrEmpty(bt.ToString()))
+                {
+                    where += "and a."+(OneProgram.ProfileName == "ixvodor"?"modify_time": "create_time") +" >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
+                    where += "and a."+ (OneProgram.ProfileName == "ixvodor" ? "modify_time" : "create_time") + " <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
+                }
+                where += string.IsNullOrEmpty(lot) ? "" : " AND [barcode] in (" + ToInList(lot) + ")";
+                string sql = @"
+SELECT [id]
+      ,[barcode]
+      ,[line_no]
+      ,[para1]
+      ,[set11]
+      ,[test11]
+      ,[set2hi1]
+      ,[set2lo1]
+      ,[test21]
+      ,[result1]
+      ,[para2]
+      ,[set12]
+      ,[test12]
+      ,[set2hi2]
+      ,[set2lo2]
+      ,[test22]
+      ,[result2]
+      ,[para3]
+      ,[set13]
+      ,[test13]
+      ,[set2hi3]
+      ,[set2lo3]
+      ,[test23]
+      ,[result3]
+      ,[para4]
+      ,[set14]
+      ,[test14]
+      ,[set2hi4]
+      ,[set2lo4]
+      ,[test24]
+      ,[result4]
+      ,[para5]
+      ,[set15]
+      ,[test15]
+      ,[set2hi5]
+      ,[set2lo5]
+      ,[test25]
+      ,[result5]
+      ,[para6]
+      ,[set16]
+      ,[test16]
+      ,[set2hi6]
+      ,[set2lo6]
+      ,[test26]
+      ,[result6]
+      ,[start]
+      ,[finish]
+      ,CONVERT(varchar(100),total_sec,120) total_sec
+      ,[result]
+      ,"+(OneProgram.ProfileName == "ixvodor" ? "modify_time" : "create_time") + @" as create_time
+      --,[create_time]
+    FROM [mes_level2_iface].[dbo].[PVM_Data] a
+  left join mes_main.dbo.assembly_status b
+  on a.barcode = b.serial_nbr
+where 1=1 and barcode !='' " + where;
+                return mdb.DynamicListFromSql(sql, null).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Splits on commas, accepts quoted or N-prefixed items, and re-escapes and quotes each
+        /// value for the IN list.
+        /// </summary>
+        private static string ToInList(string list)
+        {
+            var values = new List<string>();
+            int i = 0;
+            while (i < list.Length)
+            {
+                char c = list[i];
+                if (c == ',' || char.IsWhiteSpace(c)) { i++; continue; }
+                if ((c == 'N' || c == 'n') && i + 1 < list.Length && list[i + 1] == '\'') { i++; c = '\''; }
+                if (c == '\'')
+                {
+                    var value = new System.Text.StringBuilder();
+                    i++;
+                    while (i < list.Length)
+                    {
+                        if (list[i] == '\'')
+                        {
+                            if (i + 1 < list.Length && list[i + 1] == '\'') { value.Append('\''); i += 2; continue; }
+                            i++;
+                            break;
+                        }
+                        value.Append(list[i++]);
+                    }
+                    values.Add(value.ToString());
+                }
+                else
+                {
+                    int end = list.IndexOf(',', i);
+                    if (end < 0) end = list.Length;
+                    values.Add(list.Substring(i, end - i).Trim());
+                    i = end;
+                }
+            }
+            return string.Join(",", values.Select(v => "'" + v.Replace("'", "''") + "'"));
+        }
+    }
+}

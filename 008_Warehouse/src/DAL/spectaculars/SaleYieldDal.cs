@@ -1,0 +1,29 @@
+using System.Linq;
+using System.Collections.Generic;
+using System.Web;
+using System.Web.Http;
+using Warehouse.Models;
+
+namespace Warehouse.DAL.spectaculars
+{
+    /// <summary>
+    /// Runs the capacity-proportion query through an EF context instead of the shared DbUtility.
+    /// </summary>
+    public class SaleYieldDal
+    {
+
+            public List<dynamic> SearchCapacityProportion(string WorkShop)
+            {
+                using (var Context = new Warehouse.Models.mesModel.mesModel())
+                {
+                SaleYieldCheckDal SC = new SaleYieldCheckDal();
+
+                    string sql;
+                    sql = SC.SearchCapacityProportionSql(WorkShop);
+                    // The result always holds at least one row, because the query falls back to a
+                    // row of zeros.
+                    return Context.DynamicListFromSql(sql, null).ToList<dynamic>();
+                }
+            }
+    }
+}

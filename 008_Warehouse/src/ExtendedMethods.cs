@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+
+public static class ExtendedMethods {
+
+    /// <summary>
+    /// Replaces every T and Z with a space and trims, which drops the separator and zone marker of
+    /// an ISO 8601 timestamp. Null gives "".
+    /// </summary>
+    public static string TrimDate(this string datetime) {
+        if (string.IsNullOrEmpty(datetime)) return "";
+        return datetime.Replace("T", " ").Replace("Z", " ").Trim();
+    }
+
+    /// <summary>
+    /// Removes, rather than escapes, backslash, both quotes, the control characters and '@'. Null
+    /// stays null, and all-removed input gives "".
+    /// </summary>
+    public static string Escape(this string text) {
+        if (string.IsNullOrEmpty(text)) return text;
+        var length = text.Length;
+        var charixs = text.ToCharArray();
+        var buffer = new char[length];
+        int listed = 0;
+        for (int i = 0; i < length; i++) {
+            var charix = charixs[i];
+            if (charix == '\\' || charix == '\'' || charix == '"' || charix == '\n' || charix == '\r' || charix == '\b' || charix == '\t' || charix == '\f' || charix == '@') continue;
+            buffer[listed] = charix;
+            listed += 1;
+        }
+        if (listed < 1) return "";
+        return new string(buffer, 0, listed);
+    }
+
+    /// <summary>
+    /// A null list is ignored, and duplicate keys are kept.
+    /// </summary>
+    public static void Add<TKey, TValue>(this List<KeyValuePair<TKey, TValue>> kvps, TKey key, TValue value) {
+        if (kvps == null) return;
+        kvps.Add(new KeyValuePair<TKey, TValue>(key, value));
+    }
+}

@@ -1,0 +1,2 @@
+using System;using System.Collections.Generic;using System.ComponentModel.DataAnnotations;using System.ComponentModel.DataAnnotations.Schema;using System.Linq;using System.Web;
+namespace Warehouse.Models.mesLevel4{public class Service_PrintLog{[Key][StringLength(30)]public string LotNumber { get; set; }[StringLength(250)]public string Message { get; set; }[Column(TypeName="smalldatetime")]public DateTime? CreateTime { get; set; }}}

@@ -1,0 +1,2 @@
+using System;using System.Collections.Generic;using System.ComponentModel.DataAnnotations;using System.ComponentModel.DataAnnotations.Schema;using System.Linq;using System.Text;using System.Threading.Tasks;
+namespace Warehouse.Models.mesLevel4{public class df_part_type{public df_part_type(){this.master_part=new HashSet<master_part>();}[Key][StringLength(250)]public string part_type { get; set; }[Required][StringLength(45)]public string descriptions { get; set; }public byte active_flag { get; set; }public virtual ICollection<master_part> master_part { get; set; }}}

@@ -1,0 +1,2 @@
+using System;using System.Collections.Generic;using System.ComponentModel.DataAnnotations;using System.ComponentModel.DataAnnotations.Schema;using System.Linq;using System.Text;using System.Threading.Tasks;
+namespace Warehouse.Models.mesLevel4{public class master_part{[Key][StringLength(50)]public string bom_part_nbr { get; set; }[StringLength(250)]public string part_type { get; set; }[Required][StringLength(250)]public string descriptions { get; set; }public byte active_flag { get; set; }public virtual df_part_type df_part_type { get; set; }}}

@@ -1,0 +1,2 @@
+using System;using System.Collections.Generic;using System.ComponentModel.DataAnnotations;using System.ComponentModel.DataAnnotations.Schema;using System.Linq;using System.Text;
+namespace Warehouse.Models.mesLevel4{public class master_part_supplier{[Key][Column(Order=0)][StringLength(20)]public string bom_part_nbr { get; set; }[Key][Column(Order=1)][StringLength(20)]public string supplier_code { get; set; }public byte active_flag { get; set; }}}

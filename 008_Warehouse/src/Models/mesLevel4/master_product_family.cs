@@ -1,0 +1,2 @@
+using System;using System.Collections.Generic;using System.ComponentModel.DataAnnotations;using System.ComponentModel.DataAnnotations.Schema;using System.Linq;using System.Text;
+namespace Warehouse.Models.mesLevel4{public class master_product_family{[Key][StringLength(20)]public string family_code { get; set; }[Required][StringLength(100)]public string family_desc { get; set; }public byte active_flag { get; set; }}}

@@ -1,0 +1,2 @@
+using System;using System.Collections.Generic;using System.ComponentModel.DataAnnotations;using System.ComponentModel.DataAnnotations.Schema;using System.Linq;using System.Text;
+namespace Warehouse.Models.mesModel{public class wo_material_issue{[Key]public int aiid { get; set; }[Required][StringLength(20)]public string wo_schedule_nbr { get; set; }[Required][StringLength(20)]public string bom_part_nbr { get; set; }public decimal issue_qty { get; set; }[Required][StringLength(10)]public string uom { get; set; }public DateTime create_date { get; set; }}}

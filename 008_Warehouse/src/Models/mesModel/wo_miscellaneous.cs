@@ -1,0 +1,2 @@
+using System;using System.Collections.Generic;using System.ComponentModel.DataAnnotations;using System.ComponentModel.DataAnnotations.Schema;using System.Linq;using System.Text;
+namespace Warehouse.Models.mesModel{public class wo_miscellaneous{[Key][Column(Order=0)][StringLength(45)]public string workorder { get; set; }[Key][Column(Order=1)][StringLength(45)]public string miscellaneous_id { get; set; }[Required]public string miscellaneous_value { get; set; }}}

@@ -1,0 +1,6 @@
+namespace Warehouse.WebApi.HomeBoard
+{
+    public partial class HomeBoardController : BaseController
+    {
+    }
+}

@@ -1,0 +1,36 @@
+using Apewer.AspNetBridge;
+using Warehouse.DAL.Report;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Apewer;
+
+namespace Warehouse.WebApi.NewFrame.spectaculars
+{
+    public partial class ComprehensiveYieldNewController : ApiController
+    {
+
+        [Route("api/ComprehensiveYieldFinalYieldWithTimeNew/ComprehensiveYieldFinalYieldWithTimeNew")]
+        [HttpPost]
+        public IHttpActionResult ComprehensiveYieldFinalYieldWithTime(dynamic para)
+        {
+            string workShop = "''" + para.workshop + "''";
+            string beginTime = "''" + para.beginTime + "''";
+            string endTime = "''" + para.endTime + "''";
+
+            var val = this.DT.ComprehensiveYieldFinalYieldWithTime(workShop, beginTime, endTime);
+
+            return Json(val);
+        }
+
+        [Route("api/ComprehensiveYieldFinalYieldNew/ComprehensiveYieldFinalYieldNew")]
+        [HttpPost]
+        public IHttpActionResult ComprehensiveYieldFinalYield(dynamic para)
+        {
+            string workShop = "''" + para.workshop + "''";
+
+            var val = this.DT.ComprehensiveYieldFinalYieldNew(workShop);
+
+            return Json(val);
+        }
+    }
+}

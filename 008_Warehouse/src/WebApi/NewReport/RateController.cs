@@ -1,0 +1,228 @@
+using System;
+using System.IO;
+using Apewer;
+using Apewer.AspNetBridge;
+using NPOI.HSSF.UserModel;
+using NPOI.HSSF.Util;
+using NPOI.SS.UserModel;
+using System.Net;
+using Warehouse.Models.ReportModel;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Linq;
+
+namespace Warehouse.WebApi.NewReport
+{
+    public class RateController : BaseController
+    {
+        [HttpPost]
+        [Route("api/rate/getCTMLNdownLoad")]//电池片入库电池片良率报表导出
+        public HttpResponseMessage DownloadCTMReport(CTMRequest model)
+        {
+            try
+            {
+                // HSSF writes the binary .xls format, which matches the file name below. That
+                // format allows at most 65536 rows and 256 columns per sheet.
+                var excelBook = new HSSFWorkbook(); //创建项目
+                excelBook.CreateSheet("入库报表");//创建sheet表
+                // cellStyle is used for data cells and cellStyletitle for the header. Both are
+                // created once and shared by all cells, because a workbook holds only a limited
+                // number of styles.
+                ICellStyle cellStyle = excelBook.CreateCellStyle();//创建格式
+                ICellStyle cellStyletitle = excelBook.CreateCellStyle();//创建格式
+                cellStyletitle.FillForegroundColor = HSSFColor.SeaGreen.Index;//单元格内背景颜色                                                                                 
+                cellStyletitle.FillPattern = FillPattern.SolidForeground;
+                HSSFFont ObjFont = (HSSFFont)excelBook.CreateFont();
+                ObjFont.FontHeightInPoints = 11;//字体大小
+                ObjFont.FontName = "Arial";//字体
+                ObjFont.IsBold = true;
+                cellStyletitle.SetFont(ObjFont);
+                cellStyletitle.BorderTop = BorderStyle.Thin;
+                cellStyletitle.BorderBottom = BorderStyle.Thin;
+                cellStyletitle.BorderLeft = BorderStyle.Thin;
+                cellStyletitle.BorderRight = BorderStyle.Thin;
+                cellStyle.BorderTop = BorderStyle.Thin;
+                cellStyle.BorderBottom = BorderStyle.Thin;
+                cellStyle.BorderLeft = BorderStyle.Thin;
+                cellStyle.BorderRight = BorderStyle.Thin;
+                cellStyle.Alignment = HorizontalAlignment.Center;
+                cellStyletitle.Alignment = HorizontalAlignment.Center;
+                ISheet sheet1 = null;
+                sheet1 = excelBook.GetSheetAt(0);
+                IRow row;
+                var title = new List<string>() {
+"电池片功率(W)",
+"电池片转换效率",
+"理论功率(W)",
+"测试平均功率(W)",
+"统计数量（PCS）",
+"CTM平均值",
+"功率档分布百分比",
+"总体占比" };
+                List<string> resultAdd = new List<string>();
+                // resultAdd is filled by GetCTMData through ref and supplies the extra header
+                // names. Each element of resultAll is dynamic, so its members are resolved at run
+                // time.
+                List<dynamic> resultAll = _rate.GetCTMData(model.workshop, model.time, model.crystal, model.plateType, model.manufactor, model.orderType, model.floorNum, model.ceilNum, ref resultAdd);
+                List<List<object>> result = new List<List<object>>();
+                // Each record is flattened into its public property values, in the order
+                // reflection returns them. Properties with no public getter are skipped.
+                foreach (var item in resultAll)
+                {
+                    List<object> temp = new List<object>();
+                    foreach (PropertyInfo pi in item.GetType().GetProperties())
+                    {
+                        MethodInfo mi = pi.GetGetMethod();
+                        if (mi != null)
+                        {
+                            temp.Add(mi.Invoke(item, null));
+                        }
+                    }
+                    result.Add(temp);
+                }
+                // Union keeps the fixed headers first, then appends the extra names from
+                // GetCTMData in their order, and drops any name that appears more than once. A
+                // duplicated name therefore yields one column fewer than listed.
+                title = title.Union(resultAdd).ToList();  //表头拼接
+                for (int i = 0; i < title.Count; i++)
+                {
+                    // The width unit is 1/256 of a character, so 5000 is about 19.5 characters.
+                    sheet1.SetColumnWidth(i, 5000);
+                }
+                // On a new sheet LastRowNum is 0, so the header goes into row 0.
+                var Rowindex = sheet1.LastRowNum;
+                row = sheet1.CreateRow(Rowindex); //创建一行作为表头
+                for (int i = 0; i < title.Count; i++)
+                {
+                    row.CreateCell(i).SetCellValue(title[i]);
+                    row.GetCell(i).CellStyle = cellStyletitle;
+                }
+                foreach (var batch_id in resultAll.ToList())
+                {
+                    // Each pass reads LastRowNum again after the previous CreateRow, so rows are
+                    // appended in order. The first data row is 1, right under the header. With an
+                    // empty resultAll the workbook holds only the header row.
+                    int rowindex = sheet1.LastRowNum + 1;
+                    row = sheet1.CreateRow(rowindex);//创建新的一行
+                    // The members are bound at run time. If a record lacks a member, a
+                    // RuntimeBinderException is thrown. If a value is null, ToString throws
+                    // NullReferenceException. Either one ends in the catch and the 204 response,
+                    // so one bad record loses the whole file.
+                    row.CreateCell(0).SetCellValue(batch_id.cell_power.ToString());
+                    row.GetCell(0).CellStyle = cellStyle;
+                    row.CreateCell(1).SetCellValue(batch_id.SecurityCode.ToString());
+                    row.GetCell(1).CellStyle = cellStyle;
+                    row.CreateCell(2).SetCellValue(batch_id.pallet_nbr.ToString());
+                    row.GetCell(2).CellStyle = cellStyle;
+                    row.CreateCell(3).SetCellValue(batch_id.pack_seq.ToString());
+                    row.GetCell(3).CellStyle = cellStyle;
+                    row.CreateCell(4).SetCellValue(batch_id.workorder.ToString());
+                    row.GetCell(4).CellStyle = cellStyle;
+                    row.CreateCell(5).SetCellValue(batch_id.pack_date.ToString());
+                    row.GetCell(5).CellStyle = cellStyle;
+                    row.CreateCell(6).SetCellValue(batch_id.wks_visit_date.ToString());
+                    row.GetCell(6).CellStyle = cellStyle;
+                    row.CreateCell(7).SetCellValue(batch_id.wks_id.ToString());
+                    row.GetCell(7).CellStyle = cellStyle;
+                    row.CreateCell(8).SetCellValue(batch_id.power_grade.ToString());
+                    row.GetCell(8).CellStyle = cellStyle;
+                    row.CreateCell(9).SetCellValue(batch_id.current_grade.ToString());
+                    row.GetCell(9).CellStyle = cellStyle;
+                    row.CreateCell(10).SetCellValue(batch_id.exterior_grade.ToString());
+                    row.GetCell(10).CellStyle = cellStyle;
+                    row.CreateCell(11).SetCellValue(batch_id.el_grade.ToString());
+                    row.GetCell(11).CellStyle = cellStyle;
+                    row.CreateCell(12).SetCellValue(batch_id.final_grade.ToString());
+                    row.GetCell(12).CellStyle = cellStyle;
+                    row.CreateCell(13).SetCellValue(batch_id.voc.ToString());
+                    row.GetCell(13).CellStyle = cellStyle;
+                    row.CreateCell(14).SetCellValue(batch_id.isc.ToString());
+                    row.GetCell(14).CellStyle = cellStyle;
+                    row.CreateCell(15).SetCellValue(batch_id.pmax.ToString());
+                    row.GetCell(15).CellStyle = cellStyle;
+                    row.CreateCell(16).SetCellValue(batch_id.vpm.ToString());
+                    row.GetCell(16).CellStyle = cellStyle;
+                    row.CreateCell(17).SetCellValue(batch_id.ipm.ToString());
+                    row.GetCell(17).CellStyle = cellStyle;
+                    row.CreateCell(18).SetCellValue(batch_id.ff.ToString());
+                    row.GetCell(18).CellStyle = cellStyle;
+                    row.CreateCell(19).SetCellValue(batch_id.rs.ToString());
+                    row.GetCell(19).CellStyle = cellStyle;
+                    row.CreateCell(20).SetCellValue(batch_id.rsh.ToString());
+                    row.GetCell(20).CellStyle = cellStyle;
+                    row.CreateCell(21).SetCellValue(batch_id.eff.ToString());
+                    row.GetCell(21).CellStyle = cellStyle;
+                    row.CreateCell(22).SetCellValue(batch_id.env_temp.ToString());
+                    row.GetCell(22).CellStyle = cellStyle;
+                    row.CreateCell(23).SetCellValue(batch_id.sun_ref.ToString());
+                    row.GetCell(23).CellStyle = cellStyle;
+                    row.CreateCell(24).SetCellValue(batch_id.cell_part_nbr.ToString());
+                    row.GetCell(24).CellStyle = cellStyle;
+                    row.CreateCell(25).SetCellValue(batch_id.batter_chip_power.ToString());
+                    row.GetCell(25).CellStyle = cellStyle;
+                    row.CreateCell(26).SetCellValue(batch_id.batter_chip_color.ToString());
+                    row.GetCell(26).CellStyle = cellStyle;
+                    row.CreateCell(27).SetCellValue(batch_id.batter_chip_grade.ToString());
+                    row.GetCell(27).CellStyle = cellStyle;
+                    row.CreateCell(28).SetCellValue(batch_id.batter_chip_type.ToString());
+                    row.GetCell(28).CellStyle = cellStyle;
+                    row.CreateCell(29).SetCellValue(batch_id.batter_chip_efficiency.ToString());
+                    row.GetCell(29).CellStyle = cellStyle;
+                    row.CreateCell(30).SetCellValue(batch_id.cell_efficiency.ToString());
+                    row.GetCell(30).CellStyle = cellStyle;
+                    row.CreateCell(31).SetCellValue(batch_id.zhuhan_efficiency.ToString());
+                    row.GetCell(31).CellStyle = cellStyle;
+                    row.CreateCell(32).SetCellValue(batch_id.huiliu_efficiency.ToString());
+                    row.GetCell(32).CellStyle = cellStyle;
+                    row.CreateCell(33).SetCellValue(batch_id.hulianefficiency.ToString());
+                    row.GetCell(33).CellStyle = cellStyle;
+                    row.CreateCell(34).SetCellValue(batch_id.gaotou_efficiency.ToString());
+                    row.GetCell(34).CellStyle = cellStyle;
+                    row.CreateCell(35).SetCellValue(batch_id.baimo_efficiency.ToString());
+                    row.GetCell(35).CellStyle = cellStyle;
+                    row.CreateCell(36).SetCellValue(batch_id.beiban_efficiency.ToString());
+                    row.GetCell(36).CellStyle = cellStyle;
+                    row.CreateCell(37).SetCellValue(batch_id.boli_efficiency.ToString());
+                    row.GetCell(37).CellStyle = cellStyle;
+                    row.CreateCell(38).SetCellValue(batch_id.jiexianhe_efficiency.ToString());
+                    row.GetCell(38).CellStyle = cellStyle;
+                    row.CreateCell(39).SetCellValue(batch_id.long_efficiency.ToString());
+                    row.GetCell(39).CellStyle = cellStyle;
+                    row.CreateCell(40).SetCellValue(batch_id.short_efficiency.ToString());
+                    row.GetCell(40).CellStyle = cellStyle;
+                    row.CreateCell(41).SetCellValue(batch_id.pallet_status.ToString());
+                    row.GetCell(41).CellStyle = cellStyle;
+                    row.CreateCell(42).SetCellValue(batch_id.sale_order.ToString());
+                    row.GetCell(42).CellStyle = cellStyle;
+                    row.CreateCell(43).SetCellValue(batch_id.inboundDate.ToString());
+                    row.GetCell(43).CellStyle = cellStyle;
+                    row.CreateCell(44).SetCellValue(batch_id.wks_desc.ToString());
+                    row.GetCell(44).CellStyle = cellStyle;
+                }
+
+                var ms = new MemoryStream();
+                excelBook.Write(ms);
+                ms.Flush();
+                // The stream is rewound so StreamContent reads the workbook from its first byte.
+                // Without this the response body would be empty.
+                ms.Position = 0;
+                var result1 = new HttpResponseMessage(HttpStatusCode.OK);
+                // The response takes over the MemoryStream and disposes it along with its content,
+                // so the stream stays open here.
+                result1.Content = new StreamContent(ms);
+                result1.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                result1.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment")
+                {
+                    FileName = "入库报表.xls"
+                };
+                return result1;
+            }
+            catch (Exception e)
+            {
+            }
+            // This line is reached only when the try block throws. The caller then gets 204 with
+            // no body instead of an error status.
+            return new HttpResponseMessage(HttpStatusCode.NoContent);
+        }
+    }
+}

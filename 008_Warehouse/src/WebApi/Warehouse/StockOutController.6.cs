@@ -1,0 +1,175 @@
+using Apewer.AspNetBridge;
+using Apewer;
+using System;
+using System.Data;
+using Warehouse.WebApi.Model;
+
+namespace Warehouse.WebApi.Warehouse
+{
+    public partial class StockOutController : BaseController
+    {
+        /// <summary>
+        /// Builds one summary row per entry from DT.GetDataSummary, with fixed measurement columns,
+        /// one "占比" share column per gear from DT.GetGearType, and the cell supplier as the last
+        /// column.
+        /// </summary>
+        [HttpPost, Route("api/StockOut/GetIvTestSummary")]
+        public IHttpActionResult GetIvTestSummary(IvTestSummaryModel model)
+        {
+            try
+            {
+                var gearList = DT.GetGearType();
+                var dataList = DT.GetDataSummary(model);
+                var groupTypeList = DT.GetDataGroupType(model);
+                string supplierCode = "-1";
+                string factory = string.Empty;
+                var farOrder = "";
+                var matchingType = string.Empty;
+                var modelCode = "";
+                string supplierCode_p = string.Empty;
+                bool first = false;
+                var newTable = new DataTable();
+                // Columns are added in this order so that dr[0]..dr[13] below match them by index;
+                // inserting a column here shifts every indexed write.
+                newTable.Columns.Add("产线");
+                newTable.Columns.Add("数量");
+                newTable.Columns.Add("效率");
+                newTable.Columns.Add("电池功率");
+                newTable.Columns.Add("Pmax");
+                newTable.Columns.Add("FF");
+                newTable.Columns.Add("Isc");
+                newTable.Columns.Add("Voc");
+                newTable.Columns.Add("Ipm");
+                newTable.Columns.Add("Vpm");
+                newTable.Columns.Add("TMOD");
+                newTable.Columns.Add("EnvTemp");
+                newTable.Columns.Add("理论功率");
+                newTable.Columns.Add("平均封装损失");
+                var chang = string.Empty;
+                decimal l = 0;
+                foreach (var item in gearList) {
+                    // Share columns start at index 14 and the supplier column always comes last,
+                    // so Columns.Count - 1 addresses the supplier.
+                    newTable.Columns.Add(item.Gear + "占比");
+                }
+                newTable.Columns.Add("电池厂家");
+                foreach (var item in dataList)
+                {
+                    chang = GetText(item.cell_qty);
+                    DataRow dr = newTable.NewRow();
+                    dr[0] = item.line_id;
+                    dr[1] = item.num;
+                    dr[2] = item.effvalue;
+                    dr[3] = item.attr_value;
+                    dr[4] = item.pmax;
+                    dr[5] = item.ff;
+                    dr[6] = item.isc;
+                    dr[7] = item.voc;
+                    dr[8] = item.ipm;
+                    dr[9] = item.vpm;
+                    dr[10] = item.temp;
+                    dr[11] = item.env_temp;                    
+                    // Theoretical power needs a cell count to divide by; without one, both derived
+                    // columns hold "0".
+                    if (!string.IsNullOrEmpty(chang))
+                    {
+                        // Example: effvalue 22, cell_qty 144 gives 22 * 330.15 / 144 / 2 / 1000 ≈
+                        // 0.03. Parse throws on non-numeric text or a zero count, and the outer
+                        // catch turns that into a failure response.
+                        l = decimal.Parse(GetText(item.effvalue)) * 330.15M / decimal.Parse(chang) / 2 / 1000;
+                        dr[12] = l.ToString("0.00");
+                        // Division binds before subtraction, so this is l - (pmax / l), not (l -
+                        // pmax) / l.
+                        dr[13] = (l - decimal.Parse(GetText(item.pmax)) / l).ToString("0.00");
+                    }
+                    else
+                    {
+                        dr[12] = "0";
+                        dr[13] = "0";
+                    }
+
+                    // The previous group's values (supplierCode, farOrder, modelCode) and the
+                    // first flag carry over between summary rows and are never reset per row.
+                    foreach (var item1 in groupTypeList)
+                    {
+                        supplierCode_p = GetText(item1.supplier_code);
+                        factory = GetText(item1.effvalue);
+                        matchingType = GetText(item1.line_id);
+                        // Reference comparison with the last element; an empty groupTypeList never
+                        // enters the loop, so the row is then never added.
+                        if (item1 == groupTypeList[groupTypeList.Count - 1])
+                        {
+                            if (factory != supplierCode || farOrder != matchingType || modelCode != supplierCode_p)
+                            {
+                                dr[newTable.Columns.Count-1] = item.supplier_code;
+                                newTable.Rows.Add(dr);
+                            }
+                            // The scan starts at 10, but share columns only begin at 14, so the
+                            // earlier names cannot match.
+                            for (int k = 10; k < newTable.Columns.Count; k++)
+                            {
+                                if (newTable.Columns[k].ToString() == GetText(item1.Gear) + "占比")
+                                {
+                                    dr[k] = item1.GearCount + "/" + item.GearCountAll;
+                                    dr[newTable.Columns.Count - 1] = item.supplier_code;
+                                    // The same DataRow may reach Rows.Add more than once here;
+                                    // DataTable throws when a row already belongs to it, which
+                                    // ends in the catch.
+                                    newTable.Rows.Add(dr);
+                                }
+
+                            }
+                        }else
+                        {
+                            // The "-1" starting value of supplierCode lets the first group match
+                            // regardless of its effvalue.
+                            if ((factory == supplierCode || supplierCode == "-1") && farOrder == matchingType && modelCode == supplierCode_p)
+                            {
+                                for (int k = 10; k < newTable.Columns.Count; k++)
+                                {
+                                    if (newTable.Columns[k].ToString() == GetText(item1.Gear) + "占比")
+                                    {
+                                        dr[k] = item1.GearCount + "/" + item.GearCountAll;
+                                        break;
+                                    }
+                                }
+                            }
+                            else if (first)
+                            {
+                                for (int j = 10; j < newTable.Columns.Count; j++)
+                                {
+                                    if (newTable.Columns[j].ToString() == GetText(item1.Gear) + "占比")
+                                    {
+                                        dr[j] = item1.GearCount + "/" + item.GearCountAll;
+                                        break;
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                dr[newTable.Columns.Count - 1] = item.supplier_code;
+                                newTable.Rows.Add(dr);
+                                first = true;
+                                // Adds the row and stops scanning groups for this row; the running
+                                // state is not updated on this path.
+                                break;
+                            }
+                            supplierCode = factory;
+                            farOrder = matchingType;
+                            modelCode = supplierCode_p;
+                        }                       
+                    }
+                }
+                // An empty table returns the "no data" message instead of an empty JSON table.
+                if (newTable.Rows.Count > 0)
+                    return Json(newTable);
+                else
+                    return Failure("暂无数据");
+            }
+            catch (Exception ex)
+            {
+                return Failure(ex);
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Apewer.Source;
+
+namespace One.Wms
+{
+    [Table(AllProperties = true)]
+    public class MaterialTypeName
+    {
+        public string Code { get; set; }
+
+        public string name { get; set; }
+    }
+}
