@@ -40,5 +40,21 @@ namespace One.MesReport.Cron
             if (attribute != null) return attribute.Name;
             return null;
         }
+
+        /// <summary>
+        /// Converts a stamp to its DateTime.
+        /// </summary>
+        internal static System.DateTime DateTime(long stamp)
+        {
+            return ClockUtility.DateTime(stamp);
+        }
+
+        /// <summary>
+        /// Formats a DateTime as text with the given parts.
+        /// </summary>
+        internal static string Lucid(System.DateTime value, bool date, bool time, bool second, bool millisecond)
+        {
+            return ClockUtility.Lucid(value, date, time, second, millisecond);
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Apewer;
 using Apewer.Source;
+using Source = Apewer.Source;
 
 namespace One.MesReport.Cron
 {

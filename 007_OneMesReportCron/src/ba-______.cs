@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Apewer;
 using Apewer.Source;
+using Source = Apewer.Source;
 
 namespace One.MesReport.Cron
 {

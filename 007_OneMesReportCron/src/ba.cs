@@ -1,6 +1,7 @@
 using System;
 using Apewer;
 using Apewer.Source;
+using Source = Apewer.Source;
 using One.MesReport.Table;
 
 namespace One.MesReport.Cron

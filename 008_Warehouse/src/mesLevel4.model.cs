@@ -3,6 +3,7 @@ using System.Data.Entity;
 using System.ComponentModel.DataAnnotations.Schema;
 using Warehouse.Models.mesLevel4;
 using Apewer;
+using One.MesReport;
 
 namespace Warehouse
 {

@@ -7,6 +7,7 @@ using System.Data.Entity;
 using System.Linq.Expressions;
 using Warehouse.Models;
 using Warehouse.Models.Permission;
+using One.MesReport;
 
 namespace Warehouse
 {

@@ -581,7 +581,7 @@ WHERE
                     // Rows arrive ordered by time, so the period only ever moves forward. Each
                     // empty hour it steps over still gets a zero entry, which keeps the output
                     // continuous, with no gaps.
-                    while (time.Value() >= period.EndDateTime)
+                    while (time.Value >= period.EndDateTime)
                     {
                         period = period.Next();
                         if (!dictionary.ContainsKey(period.BeginDateTime))

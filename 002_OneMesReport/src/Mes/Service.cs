@@ -70,7 +70,7 @@ namespace One.MesReport.Mes
             {
                 // Matching compares strings; both sides come from int.ToString, so equal numbers
                 // match. An area with no lines gets an empty list.
-                area.Lines = lines.FindAll(x => x.Area == area.Code);
+                area.Lines = lines.FindAll(x => x.AreaCode == area.Code);
             }
 
             return areas;
@@ -123,7 +123,7 @@ namespace One.MesReport.Mes
 
             return lines.Select(x => new Line
             {
-                Area = x.Item1.ToString(),
+                AreaCode = x.Item1.ToString(),
                 Id = x.Item2.ToString(),
                 Desc = x.Item3
             }).ToArray();

@@ -5,8 +5,6 @@ using Apewer.Excel;
 
 using Source = Apewer.Source;
 
-using Name = One.MesReport.Statistics.DataNames;
-using Mean = One.MesReport.Statistics.DataOptions;
 
 using Model = One.MesReport.Model;
 

@@ -4,7 +4,6 @@ using Apewer.Source;
 using One;
 using One.MesReport;
 using One.MesReport.Model;
-using One.Source;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

@@ -25,7 +25,7 @@ namespace One.MesReport.Table
             // that is passed in is also disposed by Dispose, so the caller hands over ownership.
             if (!mes_main.NotNull())
             {
-                dao = OneSources.MesMain(invariant: true);
+                dao = OneSources.MesMain(true);
                 return;
             }
             dao = mes_main;

@@ -1,3 +1,4 @@
+using Apewer;
 using Apewer.Source;
 
 namespace One.MesGroup

@@ -6,11 +6,10 @@ using System.Net.Mail;
 namespace One.MesReport
 {
     /// <summary>
-    /// Mail contact with address and nickname; internal, so it is only visible inside this
-    /// assembly.
+    /// Mail contact with address and nickname.
     /// </summary>
     [Table("email_contact", "mes_report")]
-    internal class EmailContact : OneRecord, IRecordStamp
+    public class EmailContact : OneRecord, IRecordStamp
     {
         [Column("_created", ColumnType.VARCHAR, 191)]
         public long Created { get; set; }

@@ -6,6 +6,7 @@ using System.Linq;
 
 namespace One.MesGroup.Business
 {
+    using Wms = One.Wms;
     public partial class Accessor : AccessorBase
     {
 

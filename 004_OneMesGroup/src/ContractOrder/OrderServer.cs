@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Apewer.Source;
 using System.Security.Cryptography.X509Certificates;
-using One.MesGroup.Plant;
 using One.MesGroup.Server;
 using One.MesGroup.Account;
 

@@ -5,7 +5,6 @@ using One.MesGroup.Account;
 using Apewer;
 using Apewer.Source;
 using One.MesGroup.Server;
-using One.MesGroup.Plant;
 using One.MesGroup.Poly;
 
 namespace One.MesGroup.GalvevexCloud

@@ -2,7 +2,6 @@ using Apewer;
 using Apewer.Source;
 using Apewer.Network;
 using One.MesGroup.Peldanor;
-using One.MesGroup.龙启;
 using One.MesGroup.Poly;
 using System;
 

@@ -1,7 +1,6 @@
 using Apewer;
 using Apewer.Source;
 using One.MesGroup.Poly;
-using One.MesGroup.龙启;
 using System;
 
 namespace One.MesGroup.Peldanor {

@@ -1,7 +1,6 @@
 using Apewer;
 using Apewer.Network;
 using One.MesGroup.Peldanor;
-using One.MesGroup.龙启;
 using One.MesGroup.Poly;
 using System;
 using System.Dynamic;

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using Apewer;
 using Apewer.Source;
-using One.MesGroup.Article;
-using One.MesGroup.Logistics;
 using One.MesGroup.Menu;
-using One.MesGroup.Menu.WIP;
 using One.MesGroup.Poly;
 using One.MesGroup.Server;
 

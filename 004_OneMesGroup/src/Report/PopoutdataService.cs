@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using One.MesGroup.Server;
 using Apewer;
-using One.MesGroup.Article;
 using Apewer.Source;
 using System.Data;
 

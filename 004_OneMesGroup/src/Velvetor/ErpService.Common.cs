@@ -6,7 +6,6 @@ using Apewer;
 using Apewer.Source;
 using One.MesGroup.Velvetor.Models;
 using One.MesMain;
-using One.MesMain.Interface;
 using One.Wms;
 
 namespace One.MesGroup.Velvetor

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Apewer;
 using Apewer.Web.Services;
-using Model = One.MesGroup.Model;
 using System;
-using One.Report;
 using One.MesGroup.Report;
 
 namespace One.MesGroup.View

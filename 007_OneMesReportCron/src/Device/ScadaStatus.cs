@@ -20,14 +20,14 @@ namespace One.MesReport.Cron.Device
         private const string Area = "";
         public ScadaStatus()
         {
-            IDbClient scada = OneSources.GalvevexScada(autorecord: false);
+            IDbClient scada = OneSources.GalvevexScada(false);
             if (scada == null)
             {
                 return;
             }
             using (scada)
             {
-                IDbClient report = OneSources.MesReport(autorecord: true);
+                IDbClient report = OneSources.MesReport(true);
                 using (report)
                 {
                     Sync(scada, report);

@@ -4,7 +4,6 @@ using One;
 using One.MesReport;
 using One.MesReport.Cron;
 using One.MesReport.Device;
-using One.MesReport.Remote;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -46,10 +46,10 @@ namespace One.MesReport.Cron.Device
         private Apewer.Source.IDbClient EapDB;
 
         //Device_LineWelder_RD数据库表名
-        private string SrcTable = Table.Parse<LineWelderRDData>(true).Name;
+        private string SrcTable = Apewer.Source.TableAttribute.Parse<LineWelderRDData>(true).Name;
 
         //DeviceLineWelderRDMother数据库表名
-        private string DstTable = Table.Parse<LineWelderRD>(true).Name;
+        private string DstTable = Apewer.Source.TableAttribute.Parse<LineWelderRD>(true).Name;
 
         //同步
         private bool Sync()

@@ -1,7 +1,5 @@
 using Apewer;
 using Apewer.ConsoleUtility;
-using One.Level2;
-using One.MesReport.Fetcher;
 using Apewer.Source;
 
 namespace One.MesReport.Cron.Level2

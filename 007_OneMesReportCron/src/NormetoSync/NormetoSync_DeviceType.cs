@@ -1,6 +1,5 @@
 using System;
 using One.GalvevexSCADA;
-using One.MesReport.Fetcher;
 using Apewer;
 using System.Linq;
 using Apewer.Source;

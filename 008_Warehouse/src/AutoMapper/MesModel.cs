@@ -11,6 +11,7 @@ using WebGrease.Extensions;
 using Warehouse.Models.mesLevel2;
 using Warehouse.Models.level_elvovan;
 using Z.EntityFramework.Plus;
+using One.MesReport;
 
 namespace AutoMapper
 {

@@ -4,7 +4,6 @@ using One;
 using One.MesAuth;
 using One.MesReport;
 using One.MesReport.Account;
-using One.Log;
 using Warehouse.DAL.Report.BaseDal;
 using Apewer;
 using Apewer.Source;

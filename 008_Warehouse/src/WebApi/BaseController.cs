@@ -1,6 +1,4 @@
 using Apewer.AspNetBridge;
-using OneMes.Excel;
-using OneMes.Localization;
 using System.Linq;
 
 namespace Warehouse.WebApi

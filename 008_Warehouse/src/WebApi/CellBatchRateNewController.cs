@@ -4,17 +4,13 @@ using Apewer.Web.Http;
 using System;
 
 using Newtonsoft;
-using Warehouse.Dapper;
 using Warehouse.WebApi.Model;
-using Warehouse.Web;
 using Newtonsoft.Json;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
 
 using Warehouse.DAL.Report;
-using Warehouse.Common;
-using Warehouse.Web.Reports;
 
 namespace Warehouse.WebApi
 {

@@ -1,20 +1,11 @@
-using Warehouse.Common.VirtualDal;
-using Warehouse.CoreLib.UnitOfWork;
 using Warehouse.DAL.Report;
 using Warehouse.DAL.Report.ComponentControlRecordDal;
-using Warehouse.Entity;
-using Warehouse.WebApi.Encryption;
 using Warehouse.WebApi.Model;
-using Warehouse.WebApi.Model.SA;
 using System;
-using Warehouse.DAL.Report.SA;
-using Warehouse.Web.Api;
 using System.Collections.Generic;
-using Warehouse.Common.Linq;
 using System.Linq;
 using System.Data;
 using Apewer.AspNetBridge;
-using One.Plugin;
 
 namespace Warehouse.WebApi
 {

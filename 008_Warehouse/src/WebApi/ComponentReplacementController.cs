@@ -1,14 +1,11 @@
-using Warehouse.BLL.Interface;
 using Warehouse.DAL.ComponentReplacement;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Net;
-using Warehouse.BLL;
 using Apewer.AspNetBridge;
 
-using Warehouse.Model.Model;
 using Warehouse.WebApi.Model;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;

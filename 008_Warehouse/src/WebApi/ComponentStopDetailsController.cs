@@ -1,16 +1,8 @@
-using Warehouse.Common.VirtualDal;
-using Warehouse.CoreLib.UnitOfWork;
 using Warehouse.DAL.Report;
 using Warehouse.DAL.Report.ComponentStopDetailsDal;
-using Warehouse.Entity;
-using Warehouse.WebApi.Encryption;
 using Warehouse.WebApi.Model;
-using Warehouse.WebApi.Model.SA;
 using System;
-using Warehouse.DAL.Report.SA;
-using Warehouse.Web.Api;
 using System.Collections.Generic;
-using Warehouse.Common.Linq;
 using System.Linq;
 using Apewer.AspNetBridge;
 

@@ -1,19 +1,10 @@
 using System.Collections.Generic;
 using Apewer.AspNetBridge;
-using Warehouse.Common.Linq;
 using Warehouse.DAL.Report;
-using Warehouse.WebApi.Common;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using One.Excel;
-using One.Watchman;
 
 using One;
-using One.MesReport.Daos;
-using One.MesReport.Logics;
-using One.MesReport.Logics.Common.TreeStructure;
-using One.MesReport.Web.Apis;
-using One.Mvc;
 using System.Data.SqlClient;
 
 namespace Warehouse.WebApi

@@ -1,21 +1,10 @@
-using Warehouse.CoreLib;
 using Warehouse.DAL.Report;
-using Warehouse.Entity;
-using Warehouse.WebApi.Encryption;
 using Warehouse.WebApi.Model;
-using Warehouse.WebApi.Model.SA;
 using System.Collections.Generic;
 
 using Apewer;
-using Warehouse.Common.Linq;
 using One;
-using One.MesReport.Daos;
-using One.MesReport.Web.Apis;
-using One.Mvc;
-using Fr;
-using One.MesReport.Logics.Cache;
 using Newtonsoft.Json;
-using One.MesReport.Logics;
 using Apewer.AspNetBridge;
 
 namespace Warehouse.WebApi

@@ -2,6 +2,7 @@ using Apewer;
 using Apewer.AspNetBridge;
 using Warehouse.DAL.Report;
 using Warehouse.WebApi.Model;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi {
     /// <summary>

@@ -1,5 +1,4 @@
 using Apewer.AspNetBridge;
-using One.MesMain.OldModels;
 using System.Collections.Generic;
 using Warehouse.DAL.Report;
 

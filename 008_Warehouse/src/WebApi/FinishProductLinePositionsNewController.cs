@@ -1,8 +1,8 @@
 namespace Warehouse.WebApi
 {
     using Apewer.AspNetBridge;
-    using Warehouse.DAL.Report;
-    using Warehouse.WebApi.Model;
+    using global::Warehouse.DAL.Report;
+    using global::Warehouse.WebApi.Model;
 
 
     public class FinishProductLinePositionsNewController : BaseController

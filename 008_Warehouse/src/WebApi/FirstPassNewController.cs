@@ -7,6 +7,7 @@ using Apewer.AspNetBridge;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
+using One.MesReport;
 
 
 
@@ -20,7 +21,7 @@ namespace Warehouse.WebApi
 
 
 
-        private Warehouse.DAL.FirstPassDal.FirstPassDal fp = new DAL.FirstPassDal.FirstPassDal();
+        private global::Warehouse.DAL.FirstPassDal.FirstPassDal fp = new DAL.FirstPassDal.FirstPassDal();
         [Route("FirstPassNew")]
         [HttpPost]
         /// <summary>

@@ -3,6 +3,7 @@ using One;
 using One.MesMain;
 using One.MesReport;
 using One.MesReport.Home;
+using Service = One.MesReport.Home.Service;
 using One.MesReport.Statistics;
 using System;
 using System.Collections.Generic;

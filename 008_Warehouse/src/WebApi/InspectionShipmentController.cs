@@ -4,7 +4,6 @@ using Warehouse.DAL.LCL;
 using Warehouse.DAL.InspectionShipment;
 using Warehouse.DAL.Shipment;
 using Warehouse.Models;
-using Warehouse.WebApi.LCL;
 using Apewer.AspNetBridge;
 using System.Collections.Generic;
 using System.Web;

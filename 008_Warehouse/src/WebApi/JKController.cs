@@ -1,8 +1,8 @@
 using System;
 using Apewer;
-using Warehouse.DAL.JKBB;
 
 using Apewer.AspNetBridge;
+using Warehouse.DAL.Order;
 
 namespace Warehouse.WebApi
 {

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using One;
 using Warehouse.DAL.Report;
 using Warehouse.Models;
-using Warehouse.Models.Report;
 using Warehouse.Models.SearchModel;
 using Apewer.AspNetBridge;
 using System.Linq;
@@ -33,7 +32,7 @@ namespace Warehouse.WebApi
 
         #region 缺陷图统计表
         [Route("api/LinePositions/DefectPositions"), HttpPost]
-        public IHttpActionResult QueryDefectionPosition(Warehouse.Models.SearchModel.SearchModel search)
+        public IHttpActionResult QueryDefectionPosition(global::Warehouse.Models.SearchModel.SearchModel search)
         {
             var data = new Dictionary<string, Dictionary<int, int>>();
             try

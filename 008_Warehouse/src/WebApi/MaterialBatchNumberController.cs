@@ -2,7 +2,6 @@ using Apewer;
 using Newtonsoft.Json;
 using Warehouse.DAL.Report;
 using Warehouse.Models;
-using Warehouse.Models.Report;
 using Warehouse.Models.SearchModel;
 using Apewer.AspNetBridge;
 

@@ -4,19 +4,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using Warehouse.DAL.Common;
-using Warehouse.DAL.Config.Station;
-using Warehouse.DAL.Config.Workshop;
 using Warehouse.DAL.Config.WorkOrder;
-using Warehouse.DAL.DB;
-using Warehouse.DAL.InfoForm;
 using Warehouse.WebApi.Model;
 
 namespace Warehouse.WebApi
 {
     public class OrdersController : BaseController
     {
-        Warehouse.DAL.Order.Order order = new DAL.Order.Order();
+        global::Warehouse.DAL.Order.Order order = new DAL.Order.Order();
 
         WorkOrderMSDal wodal = new WorkOrderMSDal();
         /// <summary>

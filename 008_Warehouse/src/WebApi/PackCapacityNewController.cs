@@ -17,7 +17,6 @@ using System.IO;
 using Warehouse.DAL;
 using Warehouse.DAL.Report;
 using Warehouse.WebApi.Model;
-using WMSWebApi.Helper;
 using Formatting = Newtonsoft.Json.Formatting;
 
 namespace Warehouse.WebApi

@@ -13,7 +13,7 @@ namespace Warehouse.WebApi
     [RoutePrefix("api/PackDelHistoryNew")]
     public class PackDelHistoryNewController : BaseController
     {
-        Warehouse.DAL.Packdalhistory.Packdalhistory PDH = new DAL.Packdalhistory.Packdalhistory();
+        global::Warehouse.DAL.Packdalhistory.Packdalhistory PDH = new DAL.Packdalhistory.Packdalhistory();
         /// <summary>
         ///根据序列号查看托盘箱号
         /// </summary>

@@ -12,7 +12,6 @@ using Warehouse.WebApi.Model;
 
 namespace Warehouse.WebApi
 {
-    [RoutePrefix("api/PackOutputNew")]
     public partial class PackOutputNewController : BaseController
     {
 

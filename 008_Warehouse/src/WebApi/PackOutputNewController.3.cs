@@ -1,6 +1,5 @@
 using Apewer;
 using Apewer.AspNetBridge;
-using One.Compute;
 using System.Data.SqlClient;
 using System.Net.Http;
 using Apewer.Source.Compute;
@@ -10,11 +9,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
 using System.Net.Http.Headers;
-using Warehouse.WebApi.ModelPackOutput;
 using System.Drawing;
 using Color = System.Drawing.Color;
-using One.MesReport.WebApi.WebApi.ModelPackOutput;
-using One.MesReport.V1WebApi;
 
 namespace Warehouse.WebApi
 {

@@ -8,6 +8,7 @@ using Warehouse.WebApi.Model;
 using Warehouse.DAL;
 using System.IO;
 using Warehouse.DAL.Report;
+using One.MesReport;
 
 namespace Warehouse.WebApi
 {

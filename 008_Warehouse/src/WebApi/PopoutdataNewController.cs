@@ -19,11 +19,11 @@ namespace Warehouse.WebApi
         /// <summary>
         /// One data-access instance per controller instance; every endpoint below reads through it.
         /// </summary>
-        private Warehouse.DAL.Report.PopoutdataDal DT = new Warehouse.DAL.Report.PopoutdataDal();
+        private global::Warehouse.DAL.Report.PopoutdataDal DT = new Warehouse.DAL.Report.PopoutdataDal();
 
         [Route("api/Popoutdatanew/Popoutdatanew")]
         [HttpPost]
-        public IHttpActionResult Popoutdata(Warehouse.WebApi.Model.BatchRateModel model)
+        public IHttpActionResult Popoutdata(global::Warehouse.WebApi.Model.BatchRateModel model)
         {
             List<Object> list = DT.Popoutdata(model.WorkShop, model.WorkOrder, model.field);
             return Json(list);
@@ -31,7 +31,7 @@ namespace Warehouse.WebApi
 
         [Route("api/ProduincNew/ProduincNew")]
         [HttpPost]
-        public IHttpActionResult Produincnew(Warehouse.WebApi.Model.StationNbrAndGoingWKSNew model)
+        public IHttpActionResult Produincnew(global::Warehouse.WebApi.Model.StationNbrAndGoingWKSNew model)
         {
             List<Object> list = DT.Produincnew(model.WorkShop,model.WorkOrder,model.Sales, model.Station,model.TestTimeBegin, model.TestTimeEnd, model.field,model.WorkTime,model.WorkClass);
             return Json(list);
@@ -39,7 +39,7 @@ namespace Warehouse.WebApi
 
         [Route("api/ProduincNew/ProduincNewZY")]
         [HttpPost]
-        public IHttpActionResult ProduincnewZY(Warehouse.WebApi.Model.StationNbrAndGoingWKSNew model)
+        public IHttpActionResult ProduincnewZY(global::Warehouse.WebApi.Model.StationNbrAndGoingWKSNew model)
         {
             List<Object> list;
             // Both branches make the identical call, so the profile name has no effect on the
@@ -57,7 +57,7 @@ namespace Warehouse.WebApi
 
         [Route("api/ProduincNew/ProduincNewGet")]
         [HttpPost]
-        public HttpResponseMessage ProduincNewGet(Warehouse.WebApi.Model.StationNbrAndGoingWKSNew model)
+        public HttpResponseMessage ProduincNewGet(global::Warehouse.WebApi.Model.StationNbrAndGoingWKSNew model)
         {
            
             // Any exception while building the sheet or reading rows is swallowed, and the request
@@ -203,7 +203,7 @@ namespace Warehouse.WebApi
 
         [Route("api/ProduincNew/Produinc2")]
         [HttpPost]
-        public IHttpActionResult Produinc2new(Warehouse.WebApi.Model.StationNbrAndGoingWKSNew model)
+        public IHttpActionResult Produinc2new(global::Warehouse.WebApi.Model.StationNbrAndGoingWKSNew model)
         {
             // Unlike the other queries, this one also filters by machine.
             List<Object> list = DT.Produinc2new(model.WorkShop,model.WorkOrder,model.Sales, model.Station,model.Machine, model.TestTimeBegin, model.TestTimeEnd, model.field,model.WorkTime,model.WorkClass);
@@ -212,7 +212,7 @@ namespace Warehouse.WebApi
 
         [Route("api/ProduincNew/Produinc2NewGet")]
         [HttpPost]
-        public HttpResponseMessage ProduincNew2Get(Warehouse.WebApi.Model.StationNbrAndGoingWKSNew model)
+        public HttpResponseMessage ProduincNew2Get(global::Warehouse.WebApi.Model.StationNbrAndGoingWKSNew model)
         {
 
             try

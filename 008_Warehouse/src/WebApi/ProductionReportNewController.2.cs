@@ -5,9 +5,9 @@ using System.Linq;
 using Apewer.AspNetBridge;
 using Warehouse.WebApi.Model;
 using Warehouse.DAL;
-using Warehouse.COM;
 using One;
 using Warehouse.DAL.Report;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi
 {

@@ -3,10 +3,9 @@ using Warehouse.DAL.Report;
 using System;
 using System.Collections.Generic;
 using Apewer.AspNetBridge;
-using Warehouse.ting.Code;
-using Warehouse.Model;
 using System.Dynamic;
 using NLog;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi
 {

@@ -4,6 +4,7 @@ using Apewer.AspNetBridge;
 using System;
 using System.Collections.Generic;
 using Warehouse.WebApi;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi
 {

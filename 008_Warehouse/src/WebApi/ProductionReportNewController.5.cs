@@ -11,6 +11,7 @@ using NPOI.SS.Util;
 using NPOI.XSSF.UserModel;
 using One.MesReport;
 using Warehouse.DAL.Report;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Apewer.AspNetBridge;
-using Warehouse.BLL.Report;
 using System.IO;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
@@ -13,9 +12,8 @@ using NPOI.POIFS.FileSystem;
 using One;
 using Warehouse.WebApi;
 using Warehouse.DAL.Report;
-using Warehouse.BLL.Production;
-using Warehouse.BLL.Interface;
 using One.MesReport;
+using One.MesReport.Web;
 namespace Warehouse.WebApi
 {
     public partial class ProductionReportNewController : BaseController

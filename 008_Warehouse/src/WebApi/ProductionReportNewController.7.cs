@@ -7,18 +7,16 @@ using Warehouse.WebApi.Model;
 using Newtonsoft.Json.Linq;
 using One;
 using System.Data;
-using One.Excel;
 
 using One.MesReport;
 using Warehouse.DAL.Report;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi
 {
     public partial class ProductionReportNewController : BaseController
     {
         private readonly NLog.ILogger _logger = NLog.LogManager.GetCurrentClassLogger();
-
-        private ProductionReportDal DT = new ProductionReportDal();
 
         [HttpPost]
         [Route("api/RroductionReportNew/getComponentVirtualId")]

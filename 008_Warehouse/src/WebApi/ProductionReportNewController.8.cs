@@ -6,7 +6,6 @@ using NPOI.HSSF.UserModel;
 using Newtonsoft.Json;
 using Warehouse.DAL;
 using Warehouse.DAL.Report;
-using Warehouse.Model.Report;
 using Warehouse.WebApi.Model;
 using System;
 using System.Collections.Generic;
@@ -14,11 +13,10 @@ using System.Data;
 using System.Diagnostics;
 using System.Linq;
 using System.Web;
-using System.Web.SessionState;
 
 namespace Warehouse.WebApi
 {
-    public class ProductionReportNewController : BaseController
+    public partial class ProductionReportNewController : BaseController
     {
         public IActionResult GetProductionList()
         {

@@ -5,9 +5,7 @@ using Newtonsoft.Json;
 using System.Data;
 using System.Data.SqlClient;
 using One;
-using One.MesModel.Web;
 using One.MesReport.Table;
-using One.MesReport.Extensions;
 using Warehouse.WebApi.Model;
 using Warehouse.WebApi;
 using Warehouse.DAL.Report;
@@ -18,7 +16,7 @@ namespace Warehouse.WebApi
     /// <summary>
     /// 生产报表
     /// </summary>
-    public class ProductionReportNewController : BaseController
+    public partial class ProductionReportNewController : BaseController
     {
         ProductionReportDal DT = new ProductionReportDal();
         #region 在制品报表

@@ -6,15 +6,12 @@ using One;
 using One.MesReport;
 using Newtonsoft.Json;
 using Warehouse.DAL.QC;
-using Warehouse.Model.QC;
-using Warehouse.Model.JSP;
 namespace Warehouse.WebApi
 {
     /// <summary>
     /// 重新写QC相关功能
     /// 此全部为QC检验异常留样功能模块方法
     /// </summary>
-    [RoutePrefix("api/QCNew")]
     public partial class QCCNewController : BaseController
     {
         /// <summary>

@@ -10,9 +10,7 @@ using Apewer.Web;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using One;
-using One.Excel;
 using One.MesReport.Model;
-using One.MesReport.SqlService;
 using Warehouse.WebApi.Model;
 
 namespace Warehouse.WebApi

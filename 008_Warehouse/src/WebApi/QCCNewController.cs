@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Warehouse.DAL.QC;
-using Warehouse.DAL.WM;
-using Warehouse.WebApi.DbModel;
 using Warehouse.WebApi.Model;
-using Warehouse.WebApi.AuthService;
-using Warehouse.DAL.Utils;
 using Apewer.AspNetBridge;
 
 namespace Warehouse.WebApi

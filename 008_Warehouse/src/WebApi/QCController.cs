@@ -3,6 +3,7 @@ using Apewer.AspNetBridge;
 using System.Collections.Generic;
 using System.Web;
 using Warehouse.DAL.QC;
+using One.MesReport;
 
 namespace Warehouse.WebApi
 {

@@ -1,11 +1,11 @@
 using System;
 using Apewer.AspNetBridge;
 using Warehouse.DAL.Report;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi
 {
-    using Warehouse.DAL.QCDefectDal;
-    using Warehouse.DAL.Report.Model;
+    using global::Warehouse.DAL.QCDefectDal;
 
     [RoutePrefix("api/QCDefectNew")]
 	public class QCDefectNewController:BaseController

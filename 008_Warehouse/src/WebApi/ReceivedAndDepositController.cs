@@ -5,7 +5,7 @@ using Warehouse.DAL.Report;
 
 namespace Warehouse.WebApi
 {
-    public class ReceivedAndDepositController : ApiController
+    public class ReceivedAndDepositController : Apewer.AspNetBridge.ApiController
     {
         [Route("api/ReceivedAndDeposit/ReceivedAndDeposit")]
         [HttpPost]

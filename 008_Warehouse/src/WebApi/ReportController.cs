@@ -9,7 +9,7 @@ using Warehouse.Models.mesMysqlModel;
 namespace Warehouse.WebApi
 {
     [RoutePrefix("api/Report")]
-    public class ReportController : ApiController
+    public class ReportController : Apewer.AspNetBridge.ApiController
     {
 
         [Route("Dashboard/QueryData")]

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace Warehouse.WebApi
 {
-    public class RootController : ApiController
+    public class RootController : Apewer.AspNetBridge.ApiController
     {
 
         [HttpGet, HttpPost, Route("api/variables/list")]

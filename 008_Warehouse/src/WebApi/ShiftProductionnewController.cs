@@ -4,14 +4,10 @@ using System.Linq;
 using System.Net;
 using Apewer.AspNetBridge;
 using Warehouse.DAL.Report;
-using Warehouse.WebApi.YZModel;
 using System.IO;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using Warehouse.Services.OPReportFormServices;
-using Warehouse.DAL.ExportClass;
-using Warehouse.Services.DataSources;
-using Warehouse.Model;
+using One.MesReport;
 
 namespace Warehouse.WebApi
 {

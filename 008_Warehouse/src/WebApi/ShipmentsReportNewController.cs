@@ -6,17 +6,16 @@ using System.Text.RegularExpressions;
 using System.Web;
 using Warehouse.WebApi.Model;
 using Warehouse.DAL.Report;
-using Gardemex;
-using Warehouse.Models.Report;
 using Warehouse.DAL.LCL;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi {
     public class ShipmentsReportNewController : BaseController {
 
-        private Warehouse.DAL.ShipmentsReportDal.ShipmentsReportDal DT =
+        private global::Warehouse.DAL.ShipmentsReportDal.ShipmentsReportDal DT =
             new Warehouse.DAL.ShipmentsReportDal.ShipmentsReportDal();
 
-        private Warehouse.DAL.LCL.LCLMSDal DT2 = new Warehouse.DAL.LCL.LCLMSDal();
+        private global::Warehouse.DAL.LCL.LCLMSDal DT2 = new Warehouse.DAL.LCL.LCLMSDal();
         private static NLog.ILogger logger = NLog.LogManager.GetCurrentClassLogger();
 
         /// <summary>

@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using One;
-using One.Excel;
 using One.MesReport;
 using One.MesReport.Statistics;
 using One.MesReport.Model;
-using Warehouse.DAL.Rest;
 using Apewer.AspNetBridge;
 
 

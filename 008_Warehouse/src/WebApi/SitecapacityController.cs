@@ -1,6 +1,7 @@
 using Apewer.AspNetBridge;
 
 using Warehouse.DAL.Sitecapacity;
+using One.MesReport;
 
 namespace Warehouse.WebApi
 {
@@ -14,7 +15,7 @@ namespace Warehouse.WebApi
         /// <summary>
         /// Created per controller instance, which is usually one per request.
         /// </summary>
-        Warehouse.DAL.Sitecapacity.Sitecapacity scp = new Warehouse.DAL.Sitecapacity.Sitecapacity();
+        global::Warehouse.DAL.Sitecapacity.Sitecapacity scp = new Warehouse.DAL.Sitecapacity.Sitecapacity();
 
 
         [Route("QueryQCInfo"), HttpPost]

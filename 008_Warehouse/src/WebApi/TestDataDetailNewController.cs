@@ -13,7 +13,7 @@ namespace Warehouse.WebApi
     [RoutePrefix("api/TestDataDetailNew")]
     public class TestDataDetailNewController : BaseController
     {
-        Warehouse.DAL.TestDataDetail.TestDataDetail db = new DAL.TestDataDetail.TestDataDetail();
+        global::Warehouse.DAL.TestDataDetail.TestDataDetail db = new DAL.TestDataDetail.TestDataDetail();
 
         /// <summary>
         /// 获取质检报表-查询

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Warehouse.DAL.DAL;
 using System.Data;
 using Apewer.AspNetBridge;
-using Warehouse.Dal.Model;
 using Warehouse.WebApi.Model;
 using Apewer;
 using Warehouse.DAL.Report.TransferWorkOrderDal;

@@ -1,3 +1,4 @@
+using One.MesReport.Web;
 namespace Warehouse.WebApi {
     using Apewer.AspNetBridge;
     using Newtonsoft.Json;
@@ -8,7 +9,6 @@ namespace Warehouse.WebApi {
     using System.Collections.ObjectModel;
     using System.Linq;
 
-    [RoutePrefix("api/WOFinishStatusNew")]
     public partial class WOFinsihStatusNewController : BaseController
     {
         private List<One.MesReport.BadDto> badDtos;

@@ -11,8 +11,7 @@ using System.Text;
 
 namespace Warehouse.WebApi
 {
-    [RoutePrefix("api/WOFinishStatusNew")]
-    public class WOFinsihStatusNewController : BaseController
+    public partial class WOFinsihStatusNewController : BaseController
     {
         [HttpGet("GetPlanStatusForNew")]
         public string GetPlanStatusForNew(string unitName=null,string line=null,string planDate=null)

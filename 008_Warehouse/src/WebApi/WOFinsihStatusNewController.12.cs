@@ -4,6 +4,7 @@ using System.Linq;
 using Apewer.AspNetBridge;
 using Apewer;
 using One;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi
 {
@@ -11,8 +12,7 @@ namespace Warehouse.WebApi
     /// The URL comes from this prefix, not from the class name, so renaming the class leaves client
     /// routes unchanged. Keep this spelling stable for dashboard callers.
     /// </summary>
-    [RoutePrefix("api/WOFinishStatusNew")]
-    public class WOFinsihStatusNewController : BaseController
+    public partial class WOFinsihStatusNewController : BaseController
     {
         #region 良品
         /// <summary>

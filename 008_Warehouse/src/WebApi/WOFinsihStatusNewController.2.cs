@@ -3,10 +3,7 @@ using System;
 using System.Web;
 using Warehouse.WebApi.Model;
 using Warehouse.DAL.WOFinsihStatus;
-using FOL.Core;
-using Warehouse.DAL.Warehouse;
 using Newtonsoft.Json;
-using One.Excel;
 using One;
 
 namespace Warehouse.WebApi

@@ -13,8 +13,7 @@ using System.Linq;
 
 namespace Warehouse.WebApi
 {
-    [RoutePrefix("api/WOFinishStatusNew")]
-    public class WOFinsihStatusNewController : BaseController
+    public partial class WOFinsihStatusNewController : BaseController
     {
         #region 导出报表
         /// <summary>

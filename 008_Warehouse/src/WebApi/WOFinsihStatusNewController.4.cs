@@ -4,13 +4,10 @@ namespace Warehouse.WebApi
     using System.Linq;
     using Apewer.AspNetBridge;
     using One;
-    using Warehouse.DAL.WOFinsihStatus;
+    using global::Warehouse.DAL.WOFinsihStatus;
 
-    [RoutePrefix("api/WOFinishStatusNew")]
-    public class WOFinsihStatusNewController : BaseController
+    public partial class WOFinsihStatusNewController : BaseController
     {
-        private WOFinsihStatus scp;
-
         [HttpPost, Route("getIVProduction")]
         public IHttpActionResult GetIVProduction(IVProductionModel model)
         {

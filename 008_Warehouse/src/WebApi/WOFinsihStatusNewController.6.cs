@@ -1,11 +1,12 @@
 using Apewer.AspNetBridge;
-using One.MesReport.Dao;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Web;
 using Warehouse.DAL.WOFinsihStatus;
+using One.MesReport;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi
 {

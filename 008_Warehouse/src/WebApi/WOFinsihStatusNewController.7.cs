@@ -4,13 +4,13 @@ using System.Linq;
 using Apewer.AspNetBridge;
 using One;
 using Warehouse.DAL.WOFinsihStatus;
+using One.MesReport;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi
 {
-    [RoutePrefix("api/WOFinishStatusNew")]
     public partial class WOFinsihStatusNewController : BaseController
     {
-        private WOFinsihStatus scp;
         #region  推移站点
         [HttpGet]
         [Route("GetDefectOpen")]

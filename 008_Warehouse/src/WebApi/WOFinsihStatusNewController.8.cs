@@ -8,7 +8,6 @@ using System.Data;
 
 using Apewer.Web;
 using Apewer.Raising;
-using Warehouse.Model.ExcelParameter;
 using Newtonsoft.Json;
 using One.MesReport;
 

@@ -5,13 +5,11 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using One;
 using One.MesReport;
-using One.MesReport.Language;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using static One.Cutters.CutterExtension;
 
 namespace Warehouse.WebApi
 {

@@ -1,15 +1,12 @@
 namespace Warehouse.WebApi
 {
-    using Warehouse.Data;
     using System;
     using System.Collections.Generic;
     using Apewer.AspNetBridge;
     using Newtonsoft.Json;
     using Warehouse;
-    using static Warehouse.WebApi.modelTranstation;
-    using System.Web.UI.WebControls;
     using System.Web;
-    using Warehouse.WebApi.Model;
+    using global::Warehouse.WebApi.Model;
     using Apewer;
 
     /// <summary>
@@ -17,7 +14,7 @@ namespace Warehouse.WebApi
     /// it WOFinsihStatusNew; callers must use the prefix spelling.
     /// </summary>
     [RoutePrefix("api/WOFinishStatusNew")]
-    public class WOFinsihStatusNewController :BaseController
+    public partial class WOFinsihStatusNewController :BaseController
     {
         //改版后的工单状态
         [Route("QueryInfoNew")]

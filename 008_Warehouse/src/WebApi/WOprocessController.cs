@@ -1,7 +1,6 @@
 using Apewer.AspNetBridge;
 using System;
 using System.Web;
-using System.Web.UI;
 using Warehouse.DAL.WOprocess;
 
 namespace Warehouse.WebApi

@@ -10,7 +10,7 @@ using NPOI.POIFS.FileSystem;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 using Warehouse.DAL.WorkorderScheduleDal;
-using Warehouse.WebApi.Core;
+using One.MesReport;
 
 namespace Warehouse.WebApi
 {

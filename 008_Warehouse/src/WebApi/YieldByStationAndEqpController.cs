@@ -1,7 +1,5 @@
 using Apewer.AspNetBridge;
 using System.Web;
-using System.Web.UI;
-using System.Web.UI.WebControls;
 using Warehouse.DAL.YieldByStationAndEqp;
 
 namespace Warehouse.WebApi

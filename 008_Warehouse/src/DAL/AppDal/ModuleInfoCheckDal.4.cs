@@ -1,15 +1,4 @@
 using Newtonsoft.Json;
-using One.PersistentLayer.SQL;
-using One.Service.MesModule.Models.Authorization;
-using One.Service.MesModule.Models.Device;
-using One.Service.MesModule.Models.MesModule;
-using Warehouse.BLL;
-using Warehouse.BLL.AppBll;
-using Warehouse.DAL.DesignBase;
-using Warehouse.Model.Commons;
-using Warehouse.Model.DesignBase;
-using Warehouse.Model.Warehouse;
-using Warehouse.Model.WarehouseModels;
 using System;
 using System.Data.SqlClient;
 
@@ -31,11 +20,6 @@ namespace Warehouse.DAL.AppDal
                           + SqlText((object)defectInfo.process_code) + "','"
                           + SqlText((object)defectInfo.process_code_desc) + "','"
                           + SqlText((object)defectInfo.defect_cell_qty) + "')";
-        }
-
-        private static string SqlText(object value)
-        {
-            return Convert.ToString(value).Replace("'", "''");
         }
     }
 }

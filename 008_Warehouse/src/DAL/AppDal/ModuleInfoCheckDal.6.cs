@@ -1,4 +1,3 @@
-using One.MesReport.Web.Module;
 using System;
 
 namespace Warehouse.DAL.AppDal

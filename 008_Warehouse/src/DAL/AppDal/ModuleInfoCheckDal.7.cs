@@ -45,11 +45,5 @@ namespace Warehouse.DAL.AppDal
             return dbhelp.ExecuteDataTable(ReleaseQcSql(info), null);
         }
 
-        private static string EscapeSqlValue(object value)
-        {
-            if (value == null) return "";
-            return value.ToString().Replace("'", "''");
-        }
-
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using Warehouse.DCL.Model;
+using One.MesReport;
 
 namespace Warehouse.DAL.AppDal
 {
@@ -12,11 +12,6 @@ namespace Warehouse.DAL.AppDal
                     insert into [mes_main].[dbo].[qc_visit] (serial_nbr,schedule_nbr,serial_status,create_date,visit_type,wks_id,exterior_grade) values 
                     ('"+SqlText(info.module)+"','"+SqlText(info.workorder)+"','"+SqlText(info.serial_status)+"','"+SqlText(info.create_time)+"','"+SqlText(info.visit_type)+"','"+SqlText(info.wks_id)+"','"+SqlText(info.exteriorGrade)+"')";
             return sql;
-        }
-
-        private static string SqlText(object value)
-        {
-            return Convert.ToString(value).Replace("'", "''");
         }
     }
 }

@@ -1,6 +1,5 @@
 using Apewer;
 using One;
-using Warehouse.IDAL;
 using System;
 using System.Data;
 using System.Linq;

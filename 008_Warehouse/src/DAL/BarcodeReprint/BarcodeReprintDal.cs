@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using TorraBex.Model.ReportModel;
-using TorraBex.Model.ViewModel;
 
 namespace Warehouse.DAL.BarcodeReprint
 {

@@ -1,6 +1,5 @@
 using Apewer;
 using Apewer.AspNetBridge;
-using Warehouse.Commom;
 using Warehouse.Models.mesModel;
 using One;
 using System.Collections.Generic;

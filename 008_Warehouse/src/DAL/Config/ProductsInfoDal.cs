@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Web;
-using Warehouse.Commom;
 using Warehouse.Models.mesModel;
 
 namespace Warehouse.DAL.Config

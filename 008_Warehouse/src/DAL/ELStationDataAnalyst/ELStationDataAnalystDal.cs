@@ -9,6 +9,7 @@ using One;
 using System.Data.SqlClient;
 using System.Data.Entity.Validation;
 using Warehouse.WebApi.Model;
+using One.MesReport.Web;
 
 namespace Warehouse.DAL.ELStationDataAnalyst
 {

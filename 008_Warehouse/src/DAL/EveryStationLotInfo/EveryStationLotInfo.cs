@@ -4,7 +4,7 @@ using System;
 
 namespace Warehouse.DAL.EveryStationLotInfo
 {
-    public class EveryStationLotInfo
+    public partial class EveryStationLotInfo
     {
         /// <summary>
         /// Builds a SQL string literal body: null becomes an empty string and each single quote is

@@ -1,6 +1,5 @@
 using One;
 using One.MesMain;
-using One.MesModel;
 using One.MesReport;
 using System;
 using System.Collections.Generic;

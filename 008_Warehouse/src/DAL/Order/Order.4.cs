@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using Warehouse.Model;
 
 namespace Warehouse.DAL.Order
 {
-    public class Order
+    public partial class Order
     {
 		 /// <summary>
 		 /// Returns today's EL inspection figures for one workshop in two-hour slots: panels

@@ -4,7 +4,6 @@ using System.Web;
 using System.Data.SqlClient;
 using Apewer;
 using Apewer.Supports;
-using One.WebText;
 using Apewer.Excels;
 using One.MesReport.Web; 
 

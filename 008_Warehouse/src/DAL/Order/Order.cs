@@ -1,4 +1,3 @@
-using One.MesReport.Web.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +5,7 @@ using System.Web;
 using System.Data.Entity;
 namespace Warehouse.DAL.Order
 {
-    public class Order
+    public partial class Order
     {
         public List<object> QueryOrderInfoByArea(string workshop)
         {

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using static Warehouse.DAL.PalletInsert.PalletInsertMSDal;
 using System.Collections.Generic;
-using Warehouse.Common;
 using Warehouse.Models.whMS;
 using Warehouse.DAL.LCL;
 using System.Data.Entity;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Warehouse.Models.ProductionPlan;
 using Warehouse.DAL.ProductionPlanCheck;
 
 namespace Warehouse.DAL.ProductionPlan

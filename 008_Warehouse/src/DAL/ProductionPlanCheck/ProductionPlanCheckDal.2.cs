@@ -5,7 +5,7 @@ using System.Data.Common;
 
 namespace Warehouse.DAL.ProductionPlanCheck
 {
-    public class ProductionPlanCheckDal
+    public partial class ProductionPlanCheckDal
     {
 
         /// <summary>

@@ -2,9 +2,6 @@ using Apewer;
 using System.Data;
 using Apewer.Web;
 using Apewer.Extensions;
-using One.MesReport.Store;
-using One.Data;
-using One.Bol;
 
 
 namespace Warehouse.DAL.ProductionPlanCheck

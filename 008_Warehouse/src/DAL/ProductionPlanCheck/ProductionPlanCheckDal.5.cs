@@ -1,6 +1,7 @@
 using One;
 using System;
 using System.Data;
+using One.MesReport;
 
 namespace Warehouse.DAL.ProductionPlanCheck
 {

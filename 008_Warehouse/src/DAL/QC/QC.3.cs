@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Warehouse.DAL.QC
 {
-    public class QC
+    public partial class QC
     {
         public List<object> QueryQCInfonew(dynamic para)
         {

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Warehouse.DAL.QC
 {
-    public class QC
+    public partial class QC
     {
 
 

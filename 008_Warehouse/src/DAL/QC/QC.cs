@@ -7,7 +7,7 @@ using System.Web;
 
 namespace Warehouse.DAL.QC
 {
-    public class QC
+    public partial class QC
     {
         public List<dynamic> QueryQCInfo(dynamic para)
         {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Warehouse.Entity;
-using Warehouse.BLL;
-using Warehouse.DAL.AssemblyStatusDetailView;
 using Apewer.Interoperation;
 using Apewer.Source;
 using One;

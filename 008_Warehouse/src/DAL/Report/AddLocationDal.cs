@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using One;
 using System.Data.SqlClient;
 using System.Data.Entity.Validation;
+using One.MesReport;
 
 
 

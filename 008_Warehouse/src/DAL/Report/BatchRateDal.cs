@@ -1,4 +1,3 @@
-using SelvaNor.Model;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

@@ -1,5 +1,4 @@
 using SelvaNor.DAL;
-using MES.Models.Common;
 using System.Collections.Generic;
 using System.Linq;
 

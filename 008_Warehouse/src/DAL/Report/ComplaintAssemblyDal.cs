@@ -1,4 +1,3 @@
-using MES.Models.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Remoting.Contexts;
 using One;
 using One.MesMain;
-using Warehouse.Common;
 using Warehouse.Models;
 using Warehouse.Models.DTO;
 using Warehouse.Models.mesMysqlModel;

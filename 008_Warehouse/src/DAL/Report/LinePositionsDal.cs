@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Warehouse.BLL;
 using Warehouse.DAL;
 using Warehouse.Models;
 using Warehouse.Models.SearchModel;

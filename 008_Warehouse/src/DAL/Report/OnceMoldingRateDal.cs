@@ -1,14 +1,11 @@
 using Apewer;
-using Excel;
 using SelvaNor.DAL;
-using SelvaNor.Models;
 using Newtonsoft.Json;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity.Core.Objects;
 using System.Linq;
 using System.Transactions;
 using Warehouse.Models.ReportModel;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Warehouse.BLL;
 using Warehouse.DAL;
 using Warehouse.Models;
 

@@ -7,8 +7,6 @@ using System.Linq;
 
 using Warehouse.Models;
 using Warehouse.Models.DTO;
-using Warehouse.Service;
-using Warehouse.Service.Interface;
 using Warehouse.WebApi.Model;
 
 namespace Warehouse.DAL.Report

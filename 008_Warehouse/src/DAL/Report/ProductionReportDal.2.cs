@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
 using Apewer;
+using One.MesReport.Web;
 
 namespace Warehouse.DAL.Report
 {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Warehouse.DAL.Model.Report;
-using One.Core.Utility;
-using Warehouse.DAL.Core.utility;
 using Newtonsoft.Json;
+using One.MesReport.Web;
 
 namespace Warehouse.DAL.Report
 {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SelvaNor.DAL;
-using MesDal;
 using Newtonsoft.Json;
 using Warehouse.WebApi.Model;
+using One.MesReport.Web;
 
 namespace Warehouse.DAL.Report
 {

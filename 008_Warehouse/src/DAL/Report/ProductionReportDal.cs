@@ -1,10 +1,9 @@
-using MesSysSetBLL.Models;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Warehouse.Infrastructure;
+using One.MesReport.Web;
 
 namespace Warehouse.DAL.Report
 {

@@ -1,4 +1,3 @@
-using MesDal;
 using System.Collections.Generic;
 using System.Linq;
 using SelvaNor.DAL;

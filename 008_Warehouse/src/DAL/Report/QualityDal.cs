@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using SelvaNor.DAL;
-using MesDal;
-using Warehouse.DAL.Model;
 using Warehouse.WebApi.Model;
 
 namespace Warehouse.DAL.Report

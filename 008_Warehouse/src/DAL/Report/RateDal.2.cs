@@ -484,18 +484,5 @@ order by dl.line_id";
             // between the quotes.
             return value == null ? null : value.Replace("'", "''");
         }
-
-        private static string EscapeSqlList(string list)
-        {
-            if (list == null)
-            {
-                return null;
-            }
-            // The input is expected to be already joined with "','" separators. Each item is split
-            // out, its quotes are doubled, and the items are rejoined so the caller's surrounding
-            // ('...') yields one literal per item. Example: "A1','B'2" becomes "A1','B''2". A
-            // single value with no separator passes through as one item.
-            return string.Join("','", list.Split(new[] { "','" }, StringSplitOptions.None).Select(s => EscapeSql(s)));
-        }
     }
 }

@@ -1,4 +1,3 @@
-using apewer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +6,7 @@ using Warehouse.Models.ReportModel;
 
 namespace Warehouse.DAL.Report
 {
-    public class RateDal
+    public partial class RateDal
     {
         #region 组件报告
         public List<object> GetCTMReportByZR(CTMEditSearchModel model)

@@ -1,4 +1,3 @@
-using ExcelReport.BLL;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +6,7 @@ using Warehouse.Models.ReportModel;
 
 namespace Warehouse.DAL.Report
 {
-   public class RateDal
+   public partial class RateDal
     {
         /// <summary>
         /// Builds the chart data for one area: a year column, one column per month of this year,

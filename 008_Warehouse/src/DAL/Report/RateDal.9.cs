@@ -6,7 +6,7 @@ using Warehouse.Models.ReportModel;
 
 namespace Warehouse.DAL.Report
 {
-    public class RateDal
+    public partial class RateDal
     {
         /// <summary>
         /// 产线上下料表数据

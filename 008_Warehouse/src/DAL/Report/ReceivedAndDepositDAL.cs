@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Web;
-using Utility;
 
 namespace Warehouse.DAL.Report
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Utility;
-using AMES.Web;
 using SelvaNor;
 using SelvaNor.DAL;
 

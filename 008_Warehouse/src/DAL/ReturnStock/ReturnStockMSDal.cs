@@ -7,13 +7,10 @@ using System.Collections;
 using System.Security.Cryptography;
 using System.ComponentModel;
 using Warehouse.Models.whMS;
-using System.Data.Linq;
-using Warehouse.Server;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using Apewer.Web;
-using ModelJson = Warehouse.Server.ModelJson;
 using Warehouse.DAL;
 
 namespace Warehouse.DAL.ReturnStock

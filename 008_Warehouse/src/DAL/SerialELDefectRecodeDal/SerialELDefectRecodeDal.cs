@@ -1,4 +1,3 @@
-using Warehouse.Model;
 using Newtonsoft.Json;
 using Apewer;
 using System;

@@ -2,7 +2,7 @@ using Warehouse.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Warehouse.Models.mes_ReportModel;
+using One.MesReport.Web;
 
 namespace Warehouse.DAL.ShipmentsReportDal
 {

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Apewer.Database;
 using System.Web;
-using System.Web.Http;
 using Warehouse.Models;
 using Apewer.Text;
 using Apewer;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using Apewer.Database;
-using Warehouse.Models;
 using Warehouse.Models.mesModel;
 using Warehouse.Models.whMS;
 

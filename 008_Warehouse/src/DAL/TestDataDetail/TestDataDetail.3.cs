@@ -9,7 +9,7 @@ using Apewer;
 
 namespace Warehouse.DAL.TestDataDetail
 {
-    public class TestDataDetail
+    public partial class TestDataDetail
     {
         public List<dynamic> QueryDataNXYL(string lot, string wo, string bt, string et, string workshop, string pallet_nbr,string sale_order,
             string containerno, string check_nbr, string CrysType)
@@ -283,13 +283,6 @@ left join (select aa.serial_nbr,aa.wks_visit_date,bb.wks_id  from (select a.seri
 
                 return query;
             }
-        }
-
-        private static string SqlText(string value)
-        {
-            // Doubling single quotes keeps the value inside its quoted literal. A null input gives
-            // null, which then concatenates as an empty string.
-            return value == null ? null : value.Replace("'", "''");
         }
 
         private static string SqlList(string value)

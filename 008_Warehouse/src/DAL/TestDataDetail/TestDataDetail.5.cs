@@ -2,18 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Runtime.Remoting.Contexts;
 using Apewer.Data;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using One.MesReport.Web;
 using Apewer;
-using System.Web.Services.Protocols;
 using NPOI.SS.Formula.Functions;
-using One.MesReport.Web.Model;
-using One.Excel;
 using NPOI.SS.Formula;
-using System.Web.Http.Results;
 namespace Warehouse.DAL.TestDataDetail
 {
     /// <summary>

@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Transactions;
-using Warehouse.Model;
 using System.Data.SqlClient;
 using Apewer;
 
 namespace Warehouse.DAL.TestDataDetail
 {
-    public class TestDataDetail
+    public partial class TestDataDetail
     {
         /// <summary>
         /// Builds one report query for final test rows. Each argument that is null or empty adds no

@@ -1,7 +1,6 @@
 using Apewer;
 using Newtonsoft.Json;
 using One;
-using One.Excel;
 using One.MesReport;
 using System;
 using System.Collections.Generic;

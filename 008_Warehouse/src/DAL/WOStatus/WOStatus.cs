@@ -1,5 +1,4 @@
 using One;
-using One.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using Warehouse.Model.WorkshopSiteCapacity;
+using One.MesReport;
 
 
 namespace Warehouse.DAL.WorkshopSiteCapacity

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using One.MesReport;
 
 namespace Warehouse.DAL.YieldFormCheck
 {

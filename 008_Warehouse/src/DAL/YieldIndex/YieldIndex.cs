@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using Warehouse.Models;
+using One.MesReport;
 
 namespace Warehouse.DAL.YieldIndex
 {   

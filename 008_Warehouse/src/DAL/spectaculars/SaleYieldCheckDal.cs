@@ -2,7 +2,7 @@ using System;
 using Apewer.Database;
 using System.Data;
 using System.Web;
-using System.Web.Http;
+using One.MesReport;
 
 namespace Warehouse.DAL.spectaculars
 {

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 using System.Web;
-using System.Web.Http;
 using Warehouse.Models;
 
 namespace Warehouse.DAL.spectaculars

@@ -1,7 +1,6 @@
 using Apewer;
 using Apewer.AspNetBridge;
 using Warehouse.DAL.Config;
-using Window.ModelDapp.Util;
 
 namespace Warehouse.WebApi.Config
 {

@@ -8,12 +8,8 @@ using One.MesReport.Mes;
 using Warehouse.WebApi;
 using Warehouse.WebApi.Dashboard;
 using Newtonsoft.Json;
-using OneSql = One.Orm;
 
-using P = One.MesReport.BasicParam;
-using Service = One.MesReport.Mes.SummaryInfoService;
 
-using static One.MesReport.BasicParam;
 using Apewer.Web;
 using Apewer.Reflection;
 

@@ -3,15 +3,10 @@ using One.MesMain;
 using One.MesReport.Device;
 using One.MesReport.Mes;
 using Warehouse.WebApi;
-using Service = One.MesReport.Dashboard.DapingService;
 
 using Area = One.MesMain.df_areas;
-using W = One.MesReport.Device.Stringer;
 
-using F = One.MesReport.Device.Filters;
 
-using static One.MesReport.Device.DisplayTags;
-using static One.MesReport.Device.Filters;
 using Apewer;
 using Apewer.AspNetBridge;
 

@@ -3,8 +3,6 @@ using One.MesReport;
 using One.MesReport.Statistics;
 using System;
 using System.Linq;
-using Window.ModelDapp.DbAccess.Dao;
-using Window.ModelDapp.DbAccess.Model;
 
 namespace Warehouse.WebApi.Dashboard
 {

@@ -2,11 +2,9 @@ using System;
 using One;
 using One.MesMain;
 using One.MesReport;
-using One.MesReport.Column;
 using One.MesReport.Mes;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using OneSql = One.Orm;
 using Apewer.Web;
 using Warehouse.WebApi;
 

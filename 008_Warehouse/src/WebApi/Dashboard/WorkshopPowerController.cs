@@ -3,10 +3,6 @@ using Apewer.AspNetBridge;
 using One;
 using One.MesReport;
 using Warehouse.DAL.DashBoardDal;
-using Warehouse.Model.Config;
-using Window.ModelDapp.DbAccess.Dao;
-using Window.ModelDapp.DbAccess.Model;
-using Window.ModelDapp.Util;
 
 namespace Warehouse.WebApi.Dashboard
 {

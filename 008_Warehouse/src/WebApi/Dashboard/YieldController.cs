@@ -4,8 +4,6 @@ using Apewer;
 using Apewer.AspNetBridge;
 using One.MesReport.Statistics;
 using One;
-using Window.ModelDapp.DbAccess.Dao;
-using Window.ModelDapp.DbAccess.Model;
 using One.MesMain;
 
 namespace Warehouse.WebApi.Dashboard

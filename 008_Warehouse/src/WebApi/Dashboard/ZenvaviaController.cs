@@ -4,7 +4,6 @@ using Apewer.Source;
 using One.MesReport;
 using One.MesReport.Statistics;
 using One;
-using Window.ModelDapp.DbAccess.Dao;
 using One.MesMain;
 
 namespace Warehouse.WebApi.Dashboard

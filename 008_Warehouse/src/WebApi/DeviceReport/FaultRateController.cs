@@ -3,7 +3,7 @@ using One.MesReport;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Web.Http;
+using Apewer.AspNetBridge;
 
 namespace Warehouse.WebApi.DeviceReport
 {

@@ -10,7 +10,7 @@ using Apewer.AspNetBridge;
 
 namespace Warehouse.WebApi.DeviceReport
 {
-    public class LaminatorController : BaseController
+    public partial class LaminatorController : BaseController
     {
 
         #region 层压机监控相关接口

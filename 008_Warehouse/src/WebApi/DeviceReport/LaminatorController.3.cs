@@ -1,5 +1,4 @@
 #region 引用
-using Warehouse.BLL;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design.Serialization;
@@ -8,54 +7,27 @@ using System.Linq;
 using System.Web;
 using Apewer;
 using Apewer.AspNetBridge;
-using Jarvis.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NPOI.SS.Formula;
 using One;
-using Warehouse.DataAccess;
-using Warehouse.DataAccess.DataEntities;
-using Warehouse.DataAccess.YieldRateEntities;
-using Warehouse.DataAccess.ProductEntities;
-using Warehouse.DataAccess.BaseEntities;
-using Warehouse.DataAccess.ReportEntities;
-using Warehouse.DataAccess.FQCEntities;
-using ProcedureModel = Warehouse.Models.ProcedureModel;
-
-
-using DeviceOutput = Warehouse.DataAccess.ReportEntities.DeviceOutput;
-using Warehouse.DataAccess.CsvEntities;
 
 
 
-using Warehouse.DataAccess.HisdataEntities;
-using Warehouse.DataAccess.OTSPCEntities;
-using Warehouse.DataAccess.DeviceEntities;
-using Warehouse.DataAccess.PPEntities;
+
+
 using System.Net.NetworkInformation;
 using System.Security.AccessControl;
-using Warehouse.DataAccess.FCTEntities;
 
 using System.Security.Claims;
-using Warehouse.DataAccess.CommonMethod;
-using Warehouse.DataAccess.TaskEntities;
-using Warehouse.Models.Material;
-using Warehouse.Models.PackagingOrder.v2;
-using Warehouse.DataAccess.HRMSEntities;
-using Warehouse.Common.Core;
 using Warehouse.Models.DeviceModel;
-using Warehouse.DataAccess.Device;
-using Warehouse.DataAccess.Packaging;
-using Warehouse.DAL.Device.Laminator;
-using three.shared_3;
-using One.MesReport.Web.Api.Controllers;
 #endregion
 
 
 
 namespace Warehouse.WebApi.DeviceReport
 {
-  public class LaminatorController : BaseController
+  public partial class LaminatorController : BaseController
     {
       
        

@@ -5,7 +5,6 @@ using System.Linq;
 using Warehouse.Models.DeviceModel;
 using Warehouse.Models;
 
-using Warehouse.DAL.DeviceReport;
 namespace Warehouse.WebApi.DeviceReport
 {
     public partial class LaminatorController : BaseController

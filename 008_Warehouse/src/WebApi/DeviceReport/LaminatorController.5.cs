@@ -1,12 +1,9 @@
 using Apewer.AspNetBridge;
 using Warehouse.Models.DeviceModel;
-using Warehouse.Dal.MesReport.Day;
-using Warehouse.Dal.MesReport;
 using System;
 using Apewer;
 using System.Linq;
 using System.Collections.Generic;
-using Warehouse.BllNew.Businn;
 
 namespace Warehouse.WebApi.DeviceReport
 {

@@ -7,7 +7,6 @@ using Warehouse.WebApi;
 using Lamination = One.MesReport.Device.Lamination;
 
 using static One.MesReport.Device.DisplayTags;
-using delta_grade = One.MesReport.Device.HourlyInfoService.delta_grade;
 using Apewer.Web;
 
 

@@ -6,10 +6,8 @@ using Apewer;
 using Apewer.Web;
 using Apewer.AspNetBridge;
 using Warehouse.Models;
-using Warehouse.Model;
 using Warehouse.Models.DeviceModel;
 using Warehouse.DAL;
-using Warehouse.BLL;
 using One;
 
 namespace Warehouse.WebApi.DeviceReport

@@ -3,10 +3,7 @@ using One.MesReport;
 using One.MesReport.Device;
 using One.MesReport.Mes;
 using Newtonsoft.Json;
-using OneSql = One.Orm;
 using Apewer.Web;
-using SF = One.MesReport.Mes.SummaryInfoService;
-using WH = One.MesReport.Mes.HourlyInfoService;
 using System.Linq;
 
 namespace Warehouse.WebApi.DeviceReport

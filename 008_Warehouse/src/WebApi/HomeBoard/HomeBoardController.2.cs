@@ -1,11 +1,6 @@
 using System;
 using System.Web;
-using System.Web.Http;
-using Warehouse.Dal;
-using Warehouse.Common.Models;
 using Warehouse.Models;
-using Warehouse.Models.Ware;
-using Warehouse.Dal.Ware;
 using Warehouse.Models.HomeBoard;
 
 namespace Warehouse.WebApi.HomeBoard

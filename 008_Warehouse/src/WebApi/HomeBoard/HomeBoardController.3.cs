@@ -1,5 +1,4 @@
 using System;
-using Warehouse.Models.Basic;
 using Warehouse.Models.HomeBoard;
 
 namespace Warehouse.WebApi.HomeBoard

@@ -1,10 +1,6 @@
 using One;
-using One.Excel;
-using One.MesModel;
-using One.MesReport.WebApi;
 using System;
 using System.Web;
-using System.Web.Http;
 using Warehouse.Models;
 using Warehouse.Models.HomeBoard;
 
@@ -13,7 +9,7 @@ namespace Warehouse.WebApi.HomeBoard
     /// <summary>
     /// 主看板
     /// </summary>
-    public class HomeBoardController : BaseController
+    public partial class HomeBoardController : BaseController
     {
         private object GetOnceRate(GetHomeBoardModel model)
         {

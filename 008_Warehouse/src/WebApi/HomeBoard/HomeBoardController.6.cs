@@ -7,7 +7,6 @@ using Warehouse.DAL.Report;
 using Warehouse.DAL.Report.DeviceDal;
 using Warehouse.Models.DeviceModel;
 using Warehouse.Models.HomeBoard;
-using Warehouse.WebApi.Attributes;
 using Warehouse.WebApi.Tools;
 
 namespace Warehouse.WebApi.HomeBoard

@@ -1,12 +1,6 @@
 using System;
-using System.Web.Http;
 using Warehouse.Models.HomeBoard;
-using Warehouse.Dal.HomeBoard;
-using Warehouse.Common.ModelHelper;
-using Warehouse.Common.StringHelper;
 using Newtonsoft.Json;
-using Warehouse.Dal.BasicData;
-using Warehouse.Dal.Basic;
 namespace Warehouse.WebApi.HomeBoard
 {
     public partial class HomeBoardController : BaseController

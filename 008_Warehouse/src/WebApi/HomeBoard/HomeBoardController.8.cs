@@ -1,12 +1,8 @@
-using Common;
 using Dapper;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Web;
-using System.Web.Mvc;
-using Warehouse.Models.BigScreen;
-using Warehouse.Models.BigScreenConfiguration;
 using Warehouse.Models.HomeBoard;
 
 namespace Warehouse.WebApi.HomeBoard

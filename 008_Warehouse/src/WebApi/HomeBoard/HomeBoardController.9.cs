@@ -1,24 +1,11 @@
 using System.Net.Http;
-using System.Web.Http;
 using Newtonsoft.Json;
 using Warehouse.DAL.Report.DeviceDal;
 using Warehouse.DAL.HomeBoard;
-using Warehouse.Model.Common;
-using Warehouse.Model.HomeBoradModel;
-using Warehouse.Model.Report.ConformityRate;
-using Warehouse.WebApi.Filters;
 using System.ComponentModel.DataAnnotations;
 using Warehouse.DAL.Report;
-using Warehouse.Model.Report.ComprehensiveYield;
-using MapEntity = Warehouse.Model.Report.ComprehensiveYield.MapEntity;
-using IMapEntity = Warehouse.Model.Report.ComprehensiveYield.IMapEntity;
-using PointEntity = Warehouse.Model.Report.ComprehensiveYield.PointEntity;
-using IPointEntity = Warehouse.Model.Report.ComprehensiveYield.IPointEntity;
-using Warehouse.Model.Public;
-using Warehouse.Model.Report.Device;
 using Warehouse.WebApi.Tools;
 using NPOI.SS.UserModel;
-using Warehouse.Extension.DataTableEx;
 
 namespace Warehouse.WebApi.HomeBoard
 {

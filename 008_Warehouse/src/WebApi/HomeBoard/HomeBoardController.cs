@@ -1,5 +1,4 @@
 using Apewer.AspNetBridge;
-using Warehouse.BLL;
 using Warehouse.DAL;
 using Warehouse.Models;
 using System;
@@ -13,12 +12,8 @@ namespace Warehouse.WebApi.HomeBoard
     /// Serves the home dashboard: the target capacity, and one workshop's monthly figures gathered
     /// into a single response.
     /// </summary>
-    public class HomeBoardController : BaseController
+    public partial class HomeBoardController : BaseController
     {
-        HomeBoardDal _homeBoardDal = new HomeBoardDal();
-
-        static LoggerHelper _logger = new Warehouse.WebApi.Tools.LoggerHelper();
-
         /// <summary>
         /// 获取目标产能
         /// </summary>

@@ -6,13 +6,10 @@ using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
 using System.IO;
 using NPOI.SS.Util;
-using Warehouse.WebApi.DTO;
-using One.Excel;
 
 namespace Warehouse.WebApi.NewFrame
 {
-    [RoutePrefix("api/ComplaintAssembly")]
-    public class ComplaintAssemblyController : BaseController
+    public partial class ComplaintAssemblyController : BaseController
     {
         [Apewer.AspNetBridge.HttpPost, Apewer.AspNetBridge.Route("ComplaintAssemblyExcel")]
         public Apewer.AspNetBridge.HttpResponseMessage DownloadComplaintAssembly(string serialNo)

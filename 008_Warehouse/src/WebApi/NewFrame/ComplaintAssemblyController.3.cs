@@ -3,11 +3,11 @@ using NLog;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using One;
-using One.Excels;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
 using Warehouse.DAL.Report;
+using One.MesReport;
 
 namespace Warehouse.WebApi.NewFrame
 {

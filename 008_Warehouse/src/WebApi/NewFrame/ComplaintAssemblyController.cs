@@ -3,13 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Apewer;
-using Warehouse.WebApi.NewFrame.Models;
 using Apewer.AspNetBridge;
 
 namespace Warehouse.WebApi.NewFrame
 {
 	[RoutePrefix("api/ComplaintAssembly")]
-	public class ComplaintAssemblyController :BaseController
+	public partial class ComplaintAssemblyController :BaseController
 	{
        [HttpPost]
 		[Route("ComplaintAssembly")]

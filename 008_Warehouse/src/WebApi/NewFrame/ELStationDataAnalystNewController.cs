@@ -4,14 +4,15 @@ using One;
 using System;
 using System.Collections.Generic;
 using Warehouse.DAL.ELStationDataAnalyst;
-using Warehouse.DAL.Models;
+using One.MesReport;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi.NewFrame
 {
     [RoutePrefix("api/ELStationDataAnalystNew")]
     public class ELStationDataAnalystNewController : BaseController
     {
-        private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private readonly ILogger _logger = LogManager.GetCurrentClassLogger();
         private ELStationDataAnalystDal ELStationDataAnalystDal = new ELStationDataAnalystDal();
         private static DbUtility dbhelp = new DbUtility(Dao.MesMain());
         [HttpPost, Route("ELStationDataAnalystNew")]

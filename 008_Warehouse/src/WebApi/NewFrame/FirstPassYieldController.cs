@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Web;
 using System.Data;
 using Newtonsoft.Json;
-using Warehouse.BLL;
 
 using Apewer.AspNetBridge;
 using Apewer.Web;
@@ -16,7 +15,7 @@ using System.Threading;
 
 namespace Warehouse.WebApi.NewFrame
 {
-    public class FirstPassYieldController : ApiController
+    public class FirstPassYieldController : Apewer.AspNetBridge.ApiController
     {
         private static DbUtility dbhelp = new DbUtility(Dao.MesMain());
         private ReportDal report = new ReportDal();

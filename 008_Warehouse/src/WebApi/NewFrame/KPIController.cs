@@ -2,7 +2,6 @@ using Apewer;
 using Apewer.AspNetBridge;
 using System;
 using System.Collections.Generic;
-using Warehouse.DAL.Model.ReceiveFromERP;
 using Warehouse.DAL.YL;
 using Warehouse.WebApi.Model;
 

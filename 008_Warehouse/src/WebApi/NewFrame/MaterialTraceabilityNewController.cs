@@ -5,10 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using Warehouse.Common;
 using Warehouse.DAL.Report;
-using Warehouse.WebApi.Common;
-using Warehouse.WebApi.JqueryTree;
 using Warehouse.WebApi.Model;
 using Warehouse.WebApi.Report;
 

@@ -1,5 +1,4 @@
 using One.MesReport;
-using Warehouse.WebApi.Components;
 using Warehouse.WebApi.Model;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Linq;
 using Apewer.AspNetBridge;
 using Warehouse.DAL;
 using System.Data;
-using Warehouse.WebApi.Model._Old;
 using System.IO;
 using Newtonsoft.Json;
 using NPOI.HSSF.UserModel;
@@ -20,7 +18,7 @@ namespace Warehouse.WebApi.NewFrame
 {
     public class OperatorQualitController : BaseController
     {
-          Warehouse.DAL.Report.OperatorQualityDal DT = new DAL.Report.OperatorQualityDal();
+          global::Warehouse.DAL.Report.OperatorQualityDal DT = new DAL.Report.OperatorQualityDal();
         /// <summary>
         /// 员工产量
         /// </summary>

@@ -7,6 +7,8 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using Warehouse.DAL.PeriodCapacityAnalysisDal;
 using System.Collections.Generic;
+using One.MesReport;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi.NewFrame
 {

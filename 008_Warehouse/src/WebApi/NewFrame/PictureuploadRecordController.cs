@@ -7,8 +7,7 @@ using Apewer;
 using Apewer.AspNetBridge;
 using Newtonsoft.Json;
 using One;
-using One.Excel;
-using Warehouse.Model;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi.NewFrame
 {

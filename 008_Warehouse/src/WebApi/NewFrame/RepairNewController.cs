@@ -10,10 +10,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using Warehouse.DAL.Report;
-using Warehouse.Model;
-using Warehouse.Model.Report;
+using AspNetBridge = Apewer.AspNetBridge;
 using Warehouse.WebApi.Model;
-using Warehouse.WebApi.Utility;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi.NewFrame
 {

@@ -2,6 +2,7 @@ using Apewer.AspNetBridge;
 using System;
 using System.Collections.Generic;
 using Warehouse.DAL.StationDefectDal;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi.NewFrame
 {

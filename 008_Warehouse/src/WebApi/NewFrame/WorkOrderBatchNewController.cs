@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using Warehouse.DAL.Report;
 using Warehouse.WebApi.Model;
-using Warehouse.WebApi.Model.PagingEntity;
 using Apewer;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;

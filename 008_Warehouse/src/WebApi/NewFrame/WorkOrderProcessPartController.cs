@@ -3,14 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using Warehouse.BLL;
-using Warehouse.DAL.Base;
 using Warehouse.Models;
-using Warehouse.Tools;
-using Warehouse.WebApi.Frame.NewFrame.Filter;
-using Warehouse.WebApi.Frame.NewFrame.model;
-using Warehouse.WebApi.Frame.Tools;
 using Warehouse.DAL.Report;
+using One.MesReport;
 
 namespace Warehouse.WebApi.NewFrame
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using One.MesReport;
 
 namespace Warehouse.WebApi.NewReport
 {

@@ -4,6 +4,7 @@ using System;
 using System.Data;
 using System.Web;
 using Warehouse.DAL.Report;
+using One.MesReport;
 
 namespace Warehouse.WebApi.NewReport
 {

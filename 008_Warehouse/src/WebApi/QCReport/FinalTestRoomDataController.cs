@@ -4,7 +4,7 @@ using Apewer.Web;
 using Apewer; 
 using Apewer.AspNetBridge; 
 namespace Warehouse.WebApi.QCReport{ 
-	public class FinalTestRoomDataController:  ApiController 	{
+	public class FinalTestRoomDataController:  Apewer.AspNetBridge.ApiController 	{
 		global::Warehouse.DAL.Report.FinalTestRoomDataDal DT = new global::Warehouse.DAL.Report.FinalTestRoomDataDal();
 		
 						

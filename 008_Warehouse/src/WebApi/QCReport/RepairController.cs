@@ -4,7 +4,7 @@ using Apewer.Web;
 using Apewer; 
 using Apewer.AspNetBridge; 
 namespace Warehouse.WebApi.QCReport{ 
-	public class RepairController:  ApiController 	{
+	public class RepairController:  Apewer.AspNetBridge.ApiController 	{
 		global::Warehouse.DAL.Report.RepairDal DT = new global::Warehouse.DAL.Report.RepairDal();
 		
 						

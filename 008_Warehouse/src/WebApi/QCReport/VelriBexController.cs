@@ -6,7 +6,7 @@ using Apewer.Web;
 using Apewer; 
 using Apewer.AspNetBridge; 
 namespace Warehouse.WebApi.QCReport{ 
-	public class VelriBexController :  ApiController 	{
+	public class VelriBexController :  Apewer.AspNetBridge.ApiController 	{
 		global::Warehouse.DAL.Report.VelriBexDal DT = new global::Warehouse.DAL.Report.VelriBexDal();
 		
 						

@@ -13,14 +13,11 @@ using NPOI.XSSF.UserModel;
 using Apewer;
 using Apewer.AspNetBridge;
 using Newtonsoft.Json;
-using One.ProductDataAccess;
-using Warehouse.WebApi.Library;
 using Warehouse.WebApi.Model;
 using Apewer.Excel;
 using HorizontalAlignment = NPOI.SS.UserModel.HorizontalAlignment;
 using NPOI.HSSF.Util;
 using System.Collections.Generic;
-using Warehouse.Model;
 using System.Data;
 namespace Warehouse.WebApi.QCReport
 {

@@ -2,11 +2,7 @@ using Apewer;
 using Apewer.Web;
 using Newtonsoft.Json;
 using One.MesReport;
-using One.NetFramework;
 using Warehouse.DAL.Report;
-using Warehouse.Model;
-using Warehouse.WebApi.Helpers;
-using Keys = One.MesReport.Keys;
 
 
 namespace Warehouse.WebApi.QCReport {

@@ -14,7 +14,7 @@ namespace Warehouse.WebApi.QCReport
     /// <summary>
     /// 检测数据
     /// </summary>
-    public class VelriBexNewController : BaseController
+    public partial class VelriBexNewController : BaseController
     {
         /// <summary>
         /// 查询

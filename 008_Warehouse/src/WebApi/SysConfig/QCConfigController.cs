@@ -3,8 +3,6 @@ using Warehouse.WebApi.Tools;
 using Warehouse.Code;
 using Apewer.AspNetBridge;
 using Warehouse.DAL.SysConfig;
-using Warehouse.Models.whU8;
-using Warehouse.Dal.whMS;
 using System.Transactions;
 using Warehouse.Models.whMS;
 

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Warehouse.DTO;
+using One.MesReport;
 
 namespace Warehouse.WebApi.Tools
 {

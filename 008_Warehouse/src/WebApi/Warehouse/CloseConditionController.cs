@@ -10,7 +10,6 @@ using Apewer.AspNetBridge;
 using Apewer.Web;
 using One;
 using Warehouse.DAL;
-using Warehouse.WebApi.Common;
 
 namespace Warehouse.WebApi.Warehouse
 {

@@ -2,10 +2,7 @@ namespace Warehouse.WebApi.Warehouse
 {
     using System;
     using System.Net.Http;
-    using Warehouse.Bridge;
-    using Warehouse.Bridge.DB;
-    using Warehouse.Model;
-    using Warehouse.DAL;
+    using global::Warehouse.DAL;
     using Apewer;
     using Newtonsoft.Json;
     using System.Web;
@@ -13,13 +10,10 @@ namespace Warehouse.WebApi.Warehouse
 
     using Apewer.AspNetBridge;
     using Apewer.AspNetBridge.MIS;
-    using One.Excel;
     using System.Data.SqlClient;
 
-    using Warehouse.Service.Lot;
-    using Warehouse.DAL.PalletChange;
-    using Warehouse.DAL.LCL;
-    using Warehouse.Model.PalletChange;
+    using global::Warehouse.DAL.PalletChange;
+    using global::Warehouse.DAL.LCL;
     public class PalletChangeController : ApiController
     {
         PalletChangeMSDal PalletChangeObj = new PalletChangeMSDal();

@@ -2,10 +2,7 @@ namespace Warehouse.WebApi.Warehouse
 {
     using System.Collections.Generic;
     using System.Net.Http;
-    using Warehouse.Bridge;
-    using Warehouse.Bridge.DB;
-    using Warehouse.Model;
-    using Warehouse.DAL;
+    using global::Warehouse.DAL;
     using Apewer;
     using Newtonsoft.Json;
     using System.Web;
@@ -13,9 +10,8 @@ namespace Warehouse.WebApi.Warehouse
 
     using Apewer.AspNetBridge;
     using Apewer.AspNetBridge.MIS;
-    using One.Excel;
     using System.Data.SqlClient;
-    using Warehouse.DAL.SiteCapacityStand;
+    using global::Warehouse.DAL.SiteCapacityStand;
 
 
     [RoutePrefix("api/SiteCapacityStand")]

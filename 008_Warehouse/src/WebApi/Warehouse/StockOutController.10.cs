@@ -1,4 +1,3 @@
-using One.Excel.Tabulars;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,11 +9,9 @@ using Apewer;
 using Warehouse.WebApi.Model;
 using Newtonsoft.Json;
 using One;
-using One.Storages;
 using Apewer.Web;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using One.Excel;
 using Microsoft.Win32;
 
 namespace Warehouse.WebApi.Warehouse

@@ -11,7 +11,7 @@ using Warehouse.WebApi.Model;
 
 namespace Warehouse.WebApi.Warehouse
 {
-    public class StockOutController : BaseController
+    public partial class StockOutController : BaseController
     {
 
         [Route("api/StockOut/WarehouseOutGet"), HttpPost]

@@ -16,9 +16,8 @@ using Warehouse.DAL;
 
 namespace Warehouse.WebApi.Warehouse
 {
-    public class StockOutController : BaseController
+    public partial class StockOutController : BaseController
     {
-        private OutReportDAL DT = new OutReportDAL();
         
 
         [HttpGet]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Apewer;
 using Apewer.Web;
 using Apewer.AspNetBridge;
-using Warehouse.Common;
 using Warehouse.DAL.Report;
 
 namespace Warehouse.WebApi.Warehouse

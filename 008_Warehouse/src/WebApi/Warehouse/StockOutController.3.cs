@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Apewer.AspNetBridge;
 using One;
-using One.Web;
 using One.MesReport;
 using Warehouse.DAL;
 using Warehouse.DAL.Report;
@@ -12,7 +11,7 @@ namespace Warehouse.WebApi.Warehouse
 {/// <summary>
  /// 出仓报表接口
  /// </summary>
-    public class StockOutController : BaseController
+    public partial class StockOutController : BaseController
     {
         OutReportDAL DT = new OutReportDAL();
         /// <summary>

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Dynamic;
 using Warehouse.DAL;
-using Warehouse.Model;
 using Warehouse.WebApi;
 using Warehouse.DAL.Report;
 namespace Warehouse.WebApi.Warehouse

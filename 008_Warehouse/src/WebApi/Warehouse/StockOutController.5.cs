@@ -2,19 +2,12 @@ using Apewer;
 using Apewer.AspNetBridge;
 using System;
 using Warehouse.DAL.Report;
-using Warehouse.WebApi.Models;
-using Warehouse.WebApi.Models.Report;
-using Warehouse.WebApi.Models.Warehouse;
 
 namespace Warehouse.WebApi.Warehouse
 {
     /// <summary>出库。</summary>
-    public class StockOutController : BaseController
+    public partial class StockOutController : BaseController
     {
-        /// <summary>
-        /// One data-access instance is created per controller instance.
-        /// </summary>
-        private OutReportDAL DT = new OutReportDAL();
 
 
         /// <summary>获取条码：Serial Number, HP Number 下的所有的信息。</summary>

@@ -1,23 +1,11 @@
 using Apewer;
 using Apewer.AspNetBridge;
-using MesReport;
-using MesReport.Pilot;
-using MesReport.Pilot.Mes.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using Warehouse.WebApi.Beer.Provider;
 using Warehouse.WebApi.Model;
-using Warehouse.WebApi.Model.Stock.SO;
-using Warehouse.WebApi.Provider;
-using Warehouse.WebApi.Warehouse.Client;
-using Warehouse.WebApi.Warehouse.Contract;
-using Warehouse.WebApi.Warehouse.Model;
-using Warehouse.WebApi.Warehouse.Model.Plan;
-using Warehouse.WebApi.Warehouse.Model.Stock;
-using static MesReport.Tools;
 
 namespace Warehouse.WebApi.Warehouse
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Web;
-using System.Web.UI;
 using Warehouse.DAL.YL;
 using Warehouse.WebApi;
 using Warehouse.WebApi.Model;

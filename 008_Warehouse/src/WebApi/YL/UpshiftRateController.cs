@@ -1,7 +1,6 @@
 using Apewer.AspNetBridge;
 using System.Collections.Generic;
 using System.Web;
-using System.Web.UI;
 using Warehouse.DAL.YL;
 using Warehouse.WebApi;
 using Warehouse.WebApi.Model;

@@ -3,7 +3,6 @@ using Apewer.AspNetBridge;
 using System;
 using System.Collections.Generic;
 using System.Web;
-using System.Web.UI;
 using Warehouse.DAL.YL;
 using Warehouse.WebApi;
 using Warehouse.WebApi.Model;

@@ -2,7 +2,6 @@ using Apewer;
 using Apewer.AspNetBridge;
 using System;
 using System.Web;
-using System.Web.UI;
 using Warehouse.DAL.YL;
 using Warehouse.WebApi;
 using Warehouse.WebApi.Model;

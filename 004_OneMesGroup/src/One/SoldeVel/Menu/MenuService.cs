@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Apewer;
 using Apewer.Source;
+using One.MesGroup;
+using One.MesGroup.Menu;
 
 namespace One.SoldeVel.Menu
 {

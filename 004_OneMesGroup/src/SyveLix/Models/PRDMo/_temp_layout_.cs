@@ -1,5 +1,6 @@
 namespace One.MesGroup.SyveLix.Models.PRDMo {
     using System;
+    using One.MesGroup.VelriVex.Models;
     
     
     /// <summary>

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using Apewer.AspNetBridge;
-using SelvaNor.DAL.Report;
-using SelvaNor.Model.Report;
-using JSchema;
 using System.Dynamic;
-using SelvaNor.Model;
 using Warehouse.WebApi.Model;
 
 namespace SelvaNor.WebApi.Report

@@ -3,6 +3,7 @@ using Apewer;
 using Apewer.AspNetBridge;
 using Warehouse.WebApi.Model;
 using Warehouse.DAL.SerialELDefectRecodeDal;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi.NewFrame.LN
 {

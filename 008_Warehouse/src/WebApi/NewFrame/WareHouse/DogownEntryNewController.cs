@@ -2,14 +2,13 @@ using Apewer.AspNetBridge;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using Warehouse.DAL.Report;
-using Warehouse.WebApi.Filters;
-using Warehouse.WebApi.Uitly;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using One.MesReport;
 
 namespace Warehouse.WebApi.NewFrame.WareHouse
 {

@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using Warehouse.DAL.LessContainerReport;
-using Warehouse.Models.LessContainerReportViewModel;
+using One.MesReport;
 
 namespace Warehouse.WebApi.NewFrame.WareHouse
 {

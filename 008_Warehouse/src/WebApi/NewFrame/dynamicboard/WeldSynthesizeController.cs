@@ -1,8 +1,10 @@
 using Apewer.AspNetBridge;
-using System.Data.SqlClient;
 using Warehouse.DAL.dynamicboard;
+using System.Data.SqlClient;
 using Warehouse.WebApi.Model;
 using System;
+using One.MesReport;
+using One.MesReport.Web;
 
 namespace Warehouse.WebApi.NewFrame.dynamicboard
 {

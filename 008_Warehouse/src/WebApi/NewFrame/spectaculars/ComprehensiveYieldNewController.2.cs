@@ -7,10 +7,8 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
     /// <summary>
     /// 综合良率(工序
     /// </summary>
-    public class ComprehensiveYieldNewController : ApiController
+    public partial class ComprehensiveYieldNewController : ApiController
     {
-        ComprehensiveYieldDal DT;
-
         [Route("api/ComprehensiveYieldNew/ComprehensiveYieldNew2")]
         [HttpPost]
         public IHttpActionResult ComprehensiveYield2(dynamic para)

@@ -8,7 +8,7 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
     /// <summary>
     /// 综合direct_pass（全制程）
     /// </summary>
-    public class ComprehensiveYieldNewController : ApiController
+    public partial class ComprehensiveYieldNewController : ApiController
     {
         [Route("api/ComprehensiveYieldWithTimeNew/ComprehensiveYieldWithTimeNew")]
         [HttpPost]

@@ -1,14 +1,11 @@
 using Apewer.AspNetBridge;
-using Warehouse.BLL.Base;
-using Warehouse.DAL.Report.ComprehensiveYieldDal;
-using Warehouse.WebApi.NewFrame.OOS;
 using One;
 using System.Collections.Generic;
 using System;
 
 namespace Warehouse.WebApi.NewFrame.spectaculars
 {
-    public class ComprehensiveYieldNewController : ApiController
+    public partial class ComprehensiveYieldNewController : ApiController
     {
         #region 综合良率简易趋势
         [HttpPost]

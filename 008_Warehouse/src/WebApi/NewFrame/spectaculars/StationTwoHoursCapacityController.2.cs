@@ -3,24 +3,18 @@ using System;
 using One.MesReport;
 
 
-using One.Web.Api;
 
 using System.Collections.Generic;
 
-using One.Json;
-
-using One.Json.Extension;
-
-
-using Warehouse.WebApi.NewFrame.reports;
-
-using One.Data;
 
 
 
 
 
-using One.Http;
+
+
+
+
 
 using System.Linq.Expressions;
 

@@ -7,7 +7,6 @@ using System.Linq.Expressions;
 using System.Web;
 using One;
 using One.MesReport;
-using One.Web;
 
 namespace Warehouse.WebApi.NewFrame.spectaculars
 {

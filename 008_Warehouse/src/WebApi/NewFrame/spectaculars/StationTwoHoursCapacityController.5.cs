@@ -2,7 +2,6 @@ using Apewer.AspNetBridge;
 using System;
 using System.Collections.Generic;
 using System.Web;
-using Warehouse.WebApi.Models;
 using Warehouse.WebApi.NewFrame;
 
 namespace Warehouse.WebApi.NewFrame.spectaculars
@@ -11,7 +10,7 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
     /// Serves two-hour output per area and station for the dashboard, built from the records that
     /// order.TwohoursHJLN returns.
     /// </summary>
-    public class StationTwoHoursCapacityController : ApiController
+    public partial class StationTwoHoursCapacityController : ApiController
     {
         #region 2小时带站点的
         /// <summary>

@@ -4,7 +4,7 @@ using Apewer.AspNetBridge;
 
 namespace Warehouse.WebApi.NewFrame.spectaculars
 {
-    public class StationTwoHoursCapacityController : ApiController
+    public partial class StationTwoHoursCapacityController : ApiController
     {
         #region 站点两小时产能
 

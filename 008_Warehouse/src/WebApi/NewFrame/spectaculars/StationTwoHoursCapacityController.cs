@@ -10,7 +10,7 @@ using Warehouse.WebApi.NewFrame;
 namespace Warehouse.WebApi.NewFrame.spectaculars
 {
     /// <summary> 工站过站产能（2H） </summary>
-    public class StationTwoHoursCapacityController : ApiController
+    public partial class StationTwoHoursCapacityController : ApiController
     {
         /// <summary> 工站过站产能（2H） </summary>
         [Route("api/StationCapacity/StationTwohoursCapacity"), HttpPost]

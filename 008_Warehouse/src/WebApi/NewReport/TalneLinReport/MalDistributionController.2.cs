@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Warehouse.WebApi.Model;
-using Warehouse.WebApi.NewReport.Base;
-using Warehouse.WebApi.NewReport.Bll;
-using Warehouse.WebApi.NewReport.Tool;
 using Warehouse.WebApi.Tools;
 using Apewer.Web;
 using Apewer;

@@ -4,7 +4,6 @@ using Apewer;
 using Apewer.AspNetBridge;
 using Apewer.Extensions;
 using Apewer.SystemBridge;
-using Warehouse.WebApi.NewReport.Tool;
 using Warehouse.WebApi.Model;
 
 namespace Warehouse.WebApi.NewReport.TalneLinReport

@@ -1,5 +1,4 @@
 using Warehouse.WebApi.Model;
-using Warehouse.WebApi.NewReport.Tool;
 using System;
 using System.Collections.Generic;
 using Apewer.AspNetBridge;

@@ -4,11 +4,10 @@ using Apewer;
 using Apewer.AspNetBridge;
 using Apewer.Web;
 using Warehouse.WebApi.Model;
-using Warehouse.WebApi.NewReport.Tool;
 
 namespace Warehouse.WebApi.NewReport.TalneLinReport
 {
-    public class MalDistributionController : BaseController
+    public partial class MalDistributionController : BaseController
     {
         [HttpPost]
         [Route("api/malDistribution/getDowngrade")]

@@ -1,17 +1,5 @@
-using Warehouse.BLL.Filter;
-using Warehouse.DAL.Report.CkReportDal;
 using Warehouse.DAL.Report.TalneLinDal;
 using System.Web;
-using System.Web.Http;
-using Warehouse.Common;
-using Warehouse.Model.BaseDataModel;
-using Warehouse.Model.DeliverInfoModels;
-using Warehouse.Model.StockModels;
-using Warehouse.Model.SystemModel;
-using One.Excel;
-using Warehouse.Common.Toolkit;
-using WebShared;
-using Warehouse.WebApi.Code;
 using NLog;
 
 namespace Warehouse.WebApi.NewReport.TalneLinReport

@@ -2,7 +2,6 @@ using Apewer.AspNetBridge;
 using System;
 using System.Collections.Generic;
 using System.Web;
-using System.Web.Http;
 using Warehouse.WebApi.Model;
 
 namespace Warehouse.WebApi.NewReport.TalneLinReport
@@ -10,7 +9,7 @@ namespace Warehouse.WebApi.NewReport.TalneLinReport
     /// <summary>
     ///  全检不良分布
     /// </summary>
-    public class MalDistributionController : BaseController
+    public partial class MalDistributionController : BaseController
     {
         /// <summary>
         ///  全检不良分布

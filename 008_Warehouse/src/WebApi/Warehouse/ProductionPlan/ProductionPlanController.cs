@@ -3,7 +3,6 @@ using Apewer.AspNetBridge;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Web.Http;
 using Warehouse.DAL.ProductionPlan;
 
 // ReSharper disable all InconsistentNaming

@@ -1,0 +1,33 @@
+using Apewer;
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.MesGroup.Account
+{
+
+    [Table("_account_proof", "mes_group")]
+    public class Proof : RecordBase
+    {
+        [Column("_expires", ColumnType.Long)]
+        public long Expires { get; set; }
+
+        [Column("_name", ColumnType.NVarChar, 191)]
+        public string Name { get; set; }
+
+        [Column("_profile", ColumnType.NVarChar, 191)]
+        public string Profile { get; set; }
+
+        [Column("_type", ColumnType.Long)]
+        public long Type { get; set; }
+
+        [Column("_user", ColumnType.NVarChar, 191)]
+        public string User { get; set; }
+
+        [Column("_value", ColumnType.NVarChar, 191)]
+        public string Value { get; set; }
+
+        public static implicit operator bool(Proof record) => record != null;
+    }
+
+}

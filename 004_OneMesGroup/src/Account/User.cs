@@ -1,0 +1,64 @@
+using Apewer;
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.MesGroup.Account
+{
+
+    [Table("_account_user", "mes_group")]
+    public class User : RecordBase
+    {
+        [Column("_admin", ColumnType.Long)]
+        public long Admin { get; set; }
+
+        [Column("_company", ColumnType.NVarChar, 191)]
+        public string Company { get; set; }
+
+        [Column("_department", ColumnType.NVarChar, 191)]
+        public string department { get; set; }
+
+        [Column("_gender", ColumnType.Long)]
+        public long Gender { get; set; }
+
+        [Column("_icon", ColumnType.NVarChar, 191)]
+        public string Icon { get; set; }
+
+        [Column("id", ColumnType.NVarChar, 191)]
+        public string id { get; set; }
+
+        [Column("IdCard", ColumnType.NVarChar, 191)]
+        public string IdCard { get; set; }
+
+        public string IsAdmin { get; set; }
+
+        [Column("_name", ColumnType.NVarChar, 191)]
+        public string Name { get; set; }
+
+        [Column("_nick", ColumnType.NVarChar, 191)]
+        public string Nick { get; set; }
+
+        public bool NotAdmin => Admin == 0;
+
+        [Column("OnboardDate", ColumnType.NVarChar, 191)]
+        public string OnboardDate { get; set; }
+
+        [Column("status", ColumnType.Long)]
+        public int status { get; set; }
+
+        [Column("TelPhone", ColumnType.NVarChar, 191)]
+        public string TelPhone { get; set; }
+
+        [Column("workcode", ColumnType.NVarChar, 191)]
+        public string workcode { get; set; }
+
+        [Column("wms_profile", ColumnType.NVarChar, 191)]
+        public string profile { get; set; }
+
+        [Column("portal_key", ColumnType.NVarChar, 191)]
+        public string PortalKey { get; set; }
+
+        public static implicit operator bool(User record) => record != null;
+    }
+
+}

@@ -1,0 +1,42 @@
+using Apewer.Source;
+using System;
+
+namespace One.MesGroup
+{
+
+    /// <summary>
+    /// 集团服务基类：持有一个数据访问实例 <see cref="Dao"/>，并转发其常用成员。
+    /// </summary>
+    /// <typeparam name="TAccessor">数据访问类型。</typeparam>
+    public class ServiceBase<TAccessor> : IDisposable where TAccessor : AccessorBase, new()
+    {
+
+        /// <summary>数据访问。</summary>
+        public TAccessor Dao { get; private set; }
+
+        /// <summary>数据库连接。</summary>
+        public IDbClient Source => Dao.Source;
+
+        /// <summary>以默认连接（mes_group）创建数据访问。</summary>
+        public ServiceBase() : this(new TAccessor()) { }
+
+        /// <summary>使用指定的数据访问。</summary>
+        public ServiceBase(TAccessor dao)
+        {
+            if (dao is null) throw new ArgumentNullException(nameof(dao));
+            Dao = dao;
+        }
+
+        public void Dispose() => Dao.Dispose();
+
+        /// <summary>获取记录类型的表名。</summary>
+        public static string Table<T>() => AccessorBase.Table<T>();
+
+        /// <summary>在事务中执行，func 返回错误信息时回滚。</summary>
+        public string InTransaction(Func<string> func) => Dao.InTransaction(func);
+
+        public T Get<T>(string key, long flag = 1) where T : class, IRecord, new() => Dao.Get<T>(key, flag);
+
+    }
+
+}

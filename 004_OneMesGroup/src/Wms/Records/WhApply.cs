@@ -1,0 +1,146 @@
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.Wms
+{
+    /// <summary>Row of wh_apply; columns as the warehouse code reads and writes them.</summary>
+    [Table("wh_apply", "wh")]
+    public class WhApply : WhRecord
+    {
+        [Column(ColumnType.NVarChar, 191)]
+        public string applyId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string applyType { get; set; }
+
+        [Column("area_desc", ColumnType.NVarChar, 191)]
+        public string AreaDesc { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string BenefitDept { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string BenefitPsn { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string bill_date { get; set; }
+
+        [Column(ColumnType.Integer)]
+        public int bill_type { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string confirmStockInStamp { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string confirmStockInTime { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string current_grade { get; set; }
+
+        [Column("doc_detail_key", ColumnType.NVarChar, 191)]
+        public string DocDetailKey { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string DocumentNo { get; set; }
+
+        [Column(ColumnType.Integer)]
+        public int factory { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string final_grade { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string internalOrderNumber { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string mainType { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string MaterialCode { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string materialSubType { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string materialType { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccCgeneralhid { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string nccDepartment { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccErrMsg { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string nccOutType { get; set; }
+
+        [Column(ColumnType.Integer)]
+        public int NccResult { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string nccStorageInCode { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string OnlyNumber { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string pallect_nbr { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string power_grade { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string procedure_name { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string productSubType { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string productType { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string Project { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string relevantApplyId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string Remark { get; set; }
+
+        [Column(ColumnType.Long)]
+        public long status { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string stockId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string SupplierKey { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string templateId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string userName { get; set; }
+
+        [Column("user_nick", ColumnType.NVarChar, 191)]
+        public string UserNick { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string version { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string work_station { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string workshopId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string confirm_stockin_stamp { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string confirm_stockin_time { get; set; }
+    }
+}

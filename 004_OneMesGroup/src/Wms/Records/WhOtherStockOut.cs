@@ -1,0 +1,73 @@
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.Wms
+{
+    /// <summary>Row of wh_other_stockout; columns as the warehouse code reads and writes them.</summary>
+    [Table("wh_other_stockout", "wh")]
+    public class WhOtherStockOut : WhRecord
+    {
+        [Column(ColumnType.NVarChar, 191)]
+        public string bill_date { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string bill_no { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string bill_type { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string bill_type_desc { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string department_code { get; set; }
+
+        public List<WhOtherStockOutEntry> entry { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string final_grade { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string materialCode { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string operator_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string operator_name { get; set; }
+
+        [Column(ColumnType.Long)]
+        public long pallet_count { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string pick_user { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string remark { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string researchProject { get; set; }
+
+        [Column(ColumnType.Long)]
+        public long serial_count { get; set; }
+
+        [Column(ColumnType.Integer)]
+        public int status { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string stock_id { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccCgeneralhid { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccErrMsg { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccResult { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccReturnNO { get; set; }
+    }
+}

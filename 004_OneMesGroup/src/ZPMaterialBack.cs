@@ -1,0 +1,18 @@
+using Apewer;
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.MesGroup
+{
+
+    public class ZPMaterialBack
+    {
+        public string backQty { get; set; }
+
+        public string lotNbr { get; set; }
+
+        public string origId { get; set; }
+    }
+
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Warehouse.DAL.Report
+{
+    public class ShiftProductionDal
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace One.MesReport {
+
+    partial class Dao {
+
+        /// <summary>
+        /// Names the store that OneAccessor.SourceGetter opens for each call.
+        /// </summary>
+        public Dao(string store) {
+            Store = store;
+        }
+    }
+}

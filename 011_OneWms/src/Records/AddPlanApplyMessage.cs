@@ -1,0 +1,18 @@
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.Wms
+{
+    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
+    public class AddPlanApplyMessage
+    {
+        public WhCheckPlanMessage checkPlanMessage { get; set; }
+
+        public string plan_key { get; set; }
+
+        public string plan_name { get; set; }
+
+        public string stockList { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.Wms
+{
+    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
+    public class MaterialStockOut_GFFL
+    {
+        public string BomInfo { get; set; }
+
+        public List<OutBomInfo> BomList { get; set; }
+
+        public string DataInfo { get; set; }
+
+        public List<dynamic> StockoutList { get; set; }
+    }
+}

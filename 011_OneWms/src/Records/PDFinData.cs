@@ -1,0 +1,14 @@
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.Wms
+{
+    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
+    public class PDFinData
+    {
+        public string _key { get; set; }
+
+        public int status { get; set; }
+    }
+}

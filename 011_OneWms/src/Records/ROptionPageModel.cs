@@ -1,0 +1,16 @@
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.Wms
+{
+    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
+    public class ROptionPageModel
+    {
+        public string CreateUserId { get; set; }
+
+        public string CreateUserName { get; set; }
+
+        public string Id { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.Wms
+{
+    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
+    public class RStorageLocationSave
+    {
+        public string name { get; set; }
+
+        public string prsty { get; set; }
+
+        public string serial { get; set; }
+
+        public string stockey { get; set; }
+    }
+}

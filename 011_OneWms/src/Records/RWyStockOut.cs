@@ -1,0 +1,122 @@
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.Wms
+{
+    /// <summary>Row of rm_wy_stockout; columns as the warehouse code reads and writes them.</summary>
+    [Table("rm_wy_stockout", "rm")]
+    public class RWyStockOut : RmRecord
+    {
+        [Column(ColumnType.NVarChar, 191)]
+        public string approve_time { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string approver { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string area { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string bill_date { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string bill_no { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string bill_type { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string consignment_id { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string department_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string desti { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string desti_name { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string invcl_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string line_area { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string location_id { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string location_name { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccCgeneralhid { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccReturnNO { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string operator_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string operator_name { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string order_no { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string order_type { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string pick_user { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string receive_factory_id { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string receive_factory_name { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string remark { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string respond_doc { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string return_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string sale_order { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string status { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string stock_id { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string stock_name { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string store_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string work_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string work_order { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string work_qty { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccErrMsg { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccResult { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string nccWYStorageOutCode { get; set; }
+    }
+}

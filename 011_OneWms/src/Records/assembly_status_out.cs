@@ -1,0 +1,95 @@
+using Apewer.Source;
+using System;
+using System.Collections.Generic;
+
+namespace One.Wms
+{
+    /// <summary>Row of wh_assembly_status_out; columns as the warehouse code reads and writes them.</summary>
+    [Table("wh_assembly_status_out", "wh")]
+    public class assembly_status_out : WhRecord
+    {
+        [Column(ColumnType.NVarChar, 191)]
+        public string applyId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string container_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string current_grade { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string custom_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string eff { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string el_grade { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string exterior_grade { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string ff { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string final_grade { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string ipm { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string isc { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string Module_Color { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string move_nbr { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string pallet_key { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string pallet_nbr { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string pmax { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string power_grade { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string product_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string profile { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string profile_oem { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string rfid_nbr { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string sale_order { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string scan_date { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string security_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string serial_nbr { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string voc { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string vpm { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string workorder { get; set; }
+    }
+}

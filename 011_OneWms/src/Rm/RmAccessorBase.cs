@@ -1,0 +1,48 @@
+using Apewer;
+using Apewer.Source;
+using System;
+
+namespace One.Wms
+{
+    /// <summary>
+    /// Base of the raw-material accessors. Given a profile alone it connects to that factory's
+    /// raw-material database (RmDB); RmProfile is the profile written to and matched in rm_profile.
+    /// </summary>
+    public class RmAccessorBase : WmsAccessorBase, IDisposable
+    {
+        public string RmProfile { get; private set; }
+
+        /// <summary>Connects to mes_group.</summary>
+        public RmAccessorBase() { }
+
+        public RmAccessorBase(string profile, OneLanguage lang) : this(profile, Connect(profile), lang)
+        {
+            _owned = true;
+        }
+
+        readonly bool _owned;
+
+        /// <summary>Closes the connection this accessor opened itself.</summary>
+        public new void Dispose()
+        {
+            if (_owned) Source?.Dispose();
+            base.Dispose();
+        }
+
+        public RmAccessorBase(string profile, IDbClient source, OneLanguage lang) : base(source, lang)
+        {
+            RmProfile = profile;
+        }
+
+        static IDbClient Connect(string profile)
+        {
+            if (profile.IsEmpty()) throw new ArgumentNullException(nameof(profile));
+            using (var poly = new MesGroup.Poly.Service())
+            {
+                var source = poly.GetFactoryDB(profile, "_rmdb");
+                if (source == null) throw new ArgumentException("厂区 " + profile + " 没有原材料仓库数据库。");
+                return source.Connect();
+            }
+        }
+    }
+}

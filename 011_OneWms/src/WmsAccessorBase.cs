@@ -1,0 +1,21 @@
+using Apewer.Source;
+using One.MesGroup;
+
+namespace One.Wms
+{
+    /// <summary>Base of the warehouse accessors: the mes_group accessor with the language for messages and dynamic rows.</summary>
+    public class WmsAccessorBase : AccessorBase
+    {
+        public OneLanguage Lang { get; protected set; }
+
+        public WmsAccessorBase() { }
+
+        public WmsAccessorBase(IDbClient source, OneLanguage lang) : base(source)
+        {
+            Lang = lang;
+        }
+
+        /// <summary>Rows of the query as dynamic objects.</summary>
+        public object[] Dynamic(string sql) => Source.Dynamic(sql);
+    }
+}

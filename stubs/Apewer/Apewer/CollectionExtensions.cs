@@ -1,0 +1,104 @@
+// Part of the stand-in for the Apewer library (no registry serves it), written from the callers.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Apewer;
+
+// Apewer declares its extension methods in one class named Extensions in the global namespace,
+// which callers name as Extensions.X and through `using static Extensions`.
+
+
+    /// <summary>Extension methods on arrays and other collections; a null collection counts as empty.</summary>
+    public static partial class Extensions
+    {
+
+        public static bool IsEmpty<T>(this IEnumerable<T> items) => items == null || !items.Any();
+
+        public static bool NotEmpty<T>(this IEnumerable<T> items) => items != null && items.Any();
+
+        public static bool IsEmpty<T>(this T[] items) => items == null || items.Length == 0;
+
+        public static bool NotEmpty<T>(this T[] items) => items != null && items.Length > 0;
+
+        public static bool IsEmpty<T>(this List<T> items) => items == null || items.Count == 0;
+
+        public static bool NotEmpty<T>(this List<T> items) => items != null && items.Count > 0;
+
+        public static TOut[] Map<TIn, TOut>(this IEnumerable<TIn> items, Func<TIn, TOut> map) => CollectionUtility.Map(items, map);
+
+        public static T[] FindAll<T>(this IEnumerable<T> items, Func<T, bool> filter) => CollectionUtility.FindAll(items, filter);
+
+        public static T Find<T>(this IEnumerable<T> items, Func<T, bool> filter) => CollectionUtility.Find(items, filter);
+
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action) => CollectionUtility.ForEach(items, action);
+
+        public static bool In<T>(this T value, params T[] values) => CollectionUtility.In(value, values);
+
+        /// <summary>The first item, or the given value when there is none.</summary>
+        public static T First<T>(this T[] items, T defaultValue = default) => items != null && items.Length > 0 ? items[0] : defaultValue;
+
+        /// <summary>The first item, or the given value when there is none.</summary>
+        public static T First<T>(this List<T> items, T defaultValue = default) => items != null && items.Count > 0 ? items[0] : defaultValue;
+
+        /// <summary>The items in ascending order (of the key, when given).</summary>
+        public static T[] Ascend<T>(this IEnumerable<T> items) => items == null ? new T[0] : items.OrderBy(x => x).ToArray();
+
+        public static T[] Ascend<T, TKey>(this IEnumerable<T> items, Func<T, TKey> key) => items == null ? new T[0] : items.OrderBy(key).ToArray();
+
+        /// <summary>The items in descending order (of the key, when given).</summary>
+        public static T[] Descend<T>(this IEnumerable<T> items) => items == null ? new T[0] : items.OrderByDescending(x => x).ToArray();
+
+        public static T[] Descend<T, TKey>(this IEnumerable<T> items, Func<T, TKey> key) => items == null ? new T[0] : items.OrderByDescending(key).ToArray();
+
+        /// <summary>The distinct items of the array, as an array, in their first order.</summary>
+        public static T[] Distinct<T>(this T[] items) => items == null ? new T[0] : Enumerable.Distinct(items).ToArray();
+
+        /// <summary>A new array with the item added at the end.</summary>
+        public static T[] Push<T>(this T[] items, T item)
+        {
+            var list = items == null ? new List<T>() : new List<T>(items);
+            list.Add(item);
+            return list.ToArray();
+        }
+
+        /// <summary>The items grouped by key, each group as an array in the first order.</summary>
+        public static Dictionary<TKey, T[]> Group<T, TKey>(this IEnumerable<T> items, Func<T, TKey> key)
+        {
+            var result = new Dictionary<TKey, T[]>();
+            if (items == null || key == null) return result;
+            foreach (var g in items.GroupBy(key)) if (g.Key != null) result[g.Key] = g.ToArray();
+            return result;
+        }
+
+        /// <summary>The items grouped by key, each group as a list in the first order.</summary>
+        public static Dictionary<TKey, List<T>> GroupList<T, TKey>(this IEnumerable<T> items, Func<T, TKey> key)
+        {
+            var result = new Dictionary<TKey, List<T>>();
+            if (items == null || key == null) return result;
+            foreach (var g in items.GroupBy(key)) if (g.Key != null) result[g.Key] = g.ToList();
+            return result;
+        }
+
+        /// <summary>The items as a new list; with distinct, each item once.</summary>
+        public static List<T> List<T>(this IEnumerable<T> items, bool distinct = false)
+        {
+            if (items == null) return new List<T>();
+            return distinct ? items.Distinct().ToList() : items.ToList();
+        }
+
+        /// <summary>The items as an array, or null when there are none.</summary>
+        public static T[] ToArrayOrNull<T>(this IEnumerable<T> items)
+        {
+            if (items == null) return null;
+            var array = items.ToArray();
+            return array.Length == 0 ? null : array;
+        }
+
+        /// <summary>The Json array of the items.</summary>
+        public static Json From<T>(this IEnumerable<T> items) => Apewer.Json.From(items == null ? new T[0] : items.ToArray());
+
+        /// <summary>The Json text of the items.</summary>
+        public static string ToJsonText<T>(this IEnumerable<T> items) => From(items).ToString();
+
+    }

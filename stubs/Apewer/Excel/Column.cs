@@ -1,0 +1,10 @@
+// Part of the stand-in for the Apewer library (no registry serves it), written from the callers.
+namespace Apewer.Excel
+{
+
+    /// <summary>表格的列（调用方仅以别名引用）。</summary>
+    public class Column
+    {
+    }
+
+}

@@ -1,0 +1,50 @@
+// Part of the stand-in for the Apewer library (no registry serves it), written from the callers.
+
+using MySqlConnector;
+using System;
+using System.Data.Common;
+
+namespace Apewer.Source
+{
+
+    /// <summary>
+    /// Client of a SQL Server store. SQL Server can't be had here: the store is a MariaDB database of the same
+    /// name, each connection runs in sql_mode MSSQL, and the T-SQL forms MariaDB lacks are rewritten (see TSql).
+    /// </summary>
+    public class SqlClient : DbClient
+    {
+
+        public SqlClient(string address, string store, string user, string pass, Timeout timeout = null) : base(address, store, user, pass, timeout) { }
+
+        /// <summary>Takes a SQL Server connection string (Data Source, Initial Catalog, User ID, Password).</summary>
+        public SqlClient(string connectionString, Timeout timeout = null)
+            : this(Part(connectionString, "data source", "server", "address", "addr"), Part(connectionString, "initial catalog", "database"),
+                  Part(connectionString, "user id", "uid", "user"), Part(connectionString, "password", "pwd"), timeout) { }
+
+        static string Part(string connectionString, params string[] keys)
+        {
+            var builder = new DbConnectionStringBuilder();
+            try { builder.ConnectionString = connectionString ?? ""; } catch { return null; }
+            foreach (var key in keys) if (builder.TryGetValue(key, out var value)) return value?.ToString();
+            return null;
+        }
+
+        protected override void Opened(MySqlConnection connection)
+        {
+            // T-SQL literals take the backslash as a plain character.
+            using (var command = new MySqlCommand("set session sql_mode = 'MSSQL,NO_BACKSLASH_ESCAPES'", connection)) command.ExecuteNonQuery();
+        }
+
+        protected override string Prepare(string sql) => TSql.Rewrite(sql);
+
+        /// <summary>Creates a store (database) where it is missing; an error text, empty on success.</summary>
+        public string CreateStore(string store, int size = 0)
+        {
+            if (string.IsNullOrEmpty(store)) return "The store is empty.";
+            var execute = RunExecute("create database if not exists `" + store.Replace("`", "") + "`", null, false);
+            return execute.Success ? null : execute.Message;
+        }
+
+    }
+
+}

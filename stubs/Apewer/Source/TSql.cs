@@ -1,0 +1,538 @@
+// Part of the stand-in for the Apewer library (no registry serves it), written from the callers.
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace Apewer.Source
+{
+
+    /// <summary>
+    /// Rewrites the T-SQL forms that MariaDB (in sql_mode MSSQL) lacks, token by token, outside string literals:
+    /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
+    /// CAST(x AS type), WITH(NOLOCK), #temp tables, SELECT .. INTO #t, DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t.
+    /// </summary>
+    internal sealed class TSql
+    {
+
+        enum Kind { Space, Str, Word, Var, Temp, Num, Punct }
+
+        struct Token
+        {
+            public Kind Kind;
+            public string Text;
+            public override string ToString() => Text;
+        }
+
+        readonly List<Token> _t;
+        readonly Dictionary<int, string> _before = new Dictionary<int, string>();
+        readonly HashSet<int> _skip = new HashSet<int>();
+
+        TSql(string sql) { _t = Tokenize(sql); }
+
+        public static string Rewrite(string sql)
+        {
+            if (string.IsNullOrEmpty(sql)) return sql;
+            var t = new TSql(sql);
+            return t.Emit(0, t._t.Count);
+        }
+
+        #region Tokens
+
+        static bool IsWordChar(char c) => char.IsLetterOrDigit(c) || c == '_' || c == '$' || c > 127;
+
+        static List<Token> Tokenize(string s)
+        {
+            var list = new List<Token>();
+            var i = 0;
+            var n = s.Length;
+            while (i < n)
+            {
+                var c = s[i];
+                var j = i + 1;
+                Kind kind;
+                if (char.IsWhiteSpace(c)) { while (j < n && char.IsWhiteSpace(s[j])) j++; kind = Kind.Space; }
+                else if (c == '-' && j < n && s[j] == '-') { while (j < n && s[j] != '\n') j++; kind = Kind.Space; }
+                else if (c == '/' && j < n && s[j] == '*') { var e = s.IndexOf("*/", j + 1, StringComparison.Ordinal); j = e < 0 ? n : e + 2; kind = Kind.Space; }
+                else if (c == '\'' || ((c == 'N' || c == 'n') && j < n && s[j] == '\''))
+                {
+                    if (c != '\'') j++;
+                    while (j < n) { if (s[j] == '\'') { if (j + 1 < n && s[j + 1] == '\'') { j += 2; continue; } j++; break; } j++; }
+                    kind = Kind.Str;
+                }
+                else if (c == '[' || c == '"' || c == '`')
+                {
+                    var close = c == '[' ? ']' : c;
+                    while (j < n) { if (s[j] == close) { if (j + 1 < n && s[j + 1] == close) { j += 2; continue; } j++; break; } j++; }
+                    kind = Kind.Word;
+                }
+                else if (c == '@') { while (j < n && s[j] == '@') j++; while (j < n && IsWordChar(s[j])) j++; kind = Kind.Var; }
+                else if (c == '#' && j < n && (IsWordChar(s[j]) || s[j] == '#')) { while (j < n && s[j] == '#') j++; while (j < n && IsWordChar(s[j])) j++; kind = Kind.Temp; }
+                else if (char.IsDigit(c)) { while (j < n && (char.IsLetterOrDigit(s[j]) || s[j] == '.')) j++; kind = Kind.Num; }
+                else if (IsWordChar(c)) { while (j < n && IsWordChar(s[j])) j++; kind = Kind.Word; }
+                else kind = Kind.Punct;
+                list.Add(new Token { Kind = kind, Text = s.Substring(i, j - i) });
+                i = j;
+            }
+            return list;
+        }
+
+        /// <summary>Lower-case name of a word token, without its brackets or quotes.</summary>
+        string W(int i)
+        {
+            if (i < 0 || i >= _t.Count) return "";
+            var t = _t[i];
+            if (t.Kind != Kind.Word) return t.Kind == Kind.Punct ? t.Text : "";
+            var text = t.Text;
+            if (text.Length > 1 && (text[0] == '[' || text[0] == '"' || text[0] == '`')) text = text.Substring(1, text.Length - 2);
+            return text.ToLowerInvariant();
+        }
+
+        int Next(int i) { i++; while (i < _t.Count && _t[i].Kind == Kind.Space) i++; return i; }
+
+        int Prev(int i) { i--; while (i >= 0 && _t[i].Kind == Kind.Space) i--; return i; }
+
+        bool Is(int i, string text) => i >= 0 && i < _t.Count && (_t[i].Kind == Kind.Word || _t[i].Kind == Kind.Punct) && W(i) == text;
+
+        /// <summary>Index of the ")" that closes the "(" at i.</summary>
+        int Close(int open)
+        {
+            var depth = 0;
+            for (var i = open; i < _t.Count; i++)
+            {
+                if (Is(i, "(")) depth++;
+                else if (Is(i, ")") && --depth == 0) return i;
+            }
+            return _t.Count;
+        }
+
+        /// <summary>Ranges of the arguments between "(" and ")".</summary>
+        List<(int, int)> Args(int open, int close)
+        {
+            var args = new List<(int, int)>();
+            var start = open + 1;
+            var depth = 0;
+            for (var i = open + 1; i < close; i++)
+            {
+                if (Is(i, "(")) depth++;
+                else if (Is(i, ")")) depth--;
+                else if (depth == 0 && Is(i, ",")) { args.Add((start, i)); start = i + 1; }
+            }
+            args.Add((start, close));
+            return args;
+        }
+
+        string Raw(int from, int to)
+        {
+            var sb = new StringBuilder();
+            for (var i = from; i < to; i++) sb.Append(_t[i].Text);
+            return sb.ToString().Trim();
+        }
+
+        static readonly HashSet<string> Statements = new HashSet<string> { "select", "insert", "update", "delete", "set", "declare", "if", "while", "exec", "execute", "drop", "create", "truncate", "merge", "print" };
+
+        /// <summary>Where a statement that T-SQL lets end without ";" ends: ";", ",", or the next statement's keyword, at its depth.</summary>
+        int StatementEnd(int i, bool comma)
+        {
+            var depth = 0;
+            for (; i < _t.Count; i++)
+            {
+                if (Is(i, "(")) depth++;
+                else if (Is(i, ")")) { if (--depth < 0) return i; }
+                else if (depth == 0 && (Is(i, ";") || (comma && Is(i, ",")) || (_t[i].Kind == Kind.Word && Statements.Contains(W(i))))) return i;
+            }
+            return _t.Count;
+        }
+
+        /// <summary>End of the statement part that starts at i: a ")" closing an outer "(", ";", UNION/EXCEPT/INTERSECT, or the end.</summary>
+        int ScopeEnd(int i)
+        {
+            var depth = 0;
+            for (; i < _t.Count; i++)
+            {
+                if (Is(i, "(")) depth++;
+                else if (Is(i, ")")) { if (--depth < 0) return i; }
+                else if (depth == 0 && (Is(i, ";") || Is(i, "union") || Is(i, "except") || Is(i, "intersect"))) return i;
+            }
+            return _t.Count;
+        }
+
+        #endregion
+
+        #region Types and parts
+
+        static readonly HashSet<string> Types = new HashSet<string> {
+            "varchar", "nvarchar", "char", "nchar", "text", "ntext", "sysname", "int", "integer", "bigint", "smallint", "tinyint", "bit",
+            "decimal", "numeric", "money", "smallmoney", "float", "real", "datetime", "datetime2", "smalldatetime", "date", "time", "uniqueidentifier" };
+
+        static readonly HashSet<string> Hints = new HashSet<string> { "nolock", "readuncommitted", "rowlock", "updlock", "holdlock", "readpast", "tablock", "tablockx", "paglock", "xlock" };
+
+        /// <summary>MariaDB cast type of a T-SQL type written as name[(args)].</summary>
+        static string CastType(string type)
+        {
+            type = type.Trim();
+            var paren = type.IndexOf('(');
+            var name = (paren < 0 ? type : type.Substring(0, paren)).Trim().Trim('[', ']').ToLowerInvariant();
+            var args = paren < 0 ? "" : type.Substring(paren + 1).TrimEnd(')', ' ').Trim();
+            switch (name)
+            {
+                case "varchar": case "nvarchar": case "char": case "nchar": case "text": case "ntext": case "sysname":
+                    return args.Length < 1 || args.Equals("max", StringComparison.OrdinalIgnoreCase) ? "char" : "char(" + args + ")";
+                case "int": case "integer": case "bigint": case "smallint": case "tinyint": return "signed";
+                case "bit": return "unsigned";
+                case "decimal": case "numeric": return args.Length < 1 ? "decimal(18,0)" : "decimal(" + args + ")";
+                case "money": case "smallmoney": return "decimal(19,4)";
+                case "float": case "real": return "double";
+                case "datetime": case "datetime2": case "smalldatetime": return "datetime(3)";
+                case "uniqueidentifier": return "char(36)";
+                default: return type;
+            }
+        }
+
+        /// <summary>MariaDB unit of a T-SQL date part.</summary>
+        static string Unit(string part)
+        {
+            switch (part.Trim().Trim('[', ']', '\'').ToLowerInvariant())
+            {
+                case "year": case "yy": case "yyyy": return "YEAR";
+                case "quarter": case "qq": case "q": return "QUARTER";
+                case "month": case "mm": case "m": return "MONTH";
+                case "week": case "wk": case "ww": return "WEEK";
+                case "day": case "dd": case "d": case "dayofyear": case "dy": case "y": case "weekday": case "dw": case "w": return "DAY";
+                case "hour": case "hh": return "HOUR";
+                case "minute": case "mi": case "n": return "MINUTE";
+                case "second": case "ss": case "s": return "SECOND";
+                case "millisecond": case "ms": return "MILLISECOND";
+                case "microsecond": case "mcs": return "MICROSECOND";
+                default: return part.Trim().ToUpperInvariant();
+            }
+        }
+
+        /// <summary>DATE_FORMAT pattern of a CONVERT date style, and how many characters T-SQL keeps.</summary>
+        static string DateStyle(string style, out int keep)
+        {
+            keep = 0;
+            switch (style.Trim())
+            {
+                case "0": case "100": return "%b %e %Y %l:%i%p";
+                case "1": return "%m/%d/%y";
+                case "101": return "%m/%d/%Y";
+                case "2": return "%y.%m.%d";
+                case "102": return "%Y.%m.%d";
+                case "3": return "%d/%m/%y";
+                case "103": return "%d/%m/%Y";
+                case "104": return "%d.%m.%Y";
+                case "105": return "%d-%m-%Y";
+                case "106": return "%d %b %Y";
+                case "107": return "%b %d, %Y";
+                case "8": case "24": case "108": return "%H:%i:%s";
+                case "110": return "%m-%d-%Y";
+                case "111": return "%Y/%m/%d";
+                case "112": return "%Y%m%d";
+                case "13": case "113": keep = 24; return "%d %b %Y %H:%i:%s:%f";
+                case "14": case "114": keep = 12; return "%H:%i:%s:%f";
+                case "20": case "120": return "%Y-%m-%d %H:%i:%s";
+                case "21": case "25": case "121": keep = 23; return "%Y-%m-%d %H:%i:%s.%f";
+                case "23": return "%Y-%m-%d";
+                case "126": case "127": keep = 23; return "%Y-%m-%dT%H:%i:%s.%f";
+                default: return null;
+            }
+        }
+
+        #endregion
+
+        #region Functions
+
+        string Call(string name, List<string> a)
+        {
+            string Arg(int i) => i < a.Count ? a[i] : "";
+            switch (name)
+            {
+                case "getdate": return "now(3)";
+                case "getutcdate": return "utc_timestamp(3)";
+                case "sysdatetime": return "now(6)";
+                case "newid": return "uuid()";
+                case "isnull": return "ifnull(" + string.Join(", ", a) + ")";
+                case "len": return "char_length(rtrim(" + Arg(0) + "))";
+                case "datalength": return "length(" + Arg(0) + ")";
+                case "charindex": return "locate(" + string.Join(", ", a) + ")";
+                case "iif": return "if(" + string.Join(", ", a) + ")";
+                case "replicate": return "repeat(" + string.Join(", ", a) + ")";
+                case "dateadd":
+                    {
+                        var unit = Unit(Arg(0));
+                        if (unit == "MILLISECOND") return $"timestampadd(MICROSECOND, ({Arg(1)}) * 1000, {Arg(2)})";
+                        return $"timestampadd({unit}, {Arg(1)}, {Arg(2)})";
+                    }
+                case "datediff":
+                    {
+                        // T-SQL counts the boundaries crossed between the two dates.
+                        string x = Arg(1), y = Arg(2);
+                        switch (Unit(Arg(0)))
+                        {
+                            case "YEAR": return $"(year({y}) - year({x}))";
+                            case "QUARTER": return $"((year({y}) - year({x})) * 4 + quarter({y}) - quarter({x}))";
+                            case "MONTH": return $"period_diff(date_format({y}, '%Y%m'), date_format({x}, '%Y%m'))";
+                            case "WEEK": return $"floor((datediff({y}, {x}) + dayofweek({x}) - 1) / 7)";
+                            case "DAY": return $"datediff({y}, {x})";
+                            case "HOUR": return $"timestampdiff(HOUR, date_format({x}, '%Y-%m-%d %H:00:00'), date_format({y}, '%Y-%m-%d %H:00:00'))";
+                            case "MINUTE": return $"timestampdiff(MINUTE, date_format({x}, '%Y-%m-%d %H:%i:00'), date_format({y}, '%Y-%m-%d %H:%i:00'))";
+                            case "MILLISECOND": return $"floor(timestampdiff(MICROSECOND, {x}, {y}) / 1000)";
+                            default: return $"timestampdiff({Unit(Arg(0))}, {x}, {y})";
+                        }
+                    }
+                case "datepart":
+                    {
+                        var part = Arg(0).Trim('[', ']', '\'').ToLowerInvariant();
+                        if (part == "weekday" || part == "dw" || part == "w") return $"dayofweek({Arg(1)})";
+                        if (part == "dayofyear" || part == "dy" || part == "y") return $"dayofyear({Arg(1)})";
+                        if (part == "week" || part == "wk" || part == "ww") return $"(week({Arg(1)}, 0) + 1)";
+                        if (part == "millisecond" || part == "ms") return $"floor(microsecond({Arg(1)}) / 1000)";
+                        return $"extract({Unit(part)} from {Arg(1)})";
+                    }
+                case "datename":
+                    {
+                        var part = Arg(0).Trim('[', ']', '\'').ToLowerInvariant();
+                        if (part == "month" || part == "mm" || part == "m") return $"monthname({Arg(1)})";
+                        if (part == "weekday" || part == "dw" || part == "w") return $"dayname({Arg(1)})";
+                        return "cast(" + Call("datepart", a) + " as char)";
+                    }
+                case "convert":
+                    {
+                        var type = CastType(Arg(0));
+                        if (a.Count > 2 && type.StartsWith("char"))
+                        {
+                            var pattern = DateStyle(Arg(2), out var keep);
+                            if (pattern != null)
+                            {
+                                var length = type.Length > 4 ? type.Substring(5).TrimEnd(')') : "";
+                                var text = $"date_format({Arg(1)}, '{pattern}')";
+                                if (int.TryParse(length, out var n) && (keep == 0 || n < keep)) keep = n;
+                                return keep > 0 ? $"left({text}, {keep})" : text;
+                            }
+                        }
+                        return $"cast({Arg(1)} as {type})";
+                    }
+                default: return name + "(" + string.Join(", ", a) + ")";
+            }
+        }
+
+        static readonly HashSet<string> Functions = new HashSet<string> {
+            "getdate", "getutcdate", "sysdatetime", "newid", "isnull", "len", "datalength", "charindex", "iif", "replicate",
+            "dateadd", "datediff", "datepart", "datename", "convert", "cast" };
+
+        #endregion
+
+        /// <summary>Writes the tokens from..to, rewritten.</summary>
+        string Emit(int from, int to)
+        {
+            var sb = new StringBuilder();
+            for (var i = from; i < to; i++)
+            {
+                if (_before.TryGetValue(i, out var before)) { sb.Append(before); _before.Remove(i); }
+                if (_skip.Contains(i)) continue;
+                var t = _t[i];
+                var w = W(i);
+
+                if (t.Kind == Kind.Word)
+                {
+                    var next = Next(i);
+
+                    // Functions.
+                    if (Functions.Contains(w) && Is(next, "(") && !Is(Prev(i), "."))
+                    {
+                        var close = Close(next);
+                        var ranges = Args(next, close);
+                        // CONVERT(x USING cs) and CONVERT(x, type) are MariaDB's own forms.
+                        if (w == "convert" && !Types.Contains(W(Next(next)))) { sb.Append(t.Text); continue; }
+                        if (w == "cast")
+                        {
+                            // CAST(x AS type): rewrite x, map the type.
+                            var asAt = -1;
+                            var depth = 0;
+                            for (var k = next + 1; k < close; k++)
+                            {
+                                if (Is(k, "(")) depth++;
+                                else if (Is(k, ")")) depth--;
+                                else if (depth == 0 && Is(k, "as")) asAt = k;
+                            }
+                            if (asAt < 0) { sb.Append(t.Text); continue; }
+                            sb.Append("cast(").Append(Emit(next + 1, asAt).Trim()).Append(" as ").Append(CastType(Raw(asAt + 1, close))).Append(')');
+                            i = close;
+                            continue;
+                        }
+                        var args = new List<string>();
+                        foreach (var (start, end) in ranges) args.Add(Emit(start, end).Trim());
+                        if (args.Count == 1 && args[0].Length < 1) args.Clear();
+                        if (w == "convert") args[0] = Raw(ranges[0].Item1, ranges[0].Item2);
+                        sb.Append(Call(w, args));
+                        i = close;
+                        continue;
+                    }
+
+                    // TOP n / TOP (n) [PERCENT]: LIMIT n at the end of the statement part.
+                    if (w == "top" && (Is(Prev(i), "select") || Is(Prev(i), "distinct") || Is(Prev(i), "all") || Is(Prev(i), "delete") || Is(Prev(i), "update")))
+                    {
+                        string count;
+                        var last = next;
+                        if (Is(next, "(")) { last = Close(next); count = Emit(next + 1, last).Trim(); }
+                        else count = _t[next].Text;
+                        var after = Next(last);
+                        if (Is(after, "percent")) { i = after; continue; }
+                        if (Is(after, "with") && Is(Next(after), "ties")) last = Next(after);
+                        var end = ScopeEnd(last + 1);
+                        var limit = " limit " + count + " ";
+                        // MariaDB takes no LIMIT in an IN/ANY/ALL/SOME subquery: it is wrapped in a derived table.
+                        var select = Is(Prev(i), "select") ? Prev(i) : Prev(Prev(i));
+                        var wrap = Is(Prev(select), "(") && (Is(Prev(Prev(select)), "in") || Is(Prev(Prev(select)), "any") || Is(Prev(Prev(select)), "all") || Is(Prev(Prev(select)), "some"));
+                        if (wrap)
+                        {
+                            var at = sb.ToString().LastIndexOf(_t[select].Text, StringComparison.Ordinal);
+                            if (at >= 0) { sb.Insert(at, "select * from ("); limit += ") as _top "; }
+                        }
+                        _before[end] = (_before.TryGetValue(end, out var b) ? b : "") + limit;
+                        i = last;
+                        continue;
+                    }
+
+                    // SELECT .. INTO #t FROM ..: CREATE TEMPORARY TABLE #t AS SELECT ..
+                    if (w == "select")
+                    {
+                        var end = ScopeEnd(next);
+                        var depth = 0;
+                        for (var k = next; k < end; k++)
+                        {
+                            if (Is(k, "(")) depth++;
+                            else if (Is(k, ")")) depth--;
+                            else if (depth == 0 && Is(k, "from")) break;
+                            else if (depth == 0 && Is(k, "into") && _t[Next(k)].Kind == Kind.Temp)
+                            {
+                                var name = Next(k);
+                                sb.Append("create temporary table `").Append(_t[name].Text).Append("` as ");
+                                for (var s = k; s <= name; s++) _skip.Add(s);
+                                break;
+                            }
+                        }
+                    }
+
+                    // CREATE TABLE #t / DROP TABLE #t: temporary tables.
+                    if (w == "table" && _t.Count > next && _t[next].Kind == Kind.Temp && (Is(Prev(i), "create") || Is(Prev(i), "drop")))
+                    {
+                        sb.Append("temporary table");
+                        continue;
+                    }
+
+                    // WITH (NOLOCK): dropped.
+                    if (w == "with" && Is(next, "(") && Hints.Contains(W(Next(next))))
+                    {
+                        i = Close(next);
+                        continue;
+                    }
+
+                    // DELETE t WHERE ..: DELETE FROM t WHERE ..
+                    if (w == "delete" && _t.Count > next && _t[next].Kind == Kind.Word && !Is(next, "from") && !Is(next, "top"))
+                    {
+                        var after = Next(next);
+                        while (Is(after, ".")) after = Next(Next(after));
+                        if (!Is(after, "from") && !Is(after, ",")) { sb.Append("delete from"); continue; }
+                    }
+
+                    // db.dbo.t, dbo.t: the schema is dropped (each store is a database).
+                    if (w == "dbo" && Is(next, ".")) { i = next; continue; }
+
+                    // SET @x = ..: ends with ";" where T-SQL lets it run on to the next statement.
+                    if (w == "set" && _t.Count > next && _t[next].Kind == Kind.Var)
+                    {
+                        var k = Prev(i);
+                        var depth = 0;
+                        for (; k >= 0; k = Prev(k))
+                        {
+                            if (Is(k, ")")) depth++;
+                            else if (Is(k, "(")) depth--;
+                            else if (depth == 0 && (Is(k, ";") || (_t[k].Kind == Kind.Word && Statements.Contains(W(k))))) break;
+                        }
+                        if (!Is(k, "update"))
+                        {
+                            var end = StatementEnd(Next(next), false);
+                            if (end < _t.Count && !Is(end, ";") && !Is(end, ")")) _before[end] = (_before.TryGetValue(end, out var b) ? b : "") + "; ";
+                        }
+                    }
+
+                    // DECLARE @x type [= value], ..: SET @x = value (NULL where none).
+                    if (w == "declare" && _t.Count > next && _t[next].Kind == Kind.Var)
+                    {
+                        i = Declare(sb, next) - 1;
+                        continue;
+                    }
+                }
+                else if (t.Kind == Kind.Temp)
+                {
+                    sb.Append('`').Append(t.Text).Append('`');
+                    continue;
+                }
+                // SELECT @x = ..: SELECT @x := ..
+                else if (t.Kind == Kind.Var && Is(Next(i), "=") && (Is(Prev(i), "select") || (Is(Prev(i), ",") && InSelectList(i))))
+                {
+                    sb.Append(t.Text).Append(" :");
+                    continue;
+                }
+                else if (t.Kind == Kind.Punct)
+                {
+                    // db..t
+                    if (w == "." && i + 1 < _t.Count && Is(i + 1, ".")) continue;
+                    // t (NOLOCK)
+                    if (w == "(" && Hints.Contains(W(Next(i))) && _t[Math.Max(0, Prev(i))].Kind == Kind.Word)
+                    {
+                        i = Close(i);
+                        continue;
+                    }
+                }
+                sb.Append(t.Text);
+            }
+            if (_before.TryGetValue(to, out var tail)) { sb.Append(tail); _before.Remove(to); }
+            return sb.ToString();
+        }
+
+        bool InSelectList(int i)
+        {
+            for (var k = Prev(i); k >= 0; k = Prev(k))
+            {
+                if (Is(k, "select")) return true;
+                if (Is(k, "from") || Is(k, "where") || Is(k, "set") || Is(k, ";") || Is(k, "(") || Is(k, ")")) return false;
+            }
+            return false;
+        }
+
+        /// <summary>Writes SET for each variable of a DECLARE; returns the index after it.</summary>
+        int Declare(StringBuilder sb, int i)
+        {
+            var parts = new List<string>();
+            while (i < _t.Count && _t[i].Kind == Kind.Var)
+            {
+                var name = _t[i].Text;
+                var k = Next(i);
+                // The type (with its arguments).
+                if (Is(k, "as")) k = Next(k);
+                if (_t.Count > k && _t[k].Kind == Kind.Word && !Is(k, "=")) { k = Next(k); if (Is(k, "(")) k = Next(Close(k)); }
+                var value = "null";
+                if (Is(k, "="))
+                {
+                    var start = k + 1;
+                    var end = StatementEnd(Next(k), true);
+                    value = Emit(start, end).Trim();
+                    k = end;
+                }
+                parts.Add(name + " = " + value);
+                if (Is(k, ",")) { i = Next(k); continue; }
+                i = k;
+                break;
+            }
+            sb.Append("set ").Append(string.Join(", ", parts));
+            if (!Is(i, ";")) sb.Append(';');
+            return i;
+        }
+
+    }
+
+}
