@@ -37,7 +37,7 @@ namespace Tests
             using (var main = OneProgram.GetSource("mes_main"))
             {
                 OneLanguage.Initialize(main);
-                main.Execute("delete from one_language where _id = 990001");
+                main.Execute("delete from one_language where _id = @id", new { id = 990001 });
                 main.Insert(new LanguageString { Id = 990001, Code = "en", Text = "Pallet {0} not found." });
                 OneLanguage.Load(main, true);
             }

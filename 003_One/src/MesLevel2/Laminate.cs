@@ -35,19 +35,19 @@ namespace One.MesLevel2
         [Column("IsCompleted", ColumnType.Integer)]
         public int IsCompleted { get; set; }
 
-        [Column("PhaseTime", ColumnType.DateTime)]
+        [Column("PhaseTime")]
         public DateTime? PhaseTime { get; set; }
 
-        [Column("CompleteTime", ColumnType.DateTime)]
+        [Column("CompleteTime")]
         public DateTime? CompleteTime { get; set; }
 
-        [Column("CreateTime", ColumnType.DateTime)]
+        [Column("CreateTime")]
         public DateTime? CreateTime { get; set; }
 
-        [Column("EditTime", ColumnType.DateTime)]
+        [Column("EditTime")]
         public DateTime? EditTime { get; set; }
 
-        [Column("LoadTime", ColumnType.DateTime)]
+        [Column("LoadTime")]
         public DateTime? LoadTime { get; set; }
 
         [Column("IsDefault", ColumnType.Integer)]

@@ -54,6 +54,9 @@ using Apewer;
         /// <summary>The distinct items of the array, as an array, in their first order.</summary>
         public static T[] Distinct<T>(this T[] items) => items == null ? new T[0] : Enumerable.Distinct(items).ToArray();
 
+        /// <summary>The distinct texts, as an array, in their first order.</summary>
+        public static string[] Distinct(this IEnumerable<string> items) => items == null ? new string[0] : Enumerable.Distinct(items).ToArray();
+
         /// <summary>A new array with the item added at the end.</summary>
         public static T[] Push<T>(this T[] items, T item)
         {

@@ -9,8 +9,6 @@ namespace Apewer.Source
         Bytes,
         Integer,
         Long,
-        Float,
-        DateTime,
         VarChar,
         VARCHAR = VarChar,
         NVarChar,

@@ -467,7 +467,7 @@ namespace Apewer.Source
         static string SqlType(ColumnAttribute column, ref int rowBytes)
         {
             var type = Nullable.GetUnderlyingType(column.Property.PropertyType) ?? column.Property.PropertyType;
-            if (column.Incremental) return IsInteger(type) ? "bigint auto_increment" : "bigint auto_increment";
+            if (column.Incremental) return "bigint auto_increment";
             if (IsInteger(type)) return type == typeof(bool) ? "tinyint" : "bigint";
             if (type == typeof(double) || type == typeof(float)) return "double";
             if (type == typeof(decimal)) return "decimal(38,10)";
@@ -480,8 +480,6 @@ namespace Apewer.Source
                     case ColumnType.Bytes: return "longblob";
                     case ColumnType.Integer:
                     case ColumnType.Long: return "bigint";
-                    case ColumnType.Float: return "double";
-                    case ColumnType.DateTime: return "datetime(3)";
                     case ColumnType.Text:
                     case ColumnType.NText:
                     case ColumnType.String:

@@ -35,7 +35,12 @@ namespace Apewer.Source
             using (var command = new MySqlCommand("set session sql_mode = 'MSSQL,NO_BACKSLASH_ESCAPES'", connection)) command.ExecuteNonQuery();
         }
 
-        protected override string Prepare(string sql) => TSql.Rewrite(sql);
+        protected override string Prepare(string sql)
+        {
+            // A text the rewrite can't follow goes as it is; the server then reports what it lacks.
+            try { return TSql.Rewrite(sql); }
+            catch { return sql; }
+        }
 
         /// <summary>Creates a store (database) where it is missing; an error text, empty on success.</summary>
         public string CreateStore(string store, int size = 0)

@@ -89,6 +89,8 @@ namespace Apewer.Source
             return text.ToLowerInvariant();
         }
 
+        Kind KindAt(int i) => i >= 0 && i < _t.Count ? _t[i].Kind : Kind.Space;
+
         int Next(int i) { i++; while (i < _t.Count && _t[i].Kind == Kind.Space) i++; return i; }
 
         int Prev(int i) { i--; while (i >= 0 && _t[i].Kind == Kind.Space) i--; return i; }
@@ -368,6 +370,13 @@ namespace Apewer.Source
                         if (w == "convert") args[0] = Raw(ranges[0].Item1, ranges[0].Item2);
                         sb.Append(Call(w, args));
                         i = close;
+                        // GETDATE() + n: n days.
+                        var op = Next(close);
+                        if (w == "getdate" && (Is(op, "+") || Is(op, "-")) && KindAt(Next(op)) == Kind.Num)
+                        {
+                            sb.Append(' ').Append(_t[op].Text).Append(" interval ").Append(_t[Next(op)].Text).Append(" day");
+                            i = Next(op);
+                        }
                         continue;
                     }
 
@@ -377,7 +386,8 @@ namespace Apewer.Source
                         string count;
                         var last = next;
                         if (Is(next, "(")) { last = Close(next); count = Emit(next + 1, last).Trim(); }
-                        else count = _t[next].Text;
+                        else if (next < _t.Count) count = _t[next].Text;
+                        else { sb.Append(t.Text); continue; }
                         var after = Next(last);
                         if (Is(after, "percent")) { i = after; continue; }
                         if (Is(after, "with") && Is(Next(after), "ties")) last = Next(after);
@@ -388,7 +398,7 @@ namespace Apewer.Source
                         var wrap = Is(Prev(select), "(") && (Is(Prev(Prev(select)), "in") || Is(Prev(Prev(select)), "any") || Is(Prev(Prev(select)), "all") || Is(Prev(Prev(select)), "some"));
                         if (wrap)
                         {
-                            var at = sb.ToString().LastIndexOf(_t[select].Text, StringComparison.Ordinal);
+                            var at = select < 0 ? -1 : sb.ToString().LastIndexOf(_t[select].Text, StringComparison.Ordinal);
                             if (at >= 0) { sb.Insert(at, "select * from ("); limit += ") as _top "; }
                         }
                         _before[end] = (_before.TryGetValue(end, out var b) ? b : "") + limit;
@@ -406,7 +416,7 @@ namespace Apewer.Source
                             if (Is(k, "(")) depth++;
                             else if (Is(k, ")")) depth--;
                             else if (depth == 0 && Is(k, "from")) break;
-                            else if (depth == 0 && Is(k, "into") && _t[Next(k)].Kind == Kind.Temp)
+                            else if (depth == 0 && Is(k, "into") && KindAt(Next(k)) == Kind.Temp)
                             {
                                 var name = Next(k);
                                 sb.Append("create temporary table `").Append(_t[name].Text).Append("` as ");
@@ -417,7 +427,7 @@ namespace Apewer.Source
                     }
 
                     // CREATE TABLE #t / DROP TABLE #t: temporary tables.
-                    if (w == "table" && _t.Count > next && _t[next].Kind == Kind.Temp && (Is(Prev(i), "create") || Is(Prev(i), "drop")))
+                    if (w == "table" && KindAt(next) == Kind.Temp && (Is(Prev(i), "create") || Is(Prev(i), "drop")))
                     {
                         sb.Append("temporary table");
                         continue;
@@ -431,7 +441,7 @@ namespace Apewer.Source
                     }
 
                     // DELETE t WHERE ..: DELETE FROM t WHERE ..
-                    if (w == "delete" && _t.Count > next && _t[next].Kind == Kind.Word && !Is(next, "from") && !Is(next, "top"))
+                    if (w == "delete" && KindAt(next) == Kind.Word && !Is(next, "from") && !Is(next, "top"))
                     {
                         var after = Next(next);
                         while (Is(after, ".")) after = Next(Next(after));
@@ -442,7 +452,7 @@ namespace Apewer.Source
                     if (w == "dbo" && Is(next, ".")) { i = next; continue; }
 
                     // SET @x = ..: ends with ";" where T-SQL lets it run on to the next statement.
-                    if (w == "set" && _t.Count > next && _t[next].Kind == Kind.Var)
+                    if (w == "set" && KindAt(next) == Kind.Var)
                     {
                         var k = Prev(i);
                         var depth = 0;
@@ -450,7 +460,7 @@ namespace Apewer.Source
                         {
                             if (Is(k, ")")) depth++;
                             else if (Is(k, "(")) depth--;
-                            else if (depth == 0 && (Is(k, ";") || (_t[k].Kind == Kind.Word && Statements.Contains(W(k))))) break;
+                            else if (depth == 0 && (Is(k, ";") || (KindAt(k) == Kind.Word && Statements.Contains(W(k))))) break;
                         }
                         if (!Is(k, "update"))
                         {
@@ -460,7 +470,7 @@ namespace Apewer.Source
                     }
 
                     // DECLARE @x type [= value], ..: SET @x = value (NULL where none).
-                    if (w == "declare" && _t.Count > next && _t[next].Kind == Kind.Var)
+                    if (w == "declare" && KindAt(next) == Kind.Var)
                     {
                         i = Declare(sb, next) - 1;
                         continue;
@@ -482,7 +492,7 @@ namespace Apewer.Source
                     // db..t
                     if (w == "." && i + 1 < _t.Count && Is(i + 1, ".")) continue;
                     // t (NOLOCK)
-                    if (w == "(" && Hints.Contains(W(Next(i))) && _t[Math.Max(0, Prev(i))].Kind == Kind.Word)
+                    if (w == "(" && Hints.Contains(W(Next(i))) && KindAt(Prev(i)) == Kind.Word)
                     {
                         i = Close(i);
                         continue;
@@ -514,7 +524,7 @@ namespace Apewer.Source
                 var k = Next(i);
                 // The type (with its arguments).
                 if (Is(k, "as")) k = Next(k);
-                if (_t.Count > k && _t[k].Kind == Kind.Word && !Is(k, "=")) { k = Next(k); if (Is(k, "(")) k = Next(Close(k)); }
+                if (KindAt(k) == Kind.Word && !Is(k, "=")) { k = Next(k); if (Is(k, "(")) k = Next(Close(k)); }
                 var value = "null";
                 if (Is(k, "="))
                 {
