@@ -16,6 +16,15 @@ namespace One
         {
             var models = new List<Type>();
             if (stores == null || stores.Length < 1) return models.ToArray();
+            // 程序集在首次使用其类型时才加载，先加载已加载程序集所引用的程序集，使它们的数据模型也被找到。
+            foreach (var loaded in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (loaded.IsDynamic) continue;
+                foreach (var name in loaded.GetReferencedAssemblies())
+                {
+                    try { Assembly.Load(name); } catch { }
+                }
+            }
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 if (assembly.IsDynamic) continue;

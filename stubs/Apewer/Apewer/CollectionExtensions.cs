@@ -33,6 +33,15 @@ using Apewer;
 
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action) => CollectionUtility.ForEach(items, action);
 
+        /// <summary>Calls the action with the items in groups of at most limit items.</summary>
+        public static void ForEach<T>(this IEnumerable<T> items, int limit, Action<T[]> action)
+        {
+            if (items == null || action == null) return;
+            var all = items.ToArray();
+            if (limit < 1) limit = all.Length < 1 ? 1 : all.Length;
+            for (var i = 0; i < all.Length; i += limit) action(all.Skip(i).Take(limit).ToArray());
+        }
+
         public static bool In<T>(this T value, params T[] values) => CollectionUtility.In(value, values);
 
         /// <summary>The first item, or the given value when there is none.</summary>
@@ -40,6 +49,13 @@ using Apewer;
 
         /// <summary>The first item, or the given value when there is none.</summary>
         public static T First<T>(this List<T> items, T defaultValue = default) => items != null && items.Count > 0 ? items[0] : defaultValue;
+
+        /// <summary>The first item, or the given value when there is none.</summary>
+        public static T First<T>(this IEnumerable<T> items, T defaultValue)
+        {
+            if (items != null) foreach (var item in items) return item;
+            return defaultValue;
+        }
 
         /// <summary>The items in ascending order (of the key, when given).</summary>
         public static T[] Ascend<T>(this IEnumerable<T> items) => items == null ? new T[0] : items.OrderBy(x => x).ToArray();

@@ -21,6 +21,8 @@ using Apewer;
 
         public static long Int64(this object value) => NumberUtility.Int64(value);
 
+        public static byte Byte(this object value) => NumberUtility.Byte(value);
+
         public static double Double(this object value) => NumberUtility.Double(value);
 
         public static decimal Decimal(this object value) => NumberUtility.Decimal(value);

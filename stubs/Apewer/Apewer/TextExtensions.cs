@@ -97,6 +97,9 @@ using Apewer;
         /// <summary>The MD5 of the UTF-8 bytes of the text, as 32 lowercase hex digits.</summary>
         public static string MD5(this string text) => BytesUtility.ToX2(BytesUtility.MD5(TextUtility.Bytes(text)), false);
 
+        /// <summary>The MD5 of the UTF-8 bytes of the text, as 32 hex digits.</summary>
+        public static string MD5(this string text, bool upper) => BytesUtility.ToX2(BytesUtility.MD5(TextUtility.Bytes(text)), upper);
+
         /// <summary>Two hex digits per byte, lowercase unless upper.</summary>
         public static string X2(this byte[] bytes, bool upper = false) => BytesUtility.ToX2(bytes, upper);
 
@@ -137,6 +140,9 @@ using Apewer;
 
         /// <summary>The texts joined by the separator ("," when none is given).</summary>
         public static string Join(this IEnumerable<string> texts, string separator = ",") => texts == null ? "" : string.Join(separator ?? "", texts);
+
+        /// <summary>The texts joined by the separator; with removeEmpty, null and empty texts are left out.</summary>
+        public static string Join(this IEnumerable<string> texts, string separator, bool removeEmpty) => texts == null ? "" : string.Join(separator ?? "", removeEmpty ? texts.Where(x => !string.IsNullOrEmpty(x)) : texts);
 
         /// <summary>The texts trimmed, without null or empty ones; with distinct, each text once.</summary>
         public static string[] Trim(this IEnumerable<string> texts, bool distinct = false)

@@ -599,7 +599,7 @@ namespace Apewer.Source
             return null;
         }
 
-        public string Update(object record, string table = null, bool adjust = true)
+        public string Update(object record, string table = null, bool adjust = true, bool updateUid = false)
         {
             if (record == null) return "The record is null.";
             var structure = StructureOf(record.GetType());
@@ -607,7 +607,7 @@ namespace Apewer.Source
             var key = KeyOf(structure);
             if (key == null) return $"The type {record.GetType().Name} has no key column.";
             if (adjust && record is IRecordStamp stamped) stamped.Updated = stamped.GenerateStamp();
-            var columns = structure.Columns.Where(x => x != key && !x.Incremental).ToArray();
+            var columns = structure.Columns.Where(x => x != key && (updateUid || !x.Incremental)).ToArray();
             if (columns.Length < 1) return null;
             var parameters = new Dictionary<string, object>();
             for (var i = 0; i < columns.Length; i++) parameters.Add("@p" + i.ToString(), ToParameter(columns[i], record));

@@ -18,7 +18,7 @@ namespace Apewer.Source
         string Insert(object record, string table = null, bool adjust = true, bool ignoreError = false, bool insertUid = false);
 
         /// <summary>Updates a record by its key; adjust renews the Updated stamp. An error text, empty on success.</summary>
-        string Update(object record, string table = null, bool adjust = true);
+        string Update(object record, string table = null, bool adjust = true, bool updateUid = false);
 
         T[] Query<T>(string sql, object parameters = null);
 

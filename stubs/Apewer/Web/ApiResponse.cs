@@ -50,8 +50,12 @@ namespace Apewer.Web
             return null;
         }
 
-        /// <summary>设置 Data，返回 null。</summary>
-        public string SetData(object value, bool lower = false) => Set(value, lower);
+        /// <summary>设置 Data，返回此响应。</summary>
+        public ApiResponse SetData(object value, bool lower = false)
+        {
+            Set(value, lower);
+            return this;
+        }
 
         /// <summary>以驼峰形式的属性名设置 Data，返回 null。</summary>
         public string CamelSet(object value, bool lower = false)
