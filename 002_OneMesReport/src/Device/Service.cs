@@ -251,6 +251,18 @@ namespace One.MesReport.Device
                         }
             }
 
+            /// <summary>查询每个设备在这一时间内各个状态的累计秒数。</summary>
+            public static Tuple<Device, double[]>[] StatusDuration(IDbClient mesReport, DateTime begin, DateTime end, int types = 6)
+            {
+                return EveryDevice(mesReport, begin.Stamp(), end.Stamp(), types);
+            }
+
+            /// <summary>设备类型的名称：Laminator 为层压机，其它类型用其编码。</summary>
+            public static string ExplainType(string eqtype)
+            {
+                return eqtype == "Laminator" ? "层压机" : eqtype;
+            }
+
         }
 
         /// <summary>

@@ -336,7 +336,7 @@ left join device_status b on b._flag = 1 and b._store = '{store}'
                 }
             }
             // 补工位描述
-            using (var configs = new Service()) {
+            using (var configs = new MesMain.Service()) {
                 var dictWks = configs.ConfigWorkstation(false).ToDictionary(x => x.wks_id);
                 var outItems = new List<Item>(); // 输出
                 foreach (var workstation in bySide) {

@@ -43,7 +43,7 @@ namespace One.MesReport.Device {
             // A blank or whitespace area code keeps every record; otherwise a record stays only if
             // its device is a workstation in that area.
             if (areacode.NotEmpty()) {
-                using (var service = new Service()) {
+                using (var service = new MesMain.Service()) {
                     var ws = service.ConfigWorkstation(false);
                     var buf = new Apewer.ArrayBuilder<WeldingShiftlyInfo>(256);
                     foreach (var info in infos) {

@@ -64,49 +64,49 @@ namespace One.MesReport
         [Column("_b1_status", ColumnType.NVarChar191)]
         public string B1Status { get; set; }
 
-        [Column("_b1_duration", ColumnType.Float)]
+        [Column("_b1_duration")]
         public double B1Duration { get; set; }
 
-        [Column("_b1_temp", ColumnType.Float)]
+        [Column("_b1_temp")]
         public double B1Temp { get; set; }
 
-        [Column("_b1_hot_furnace_temp", ColumnType.Float)]
+        [Column("_b1_hot_furnace_temp")]
         public double B1HotFurnaceTemp { get; set; }
 
-        [Column("_b1_vacuum_duration", ColumnType.Float)]
+        [Column("_b1_vacuum_duration")]
         public double B1VacuumDuration { get; set; }
 
-        [Column("_b1_pressure1", ColumnType.Float)]
+        [Column("_b1_pressure1")]
         public double B1Pressure1 { get; set; }
 
-        [Column("_b1_pressure2", ColumnType.Float)]
+        [Column("_b1_pressure2")]
         public double B1Pressure2 { get; set; }
 
-        [Column("_b1_pressure3", ColumnType.Float)]
+        [Column("_b1_pressure3")]
         public double B1Pressure3 { get; set; }
 
         [Column("_b2_status", ColumnType.NVarChar191)]
         public string B2Status { get; set; }
 
-        [Column("_b2_duration", ColumnType.Float)]
+        [Column("_b2_duration")]
         public double B2Duration { get; set; }
 
-        [Column("_b2_temp", ColumnType.Float)]
+        [Column("_b2_temp")]
         public double B2Temp { get; set; }
 
-        [Column("_b2_hot_furnace_temp", ColumnType.Float)]
+        [Column("_b2_hot_furnace_temp")]
         public double B2HotFurnaceTemp { get; set; }
 
-        [Column("_b2_vacuum_duration", ColumnType.Float)]
+        [Column("_b2_vacuum_duration")]
         public double B2VacuumDuration { get; set; }
 
-        [Column("_b2_pressure1", ColumnType.Float)]
+        [Column("_b2_pressure1")]
         public double B2Pressure1 { get; set; }
 
-        [Column("_b2_pressure2", ColumnType.Float)]
+        [Column("_b2_pressure2")]
         public double B2Pressure2 { get; set; }
 
-        [Column("_b2_pressure3", ColumnType.Float)]
+        [Column("_b2_pressure3")]
         public double B2Pressure3 { get; set; }
     }
 }

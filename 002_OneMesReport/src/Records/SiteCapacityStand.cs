@@ -52,7 +52,7 @@ namespace One.MesReport
         [Column("pack", ColumnType.Long)]
         public long Pack { get; set; }
 
-        [Column("createtime", ColumnType.DateTime)]
+        [Column("createtime")]
         public DateTime CreateTime { get; set; }
     }
 }

@@ -77,61 +77,61 @@ namespace One.MesReport
         [Column("_b_bad", ColumnType.Long)]
         public long BBad { get; set; }
 
-        [Column("_a_welding_temp", ColumnType.Float)]
+        [Column("_a_welding_temp")]
         public double AWeldingTemp { get; set; }
 
-        [Column("_b_welding_temp", ColumnType.Float)]
+        [Column("_b_welding_temp")]
         public double BWeldingTemp { get; set; }
 
-        [Column("_a_heating_temp", ColumnType.Float)]
+        [Column("_a_heating_temp")]
         public double AHeatingTemp { get; set; }
 
-        [Column("_b_heating_temp", ColumnType.Float)]
+        [Column("_b_heating_temp")]
         public double BHeatingTemp { get; set; }
 
-        [Column("_a_run_duration", ColumnType.Float)]
+        [Column("_a_run_duration")]
         public double ARunDuration { get; set; }
 
-        [Column("_b_run_duration", ColumnType.Float)]
+        [Column("_b_run_duration")]
         public double BRunDuration { get; set; }
 
-        [Column("_duration_baoyang", ColumnType.Float)]
+        [Column("_duration_baoyang")]
         public double DurationBaoyang { get; set; }
 
-        [Column("_duration_weixiu", ColumnType.Float)]
+        [Column("_duration_weixiu")]
         public double DurationWeixiu { get; set; }
 
-        [Column("_duration_daiji", ColumnType.Float)]
+        [Column("_duration_daiji")]
         public double DurationDaiji { get; set; }
 
-        [Column("_duration_shengchan", ColumnType.Float)]
+        [Column("_duration_shengchan")]
         public double DurationShengchan { get; set; }
 
-        [Column("_duration_huanliao", ColumnType.Float)]
+        [Column("_duration_huanliao")]
         public double DurationHuanliao { get; set; }
 
-        [Column("_duration_zhunbei", ColumnType.Float)]
+        [Column("_duration_zhunbei")]
         public double DurationZhunbei { get; set; }
 
-        [Column("_oee", ColumnType.Float)]
+        [Column("_oee")]
         public double OEE { get; set; }
 
-        [Column("_av", ColumnType.Float)]
+        [Column("_av")]
         public double AV { get; set; }
 
-        [Column("_lf", ColumnType.Float)]
+        [Column("_lf")]
         public double LF { get; set; }
 
-        [Column("_me", ColumnType.Float)]
+        [Column("_me")]
         public double ME { get; set; }
 
-        [Column("_se", ColumnType.Float)]
+        [Column("_se")]
         public double SE { get; set; }
 
-        [Column("_utilization", ColumnType.Float)]
+        [Column("_utilization")]
         public double Utilization { get; set; }
 
-        [Column("_performance_efficiency", ColumnType.Float)]
+        [Column("_performance_efficiency")]
         public double PerformanceEfficiency { get; set; }
     }
 }

@@ -42,11 +42,11 @@ namespace One.MesMain
         }
 
         /// <summary>线别；指定车间时只列出该车间的线别。</summary>
-        public df_lines[] DefinedLines(string areaCode, bool onlyActive)
+        public df_lines[] DefinedLines(string areaCode = null, bool enabledOnly = false)
         {
             var sql = "select * from df_lines where 1 = 1";
             if (areaCode.NotEmpty()) sql += " and area_code = @area_code";
-            if (onlyActive) sql += " and active_flag = 1";
+            if (enabledOnly) sql += " and active_flag = 1";
             return Query<df_lines>(sql, new Dictionary<string, object> { { "@area_code", areaCode ?? "" } });
         }
 

@@ -106,6 +106,9 @@ using Apewer;
             return distinct ? items.Distinct().ToList() : items.ToList();
         }
 
+        /// <summary>Adds several items to the list.</summary>
+        public static void Add<T>(this List<T> list, params T[] items) { if (items != null) list.AddRange(items); }
+
         /// <summary>The items as an array, or null when there are none.</summary>
         public static T[] ToArrayOrNull<T>(this IEnumerable<T> items)
         {

@@ -23,6 +23,18 @@ using Apewer;
 
         public static byte Byte(this object value) => NumberUtility.Byte(value);
 
+        /// <summary>The rows as dynamic objects with one member per key.</summary>
+        public static object[] Dynamic(this ObjectSet[] rows)
+        {
+            if (rows == null) return new object[0];
+            return rows.Select(row =>
+            {
+                System.Collections.Generic.IDictionary<string, object> item = new System.Dynamic.ExpandoObject();
+                if (row != null) foreach (var pair in row.Origin()) item[pair.Key] = pair.Value;
+                return (object)item;
+            }).ToArray();
+        }
+
         public static double Double(this object value) => NumberUtility.Double(value);
 
         public static decimal Decimal(this object value) => NumberUtility.Decimal(value);
@@ -61,6 +73,36 @@ using Apewer;
         public static T GetAttribute<T>(this ParameterInfo parameter, bool inherit = false) where T : Attribute => RuntimeUtility.GetAttribute<T>(parameter, inherit);
 
         public static Type[] GetTypes(this Assembly assembly, bool onlyExported) => RuntimeUtility.GetTypes(assembly, onlyExported);
+
+        /// <summary>The value of the property on the instance.</summary>
+        public static object Get(this PropertyInfo property, object instance) => property?.GetValue(instance, null);
+
+        public static double ToDouble(this decimal value) => (double)value;
+
+        /// <summary>
+        /// A new TTarget with each writable property set from the source's readable property of the same name;
+        /// with exactly, only properties of the same type are copied, otherwise values are converted where possible.
+        /// </summary>
+        public static TTarget Clone<TSource, TTarget>(this TSource source, bool exactly = false) where TTarget : new()
+        {
+            if (source == null) return default(TTarget);
+            var target = new TTarget();
+            foreach (var to in typeof(TTarget).GetProperties(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (!to.CanWrite || to.GetIndexParameters().Length > 0) continue;
+                var from = typeof(TSource).GetProperty(to.Name, BindingFlags.Instance | BindingFlags.Public);
+                if (from == null || !from.CanRead || from.GetIndexParameters().Length > 0) continue;
+                var value = from.GetValue(source, null);
+                if (from.PropertyType != to.PropertyType)
+                {
+                    if (exactly) continue;
+                    try { value = value == null ? null : Convert.ChangeType(value, Nullable.GetUnderlyingType(to.PropertyType) ?? to.PropertyType); }
+                    catch { continue; }
+                }
+                to.SetValue(target, value, null);
+            }
+            return target;
+        }
 
         /// <summary>The message of the exception and of its inner ones.</summary>
         public static string Message(this Exception exception)

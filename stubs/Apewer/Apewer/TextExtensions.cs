@@ -138,6 +138,9 @@ using Apewer;
 
         public static bool In(this string text, params string[] values) => values != null && values.Contains(text);
 
+        /// <summary>string.Format with the text as the format.</summary>
+        public static string Format(this string format, params object[] args) => format == null ? null : string.Format(format, args);
+
         /// <summary>The texts joined by the separator ("," when none is given).</summary>
         public static string Join(this IEnumerable<string> texts, string separator = ",") => texts == null ? "" : string.Join(separator ?? "", texts);
 

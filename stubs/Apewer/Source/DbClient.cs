@@ -415,7 +415,7 @@ namespace Apewer.Source
         }
 
         /// <summary>The rows of a query as dynamic objects with one member per column.</summary>
-        public object[] Dynamic(string sql, Dictionary<string, object> parameters = null, bool trim = false)
+        public dynamic[] Dynamic(string sql, Dictionary<string, object> parameters = null, bool trim = false)
         {
             using (var query = Query(sql, parameters))
             {

@@ -50,7 +50,7 @@ namespace Apewer.Source
         T[] Column<T>(string sql, Func<string, T> convert);
 
         /// <summary>The rows of a query as dynamic objects with one member per column.</summary>
-        object[] Dynamic(string sql, Dictionary<string, object> parameters = null, bool trim = false);
+        dynamic[] Dynamic(string sql, Dictionary<string, object> parameters = null, bool trim = false);
 
         /// <summary>The first two columns of a query as keys and values; a repeated key keeps its first value unless replace.</summary>
         Dictionary<TKey, TValue> Dictionary<TKey, TValue>(string sql, Func<object, TKey> key, Func<object, TValue> value, bool replace = false);

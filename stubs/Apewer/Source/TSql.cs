@@ -72,7 +72,8 @@ namespace Apewer.Source
                 else if (char.IsDigit(c)) { while (j < n && (char.IsLetterOrDigit(s[j]) || s[j] == '.')) j++; kind = Kind.Num; }
                 else if (IsWordChar(c)) { while (j < n && IsWordChar(s[j])) j++; kind = Kind.Word; }
                 else kind = Kind.Punct;
-                list.Add(new Token { Kind = kind, Text = s.Substring(i, j - i) });
+                // A "--" comment becomes a space: T-SQL takes "--x", MariaDB only "-- x".
+                list.Add(new Token { Kind = kind, Text = kind == Kind.Space && c == '-' ? " " : s.Substring(i, j - i) });
                 i = j;
             }
             return list;
@@ -249,6 +250,8 @@ namespace Apewer.Source
         string Call(string name, List<string> a)
         {
             string Arg(int i) => i < a.Count ? a[i] : "";
+            // A date given as the number 0 is T-SQL's day zero, 1900-01-01.
+            string Date(int i) => Arg(i).Trim() == "0" ? "'1900-01-01'" : Arg(i);
             switch (name)
             {
                 case "getdate": return "now(3)";
@@ -264,13 +267,13 @@ namespace Apewer.Source
                 case "dateadd":
                     {
                         var unit = Unit(Arg(0));
-                        if (unit == "MILLISECOND") return $"timestampadd(MICROSECOND, ({Arg(1)}) * 1000, {Arg(2)})";
-                        return $"timestampadd({unit}, {Arg(1)}, {Arg(2)})";
+                        if (unit == "MILLISECOND") return $"timestampadd(MICROSECOND, ({Arg(1)}) * 1000, {Date(2)})";
+                        return $"timestampadd({unit}, {Arg(1)}, {Date(2)})";
                     }
                 case "datediff":
                     {
                         // T-SQL counts the boundaries crossed between the two dates.
-                        string x = Arg(1), y = Arg(2);
+                        string x = Date(1), y = Date(2);
                         switch (Unit(Arg(0)))
                         {
                             case "YEAR": return $"(year({y}) - year({x}))";
@@ -336,6 +339,8 @@ namespace Apewer.Source
                 if (_skip.Contains(i)) continue;
                 var t = _t[i];
                 var w = W(i);
+                // LINES is reserved in MariaDB, not in T-SQL, where queries take it as a name.
+                if (t.Kind == Kind.Word && w == "lines" && t.Text.Length == w.Length) { sb.Append('`').Append(t.Text).Append('`'); continue; }
 
                 if (t.Kind == Kind.Word)
                 {
