@@ -42,6 +42,14 @@ namespace One.MesReport.Cron
         }
 
         /// <summary>
+        /// Writes a log line with the object as its sender.
+        /// </summary>
+        internal static void Write(this object sender, params object[] content)
+        {
+            Logger.Default.Text(sender, content);
+        }
+
+        /// <summary>
         /// Converts a stamp to its DateTime.
         /// </summary>
         internal static System.DateTime DateTime(long stamp)

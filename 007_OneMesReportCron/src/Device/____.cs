@@ -39,9 +39,8 @@ namespace One.MesReport.Cron.Device
 
             int count = Sync(eap, report, srcTable, dstTable, hour);
             Logger.Write(this, $"已同步汇总数据结果 {count} 行。", hour.Lucid(true, true));
-            // Returns true even when nothing was written, so the constructor loop relies on
-            // GetHour moving forward between passes.
-            return true;
+            // One pass reads every hour from the start hour on, so the constructor loop ends here.
+            return false;
         }
 
         int Sync(IDbClient eap, IDbClient report, string srcTable, string dstTable, DateTime begin)

@@ -29,7 +29,7 @@ namespace One.GalvevexSCADA
         [Column(ColumnType.NVarChar191)]
         public string NGString { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime ReadTime { get; set; }
     }
 }

@@ -23,7 +23,7 @@ namespace One.GalvevexSCADA
         [Column("EquipmentCode", ColumnType.NVarChar191)]
         public string EquipmentCode { get; set; }
 
-        [Column("ReadTime", ColumnType.DateTime)]
+        [Column("ReadTime")]
         public DateTime ReadTime { get; set; }
 
         [Column("ID", ColumnType.Long)]
@@ -608,25 +608,25 @@ namespace One.GalvevexSCADA
         [Column("ZR891", ColumnType.Integer)]
         public int ZR891 { get; set; }
 
-        [Column("ZR892", ColumnType.Float)]
+        [Column("ZR892")]
         public double ZR892 { get; set; }
 
-        [Column("ZR894", ColumnType.Float)]
+        [Column("ZR894")]
         public double ZR894 { get; set; }
 
-        [Column("ZR896", ColumnType.Float)]
+        [Column("ZR896")]
         public double ZR896 { get; set; }
 
-        [Column("ZR898", ColumnType.Float)]
+        [Column("ZR898")]
         public double ZR898 { get; set; }
 
-        [Column("ZR900", ColumnType.Float)]
+        [Column("ZR900")]
         public double ZR900 { get; set; }
 
-        [Column("ZR902", ColumnType.Float)]
+        [Column("ZR902")]
         public double ZR902 { get; set; }
 
-        [Column("ZR904", ColumnType.Float)]
+        [Column("ZR904")]
         public double ZR904 { get; set; }
 
         [Column("ZR910", ColumnType.Integer)]

@@ -20,13 +20,13 @@ namespace One.Laminator
         [Column(ColumnType.NVarChar191)]
         public string AlarmCode { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime AlarmTime { get; set; }
 
         [Column(ColumnType.Integer)]
         public int IsHandled { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime HandleTime { get; set; }
     }
 }

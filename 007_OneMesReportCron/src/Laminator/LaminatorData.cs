@@ -32,19 +32,19 @@ namespace One.Laminator
         [Column(ColumnType.Integer)]
         public int IsCompleted { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime? PhaseTime { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime? CompleteTime { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime? CreateTime { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime? EditTime { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime? LoadTime { get; set; }
 
         [Column(ColumnType.Integer)]

@@ -20,7 +20,7 @@ namespace One.Laminator
         [Column(ColumnType.NVarChar191)]
         public string Status { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime? PhaseTime { get; set; }
 
         [Column(ColumnType.NVarChar191)]

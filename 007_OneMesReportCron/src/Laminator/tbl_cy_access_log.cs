@@ -20,7 +20,7 @@ namespace One.Laminator
         [Column(ColumnType.NVarChar191)]
         public string serial_nbr { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime log_date { get; set; }
 
         [Column(ColumnType.Integer)]

@@ -23,7 +23,7 @@ namespace One.MesLevel2
         [Column("equipment_code", ColumnType.NVarChar191)]
         public string EquipmentCode { get; set; }
 
-        [Column("gh_time", ColumnType.DateTime)]
+        [Column("gh_time")]
         public DateTime GhTime { get; set; }
     }
 }

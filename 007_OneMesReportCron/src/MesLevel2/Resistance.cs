@@ -26,7 +26,7 @@ namespace One.MesLevel2
         [Column("equipment_code", ColumnType.NVarChar191)]
         public string EquipmentCode { get; set; }
 
-        [Column("create_time", ColumnType.DateTime)]
+        [Column("create_time")]
         public DateTime CreateTime { get; set; }
     }
 }

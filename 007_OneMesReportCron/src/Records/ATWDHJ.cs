@@ -35,7 +35,7 @@ namespace One.MesReport
         [Column("_read_lucid", ColumnType.NVarChar191)]
         public string ReadLucid { get; set; }
 
-        [Column("_read_dt", ColumnType.DateTime)]
+        [Column("_read_dt")]
         public DateTime ReadDT { get; set; }
 
         [Column("_status_name", ColumnType.NVarChar191)]
@@ -83,10 +83,10 @@ namespace One.MesReport
         [Column("EquipmentCode", ColumnType.NVarChar191)]
         public string EquipmentCode { get; set; }
 
-        [Column("CreateTime", ColumnType.DateTime)]
+        [Column("CreateTime")]
         public DateTime CreateTime { get; set; }
 
-        [Column("UpdateTime", ColumnType.DateTime)]
+        [Column("UpdateTime")]
         public DateTime UpdateTime { get; set; }
 
         [Column("CreateUserId", ColumnType.Integer)]

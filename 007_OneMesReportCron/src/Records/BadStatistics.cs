@@ -44,7 +44,7 @@ namespace One.MesReport
         [Column("visit_total", ColumnType.Long)]
         public long VisitTotal { get; set; }
 
-        [Column("_pass_rate", ColumnType.Float)]
+        [Column("_pass_rate")]
         public float PassRate { get; set; }
 
         [Column("_json", ColumnType.Text)]

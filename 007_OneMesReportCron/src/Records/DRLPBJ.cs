@@ -35,7 +35,7 @@ namespace One.MesReport
         [Column("_read_lucid", ColumnType.NVarChar191)]
         public string ReadLucid { get; set; }
 
-        [Column("_read_dt", ColumnType.DateTime)]
+        [Column("_read_dt")]
         public DateTime ReadDT { get; set; }
 
         [Column("_normeto_status", ColumnType.Integer)]

@@ -29,34 +29,34 @@ namespace One.MesReport
         [Column(ColumnType.Long)]
         public long NgQty { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double Oee { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double Av { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double LF { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double Me { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double Se { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double PerformanceEfficiency { get; set; }
 
         [Column(ColumnType.Integer)]
         public int MachineState { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double StandardOutput { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double CycleTime { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double OkRate { get; set; }
 
         [Column(ColumnType.Long)]
@@ -77,7 +77,7 @@ namespace One.MesReport
         [Column(ColumnType.NVarChar191)]
         public string EquipmentCode { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime CreateTime { get; set; }
 
         [Column(ColumnType.Long)]

@@ -35,7 +35,7 @@ namespace One.MesReport
         [Column("_cytotal", ColumnType.Long)]
         public long CYtotal { get; set; }
 
-        [Column("_rate", ColumnType.Float)]
+        [Column("_rate")]
         public double Rate { get; set; }
     }
 }

@@ -23,7 +23,7 @@ namespace One.MesReport
         [Column("latest_id", ColumnType.Long)]
         public long LatestId { get; set; }
 
-        [Column("latest_create_time", ColumnType.DateTime)]
+        [Column("latest_create_time")]
         public DateTime? LatestCreateTime { get; set; }
 
         [Column("latest_ok_qty", ColumnType.Long)]

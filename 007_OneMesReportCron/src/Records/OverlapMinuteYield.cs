@@ -23,7 +23,7 @@ namespace One.MesReport
         [Column("first_id", ColumnType.Long)]
         public long FirstId { get; set; }
 
-        [Column("first_create_time", ColumnType.DateTime)]
+        [Column("first_create_time")]
         public DateTime FirstCreateTime { get; set; }
 
         [Column("first_ok_qty", ColumnType.Long)]

@@ -35,6 +35,9 @@ using Apewer;
             }).ToArray();
         }
 
+        /// <summary>The object of type T that the Json holds, default(T) when the Json is null.</summary>
+        public static T Object<T>(Json json, bool ignoreCase = true) => json == null ? default(T) : json.Object<T>(ignoreCase);
+
         public static double Double(this object value) => NumberUtility.Double(value);
 
         public static decimal Decimal(this object value) => NumberUtility.Decimal(value);

@@ -123,8 +123,8 @@ using Apewer;
 
         public static string AssureStarts(this string text, string start = "/") => TextUtility.AssureStarts(text, start);
 
-        /// <summary>The time the text holds, default(DateTime) when none.</summary>
-        public static DateTime AsDateTime(this string text) => ClockUtility.DateTime(text);
+        /// <summary>The time the text holds, null when none.</summary>
+        public static DateTime? AsDateTime(this string text) { var parsed = ClockUtility.Parse(text); return parsed == null ? (DateTime?)null : parsed.Value; }
 
         /// <summary>The Json that the text holds, or the Json of any other value.</summary>
         public static Json ToJson(this object value) => Apewer.Json.From(value);

@@ -352,6 +352,9 @@ namespace Apewer.Source
             return InTransaction(() => { action(); return null; });
         }
 
+        /// <summary>Runs a function in a transaction, as InTransaction(func); the name tells who runs it.</summary>
+        public string InTransaction(Func<string> func, string name) => InTransaction(func);
+
         /// <summary>Runs a function in a transaction: an error text returned (or an exception thrown) rolls it back.</summary>
         public string InTransaction(Func<string> func)
         {

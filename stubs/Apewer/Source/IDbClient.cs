@@ -19,6 +19,9 @@ namespace Apewer.Source
         /// <summary>Runs a function in a transaction: an error text returned (or an exception thrown) rolls it back; the text is returned.</summary>
         string InTransaction(Func<string> func);
 
+        /// <summary>Runs a function in a transaction, as InTransaction(func); the name tells who runs it.</summary>
+        string InTransaction(Func<string> func, string name);
+
     }
 
 }

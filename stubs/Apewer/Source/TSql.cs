@@ -69,7 +69,14 @@ namespace Apewer.Source
                 }
                 else if (c == '@') { while (j < n && s[j] == '@') j++; while (j < n && IsWordChar(s[j])) j++; kind = Kind.Var; }
                 else if (c == '#' && j < n && (IsWordChar(s[j]) || s[j] == '#')) { while (j < n && s[j] == '#') j++; while (j < n && IsWordChar(s[j])) j++; kind = Kind.Temp; }
-                else if (char.IsDigit(c)) { while (j < n && (char.IsLetterOrDigit(s[j]) || s[j] == '.')) j++; kind = Kind.Num; }
+                else if (char.IsDigit(c))
+                {
+                    var hex = c == '0' && j < n && (s[j] == 'x' || s[j] == 'X');
+                    while (j < n && (char.IsDigit(s[j]) || s[j] == '.' || (hex && char.IsLetterOrDigit(s[j])))) j++;
+                    kind = Kind.Num;
+                    // T-SQL reads "1=1and x" as "1=1 and x"; MariaDB needs the space.
+                    if (!hex && j < n && IsWordChar(s[j])) { list.Add(new Token { Kind = kind, Text = s.Substring(i, j - i) }); list.Add(new Token { Kind = Kind.Space, Text = " " }); i = j; continue; }
+                }
                 else if (IsWordChar(c)) { while (j < n && IsWordChar(s[j])) j++; kind = Kind.Word; }
                 else kind = Kind.Punct;
                 // A "--" comment becomes a space: T-SQL takes "--x", MariaDB only "-- x".

@@ -17,31 +17,31 @@ namespace One.GalvevexSCADA.LorriVex
         [Column(ColumnType.NVarChar191)]
         public string EquipmentName { get; set; }
 
-        [Column(ColumnType.DateTime)]
+        [Column]
         public DateTime LastModificationTime { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double A_WeldingTemp { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double B_WeldingTemp { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double A_Front_Heating_Temp { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double A_Back_Heating_Temp { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double B_Front_Heating_Temp { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double B_Back_Heating_Temp { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double A_RunTimes { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double B_RunTimes { get; set; }
 
         [Column(ColumnType.Long)]

@@ -35,13 +35,13 @@ namespace One.MesReport.Device
         [Column("_read_lucid", ColumnType.NVarChar191)]
         public string ReadLucid { get; set; }
 
-        [Column("_read_dt", ColumnType.DateTime)]
+        [Column("_read_dt")]
         public DateTime ReadDT { get; set; }
 
         [Column("_machine_state_desc", ColumnType.NVarChar191)]
         public string MachineStateDesc { get; set; }
 
-        [Column("UpdateTime", ColumnType.DateTime)]
+        [Column("UpdateTime")]
         public DateTime UpdateTime { get; set; }
 
         [Column("Id", ColumnType.Long)]
@@ -53,34 +53,34 @@ namespace One.MesReport.Device
         [Column("NgQty", ColumnType.Long)]
         public long NgQty { get; set; }
 
-        [Column("Oee", ColumnType.Float)]
+        [Column("Oee")]
         public double Oee { get; set; }
 
-        [Column("Av", ColumnType.Float)]
+        [Column("Av")]
         public double Av { get; set; }
 
-        [Column("LF", ColumnType.Float)]
+        [Column("LF")]
         public double LF { get; set; }
 
-        [Column("Me", ColumnType.Float)]
+        [Column("Me")]
         public double Me { get; set; }
 
-        [Column("Se", ColumnType.Float)]
+        [Column("Se")]
         public double Se { get; set; }
 
-        [Column("PerformanceEfficiency", ColumnType.Float)]
+        [Column("PerformanceEfficiency")]
         public double PerformanceEfficiency { get; set; }
 
         [Column("MachineState", ColumnType.Integer)]
         public int MachineState { get; set; }
 
-        [Column("StandardOutput", ColumnType.Float)]
+        [Column("StandardOutput")]
         public double StandardOutput { get; set; }
 
-        [Column("CycleTime", ColumnType.Float)]
+        [Column("CycleTime")]
         public double CycleTime { get; set; }
 
-        [Column("OkRate", ColumnType.Float)]
+        [Column("OkRate")]
         public double OkRate { get; set; }
 
         [Column("DayShiftOkQty", ColumnType.Long)]
@@ -101,7 +101,7 @@ namespace One.MesReport.Device
         [Column("EquipmentCode", ColumnType.NVarChar191)]
         public string EquipmentCode { get; set; }
 
-        [Column("CreateTime", ColumnType.DateTime)]
+        [Column("CreateTime")]
         public DateTime CreateTime { get; set; }
 
         [Column("CreateUserId", ColumnType.Long)]

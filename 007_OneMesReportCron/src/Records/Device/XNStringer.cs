@@ -35,7 +35,7 @@ namespace One.MesReport.Device
         [Column("_read_lucid", ColumnType.NVarChar191)]
         public string ReadLucid { get; set; }
 
-        [Column("_read_dt", ColumnType.DateTime)]
+        [Column("_read_dt")]
         public DateTime ReadDT { get; set; }
 
         [Column("_status_value", ColumnType.Integer)]
@@ -653,25 +653,25 @@ namespace One.MesReport.Device
         [Column("ZR891", ColumnType.Integer)]
         public int ZR891 { get; set; }
 
-        [Column("ZR892", ColumnType.Float)]
+        [Column("ZR892")]
         public double ZR892 { get; set; }
 
-        [Column("ZR894", ColumnType.Float)]
+        [Column("ZR894")]
         public double ZR894 { get; set; }
 
-        [Column("ZR896", ColumnType.Float)]
+        [Column("ZR896")]
         public double ZR896 { get; set; }
 
-        [Column("ZR898", ColumnType.Float)]
+        [Column("ZR898")]
         public double ZR898 { get; set; }
 
-        [Column("ZR900", ColumnType.Float)]
+        [Column("ZR900")]
         public double ZR900 { get; set; }
 
-        [Column("ZR902", ColumnType.Float)]
+        [Column("ZR902")]
         public double ZR902 { get; set; }
 
-        [Column("ZR904", ColumnType.Float)]
+        [Column("ZR904")]
         public double ZR904 { get; set; }
 
         [Column("ZR910", ColumnType.Integer)]

@@ -1,0 +1,114 @@
+-- Tables of the level-2 interface (mes_level2_iface); its record tables (laminate, compose, ...) are created by the programs that the code reads by raw SQL: only the columns it reads.
+-- Load: mariadb -h127.0.0.1 -uone -pone -e "create database if not exists mes_level2_iface" && mariadb -h127.0.0.1 -uone -pone mes_level2_iface < db/mes_level2_iface.sql
+
+CREATE TABLE IF NOT EXISTS `el` (
+  `serial_nbr` varchar(191),
+  `wks_id` varchar(191),
+  `process_code` varchar(191),
+  `el_grade` varchar(191),
+  `wks_visit_date` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `el_hist` (
+  `aiid` bigint,
+  `serial_nbr` varchar(191),
+  `wks_id` varchar(191),
+  `process_code` varchar(191),
+  `wks_visit_date` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `iv` (
+  `serial_nbr` varchar(191),
+  `wks_id` varchar(191),
+  `wks_visit_date` datetime,
+  `pmax` decimal(18,4),
+  `voc` double,
+  `isc` double,
+  `vpm` double,
+  `ipm` double,
+  `ff` double,
+  `rs` double,
+  `rsh` double,
+  `eff` double,
+  `temp` double,
+  `sun_ref` double
+);
+
+-- Read by the sync client (009_OneMesSync); a table that stands above gets the columns it lacks.
+
+CREATE TABLE IF NOT EXISTS `el` (`serial_nbr` varchar(191));
+ALTER TABLE `el`
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `el_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime;
+
+CREATE TABLE IF NOT EXISTS `el_hist` (`aiid` bigint);
+ALTER TABLE `el_hist`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_code` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `iv` (`serial_nbr` varchar(191));
+ALTER TABLE `iv`
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime,
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pmax` double,
+  ADD COLUMN IF NOT EXISTS `voc` double,
+  ADD COLUMN IF NOT EXISTS `isc` double,
+  ADD COLUMN IF NOT EXISTS `ipm` double,
+  ADD COLUMN IF NOT EXISTS `vpm` double,
+  ADD COLUMN IF NOT EXISTS `ff` double,
+  ADD COLUMN IF NOT EXISTS `eff` double,
+  ADD COLUMN IF NOT EXISTS `rs` double,
+  ADD COLUMN IF NOT EXISTS `rsh` double;
+
+CREATE TABLE IF NOT EXISTS `iv_hist` (`aiid` bigint);
+ALTER TABLE `iv_hist`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime,
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createtype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pmax` double,
+  ADD COLUMN IF NOT EXISTS `voc` double,
+  ADD COLUMN IF NOT EXISTS `isc` double,
+  ADD COLUMN IF NOT EXISTS `ipm` double,
+  ADD COLUMN IF NOT EXISTS `vpm` double,
+  ADD COLUMN IF NOT EXISTS `ff` double,
+  ADD COLUMN IF NOT EXISTS `eff` double,
+  ADD COLUMN IF NOT EXISTS `rs` double,
+  ADD COLUMN IF NOT EXISTS `rsh` double,
+  ADD COLUMN IF NOT EXISTS `sun_ref` double,
+  ADD COLUMN IF NOT EXISTS `std_isc` double,
+  ADD COLUMN IF NOT EXISTS `env_temp` double,
+  ADD COLUMN IF NOT EXISTS `surf_temp` double,
+  ADD COLUMN IF NOT EXISTS `sunf_temp` double;
+
+CREATE TABLE IF NOT EXISTS `laminate` (`LotNumber` varchar(191));
+ALTER TABLE `laminate`
+  ADD COLUMN IF NOT EXISTS `Position` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureSettingValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `LaminateTimeValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `AerationTimeValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `VacuumTimeValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `UpVacuumDelayTime` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Pressure1DelayValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Pressure1SettingValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Pressure2DelayValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Pressure2SettingValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Pressure3DelayValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Pressure3SettingValue` varchar(191);
+
+-- 001 生成查询条件_公共 (MesDB): the separator lines and positions.
+CREATE TABLE IF NOT EXISTS `separator_lines` (`line_id` varchar(191));
+ALTER TABLE `separator_lines`
+  ADD COLUMN IF NOT EXISTS `line_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `active_flag` int;
+
+CREATE TABLE IF NOT EXISTS `separator_positions` (`return_value` varchar(191));
+ALTER TABLE `separator_positions`
+  ADD COLUMN IF NOT EXISTS `separator_pos_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `active_flag` int;

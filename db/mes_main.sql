@@ -1,0 +1,578 @@
+-- Tables of the factory MES (mes_main) that the code reads by raw SQL: only the columns it reads.
+-- Load: mariadb -h127.0.0.1 -uone -pone -e "create database if not exists mes_main" && mariadb -h127.0.0.1 -uone -pone mes_main < db/mes_main.sql
+
+CREATE TABLE IF NOT EXISTS `assembly_status` (
+  `serial_nbr` varchar(191),
+  `workorder` varchar(191),
+  `sale_order` varchar(191),
+  `pallet_nbr` varchar(191),
+  `pack_date` datetime,
+  `create_date` datetime,
+  `final_grade` varchar(191),
+  `power_grade` varchar(191),
+  `el_grade` varchar(191),
+  `exterior_grade` varchar(191),
+  `serial_status` varchar(191),
+  `process_idx` int
+);
+
+CREATE TABLE IF NOT EXISTS `config_defect_group` (
+  `defect_group_id` int,
+  `defect_group_desc` varchar(191),
+  `active_flag` int
+);
+
+CREATE TABLE IF NOT EXISTS `config_defect_type` (
+  `defect_type_id` int,
+  `defect_type_desc` varchar(191),
+  `defect_group_id` int
+);
+
+CREATE TABLE IF NOT EXISTS `config_mat_cell_attr` (
+  `part_nbr` varchar(191),
+  `lot_nbr` varchar(191),
+  `attr_code` varchar(191),
+  `attr_value` varchar(191)
+);
+
+CREATE TABLE IF NOT EXISTS `config_products` (
+  `product_code` varchar(191),
+  `cell_qty_value` int,
+  `busbar_type_desc` varchar(191)
+);
+
+CREATE TABLE IF NOT EXISTS `config_workstation` (
+  `wks_id` varchar(191),
+  `wks_desc` varchar(191),
+  `process_code` varchar(191),
+  `area_code` varchar(191),
+  `line_id` varchar(191),
+  `M10_code` varchar(191),
+  `active_flag` int
+);
+
+CREATE TABLE IF NOT EXISTS `defects` (
+  `serial_nbr` varchar(191),
+  `wks_id` varchar(191),
+  `defect_type_id` int,
+  `create_date` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `df_areas` (
+  `area_code` varchar(191),
+  `descriptions` varchar(191),
+  `active_flag` int
+);
+
+CREATE TABLE IF NOT EXISTS `df_lines` (
+  `line_id` varchar(191),
+  `area_code` varchar(191),
+  `descriptions` varchar(191),
+  `active_flag` int
+);
+
+CREATE TABLE IF NOT EXISTS `df_processes` (
+  `process_code` varchar(191),
+  `descriptions` varchar(191),
+  `site_group` varchar(191),
+  `active_flag` int
+);
+
+CREATE TABLE IF NOT EXISTS `df_shift_type` (
+  `shift_type` varchar(191),
+  `shift_time` varchar(191),
+  `descriptions` varchar(191)
+);
+
+CREATE TABLE IF NOT EXISTS `New_WorkOrder_info` (
+  `workorder` varchar(191),
+  `sale_order` varchar(191)
+);
+
+CREATE TABLE IF NOT EXISTS `NormalGear` (
+  `WorkOrder` varchar(191),
+  `Type` varchar(191),
+  `Gear` varchar(191),
+  `Min` decimal(18,4),
+  `Max` decimal(18,4)
+);
+
+CREATE TABLE IF NOT EXISTS `OrderData` (
+  `SaleOrder` varchar(191),
+  `TotalNum` bigint,
+  `CreateTime` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `pack_pallets` (
+  `pallet_nbr` varchar(191),
+  `workorder` varchar(191),
+  `pallet_status` int,
+  `pallet_qty` int,
+  `wks_id` varchar(191),
+  `end_time` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `qc_visit` (
+  `serial_nbr` varchar(191),
+  `wks_id` varchar(191),
+  `serial_status` varchar(191),
+  `create_date` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `trace_componnet_lot` (
+  `serial_nbr` varchar(191),
+  `part_type` varchar(191),
+  `part_nbr` varchar(191),
+  `supplier_code` varchar(191),
+  `lot_nbr` varchar(191),
+  `wks_visit_date` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `trace_workstation_visit` (
+  `serial_nbr` varchar(191),
+  `schedule_nbr` varchar(191),
+  `wks_id` varchar(191),
+  `wks_visit_date` datetime,
+  `visit_type` varchar(191),
+  `shift_type` int,
+  `operator` varchar(191),
+  `classtime` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `wo_mfg` (
+  `workorder` varchar(191),
+  `area_code` varchar(191),
+  `product_code` varchar(191),
+  `sale_order` varchar(191),
+  `plan_qty` int,
+  `create_date` datetime,
+  `cell_qty` varchar(191),
+  `crys_type` varchar(191),
+  `workorder_type` varchar(191)
+);
+
+-- Read by the sync client (009_OneMesSync); a table that stands above gets the columns it lacks.
+
+CREATE TABLE IF NOT EXISTS `assembly_status` (`serial_nbr` varchar(191));
+ALTER TABLE `assembly_status`
+  ADD COLUMN IF NOT EXISTS `pallet_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `ex_workorder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `module_color` varchar(191),
+  ADD COLUMN IF NOT EXISTS `prefix` varchar(191),
+  ADD COLUMN IF NOT EXISTS `suffix` varchar(191),
+  ADD COLUMN IF NOT EXISTS `watercode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `serial_status` varchar(191),
+  ADD COLUMN IF NOT EXISTS `ny_result` varchar(191),
+  ADD COLUMN IF NOT EXISTS `exterior_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `el_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `final_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `power_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `current_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `create_date` datetime,
+  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pack_date` datetime,
+  ADD COLUMN IF NOT EXISTS `pack_seq` int,
+  ADD COLUMN IF NOT EXISTS `last_update` datetime;
+
+CREATE TABLE IF NOT EXISTS `assembly_basis` (`serial_nbr` varchar(191));
+ALTER TABLE `assembly_basis`
+  ADD COLUMN IF NOT EXISTS `pro_req_num` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `wo_mfg` (`workorder` varchar(191));
+ALTER TABLE `wo_mfg`
+  ADD COLUMN IF NOT EXISTS `sale_order` varchar(191),
+  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `workorder_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wo_status` varchar(191),
+  ADD COLUMN IF NOT EXISTS `plan_qty` int,
+  ADD COLUMN IF NOT EXISTS `warning_qty` int,
+  ADD COLUMN IF NOT EXISTS `target_qty` int,
+  ADD COLUMN IF NOT EXISTS `create_date` datetime,
+  ADD COLUMN IF NOT EXISTS `finish_time` datetime,
+  ADD COLUMN IF NOT EXISTS `customer` varchar(191),
+  ADD COLUMN IF NOT EXISTS `OEMcustomer` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Order_Type` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `OrderData` (`Id` bigint auto_increment primary key);
+ALTER TABLE `OrderData`
+  ADD COLUMN IF NOT EXISTS `SaleOrder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `ProductCode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Customer` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TotalNum` bigint,
+  ADD COLUMN IF NOT EXISTS `OfflineNum` bigint,
+  ADD COLUMN IF NOT EXISTS `OnlineNum` bigint,
+  ADD COLUMN IF NOT EXISTS `InboundNum` bigint,
+  ADD COLUMN IF NOT EXISTS `SaleNum` bigint,
+  ADD COLUMN IF NOT EXISTS `PowerGear` varchar(191),
+  ADD COLUMN IF NOT EXISTS `PowerGearRange1` varchar(191),
+  ADD COLUMN IF NOT EXISTS `PowerGearRange2` varchar(191),
+  ADD COLUMN IF NOT EXISTS `CreateTime` datetime,
+  ADD COLUMN IF NOT EXISTS `BeginTime` datetime,
+  ADD COLUMN IF NOT EXISTS `EndTime` datetime,
+  ADD COLUMN IF NOT EXISTS `CreateUser` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Type` int,
+  ADD COLUMN IF NOT EXISTS `HeadquartersKey` varchar(191),
+  ADD COLUMN IF NOT EXISTS `FactoryProfile` varchar(191),
+  ADD COLUMN IF NOT EXISTS `FactoryAlias` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `OrderDataDetail` (`Id` bigint auto_increment primary key);
+ALTER TABLE `OrderDataDetail`
+  ADD COLUMN IF NOT EXISTS `SaleOrder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `OnlyNumber` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pro_req_num` varchar(191),
+  ADD COLUMN IF NOT EXISTS `CreateTime` datetime,
+  ADD COLUMN IF NOT EXISTS `sales_area` varchar(191),
+  ADD COLUMN IF NOT EXISTS `product_num` bigint;
+
+CREATE TABLE IF NOT EXISTS `trace_workstation_visit` (`aiid` bigint);
+ALTER TABLE `trace_workstation_visit`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `schedule_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime,
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `shift_type` int;
+
+CREATE TABLE IF NOT EXISTS `config_workstation` (`wks_id` varchar(191));
+ALTER TABLE `config_workstation`
+  ADD COLUMN IF NOT EXISTS `wks_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `line_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `active_flag` int;
+
+CREATE TABLE IF NOT EXISTS `df_areas` (`area_code` varchar(191));
+ALTER TABLE `df_areas`
+  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
+  ADD COLUMN IF NOT EXISTS `active_flag` int;
+
+CREATE TABLE IF NOT EXISTS `df_lines` (`line_id` varchar(191));
+ALTER TABLE `df_lines`
+  ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
+  ADD COLUMN IF NOT EXISTS `active_flag` int;
+
+CREATE TABLE IF NOT EXISTS `df_shift_type` (`shift_type` varchar(191));
+ALTER TABLE `df_shift_type`
+  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
+  ADD COLUMN IF NOT EXISTS `active_flag` int,
+  ADD COLUMN IF NOT EXISTS `shift_time` varchar(191),
+  ADD COLUMN IF NOT EXISTS `end_time` varchar(191),
+  ADD COLUMN IF NOT EXISTS `is_nextday` int;
+
+CREATE TABLE IF NOT EXISTS `df_processes` (`process_code` varchar(191));
+ALTER TABLE `df_processes`
+  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `df_wo_type` (`workorder_type` varchar(191));
+ALTER TABLE `df_wo_type`
+  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `df_source` (`source_id` varchar(191));
+ALTER TABLE `df_source`
+  ADD COLUMN IF NOT EXISTS `source_desc` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `df_check_status` (`check_status` varchar(191));
+ALTER TABLE `df_check_status`
+  ADD COLUMN IF NOT EXISTS `check_status_desc` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `trace_componnet_lot` (`aiid` bigint);
+ALTER TABLE `trace_componnet_lot`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime;
+
+CREATE TABLE IF NOT EXISTS `config_mat_attr` (`part_nbr` varchar(191));
+ALTER TABLE `config_mat_attr`
+  ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `attr_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `attr_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `attr_valuecode` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `config_mat_cell_attr` (`lot_nbr` varchar(191));
+ALTER TABLE `config_mat_cell_attr`
+  ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `attr_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `attr_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `attr_valuecode` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `config_mat_cell_attr_log` (`part_nbr` varchar(191));
+ALTER TABLE `config_mat_cell_attr_log`
+  ADD COLUMN IF NOT EXISTS `lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `attr_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `attr_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `attr_valuecode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `attr_value_new` varchar(191),
+  ADD COLUMN IF NOT EXISTS `attr_valuecode_new` varchar(191),
+  ADD COLUMN IF NOT EXISTS `userid` varchar(191),
+  ADD COLUMN IF NOT EXISTS `inserttime` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `pack_pallets` (`pallet_nbr` varchar(191));
+ALTER TABLE `pack_pallets`
+  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pallet_qty` int,
+  ADD COLUMN IF NOT EXISTS `final_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `power_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `current_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_color` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mod_color` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pallet_status` int,
+  ADD COLUMN IF NOT EXISTS `pack_date` datetime,
+  ADD COLUMN IF NOT EXISTS `end_time` datetime,
+  ADD COLUMN IF NOT EXISTS `shift_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `check_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `check_status` varchar(191),
+  ADD COLUMN IF NOT EXISTS `container_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `stock_in_location` varchar(191),
+  ADD COLUMN IF NOT EXISTS `stock_in_operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `WarehousTime` datetime,
+  ADD COLUMN IF NOT EXISTS `WarehousApplyTime` datetime;
+
+CREATE TABLE IF NOT EXISTS `pallets_deleted_hist` (`pallet_nbr` varchar(191));
+ALTER TABLE `pallets_deleted_hist`
+  ADD COLUMN IF NOT EXISTS `del_time` datetime;
+
+CREATE TABLE IF NOT EXISTS `pallets_check` (`check_nbr` varchar(191));
+ALTER TABLE `pallets_check`
+  ADD COLUMN IF NOT EXISTS `create_date` datetime,
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `check_status` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `qc_visit` (`aiid` bigint);
+ALTER TABLE `qc_visit`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `create_date` datetime,
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `visit_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `exterior_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `el_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `changeNumber` int,
+  ADD COLUMN IF NOT EXISTS `changeLot` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `uniqueid` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mendingoperator` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `defects` (`aiid` bigint);
+ALTER TABLE `defects`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `create_date` datetime,
+  ADD COLUMN IF NOT EXISTS `defect_type_id` int,
+  ADD COLUMN IF NOT EXISTS `defect_position` varchar(191),
+  ADD COLUMN IF NOT EXISTS `remark` varchar(191),
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_code_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `uniqueid` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `config_defect_group` (`defect_group_id` int);
+ALTER TABLE `config_defect_group`
+  ADD COLUMN IF NOT EXISTS `defect_group_desc` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `config_defect_type` (`defect_type_id` int);
+ALTER TABLE `config_defect_type`
+  ADD COLUMN IF NOT EXISTS `defect_type_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `defect_group_id` int;
+
+CREATE TABLE IF NOT EXISTS `config_products` (`product_code` varchar(191));
+ALTER TABLE `config_products`
+  ADD COLUMN IF NOT EXISTS `family_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `crys_type_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `busbar_type_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_qty` int,
+  ADD COLUMN IF NOT EXISTS `cell_color_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mod_spec_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mod_spec_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_type_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_type_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mod_weight` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `config_bom_mfg` (`product_code` varchar(191));
+ALTER TABLE `config_bom_mfg`
+  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `part_type_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `is_primary` int,
+  ADD COLUMN IF NOT EXISTS `bom_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `primary_part` varchar(191),
+  ADD COLUMN IF NOT EXISTS `serial_requirement` double,
+  ADD COLUMN IF NOT EXISTS `lost_ratio` double,
+  ADD COLUMN IF NOT EXISTS `uom` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `batches_OriginBatches` (`id` bigint auto_increment primary key);
+ALTER TABLE `batches_OriginBatches`
+  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `orig_batch_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `uom` varchar(191),
+  ADD COLUMN IF NOT EXISTS `originIssue_qty` decimal(18,4),
+  ADD COLUMN IF NOT EXISTS `surplus_qty` decimal(18,4),
+  ADD COLUMN IF NOT EXISTS `used_qty` decimal(18,4),
+  ADD COLUMN IF NOT EXISTS `damage_qty` decimal(18,4),
+  ADD COLUMN IF NOT EXISTS `back_qty` decimal(18,4),
+  ADD COLUMN IF NOT EXISTS `ERP_Flag` varchar(191),
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `CreateDate` datetime,
+  ADD COLUMN IF NOT EXISTS `supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `second_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `StockName` varchar(191),
+  ADD COLUMN IF NOT EXISTS `remark` varchar(191),
+  ADD COLUMN IF NOT EXISTS `is_ok` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `pack_material_lot` (`lot_nbr` varchar(191));
+ALTER TABLE `pack_material_lot`
+  ADD COLUMN IF NOT EXISTS `lot_qty` decimal(18,4),
+  ADD COLUMN IF NOT EXISTS `lot_qty_remaining` decimal(18,4),
+  ADD COLUMN IF NOT EXISTS `back_qty` decimal(18,4),
+  ADD COLUMN IF NOT EXISTS `create_date` datetime,
+  ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `supplier_lot` varchar(191),
+  ADD COLUMN IF NOT EXISTS `orig_batch_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `schedule_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `uom` varchar(191),
+  ADD COLUMN IF NOT EXISTS `serial_requirement` varchar(191),
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `second_supplier_code` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `MaterialBack` (`backNum` varchar(191));
+ALTER TABLE `MaterialBack`
+  ADD COLUMN IF NOT EXISTS `workOrder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `status` varchar(191),
+  ADD COLUMN IF NOT EXISTS `warehouseTube` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Remark` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createDate` varchar(191),
+  ADD COLUMN IF NOT EXISTS `username` varchar(191),
+  ADD COLUMN IF NOT EXISTS `ErpSalesmanKey` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `BatchMaterialBack` (`backNum` varchar(191));
+ALTER TABLE `BatchMaterialBack`
+  ADD COLUMN IF NOT EXISTS `origId` varchar(191),
+  ADD COLUMN IF NOT EXISTS `origLot` varchar(191),
+  ADD COLUMN IF NOT EXISTS `materialLot` varchar(191),
+  ADD COLUMN IF NOT EXISTS `backQty` decimal(18,4);
+
+CREATE TABLE IF NOT EXISTS `ZPMaterialBack` (`backNum` varchar(191));
+ALTER TABLE `ZPMaterialBack`
+  ADD COLUMN IF NOT EXISTS `origId` varchar(191),
+  ADD COLUMN IF NOT EXISTS `lotNbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `backQty` decimal(18,4);
+
+CREATE TABLE IF NOT EXISTS `wks_SerialSecurityCode_Log` (`id` bigint);
+ALTER TABLE `wks_SerialSecurityCode_Log`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `SecurityCode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `create_date` datetime,
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `qrCode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `nameplateCode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `valiType` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Message` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `config_finalgrade` (`customer` varchar(191));
+ALTER TABLE `config_finalgrade`
+  ADD COLUMN IF NOT EXISTS `exterior_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `el_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `final_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `final_gradecode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mesgroup_key` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `sample` (`id` bigint);
+ALTER TABLE `sample`
+  ADD COLUMN IF NOT EXISTS `sn` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pmax` double,
+  ADD COLUMN IF NOT EXISTS `voc` double,
+  ADD COLUMN IF NOT EXISTS `isc` double,
+  ADD COLUMN IF NOT EXISTS `vpm` double,
+  ADD COLUMN IF NOT EXISTS `ipm` double,
+  ADD COLUMN IF NOT EXISTS `ff` double,
+  ADD COLUMN IF NOT EXISTS `_flag` int;
+
+CREATE TABLE IF NOT EXISTS `material_binding_log` (`Id` bigint);
+ALTER TABLE `material_binding_log`
+  ADD COLUMN IF NOT EXISTS `Created` bigint,
+  ADD COLUMN IF NOT EXISTS `Updated` bigint,
+  ADD COLUMN IF NOT EXISTS `WorkOrder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `LotNbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `PartType` varchar(191),
+  ADD COLUMN IF NOT EXISTS `PartDetail` varchar(191),
+  ADD COLUMN IF NOT EXISTS `ProcessCode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `LogStamp` bigint,
+  ADD COLUMN IF NOT EXISTS `LogDate` varchar(191),
+  ADD COLUMN IF NOT EXISTS `LogTime` varchar(191),
+  ADD COLUMN IF NOT EXISTS `AreaCode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Line` varchar(191),
+  ADD COLUMN IF NOT EXISTS `ShiftType` int,
+  ADD COLUMN IF NOT EXISTS `ChangeType` int;
+
+CREATE TABLE IF NOT EXISTS `defect_fragment_import` (`_key` varchar(191));
+ALTER TABLE `defect_fragment_import`
+  ADD COLUMN IF NOT EXISTS `Id` bigint,
+  ADD COLUMN IF NOT EXISTS `Created` bigint,
+  ADD COLUMN IF NOT EXISTS `Updated` bigint,
+  ADD COLUMN IF NOT EXISTS `WksId` varchar(191),
+  ADD COLUMN IF NOT EXISTS `AreaCode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `LineCode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `ShiftType` varchar(191),
+  ADD COLUMN IF NOT EXISTS `ShiftDate` varchar(191),
+  ADD COLUMN IF NOT EXISTS `modSize` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cellSize` varchar(191),
+  ADD COLUMN IF NOT EXISTS `celltype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cellsupplier` varchar(191),
+  ADD COLUMN IF NOT EXISTS `CellInput` int,
+  ADD COLUMN IF NOT EXISTS `PurchaseDefect` int,
+  ADD COLUMN IF NOT EXISTS `MachineDefect` int,
+  ADD COLUMN IF NOT EXISTS `ArtificialDefect` int,
+  ADD COLUMN IF NOT EXISTS `WeldBefore` int,
+  ADD COLUMN IF NOT EXISTS `BunchBackDefect` int,
+  ADD COLUMN IF NOT EXISTS `LaminateDefect` int,
+  ADD COLUMN IF NOT EXISTS `WeldAfter` int,
+  ADD COLUMN IF NOT EXISTS `TotalDefect` int;
+
+ALTER TABLE `assembly_status`
+  ADD COLUMN IF NOT EXISTS `isRepair` int;
+
+-- 001 生成查询条件_公共 (MesDB): config_workstation, df_processes, config_mat_attr.
+ALTER TABLE `df_processes`
+  ADD COLUMN IF NOT EXISTS `process_seq` int;
+
+-- 005 工单加量记录 (SubDB).
+CREATE TABLE IF NOT EXISTS `wo_dosage_log` (
+  `Workorder` varchar(191),
+  `bef_plan_num` int,
+  `add_plan_num` int,
+  `bef_warn_num` int,
+  `add_warn_num` int,
+  `bef_wo_num` int,
+  `add_wo_num` int,
+  `creator` varchar(191),
+  `time` datetime
+);
+
+-- 005 条码补打记录表 (SubDB).
+CREATE TABLE IF NOT EXISTS `assembly_Reprintlog` (
+  `serial_nbr` varchar(191),
+  `PrintTemplate` varchar(191),
+  `create_date` datetime,
+  `op_id` varchar(191),
+  `pc_id` varchar(191),
+  `Reason` varchar(191)
+);
+
+-- Read by the report web API (008_Warehouse).
+
+ALTER TABLE `df_areas`
+  ADD COLUMN IF NOT EXISTS `plant_code` varchar(191);

@@ -1,0 +1,97 @@
+-- Tables of wh that the code reads by raw SQL: only the columns it reads.
+-- Load: mariadb -h127.0.0.1 -uone -pone -e "create database if not exists wh" && mariadb -h127.0.0.1 -uone -pone wh < db/wh.sql
+
+-- Read by the sync client (009_OneMesSync); a table that stands above gets the columns it lacks.
+
+CREATE TABLE IF NOT EXISTS `tstock` (`id` bigint);
+ALTER TABLE `tstock`
+  ADD COLUMN IF NOT EXISTS `name` varchar(191),
+  ADD COLUMN IF NOT EXISTS `status` int;
+
+CREATE TABLE IF NOT EXISTS `tstoragelocation` (`id` bigint);
+ALTER TABLE `tstoragelocation`
+  ADD COLUMN IF NOT EXISTS `stockid` bigint,
+  ADD COLUMN IF NOT EXISTS `locationname` varchar(191),
+  ADD COLUMN IF NOT EXISTS `status` int,
+  ADD COLUMN IF NOT EXISTS `deleted` int;
+
+CREATE TABLE IF NOT EXISTS `tlocationcondition` (`storagelocationid` bigint);
+ALTER TABLE `tlocationcondition`
+  ADD COLUMN IF NOT EXISTS `createtime` datetime,
+  ADD COLUMN IF NOT EXISTS `status` varchar(191),
+  ADD COLUMN IF NOT EXISTS `color` varchar(191),
+  ADD COLUMN IF NOT EXISTS `modulespec` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cellqty` varchar(191),
+  ADD COLUMN IF NOT EXISTS `powergrade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `igrade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `finalgrade` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `tstockinlog` (`id` bigint);
+ALTER TABLE `tstockinlog`
+  ADD COLUMN IF NOT EXISTS `palletno` varchar(191),
+  ADD COLUMN IF NOT EXISTS `storagelocationid` bigint,
+  ADD COLUMN IF NOT EXISTS `status` int,
+  ADD COLUMN IF NOT EXISTS `createuser` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createtime` datetime;
+
+CREATE TABLE IF NOT EXISTS `tstockoutlog` (`id` bigint);
+ALTER TABLE `tstockoutlog`
+  ADD COLUMN IF NOT EXISTS `palletno` varchar(191),
+  ADD COLUMN IF NOT EXISTS `stockinlogid` bigint,
+  ADD COLUMN IF NOT EXISTS `stockouttype` int,
+  ADD COLUMN IF NOT EXISTS `createuser` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createtime` datetime;
+
+CREATE TABLE IF NOT EXISTS `tapplyidinfo` (`id` bigint);
+ALTER TABLE `tapplyidinfo`
+  ADD COLUMN IF NOT EXISTS `applyid` varchar(191),
+  ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createuser` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createtime` datetime,
+  ADD COLUMN IF NOT EXISTS `status` int;
+
+CREATE TABLE IF NOT EXISTS `tapplystoragein` (`id` bigint);
+ALTER TABLE `tapplystoragein`
+  ADD COLUMN IF NOT EXISTS `applyid` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pallet` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `tcontainerpallet` (`id` bigint);
+ALTER TABLE `tcontainerpallet`
+  ADD COLUMN IF NOT EXISTS `sub_id` bigint,
+  ADD COLUMN IF NOT EXISTS `palletno` varchar(191),
+  ADD COLUMN IF NOT EXISTS `containerno` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createuser` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createtime` datetime,
+  ADD COLUMN IF NOT EXISTS `status` int;
+
+CREATE TABLE IF NOT EXISTS `tcontainer` (`id` bigint);
+ALTER TABLE `tcontainer`
+  ADD COLUMN IF NOT EXISTS `containerno` varchar(191),
+  ADD COLUMN IF NOT EXISTS `state` varchar(191),
+  ADD COLUMN IF NOT EXISTS `powergrade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `igrade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `finalgrade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `modulespec` varchar(191),
+  ADD COLUMN IF NOT EXISTS `color` varchar(191),
+  ADD COLUMN IF NOT EXISTS `celltype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `bartype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `frame` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jbox` varchar(191),
+  ADD COLUMN IF NOT EXISTS `batchnumber` varchar(191),
+  ADD COLUMN IF NOT EXISTS `billlading` varchar(191),
+  ADD COLUMN IF NOT EXISTS `customno` varchar(191),
+  ADD COLUMN IF NOT EXISTS `noticetime` datetime,
+  ADD COLUMN IF NOT EXISTS `shipdate` datetime,
+  ADD COLUMN IF NOT EXISTS `driveno` varchar(191),
+  ADD COLUMN IF NOT EXISTS `driver` varchar(191),
+  ADD COLUMN IF NOT EXISTS `driverphone` varchar(191),
+  ADD COLUMN IF NOT EXISTS `drivertype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `plateno` varchar(191),
+  ADD COLUMN IF NOT EXISTS `materialcompany` varchar(191),
+  ADD COLUMN IF NOT EXISTS `shipmentcarton` varchar(191),
+  ADD COLUMN IF NOT EXISTS `shipmentuser` varchar(191);
+
+-- Read by the report web API (008_Warehouse): the LCL report.
+
+ALTER TABLE `tcontainer`
+  ADD COLUMN IF NOT EXISTS `count` int;

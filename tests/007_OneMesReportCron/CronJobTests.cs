@@ -1,0 +1,221 @@
+using Apewer.Source;
+using One;
+using One.MesLevel2;
+using One.MesReport;
+using One.MesReport.Cron;
+using One.MesReport.Cron.Device;
+using One.MesReport.Cron.EapSync;
+using One.MesReport.Cron.Level2;
+using One.MesReport.Cron.NormetoSync;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>One job of each 007 job group, run through its constructor on rows put into MariaDB.</summary>
+    [Collection("OneProgram")]
+    public class CronJobTests
+    {
+        static readonly DateTime Now = DateTime.Now;
+
+        /// <summary>Loads the tests' One.json under a profile (many jobs run only for their site) and creates the tables.</summary>
+        static void Use(string profile)
+        {
+            var file = "007_OneMesReportCron." + profile + ".json";
+            var json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "003_One/One.json"));
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, file), json.Replace("\"profile\": \"test\"", "\"profile\": \"" + profile + "\""));
+            OneProgram.Initialize(file);
+            var schemas = new Dictionary<string, string> { { "mes_main", "mes_main" }, { "mes_level2_iface", "mes_level2_iface" }, { "eap", "eap_app" }, { "GalvevexSCADA", "GalvevexSCADA" }, { "GalvevexLaminator", "GalvevexLaminator" } };
+            foreach (var schema in schemas)
+            {
+                using (var db = OneProgram.GetSource(schema.Key))
+                {
+                    var text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", schema.Value + ".sql"));
+                    foreach (var statement in text.Split(";\n").Where(x => x.Contains("CREATE TABLE"))) Assert.True(db.Execute(statement).Success, statement);
+                }
+            }
+            OneSources.InitMesReport();
+            OneSources.InitMesLevel2();
+        }
+
+        static void Run(string source, string sql, params object[] values)
+        {
+            var parameters = new Dictionary<string, object>();
+            for (var i = 0; i < values.Length; i++) parameters.Add("@p" + i, values[i]);
+            using (var db = OneProgram.GetSource(source))
+            {
+                var execute = db.Execute(sql, parameters);
+                Assert.True(execute.Success, execute.Message);
+            }
+        }
+
+        static T[] Read<T>(string source, string sql) where T : class, new()
+        {
+            using (var db = OneProgram.GetSource(source)) return db.Query<T>(sql);
+        }
+
+        [Fact]
+        public void WelderBoardSumsTheShiftOfEachStringer()
+        {
+            Use("tordedor");
+            Run("GalvevexSCADA", "delete from XNStringer_IIoT_RealData");
+            Run("GalvevexSCADA", "insert into XNStringer_IIoT_RealData (EquipmentCode, EquipmentName, LastModificationTime, A_Front_Heating_Temp, A_Back_Heating_Temp, Run, TotalNumber, BadNumber) values ('XN01', '串焊机 01', @p0, 180, 195, 1, 120, 3)", Now);
+            Run("mes_report", "delete from welding_shiftly_info where _device_code = 'XN01'");
+
+            new 焊接机看板_tordedor();
+
+            var info = Read<WeldingShiftlyInfo>("mes_report", "select * from welding_shiftly_info where _device_code = 'XN01'").Single();
+            Assert.Equal((Period.Shift(Now).shiftName, 120L, 3L, 195d, "green"), (info.Shift, info.Yield, info.Bad, info.AHeatingTemp, info.StatusColor));
+        }
+
+        [Fact]
+        public void DailyDefectsCountEachProductionDay()
+        {
+            Use("test");
+            var day = Now.AddDays(-1).Date;
+            Run("mes_main", "delete from defects where serial_nbr like 'DD-%'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'DD-N60'");
+            Run("mes_main", "delete from config_defect_type where defect_type_id = 9901");
+            Run("mes_main", "delete from config_defect_group where defect_group_id = 9901");
+            Run("mes_main", "delete from df_processes where process_code = 'N60'");
+            Run("mes_main", "insert into config_workstation (wks_id, wks_desc, process_code, area_code, line_id) values ('DD-N60', 'N60 全检', 'N60', '1', '101')");
+            Run("mes_main", "insert into config_defect_group (defect_group_id, defect_group_desc, active_flag) values (9901, '外观', 1)");
+            Run("mes_main", "insert into config_defect_type (defect_type_id, defect_type_desc, defect_group_id) values (9901, '隐裂', 9901)");
+            Run("mes_main", "insert into df_processes (process_code, descriptions) values ('N60', '全检')");
+            // 10:00 on the previous day and 07:00 today both fall in the previous production day.
+            Run("mes_main", "insert into defects (serial_nbr, wks_id, defect_type_id, create_date) values ('DD-1', 'DD-N60', 9901, @p0), ('DD-2', 'DD-N60', 9901, @p1)", day.AddHours(10), day.AddHours(31));
+            Run("mes_report", "delete from daily_defects_record where _defect_type_desc = '隐裂'");
+
+            new 每日各不良数量统计();
+
+            var records = Read<DailyDefectsRecord>("mes_report", "select * from daily_defects_record where _defect_type_desc = '隐裂'");
+            var record = records.Single(x => x.Date == day.ToString("yyyy-MM-dd"));
+            Assert.Equal(("N60", 2L, "外观"), (record.ProcessCode, record.Qty, record.DefectGroupDesc));
+        }
+
+        [Fact]
+        public void WorkshopBoardCountsTheSaleOrderPerProcess()
+        {
+            Use("test");
+            var shift = Period.Shift(Now);
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'WB-%'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'WB-%'");
+            Run("mes_main", "delete from wo_mfg where workorder = 'WB-WO'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'WB-M10'");
+            Run("mes_main", "delete from df_areas where area_code = '77'");
+            Run("mes_main", "delete from df_lines where line_id = '7701'");
+            Run("mes_main", "insert into df_areas (area_code, descriptions, active_flag) values ('77', '七车间', 1)");
+            Run("mes_main", "insert into df_lines (line_id, area_code, descriptions) values ('7701', '77', '7701 线')");
+            Run("mes_main", "insert into config_workstation (wks_id, wks_desc, process_code, area_code, line_id) values ('WB-M10', '串焊', 'M10', '77', '7701')");
+            Run("mes_main", "insert into wo_mfg (workorder, sale_order, create_date) values ('WB-WO', 'WB-SO', @p0)", Now);
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WB-1', 'WB-WO'), ('WB-2', 'WB-WO')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('WB-1', 'WB-M10', @p0), ('WB-2', 'WB-M10', @p0)", shift.BeginDateTime.AddMinutes(5));
+            Run("mes_report", "delete from salesOrderInfo where saleOrder = 'WB-SO'");
+
+            new 车间作业实时看板();
+
+            var info = Read<salesOrderInfo>("mes_report", "select * from salesOrderInfo where saleOrder = 'WB-SO'").Single();
+            Assert.Equal(("7701", "7701 线", 2L, 2L), (info.lineCode, info.lineDesc, info.M10All, info.M10));
+        }
+
+        [Fact]
+        public void ScadaDeviceTypesAreKeptInTheReport()
+        {
+            Use("test");
+            Run("GalvevexSCADA", "delete from FMM_EquipmentType where Code = 'ST-ATW'");
+            Run("GalvevexSCADA", "insert into FMM_EquipmentType (Id, Code, Name) values (71, 'ST-ATW', '奥特维串焊机')");
+            Run("mes_report", "delete from device_type where code = 'ST-ATW'");
+
+            new 设备类型();
+
+            var type = Read<DeviceType>("mes_report", "select * from device_type where code = 'ST-ATW'").Single();
+            Assert.Equal(("FMM_EquipmentType", "奥特维串焊机", 71L), (type.Source, type.Caption, type.ID));
+        }
+
+        [Fact]
+        public void EapDeviceTypesAreAddedThenUpdated()
+        {
+            Use("test");
+            Run("eap", "delete from devicetype where code = 'ET-LAM'");
+            Run("eap", "insert into devicetype (id, code, caption, company) values (72, 'ET-LAM', '层压机', '甲')");
+            Run("mes_report", "delete from device_type where code = 'ET-LAM'");
+
+            new EapDeviceType();
+            Run("eap", "update devicetype set caption = '层压机二' where code = 'ET-LAM'");
+            new EapDeviceType();
+
+            var type = Read<DeviceType>("mes_report", "select * from device_type where code = 'ET-LAM'").Single();
+            Assert.Equal(("EAP", "层压机二", "甲"), (type.Source, type.Caption, type.Company));
+        }
+
+        [Fact]
+        public void MeterReadingsAreSummedPerHour()
+        {
+            Use("test");
+            var hour = Now.Date.AddHours(Now.Hour);
+            Run("eap", "delete from Power where EquipmentCode = 'EM-01'");
+            Run("eap", "insert into Power (EquipmentCode, CreateTime, PowerVal, PowerUnit) values ('EM-01', @p0, 100, 'kWh'), ('EM-01', @p1, 130, 'kWh'), ('EM-01', @p1, 0, 'kWh')", hour.AddMinutes(5), hour.AddMinutes(50));
+            Run("mes_report", "delete from energy_power where equipmentcode = 'EM-01'");
+
+            new 电表数据();
+
+            var power = Read<EnergyPower>("mes_report", "select * from energy_power where equipmentcode = 'EM-01'").Single();
+            Assert.Equal((hour.ToString("yyyy-MM-dd"), hour.Hour.ToString(), 100d, 130d), (power.Date1, power.Time1, power.MinPower, power.MaxPower));
+        }
+
+        [Fact]
+        public void CuringRecordsAreCopiedToLevel2()
+        {
+            Use("test");
+            Run("eap", "delete from BarcodeTcp");
+            Run("mes_level2_iface", "delete from gh_trace");
+            Run("eap", "insert into BarcodeTcp (ID, Barcode, Line, EquipmentCode, CreateTime) values (5, ' GH-SN1 ', 'L1', 'GH01', @p0), (6, 'GH-SN2', 'L1', '', @p0)", Now);
+
+            new 固化记录();
+
+            var trace = Read<GHTrace>("mes_level2_iface", "select * from gh_trace").Single();
+            Assert.Equal(("GH-SN1", 5L, "GH01"), (trace.Barcode, trace.ID, trace.EquipmentCode));
+        }
+
+        [Fact]
+        public void WipReportIsMailedToTheContacts()
+        {
+            Use("test");
+            using (var smtp = SmtpServer.Program.Start(0, Path.Combine(AppContext.BaseDirectory, "mail-" + Guid.NewGuid().ToString("n"))))
+            {
+                Assert.Null(Variables.Set("email-push-sender-address", "report@127.0.0.1"));
+                Variables.Set("email-push-sender-nick", "报表");
+                Variables.Set("email-push-smtp-address", "127.0.0.1:" + smtp.Port);
+                Run("mes_report", "delete from email_contact");
+                using (var report = OneProgram.GetSource("mes_report")) Assert.True(string.IsNullOrEmpty(report.Insert(new EmailContact { Address = "wip@127.0.0.1", Nick = "车间" })));
+                Run("mes_main", "delete from wo_mfg where workorder = 'WP-WO'");
+                Run("mes_main", "delete from assembly_status where serial_nbr = 'WP-1'");
+                Run("mes_main", "insert into wo_mfg (workorder, create_date) values ('WP-WO', @p0)", Now);
+                Run("mes_main", "insert into assembly_status (serial_nbr, workorder, serial_status, create_date) values ('WP-1', 'WP-WO', 'P', @p0)", Now.AddHours(-30));
+
+                Activator.CreateInstance(typeof(One.MesReport.Cron.Program).Assembly.GetType("One.MesReport.Cron.Push.车间生产在制明细推送_白班"), true);
+
+                var mail = smtp.Messages.Single();
+                Assert.Contains("X-Envelope-To: wip@127.0.0.1", mail);
+                Assert.Contains("application/octet-stream", mail);
+            }
+        }
+
+        [Fact]
+        public void LaminatorRecordsAreCopiedToTheHistory()
+        {
+            Use("test");
+            Run("GalvevexLaminator", "delete from LaminatorData");
+            Run("mes_level2_iface", "delete from laminate_hist");
+            Run("GalvevexLaminator", "insert into LaminatorData (ID, LotNumber, EquipmentCode, CavityNo, LaminatePhase, PhaseTime, Position, TemperatureSettingValue) values (11, ' LH-SN001 ', 'LAM01', '2', 'OUT', @p0, '3', '145'), (12, 'A:1', 'LAM01', '1', 'OUT', @p0, '1', '145')", Now);
+
+            new 层压记录历史();
+
+            var history = Read<LaminateHistory>("mes_level2_iface", "select * from laminate_hist").Single();
+            Assert.Equal(("LH-SN001", 1, "2", "145", 11L), (history.LotNumber, history.AreaNo, history.Cavity, history.TemperatureSettingValue, history.ID));
+        }
+    }
+}
