@@ -113,7 +113,7 @@ namespace One
         public static string BulkCopy<T>(IDbClient source, IEnumerable<T> records) => source.BulkCopy(records);
 
         /// <summary>按主键获取记录；flag 不为 0 时只取该标记的记录。</summary>
-        public static T[] Get<T>(IDbClient source, string[] keys, long flag = 0) where T : class, IRecord, new()
+        public static T[] Get<T>(this IDbClient source, string[] keys, long flag = 0) where T : class, IRecord, new()
         {
             if (keys == null || keys.Length < 1) return new T[0];
             var table = TableAttribute.Parse<T>().Name;

@@ -106,6 +106,9 @@ namespace One.MesGroup
         /// <summary>列出指定标记的全部记录。</summary>
         public T[] Query<T>(long flag) where T : class, IRecord, new() => Source.List<T>(flag);
 
+        /// <summary>列出正常状态（标记为 1）的全部记录。</summary>
+        public T[] Query<T>() where T : class, IRecord, new() => Source.List<T>(1);
+
         /// <summary>列出指定标记的全部记录。</summary>
         public T[] List<T>(long flag = 1) where T : class, IRecord, new() => Source.List<T>(flag);
 
@@ -121,11 +124,15 @@ namespace One.MesGroup
 
         #region 写入
 
-        /// <summary>插入记录，返回错误信息。</summary>
-        public string Insert<T>(T record, bool resetKey = false) => Source.Insert(record, null, resetKey);
+        /// <summary>插入记录，返回错误信息；resetKey 时先生成新的主键，主键为空时也会生成。</summary>
+        public string Insert<T>(T record, bool resetKey = false) => Insert(record, null, resetKey);
 
-        /// <summary>插入记录，返回错误信息。</summary>
-        public string Insert<T>(T record, string table, bool resetKey) => Source.Insert(record, table, resetKey);
+        /// <summary>插入记录到指定的表，返回错误信息；resetKey 时先生成新的主键，主键为空时也会生成。</summary>
+        public string Insert<T>(T record, string table, bool resetKey)
+        {
+            if (resetKey && record is IRecord keyed) keyed.ResetKey();
+            return Source.Insert(record, table);
+        }
 
         /// <summary>逐条插入记录，遇到第一条失败即返回。</summary>
         public Execute Insert<T>(List<T> list) where T : IRecord
@@ -203,6 +210,9 @@ namespace One.MesGroup
 
         /// <summary>删除记录（标记为 2），返回错误信息。</summary>
         public string Delete<T>(string key) => SetFlag<T>(key, 2);
+
+        /// <summary>删除记录（标记为 2），返回错误信息。</summary>
+        public string Delete<T>(T record) where T : class, IRecord => SetFlag<T>(record.Key, 2);
 
         #endregion
 

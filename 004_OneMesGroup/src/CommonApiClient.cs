@@ -9,6 +9,22 @@ namespace One.MesGroup
     [Table("common_api_client", "mes_group")]
     public class CommonApiClient : RecordBase
     {
+        public CommonApiClient() { }
+
+        /// <summary>记录在 requested 发起的调用；保存时记下耗时。</summary>
+        public CommonApiClient(DateTime requested)
+        {
+            Requested = requested.Stamp();
+        }
+
+        /// <summary>发起调用的时间戳。</summary>
+        [Column("_requested", ColumnType.Long)]
+        public long Requested { get; set; }
+
+        /// <summary>调用耗时（毫秒）。</summary>
+        [Column("_elapsed", ColumnType.Long)]
+        public long Elapsed { get; set; }
+
         [Column("_app", ColumnType.NVarChar, 191)]
         public string App { get; set; }
 
@@ -32,6 +48,7 @@ namespace One.MesGroup
                 using (var source = OneProgram.GetSource("mes_group"))
                 {
                     ResetKey();
+                    if (Requested > 0) Elapsed = DateTime.Now.Stamp() - Requested;
                     var error = source.Insert(this);
                     if (error.NotEmpty()) Logger.Write(nameof(CommonApiClient), App, Func, error);
                 }

@@ -185,7 +185,7 @@ namespace One.MesGroup
         /// <remarks>
         /// 注：使用流程注册与创建接口时，必须通过获取流程令牌接口获取 token 参数。
         /// </remarks>
-        public static string FlowPost(string url, string userid, int workflowId, string requestName, object mainData, object detailData, object otherParams)
+        public static string FlowPost(string url, string userid, int workflowId, string requestName, object mainData, object detailData = null, object otherParams = null)
         {
             if (url.IsEmpty()) throw new ArgumentNullException(nameof(url));
             if (userid.IsEmpty()) throw new ArgumentNullException(nameof(userid));

@@ -17,6 +17,9 @@ namespace One.MesGroup
         /// <summary>数据库连接。</summary>
         public IDbClient Source => Dao.Source;
 
+        /// <summary>提示文本所用的语言，未指定时使用中文。</summary>
+        public OneLanguage Lang { get; set; } = new OneLanguage(null);
+
         /// <summary>以默认连接（mes_group）创建数据访问。</summary>
         public ServiceBase() : this(new TAccessor()) { }
 
@@ -27,7 +30,7 @@ namespace One.MesGroup
             Dao = dao;
         }
 
-        public void Dispose() => Dao.Dispose();
+        public virtual void Dispose() => Dao.Dispose();
 
         /// <summary>获取记录类型的表名。</summary>
         public static string Table<T>() => AccessorBase.Table<T>();
@@ -36,6 +39,18 @@ namespace One.MesGroup
         public string InTransaction(Func<string> func) => Dao.InTransaction(func);
 
         public T Get<T>(string key, long flag = 1) where T : class, IRecord, new() => Dao.Get<T>(key, flag);
+
+        /// <summary>列出正常状态的全部记录。</summary>
+        public T[] List<T>() where T : class, IRecord, new() => Dao.List<T>();
+
+        /// <summary>插入记录，返回错误信息。</summary>
+        public string Insert<T>(T record, bool resetKey = false) => Dao.Insert(record, resetKey);
+
+        /// <summary>更新记录，返回错误信息。</summary>
+        public string Update<T>(T record) where T : IRecord => Dao.Update(record);
+
+        /// <summary>删除记录（标记为 2），返回错误信息。</summary>
+        public string Delete<T>(string key) => Dao.Delete<T>(key);
 
     }
 

@@ -8,7 +8,7 @@ namespace One.MesGroup
 
     public class ZPMaterialBack
     {
-        public string backQty { get; set; }
+        public double backQty { get; set; }
 
         public string lotNbr { get; set; }
 

@@ -28,7 +28,7 @@ namespace Warehouse
             // DateTime.Now is read before the collection, so duration covers the full GC.Collect
             // call, in seconds.
             var now = DateTime.Now;
-            var result = Json.NewObject();
+            var result = Apewer.Json.NewObject();
             // WorkingSet is the process memory in bytes. Compare the before and after values to
             // see what the forced collection released.
             result.SetProperty("before", System.Environment.WorkingSet);

@@ -5,10 +5,12 @@ using One;
 using One.MesGroup;
 using One.MesGroup.Account;
 using One.MesGroup.Poly;
-using One.MesGroup.Security;
 using Apewer;
 using Apewer.Source;
 using One.MesGroup.Business;
+using Accessor = One.MesGroup.Account.Accessor;
+using Department = One.MesGroup.Business.Department;
+using Service = One.MesGroup.Business.Service;
 using One.Wms.model;
 
 namespace One.Wms

@@ -1,5 +1,6 @@
 using One;
 using One.MesGroup;
+using One.MesGroup.Poly;
 
 namespace One.Wms
 {

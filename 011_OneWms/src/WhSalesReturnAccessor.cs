@@ -322,7 +322,7 @@ where p._flag = 1 and p._key in ('{OneExtensions.Join(numbers.Select(Escape).ToA
 
                         outwarehousepallet.applyKey = apply_key;
                         outwarehousepallet.applyId = applyid;
-                        outwarehousepallet.status = 2L;
+                        outwarehousepallet.status = 2;
                         outwarehousepallet.userName = "";
                         outwarehousepallet.UserNick = "";
                         outwarehousepallet.warehouse_name = rStock.Name ?? "";

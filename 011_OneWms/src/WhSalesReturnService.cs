@@ -444,14 +444,14 @@ namespace One.Wms
             //对接OA 参数获取
             //采购员
             var OAUSer = Poly.Account.GetUser(userid);
-            using (Business.Service bs = new Business.Service())
+            using (MesGroup.Business.Service bs = new MesGroup.Business.Service())
             {
                 //oa部门编码
                 string oaBusinessDepCode = bs.GetDepartmentById(OAUSer.department)?.departmentcode;
 
-                Poly.Factory factoryInfo;
+                MesGroup.Poly.Factory factoryInfo;
                 RmSuppliers[] allsuppliers = null;
-                using (Poly.Service pservice = new Poly.Service())
+                using (MesGroup.Poly.Service pservice = new MesGroup.Poly.Service())
                 {
                     factoryInfo = pservice.GetFactory(Profile);
                     if (factoryInfo.IsNull())

@@ -25,19 +25,19 @@ namespace One.Wms
             if (tab.Name.IsEmpty()) return "模型 " + type.Name + " 的表名无效。";
             // The table name stands in as the model name, and a null head passes a null key
             // through.
-            return WhExtensions.Log(Source, Profile, tab.Name, action, head?.Key, headKey, status, value, userKey);
+            return Extensions.Log(Source, Profile, tab.Name, action, head?.Key, headKey, status, value, userKey);
         }
 
         public virtual String Log(String model, String action, String head, String headKey, Int64 status = 0, String value = null, String userKey = null)
         {
             if (model.IsEmpty()) throw new ArgumentNullException(nameof(model));
             if (action.IsEmpty()) throw new ArgumentNullException(nameof(action));
-            return WhExtensions.Log(Source, Profile, model, action, head, headKey, status, value, userKey);
+            return Extensions.Log(Source, Profile, model, action, head, headKey, status, value, userKey);
         }
 
         public static String Log(IDbClient source, String profile, String model, String action, String head, String headKey, Int64 status = 0, String value = null, String userKey = null)
         {
-            return WhExtensions.Log(source, profile, model, action, head, headKey, status, value, userKey);
+            return Extensions.Log(source, profile, model, action, head, headKey, status, value, userKey);
         }
 
         #endregion

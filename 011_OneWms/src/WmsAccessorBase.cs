@@ -1,4 +1,5 @@
 using Apewer.Source;
+using System.Collections.Generic;
 using One.MesGroup;
 
 namespace One.Wms
@@ -16,6 +17,6 @@ namespace One.Wms
         }
 
         /// <summary>Rows of the query as dynamic objects.</summary>
-        public object[] Dynamic(string sql) => Source.Dynamic(sql);
+        public dynamic[] Dynamic(string sql, Dictionary<string, object> parameters = null) => Source.Dynamic(sql, parameters);
     }
 }

@@ -3,7 +3,6 @@ using Apewer.Source;
 using One.MesGroup.Poly;
 using System;
 using System.Collections.Generic;
-using Model = One.MesGroup.Poly.PolyExtensions;
 
 namespace One.Wms
 {

@@ -11,7 +11,7 @@ using System.Linq;
 
 namespace One.MesGroup.Account {
 
-    sealed class Accessor : AccessorBase {
+    public sealed class Accessor : AccessorBase {
 
 
         public Accessor() { }

@@ -4,8 +4,8 @@ using Apewer;
 using Apewer.Web;
 using Apewer.Network;
 using One.MesGroup.Menu;
+using One.SoldeVel.Menu;
 
-using static Global;
 
 namespace One.MesGroup.Account {
 
@@ -719,7 +719,7 @@ namespace One.MesGroup.Account {
             Permission[] all = Permission.Enumerate();
             var groupFlag = Request.Parameter("byGroup").Boolean();
             if (groupFlag) {
-                Response.Set(all.ByGroup());
+                Response.Set(Permission.ByGroup(all));
             }
             else {
                 Response.Set(all);

@@ -27,6 +27,9 @@ namespace One.MesGroup.Account
         [Column("_value", ColumnType.NVarChar, 191)]
         public string Value { get; set; }
 
+        /// <summary>已过期（Expires 为 0 时不过期）。</summary>
+        public bool Expired => Expires > 0 && Expires < System.DateTime.Now.Stamp();
+
         public static implicit operator bool(Proof record) => record != null;
     }
 

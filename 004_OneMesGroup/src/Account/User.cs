@@ -30,7 +30,7 @@ namespace One.MesGroup.Account
         [Column("IdCard", ColumnType.NVarChar, 191)]
         public string IdCard { get; set; }
 
-        public string IsAdmin { get; set; }
+        public bool IsAdmin => Admin == 1;
 
         [Column("_name", ColumnType.NVarChar, 191)]
         public string Name { get; set; }
@@ -38,13 +38,17 @@ namespace One.MesGroup.Account
         [Column("_nick", ColumnType.NVarChar, 191)]
         public string Nick { get; set; }
 
-        public bool NotAdmin => Admin == 0;
+        public bool NotAdmin => Admin != 1;
 
         [Column("OnboardDate", ColumnType.NVarChar, 191)]
         public string OnboardDate { get; set; }
 
         [Column("status", ColumnType.Long)]
         public int status { get; set; }
+
+        /// <summary>OA 分部 id。</summary>
+        [Column("subcompanyid1", ColumnType.NVarChar, 191)]
+        public string subcompanyid1 { get; set; }
 
         [Column("TelPhone", ColumnType.NVarChar, 191)]
         public string TelPhone { get; set; }

@@ -54,6 +54,27 @@ namespace One.MesGroup.Business
         [Column("Version", ColumnType.NVarChar, 191)]
         public string Version { get; set; }
 
+        [Column("TypeErp", ColumnType.NVarChar, 191)]
+        public string TypeErp { get; set; }
+
+        [Column("CellGrade", ColumnType.NVarChar, 191)]
+        public string CellGrade { get; set; }
+
+        [Column("CellColor", ColumnType.NVarChar, 191)]
+        public string CellColor { get; set; }
+
+        [Column("CellEff", ColumnType.NVarChar, 191)]
+        public string CellEff { get; set; }
+
+        [Column("CellUop", ColumnType.NVarChar, 191)]
+        public string CellUop { get; set; }
+
+        [Column("CurrentGrade", ColumnType.NVarChar, 191)]
+        public string CurrentGrade { get; set; }
+
+        [Column("IsBatchManage", ColumnType.NVarChar, 191)]
+        public string IsBatchManage { get; set; }
+
         public static implicit operator bool(BizMaterial record) => record != null;
     }
 

@@ -9,43 +9,43 @@ namespace One.MesGroup
     [Table("biz_contract", "mes_group")]
     public class Contract : RecordBase
     {
-        [Column("ContractNo", ColumnType.NVarChar, 191)]
+        [Column("contract_no", ColumnType.NVarChar, 191)]
         public string ContractNo { get; set; }
 
-        [Column("Creator", ColumnType.NVarChar, 191)]
+        [Column("creator", ColumnType.NVarChar, 191)]
         public string Creator { get; set; }
 
-        [Column("CreatorId", ColumnType.NVarChar, 191)]
+        [Column("creator_id", ColumnType.NVarChar, 191)]
         public string CreatorId { get; set; }
 
-        [Column("Customer", ColumnType.NVarChar, 191)]
+        [Column("customer", ColumnType.NVarChar, 191)]
         public string Customer { get; set; }
 
-        [Column("Enabled", ColumnType.Long)]
+        [Column("enabled", ColumnType.Long)]
         public int Enabled { get; set; }
 
-        [Column("ifEngineer", ColumnType.Long)]
+        [Column("if_engineer", ColumnType.Long)]
         public int ifEngineer { get; set; }
 
-        [Column("Mw", ColumnType.NVarChar, 191)]
+        [Column("mw", ColumnType.NVarChar, 191)]
         public string Mw { get; set; }
 
-        [Column("Number", ColumnType.Long)]
+        [Column("number", ColumnType.Long)]
         public long Number { get; set; }
 
-        [Column("Remark", ColumnType.NVarChar, 191)]
+        [Column("remark", ColumnType.NVarChar, 191)]
         public string Remark { get; set; }
 
-        [Column("Source", ColumnType.Long)]
+        [Column("source", ColumnType.Long)]
         public int Source { get; set; }
 
-        [Column("SyncStamp", ColumnType.Long)]
+        [Column("sync_stamp", ColumnType.Long)]
         public long SyncStamp { get; set; }
 
-        [Column("SyncTime", ColumnType.NVarChar, 191)]
+        [Column("sync_time", ColumnType.NVarChar, 191)]
         public string SyncTime { get; set; }
 
-        [Column("Type", ColumnType.NVarChar, 191)]
+        [Column("type", ColumnType.NVarChar, 191)]
         public string Type { get; set; }
 
         public static implicit operator bool(Contract record) => record != null;

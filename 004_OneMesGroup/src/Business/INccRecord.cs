@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace One.MesGroup.Business
 {
 
-    public class INccRecord
+    public interface INccRecord
     {
     }
 

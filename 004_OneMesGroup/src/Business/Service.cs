@@ -102,7 +102,7 @@ namespace One.MesGroup.Business
         /// <summary>
         /// 获取WMS供应商列表。
         /// </summary>
-        public List<WmsSupplierResponse> GetWmsSupplierList(string key, string code) => Dao.GetWmsSupplierList(key, code);
+        public List<WmsSupplierResponse> GetWmsSupplierList(string key = "", string code = "") => Dao.GetWmsSupplierList(key, code);
 
         /// <summary>
         /// 删除WMS供应商。
@@ -136,7 +136,7 @@ namespace One.MesGroup.Business
         /// <summary>
         /// 检查供应商Code是否存在
         /// </summary>
-        public bool CheckSupplierCodeIsExist(string code, string key) => Dao.CheckSupplierCodeIsExist(code, key);
+        public bool CheckSupplierCodeIsExist(string code, string key = "") => Dao.CheckSupplierCodeIsExist(code, key);
 
         /// <summary>
         /// 新增供应商信息。
@@ -582,7 +582,7 @@ namespace One.MesGroup.Business
         /// <param name="code"></param>
         /// <param name="name"></param>
         /// <returns></returns>
-        public bool CheckDepartmentIsExist(string code, string name, string key) => Dao.CheckDepartmentIsExist(code, name, key);
+        public bool CheckDepartmentIsExist(string code = "", string name = "", string key = "") => Dao.CheckDepartmentIsExist(code, name, key);
 
         /// <summary>
         /// 新增WMS部门。
@@ -654,8 +654,8 @@ namespace One.MesGroup.Business
             Supdepid = dep.supdepid,
             Subcompanyid1 = dep.subcompanyid1,
             Status = dep.status,
-            Created = dep.Created,
-            Updated = dep.Updated,
+            Created = dep.Created.ToString(),
+            Updated = dep.Updated.ToString(),
             Child = Account.GetUserInfoWithDepart(dep.departmentcode)
         };
 

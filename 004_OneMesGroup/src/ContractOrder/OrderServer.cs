@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Apewer;
 using Apewer.Source;
 using System.Security.Cryptography.X509Certificates;
 using One.MesGroup.Server;

@@ -6,8 +6,14 @@ using System.Collections.Generic;
 namespace One.MesGroup.Dormevex
 {
 
+    /// <summary>车间订单接收的一个批次（托盘）。</summary>
     public class BatchInfo
     {
+        public BatchInfo(string lotBatchNo)
+        {
+            LOT_BATCH_NO = lotBatchNo;
+        }
+
         public string LOCATION_NO { get; set; }
 
         public string LOT_BATCH_NO { get; set; }

@@ -8,6 +8,7 @@ using One.MesGroup.Poly;
 using One.MesGroup.Business;
 using One.MesMain;
 using One.Wms;
+using Service = One.MesGroup.Poly.Service;
 
 namespace One.MesGroup.Jalvirio
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using One.SoldeVel.Menu;
 
 namespace One.MesGroup.Menu
 {

@@ -1,18 +1,18 @@
-using Apewer;
 using Apewer.Source;
 using System;
-using System.Collections.Generic;
 
 namespace One.MesFactory
 {
 
-    [Table("gradecategory", "mes_group")]
+    /// <summary>业务参数的模板（等级类别）。</summary>
+    [Serializable]
+    [Table("_grade_category", "mes_group")]
     public class GradeCategory : RecordBase
     {
-        [Column("Name", ColumnType.NVarChar, 191)]
+
+        [Column("_name", ColumnType.NVarChar, 191)]
         public string Name { get; set; }
 
-        public static implicit operator bool(GradeCategory record) => record != null;
     }
 
 }

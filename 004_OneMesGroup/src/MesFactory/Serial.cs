@@ -64,13 +64,13 @@ namespace One.MesFactory
         [Column("serial_current", ColumnType.NVarChar, 191)]
         public string serial_current { get; set; }
 
-        [Column("serial_create", ColumnType.DateTime)]
+        [Column("serial_create", ColumnType.NVarChar, 191)]
         public DateTime? serial_create { get; set; }
 
         [Column("serial_proccode", ColumnType.NVarChar, 191)]
         public string serial_proccode { get; set; }
 
-        [Column("serial_pack_date", ColumnType.DateTime)]
+        [Column("serial_pack_date", ColumnType.NVarChar, 191)]
         public DateTime? serial_pack_date { get; set; }
 
         [Column("serial_pack_seq", ColumnType.Long)]
@@ -91,7 +91,7 @@ namespace One.MesFactory
         [Column("serial_pack_lucid", ColumnType.NVarChar, 191)]
         public string serial_pack_lucid { get; set; }
 
-        [Column("m10_visit", ColumnType.DateTime)]
+        [Column("m10_visit", ColumnType.NVarChar, 191)]
         public DateTime? m10_visit { get; set; }
 
         [Column("m10_wks_id", ColumnType.NVarChar, 191)]
@@ -103,7 +103,7 @@ namespace One.MesFactory
         [Column("m10_shift_type", ColumnType.NVarChar, 191)]
         public string m10_shift_type { get; set; }
 
-        [Column("m15_visit", ColumnType.DateTime)]
+        [Column("m15_visit", ColumnType.NVarChar, 191)]
         public DateTime? m15_visit { get; set; }
 
         [Column("m15_wks_id", ColumnType.NVarChar, 191)]
@@ -115,7 +115,7 @@ namespace One.MesFactory
         [Column("m15_shift_type", ColumnType.NVarChar, 191)]
         public string m15_shift_type { get; set; }
 
-        [Column("n30_visit", ColumnType.DateTime)]
+        [Column("n30_visit", ColumnType.NVarChar, 191)]
         public DateTime? n30_visit { get; set; }
 
         [Column("n30_wks_id", ColumnType.NVarChar, 191)]
@@ -127,7 +127,7 @@ namespace One.MesFactory
         [Column("n30_shift_type", ColumnType.NVarChar, 191)]
         public string n30_shift_type { get; set; }
 
-        [Column("n40_visit", ColumnType.DateTime)]
+        [Column("n40_visit", ColumnType.NVarChar, 191)]
         public DateTime? n40_visit { get; set; }
 
         [Column("n40_wks_id", ColumnType.NVarChar, 191)]
@@ -139,7 +139,7 @@ namespace One.MesFactory
         [Column("n40_shift_type", ColumnType.NVarChar, 191)]
         public string n40_shift_type { get; set; }
 
-        [Column("m45_visit", ColumnType.DateTime)]
+        [Column("m45_visit", ColumnType.NVarChar, 191)]
         public DateTime? m45_visit { get; set; }
 
         [Column("m45_wks_id", ColumnType.NVarChar, 191)]
@@ -151,7 +151,7 @@ namespace One.MesFactory
         [Column("m45_shift_type", ColumnType.NVarChar, 191)]
         public string m45_shift_type { get; set; }
 
-        [Column("n50_visit", ColumnType.DateTime)]
+        [Column("n50_visit", ColumnType.NVarChar, 191)]
         public DateTime? n50_visit { get; set; }
 
         [Column("n50_wks_id", ColumnType.NVarChar, 191)]
@@ -163,7 +163,7 @@ namespace One.MesFactory
         [Column("n50_shift_type", ColumnType.NVarChar, 191)]
         public string n50_shift_type { get; set; }
 
-        [Column("n60_visit", ColumnType.DateTime)]
+        [Column("n60_visit", ColumnType.NVarChar, 191)]
         public DateTime? n60_visit { get; set; }
 
         [Column("n60_wks_id", ColumnType.NVarChar, 191)]
@@ -259,7 +259,7 @@ namespace One.MesFactory
         [Column("abglue_part", ColumnType.NVarChar, 191)]
         public string abglue_part { get; set; }
 
-        [Column("abglue_visit", ColumnType.DateTime)]
+        [Column("abglue_visit", ColumnType.NVarChar, 191)]
         public DateTime? abglue_visit { get; set; }
 
         [Column("abglue_supcode", ColumnType.NVarChar, 191)]
@@ -271,7 +271,7 @@ namespace One.MesFactory
         [Column("aglue_part", ColumnType.NVarChar, 191)]
         public string aglue_part { get; set; }
 
-        [Column("aglue_visit", ColumnType.DateTime)]
+        [Column("aglue_visit", ColumnType.NVarChar, 191)]
         public DateTime? aglue_visit { get; set; }
 
         [Column("aglue_supcode", ColumnType.NVarChar, 191)]
@@ -283,7 +283,7 @@ namespace One.MesFactory
         [Column("bglue_part", ColumnType.NVarChar, 191)]
         public string bglue_part { get; set; }
 
-        [Column("bglue_visit", ColumnType.DateTime)]
+        [Column("bglue_visit", ColumnType.NVarChar, 191)]
         public DateTime? bglue_visit { get; set; }
 
         [Column("bglue_supcode", ColumnType.NVarChar, 191)]
@@ -295,7 +295,7 @@ namespace One.MesFactory
         [Column("cell_part", ColumnType.NVarChar, 191)]
         public string cell_part { get; set; }
 
-        [Column("cell_visit", ColumnType.DateTime)]
+        [Column("cell_visit", ColumnType.NVarChar, 191)]
         public DateTime? cell_visit { get; set; }
 
         [Column("cell_supcode", ColumnType.NVarChar, 191)]
@@ -307,7 +307,7 @@ namespace One.MesFactory
         [Column("glass_part", ColumnType.NVarChar, 191)]
         public string glass_part { get; set; }
 
-        [Column("glass_visit", ColumnType.DateTime)]
+        [Column("glass_visit", ColumnType.NVarChar, 191)]
         public DateTime? glass_visit { get; set; }
 
         [Column("glass_supcode", ColumnType.NVarChar, 191)]
@@ -319,7 +319,7 @@ namespace One.MesFactory
         [Column("glass2_part", ColumnType.NVarChar, 191)]
         public string glass2_part { get; set; }
 
-        [Column("glass2_visit", ColumnType.DateTime)]
+        [Column("glass2_visit", ColumnType.NVarChar, 191)]
         public DateTime? glass2_visit { get; set; }
 
         [Column("glass2_supcode", ColumnType.NVarChar, 191)]
@@ -331,7 +331,7 @@ namespace One.MesFactory
         [Column("bksheet_part", ColumnType.NVarChar, 191)]
         public string bksheet_part { get; set; }
 
-        [Column("bksheet_visit", ColumnType.DateTime)]
+        [Column("bksheet_visit", ColumnType.NVarChar, 191)]
         public DateTime? bksheet_visit { get; set; }
 
         [Column("bksheet_supcode", ColumnType.NVarChar, 191)]
@@ -343,7 +343,7 @@ namespace One.MesFactory
         [Column("huiliu_part", ColumnType.NVarChar, 191)]
         public string huiliu_part { get; set; }
 
-        [Column("huiliu_visit", ColumnType.DateTime)]
+        [Column("huiliu_visit", ColumnType.NVarChar, 191)]
         public DateTime? huiliu_visit { get; set; }
 
         [Column("huiliu_supcode", ColumnType.NVarChar, 191)]
@@ -355,7 +355,7 @@ namespace One.MesFactory
         [Column("hulian_part", ColumnType.NVarChar, 191)]
         public string hulian_part { get; set; }
 
-        [Column("hulian_visit", ColumnType.DateTime)]
+        [Column("hulian_visit", ColumnType.NVarChar, 191)]
         public DateTime? hulian_visit { get; set; }
 
         [Column("hulian_supcode", ColumnType.NVarChar, 191)]
@@ -367,7 +367,7 @@ namespace One.MesFactory
         [Column("lframe_part", ColumnType.NVarChar, 191)]
         public string lframe_part { get; set; }
 
-        [Column("lframe_visit", ColumnType.DateTime)]
+        [Column("lframe_visit", ColumnType.NVarChar, 191)]
         public DateTime? lframe_visit { get; set; }
 
         [Column("lframe_supcode", ColumnType.NVarChar, 191)]
@@ -379,7 +379,7 @@ namespace One.MesFactory
         [Column("sframe_part", ColumnType.NVarChar, 191)]
         public string sframe_part { get; set; }
 
-        [Column("sframe_visit", ColumnType.DateTime)]
+        [Column("sframe_visit", ColumnType.NVarChar, 191)]
         public DateTime? sframe_visit { get; set; }
 
         [Column("sframe_supcode", ColumnType.NVarChar, 191)]
@@ -391,7 +391,7 @@ namespace One.MesFactory
         [Column("eva_part", ColumnType.NVarChar, 191)]
         public string eva_part { get; set; }
 
-        [Column("eva_visit", ColumnType.DateTime)]
+        [Column("eva_visit", ColumnType.NVarChar, 191)]
         public DateTime? eva_visit { get; set; }
 
         [Column("eva_supcode", ColumnType.NVarChar, 191)]
@@ -403,7 +403,7 @@ namespace One.MesFactory
         [Column("eva2_part", ColumnType.NVarChar, 191)]
         public string eva2_part { get; set; }
 
-        [Column("eva2_visit", ColumnType.DateTime)]
+        [Column("eva2_visit", ColumnType.NVarChar, 191)]
         public DateTime? eva2_visit { get; set; }
 
         [Column("eva2_supcode", ColumnType.NVarChar, 191)]
@@ -415,7 +415,7 @@ namespace One.MesFactory
         [Column("eva3_part", ColumnType.NVarChar, 191)]
         public string eva3_part { get; set; }
 
-        [Column("eva3_visit", ColumnType.DateTime)]
+        [Column("eva3_visit", ColumnType.NVarChar, 191)]
         public DateTime? eva3_visit { get; set; }
 
         [Column("eva3_supcode", ColumnType.NVarChar, 191)]
@@ -445,7 +445,7 @@ namespace One.MesFactory
         [Column("jbox_part", ColumnType.NVarChar, 191)]
         public string jbox_part { get; set; }
 
-        [Column("jbox_visit", ColumnType.DateTime)]
+        [Column("jbox_visit", ColumnType.NVarChar, 191)]
         public DateTime? jbox_visit { get; set; }
 
         [Column("jbox_supcode", ColumnType.NVarChar, 191)]
@@ -457,7 +457,7 @@ namespace One.MesFactory
         [Column("jboxglue_part", ColumnType.NVarChar, 191)]
         public string jboxglue_part { get; set; }
 
-        [Column("jboxglue_visit", ColumnType.DateTime)]
+        [Column("jboxglue_visit", ColumnType.NVarChar, 191)]
         public DateTime? jboxglue_visit { get; set; }
 
         [Column("jboxglue_supcode", ColumnType.NVarChar, 191)]
@@ -469,7 +469,7 @@ namespace One.MesFactory
         [Column("frameglue_part", ColumnType.NVarChar, 191)]
         public string frameglue_part { get; set; }
 
-        [Column("frameglue_visit", ColumnType.DateTime)]
+        [Column("frameglue_visit", ColumnType.NVarChar, 191)]
         public DateTime? frameglue_visit { get; set; }
 
         [Column("frameglue_supcode", ColumnType.NVarChar, 191)]
@@ -481,7 +481,7 @@ namespace One.MesFactory
         [Column("solder_part", ColumnType.NVarChar, 191)]
         public string solder_part { get; set; }
 
-        [Column("solder_visit", ColumnType.DateTime)]
+        [Column("solder_visit", ColumnType.NVarChar, 191)]
         public DateTime? solder_visit { get; set; }
 
         [Column("solder_supcode", ColumnType.NVarChar, 191)]
@@ -589,7 +589,7 @@ namespace One.MesFactory
         [Column("solder_lucid", ColumnType.NVarChar, 191)]
         public string solder_lucid { get; set; }
 
-        [Column("qel_visit", ColumnType.DateTime)]
+        [Column("qel_visit", ColumnType.NVarChar, 191)]
         public DateTime? qel_visit { get; set; }
 
         [Column("qel_wks_id", ColumnType.NVarChar, 191)]
@@ -601,7 +601,7 @@ namespace One.MesFactory
         [Column("qel_grade", ColumnType.NVarChar, 191)]
         public string qel_grade { get; set; }
 
-        [Column("mel_visit", ColumnType.DateTime)]
+        [Column("mel_visit", ColumnType.NVarChar, 191)]
         public DateTime? mel_visit { get; set; }
 
         [Column("mel_wks_id", ColumnType.NVarChar, 191)]
@@ -613,7 +613,7 @@ namespace One.MesFactory
         [Column("mel_grade", ColumnType.NVarChar, 191)]
         public string mel_grade { get; set; }
 
-        [Column("hel_visit", ColumnType.DateTime)]
+        [Column("hel_visit", ColumnType.NVarChar, 191)]
         public DateTime? hel_visit { get; set; }
 
         [Column("hel_wks_id", ColumnType.NVarChar, 191)]
@@ -643,49 +643,49 @@ namespace One.MesFactory
         [Column("hel_lucid", ColumnType.NVarChar, 191)]
         public string hel_lucid { get; set; }
 
-        [Column("iv_visit", ColumnType.DateTime)]
+        [Column("iv_visit", ColumnType.NVarChar, 191)]
         public DateTime? iv_visit { get; set; }
 
         [Column("iv_wks_id", ColumnType.NVarChar, 191)]
         public string iv_wks_id { get; set; }
 
-        [Column("iv_pmax", ColumnType.Float)]
+        [Column("iv_pmax", ColumnType.NVarChar, 191)]
         public double iv_pmax { get; set; }
 
-        [Column("iv_voc", ColumnType.Float)]
+        [Column("iv_voc", ColumnType.NVarChar, 191)]
         public double iv_voc { get; set; }
 
-        [Column("iv_isc", ColumnType.Float)]
+        [Column("iv_isc", ColumnType.NVarChar, 191)]
         public double iv_isc { get; set; }
 
-        [Column("iv_ipm", ColumnType.Float)]
+        [Column("iv_ipm", ColumnType.NVarChar, 191)]
         public double iv_ipm { get; set; }
 
-        [Column("iv_vpm", ColumnType.Float)]
+        [Column("iv_vpm", ColumnType.NVarChar, 191)]
         public double iv_vpm { get; set; }
 
-        [Column("iv_ff", ColumnType.Float)]
+        [Column("iv_ff", ColumnType.NVarChar, 191)]
         public double iv_ff { get; set; }
 
-        [Column("iv_eff", ColumnType.Float)]
+        [Column("iv_eff", ColumnType.NVarChar, 191)]
         public double iv_eff { get; set; }
 
-        [Column("iv_rs", ColumnType.Float)]
+        [Column("iv_rs", ColumnType.NVarChar, 191)]
         public double iv_rs { get; set; }
 
-        [Column("iv_rsh", ColumnType.Float)]
+        [Column("iv_rsh", ColumnType.NVarChar, 191)]
         public double iv_rsh { get; set; }
 
-        [Column("iv_sun_ref", ColumnType.Float)]
+        [Column("iv_sun_ref", ColumnType.NVarChar, 191)]
         public double iv_sun_ref { get; set; }
 
-        [Column("iv_std_isc", ColumnType.Float)]
+        [Column("iv_std_isc", ColumnType.NVarChar, 191)]
         public double iv_std_isc { get; set; }
 
-        [Column("iv_env_temp", ColumnType.Float)]
+        [Column("iv_env_temp", ColumnType.NVarChar, 191)]
         public double iv_env_temp { get; set; }
 
-        [Column("iv_surf_temp", ColumnType.Float)]
+        [Column("iv_surf_temp", ColumnType.NVarChar, 191)]
         public double iv_surf_temp { get; set; }
 
         [Column("iv_username", ColumnType.NVarChar, 191)]

@@ -12,7 +12,7 @@ namespace One.MesLevel4
 
         public string bom_part_nbr { get; set; }
 
-        public DateTime CreateTime { get; set; }
+        public DateTime? CreateTime { get; set; }
 
         public string descriptions { get; set; }
 

@@ -16,7 +16,7 @@ namespace One.MesMain
 
         public string Customer { get; set; }
 
-        public DateTime EndTime { get; set; }
+        public DateTime? EndTime { get; set; }
 
         public string FactoryAlias { get; set; }
 

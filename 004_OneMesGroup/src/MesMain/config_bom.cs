@@ -12,9 +12,9 @@ namespace One.MesMain
 
         public string bom_part_nbr { get; set; }
 
-        public string is_primary { get; set; }
+        public byte is_primary { get; set; }
 
-        public string lost_ratio { get; set; }
+        public decimal lost_ratio { get; set; }
 
         public string part_type { get; set; }
 
@@ -26,7 +26,7 @@ namespace One.MesMain
 
         public string product_code { get; set; }
 
-        public string serial_requirement { get; set; }
+        public decimal serial_requirement { get; set; }
 
         public string uom { get; set; }
     }

@@ -10,7 +10,7 @@ namespace One.MesMain
     {
         public decimal lot_qty { get; set; }
 
-        public string lot_qty_remaining { get; set; }
+        public decimal lot_qty_remaining { get; set; }
 
         public string orig_batch_nbr { get; set; }
 

@@ -6,22 +6,25 @@ using System.Collections.Generic;
 namespace One.MesGroup.Open
 {
 
+    /// <summary>接入开放接口的应用及其凭据。</summary>
     [Table("_open_app", "mes_group")]
     public class App : RecordBase
     {
-        [Column("Method", ColumnType.Long)]
+        /// <summary>认证方式，见 <see cref="AppExtensions"/>。</summary>
+        [Column("method", ColumnType.Integer)]
         public int Method { get; set; }
 
-        [Column("Name", ColumnType.NVarChar, 191)]
+        [Column("name", ColumnType.NVarChar, 191)]
         public string Name { get; set; }
 
-        [Column("Seconds", ColumnType.NVarChar, 191)]
-        public string Seconds { get; set; }
+        /// <summary>对接标识的有效期（秒）。</summary>
+        [Column("seconds", ColumnType.Integer)]
+        public long Seconds { get; set; }
 
-        [Column("Secret", ColumnType.NVarChar, 191)]
+        [Column("secret", ColumnType.NVarChar, 191)]
         public string Secret { get; set; }
 
-        [Column("Token", ColumnType.NVarChar, 191)]
+        [Column("token", ColumnType.NVarChar, 191)]
         public string Token { get; set; }
 
         public static implicit operator bool(App record) => record != null;

@@ -1,5 +1,4 @@
 using System;
-using System.Security;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -31,6 +30,7 @@ using One.MesGroup.Open.Models.UpdateWorkStatus;
 using One.MesLevel4;
 using One.MesMain;
 using BizMaterial = One.MesGroup.Business.BizMaterial;
+using Supplier = One.MesGroup.Open.Models.Supplier;
 
 namespace One.MesGroup.Open
 {

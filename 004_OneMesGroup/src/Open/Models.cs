@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace One.MesGroup.Open
+namespace One.MesGroup.Open.Models
 {
     public class Model
     {

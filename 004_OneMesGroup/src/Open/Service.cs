@@ -1,5 +1,4 @@
 using System;
-using System.Security;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -541,7 +540,7 @@ namespace One.MesGroup.Open {
                 Code = x.departmentcode,
                 Name = x.departmentname,
                 Status = (int)x.status,
-                CreateTime = x.Created,
+                CreateTime = x.Created.ToString(),
                 ParentCode = x.supdepid,
             });
             return new WmsDepartmentResponse() {
@@ -571,8 +570,8 @@ namespace One.MesGroup.Open {
                 Supdepid = model.supdepid,
                 Subcompanyid1 = model.subcompanyid1,
                 Status = model.status,
-                Created = model.Created,
-                Updated = model.Updated
+                Created = model.Created.ToString(),
+                Updated = model.Updated.ToString()
             };
         }
 
@@ -628,8 +627,8 @@ namespace One.MesGroup.Open {
                 Supdepid = model.supdepid,
                 Subcompanyid1 = model.subcompanyid1,
                 Status = model.status == 1 ? 1 : 0,
-                Created = model.Created,
-                Updated = model.Updated,
+                Created = model.Created.ToString(),
+                Updated = model.Updated.ToString(),
                 Profile = model.WmsProfile,
             };
         }
@@ -654,7 +653,7 @@ namespace One.MesGroup.Open {
 
             // Passing except: model.Key leaves the department being edited out of the uniqueness
             // check.
-            if (Business.CheckDepartmentIsExist(code: request.Code, except: model.Key)) {
+            if (Business.CheckDepartmentIsExist(code: request.Code, key: model.Key)) {
                 throw new System.Exception("部门编码已存在");
             }
 
@@ -674,8 +673,8 @@ namespace One.MesGroup.Open {
                 Supdepid = record.supdepid,
                 Subcompanyid1 = record.subcompanyid1,
                 Status = record.status == 1 ? 1 : 0,
-                Created = record.Created,
-                Updated = record.Updated
+                Created = record.Created.ToString(),
+                Updated = record.Updated.ToString()
             };
         }
 
@@ -709,7 +708,7 @@ namespace One.MesGroup.Open {
             AntiInject(request.DocumentNo, "到货通知单号");
             AntiInject(request.DocumentId, "单据Id");
 
-            var exist = Poly.GetNoticeOfArrivalNo(noArriaok: request.DocumentNo);
+            var exist = Poly.GetNoticeOfArrivalNo(document_no: request.DocumentNo);
             // Lookup data is loaded once, before the loop, and reused for every line.
             if ( ! exist) {
                 var company = Business.ListCompany();

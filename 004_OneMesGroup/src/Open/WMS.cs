@@ -383,7 +383,7 @@ namespace One.MesGroup.Open
         #region Delivery
 
         //新增发货计划
-        public string AddDeliveryPlan(DeliveryOrder.Request request)
+        public string AddDeliveryPlan(Models.DeliveryOrder.Request request)
         {
             
 
@@ -539,7 +539,7 @@ namespace One.MesGroup.Open
         }
 
         //变更发货计划
-        public string UpdateDeliveryPlan(DeliveryOrder.Request request)
+        public string UpdateDeliveryPlan(Models.DeliveryOrder.Request request)
         {
            
 
@@ -559,7 +559,7 @@ namespace One.MesGroup.Open
             List<WhDeliveryBatch> DetailList = GetWhDeliveryBatch(ord.Key);
             List<WhDeliveryBatch> updateDetailList = new List<WhDeliveryBatch>();
             List<WhDeliveryBatch> insertDetailList = new List<WhDeliveryBatch>();
-            foreach (DeliveryOrder.DeliveryOrderBatch item in request.Batches)
+            foreach (Models.DeliveryOrder.DeliveryOrderBatch item in request.Batches)
             {
                 var updatedetails = DetailList.Find(x => x.batch_no == item.BatchNo);
 
@@ -779,7 +779,7 @@ namespace One.MesGroup.Open
         /// </summary>
         /// <param name="request">请求对象</param>
         /// <returns>返回值：返回空代表成功，返回“有内容的文字”代表错误及原因</returns>
-        public string AddReworkAccept(ReworkAccept.Request request)
+        public string AddReworkAccept(Models.ReworkAccept.Request request)
         {
 
 
@@ -1077,7 +1077,7 @@ namespace One.MesGroup.Open
         /// </summary>
         /// <param name="request">请求对象</param>
         /// <returns></returns>
-        public ROutsourceMaterial AddListOfOutsourcedMaterials(WmsOutsourceMaterials.AddListOfOutsourcedMaterials request)
+        public ROutsourceMaterial AddListOfOutsourcedMaterials(Models.WmsOutsourceMaterials.AddListOfOutsourcedMaterials request)
         {
 
             if (request.BillNo.IsNull() || request.BillNo.IsEmpty())
@@ -1348,7 +1348,7 @@ namespace One.MesGroup.Open
         /// </summary>
         /// <param name="request">请求对象</param>
         /// <returns></returns>
-        public RDistributeAllocation AddDistributedAllocation(WmsDistributeAllocation.AddWmsDistributeAllocation request)
+        public RDistributeAllocation AddDistributedAllocation(Models.WmsDistributeAllocation.AddWmsDistributeAllocation request)
         {
             if (request.BillInCode.IsNull() || request.BillInCode.IsEmpty())
             {
@@ -1544,7 +1544,7 @@ namespace One.MesGroup.Open
         /// </summary>
         /// <param name="request">请求对象</param>
         /// <returns></returns>
-        public RDistributeAllocation AddDistributedAllocationCellWms(WmsDistributeAllocation.AddWmsDistributeAllocation request)
+        public RDistributeAllocation AddDistributedAllocationCellWms(Models.WmsDistributeAllocation.AddWmsDistributeAllocation request)
         {
             if (request.BillInCode.IsEmpty())
             {

@@ -10,7 +10,7 @@ namespace One.MesGroup.Peldanor
     {
         public string MO_ID { get; set; }
 
-        public string Org { get; set; }
+        public long Org { get; set; }
     }
 
 }

@@ -20,7 +20,7 @@ namespace One.MesGroup.Peldanor
 
         public string ModifiedOn { get; set; }
 
-        public string MOPick { get; set; }
+        public long MOPick { get; set; }
 
         public long SupplyWh { get; set; }
     }

@@ -59,7 +59,7 @@ namespace One.MesGroup.Peldanor
         {
             try
             {
-                Poly = this.Poly();
+                Poly = new Poly.Service(Source);
                 Factory = Poly.GetFactoryByProfile(Profile);
                 if (Factory == null)
                 {

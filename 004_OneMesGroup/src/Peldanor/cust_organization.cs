@@ -10,7 +10,7 @@ namespace One.MesGroup.Peldanor
     {
         public string code { get; set; }
 
-        public string id { get; set; }
+        public long id { get; set; }
     }
 
 }

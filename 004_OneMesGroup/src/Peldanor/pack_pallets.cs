@@ -16,7 +16,7 @@ namespace One.MesGroup.Peldanor
 
         public string pallet_nbr { get; set; }
 
-        public string pallet_qty { get; set; }
+        public int pallet_qty { get; set; }
 
         public string workorder { get; set; }
     }

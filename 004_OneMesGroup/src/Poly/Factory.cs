@@ -84,6 +84,14 @@ namespace One.MesGroup.Poly
         [Column("oa_id", ColumnType.NVarChar191, 191)]
         public string oa_id { get; set; }
 
+        /// <summary>厂区名称。</summary>
+        [Column("_name", ColumnType.NVarChar191, 191)]
+        public string Name { get; set; }
+
+        /// <summary>厂区作为供应商时的供应商编码（跨厂区调拨、入库时使用）。</summary>
+        [Column("supplier_code", ColumnType.NVarChar191, 191)]
+        public string supplier_code { get; set; }
+
         /// <summary>是否已同步（由同步工具表合并，不存储）。</summary>
         public bool IsSync { get; set; }
 

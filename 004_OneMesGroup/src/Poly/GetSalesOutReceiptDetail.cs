@@ -46,10 +46,10 @@ namespace One.MesGroup.Poly
         public string nccReturnNO { get; set; }
 
         [Column("nnum", ColumnType.NVarChar, 191)]
-        public string nnum { get; set; }
+        public double nnum { get; set; }
 
         [Column("pallet_qty", ColumnType.NVarChar, 191)]
-        public string pallet_qty { get; set; }
+        public double pallet_qty { get; set; }
 
         [Column("pk_org", ColumnType.NVarChar, 191)]
         public string pk_org { get; set; }

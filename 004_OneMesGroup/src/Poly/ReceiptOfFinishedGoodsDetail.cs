@@ -43,7 +43,7 @@ namespace One.MesGroup.Poly
         public string nccReturnNO { get; set; }
 
         [Column("nnum", ColumnType.NVarChar, 191)]
-        public string nnum { get; set; }
+        public double nnum { get; set; }
 
         [Column("pk_org", ColumnType.NVarChar, 191)]
         public string pk_org { get; set; }

@@ -46,7 +46,7 @@ namespace One.MesGroup.Poly
         public string nccReturnNo { get; set; }
 
         [Column("nnum", ColumnType.NVarChar, 191)]
-        public string nnum { get; set; }
+        public double nnum { get; set; }
 
         [Column("ord_no", ColumnType.NVarChar, 191)]
         public string ord_no { get; set; }

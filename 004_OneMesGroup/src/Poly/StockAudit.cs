@@ -9,14 +9,18 @@ namespace One.MesGroup.Poly
     [Table("_poly_stockaudit", "mes_group")]
     public class StockAudit : RecordBase
     {
-        [Column("Profile", ColumnType.NVarChar, 191)]
+        [Column("profile", ColumnType.NVarChar, 191)]
         public string Profile { get; set; }
 
-        [Column("StockKey", ColumnType.NVarChar, 191)]
+        [Column("stock_key", ColumnType.NVarChar, 191)]
         public string StockKey { get; set; }
 
-        [Column("UserKey", ColumnType.NVarChar, 191)]
+        [Column("user_key", ColumnType.NVarChar, 191)]
         public string UserKey { get; set; }
+
+        /// <summary>创建时间（文本）。</summary>
+        [Column("_created", ColumnType.NVarChar, 191)]
+        public new string Created { get; set; }
 
         public static implicit operator bool(StockAudit record) => record != null;
     }

@@ -10,7 +10,7 @@ namespace One.MesGroup.Poly
     public class StorageTransferOrderDetail : RecordBase
     {
         [Column("nnum", ColumnType.NVarChar, 191)]
-        public string nnum { get; set; }
+        public double nnum { get; set; }
 
         [Column("oldnassistnum", ColumnType.NVarChar, 191)]
         public double oldnassistnum { get; set; }

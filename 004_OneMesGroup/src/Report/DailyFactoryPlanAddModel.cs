@@ -16,7 +16,7 @@ namespace One.MesGroup.Report
         public string Date { get; set; }
 
         [Column("PlanQty", ColumnType.NVarChar, 191)]
-        public string PlanQty { get; set; }
+        public double PlanQty { get; set; }
 
         [Column("Profile", ColumnType.NVarChar, 191)]
         public string Profile { get; set; }

@@ -33,13 +33,13 @@ namespace One.MesGroup.Report
         /// 厂区
         /// </summary>
         [Caption("厂区")]
-        [Column("_factory ", ColumnType.String, 191)] public string factory { get; set; }
+        [Column("_factory", ColumnType.String, 191)] public string factory { get; set; }
 
         /// <summary>
         /// 厂区
         /// </summary>
         [Caption("厂区key")]
-        [Column("_factorykey ", ColumnType.String, 191)] public string factoryKey { get; set; }
+        [Column("_factorykey", ColumnType.String, 191)] public string factoryKey { get; set; }
 
         /// <summary>
         /// 统计开始时间

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using One.MesGroup.Menu;
 using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using Apewer;
 using Apewer.Source;
-using Extensions = global::Extensions;
 
 namespace One.MesGroup.Report
 {

@@ -6,7 +6,6 @@ using System.IO;
 using Apewer;
 using Apewer.Source;
 using One.MesGroup.Menu;
-using Extensions = global::Extensions;
 using One.MesGroup.Poly;
 using One.MesGroup.Melteza;
 

@@ -1,7 +1,6 @@
 using System;
 using Apewer;
 using Apewer.Source;
-using Extensions = global::Extensions;
 
 namespace One.MesGroup.Report
 {

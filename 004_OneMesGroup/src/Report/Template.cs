@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Apewer;
 using Apewer.Source;
-using Extensions = global::Extensions;
 
 namespace One.MesGroup.Report
 {

@@ -8,6 +8,7 @@ namespace One.MesGroup.VelriVex
     using One.MesGroup.Poly;
     using One.MesMain;
     using One.Wms;
+    using Service = One.MesGroup.Poly.Service;
     using System;
     using System.Collections.Generic;
     using System.Data;

@@ -39,7 +39,7 @@ namespace One.MesGroup.Wellalin
         {
             try
             {
-                Poly = this.Poly<Accessor>();
+                Poly = new Poly.Service(Source);
                 Factory = Poly.GetFactoryByProfile(Profile);
                 if (Factory is null)
                 {

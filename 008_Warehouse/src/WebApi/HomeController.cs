@@ -221,7 +221,7 @@ namespace Warehouse.WebApi
 
             // Distinct keeps only the first occurrence of each Uop, so the groups come back in the
             // order their stations first appear in the data.
-            string[] uops = ctmData.Select(x => x.Uop).Distinct();
+            string[] uops = ctmData.Select(x => x.Uop).Distinct().ToArray();
 
             List<ctmResponse> result = new List<ctmResponse>();
 

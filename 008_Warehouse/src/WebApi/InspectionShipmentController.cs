@@ -178,7 +178,7 @@ namespace Warehouse.WebApi
                 }
             }
             //添加柜号信息          
-            Warehouse.Models.whMS.tcontainer info = new Warehouse.Models.whMS.tcontainer();
+            global::Warehouse.Models.whMS.tcontainer info = new global::Warehouse.Models.whMS.tcontainer();
             info.customno = Convert.ToString(para.shipmentinfo.CustomerNo);
             info.driveno = Convert.ToString(para.shipmentinfo.DriveNo);
             info.driver = Convert.ToString(para.shipmentinfo.Driver);

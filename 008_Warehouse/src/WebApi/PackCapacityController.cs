@@ -6,7 +6,7 @@ namespace Warehouse.WebApi
 {
     public class PackCapacityController : Apewer.AspNetBridge.ApiController
     {
-        global::Warehouse.DAL.Report.PackCapacityDal DT = new Warehouse.DAL.Report.PackCapacityDal();
+        global::Warehouse.DAL.Report.PackCapacityDal DT = new global::Warehouse.DAL.Report.PackCapacityDal();
                //表单：包装台产能统计
         [Route("api/PackCapacity/PackCapacityStat")]
         [HttpPost]

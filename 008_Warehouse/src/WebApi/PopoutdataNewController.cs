@@ -19,7 +19,7 @@ namespace Warehouse.WebApi
         /// <summary>
         /// One data-access instance per controller instance; every endpoint below reads through it.
         /// </summary>
-        private global::Warehouse.DAL.Report.PopoutdataDal DT = new Warehouse.DAL.Report.PopoutdataDal();
+        private global::Warehouse.DAL.Report.PopoutdataDal DT = new global::Warehouse.DAL.Report.PopoutdataDal();
 
         [Route("api/Popoutdatanew/Popoutdatanew")]
         [HttpPost]

@@ -87,7 +87,7 @@ namespace Warehouse.WebApi
 
                 // Each record is turned back into a Json object from its own Json text, so the
                 // response carries the parsed structure instead of an escaped string.
-                Json[] records = DT.GetQualityBadShow(model).Select(x => Json.From(x.Json)).ToArray();
+                Json[] records = DT.GetQualityBadShow(model).Select(x => Apewer.Json.From(x.Json)).ToArray();
                 return base.Success(records);
             }
             catch (Exception ex)

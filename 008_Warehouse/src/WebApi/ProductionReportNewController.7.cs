@@ -24,7 +24,7 @@ namespace Warehouse.WebApi
         {
             try
             {
-                var sns = request.SerialIds.Split(new string[] { "\r\n", "\n" },StringSplitOptions.RemoveEmptyEntries).ToList().Select(x=>x.Trim()).Distinct();
+                var sns = request.SerialIds.Split(new string[] { "\r\n", "\n" },StringSplitOptions.RemoveEmptyEntries).ToList().Select(x=>x.Trim()).Distinct().ToArray();
 
                 List<object> dt = new List<object>();
                 if (sns.Length > 0)

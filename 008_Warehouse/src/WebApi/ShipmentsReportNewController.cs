@@ -13,9 +13,9 @@ namespace Warehouse.WebApi {
     public class ShipmentsReportNewController : BaseController {
 
         private global::Warehouse.DAL.ShipmentsReportDal.ShipmentsReportDal DT =
-            new Warehouse.DAL.ShipmentsReportDal.ShipmentsReportDal();
+            new global::Warehouse.DAL.ShipmentsReportDal.ShipmentsReportDal();
 
-        private global::Warehouse.DAL.LCL.LCLMSDal DT2 = new Warehouse.DAL.LCL.LCLMSDal();
+        private global::Warehouse.DAL.LCL.LCLMSDal DT2 = new global::Warehouse.DAL.LCL.LCLMSDal();
         private static NLog.ILogger logger = NLog.LogManager.GetCurrentClassLogger();
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace Warehouse.WebApi {
             if (One.OneProgram.ProfileName == "valbenex") {
                 var dt = DBHandle.JournalDetailsByModuleCountForZenvavia(stime, etime, customerName, containerNo, workorder);
                 foreach (dynamic item in dt) {
-                    item.pack_date = Extensions.Lucid(item.pack_date);
+                    item.pack_date = ClockUtility.Lucid(item.pack_date);
                 }
 
                 return Success(dt);

@@ -11,11 +11,11 @@ namespace Warehouse.WebApi
         /// <summary>
         /// Static, so one instance is shared by every request and every controller instance.
         /// </summary>
-        private static DbUtility dbhelp = new DbUtility(Warehouse.DAL.Dao.MesMain());
+        private static DbUtility dbhelp = new DbUtility(Dao.MesMain());
         /// <summary>
         /// Created per controller instance, which is usually one per request.
         /// </summary>
-        global::Warehouse.DAL.Sitecapacity.Sitecapacity scp = new Warehouse.DAL.Sitecapacity.Sitecapacity();
+        global::Warehouse.DAL.Sitecapacity.Sitecapacity scp = new global::Warehouse.DAL.Sitecapacity.Sitecapacity();
 
 
         [Route("QueryQCInfo"), HttpPost]

@@ -42,7 +42,7 @@ namespace Warehouse.WebApi
 
                 });
 
-                return Success(new Warehouse.DTO.PageInfo<List<dynamic>>(list));
+                return Success(new global::Warehouse.DTO.PageInfo<List<dynamic>>(list));
             }
             catch (Exception ex)
             {

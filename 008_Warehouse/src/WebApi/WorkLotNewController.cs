@@ -16,7 +16,7 @@ namespace Warehouse.WebApi
         /// <summary>
         /// A single data access instance serves all three endpoints of this controller.
         /// </summary>
-        global::Warehouse.DAL.Report.WorkLotDal DT = new Warehouse.DAL.Report.WorkLotDal();
+        global::Warehouse.DAL.Report.WorkLotDal DT = new global::Warehouse.DAL.Report.WorkLotDal();
 
         [Route("api/WorkLotNew/WorkLot"), HttpPost]
         public IHttpActionResult QueryInfo(WorkLotModel model)

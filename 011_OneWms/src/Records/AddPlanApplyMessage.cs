@@ -13,6 +13,18 @@ namespace One.Wms
 
         public string plan_name { get; set; }
 
-        public string stockList { get; set; }
+        public List<StockItem> stockList { get; set; }
+
+        /// <summary>计划盘点的一个库位。</summary>
+        public class StockItem
+        {
+            public string stock_key { get; set; }
+
+            public string stock_name { get; set; }
+
+            public string location_key { get; set; }
+
+            public string location_name { get; set; }
+        }
     }
 }

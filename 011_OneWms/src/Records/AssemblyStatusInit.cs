@@ -29,8 +29,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string PalletNbr { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string PowerGrade { get; set; }
+        [Column]
+        public int PowerGrade { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string ProductCode { get; set; }

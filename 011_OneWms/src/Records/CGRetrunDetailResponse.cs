@@ -9,8 +9,8 @@ namespace One.Wms
     {
         public bool CanSelect { get; set; }
 
-        public string FinishedNum { get; set; }
+        public double FinishedNum { get; set; }
 
-        public string PlanNum { get; set; }
+        public double PlanNum { get; set; }
     }
 }

@@ -7,10 +7,10 @@ namespace One.Wms
     /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
     public class CGReturnListResponse
     {
-        public string FinishedNum { get; set; }
+        public double FinishedNum { get; set; }
 
         public bool IsEnd { get; set; }
 
-        public string PlanNum { get; set; }
+        public double PlanNum { get; set; }
     }
 }

@@ -122,8 +122,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string pallet_nbr { get; set; }
 
-        [Column(ColumnType.Long)]
-        public long pallet_qty { get; set; }
+        [Column]
+        public int pallet_qty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string pallet_station { get; set; }

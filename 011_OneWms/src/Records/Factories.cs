@@ -12,5 +12,7 @@ namespace One.Wms
         public string oa_companycode { get; set; }
 
         public string oa_id { get; set; }
+
+        public string Profile { get; set; }
     }
 }

@@ -1,16 +1,22 @@
-using Apewer.Source;
 using System;
-using System.Collections.Generic;
 
 namespace One.Wms
 {
-    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
+    /// <summary>库位与其中已放的数量（numb）。</summary>
     public class LocationInfo
     {
+        public string StockId { get; set; }
+
+        public string Name { get; set; }
+
+        public string Id { get; set; }
+
+        public string LocationName { get; set; }
+
         public int FullNumber { get; set; }
 
-        public string numb { get; set; }
+        public string RuleString { get; set; }
 
-        public string StockId { get; set; }
+        public int numb { get; set; }
     }
 }

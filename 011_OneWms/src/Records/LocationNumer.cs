@@ -1,12 +1,12 @@
-using Apewer.Source;
 using System;
-using System.Collections.Generic;
 
 namespace One.Wms
 {
-    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
+    /// <summary>库位中的组件数。</summary>
     public class LocationNumer
     {
         public string location_key { get; set; }
+
+        public int numb { get; set; }
     }
 }

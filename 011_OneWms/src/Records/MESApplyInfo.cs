@@ -9,7 +9,7 @@ namespace One.Wms
     {
         public WhApply applyIn { get; set; }
 
-        public string assembliesList { get; set; }
+        public List<assembly_status> assembliesList { get; set; }
 
         public List<WhPackPallets> pack_palletList { get; set; }
     }

@@ -13,7 +13,7 @@ namespace One.Wms
 
         public string BatchNo { get; set; }
 
-        public string FormerReceiveNum { get; set; }
+        public double FormerReceiveNum { get; set; }
 
         public string LocationId { get; set; }
 
@@ -24,5 +24,7 @@ namespace One.Wms
         public string StockId { get; set; }
 
         public string SupplierId { get; set; }
+
+        public string TransferNo { get; set; }
     }
 }

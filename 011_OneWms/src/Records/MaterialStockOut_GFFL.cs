@@ -7,11 +7,11 @@ namespace One.Wms
     /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
     public class MaterialStockOut_GFFL
     {
-        public string BomInfo { get; set; }
+        public List<BomInfo> BomInfo { get; set; }
 
         public List<OutBomInfo> BomList { get; set; }
 
-        public string DataInfo { get; set; }
+        public WoInfo DataInfo { get; set; }
 
         public List<dynamic> StockoutList { get; set; }
     }

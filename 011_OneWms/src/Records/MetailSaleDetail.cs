@@ -7,7 +7,7 @@ namespace One.Wms
     /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
     public class MetailSaleDetail
     {
-        public string CastCheckNumber { get; set; }
+        public double CastCheckNumber { get; set; }
 
         public string castunit { get; set; }
 

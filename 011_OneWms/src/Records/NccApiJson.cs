@@ -1,11 +1,15 @@
-using Apewer.Source;
 using System;
-using System.Collections.Generic;
 
 namespace One.Wms
 {
-    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
+    /// <summary>NCC 库存单据删除接口的请求体：要删除的单据表头主键。</summary>
     public class NccApiJson
     {
+        public NccApiJson(string[] pk_generalh)
+        {
+            this.pk_generalh = pk_generalh;
+        }
+
+        public string[] pk_generalh { get; set; }
     }
 }

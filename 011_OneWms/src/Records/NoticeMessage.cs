@@ -9,16 +9,22 @@ namespace One.Wms
     {
         public string _key { get; set; }
 
-        public int batchNumber { get; set; }
+        public double batchNumber { get; set; }
 
         public string createdtme { get; set; }
 
         public string material_category { get; set; }
 
-        public string receveNumber { get; set; }
+        public double receveNumber { get; set; }
 
         public string rm_profile { get; set; }
 
         public string supplier_code { get; set; }
+
+        public string document_no { get; set; }
+
+        public string document_id { get; set; }
+
+        public string type { get; set; }
     }
 }

@@ -9,6 +9,6 @@ namespace One.Wms
     {
         public string Noticedetailkey { get; set; }
 
-        public string ReceiveNum { get; set; }
+        public double ReceiveNum { get; set; }
     }
 }

@@ -18,5 +18,7 @@ namespace One.Wms
         public string StockName { get; set; }
 
         public string UsingName { get; set; }
+
+        public string Key { get; set; }
     }
 }

@@ -1,12 +1,13 @@
-using Apewer.Source;
-using System;
-using System.Collections.Generic;
-
 namespace One.Wms
 {
-    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
-    public class OtherStockOut
+    /// <summary>成品其他出库单（wh_other_stockout）。</summary>
+    public static class OtherStockOut
     {
-        public string status { get; set; }
+        /// <summary>单据状态：保存后待出库为 1，出库完成为 2。</summary>
+        public enum status
+        {
+            Pending = 1,
+            Finish = 2,
+        }
     }
 }

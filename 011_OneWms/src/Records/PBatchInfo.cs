@@ -7,7 +7,7 @@ namespace One.Wms
     /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
     public class PBatchInfo
     {
-        public string CBlist { get; set; }
+        public List<CBatchInfo> CBlist { get; set; }
 
         public string PBatchCode { get; set; }
 

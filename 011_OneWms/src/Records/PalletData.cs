@@ -23,7 +23,7 @@ namespace One.Wms
 
         public string product_code { get; set; }
 
-        public string qty { get; set; }
+        public int qty { get; set; }
 
         public string sale_order { get; set; }
 
@@ -34,5 +34,9 @@ namespace One.Wms
         public string warehouse_key { get; set; }
 
         public string workorder { get; set; }
+
+        public int Count { get; set; }
+
+        public string isRepair { get; set; }
     }
 }

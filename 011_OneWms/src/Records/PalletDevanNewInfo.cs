@@ -9,6 +9,6 @@ namespace One.Wms
     {
         public string palletNbr { get; set; }
 
-        public string serials { get; set; }
+        public List<assembly_status> serials { get; set; }
     }
 }

@@ -15,7 +15,7 @@ namespace One.Wms
 
         public string key { get; set; }
 
-        public string materialApplyInfo { get; set; }
+        public List<ApplyInfo> materialApplyInfo { get; set; }
 
         public string OutType { get; set; }
 
@@ -33,8 +33,26 @@ namespace One.Wms
 
         public string SaleOrder { get; set; }
 
-        public string status { get; set; }
+        public int status { get; set; }
 
         public string WorkOrder { get; set; }
+
+        /// <summary>申请领用的一种物料。</summary>
+        public class ApplyInfo
+        {
+            public string bom_part_nbr { get; set; }
+
+            public string cunitid { get; set; }
+
+            public string castunitid { get; set; }
+
+            public string vchangerate { get; set; }
+
+            public string serial_requirement { get; set; }
+
+            public string mainnumber { get; set; }
+
+            public string assistnumber { get; set; }
+        }
     }
 }

@@ -1,14 +1,12 @@
-using Apewer.Source;
 using System;
-using System.Collections.Generic;
 
 namespace One.Wms
 {
-    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
+    /// <summary>车间（MES df_areas）。</summary>
     public class RDfAreasModel
     {
         public string area_code { get; set; }
 
-        public string area_desc { get; set; }
+        public string descriptions { get; set; }
     }
 }

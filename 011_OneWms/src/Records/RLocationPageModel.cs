@@ -1,15 +1,23 @@
-using Apewer.Source;
 using System;
-using System.Collections.Generic;
 
 namespace One.Wms
 {
-    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
-    public class RLocationPageModel
+    /// <summary>原料仓库位与其仓库（rm_stock_location、rm_stock），库位名和仓库见基类。</summary>
+    public class RLocationPageModel : MesGroup.Velvetor.LocationData
     {
-        public string StockId { get; set; }
-
         public string Id { get; set; }
+
+        public string Type { get; set; }
+
+        public string Code { get; set; }
+
+        public string Name { get; set; }
+
+        public int Status { get; set; }
+
+        public long created { get; set; }
+
+        public string CreateUserName { get; set; }
 
         public long FullNumber { get; set; }
 

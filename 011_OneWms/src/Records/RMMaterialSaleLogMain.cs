@@ -14,14 +14,14 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string bill_no { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string cast_checknumber { get; set; }
+        [Column]
+        public double cast_checknumber { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string castunit { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string checknumber { get; set; }
+        [Column]
+        public double checknumber { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string CreateTime { get; set; }

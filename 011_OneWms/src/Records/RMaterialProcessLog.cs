@@ -24,40 +24,22 @@ namespace One.Wms
         public string BusinessType { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string Changer { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string Color_Number { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string CreateTime { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string CreateUserId { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string CusFactoryName { get; set; }
-
         [Column("customer_code", ColumnType.NVarChar, 191)]
         public string CustomerCode { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string DeliverDept { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string DocumentNo { get; set; }
-
-        [Column("document_type", ColumnType.NVarChar, 191)]
-        public string DocumentType { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string FactoryFrom { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string FactoryTo { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string LabelCode { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string LocationId { get; set; }
@@ -71,35 +53,20 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string MaterialTypeId { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double Num { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double NumAll { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string Number { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string Oamaterialsreceivenote { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string Oastorageapplyfordocument { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string OperateTime { get; set; }
-
         [Column("operator_name", ColumnType.NVarChar, 191)]
         public string OperatorName { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string OrganizationRecord { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string OriginalBatchNo { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string PurchaseRecord { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string Quantity { get; set; }
@@ -108,22 +75,10 @@ namespace One.Wms
         public string Reason { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string ReceivingDept { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string Remark { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string SalesName { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string Shelf { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string Spec { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string SpecificationModel { get; set; }
 
         [Column(ColumnType.Integer)]
         public int Status { get; set; }
@@ -132,22 +87,10 @@ namespace One.Wms
         public string StockId { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string StorageLocationAfter { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string StorageLocationBefore { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string SupplierId { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string SupplierName { get; set; }
-
-        [Column(ColumnType.DateTime)]
-        public DateTime Timestamp { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string TrademarkCode { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string Unit { get; set; }

@@ -26,7 +26,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string quality_keep_unit { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double receivable_qty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -44,7 +44,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string stock_name { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double stockin_qty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -4,41 +4,59 @@ using System.Collections.Generic;
 
 namespace One.Wms
 {
-    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
-    public class ROtherStockInEntryLog
+    /// <summary>Row of rm_other_stockin_entry_log; columns as the warehouse code reads and writes them.</summary>
+    [Table("rm_other_stockin_entry_log", "rm")]
+    public class ROtherStockInEntryLog : RmRecord
     {
+        [Column(ColumnType.NVarChar, 191)]
         public string action { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string batch_no { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string material_code { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string operator_code { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string operator_name { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string parent_key { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string quality_keep_number { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string quality_keep_unit { get; set; }
 
-        public string receivable_qty { get; set; }
+        [Column]
+        public double receivable_qty { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string remark { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string stock_key { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string stock_loc_key { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string stock_loc_name { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string stock_name { get; set; }
 
-        public string stockin_qty { get; set; }
+        [Column]
+        public double stockin_qty { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string supplier { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string supplier_key { get; set; }
     }
 }

@@ -29,7 +29,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string stock_key { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double stockin_qty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

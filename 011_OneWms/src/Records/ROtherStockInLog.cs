@@ -50,8 +50,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string receive_org { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string status { get; set; }
+        [Column]
+        public int status { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string supplier_key { get; set; }

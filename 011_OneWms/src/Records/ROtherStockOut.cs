@@ -9,15 +9,6 @@ namespace One.Wms
     public class ROtherStockOut : RmRecord
     {
         [Column(ColumnType.NVarChar, 191)]
-        public string activity_code { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string activity_key { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string activity_name { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string area { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -30,31 +21,16 @@ namespace One.Wms
         public int bill_type { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string business_code { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string business_type { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string business_type_desc { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string cono { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string department_code { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string department_code_two { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string Docprops2 { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string line_area { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string mono { get; set; }
 
         [Column("ncc_code", ColumnType.NVarChar, 191)]
         public string nccCode { get; set; }
@@ -66,43 +42,16 @@ namespace One.Wms
         public string operator_name { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string pick_dept { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string pick_dept_key { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string pick_dept_keyauthen { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string pick_dept_nick { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string pick_user { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string pick_user_key { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string pick_user_nick { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string props1 { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string props2 { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string receive_dept { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string remark { get; set; }
-
-        [Column(ColumnType.Integer)]
-        public int requisitioned { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string serides { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string status { get; set; }
@@ -115,9 +64,6 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string stock_name { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string sys_name { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string work_order { get; set; }

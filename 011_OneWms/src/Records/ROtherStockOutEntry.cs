@@ -21,16 +21,10 @@ namespace One.Wms
         public string bill_type { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string bomversion { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string business_type { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string business_type_desc { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string cono { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string in_entry_key { get; set; }
@@ -45,25 +39,13 @@ namespace One.Wms
         public string material_type_name { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string mono { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string operator_name { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string parent_key { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string props1 { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string props2 { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string remark { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string serides { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string specification { get; set; }
@@ -77,7 +59,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string stockin_time { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double stockout_qty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -89,7 +71,5 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string unit { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string vprojectPhaseCode { get; set; }
     }
 }

@@ -33,7 +33,7 @@ namespace One.Wms
 
         public string stock_name { get; set; }
 
-        public string stockout_qty { get; set; }
+        public double stockout_qty { get; set; }
 
         public string supplier { get; set; }
 

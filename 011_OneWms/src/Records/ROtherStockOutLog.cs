@@ -20,17 +20,14 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string bill_no { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string bill_type { get; set; }
+        [Column]
+        public int bill_type { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string business_type { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string department_code { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string department_code_two { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string line_area { get; set; }

@@ -24,9 +24,6 @@ namespace One.Wms
         public string business_type { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string nccDict { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string operator_code { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -41,9 +41,6 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string receive_org { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string report_remark { get; set; }
-
         [Column(ColumnType.Integer)]
         public int status { get; set; }
 

@@ -31,5 +31,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string number { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string bill_date { get; set; }
     }
 }

@@ -50,8 +50,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string StockName { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string StockOutQty { get; set; }
+        [Column]
+        public double StockOutQty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string vchangerate { get; set; }

@@ -17,7 +17,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string BatchNumber { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double CastStockOutQty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -68,7 +68,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string StockName { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double StockOutQty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

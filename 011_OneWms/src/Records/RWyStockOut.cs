@@ -9,9 +9,6 @@ namespace One.Wms
     public class RWyStockOut : RmRecord
     {
         [Column(ColumnType.NVarChar, 191)]
-        public string approve_time { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string approver { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -27,19 +24,7 @@ namespace One.Wms
         public string bill_type { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string consignment_id { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string department_code { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string desti { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string desti_name { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string invcl_code { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string line_area { get; set; }
@@ -81,12 +66,6 @@ namespace One.Wms
         public string remark { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string respond_doc { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string return_code { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string sale_order { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -97,12 +76,6 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string stock_name { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string store_code { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string work_code { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string work_order { get; set; }
@@ -116,7 +89,5 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string NccResult { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string nccWYStorageOutCode { get; set; }
     }
 }

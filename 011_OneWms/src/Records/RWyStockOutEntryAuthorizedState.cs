@@ -32,7 +32,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string stock_loc_key { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double stockout_qty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

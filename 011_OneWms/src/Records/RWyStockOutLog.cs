@@ -12,9 +12,6 @@ namespace One.Wms
         public string action { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string approve_time { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string approver { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -30,31 +27,13 @@ namespace One.Wms
         public string bill_type { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string consignment_id { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string counts { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string department_code { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string desti { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string desti_name { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string FillPanel { get; set; }
-
-        [Column(ColumnType.Integer)]
-        public bool FinalWord { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string ID { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string invcl_code { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string line_area { get; set; }
@@ -72,9 +51,6 @@ namespace One.Wms
         public string NccCgeneralhid { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string NccCorrespondingOrder { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string NccErrMsg { get; set; }
 
         [Column(ColumnType.Integer)]
@@ -82,9 +58,6 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string NccReturnNO { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string nccWYStorageOutCode { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string operator_code { get; set; }
@@ -110,29 +83,11 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string remark { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string respond_doc { get; set; }
-
         [Column(ColumnType.Integer)]
         public bool Reversed { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string REWORK_FLAG { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string sale_order { get; set; }
-
-        [Column(ColumnType.Integer)]
-        public bool sapIsReverse { get; set; }
-
-        [Column(ColumnType.Integer)]
-        public int sapMatDocItem { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string sapReversOrder { get; set; }
-
-        [Column(ColumnType.Integer)]
-        public bool SapThisIsReverse { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string status { get; set; }
@@ -142,9 +97,6 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string stock_name { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string store_code { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string work_order { get; set; }

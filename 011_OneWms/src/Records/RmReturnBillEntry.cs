@@ -20,7 +20,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string parent_key { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double return_qty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -1,53 +1,38 @@
-using Apewer.Source;
 using System;
-using System.Collections.Generic;
 
 namespace One.Wms
 {
-    /// <summary>Row of rm_suppliers; columns as the warehouse code reads and writes them.</summary>
-    [Table("rm_suppliers", "rm")]
-    public class RmSuppliers : RmRecord
+    /// <summary>原料仓使用的供应商：集团供应商（mes_group）与其公司的信息。</summary>
+    public class RmSuppliers
     {
-        [Column(ColumnType.NVarChar, 191)]
-        public string Code { get; set; }
+        public string Key { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string Contact { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string ContactAddress { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string CreateTime { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string CreateUserName { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string Debt { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string Id { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        public string Code { get; set; }
+
         public string InnerCode { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
         public string Name { get; set; }
 
-        [Column("oa_id", ColumnType.NVarChar, 191)]
-        public string OAId { get; set; }
+        public long Status { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string Status { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string Telephone { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string Type { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
         public string TypeName { get; set; }
+
+        public double Debt { get; set; }
+
+        public string Contact { get; set; }
+
+        public string Telephone { get; set; }
+
+        public string ContactAddress { get; set; }
+
+        public long CreateTime { get; set; }
+
+        public string CreateUserName { get; set; }
+
+        public string OAId { get; set; }
     }
 }

@@ -26,7 +26,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string operator_name { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double out_qty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -8,7 +8,7 @@ namespace One.Wms
     [Table("rm_product_material_apply_entry", "rm")]
     public class RproductMaterialApplyEntry : RmRecord
     {
-        [Column(ColumnType.Float)]
+        [Column]
         public double already_number { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -48,7 +48,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string serial_requirement { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double stockqty { get; set; }
 
         [Column(ColumnType.Integer)]

@@ -13,7 +13,7 @@ namespace One.Wms
 
         public string OutReturnDepartment { get; set; }
 
-        public string Plist { get; set; }
+        public List<PBatchInfo> Plist { get; set; }
 
         public string productCode { get; set; }
 

@@ -7,8 +7,6 @@ namespace One.Wms
     /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
     public class StockInInfoRes
     {
-        public string StockoutQty { get; set; }
-
         public string Supplier { get; set; }
 
         public string SupplierCode { get; set; }

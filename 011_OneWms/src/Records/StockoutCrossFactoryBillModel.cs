@@ -9,7 +9,7 @@ namespace One.Wms
     {
         public string BillNo { get; set; }
 
-        public string EntryList { get; set; }
+        public List<StockoutCrossFactoryEntry> EntryList { get; set; }
 
         public string FactoryTypeCode { get; set; }
 

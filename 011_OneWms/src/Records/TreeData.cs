@@ -12,5 +12,7 @@ namespace One.Wms
         public string Code { get; set; }
 
         public string Title { get; set; }
+
+        public string Key { get; set; }
     }
 }

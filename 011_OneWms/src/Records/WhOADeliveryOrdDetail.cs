@@ -6,7 +6,7 @@ namespace One.Wms
 {
     /// <summary>Row of wh_oa_delivery_ord_detail; columns as the warehouse code reads and writes them.</summary>
     [Table("wh_oa_delivery_ord_detail", "wh")]
-    public class WhOADeliveryOrdDetail : WhRecord
+    public class WhOADeliveryOrdDetail : RmRecord
     {
         [Column("contract_no", ColumnType.NVarChar, 191)]
         public string ContractNo { get; set; }
@@ -23,8 +23,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string MaterialCode { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string Number { get; set; }
+        [Column]
+        public int Number { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string OnlyNumber { get; set; }

@@ -32,8 +32,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string pallet_nbr { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string power_grade { get; set; }
+        [Column]
+        public int power_grade { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string product_code { get; set; }

@@ -4,51 +4,74 @@ using System.Collections.Generic;
 
 namespace One.Wms
 {
-    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
-    public class WhOtherStockInLog
+    /// <summary>Row of wh_other_stockin_log; columns as the warehouse code reads and writes them.</summary>
+    [Table("wh_other_stockin_log", "wh")]
+    public class WhOtherStockInLog : WhRecord
     {
+        [Column(ColumnType.NVarChar, 191)]
         public string action { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string bill_date { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string bill_no { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string bill_type { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string department_code { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string NccCgeneralhid { get; set; }
 
+        [Column]
         public int NccResult { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string NccReturnNO { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string operator_code { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string operator_name { get; set; }
 
-        public string pallet_count { get; set; }
+        [Column]
+        public int pallet_count { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string pick_user { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string remark { get; set; }
 
-        public string serial_count { get; set; }
+        [Column]
+        public int serial_count { get; set; }
 
-        public string status { get; set; }
+        [Column]
+        public int status { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string stock_id { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string stock_id_loc_id { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string stock_name { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string supplier_id { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string supplier_name { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string UserId { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string UserName { get; set; }
     }
 }

@@ -12,9 +12,6 @@ namespace One.Wms
         public string apply_key { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string approve_user { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string bill_date { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -18,9 +18,6 @@ namespace One.Wms
         public string current_grade { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string customnonum { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string eff { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -53,8 +50,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string pmax { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string power_grade { get; set; }
+        [Column]
+        public int power_grade { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string product_code { get; set; }
@@ -67,9 +64,6 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string serial_nbr { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string serialnonum { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string voc { get; set; }

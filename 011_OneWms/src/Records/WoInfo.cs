@@ -1,18 +1,16 @@
-using Apewer.Source;
 using System;
-using System.Collections.Generic;
 
 namespace One.Wms
 {
-    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
+    /// <summary>工单基本信息（MES wo_mfg）。</summary>
     public class WoInfo
     {
-        public string plan_qty { get; set; }
+        public string workorder { get; set; }
 
         public string product_code { get; set; }
 
         public string sale_order { get; set; }
 
-        public string workorder { get; set; }
+        public int plan_qty { get; set; }
     }
 }

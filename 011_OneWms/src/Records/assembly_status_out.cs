@@ -18,9 +18,6 @@ namespace One.Wms
         public string current_grade { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string custom_code { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string eff { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -45,9 +42,6 @@ namespace One.Wms
         public string Module_Color { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string move_nbr { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string pallet_key { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -56,8 +50,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string pmax { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string power_grade { get; set; }
+        [Column]
+        public int power_grade { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string product_code { get; set; }
@@ -69,13 +63,7 @@ namespace One.Wms
         public string profile_oem { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string rfid_nbr { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string sale_order { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string scan_date { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string security_code { get; set; }

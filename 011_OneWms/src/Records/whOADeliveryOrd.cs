@@ -4,11 +4,14 @@ using System.Collections.Generic;
 
 namespace One.Wms
 {
-    /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
-    public class whOADeliveryOrd
+    /// <summary>Row of wh_oa_delivery_ord; columns as the warehouse code reads and writes them.</summary>
+    [Table("wh_oa_delivery_ord", "wh")]
+    public class whOADeliveryOrd : RmRecord
     {
+        [Column]
         public int DeliveryType { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
         public string OrdNo { get; set; }
     }
 }

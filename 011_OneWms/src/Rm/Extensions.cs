@@ -1,5 +1,4 @@
 using One.MesGroup;
-using One.MesGroup.Base;
 using One.MesGroup.Business;
 using One.MesGroup.Poly;
 using System;
@@ -12,6 +11,10 @@ namespace One.Wms.Rm
     /// </summary>
     public static class Extensions
     {
+        public static bool NotEmpty(string text) => !string.IsNullOrEmpty(text);
+
+        public static bool IsEmpty<T>(IEnumerable<T> items) => items == null || !items.GetEnumerator().MoveNext();
+
         /// <summary>
         /// Enumerates the whole sequence once, so Total counts every item and not just the page.
         /// </summary>

@@ -1,7 +1,6 @@
 using Apewer;
 using One.MesGroup;
 using One.MesGroup.Account;
-using One.MesGroup.Base;
 using One.MesGroup.Business;
 using One.MesGroup.Poly;
 using System;

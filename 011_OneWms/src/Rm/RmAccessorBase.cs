@@ -34,14 +34,17 @@ namespace One.Wms
             RmProfile = profile;
         }
 
+        /// <summary>在事务中执行，action 抛出异常时回滚。</summary>
+        public void InTransaction(Action action) => InTransaction<string>(() => { action(); return null; });
+
         static IDbClient Connect(string profile)
         {
             if (profile.IsEmpty()) throw new ArgumentNullException(nameof(profile));
             using (var poly = new MesGroup.Poly.Service())
             {
-                var source = poly.GetFactoryDB(profile, "_rmdb");
-                if (source == null) throw new ArgumentException("厂区 " + profile + " 没有原材料仓库数据库。");
-                return source.Connect();
+                var source = poly.RmDB(profile);
+                if (source == null) throw new ArgumentException("厂区【" + profile + "】未配置原料仓数据库。");
+                return source;
             }
         }
     }

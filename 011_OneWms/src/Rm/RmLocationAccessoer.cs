@@ -1,6 +1,5 @@
 using Apewer;
 using Apewer.Source;
-using One.Wms.Rm.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

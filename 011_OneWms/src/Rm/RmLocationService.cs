@@ -71,7 +71,7 @@ namespace One.Wms.Rm
                 int total = 0;
                 // Total is the count across all pages, not the size of this page, so the caller
                 // can work out the page count.
-                var data = accessoer.GetLocationPage(stockName, locationName, page, pagesize, role, out total);
+                var data = accessoer.GetLocationPage(stockName, locationName, page, pagesize, role, ref total);
                 pi.DataList = data;
                 pi.Page = page;
                 pi.PageSize = pagesize;

@@ -1105,10 +1105,10 @@ where m.code is not null and t._flag = 1 and t.code in ('GLASS', 'GLASS2')
             return Query<ROtherStockOutEntry>(sql);
         }
 
-        public RMaterialBatch[] GetStockInBatch(string inBatchNo)
+        public List<RMaterialBatch> GetStockInBatch(string inBatchNo)
         {
             var sql = @"SELECT * from rm_material_batch where _flag = 1 and Number in ('" + inBatchNo + "')";
-            return Query<RMaterialBatch>(sql);
+            return Query<RMaterialBatch>(sql).ToList();
         }
 
         public IExecute SetStockBatch(string inBatchNo, double num)

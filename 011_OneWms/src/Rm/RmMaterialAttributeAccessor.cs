@@ -43,7 +43,7 @@ namespace One.Wms.Rm
             string result = string.Empty;
             foreach (var item in infos)
             {
-                result += Delete(item.Key);
+                result += Delete<RMaterialAttribute>(item.Key);
             }
             return result.IsEmpty() ? true : false;
         }

@@ -1266,7 +1266,7 @@ namespace One.Wms.Rm
 
 						// A response that is not JSON returns here, before the success flag is
 						// read.
-						if (!json1 || !json1.Available) return "NCC 接口没有返回 JSON 结果。";
+						if (!json1 || !json1.Available()) return "NCC 接口没有返回 JSON 结果。";
 						if ((json1["success"] ?? "") == "false")
 						{
 							var msg = json1["message"] ?? "";
@@ -1323,7 +1323,7 @@ namespace One.Wms.Rm
 						var vbillcode = MeltezaNccClient.SaveBinding<StockReturn>(srt.Key, response, "out");
 						var json1 = Json.From(response);
 
-						if (!json1 || !json1.Available) return "NCC 接口没有返回 JSON 结果。";
+						if (!json1 || !json1.Available()) return "NCC 接口没有返回 JSON 结果。";
 						if ((json1["success"] ?? "") == "false")
 						{
 							var msg = json1["message"] ?? "";

@@ -904,7 +904,7 @@ string sql = $@"select location_key,sum(numb) numb
                 TotalQty = q1.Rows>0 ? Math.Round(q1.Double(0, 1) , 4) :0;
                 totalOutQty = q2.Rows > 0 ? Math.Round(q2.Double(0, 1),7) : 0;
                 return new Tuple<List<object>, double, double>(
-                    new List<object>(Query(sql).ToArray()), TotalQty, totalOutQty
+                    new List<object>(Dynamic(sql)), TotalQty, totalOutQty
                     );
             }
         }

@@ -3,7 +3,6 @@ using Apewer.Source;
 using One.MesGroup;
 using One.MesGroup.Account;
 using One.MesGroup.Poly;
-using One.Wms.Api;
 using System;
 using System.Collections.Generic;
 using System.Data;

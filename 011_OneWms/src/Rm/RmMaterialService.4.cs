@@ -6,7 +6,7 @@ using One.MesGroup.Account;
 using One.MesGroup.Poly;
 using Apewer;
 using One.MesGroup.Business;
-using One.MesGroup.Billing;
+using Department = One.MesGroup.Business.Department;
 
 
 namespace One.Wms.Rm
@@ -388,7 +388,7 @@ namespace One.Wms.Rm
                         {
                             //向NCC发送
                             var batchinfo = accessor.Get<RMaterialBatch>(entryInfo.batch_key);
-                            RmMaterialBasicInformation materialInfo = accessor.GetMaterialByCode(entryInfo.material_code);
+                            RMaterial materialInfo = accessor.GetMaterialByCode(entryInfo.material_code);
                             if (materialInfo.IsNull()) return "物料不存在";
                             // The quantities of all entries add up to the OA cal_qty, which is
                             // also sent negated. For example, entries of 3 and 2 send "-5".

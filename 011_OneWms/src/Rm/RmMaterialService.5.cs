@@ -3,12 +3,7 @@ using Apewer.Source;
 using One;
 using One.MesGroup;
 using One.MesGroup.Account;
-using One.MesGroup.Excel;
-using One.MesGroup.Interface;
-using One.MesGroup.Interface.Whm;
 using One.MesGroup.Poly;
-using One.MesGroup.Rm;
-using OneMes.Net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -117,7 +112,7 @@ namespace One.Wms.Rm
             }
 
             var count = 0;
-            var stock = new RmStockAccessor(profile, Lang).GetStockList(1, 9999999, "false", out count).Where(x => stockIds.Contains(x.Id))?.ToArray(); // 获取仓库信息
+            var stock = new RmStockAccessor(profile, Lang).GetStockList(1, 9999999, "false", ref count).Where(x => stockIds.Contains(x.Id))?.ToArray(); // 获取仓库信息
             if (stock.Count() < 1)
             {
                 return "没有有效的仓库。";

@@ -297,7 +297,7 @@ namespace One.Wms.Rm
 				}
 				// The outsourced warehouse is found by the code WWCL among up to 99999 stock rows;
 				// the batch location and the ERP stock fields use it.
-				var stockList = new RmStockAccessor(profile, base.Lang).GetStockList(1, 99999, "false", out num).Find(x => x.Code == "WWCL");//默认委外仓库WWCL
+				var stockList = new RmStockAccessor(profile, base.Lang).GetStockList(1, 99999, "false", ref num).Find(x => x.Code == "WWCL");//默认委外仓库WWCL
 				string ncclog = string.Empty;
 				RWyStockOutLog log = new RWyStockOutLog()
 				{
@@ -767,7 +767,7 @@ namespace One.Wms.Rm
 				List<RWyStockOutEntryAuthorizedState> enterydata = accessor.GetWyAuthorizedStateEntryList(key);
 				var batchList = new List<RMaterialBatch>();
 				var supplierList = new RmSupplierService().GetPage(profile);
-				var stockList = new RmStockAccessor(profile, base.Lang).GetStockList(1, 99999, "false", out num).Find(x => x.Code == "WWCL");//默认委外仓库WWCL
+				var stockList = new RmStockAccessor(profile, base.Lang).GetStockList(1, 99999, "false", ref num).Find(x => x.Code == "WWCL");//默认委外仓库WWCL
 				string ncclog = string.Empty;
 				RWyStockOutLog log = new RWyStockOutLog()
 				{

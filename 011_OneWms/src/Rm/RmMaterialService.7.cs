@@ -1,5 +1,5 @@
+using Apewer;
 using One.MesGroup;
-using One.Pilot;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -317,7 +317,7 @@ namespace One.Wms.Rm
         public List<WhPackPallets> GetPalletsForCGReturn(string profile, string blur, string precision, string stockId, string materialCode, string supplierCode)
         {
             List<WhPackPallets> result = new List<WhPackPallets>();
-            using (var poly = new Poly.Service())
+            using (var poly = new MesGroup.Poly.Service())
             {
                 using (var accessor = new RmMaterialAccessor(profile, Lang))
                 {

@@ -2,6 +2,7 @@ using Apewer;
 using One.MesGroup;
 using One.MesGroup.Account;
 using One.MesGroup.Business;
+using Department = One.MesGroup.Business.Department;
 using One.MesGroup.VelriVex;
 using One.MesGroup.Poly;
 using System;

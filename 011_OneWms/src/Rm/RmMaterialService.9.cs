@@ -7,11 +7,8 @@ using One.MesGroup.Business;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using One.Wms.DAO;
 using One.MesGroup.Poly;
 using System.Linq.Expressions;
-using One.MesGroup.SellavanOa;
-using static One.Wms.Rm.MateilSaleDell;
 using Apewer.Data;
 
 namespace One.Wms.Rm

@@ -5,7 +5,6 @@ using System.Text;
 using Apewer;
 using Apewer.Source;
 using One.MesGroup.Account;
-using One.MesGroup.Mom;
 using One.MesGroup.Poly;
 
 namespace One.Wms.Rm
@@ -294,7 +293,7 @@ namespace One.Wms.Rm
 
                 #region 日志
                 var testChicken = accessor.Execute(sbd.ToString());
-                if (testChicken < 0)
+                if (testChicken.Rows < 0)
                 {
                     // Throwing rather than returning lets the transaction see the failure when
                     // Execute reports a negative count.
@@ -326,6 +325,9 @@ namespace One.Wms.Rm
 
             return result;
         }
+
+        /// <summary>原材料采购入库单要提交 ERP 的数据。此版本的批量入库不向 ERP 提交入库单，没有数据（null）。</summary>
+        string MaterialReceiptDocLogIn(string profile, User owner) => null;
         #endregion
         #region 原材料检验管理
         /// <summary>

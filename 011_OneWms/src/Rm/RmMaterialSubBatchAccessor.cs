@@ -2,14 +2,10 @@ using Apewer;
 using Apewer.Source;
 using Newtonsoft.Json;
 using One;
-using One.MesGroup.Sys;
-using One.MesGroup.Track;
-using One.MesGroup.User;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Document = One.MesGroup.Planner.Document;
 
 namespace One.Wms.Rm
 {

@@ -1,6 +1,5 @@
 using Apewer;
 using Apewer.Source;
-using One.MesGroup.User;
 using One.Wms;
 using System;
 using System.Collections.Generic;

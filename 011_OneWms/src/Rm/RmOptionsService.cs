@@ -1,6 +1,5 @@
 using One;
 using One.MesGroup.Account;
-using One.MesGroup.Basic;
 using System;
 using System.Collections.Generic;
 using System.Linq;

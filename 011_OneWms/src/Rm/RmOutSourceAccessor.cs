@@ -2,7 +2,6 @@ using One;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using One.Wms.Rm.Create;
 
 namespace One.Wms.Rm
 {

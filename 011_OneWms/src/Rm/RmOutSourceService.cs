@@ -1,6 +1,5 @@
 using One;
 using One.MesGroup;
-using One.Wms.Rm.Create;
 
 namespace One.Wms.Rm
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Apewer;
-using One.Wms.Tables;
 
 namespace One.Wms.Rm
 {

@@ -72,7 +72,7 @@ namespace One.Wms.Rm
             return list;
         }
 
-        public Tuple<RMaterialBatch, RMaterialSubBatch> GetBatchInfoByNumber(string batchNumber, string subBatchNumber, string stockrole)
+        public Tuple<RMaterialBatch, RMaterialSubBatch> GetBatchInfoByNumber(string batchNumber, string subBatchNumber, string stockrole = "false")
         {
             RMaterialBatch materialBatch = null;
             RMaterialSubBatch materialSubBatch = null;

@@ -7,8 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static One.MesGroup.PolyAccessor;
-using static One.MesGroup.PolyExtensions;
-using static One.Wms.Rm.RmStockModel;
 using Exception = System.Exception;
 
 namespace One.Wms.Rm

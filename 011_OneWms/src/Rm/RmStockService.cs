@@ -35,7 +35,7 @@ namespace One.Wms.Rm
             }
             return result;
         }
-        public One.PageItem<FactoryRes> GetFactoryList(string profile,int page,int pagesize)
+        public One.Wms.PageItem<FactoryRes> GetFactoryList(string profile,int page,int pagesize)
         {
             using (var acc = new RmStockAccessor(profile, Lang))
             {
@@ -82,7 +82,7 @@ namespace One.Wms.Rm
                 return poly.GetDfAreasList("");
             }
         }
-        public One.PageItem<RStockRes> GetStockPage(string profile, int page,int pagesize,string role= "false")
+        public One.Wms.PageItem<RStockRes> GetStockPage(string profile, int page,int pagesize,string role= "false")
         {
             using (var acc = new RmStockAccessor(profile, Lang))
             {

@@ -5,7 +5,6 @@ using Service = One.MesGroup.Business.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static One.Wms.Rm.RmStaticValues;
 
 namespace One.Wms.Rm
 {

@@ -1,6 +1,5 @@
 using Apewer.Source;
 using One.MesGroup;
-using One.Sync;
 using System;
 using System.Linq;
 

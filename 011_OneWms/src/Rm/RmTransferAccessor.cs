@@ -29,7 +29,7 @@ namespace One.Wms.Rm
         /// <summary>
         /// 获取流水号：前缀+流水号+后缀
         /// </summary>
-        public string GetWaterNumber( string prefix,string suffix,int idx=5)
+        public string GetWaterNumber( string prefix,string suffix = null,int idx=5)
         {
             var sqlwaters = "select number from rm_document_no where Prefix ='" + SqlText(prefix) + "' and Suffix ='"+ SqlText(suffix) + "'   and _flag=1";
             string keysqlnumber = "00001";

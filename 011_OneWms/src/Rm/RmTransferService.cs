@@ -350,7 +350,7 @@ namespace One.Wms.Rm
 
             using (var accessor = new RmTransferRecordAccessor(profile, Lang))
             {
-                result.DataList = accessor.GetBatch(page, pageSize, selectItem, userkey, out nums);
+                result.DataList = accessor.GetBatch(page, pageSize, selectItem, userkey, ref nums);
                 using (var accessor1 = new LoginService())
                 {
                     var facs = accessor1.ListFactory().ToDictionary(a => a.Profile);

@@ -6,12 +6,7 @@ using Apewer;
 using Apewer.Source;
 using One;
 using One.MesGroup;
-using One.Wms.Base;
-using One.Wms.Wa.Core;
 using Newtonsoft.Json;
-using One.Rm;
-using One.Rm.Core;
-using One.Wms.MaterialSettings;
 using One.Wms.WhDelivery;
 
 
@@ -1314,6 +1309,22 @@ where b.outorder_key = '" + orderKey + @"' and b._flag = 1
                 return "恢复托盘状态失败：" + rs.Message;
             }
             return null;
+        }
+
+        /// <summary>为托盘写入一条出库记录（wh_stock_out_record），成功时为 true。</summary>
+        public bool addstockout(WhPackPallets pallet)
+        {
+            var record = new WhStockOutRecord
+            {
+                pack_pallet_key = pallet.Key,
+                pallet_nbr = pallet.pallet_nbr,
+                warehouse_key = pallet.warehouse_key,
+                warehouse_name = pallet.warehouse_name,
+                location_key = pallet.location_key,
+                location_name = pallet.location_name,
+                Profile = pallet.Profile
+            };
+            return Insert(record).IsEmpty();
         }
     }
 }

@@ -821,7 +821,7 @@ namespace One.Wms.Wh
                         }
                     }
                 }
-                if (MesGroup.SyveLix.ErpService.Required)
+                if (MesGroup.VelriVex.ErpService.Required)
                 {
                     factory = Poly.GetFactory(Profile);
                     if (factory.IsNull()) { return OneLanguageExtensions.First(Lang, 320072, "未获取到基地信息"); }

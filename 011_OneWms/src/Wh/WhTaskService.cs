@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Apewer.Source;
-using One.Sync;
 using Apewer;
 
 namespace One.Wms.Wh

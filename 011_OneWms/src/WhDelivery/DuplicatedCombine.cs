@@ -1,5 +1,4 @@
 using Apewer.Source;
-using One.Wms.WhCollection;
 
 namespace One.Wms.WhDelivery
 {

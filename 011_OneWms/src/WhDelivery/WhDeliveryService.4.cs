@@ -1,6 +1,5 @@
 using Apewer;
 using One.MesGroup.Account;
-using One.Sql.Web;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -560,34 +559,34 @@ namespace One.Wms.WhDelivery
         public void AppendTransport(WhContainer container)
         {
             // Wraps the single container in an array so it shares the batch path.
-            Append(new WhContainer[] { container }, c => c.TransportKey, (c,t) => c.Transport = t);
+            Append<WhContainer, WhTransport>(new WhContainer[] { container }, c => c.TransportKey, (c,t) => c.Transport = t);
         }
 
         public void AppendTransport(WhContainer[] containers)
         {
-            Append(containers, c => c.TransportKey, (c, t) => c.Transport = t);
+            Append<WhContainer, WhTransport>(containers, c => c.TransportKey, (c, t) => c.Transport = t);
         }
 
         public void AppendBatch(WhContainer container)
         {
-            Append(new WhContainer[] { container }, c => c.BatchKey, (c, b) => c.Batch = b);
+            Append<WhContainer, WhDeliveryBatch>(new WhContainer[] { container }, c => c.BatchKey, (c, b) => c.Batch = b);
         }
 
         public void AppendBatch(WhContainer[] containers)
         {
-            Append(containers, c => c.BatchKey, (c, b) => c.Batch = b);
+            Append<WhContainer, WhDeliveryBatch>(containers, c => c.BatchKey, (c, b) => c.Batch = b);
         }
 
         public void AppendOrder(WhContainer container)
         {
             // Needs the batch attached first. A container whose Batch is null yields a null order
             // key.
-            Append(new WhContainer[] { container }, c => c.Batch?.ord_key, (c, o) => c.Order = o);
+            Append<WhContainer, WhDeliveryOrder>(new WhContainer[] { container }, c => c.Batch?.ord_key, (c, o) => c.Order = o);
         }
 
         public void AppendOrder(WhContainer[] containers)
         {
-            Append(containers, c => c.Batch?.ord_key, (c, o) => c.Order = o);
+            Append<WhContainer, WhDeliveryOrder>(containers, c => c.Batch?.ord_key, (c, o) => c.Order = o);
         }
 
         public void AppendCreator(WhContainer container)

@@ -1,10 +1,7 @@
 using Newtonsoft.Json;
 using One.MesGroup;
 using One.MesGroup.Account;
-using One.MesGroup.Extensions;
 using One.MesGroup.Poly;
-using One.Widget;
-using One.Wms.Deliver;
 using One.Wms.Rm;
 using System;
 using System.Collections.Generic;
@@ -265,7 +262,7 @@ namespace One.Wms.WhDelivery
                 applyUser = serviceAccessor.GetUser(WhOtherStockInOne.pick_user, false);//领料人
                 userdata = serviceAccessor.GetUser(user.Key, false);//操作人
             }
-            DepartmentInfo departmentInfo = Poly.Business.GetDepartmentById(WhOtherStockInOne.department_code);
+            MesGroup.Business.Department departmentInfo = Poly.Business.GetDepartmentById(WhOtherStockInOne.department_code);
 
             // 库存条码信息2.0集合
             List<assembly_status> serialInfo = new List<assembly_status>();

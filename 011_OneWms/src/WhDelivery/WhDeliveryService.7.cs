@@ -345,7 +345,7 @@ namespace One.Wms.WhDelivery
             {
                 return "获取不到仓库信息";
             }
-            using (var service = new Service())
+            using (var service = new MesGroup.Business.Service())
             {
                 //获取编码
                 var cdpt = service.GetDepartmentById(user.department);

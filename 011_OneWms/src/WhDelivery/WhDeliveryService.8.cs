@@ -6,18 +6,13 @@ using Apewer;
 using Apewer.Source;
 using One.MesGroup.Account;
 using One.MesGroup.Poly;
-using One.Wms.Mkc;
-using One.Wms.Qm;
 using One.Wms.Rm;
 using One.Wms.Wh;
 using static One.OneExtensions;
-using One.Wms.Base;
-using Logics = One.Wms.Logics;
 using One.MesGroup;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using Apewer.JsonUtilities;
-using One.Wms.Product;
 
 
 namespace One.Wms.WhDelivery
@@ -305,7 +300,7 @@ ORDER BY t.Seq desc;";
             var accessor = new WhDeliveryAccessor(Source, Lang);
             var info = accessor.getWhOtherStockOutReturnList(type, search, profile);
 
-            var suppliers = new Poly.Service().Business.ListSupplier(false, true).ToRmSuppliers();
+            var suppliers = new MesGroup.Poly.Service().Business.ListSupplier(false, true).ToRmSuppliers();
 
             // Passing an empty key loads the detail rows of all bills once. They are then grouped
             // in memory per bill, so the database is not queried once for each bill.

@@ -5,9 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using One.Wms.WhParameter;
-using One.Wms.WhBarcode;
-using One.Wms.WhWarehouse;
 
 namespace One.Wms.WhDelivery
 {

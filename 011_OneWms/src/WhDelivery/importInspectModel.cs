@@ -41,6 +41,9 @@ namespace One.Wms.WhDelivery
         public List<string> palletKeys { get; set; }
         public List<string> pallets { get; set; }
         public int lockqty { get; set; }
+        public List<assembly_status> noRetrueassembly { get; set; } = new List<assembly_status>();
+        public List<WhMaterialChangeDetailLog> detailLogs { get; set; }
+        public object result { get; set; }
     }
 
     /// <summary>

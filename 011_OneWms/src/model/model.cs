@@ -1,5 +1,4 @@
 using Apewer.Source;
-using One.MesGroup.ShowDoc;
 
 namespace One.Wms.model
 {

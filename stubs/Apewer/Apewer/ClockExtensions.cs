@@ -52,9 +52,6 @@ using Apewer;
         /// <summary>The time as SQL takes it: yyyy-MM-dd HH:mm:ss.fff.</summary>
         public static string Sql(this DateTime value) => value.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
 
-        /// <summary>True for default(DateTime) (0001-01-01 00:00).</summary>
-        public static bool IsDefault(this DateTime value) => value == default(DateTime);
-
         public static DateTime AlignHour(this DateTime value) => new DateTime(value.Year, value.Month, value.Day, value.Hour, 0, 0, value.Kind);
 
         public static DateTime AlignMinute(this DateTime value) => new DateTime(value.Year, value.Month, value.Day, value.Hour, value.Minute, 0, value.Kind);

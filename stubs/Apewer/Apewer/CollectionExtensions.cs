@@ -70,8 +70,15 @@ using Apewer;
         /// <summary>The distinct items of the array, as an array, in their first order.</summary>
         public static T[] Distinct<T>(this T[] items) => items == null ? new T[0] : Enumerable.Distinct(items).ToArray();
 
-        /// <summary>The distinct texts, as an array, in their first order.</summary>
-        public static string[] Distinct(this IEnumerable<string> items) => items == null ? new string[0] : Enumerable.Distinct(items).ToArray();
+        public static int Count<T>(this T[] items) => items == null ? 0 : items.Length;
+
+        /// <summary>The items by key; a key that repeats throws.</summary>
+        public static Dictionary<TKey, T> ToDictionary<T, TKey>(this T[] items, Func<T, TKey> key)
+        {
+            var result = new Dictionary<TKey, T>();
+            if (items != null) foreach (var item in items) result.Add(key(item), item);
+            return result;
+        }
 
         /// <summary>A new array with the item added at the end.</summary>
         public static T[] Push<T>(this T[] items, T item)

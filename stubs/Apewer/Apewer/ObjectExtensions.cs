@@ -17,6 +17,9 @@ using Apewer;
 
         public static bool NotNull(this object value) => value != null && !(value is DBNull);
 
+        /// <summary>True for the default value of the type: null, 0, default(DateTime).</summary>
+        public static bool IsDefault<T>(this T value) => System.Collections.Generic.EqualityComparer<T>.Default.Equals(value, default(T));
+
         public static int Int32(this object value) => NumberUtility.Int32(value);
 
         public static long Int64(this object value) => NumberUtility.Int64(value);

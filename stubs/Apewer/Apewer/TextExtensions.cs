@@ -20,6 +20,8 @@ using Apewer;
 
         public static bool IsNotNull(this string text) => text != null;
 
+        public static bool IsControl(this char c) => char.IsControl(c);
+
         /// <summary>The text trimmed, "" for null.</summary>
         public static string ToTrim(this string text, bool all = false) => TextUtility.Trim(text, all);
 

@@ -412,9 +412,15 @@ namespace Apewer.Source
             }
         }
 
-        public T[] Column<T>(string sql, Func<string, T> convert)
+        public T[] Column<T>(string sql, Func<object, T> convert)
         {
-            return Column(sql, false).Select(x => convert(x)).ToArray();
+            using (var query = Query(sql))
+            {
+                if (!query.Success) return new T[0];
+                var values = new T[query.Rows];
+                for (var i = 0; i < values.Length; i++) values[i] = convert(query.Value(i, 0));
+                return values;
+            }
         }
 
         /// <summary>The rows of a query as dynamic objects with one member per column.</summary>

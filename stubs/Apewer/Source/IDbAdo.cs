@@ -47,7 +47,8 @@ namespace Apewer.Source
         /// <summary>The first column of a query as texts.</summary>
         string[] Column(string sql, bool trim = true);
 
-        T[] Column<T>(string sql, Func<string, T> convert);
+        /// <summary>The first column of a query, each value (null for NULL) converted.</summary>
+        T[] Column<T>(string sql, Func<object, T> convert);
 
         /// <summary>The rows of a query as dynamic objects with one member per column.</summary>
         dynamic[] Dynamic(string sql, Dictionary<string, object> parameters = null, bool trim = false);

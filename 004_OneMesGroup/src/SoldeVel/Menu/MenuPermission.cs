@@ -1,37 +1,36 @@
-using Apewer;
 using Apewer.Source;
-using System;
-using System.Collections.Generic;
 
 namespace One.SoldeVel.Menu
 {
 
+    /// <summary>菜单（功能组件与路由）。</summary>
     [Table("menu_permission", "mes_group")]
     public class MenuPermission : RecordBase
     {
-        [Column("Component", ColumnType.NVarChar, 191)]
+        [Column("component", ColumnType.NVarChar, 191)]
         public string Component { get; set; }
 
-        [Column("Icon", ColumnType.NVarChar, 191)]
+        [Column("icon", ColumnType.NVarChar, 191)]
         public string Icon { get; set; }
 
-        [Column("IsEdit", ColumnType.Long)]
-        public bool IsEdit { get; set; }
-
-        [Column("Name", ColumnType.NVarChar, 191)]
-        public string Name { get; set; }
-
-        [Column("Path", ColumnType.NVarChar, 191)]
-        public string Path { get; set; }
-
-        [Column("Redirect", ColumnType.NVarChar, 191)]
+        [Column("redirect", ColumnType.NVarChar, 191)]
         public string Redirect { get; set; }
 
-        [Column("Title", ColumnType.NVarChar, 191)]
+        [Column("path", ColumnType.NVarChar, 191)]
+        public string Path { get; set; }
+
+        [Column("name", ColumnType.NVarChar, 191)]
+        public string Name { get; set; }
+
+        [Column("title", ColumnType.NVarChar, 191)]
         public string Title { get; set; }
 
-        [Column("Type", ColumnType.Long)]
+        /// <summary>特殊菜单区分：-1 看板菜单，0 设置页面菜单。</summary>
+        [Column("type", ColumnType.Integer)]
         public int Type { get; set; }
+
+        [Column("is_edit", ColumnType.Integer)]
+        public bool IsEdit { get; set; }
 
         public static implicit operator bool(MenuPermission record) => record != null;
     }

@@ -12,13 +12,13 @@ namespace One.MesGroup.VelriVex.Models
         [Column("FAllAmountExceptDisCount", ColumnType.NVarChar, 191)]
         public double FAllAmountExceptDisCount { get; set; }
 
-        [Column("FAPNotJoinQty", ColumnType.NVarChar, 191)]
-        public string FAPNotJoinQty { get; set; }
+        [Column("FAPNotJoinQty", ColumnType.Long)]
+        public int FAPNotJoinQty { get; set; }
 
         public One.MesGroup.VelriVex.Models.AuxPropId FAuxPropId { get; set; }
 
-        [Column("FAuxUnitQty", ColumnType.NVarChar, 191)]
-        public string FAuxUnitQty { get; set; }
+        [Column("FAuxUnitQty", ColumnType.Long)]
+        public int FAuxUnitQty { get; set; }
 
         [Column("FCheckInComing", ColumnType.Long)]
         public bool FCheckInComing { get; set; }
@@ -31,14 +31,17 @@ namespace One.MesGroup.VelriVex.Models
 
         public One.MesGroup.VelriVex.Models.ERPNumberBase FExtAuxUnitId { get; set; }
 
-        [Column("FExtAuxUnitQty", ColumnType.NVarChar, 191)]
-        public string FExtAuxUnitQty { get; set; }
+        [Column("FExtAuxUnitQty", ColumnType.Long)]
+        public int FExtAuxUnitQty { get; set; }
 
         [Column("FGiveAway", ColumnType.Long)]
         public bool FGiveAway { get; set; }
 
-        [Column("FInStockEntry_Link", ColumnType.NVarChar, 191)]
-        public string FInStockEntry_Link { get; set; }
+        /// <summary>源单（收料通知单）的关联。</summary>
+        public InStockEntryLink[] FInStockEntry_Link { get; set; } = new InStockEntryLink[]
+        {
+            new InStockEntryLink { FInStockEntry_Link_FRuleId = "PUR_ReceiveBill-STK_InStock", FInStockEntry_Link_FSTableName = "T_PUR_ReceiveEntry" }
+        };
 
         [Column("FIsReceiveUpdateStock", ColumnType.Long)]
         public bool FIsReceiveUpdateStock { get; set; }
@@ -56,16 +59,16 @@ namespace One.MesGroup.VelriVex.Models
         [Column("FPrice", ColumnType.NVarChar, 191)]
         public double FPrice { get; set; }
 
-        [Column("FPriceBaseQty", ColumnType.NVarChar, 191)]
-        public string FPriceBaseQty { get; set; }
+        [Column("FPriceBaseQty", ColumnType.Long)]
+        public int FPriceBaseQty { get; set; }
 
         [Column("FPriceDiscount", ColumnType.NVarChar, 191)]
         public double FPriceDiscount { get; set; }
 
         public One.MesGroup.VelriVex.Models.ERPNumberBase FPriceUnitID { get; set; }
 
-        [Column("FRealQty", ColumnType.NVarChar, 191)]
-        public string FRealQty { get; set; }
+        [Column("FRealQty", ColumnType.Long)]
+        public int FRealQty { get; set; }
 
         [Column("FRejectsDiscountAmount", ColumnType.NVarChar, 191)]
         public double FRejectsDiscountAmount { get; set; }
@@ -73,11 +76,10 @@ namespace One.MesGroup.VelriVex.Models
         [Column("FRemainInStockBaseQty", ColumnType.Long)]
         public int FRemainInStockBaseQty { get; set; }
 
-        [Column("FRemainInStockQty", ColumnType.NVarChar, 191)]
-        public string FRemainInStockQty { get; set; }
+        [Column("FRemainInStockQty", ColumnType.Long)]
+        public int FRemainInStockQty { get; set; }
 
-        [Column("FRemainInStockUnitId", ColumnType.NVarChar, 191)]
-        public string FRemainInStockUnitId { get; set; }
+        public One.MesGroup.VelriVex.Models.ERPNumberBase FRemainInStockUnitId { get; set; }
 
         [Column("FRowType", ColumnType.NVarChar, 191)]
         public string FRowType { get; set; }
@@ -102,6 +104,19 @@ namespace One.MesGroup.VelriVex.Models
         public double FWWPickMtlQty { get; set; }
 
         public static implicit operator bool(StockInEntry record) => record != null;
+    }
+
+
+    /// <summary>入库单分录与源单的关联。</summary>
+    public class InStockEntryLink
+    {
+        public string FInStockEntry_Link_FRuleId { get; set; }
+
+        public string FInStockEntry_Link_FSTableName { get; set; }
+
+        public string FInStockEntry_Link_FSBillId { get; set; }
+
+        public string FInStockEntry_Link_FSId { get; set; }
     }
 
 }

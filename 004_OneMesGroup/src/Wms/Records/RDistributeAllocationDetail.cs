@@ -11,7 +11,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string AgentSupplierId { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double apply_number { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -12,7 +12,7 @@ namespace One.Wms
         public long BusinessType { get; set; }
 
         [Column("delivery_time", ColumnType.NVarChar, 191)]
-        public string deliveryTime { get; set; }
+        public long deliveryTime { get; set; }
 
         [Column(ColumnType.Integer)]
         public int Enable { get; set; }

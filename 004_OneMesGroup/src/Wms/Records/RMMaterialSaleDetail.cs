@@ -62,7 +62,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string materialCode { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double number { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -74,7 +74,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string saleNoKey { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double sendNumber { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -14,7 +14,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string bill_no { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double cast_checknumber { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -23,7 +23,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string castunitid { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double checkNumber { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

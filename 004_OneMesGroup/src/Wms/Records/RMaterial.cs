@@ -8,7 +8,7 @@ namespace One.Wms
     [Table("rm_material", "rm")]
     public class RMaterial : RmRecord
     {
-        [Column(ColumnType.Float)]
+        [Column]
         public decimal BuyPrice { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -26,7 +26,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string Description { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public decimal FormerCostPrice { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -38,7 +38,7 @@ namespace One.Wms
         [Column(ColumnType.Integer)]
         public int FormerStockNum { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public decimal FormerTotal { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -50,7 +50,7 @@ namespace One.Wms
         [Column(ColumnType.Integer)]
         public int MaxStockNum { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public decimal MinRetailPrice { get; set; }
 
         [Column(ColumnType.Integer)]
@@ -62,7 +62,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string Remark { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public decimal RetailPrice { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -74,7 +74,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string timeType { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public decimal TradePrice { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

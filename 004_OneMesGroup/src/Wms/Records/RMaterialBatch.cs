@@ -27,9 +27,6 @@ namespace One.Wms
         public string Color { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string color_number { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string CreateTime { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -37,9 +34,6 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string Current1 { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string cus_factory_name { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string DateStr { get; set; }
@@ -53,14 +47,11 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string Eff { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double FormerReceiveNum { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string Grade { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string IotCode { get; set; }
 
         [Column(ColumnType.Integer)]
         public int IsValid { get; set; }
@@ -99,9 +90,6 @@ namespace One.Wms
         public string OaSaleOrder { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string OperationTypeValue { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string OrangeBatchNo { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -125,7 +113,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string Receipttype { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double ReceiveNum { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -133,9 +121,6 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string ReceiveUserId { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string Shelf { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string Spec { get; set; }
@@ -151,7 +136,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string StockName { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double StockNum { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

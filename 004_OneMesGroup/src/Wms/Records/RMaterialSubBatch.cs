@@ -17,10 +17,10 @@ namespace One.Wms
         [Column(ColumnType.Integer)]
         public int IsValid { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double Num { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double StockNum { get; set; }
 
         [Column(ColumnType.Integer)]

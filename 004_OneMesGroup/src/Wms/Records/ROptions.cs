@@ -9,13 +9,7 @@ namespace One.Wms
     public class ROptions : RmRecord
     {
         [Column(ColumnType.NVarChar, 191)]
-        public string BizForm { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string Code { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string Code2 { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string CreateTime { get; set; }
@@ -25,12 +19,6 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string ncc_code { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string ncc_company { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string ncc_s_adminorg { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string Remark { get; set; }

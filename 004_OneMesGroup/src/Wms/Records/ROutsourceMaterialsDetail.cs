@@ -14,7 +14,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string change_rate { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double issued_quantity { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -32,7 +32,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string parent_key { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double shoud_issued { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -8,6 +8,9 @@ namespace One.Wms
     [Table("rm_stock", "rm")]
     public class RStock : RmRecord
     {
+        [Column("old_id", ColumnType.Long)]
+        public long OldID { get; set; }
+
         [Column(ColumnType.NVarChar, 191)]
         public string Area { get; set; }
 

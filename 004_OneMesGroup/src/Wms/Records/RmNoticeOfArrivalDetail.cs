@@ -80,14 +80,14 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string onlyNumber { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string planArrivalNumber { get; set; }
+        [Column]
+        public double planArrivalNumber { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string planArrivalTime { get; set; }
 
-        [Column(ColumnType.Integer)]
-        public int receiveArrivalNumber { get; set; }
+        [Column]
+        public double receiveArrivalNumber { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string sale_order { get; set; }

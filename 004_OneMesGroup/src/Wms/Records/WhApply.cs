@@ -29,8 +29,8 @@ namespace One.Wms
         [Column(ColumnType.Integer)]
         public int bill_type { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string confirmStockInStamp { get; set; }
+        [Column]
+        public long confirmStockInStamp { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string confirmStockInTime { get; set; }
@@ -51,16 +51,7 @@ namespace One.Wms
         public string final_grade { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string internalOrderNumber { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string mainType { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string MaterialCode { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string materialSubType { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string materialType { get; set; }
@@ -77,8 +68,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string nccOutType { get; set; }
 
-        [Column(ColumnType.Integer)]
-        public int NccResult { get; set; }
+        [Column]
+        public int? NccResult { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string nccStorageInCode { get; set; }
@@ -93,19 +84,10 @@ namespace One.Wms
         public string power_grade { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string procedure_name { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string productSubType { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string productType { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string Project { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string relevantApplyId { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string Remark { get; set; }
@@ -120,9 +102,6 @@ namespace One.Wms
         public string SupplierKey { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
-        public string templateId { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
         public string userName { get; set; }
 
         [Column("user_nick", ColumnType.NVarChar, 191)]
@@ -130,9 +109,6 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string version { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string work_station { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string workshopId { get; set; }

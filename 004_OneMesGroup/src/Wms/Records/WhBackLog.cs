@@ -9,10 +9,10 @@ namespace One.Wms
     public class WhBackLog : WhRecord
     {
         [Column(ColumnType.Integer)]
-        public int ActionType { get; set; }
+        public long ActionType { get; set; }
 
         [Column("back_stamp", ColumnType.NVarChar, 191)]
-        public string BackStamp { get; set; }
+        public long BackStamp { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string BackTime { get; set; }
@@ -20,8 +20,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string Code { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string LocationID { get; set; }
+        [Column(ColumnType.Long)]
+        public long LocationID { get; set; }
 
         [Column("location_key", ColumnType.NVarChar, 191)]
         public string LocationKey { get; set; }
@@ -47,8 +47,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string ReturnType { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string StockID { get; set; }
+        [Column(ColumnType.Long)]
+        public long StockID { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string StockKey { get; set; }

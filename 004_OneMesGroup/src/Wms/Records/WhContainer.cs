@@ -11,8 +11,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string BarType { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string Batch { get; set; }
+        /// <summary>所属批次（查询后附加）。</summary>
+        public WhDeliveryBatch Batch { get; set; }
 
         [Column("batch_key", ColumnType.NVarChar, 191)]
         public string BatchKey { get; set; }
@@ -41,8 +41,8 @@ namespace One.Wms
         [Column(ColumnType.Long)]
         public long CodeSN { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string Creator { get; set; }
+        /// <summary>创建者（查询后附加）。</summary>
+        public MesGroup.Account.User Creator { get; set; }
 
         [Column("creator_key", ColumnType.NVarChar, 191)]
         public string CreatorKey { get; set; }
@@ -73,6 +73,9 @@ namespace One.Wms
 
         public WhPackPallets[] Pallets { get; set; }
 
+        /// <summary>更新时间的文本（按此排序）。</summary>
+        public string UpdatedLucid => Apewer.ClockUtility.DateTime(Updated).Lucid();
+
         [Column(ColumnType.NVarChar, 191)]
         public string PowerGrade { get; set; }
 
@@ -97,5 +100,11 @@ namespace One.Wms
 
         [Column("transport_key", ColumnType.NVarChar, 191)]
         public string TransportKey { get; set; }
+
+        /// <summary>运输信息（查询后附加）。</summary>
+        public WhTransport Transport { get; set; }
+
+        /// <summary>发货单（查询后附加）。</summary>
+        public WhDeliveryOrder Order { get; set; }
     }
 }

@@ -49,8 +49,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string htlx { get; set; }
 
-        [Column(ColumnType.Integer)]
-        public int IsGift { get; set; }
+        [Column]
+        public long IsGift { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string kjddjmid { get; set; }
@@ -67,8 +67,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string ord_no { get; set; }
 
-        [Column(ColumnType.Integer)]
-        public int Power { get; set; }
+        [Column]
+        public double Power { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string predict_delivery_time { get; set; }

@@ -8,8 +8,8 @@ namespace One.Wms
     [Table("wh_delivery_ord", "wh")]
     public class WhDeliveryOrder : WhRecord
     {
-        [Column(ColumnType.NVarChar, 191)]
-        public string BusinessType { get; set; }
+        [Column]
+        public long BusinessType { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string Color { get; set; }
@@ -29,8 +29,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string customer_code { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string delivery_time { get; set; }
+        [Column]
+        public long delivery_time { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string delivery_time_str { get; set; }
@@ -65,7 +65,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string ord_no { get; set; }
 
-        [Column(ColumnType.Float)]
+        [Column]
         public double power { get; set; }
 
         [Column("predict_delivery_time", ColumnType.NVarChar, 191)]

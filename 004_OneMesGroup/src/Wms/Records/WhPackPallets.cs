@@ -80,8 +80,8 @@ namespace One.Wms
         [Column(ColumnType.Integer)]
         public int FullNumber { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string is_bond { get; set; }
+        [Column]
+        public int is_bond { get; set; }
 
         [Column(ColumnType.Integer)]
         public int is_DownGradePack { get; set; }
@@ -128,14 +128,11 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string pallet_nbr { get; set; }
 
-        [Column(ColumnType.Long)]
-        public long pallet_qty { get; set; }
+        [Column]
+        public int pallet_qty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string pallet_station { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string pallet_type { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string pitch_hole { get; set; }
@@ -164,14 +161,14 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string stack_pallet_no { get; set; }
 
-        [Column(ColumnType.Long)]
-        public long status { get; set; }
+        [Column]
+        public int status { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string stock_in_stamp { get; set; }
+        [Column]
+        public long stock_in_stamp { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string tpt_type { get; set; }
+        [Column]
+        public int tpt_type { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string userName { get; set; }
@@ -187,9 +184,6 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string wks_id { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string work_station { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string workorder { get; set; }

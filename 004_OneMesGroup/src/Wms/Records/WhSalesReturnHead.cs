@@ -38,8 +38,8 @@ namespace One.Wms
         [Column(ColumnType.Long)]
         public long SerialsCount { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string Stamp { get; set; }
+        [Column]
+        public long Stamp { get; set; }
 
         public RStock Stock { get; set; }
 

@@ -38,14 +38,14 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string LogisticsCompany { get; set; }
 
-        [Column("notice_stamp", ColumnType.NVarChar, 191)]
-        public string NoticeStamp { get; set; }
+        [Column("notice_stamp", ColumnType.Long)]
+        public long NoticeStamp { get; set; }
 
         [Column("order_code", ColumnType.NVarChar, 191)]
         public string OrderCode { get; set; }
 
-        [Column("sail_stamp", ColumnType.NVarChar, 191)]
-        public string SailStamp { get; set; }
+        [Column("sail_stamp", ColumnType.Long)]
+        public long SailStamp { get; set; }
 
         [Column("seal_no", ColumnType.NVarChar, 191)]
         public string SealNo { get; set; }

@@ -62,7 +62,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string materialCode { get; set; }
 
-        [Column(ColumnType.Long)]
+        [Column]
         public long Migrated { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -101,8 +101,8 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string pass_flag { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
-        public string power_grade { get; set; }
+        [Column]
+        public long power_grade { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string prefix { get; set; }
@@ -139,5 +139,13 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string workorder { get; set; }
+
+        /// <summary>创建时间：写入时间戳的文本。</summary>
+        [Column("_created", ColumnType.NVarChar, 191)]
+        public new string Created { get; set; }
+
+        /// <summary>更新时间：写入时间戳的文本。</summary>
+        [Column("_updated", ColumnType.NVarChar, 191)]
+        public new string Updated { get; set; }
     }
 }

@@ -44,7 +44,7 @@ namespace Warehouse.DAL.CloseCondition
         /// 查询叠片（Lamination）信息
         /// </summary>
         /// <returns></returns>
-        public List<object> SearchLCLInfo()
+        public List<dynamic> SearchLCLInfo()
         {
             using (var db = new mesModel())
             {
@@ -58,7 +58,7 @@ namespace Warehouse.DAL.CloseCondition
         /// 查询封装（PutInBox）信息
         /// </summary>
         /// <returns></returns>
-        public List<object> SearchPUTInfo()
+        public List<dynamic> SearchPUTInfo()
         {
             using (var db = new mesModel())
             {

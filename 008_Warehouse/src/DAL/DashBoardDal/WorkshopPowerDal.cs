@@ -1,5 +1,6 @@
 using System.Linq;
 using One;
+using One.MesReport;
 
 namespace Warehouse.DAL.DashBoardDal
 {

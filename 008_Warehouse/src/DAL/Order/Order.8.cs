@@ -16,7 +16,7 @@ namespace Warehouse.DAL.Order
         /// <param name="workshop"></param>
         /// <param name="Line"></param>
         /// <returns></returns>
-        public List<object> TwohoursLine(string workshop,string Line)
+        public List<dynamic> TwohoursLine(string workshop,string Line)
         {
             using (mesModel mes = new mesModel())
             {
@@ -174,7 +174,7 @@ namespace Warehouse.DAL.Order
         /// 查询车间
         /// </summary>
         /// <returns></returns>
-        public List<object> QueryWorkshop()
+        public List<dynamic> QueryWorkshop()
         {
             using (mesModel mes = new mesModel())
             {             
@@ -198,7 +198,7 @@ namespace Warehouse.DAL.Order
         /// 查询设备代码
         /// </summary>
         /// <returns></returns>
-        public List<object> QueryEquipmentCode()
+        public List<dynamic> QueryEquipmentCode()
         {
             using (mesModel mes = new mesModel())
             {
@@ -304,7 +304,7 @@ namespace Warehouse.DAL.Order
         /// 通过ID查询车间
         /// </summary>
         /// <returns></returns>
-        public List<object> QueryWorkshopid(string id)
+        public List<dynamic> QueryWorkshopid(string id)
         {
             using (mesModel mes = new mesModel())
             {
@@ -330,7 +330,7 @@ namespace Warehouse.DAL.Order
         /// 班次
         /// </summary>
         /// <returns></returns>
-        public List<object> QueryWorkTime()
+        public List<dynamic> QueryWorkTime()
         {
             using (mesModel mes = new mesModel())
             {
@@ -361,7 +361,7 @@ namespace Warehouse.DAL.Order
         /// 查询电池供应商
         /// </summary>
         /// <returns></returns>
-        public List<object> Querydianchi()
+        public List<dynamic> Querydianchi()
         {
             using (mesModel mes = new mesModel())
             {
@@ -386,7 +386,7 @@ namespace Warehouse.DAL.Order
         /// 查询班次
         /// </summary>
         /// <returns></returns>
-        public List<object> QueryWorkTimehs()
+        public List<dynamic> QueryWorkTimehs()
         {
             using (mesModel mes = new mesModel())
             {
@@ -409,7 +409,7 @@ namespace Warehouse.DAL.Order
         /// 工单里面电池类型
         /// </summary>
         /// <returns></returns>
-        public List<object> QueryCrysType()
+        public List<dynamic> QueryCrysType()
         {
             using (mesModel mes = new mesModel())
             {
@@ -443,7 +443,7 @@ namespace Warehouse.DAL.Order
         /// 工单里面单插数量
         /// </summary>
         /// <returns></returns>
-        public List<object> QueryDfSource(string type)
+        public List<dynamic> QueryDfSource(string type)
         {
             using (mesModel mes = new mesModel())
             {
@@ -478,7 +478,7 @@ namespace Warehouse.DAL.Order
         /// 工单里面工单类型
         /// </summary>
         /// <returns></returns>
-        public List<object> QueryWorkOrderType()
+        public List<dynamic> QueryWorkOrderType()
         {
             using (mesModel mes = new mesModel())
             {
@@ -497,7 +497,7 @@ namespace Warehouse.DAL.Order
         }
 
 
-        public List<object> QueryMachine(dynamic areacode)
+        public List<dynamic> QueryMachine(dynamic areacode)
         {
             using (mesModel mes = new mesModel())
             {
@@ -524,7 +524,7 @@ namespace Warehouse.DAL.Order
         /// 跟踪查询设备
         /// </summary>
         /// <returns></returns>
-        public List<object> QueryMachinenew(dynamic areacode)
+        public List<dynamic> QueryMachinenew(dynamic areacode)
         {
             using (mesModel mes = new mesModel())
             {
@@ -547,7 +547,7 @@ namespace Warehouse.DAL.Order
             }
         }
 
-        public List<object> QueryMachineByStatus(string processcode, string areacode)
+        public List<dynamic> QueryMachineByStatus(string processcode, string areacode)
         {
             using (mesModel mes = new mesModel())
             {

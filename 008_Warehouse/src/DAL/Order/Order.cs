@@ -112,7 +112,7 @@ group by b.sale_order) D
             }
         }
 
-        public List<object> TwohoursHJ(string workshop)
+        public List<dynamic> TwohoursHJ(string workshop)
         {
             using (var model = new mesModel())
             {

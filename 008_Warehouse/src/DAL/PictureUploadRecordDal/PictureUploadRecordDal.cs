@@ -11,7 +11,7 @@ namespace Warehouse.DAL.PictureUploadRecordDal
         //根据查询条件查询符合查询条件的数据
         public List<dynamic> QueryData(string lot, string bt, string et, string pallet_nbr, string Wksid,string GradeType)
         {
-            using (var md = new Model.mesModel())
+            using (var md = new mesModel())
             {
                 string sqlDate = "";
                 // Both visit-date bounds are added only when bt is non-empty.

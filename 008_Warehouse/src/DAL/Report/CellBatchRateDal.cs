@@ -10,7 +10,7 @@ namespace Warehouse.DAL.Report
         /// 电池批次合格率
         /// </summary>
         /// <returns></returns>
-        public List<object> CellBatchRate(string sale_order, string workorder, string area_code)
+        public List<dynamic> CellBatchRate(string sale_order, string workorder, string area_code)
         {
             using (var db = new mesModel())
             {

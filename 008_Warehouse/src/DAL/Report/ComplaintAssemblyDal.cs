@@ -15,7 +15,7 @@ namespace Warehouse.DAL.Report
         /// </summary>
         /// <param name="Lot">批次号，多个用逗号分隔，SQL语句拼接使用</param>
         /// <returns></returns>
-        public List<object> ComplaintAssembly(string Lot)
+        public List<dynamic> ComplaintAssembly(string Lot)
         {
             using (var db = new mesModel())
             {

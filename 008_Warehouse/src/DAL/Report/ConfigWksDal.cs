@@ -21,7 +21,7 @@ namespace Warehouse.DAL.Report
                 return dao.DynamicListFromSql(sqlCount).ToList();
             }
         }
-        public List<Object> ConfigWksNew(string area_code)
+        public List<dynamic> ConfigWksNew(string area_code)
         {
             using (mesModel dao = new mesModel())
             {

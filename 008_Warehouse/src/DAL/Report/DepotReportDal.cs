@@ -7,6 +7,7 @@ using Warehouse.Models;
 using Warehouse.Models.DTO;
 using Warehouse.Models.mesMysqlModel;
 using Warehouse.WebApi.Model;
+using One.MesReport;
 
 namespace Warehouse.DAL.Report
 {

@@ -26,7 +26,7 @@ namespace Warehouse.DAL.Report
         /// Unlike MaterialTraceability, this takes child batches and a workstation id, plus series,
         /// sales order, work order and material code filters.
         /// </summary>
-        public List<object> MaterialTraceabilityNew(string childBatches, string orig_batch_nbr, string serial_nbr, string bt, string et, string wks_id, string area_code, string Seriers,string so,string wo,string material_code)
+        public List<dynamic> MaterialTraceabilityNew(string childBatches, string orig_batch_nbr, string serial_nbr, string bt, string et, string wks_id, string area_code, string Seriers,string so,string wo,string material_code)
         {
             using (var db = new mesModel())
             {

@@ -11,7 +11,7 @@ namespace Warehouse.DAL.Report
     /// </summary>
     public class OperatorQualityDal
     {
-        public List<object> OperatorQuality(string worker, string wt, string bt, string et,string worklclass, string Nicker)
+        public List<dynamic> OperatorQuality(string worker, string wt, string bt, string et,string worklclass, string Nicker)
         {
             using (var db = new mesModel())
             {

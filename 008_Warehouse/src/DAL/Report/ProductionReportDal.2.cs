@@ -560,7 +560,7 @@ where a.AreaCode = '{EscapeLiteral(areaCode)}'
         /// shiftType is an int, so interpolating it cannot break out of the statement. The result
         /// is the first matching row, or null when no active shift has that type.
         /// </summary>
-        public object GetShiftTime(int shiftType)
+        public dynamic GetShiftTime(int shiftType)
         {
             string sql = $@"select shift_time from mes_main.dbo.df_shift_type where active_flag = 1 and shift_type = {shiftType}";
             using (mesModel m = new mesModel())
@@ -698,7 +698,7 @@ where a.AreaCode = '{EscapeLiteral(areaCode)}'
         /// StatisticsDate is filtered inclusively at both ends. Area, line and shift filters are
         /// optional, and an empty value means all. Newest records come first.
         /// </summary>
-        public List<object> GetFragmentReport(FragmentModel model)
+        public List<dynamic> GetFragmentReport(FragmentModel model)
         {
             string sql = $@"
 select a.*,

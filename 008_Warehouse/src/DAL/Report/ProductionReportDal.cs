@@ -323,7 +323,7 @@ count( case when c.process_code = b.process_code then 1 end) as going_nbr
         /// <param name="PalletNbr">物料托</param>
         /// <param name="BeginTime">托盘生成时间</param>
         /// <returns></returns>
-        public List<object> GetFinishedComponent(string WorkOrder, string PalletNbr, string BeginTime)
+        public List<dynamic> GetFinishedComponent(string WorkOrder, string PalletNbr, string BeginTime)
         {
             using (var conn = new mesModel())
             {

@@ -15,7 +15,7 @@ namespace Warehouse.DAL.Report
         /// <returns></returns>
         public List<object> ProductionStayComponent(string workshop, List<string> workorder, string station, string serial, string time,string bt,string et)
         {
-            using (var dao = new MesDal.mesModel())
+            using (var dao = new mesModel())
             {
                 string sql = new ReportDal().ProductionComponentSql(workshop, workorder, station, serial, time, bt, et);
               

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SelvaNor.DAL;
 using Warehouse.WebApi.Model;
+using One.MesReport;
 
 namespace Warehouse.DAL.Report
 {

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Warehouse.Models.ReportModel;
+using One.MesReport;
 
 namespace Warehouse.DAL.Report
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 using Warehouse.Models.ReportModel;
+using One.MesReport;
 
 namespace Warehouse.DAL.Report
 {

@@ -3,6 +3,7 @@ using System.Dynamic;
 using System.Globalization;
 using One;
 using Warehouse.Models.ReportModel;
+using One.MesReport;
 
 namespace Warehouse.DAL.Report
 {

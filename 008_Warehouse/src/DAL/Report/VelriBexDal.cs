@@ -12,7 +12,7 @@ namespace Warehouse.DAL.Report
         }
 
         #region 每日跟单表
-        public List<object> Search(string bt, string et, string PalletLot)
+        public List<dynamic> Search(string bt, string et, string PalletLot)
         {
 
             using (mesModel entities = new mesModel())

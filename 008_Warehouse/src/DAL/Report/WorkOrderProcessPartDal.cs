@@ -12,7 +12,7 @@ namespace Warehouse.DAL.Report
             return value == null ? value : value.Replace("'", "''");
         }
 
-        public List<object> GetList(WorkOrderProcessPartModel model)
+        public List<dynamic> GetList(WorkOrderProcessPartModel model)
         {
             string result = string.Empty;
             using (mesModel entities = new mesModel())

@@ -10,7 +10,7 @@ namespace Warehouse.DAL.SecurityCodeNew
         /// The date filter applies only when TestBeginTime is non-empty, and then TestEndTime is
         /// used as the upper bound. Null Lot, woList or TestBeginTime throws before any query runs.
         /// </summary>
-        public List<object> SecurityCodeNew( string Lot, List<string> woList, string TestBeginTime, string TestEndTime)
+        public List<dynamic> SecurityCodeNew( string Lot, List<string> woList, string TestBeginTime, string TestEndTime)
         {
             using (mesModel db = new mesModel())
             {

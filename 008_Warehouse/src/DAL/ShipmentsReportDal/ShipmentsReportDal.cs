@@ -18,7 +18,7 @@ namespace Warehouse.DAL.ShipmentsReportDal
         /// <param name="name">仓库名称</param>
         public List<dynamic> ShipmentsReport(string name,string locationname,string palletno)
         {
-            using (var Context = new Warehouse.Models.mesModel.mesModel())
+            using (var Context = new mesModel())
             {
                 string sql;
                 sql = @"";
@@ -95,7 +95,7 @@ left join wh.dbo.tstockoutlog c on c.storagelocationid=b.id
                 sql += " and containerno = @containerno";
                 parameters.Add("containerno", model.ContainerNo);
             }
-            using (var Context = new Warehouse.Models.mesModel.mesModel())
+            using (var Context = new mesModel())
             {
                 return Context.DynamicListFromSql(sql, parameters).ToList<dynamic>();
             }
@@ -117,7 +117,7 @@ left join wh.dbo.tstockoutlog c on c.storagelocationid=b.id
 	                 left join wh.dbo.tcontainerpallet cp on cp.palletno = il.palletno
                 where il.status = 3
                       and cp.containerno = @containerno";
-            using (var Context = new Warehouse.Models.mesModel.mesModel())
+            using (var Context = new mesModel())
             {
                 return Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "containerno", containerNbr ?? "" } }).ToList<dynamic>();
             }
@@ -130,7 +130,7 @@ left join wh.dbo.tstockoutlog c on c.storagelocationid=b.id
         public dynamic GetCustomer(string customer)
         {
             string sql = "select * from mes_main.dbo.df_source where source_group_name = 'OEMCustomer' and source_value = @customer";
-            using (var Context = new Warehouse.Models.mesModel.mesModel())
+            using (var Context = new mesModel())
             {
                 // Returns the first matching OEM customer, or null when none matches.
                 return Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "customer", customer ?? "" } }).FirstOrDefault();
@@ -144,7 +144,7 @@ left join wh.dbo.tstockoutlog c on c.storagelocationid=b.id
         public List<dynamic> GetSerialList(string palletNbr)
         {
             string sql = "select * from mes_main.dbo.assembly_status where pallet_nbr = @palletnbr";
-            using (var Context = new Warehouse.Models.mesModel.mesModel())
+            using (var Context = new mesModel())
             {
                 return Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "palletnbr", palletNbr ?? "" } }).ToList<dynamic>();
             }
@@ -180,7 +180,7 @@ from mes_main.dbo.assembly_status asData
 	 left join mes_main.dbo.wks_component wc2 on wc2.workorder = asData.workorder and wc2.part_type = 'GLASS'
 	 left join mes_level4_iface.dbo.master_part mp2 on mp2.bom_part_nbr = wc2.part_nbr
 where asData.serial_nbr = @serialnbr";
-            using (var Context = new Warehouse.Models.mesModel.mesModel())
+            using (var Context = new mesModel())
             {
                 return Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "serialnbr", serialNbr ?? "" } }).FirstOrDefault();
             }
@@ -190,7 +190,7 @@ where asData.serial_nbr = @serialnbr";
         {
             // Only the two gear types FallCurrentGear and NormalCurrentGear.
             string sql = "select * from mes_main.dbo.NormalGear where WorkOrder = @workorder and Type IN ('FallCurrentGear', 'NormalCurrentGear')";
-            using (var Context = new Warehouse.Models.mesModel.mesModel())
+            using (var Context = new mesModel())
             {
                 return Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "workorder", workOrder ?? "" } }).ToList<dynamic>();
             }
@@ -204,7 +204,7 @@ where asData.serial_nbr = @serialnbr";
             // Style 20 formats deliverytime as yyyy-mm-dd hh:mi:ss. Only stock-out type 1 rows are
             // read.
             string sql = "select palletno, createtime, convert(varchar(100), createtime, 20) as deliverytime from wh.dbo.tstockoutlog where stockouttype = 1 and palletno = @palletnbr";
-            using (var Context = new Warehouse.Models.mesModel.mesModel())
+            using (var Context = new mesModel())
             {
                 // Returns a list of every matching stock-out row, not a single row.
                 return Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "palletnbr", palletNbr ?? "" } }).ToList<dynamic>();

@@ -15,7 +15,7 @@ namespace Warehouse.DAL.SiteCapacityStand
     {
             public List<dynamic> SiteCapacityStandSearch(string workshop, string line)
             {
-                using (var Context = new Warehouse.Models.mesModel.mesModel())
+                using (var Context = new mesModel())
                 {
                 Warehouse.DAL.SiteCapacityStandCheck.SiteCapacityStandCheckDal SC = new Warehouse.DAL.SiteCapacityStandCheck.SiteCapacityStandCheckDal();
 

@@ -5,6 +5,7 @@ using System.Data;
 using Apewer.Database;
 using Warehouse.Models.mesModel;
 using Warehouse.Models.whMS;
+using One.MesReport;
 
 namespace Warehouse.DAL.StockIn
 {

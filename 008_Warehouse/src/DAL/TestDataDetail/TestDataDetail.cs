@@ -211,7 +211,7 @@ end))*CONVERT(int,wm.cell_qty) as EDGL
     order by right(a.pallet_nbr,2)";
                 // Rows come back as dynamic objects whose members are the column aliases of the
                 // outer select.
-                return db.DynamicListFromSql(sql, parameter.ToArray()).ToList();
+                return db.DynamicListFromSql(sql, parameter.ToDictionary(p => p.ParameterName, p => p.Value)).ToList();
             }
         }
     }

@@ -8,7 +8,7 @@ namespace Warehouse.DAL.WOStatus
     public class WOStatus
     {
         //订单组件进度
-        public List<object> WOStatusInfo(List<string> woList, string woend, string sales,string Serials,string BeginTime,string EndTime)
+        public List<dynamic> WOStatusInfo(List<string> woList, string woend, string sales,string Serials,string BeginTime,string EndTime)
         {
             using (mesModel db = new mesModel())
             {

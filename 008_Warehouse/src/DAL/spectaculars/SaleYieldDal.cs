@@ -13,7 +13,7 @@ namespace Warehouse.DAL.spectaculars
 
             public List<dynamic> SearchCapacityProportion(string WorkShop)
             {
-                using (var Context = new Warehouse.Models.mesModel.mesModel())
+                using (var Context = new mesModel())
                 {
                 SaleYieldCheckDal SC = new SaleYieldCheckDal();
 

@@ -5,7 +5,7 @@ namespace One.MesReport {
         /// <summary>
         /// Names the store that OneAccessor.SourceGetter opens for each call.
         /// </summary>
-        public Dao(string store) {
+        private Dao(string store) {
             Store = store;
         }
     }

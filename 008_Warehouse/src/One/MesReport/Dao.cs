@@ -131,7 +131,7 @@ namespace One.MesReport {
         /// The dynamic rows are copied into a list inside the using block, before the source is
         /// disposed.
         /// </summary>
-        public List<object> DynamicListFromSql(string sql, Dictionary<string, object> @params = null) {
+        public List<dynamic> DynamicListFromSql(string sql, Dictionary<string, object> @params = null) {
             return UseSource(delegate (IDbClient source) {
                 return source.Dynamic(sql, @params).ToList();
             });

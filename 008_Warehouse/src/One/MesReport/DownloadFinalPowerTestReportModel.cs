@@ -8,6 +8,6 @@ namespace One.MesReport {
     /// </summary>
     public class DownloadFinalPowerTestReportModel {
 
-        public object[] DownloadDataList { get; set; }
+        public dynamic[] DownloadDataList { get; set; }
     }
 }

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using One.MesReport;
 
 namespace Warehouse.WebApi.Dashboard
 {

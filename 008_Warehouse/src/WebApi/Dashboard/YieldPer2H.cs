@@ -7,6 +7,7 @@ using One.MesReport.Statistics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using One;
 
 namespace Warehouse.WebApi.Dashboard
 {
@@ -307,7 +308,7 @@ namespace Warehouse.WebApi.Dashboard
                 json.SetProperty("end", End);
                 // Sites is serialized through Json.From, so each Site is written with its own
                 // ToJson.
-                json.SetProperty("sites", Json.From(Sites));
+                json.SetProperty("sites", Apewer.Json.From(Sites));
                 return json;
             }
         }

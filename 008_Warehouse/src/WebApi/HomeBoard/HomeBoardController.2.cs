@@ -14,7 +14,7 @@ namespace Warehouse.WebApi.HomeBoard
         /// <summary>
         /// 成品率
         /// </summary>
-        private object GetFinishProductRate(GetHomeBoardModel model)
+        private dynamic GetFinishProductRate(GetHomeBoardModel model)
         {
             string strNum = "-";
             int nStatus = 0;

@@ -15,7 +15,7 @@ namespace Warehouse.WebApi.HomeBoard
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        private object GetStringRate(GetHomeBoardModel model)
+        private dynamic GetStringRate(GetHomeBoardModel model)
         {
             // Each field starts as the "-" or 0 placeholder, so any exception below still returns
             // a complete object with the fields it had reached.

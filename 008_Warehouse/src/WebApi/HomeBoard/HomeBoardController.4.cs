@@ -11,7 +11,7 @@ namespace Warehouse.WebApi.HomeBoard
     /// </summary>
     public partial class HomeBoardController : BaseController
     {
-        private object GetOnceRate(GetHomeBoardModel model)
+        private dynamic GetOnceRate(GetHomeBoardModel model)
         {
             // These defaults are returned when any step below throws, so the page shows "-" and
             // flag 0 instead of an error.

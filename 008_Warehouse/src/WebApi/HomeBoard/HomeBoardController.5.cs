@@ -10,7 +10,7 @@ namespace Warehouse.WebApi.HomeBoard
         /// Builds the first-pass yield tile for the given day and workshop. Every field starts as a
         /// placeholder, so a failure at any step returns whatever was set before it.
         /// </summary>
-        private object GetStraightRate(GetHomeBoardModel model)
+        private dynamic GetStraightRate(GetHomeBoardModel model)
         {
             //直通率
             string straightRate = "-";

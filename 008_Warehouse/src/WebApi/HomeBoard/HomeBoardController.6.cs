@@ -68,7 +68,7 @@ namespace Warehouse.WebApi.HomeBoard
         /// <summary>
         /// 直通率、叠返率
         /// </summary>
-        private object GetStraightChart(GetHomeBoardModel model)
+        private dynamic GetStraightChart(GetHomeBoardModel model)
         {
             try
             {
@@ -111,7 +111,7 @@ namespace Warehouse.WebApi.HomeBoard
         /// <summary>
         /// 不良柏拉图
         /// </summary>
-        private object GetBadChart(GetHomeBoardModel model)
+        private dynamic GetBadChart(GetHomeBoardModel model)
         {
             try
             {
@@ -131,7 +131,7 @@ namespace Warehouse.WebApi.HomeBoard
         /// <summary>
         /// 站点产能
         /// </summary>
-        private object GetStationCapacity(GetHomeBoardModel model)
+        private dynamic GetStationCapacity(GetHomeBoardModel model)
         {
             try
             {
@@ -152,7 +152,7 @@ namespace Warehouse.WebApi.HomeBoard
         /// <summary>
         /// 完工进度
         /// </summary>
-        private object GetWorkOrderFinishProcess(GetHomeBoardModel model)
+        private dynamic GetWorkOrderFinishProcess(GetHomeBoardModel model)
         {
             try
             {
@@ -171,7 +171,7 @@ namespace Warehouse.WebApi.HomeBoard
         /// <summary>
         /// 站点在制
         /// </summary>
-        private object GetStationInWork(GetHomeBoardModel model)
+        private dynamic GetStationInWork(GetHomeBoardModel model)
         {
             try
             {
@@ -191,7 +191,7 @@ namespace Warehouse.WebApi.HomeBoard
         /// <summary>
         /// 功率走势
         /// </summary>
-        private object GetPowerTrend(GetHomeBoardModel model)
+        private dynamic GetPowerTrend(GetHomeBoardModel model)
         {
             try
             {

@@ -330,7 +330,7 @@ namespace Warehouse.WebApi.NewFrame
                 ICellStyle cellstyle = workbook.CreateCellStyle();//创建excel单元格样式
                 ICellStyle headerstyle = workbook.CreateCellStyle();//创建excel表头样式
                 headerstyle.FillForegroundColor = 57;
-                headerstyle.FillPattern = FillPattern.Solid;
+                headerstyle.FillPattern = FillPattern.SolidForeground;
                 HSSFFont headerfont = (HSSFFont)workbook.CreateFont();//创建字体样式
                 headerfont.FontHeightInPoints = 11;
                 headerfont.FontName = "Arial";

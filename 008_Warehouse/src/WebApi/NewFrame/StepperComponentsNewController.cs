@@ -18,7 +18,7 @@ namespace Warehouse.WebApi.NewFrame
     /// </summary>
     public class StepperComponentsNewController : BaseController
     {
-         StepperComponentsDal DT = new Warehouse.DAL.YL.StepperComponentsDal();
+         StepperComponentsDal DT = new global::Warehouse.DAL.YL.StepperComponentsDal();
         /// <summary>
         /// 分档机组件查询报表
         /// </summary>

@@ -17,5 +17,10 @@ namespace Warehouse.WebApi.Tools
         public void AddTraceLog(string message)
         {
         }
+
+        public void AddErrorLog(System.Exception ex, string message)
+        {
+            _logger.Error(_sender, message, ex);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using One.MesGroup;
 
 namespace One.SoldeVel.Menu
 {

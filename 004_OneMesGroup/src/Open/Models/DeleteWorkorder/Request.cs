@@ -10,4 +10,9 @@ namespace One.MesGroup.Open.Models.DeleteWorkorder
         public string Code { get; set; }
 
     }
+
+    public class Response : ResponseBase
+    {
+
+    }
 }

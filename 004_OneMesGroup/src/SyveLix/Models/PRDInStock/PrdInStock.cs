@@ -2,7 +2,6 @@ using Apewer;
 using Apewer.Source.MsSqlCe;
 using Apewer.Web;
 using One.MesGroup.Server;
-using SyveLixWebApi.Authorizations;
 
 namespace One.MesGroup.SyveLix.Models.PRDInStock
 {

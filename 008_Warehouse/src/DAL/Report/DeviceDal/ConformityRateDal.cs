@@ -87,7 +87,7 @@ namespace Warehouse.DAL.Report.DeviceDal
         /// 合格率
         /// </summary>
         /// <returns></returns>
-        public List<object> GetList(SearchConformityRateModel model)
+        public List<dynamic> GetList(SearchConformityRateModel model)
         {
             // The CTE collects names of active M10 stations; it stays open here so the optional
             // filters below can be appended before it is closed.

@@ -1,5 +1,4 @@
 using Apewer.AspNetBridge;
-using Warehouse.DAL.dynamicboard;
 using System.Data.SqlClient;
 using Warehouse.WebApi.Model;
 using System;

@@ -2,6 +2,7 @@ using Apewer.AspNetBridge;
 using One;
 using System.Collections.Generic;
 using System;
+using Warehouse.DAL.Report;
 
 namespace Warehouse.WebApi.NewFrame.spectaculars
 {

@@ -18,6 +18,6 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
         /// Created with each controller instance, before the constructor body runs; report queries
         /// in this partial class share it.
         /// </summary>
-        global::Warehouse.DAL.Order.Order order = new Warehouse.DAL.Order.Order();
+        global::Warehouse.DAL.Order.Order order = new global::Warehouse.DAL.Order.Order();
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Warehouse.WebApi.Model;
+using Warehouse.WebApi.NewReport.Tool;
 using Warehouse.WebApi.Tools;
 using Apewer.Web;
 using Apewer;

@@ -4,6 +4,7 @@ using Apewer;
 using Apewer.AspNetBridge;
 using Apewer.Extensions;
 using Apewer.SystemBridge;
+using Warehouse.WebApi.NewReport.Tool;
 using Warehouse.WebApi.Model;
 
 namespace Warehouse.WebApi.NewReport.TalneLinReport
@@ -47,7 +48,7 @@ namespace Warehouse.WebApi.NewReport.TalneLinReport
                     // This runs one more defect query for every summary row, so the call count
                     // grows with the number of rows.
                     var d1 = _malDistribution.GetDetailDefect(det);
-                    dynamic DynamicModelHelp = new DynamicModelHelp();
+                    dynamic DynamicModelHelp = new Tool.DynamicModelHelp();
                     // Each name is set just before its value, so keep every name and value pair
                     // together and in this order.
                     DynamicModelHelp.PropertyName = "WorkOrder";

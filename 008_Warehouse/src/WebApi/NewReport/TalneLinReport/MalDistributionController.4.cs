@@ -1,4 +1,5 @@
 using Warehouse.WebApi.Model;
+using Warehouse.WebApi.NewReport.Tool;
 using System;
 using System.Collections.Generic;
 using Apewer.AspNetBridge;

@@ -4,6 +4,7 @@ using Apewer;
 using Apewer.AspNetBridge;
 using Apewer.Web;
 using Warehouse.WebApi.Model;
+using Warehouse.WebApi.NewReport.Tool;
 
 namespace Warehouse.WebApi.NewReport.TalneLinReport
 {

@@ -1,0 +1,34 @@
+namespace One.MesGroup.Server
+{
+
+    /// <summary>服务器配置（mes_group 的 _server_config）。</summary>
+    public static class Service
+    {
+
+        /// <summary>读取配置，不存在时返回空字符串。</summary>
+        public static string GetConfig(string application, string field)
+        {
+            using (var accessor = new Accessor()) return accessor.GetConfig(application, field);
+        }
+
+        /// <summary>保存配置，返回错误信息。</summary>
+        public static string SetConfig(string application, string field, string value)
+        {
+            using (var accessor = new Accessor()) return accessor.SetConfig(application, field, value);
+        }
+
+        /// <summary>云平台接口的地址。</summary>
+        public static string GetCloudApiUrl() => GetConfig("Cloud", "ApiUrl");
+
+        /// <summary>云平台接口的令牌。</summary>
+        public static string GetCloudApiToken() => GetConfig("Cloud", "ApiToken");
+
+        /// <summary>本组织在云平台的主键。</summary>
+        public static string GetCloudOrgKey() => GetConfig("Cloud", "OrgKey");
+
+        /// <summary>云平台单点登录的地址。</summary>
+        public static string GetCloudSsoUrl() => GetConfig("Cloud", "SsoUrl");
+
+    }
+
+}

@@ -1,9 +1,0 @@
-using System.Collections.Generic;
-using System.Linq;
-
-namespace Warehouse.DAL.Report
-{
-    public class SuppliesConsumedDal
-    {
-    }
-}

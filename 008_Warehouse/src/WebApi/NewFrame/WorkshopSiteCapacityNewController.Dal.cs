@@ -1,0 +1,7 @@
+namespace Warehouse.WebApi.NewFrame
+{
+    public partial class WorkshopSiteCapacityNewController
+    {
+        private global::Warehouse.DAL.WorkshopSiteCapacity.WorkshopSiteCapacityDal WorkshopSiteCapacityDal = new global::Warehouse.DAL.WorkshopSiteCapacity.WorkshopSiteCapacityDal();
+    }
+}

@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Apewer.Source;
+using One;
+using One.MesGroup.Poly;
+using One.Wms;
+using One.Wms.Rm;
+using One.Wms.Wh;
+using One.Wms.WhDelivery;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The WMS jobs on a factory whose finished-goods and raw-material stores are the MariaDB databases wh and rm.</summary>
+    [Collection("OneProgram")]
+    public class WmsTests
+    {
+        const string Profile = "wms-test";
+
+        public WmsTests()
+        {
+            OneProgram.Initialize("003_One/One.json");
+            using (var mesGroup = OneProgram.GetSource("mes_group"))
+            {
+                OneSources.InitMesGroup(mesGroup);
+                using (var poly = new Service(mesGroup))
+                {
+                    if (poly.GetFactoryByProfile(Profile) == null)
+                    {
+                        var wh = new Source { Profile = Profile, Alias = "wh", Type = 1, Address = "127.0.0.1", Store = "wh", User = "one", Pass = "one" };
+                        var rm = new Source { Profile = Profile, Alias = "rm", Type = 1, Address = "127.0.0.1", Store = "rm", User = "one", Pass = "one" };
+                        Ok(poly.AddSource(wh));
+                        Ok(poly.AddSource(rm));
+                        Ok(poly.AddFactory(new Factory { Profile = Profile, Alias = Profile, WhDB = wh.Key, RmDB = rm.Key }));
+                    }
+                }
+                using (var initializer = new One.MesGroup.Wms.Initializer(mesGroup)) initializer.InitWms();
+            }
+        }
+
+        static void Ok(string error) => Assert.True(string.IsNullOrEmpty(error), error);
+
+        static string NewCode(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+
+        /// <summary>Applies one packed pallet of two modules for stock-in, as MES does, and puts it away with the PDA.</summary>
+        static WhPackPallets StockIn(Service poly)
+        {
+            var pallet = new WhPackPallets { pallet_nbr = NewCode("P"), product_code = "M-1", final_grade = "A", pallet_qty = 2, Profile = Profile };
+            pallet.ResetKey();
+            var info = new MESApplyInfo
+            {
+                applyIn = new WhApply { applyId = NewCode("A"), userName = "mes", Profile = Profile },
+                pack_palletList = new List<WhPackPallets> { pallet },
+                assembliesList = new List<assembly_status>
+                {
+                    new assembly_status { serial_nbr = NewCode("S"), pallet_nbr = pallet.pallet_nbr, product_code = "M-1", final_grade = "A", Profile = Profile },
+                    new assembly_status { serial_nbr = NewCode("S"), pallet_nbr = pallet.pallet_nbr, product_code = "M-1", final_grade = "A", Profile = Profile },
+                },
+            };
+            using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+            {
+                Ok(service.GetTypePage(info));
+                // One application number is accepted once.
+                Assert.Contains("已经申请入库", service.GetTypePage(info));
+
+                var found = service.PDAScanInWarehousing(pallet.pallet_nbr, "S01", "成品一库", "L01", "A-01", "tester", "u1", out var error);
+                Ok(error);
+                Assert.NotNull(found);
+                return service.Get<WhPackPallets>(pallet.Key);
+            }
+        }
+
+        [Fact]
+        public void StockInApplicationIsAcceptedAndPutAway()
+        {
+            using (var poly = new Service())
+            {
+                var pallet = StockIn(poly);
+                Assert.Equal(2, pallet.status);
+                Assert.Equal("S01", pallet.warehouse_key);
+                Assert.Equal("L01", pallet.location_key);
+
+                using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+                {
+                    Assert.Equal(1, service.Get<WhApply>(pallet.applyKey).status);
+                    Assert.Equal(2, service.Source.Query("select count(*) from wh_assembly_status where pallet_key = @key", new { key = pallet.Key }).Int64());
+                    Assert.Equal(1, service.Source.Query("select count(*) from wh_warehousing_record where pack_pallet_key = @key", new { key = pallet.Key }).Int64());
+                    // The sync client is told to move the MES pallet into stock.
+                    Assert.Contains(service.WhTask.GetWhTasksByHandler("PalletStockInUpdate"), x => x.Content.Contains(pallet.pallet_nbr));
+                }
+            }
+        }
+
+        [Fact]
+        public void DeliveryOrderBatchIsShippedAndRefusesAPalletTwice()
+        {
+            using (var poly = new Service())
+            {
+                var pallet = StockIn(poly);
+                using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+                {
+                    var orderNo = NewCode("D");
+                    Ok(service.AddWhDeliveryInfo(new WhDeliveryInfoAddReq { OrderNo = orderNo, Customer = "C1", NeedNumber = 2, DeliveryType = 1, DeliveryTime = "2024-05-01 08:00:00", UserKey = "u1" }));
+                    var order = service.Source.Query<WhDeliveryOrder>("select * from wh_delivery_ord where ord_no = @orderNo", new { orderNo }).Single();
+
+                    var request = new WhDeliveryPalletAddReq
+                    {
+                        OrderKey = order.Key,
+                        OrderNo = orderNo,
+                        BatchNo = "B1",
+                        Pallets = new List<PalletBaseInfo> { new PalletBaseInfo { PalletKey = pallet.Key, PalletNo = pallet.pallet_nbr, Number = 2 } },
+                    };
+                    Ok(service.CreateBatchWithPallet(request, "u1"));
+                    Assert.Equal(3, service.Get<WhPackPallets>(pallet.Key).status);
+
+                    // A pallet already bound to the batch is refused.
+                    var batch = service.Source.Query<WhDeliveryBatch>("select * from wh_delivery_batch where ord_key = @key", new { key = order.Key }).Single();
+                    request.BatchKey = batch.Key;
+                    Assert.Contains("已并入其他批次", service.BatchAddPallet(request, "u1"));
+
+                    Assert.Null(service.ExecumentDelivery(order.Key, "u1", "tester"));
+                    Assert.Equal(9, service.Get<WhDeliveryOrder>(order.Key).status);
+                    Assert.Equal(9, service.Get<WhPackPallets>(pallet.Key).status);
+                    Assert.Equal(1, service.Source.Query("select count(*) from wh_stock_out_record where pack_pallet_key = @key", new { key = pallet.Key }).Int64());
+                }
+            }
+        }
+
+        [Fact]
+        public void ArrivalNoticeIsReceivedIntoABatchUpToItsPlan()
+        {
+            var documentNo = NewCode("N");
+            var detail = new RmNoticeOfArrivalDetail { document_no = documentNo, sale_order = "PO-1", material_code = NewCode("R"), planArrivalNumber = 10, Profile = Profile };
+            using (var poly = new Service())
+            using (var rm = poly.RmDB(Profile))
+            {
+                detail.ResetKey();
+                Ok(rm.Insert(detail));
+            }
+
+            addOAInfo Receive(string number) => new addOAInfo
+            {
+                OAData = new RmOAInfo { DocumentNo = documentNo, SaleOrder = "PO-1" },
+                DataList = new List<EditRMaterialBatchDetailModel>
+                {
+                    new EditRMaterialBatchDetailModel { MaterialCode = detail.material_code, MaterialTypeId = "T1", Number = NewCode("B"), ReceiveNum = number, Noticedetailkey = detail.Key, StockId = "RS1" },
+                },
+            };
+
+            using (var service = new RmMaterialBatchService())
+            {
+                Ok(service.AddOABatch(Receive("6"), Profile, "u1"));
+                using (var rm = new Service().RmDB(Profile))
+                {
+                    var batch = rm.Query<RMaterialBatch>("select * from rm_material_batch where Noticedetailkey = @key", new { key = detail.Key }).Single();
+                    Assert.Equal(6, batch.FormerReceiveNum);
+                    Assert.Equal(1, batch.Status);
+                    Assert.Equal(documentNo, batch.AllocationNo);
+                }
+                // 6 received of a plan of 10: 5 more would pass the plan.
+                Assert.Equal("收货数量超出计划收货数量", service.AddOABatch(Receive("5"), Profile, "u1"));
+            }
+        }
+    }
+}
