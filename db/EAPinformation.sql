@@ -5,6 +5,7 @@
 
 CREATE TABLE IF NOT EXISTS `LaminatorData` (`LotNumber` varchar(191));
 ALTER TABLE `LaminatorData`
+  ADD COLUMN IF NOT EXISTS `LotNumber` varchar(191),
   ADD COLUMN IF NOT EXISTS `Position` varchar(191),
   ADD COLUMN IF NOT EXISTS `TemperatureSettingValue` varchar(191),
   ADD COLUMN IF NOT EXISTS `LaminateTimeValue` varchar(191),

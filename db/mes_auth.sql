@@ -5,6 +5,7 @@
 
 CREATE TABLE IF NOT EXISTS `df_user` (`username` varchar(191));
 ALTER TABLE `df_user`
+  ADD COLUMN IF NOT EXISTS `username` varchar(191),
   ADD COLUMN IF NOT EXISTS `nickname` varchar(191),
   ADD COLUMN IF NOT EXISTS `pwd` varchar(191),
   ADD COLUMN IF NOT EXISTS `shift_code` varchar(191),
@@ -17,13 +18,16 @@ ALTER TABLE `df_user`
 
 CREATE TABLE IF NOT EXISTS `config_userrole` (`username` varchar(191));
 ALTER TABLE `config_userrole`
+  ADD COLUMN IF NOT EXISTS `username` varchar(191),
   ADD COLUMN IF NOT EXISTS `role_id` int;
 
 CREATE TABLE IF NOT EXISTS `ReportRoleMenu` (`RoleId` int);
 ALTER TABLE `ReportRoleMenu`
+  ADD COLUMN IF NOT EXISTS `RoleId` int,
   ADD COLUMN IF NOT EXISTS `MenuId` int;
 
 CREATE TABLE IF NOT EXISTS `ReportMenu` (`Id` int auto_increment primary key);
 ALTER TABLE `ReportMenu`
+  ADD COLUMN IF NOT EXISTS `Id` int auto_increment primary key,
   ADD COLUMN IF NOT EXISTS `Path` varchar(191),
   ADD COLUMN IF NOT EXISTS `Status` int;

@@ -5,6 +5,7 @@
 
 CREATE TABLE IF NOT EXISTS `common_api_server` (`_key` varchar(191));
 ALTER TABLE `common_api_server`
+  ADD COLUMN IF NOT EXISTS `_key` varchar(191),
   ADD COLUMN IF NOT EXISTS `func` varchar(191),
   ADD COLUMN IF NOT EXISTS `lucid` varchar(191),
   ADD COLUMN IF NOT EXISTS `stamp` bigint,

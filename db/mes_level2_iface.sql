@@ -38,6 +38,7 @@ CREATE TABLE IF NOT EXISTS `iv` (
 
 CREATE TABLE IF NOT EXISTS `el` (`serial_nbr` varchar(191));
 ALTER TABLE `el`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `operator` varchar(191),
@@ -46,11 +47,13 @@ ALTER TABLE `el`
 
 CREATE TABLE IF NOT EXISTS `el_hist` (`aiid` bigint);
 ALTER TABLE `el_hist`
+  ADD COLUMN IF NOT EXISTS `aiid` bigint,
   ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `process_code` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `iv` (`serial_nbr` varchar(191));
 ALTER TABLE `iv`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime,
   ADD COLUMN IF NOT EXISTS `operator` varchar(191),
@@ -66,6 +69,7 @@ ALTER TABLE `iv`
 
 CREATE TABLE IF NOT EXISTS `iv_hist` (`aiid` bigint);
 ALTER TABLE `iv_hist`
+  ADD COLUMN IF NOT EXISTS `aiid` bigint,
   ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime,
@@ -88,6 +92,7 @@ ALTER TABLE `iv_hist`
 
 CREATE TABLE IF NOT EXISTS `laminate` (`LotNumber` varchar(191));
 ALTER TABLE `laminate`
+  ADD COLUMN IF NOT EXISTS `LotNumber` varchar(191),
   ADD COLUMN IF NOT EXISTS `Position` varchar(191),
   ADD COLUMN IF NOT EXISTS `TemperatureSettingValue` varchar(191),
   ADD COLUMN IF NOT EXISTS `LaminateTimeValue` varchar(191),
@@ -104,11 +109,13 @@ ALTER TABLE `laminate`
 -- 001 生成查询条件_公共 (MesDB): the separator lines and positions.
 CREATE TABLE IF NOT EXISTS `separator_lines` (`line_id` varchar(191));
 ALTER TABLE `separator_lines`
+  ADD COLUMN IF NOT EXISTS `line_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `line_desc` varchar(191),
   ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `active_flag` int;
 
 CREATE TABLE IF NOT EXISTS `separator_positions` (`return_value` varchar(191));
 ALTER TABLE `separator_positions`
+  ADD COLUMN IF NOT EXISTS `return_value` varchar(191),
   ADD COLUMN IF NOT EXISTS `separator_pos_desc` varchar(191),
   ADD COLUMN IF NOT EXISTS `active_flag` int;

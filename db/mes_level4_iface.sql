@@ -10,6 +10,7 @@ CREATE TABLE IF NOT EXISTS `master_supplier` (
 
 CREATE TABLE IF NOT EXISTS `master_part` (`bom_part_nbr` varchar(191));
 ALTER TABLE `master_part`
+  ADD COLUMN IF NOT EXISTS `bom_part_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
   ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
   ADD COLUMN IF NOT EXISTS `active_flag` int,
@@ -18,6 +19,7 @@ ALTER TABLE `master_part`
 
 CREATE TABLE IF NOT EXISTS `master_supplier` (`supplier_code` varchar(191));
 ALTER TABLE `master_supplier`
+  ADD COLUMN IF NOT EXISTS `supplier_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
   ADD COLUMN IF NOT EXISTS `active_flag` int,
   ADD COLUMN IF NOT EXISTS `v_flag_abglue` int,
@@ -37,6 +39,7 @@ ALTER TABLE `master_supplier`
 
 CREATE TABLE IF NOT EXISTS `df_part_attr` (`part_type` varchar(191));
 ALTER TABLE `df_part_attr`
+  ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
   ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_name` varchar(191),

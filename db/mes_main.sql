@@ -155,6 +155,7 @@ CREATE TABLE IF NOT EXISTS `wo_mfg` (
 
 CREATE TABLE IF NOT EXISTS `assembly_status` (`serial_nbr` varchar(191));
 ALTER TABLE `assembly_status`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `pallet_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
   ADD COLUMN IF NOT EXISTS `ex_workorder` varchar(191),
@@ -177,10 +178,12 @@ ALTER TABLE `assembly_status`
 
 CREATE TABLE IF NOT EXISTS `assembly_basis` (`serial_nbr` varchar(191));
 ALTER TABLE `assembly_basis`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `pro_req_num` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `wo_mfg` (`workorder` varchar(191));
 ALTER TABLE `wo_mfg`
+  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
   ADD COLUMN IF NOT EXISTS `sale_order` varchar(191),
   ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
@@ -197,6 +200,7 @@ ALTER TABLE `wo_mfg`
 
 CREATE TABLE IF NOT EXISTS `OrderData` (`Id` bigint auto_increment primary key);
 ALTER TABLE `OrderData`
+  ADD COLUMN IF NOT EXISTS `Id` bigint auto_increment primary key,
   ADD COLUMN IF NOT EXISTS `SaleOrder` varchar(191),
   ADD COLUMN IF NOT EXISTS `ProductCode` varchar(191),
   ADD COLUMN IF NOT EXISTS `Customer` varchar(191),
@@ -219,6 +223,7 @@ ALTER TABLE `OrderData`
 
 CREATE TABLE IF NOT EXISTS `OrderDataDetail` (`Id` bigint auto_increment primary key);
 ALTER TABLE `OrderDataDetail`
+  ADD COLUMN IF NOT EXISTS `Id` bigint auto_increment primary key,
   ADD COLUMN IF NOT EXISTS `SaleOrder` varchar(191),
   ADD COLUMN IF NOT EXISTS `OnlyNumber` varchar(191),
   ADD COLUMN IF NOT EXISTS `pro_req_num` varchar(191),
@@ -228,6 +233,7 @@ ALTER TABLE `OrderDataDetail`
 
 CREATE TABLE IF NOT EXISTS `trace_workstation_visit` (`aiid` bigint);
 ALTER TABLE `trace_workstation_visit`
+  ADD COLUMN IF NOT EXISTS `aiid` bigint,
   ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `schedule_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
@@ -237,6 +243,7 @@ ALTER TABLE `trace_workstation_visit`
 
 CREATE TABLE IF NOT EXISTS `config_workstation` (`wks_id` varchar(191));
 ALTER TABLE `config_workstation`
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_desc` varchar(191),
   ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
@@ -245,17 +252,20 @@ ALTER TABLE `config_workstation`
 
 CREATE TABLE IF NOT EXISTS `df_areas` (`area_code` varchar(191));
 ALTER TABLE `df_areas`
+  ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
   ADD COLUMN IF NOT EXISTS `active_flag` int;
 
 CREATE TABLE IF NOT EXISTS `df_lines` (`line_id` varchar(191));
 ALTER TABLE `df_lines`
+  ADD COLUMN IF NOT EXISTS `line_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
   ADD COLUMN IF NOT EXISTS `active_flag` int;
 
 CREATE TABLE IF NOT EXISTS `df_shift_type` (`shift_type` varchar(191));
 ALTER TABLE `df_shift_type`
+  ADD COLUMN IF NOT EXISTS `shift_type` varchar(191),
   ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
   ADD COLUMN IF NOT EXISTS `active_flag` int,
   ADD COLUMN IF NOT EXISTS `shift_time` varchar(191),
@@ -264,22 +274,27 @@ ALTER TABLE `df_shift_type`
 
 CREATE TABLE IF NOT EXISTS `df_processes` (`process_code` varchar(191));
 ALTER TABLE `df_processes`
+  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `descriptions` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `df_wo_type` (`workorder_type` varchar(191));
 ALTER TABLE `df_wo_type`
+  ADD COLUMN IF NOT EXISTS `workorder_type` varchar(191),
   ADD COLUMN IF NOT EXISTS `descriptions` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `df_source` (`source_id` varchar(191));
 ALTER TABLE `df_source`
+  ADD COLUMN IF NOT EXISTS `source_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `source_desc` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `df_check_status` (`check_status` varchar(191));
 ALTER TABLE `df_check_status`
+  ADD COLUMN IF NOT EXISTS `check_status` varchar(191),
   ADD COLUMN IF NOT EXISTS `check_status_desc` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `trace_componnet_lot` (`aiid` bigint);
 ALTER TABLE `trace_componnet_lot`
+  ADD COLUMN IF NOT EXISTS `aiid` bigint,
   ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
   ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
@@ -289,6 +304,7 @@ ALTER TABLE `trace_componnet_lot`
 
 CREATE TABLE IF NOT EXISTS `config_mat_attr` (`part_nbr` varchar(191));
 ALTER TABLE `config_mat_attr`
+  ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_value` varchar(191),
@@ -296,6 +312,7 @@ ALTER TABLE `config_mat_attr`
 
 CREATE TABLE IF NOT EXISTS `config_mat_cell_attr` (`lot_nbr` varchar(191));
 ALTER TABLE `config_mat_cell_attr`
+  ADD COLUMN IF NOT EXISTS `lot_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_value` varchar(191),
@@ -303,6 +320,7 @@ ALTER TABLE `config_mat_cell_attr`
 
 CREATE TABLE IF NOT EXISTS `config_mat_cell_attr_log` (`part_nbr` varchar(191));
 ALTER TABLE `config_mat_cell_attr_log`
+  ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `lot_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_value` varchar(191),
@@ -314,6 +332,7 @@ ALTER TABLE `config_mat_cell_attr_log`
 
 CREATE TABLE IF NOT EXISTS `pack_pallets` (`pallet_nbr` varchar(191));
 ALTER TABLE `pack_pallets`
+  ADD COLUMN IF NOT EXISTS `pallet_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
   ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
@@ -337,16 +356,19 @@ ALTER TABLE `pack_pallets`
 
 CREATE TABLE IF NOT EXISTS `pallets_deleted_hist` (`pallet_nbr` varchar(191));
 ALTER TABLE `pallets_deleted_hist`
+  ADD COLUMN IF NOT EXISTS `pallet_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `del_time` datetime;
 
 CREATE TABLE IF NOT EXISTS `pallets_check` (`check_nbr` varchar(191));
 ALTER TABLE `pallets_check`
+  ADD COLUMN IF NOT EXISTS `check_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `create_date` datetime,
   ADD COLUMN IF NOT EXISTS `operator` varchar(191),
   ADD COLUMN IF NOT EXISTS `check_status` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `qc_visit` (`aiid` bigint);
 ALTER TABLE `qc_visit`
+  ADD COLUMN IF NOT EXISTS `aiid` bigint,
   ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `create_date` datetime,
   ADD COLUMN IF NOT EXISTS `operator` varchar(191),
@@ -361,6 +383,7 @@ ALTER TABLE `qc_visit`
 
 CREATE TABLE IF NOT EXISTS `defects` (`aiid` bigint);
 ALTER TABLE `defects`
+  ADD COLUMN IF NOT EXISTS `aiid` bigint,
   ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `create_date` datetime,
@@ -374,15 +397,18 @@ ALTER TABLE `defects`
 
 CREATE TABLE IF NOT EXISTS `config_defect_group` (`defect_group_id` int);
 ALTER TABLE `config_defect_group`
+  ADD COLUMN IF NOT EXISTS `defect_group_id` int,
   ADD COLUMN IF NOT EXISTS `defect_group_desc` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `config_defect_type` (`defect_type_id` int);
 ALTER TABLE `config_defect_type`
+  ADD COLUMN IF NOT EXISTS `defect_type_id` int,
   ADD COLUMN IF NOT EXISTS `defect_type_desc` varchar(191),
   ADD COLUMN IF NOT EXISTS `defect_group_id` int;
 
 CREATE TABLE IF NOT EXISTS `config_products` (`product_code` varchar(191));
 ALTER TABLE `config_products`
+  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `family_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `crys_type_desc` varchar(191),
   ADD COLUMN IF NOT EXISTS `busbar_type_desc` varchar(191),
@@ -397,6 +423,7 @@ ALTER TABLE `config_products`
 
 CREATE TABLE IF NOT EXISTS `config_bom_mfg` (`product_code` varchar(191));
 ALTER TABLE `config_bom_mfg`
+  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
   ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
@@ -410,6 +437,7 @@ ALTER TABLE `config_bom_mfg`
 
 CREATE TABLE IF NOT EXISTS `batches_OriginBatches` (`id` bigint auto_increment primary key);
 ALTER TABLE `batches_OriginBatches`
+  ADD COLUMN IF NOT EXISTS `id` bigint auto_increment primary key,
   ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
   ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `orig_batch_nbr` varchar(191),
@@ -431,6 +459,7 @@ ALTER TABLE `batches_OriginBatches`
 
 CREATE TABLE IF NOT EXISTS `pack_material_lot` (`lot_nbr` varchar(191));
 ALTER TABLE `pack_material_lot`
+  ADD COLUMN IF NOT EXISTS `lot_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `lot_qty` decimal(18,4),
   ADD COLUMN IF NOT EXISTS `lot_qty_remaining` decimal(18,4),
   ADD COLUMN IF NOT EXISTS `back_qty` decimal(18,4),
@@ -449,6 +478,7 @@ ALTER TABLE `pack_material_lot`
 
 CREATE TABLE IF NOT EXISTS `MaterialBack` (`backNum` varchar(191));
 ALTER TABLE `MaterialBack`
+  ADD COLUMN IF NOT EXISTS `backNum` varchar(191),
   ADD COLUMN IF NOT EXISTS `workOrder` varchar(191),
   ADD COLUMN IF NOT EXISTS `status` varchar(191),
   ADD COLUMN IF NOT EXISTS `warehouseTube` varchar(191),
@@ -459,6 +489,7 @@ ALTER TABLE `MaterialBack`
 
 CREATE TABLE IF NOT EXISTS `BatchMaterialBack` (`backNum` varchar(191));
 ALTER TABLE `BatchMaterialBack`
+  ADD COLUMN IF NOT EXISTS `backNum` varchar(191),
   ADD COLUMN IF NOT EXISTS `origId` varchar(191),
   ADD COLUMN IF NOT EXISTS `origLot` varchar(191),
   ADD COLUMN IF NOT EXISTS `materialLot` varchar(191),
@@ -466,12 +497,14 @@ ALTER TABLE `BatchMaterialBack`
 
 CREATE TABLE IF NOT EXISTS `ZPMaterialBack` (`backNum` varchar(191));
 ALTER TABLE `ZPMaterialBack`
+  ADD COLUMN IF NOT EXISTS `backNum` varchar(191),
   ADD COLUMN IF NOT EXISTS `origId` varchar(191),
   ADD COLUMN IF NOT EXISTS `lotNbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `backQty` decimal(18,4);
 
 CREATE TABLE IF NOT EXISTS `wks_SerialSecurityCode_Log` (`id` bigint);
 ALTER TABLE `wks_SerialSecurityCode_Log`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `SecurityCode` varchar(191),
   ADD COLUMN IF NOT EXISTS `create_date` datetime,
@@ -484,6 +517,7 @@ ALTER TABLE `wks_SerialSecurityCode_Log`
 
 CREATE TABLE IF NOT EXISTS `config_finalgrade` (`customer` varchar(191));
 ALTER TABLE `config_finalgrade`
+  ADD COLUMN IF NOT EXISTS `customer` varchar(191),
   ADD COLUMN IF NOT EXISTS `exterior_grade` varchar(191),
   ADD COLUMN IF NOT EXISTS `el_grade` varchar(191),
   ADD COLUMN IF NOT EXISTS `final_grade` varchar(191),
@@ -492,6 +526,7 @@ ALTER TABLE `config_finalgrade`
 
 CREATE TABLE IF NOT EXISTS `sample` (`id` bigint);
 ALTER TABLE `sample`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `sn` varchar(191),
   ADD COLUMN IF NOT EXISTS `pmax` double,
   ADD COLUMN IF NOT EXISTS `voc` double,
@@ -503,6 +538,7 @@ ALTER TABLE `sample`
 
 CREATE TABLE IF NOT EXISTS `material_binding_log` (`Id` bigint);
 ALTER TABLE `material_binding_log`
+  ADD COLUMN IF NOT EXISTS `Id` bigint,
   ADD COLUMN IF NOT EXISTS `Created` bigint,
   ADD COLUMN IF NOT EXISTS `Updated` bigint,
   ADD COLUMN IF NOT EXISTS `WorkOrder` varchar(191),
@@ -520,6 +556,7 @@ ALTER TABLE `material_binding_log`
 
 CREATE TABLE IF NOT EXISTS `defect_fragment_import` (`_key` varchar(191));
 ALTER TABLE `defect_fragment_import`
+  ADD COLUMN IF NOT EXISTS `_key` varchar(191),
   ADD COLUMN IF NOT EXISTS `Id` bigint,
   ADD COLUMN IF NOT EXISTS `Created` bigint,
   ADD COLUMN IF NOT EXISTS `Updated` bigint,

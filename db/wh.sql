@@ -5,11 +5,13 @@
 
 CREATE TABLE IF NOT EXISTS `tstock` (`id` bigint);
 ALTER TABLE `tstock`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `name` varchar(191),
   ADD COLUMN IF NOT EXISTS `status` int;
 
 CREATE TABLE IF NOT EXISTS `tstoragelocation` (`id` bigint);
 ALTER TABLE `tstoragelocation`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `stockid` bigint,
   ADD COLUMN IF NOT EXISTS `locationname` varchar(191),
   ADD COLUMN IF NOT EXISTS `status` int,
@@ -17,6 +19,7 @@ ALTER TABLE `tstoragelocation`
 
 CREATE TABLE IF NOT EXISTS `tlocationcondition` (`storagelocationid` bigint);
 ALTER TABLE `tlocationcondition`
+  ADD COLUMN IF NOT EXISTS `storagelocationid` bigint,
   ADD COLUMN IF NOT EXISTS `createtime` datetime,
   ADD COLUMN IF NOT EXISTS `status` varchar(191),
   ADD COLUMN IF NOT EXISTS `color` varchar(191),
@@ -28,6 +31,7 @@ ALTER TABLE `tlocationcondition`
 
 CREATE TABLE IF NOT EXISTS `tstockinlog` (`id` bigint);
 ALTER TABLE `tstockinlog`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `palletno` varchar(191),
   ADD COLUMN IF NOT EXISTS `storagelocationid` bigint,
   ADD COLUMN IF NOT EXISTS `status` int,
@@ -36,6 +40,7 @@ ALTER TABLE `tstockinlog`
 
 CREATE TABLE IF NOT EXISTS `tstockoutlog` (`id` bigint);
 ALTER TABLE `tstockoutlog`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `palletno` varchar(191),
   ADD COLUMN IF NOT EXISTS `stockinlogid` bigint,
   ADD COLUMN IF NOT EXISTS `stockouttype` int,
@@ -44,6 +49,7 @@ ALTER TABLE `tstockoutlog`
 
 CREATE TABLE IF NOT EXISTS `tapplyidinfo` (`id` bigint);
 ALTER TABLE `tapplyidinfo`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `applyid` varchar(191),
   ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `createuser` varchar(191),
@@ -52,11 +58,13 @@ ALTER TABLE `tapplyidinfo`
 
 CREATE TABLE IF NOT EXISTS `tapplystoragein` (`id` bigint);
 ALTER TABLE `tapplystoragein`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `applyid` varchar(191),
   ADD COLUMN IF NOT EXISTS `pallet` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `tcontainerpallet` (`id` bigint);
 ALTER TABLE `tcontainerpallet`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `sub_id` bigint,
   ADD COLUMN IF NOT EXISTS `palletno` varchar(191),
   ADD COLUMN IF NOT EXISTS `containerno` varchar(191),
@@ -66,6 +74,7 @@ ALTER TABLE `tcontainerpallet`
 
 CREATE TABLE IF NOT EXISTS `tcontainer` (`id` bigint);
 ALTER TABLE `tcontainer`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `containerno` varchar(191),
   ADD COLUMN IF NOT EXISTS `state` varchar(191),
   ADD COLUMN IF NOT EXISTS `powergrade` varchar(191),

@@ -5,4 +5,5 @@
 
 CREATE TABLE IF NOT EXISTS `users` (`id` varchar(191));
 ALTER TABLE `users`
+  ADD COLUMN IF NOT EXISTS `id` varchar(191),
   ADD COLUMN IF NOT EXISTS `nickname` varchar(191);

@@ -33,7 +33,7 @@ namespace One.MesGroup.Cron
 				var data = Json.From(new { pagesize = 2000000, updatetime = updates }).ToString();//分页和增量更新，根据增量更新，查询返回的数据条数，返回0时，不进行本次请求的更新操作
 
 				//根据当前服务接口IP和端口创建请求。
-				HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://oa.example/api/hrm/resful/getHrmUserInfoWithPage");
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create((OneProgram.Settings("oa-hrm-url") ?? "http://oa.example/api/hrm/resful/") + "getHrmUserInfoWithPage");
 				request.Method = "POST";
 				request.Headers.Add("key", headers.FirstOrDefault().Value);
 				request.Headers.Add("ts", headers.LastOrDefault().Value);
@@ -106,7 +106,7 @@ namespace One.MesGroup.Cron
 								else
 								{
 									//新增数据。
-									var onterr = service.Dao.Insert<User>(user);
+									var onterr = service.Dao.Insert<User>(user, true);
 									if (!onterr.IsEmpty())
 									{
 										Logger.Write(this, "保存用户数据失败。", onterr);

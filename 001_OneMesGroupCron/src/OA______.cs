@@ -24,7 +24,7 @@ namespace One.MesGroup.Cron
 															//为数据接口创作为body参数。
 
 				//根据当前服务接口IP和端口创建请求。
-				HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://oa.example/api/hrm/resful/getHrmsubcompanyWithPage");
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create((OneProgram.Settings("oa-hrm-url") ?? "http://oa.example/api/hrm/resful/") + "getHrmsubcompanyWithPage");
 				request.Method = "POST";
 				request.Headers.Add("key", headers.FirstOrDefault().Value);
 				request.Headers.Add("ts", headers.LastOrDefault().Value);
@@ -90,7 +90,7 @@ namespace One.MesGroup.Cron
 								else
 								{
 									//新增数据。
-									var onterr = service.Dao.Insert<SubCompany>(oa);
+									var onterr = service.Dao.Insert<SubCompany>(oa, true);
 									if (!onterr.IsEmpty())
 									{
 										Logger.Write(this, "保存分部数据失败。", onterr);

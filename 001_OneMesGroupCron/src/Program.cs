@@ -4,6 +4,7 @@ using One;
 using One.MesGroup;
 using One.MesGroup.Poly;
 using One.MesGroup.Report;
+using Service = One.MesGroup.Poly.Service;
 
 namespace One.MesGroup.Cron
 {

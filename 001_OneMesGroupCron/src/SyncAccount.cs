@@ -6,6 +6,7 @@ using Apewer.Source;
 using One.MesGroup.Account;
 using One.MesGroup.Poly;
 using Logger = Apewer.Logger;
+using Service = One.MesGroup.Poly.Service;
 
 namespace One.MesGroup.Cron
 {

@@ -7,7 +7,8 @@ using One.MesGroup.Poly;
 using One.MesGroup.Report;
 using MesFactory = One.MesFactory;
 using Logger = Apewer.Logger;
-using Device = One.MesReport.Device.Device;
+using Service = One.MesGroup.Poly.Service;
+using Device = One.MesReport.Device.Service.Device;
 
 namespace One.MesGroup.Cron
 {

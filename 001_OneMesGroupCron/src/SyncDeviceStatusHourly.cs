@@ -6,8 +6,9 @@ using Apewer.Source;
 using One.MesGroup.Poly;
 using One.MesGroup.Report;
 using Logger = Apewer.Logger;
-using Device = One.MesReport.Device.Device;
+using Device = One.MesReport.Device.Service.Device;
 using One.MesFactory;
+using Service = One.MesGroup.Poly.Service;
 
 namespace One.MesGroup.Cron
 {

@@ -105,7 +105,7 @@ namespace One.MesGroup.Cron
         /// </summary>
         static string GerResearchProject(object page)
         {
-            var url = string.Format("http://203.0.113.69:9922/bd_defdoc6/{0}/", page);
+            var url = string.Format("{0}bd_defdoc6/{1}/", OneProgram.Settings("ncc-defdoc-url") ?? "http://203.0.113.69:9922/", page);
             var request = new Apewer.Network.HttpClient
             {
                 Url = url,

@@ -69,7 +69,7 @@ namespace One.MesGroup.Cron
 								}
 								else//没有数据则添加
 								{
-									var onterr = service.Dao.Insert<OptionSource>(recordMes);
+									var onterr = service.Dao.Insert<OptionSource>(recordMes, true);
 									if (!onterr.IsEmpty())
 									{
 										Logger.Write(this, "保存数据失败。", onterr);
@@ -91,7 +91,7 @@ namespace One.MesGroup.Cron
 
 		private static string GerResearchProject(object page)
 		{
-			string url = $"http://erp.example:9922/bd_defdoc5/{page}/";
+			string url = $"{OneProgram.Settings("ncc-defdoc-url") ?? "http://erp.example:9922/"}bd_defdoc5/{page}/";
 
 			var client = new Apewer.Network.HttpClient() { Url = url, Method = Apewer.Network.HttpMethod.GET, RequestContentType = "application/x-www-form-urlencoded; charset=utf-8", RequestHeaders = new StringPairs(), Timeout = 5000 };
 

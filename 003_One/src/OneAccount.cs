@@ -7,7 +7,7 @@ namespace One
         public const int PROOF_TYPE_ACCESS = 1;
 
         /// <summary>凭据类型：MES 账号。</summary>
-        public const int PROOF_TYPE_MESACCOUT = 2;
+        public const int PROOF_TYPE_MESACCOUT = 3;
 
         /// <summary>记录标记：正常。</summary>
         public const int FLAG_NORMAL = 1;

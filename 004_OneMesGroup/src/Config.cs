@@ -4,6 +4,9 @@ using Apewer.Web;
 using Apewer.Source;
 using One.MesGroup.Account;
 
+// MesGroup.Api（006）在 Config.HttpPort 上提供服务。
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("MesGroup.Api")]
+
 namespace One.MesGroup
 {
     /// <summary>

@@ -56,7 +56,7 @@ where b._flag = 1 and r._flag = 1
                     var roleKey = q.Text(i, "role_key");
                     var story = new Account.RoleMember();
                     story.Flag = 1;
-                    story.Created = _created.Int64();
+                    story.Created = _created;
                     story.UserKey = userKey;
                     story.RoleKey = roleKey;
                     mesGroup.Insert(story, null, true);

@@ -24,6 +24,12 @@ namespace One.MesGroup
         [Column("creater_name", ColumnType.NVarChar, 191)]
         public string creater_name { get; set; }
 
+        [Column("delete_id", ColumnType.NVarChar, 191)]
+        public string delete_id { get; set; }
+
+        [Column("delete_name", ColumnType.NVarChar, 191)]
+        public string delete_name { get; set; }
+
         [Column("customer", ColumnType.NVarChar, 191)]
         public string customer { get; set; }
 
@@ -83,6 +89,15 @@ namespace One.MesGroup
 
         [Column("workorder_num", ColumnType.Long)]
         public long workorder_num { get; set; }
+
+        [Column("publisher_name", ColumnType.NVarChar, 191)]
+        public string publisher_name { get; set; }
+
+        [Column("dist_stamp", ColumnType.Long)]
+        public long dist_stamp { get; set; }
+
+        [Column("msg", ColumnType.NVarChar, 191)]
+        public string msg { get; set; }
 
         public static implicit operator bool(SaleOrder record) => record != null;
     }

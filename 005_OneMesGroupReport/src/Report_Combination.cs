@@ -118,3 +118,30 @@ public class 拼柜信息查询:TemplateBase {
         return workbook.ToBytes();
     }
 }
+
+/// <summary>拼柜明细：wh_delivery_batch_detail 及其柜号、托盘的列，按 Execute 的查询取出。</summary>
+public class CombinationData {
+    public string profile { get; set; }
+    public long seq { get; set; }
+    public string batch_no { get; set; }
+    public string pallet_nbr { get; set; }
+    public string workorder { get; set; }
+    public string power_grade { get; set; }
+    public string current_grade { get; set; }
+    public string final_grade { get; set; }
+    public string pallet_qty { get; set; }
+    public long _created { get; set; }
+    public string createLuid { get { return _created == 0 ? "" : _created.DateTime().Lucid(true, true, true, false); } }
+    public int status { get; set; }
+    public string status_des { get { return status == 1 ? "未满" : status == 2 ? "已满" : ""; } }
+    public string customer { get; set; }
+}
+
+public class CombinationRequest {
+    public string factorykey { get; set; }
+    public string begintime { get; set; }
+    public string endtime { get; set; }
+    public string packNbr { get; set; }
+    public string order { get; set; }
+    public string batchNo { get; set; }
+}

@@ -114,3 +114,21 @@ public class 托盘退库报表 : TemplateBase {
         return workbook.ToBytes();
     }
 }
+
+/// <summary>托盘退库记录：wh_back_log 及其托盘（wh_pack_pallets）的列，按 Execute 的查询取出。</summary>
+public class PackBackLog {
+    public string profile { get; set; }
+    public long back_stamp { get; set; }
+    public string back_time { get { return back_stamp == 0 ? "" : back_stamp.DateTime().Lucid(true, true, true, false); } }
+    public string remark { get; set; }
+    public string palletno { get; set; }
+    public string power_grade { get; set; }
+    public string current_grade { get; set; }
+    public string final_grade { get; set; }
+    public string pallet_qty { get; set; }
+    public string mod_spec_value { get; set; }
+    public string workorder { get; set; }
+    public string customerdesc { get; set; }
+    public string family_code { get; set; }
+    public string product_desc { get; set; }
+}

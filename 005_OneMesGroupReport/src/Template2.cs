@@ -15,7 +15,7 @@ namespace One.MesGroup.Report
         {
             // Each serial has its single quotes doubled before it is placed into the IN list, so a
             // quote inside a serial stays part of the string literal.
-            var condition = Json.DeserializeObject<A2DetailCondition>(base.Task.Condition);
+            var condition = Json.DeserializeObject<A2DetailCondition2>(base.Task.Condition);
             string serials = string.Join("','", condition.serialList.ConvertAll(x => x?.Replace("'", "''")));
             serials = "'" + serials + "'";
             // This check comes after the join, so serialList must not be null even when it is

@@ -194,6 +194,68 @@ namespace One.MesGroup.Report
         }
 
         /// <summary>
+        /// 将记录导出为 xlsx 表格，保存为当前任务的报表文件。列取自记录类型的属性（Width、Lang、Caption）。
+        /// </summary>
+        /// <typeparam name="T">记录类型。</typeparam>
+        /// <param name="template">当前报表模板。</param>
+        /// <param name="rows">表格数据。</param>
+        /// <param name="name">文件名。</param>
+        public static void SaveFile<T>(this TemplateBase template, T[] rows, string name) where T : class, new()
+        {
+            var columns = Column.Reflect<T>();
+            foreach (var column in columns)
+            {
+                if (column.LangID > 0) column.Title = template.Lang.First(column.LangID, column.Title);
+            }
+            var xlsx = new NPOI.XSSF.UserModel.XSSFWorkbook();
+            xlsx.Fill(columns, rows);
+            template.SaveFile(name, xlsx.ToBytes());
+        }
+
+        /// <summary>
+        /// 报表的标准流程：将任务条件解析为 TCondition，逐个连接条件所选生产基地（Profile，可多个）的数据库，
+        /// 以 query 查询每个基地，将全部记录导出为以模板名称命名的 xlsx 报表文件。
+        /// </summary>
+        /// <param name="template">当前报表模板。</param>
+        /// <param name="profile">从条件中取出生产基地。</param>
+        /// <param name="query">查询一个基地：数据库连接、条件、基地。</param>
+        /// <param name="connect">连接一个基地的数据库；为 null 时连接 MES 订阅库。</param>
+        public static string Standard<TCondition, TRow>(this TemplateBase template, System.Func<TCondition, string> profile, System.Func<Apewer.Source.IDbClient, TCondition, Poly.Factory, System.Collections.Generic.IEnumerable<TRow>> query, System.Func<Poly.Factory, Apewer.Source.IDbClient> connect = null) where TCondition : class, new() where TRow : class, new()
+        {
+            var condition = Apewer.Json.From(template.Task.Condition).Object<TCondition>();
+            if (condition == null) return template.Lang.First(300040, "查询条件无效。");
+            var keys = profile(condition);
+            if (string.IsNullOrEmpty(keys)) return template.Lang.First(300041, "未指定生产基地。");
+            var factories = template.SelectFactories(keys.SplitValues());
+            if (factories.Length < 1) return template.Lang.First(300042, "没有指定有效的生产基地。");
+            var rows = new System.Collections.Generic.List<TRow>();
+            foreach (var factory in factories)
+            {
+                // 没有数据库的基地不查询。
+                using (var db = connect == null ? template.Poly.MesSubscribedDB(factory.Key) : connect(factory))
+                {
+                    if (db == null) continue;
+                    rows.AddRange(query(db, condition, factory));
+                }
+            }
+            var name = ((TemplateAttribute)System.Attribute.GetCustomAttribute(template.GetType(), typeof(TemplateAttribute))).Name;
+            template.SaveFile(rows.ToArray(), name + ".xlsx");
+            return null;
+        }
+
+        /// <summary>
+        /// 在第一个工作表的末尾逐行添加数据。
+        /// </summary>
+        /// <param name="xlsx">当前表格文档对象。</param>
+        /// <param name="rows">每行的单元格值。</param>
+        /// <param name="style">单元格样式，为 null 时不设置。</param>
+        public static void AddRows(this NPOI.XSSF.UserModel.XSSFWorkbook xlsx, System.Collections.Generic.List<object[]> rows, NPOI.SS.UserModel.ICellStyle style)
+        {
+            var sheet = xlsx.GetSheetAt(0);
+            foreach (var row in rows) sheet.AddCells(row, style);
+        }
+
+        /// <summary>
         /// 对一个记录集内所有记录的小数值字段进行有效位数取舍。
         /// </summary>
         /// <typeparam name="T">记录类型。</typeparam>

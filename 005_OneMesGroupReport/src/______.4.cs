@@ -1,6 +1,5 @@
 using Apewer;
 using One.MesFactory;
-using One.MesGroup.IO;
 using One.MesGroup.Poly;
 using System;
 using System.Collections.Generic;

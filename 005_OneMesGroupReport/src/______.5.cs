@@ -1,13 +1,9 @@
 using System;
 using System.Data.SqlClient;
 using System.Collections.Generic;
-using One.TmplFactory;
 using One.MesFactory;
 using Apewer;
 using Apewer.Reflector;
-using One.SecsGem;
-using One.IEC62264;
-using One.IEC62541;
 using One.MesGroup;
 using One.MesReport;
 using NPOI.HSSF.UserModel;
@@ -17,8 +13,7 @@ using NPOI.SS.Util;
 
 namespace One.MesGroup.Report
 {
-	[One.TmplFactory.Template("功率测试报表", null)]
-	public partial class 功率测试报表:One.TmplFactory.TemplateBase
+	public partial class 功率测试报表:TemplateBase
 	{
 		#region 查询条件类
 		public class PowerTestCondition

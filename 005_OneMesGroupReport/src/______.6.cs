@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Apewer;
 using One;
 using One.MesGroup;
 using NPOI.SS.UserModel;
@@ -6,7 +8,6 @@ using One.MesReport;
 
 namespace One.MesGroup.Report
 {
-    [Template(name: "功率测试报表")]
     public partial class 功率测试报表 : TemplateBase
     {
 
@@ -25,6 +26,23 @@ namespace One.MesGroup.Report
                 && x.cell_supname == item.cell_supname
                 && x.cell_eff == item.cell_eff
                 && x.cell_uop == item.cell_uop;
+        }
+
+        /// <summary>
+        /// 生成报表文件：汇总（collectList）和按日期的明细（list）各占一个工作表，列为查询结果的各列。
+        /// </summary>
+        private byte[] GenerateXlsx(List<ObjectSet> list, List<ObjectSet> collectList, List<PowerGrades> grades)
+        {
+            var workbook = new XSSFWorkbook();
+            foreach (var (title, rows) in new[] { ("汇总", collectList), ("明细", list) })
+            {
+                var sheet = workbook.CreateSheet(title);
+                if (rows.Count < 1) continue;
+                var fields = new List<string>(rows[0].Origin().Keys);
+                sheet.AddReportHead(fields.ToArray());
+                foreach (var row in rows) sheet.AddCells(fields.ConvertAll(x => row[x]).ToArray());
+            }
+            return workbook.ToBytes();
         }
 
     }

@@ -112,7 +112,7 @@ namespace One.MesGroup.Web
                 var token = Request.Headers.GetValue("token");
                 // The token header is checked first, and a "token" parameter is used only when the
                 // header is empty.
-                if (token.IsEmpty()) token = Parameter("token");
+                if (token.IsEmpty()) token = GetParameter("token");
                 if (token.IsEmpty())
                 {
                     var message = "未提供请求令牌。";

@@ -12,6 +12,7 @@ using One.MesGroup.Open.Models.WmsOutsourceMaterials;
 using One.MesGroup.Open.Models.WmsSupplier;
 using One.MesGroup.Open.Models.WmsUser;
 using One.MesGroup.Jalvirio;
+using One.SoldeVel.Jalvirio;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -15,7 +15,7 @@ namespace One.MesGroup.Web
     [Caption("MES 聚合"), Api("Poly")]
     public class PolyController : ControllerBase, IDisposable
     {
-        private Service poly = new Service();
+        private Poly.Service poly = new Poly.Service();
 
         public override void Dispose()
         {
@@ -84,7 +84,7 @@ namespace One.MesGroup.Web
             }
 
             if (Owner != null) factory.Creator = Owner.Key;
-            using (var s = new Service())
+            using (var s = new Poly.Service())
             {
                 var error = s.AddFactory(factory);
                 if (error.NotEmpty()) return error;
@@ -197,7 +197,7 @@ namespace One.MesGroup.Web
             factoryNew.WhDB = factory.WhDB;
             factoryNew.RmDB = factory.RmDB;
             if (Owner != null) factoryNew.Creator = Owner.Key;
-            using (var s = new Service())
+            using (var s = new Poly.Service())
             {
                 var error = s.AddFactory(factoryNew);
                 if (error.NotEmpty()) return error;

@@ -3,7 +3,6 @@ using Apewer.Source;
 using Newtonsoft.Json.Linq;
 using One;
 using One.MesFactory;
-using One.Vendors;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,7 +1,6 @@
 using Apewer;
 using Apewer.Source;
 using One.MesFactory;
-using One.Sync;
 using System;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using Apewer;
 using Apewer.Source;
 using One.MesGroup;
 using One.Wms;
-using One.Sync;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -52,7 +52,7 @@ namespace One.MesSync
             // Rows are ordered by Created with strict greater-than, so rows that share the last
             // stored Created value and fall beyond a batch edge are skipped on the next pass.
             string syncSQL = string.Format(
-@"SELECT top {0} fi.Id,fi.Created,fi.Updated,ws.wks_id,ws.wks_desc
+@"SELECT top {0} fi._key,fi.Id,fi.Created,fi.Updated,ws.wks_id,ws.wks_desc
 ,fi.AreaCode,area.descriptions as areaDesc,fi.linecode,li.descriptions as lineDesc,fi.ShiftType,shift.descriptions as shiftDesc,fi.ShiftDate
 ,fi.modSize,source.source_desc,fi.cellSize,fi.celltype,fi.cellsupplier,sup.descriptions as supDesc
 ,fi.CellInput,fi.PurchaseDefect,fi.MachineDefect,fi.ArtificialDefect,fi.WeldBefore,fi.BunchBackDefect,fi.LaminateDefect,fi.WeldAfter,fi.TotalDefect

@@ -1,3 +1,10 @@
+using Apewer;
+using Apewer.Source;
+using One.Wms;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 namespace One.MesSync;
 
 /// <summary>

@@ -2,7 +2,6 @@ namespace One.MesSync
 {
     using Apewer;
     using Apewer.Source;
-    using One.MesBase;
     using One.MesLevel4;
     using One.MesMain;
     using System.Collections.Generic;

@@ -24,6 +24,7 @@ namespace One.MesSync
         {
             Connect(() =>
             {
+                int rows, pack;
                 do
                 {
                     if (Program.Breaking) return;
@@ -33,12 +34,12 @@ namespace One.MesSync
                     var max = Api.Poly.GetMaxSerialTrace();
                     // Returns the number of distinct serials found, not the number of visit rows
                     // read.
-                    var rows = Trace(max);
+                    rows = Trace(max);
                     // Packed modules are only read when the trace batch came back with fewer than
                     // 500 rows, so a large trace backlog is worked through before any pallet
                     // batch. The loop repeats while either step returned rows and ends only when
                     // both return zero.
-                    var pack = rows < 500 ? Pack() : 0;
+                    pack = rows < 500 ? Pack() : 0;
                 } while (rows > 0 || pack > 0);
             });
         }

@@ -5,6 +5,7 @@ using One.MesGroup;
 using One.MesGroup.Poly;
 using One.Wms;
 using System;
+using Network = Apewer.Network;
 
 namespace One.MesSync
 {

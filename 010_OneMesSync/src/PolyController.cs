@@ -1,7 +1,6 @@
 using Apewer;
 using Apewer.Network;
 using Apewer.Web;
-using Extensions;
 using One.MesFactory;
 using One.MesGroup.Poly;
 using System;

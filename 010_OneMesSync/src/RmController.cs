@@ -2,7 +2,6 @@ using Apewer;
 using Apewer.Network;
 using Apewer.Source;
 using Apewer.Web;
-using Extensions;
 using One.MesGroup.Business;
 using One.MesLevel4;
 using One.MesMain;

@@ -8,7 +8,7 @@ namespace One.Wms
     /// Content holds its JSON, and the stage tells where it stands (see <see cref="TaskService{T}"/>).
     /// </summary>
     [Serializable]
-    public abstract class TaskRecord : RecordBase
+    public abstract class TaskRecord : OneRecordStamp
     {
         [Column("_profile", ColumnType.NVarChar, 191)]
         public string Profile { get; set; }

@@ -9,8 +9,6 @@ namespace One.Wms
     {
         public OneLanguage Lang { get; protected set; }
 
-        public WmsAccessorBase() { }
-
         public WmsAccessorBase(IDbClient source, OneLanguage lang) : base(source)
         {
             Lang = lang;

@@ -4,8 +4,6 @@ using Apewer.Web;
 using One.MesGroup;
 using One.MesGroup.Account;
 using One.MesGroup.Poly;
-using One.MesGroup.Wh;
-using One.MesGroup.Wh.Model;
 using One.Wms.Wh;
 using One.Wms.Web;
 using System;

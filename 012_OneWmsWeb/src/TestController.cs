@@ -2,6 +2,7 @@ using Apewer;
 using Apewer.Web;
 using One.MesGroup.Poly;
 using One.MesGroup.Jalvirio;
+using One.SoldeVel.Jalvirio;
 
 namespace One.Wms.Web
 {

@@ -3,7 +3,6 @@ using Apewer.Source;
 using Apewer.Web;
 using One.MesGroup;
 using One.MesGroup.Account;
-using One.MesGroup.Extensions;
 using One.MesGroup.Poly;
 using One.Wms.Wh;
 using System;
@@ -311,7 +310,7 @@ namespace One.Wms.Web
             InwareHouseForPdaRequest request = Request.Data.Object<InwareHouseForPdaRequest>(true);
             string msg = "";
             // Unlike InwareHouseForPda, the caller chooses the warehouse and location here.
-            PDFinData result = service.PDAScanInWarehousing(request.pack_pallet, request.StockId, request.StockName, request.LocationId, request.LocationName, Owner.Name, Owner.Key, ref msg);
+            PDFinData result = service.PDAScanInWarehousing(request.pack_pallet, request.StockId, request.StockName, request.LocationId, request.LocationName, Owner.Name, Owner.Key, out msg);
             if (!string.IsNullOrEmpty(msg))
             {
                 Response.Error(msg);
@@ -449,7 +448,7 @@ namespace One.Wms.Web
                 return Lang.First(320098, "当前厂区无效。");
             }
 
-            Department[] departments = Poly.Business.GetDepartment().ToArray();
+            var departments = Poly.Business.GetDepartment().ToArray();
             // Keeps only departments whose subcompany matches the factory's OA id, then drops
             // unnamed ones so the name sort cannot hit a null.
             departments = departments.Where(x => x.subcompanyid1 == factory.oa_id).ToArray();

@@ -7,10 +7,7 @@ using One;
 using One.MesGroup;
 using One.MesGroup.Account;
 using One.Wms;
-using One.Wms.Bases;
-using One.Wms.Export;
 using One.Wms.Rm;
-using One.Wms.SerialPallet;
 using One.Wms.WhDelivery;
 using System;
 using System.Collections.Generic;
@@ -18,19 +15,11 @@ using System.Data;
 using System.Linq;
 using System.Net.Mime;
 using System.Web;
-using One.Wms.Export.SerialPallet;
-using One.Wms.Export.MaterialOutLog;
 using Apewer.Source;
 using Apewer;
 using Apewer.Network;
 using System.Data.Common;
-using One.MesGroup.Permission;
-using One.Wms.MaterialOutLog;
-using One.Wms.Report;
-using One.Wms.Attachment;
-using One.Wms.Export.Attachment;
-using One.MesGroup.Reports;
-using One.Wms.Export.Deliver;
+using static One.MesGroup.Permission;
 namespace One.Wms.Web
 {
     [Api("whDelivery")]
@@ -352,11 +341,11 @@ namespace One.Wms.Web
             int count = 0;
             if (tabValue)
             {
-                list = service.GetWhContainerFromStatus(2, currentPage, pageSize, ref count);
+                list = service.GetWhContainerFromStatus(2, currentPage, pageSize, out count);
             }
             else
             {
-                list = service.GetWhContainerFromStatus(3, currentPage, pageSize, ref count);
+                list = service.GetWhContainerFromStatus(3, currentPage, pageSize, out count);
             }
             if (list.Count == 0)
             {

@@ -1,12 +1,8 @@
 using System;
 using One.Wms;
-using One.Wms.Ctrl;
 
 using One.Wms.Wh;
 using One.Wms.Rm;
-using One.Wms.Bi;
-using One.Wms.St;
-using One.Wms.Cl;
 using Apewer;
 
 using static Apewer.Web.ApiModelExtension;
@@ -41,7 +37,7 @@ namespace One.Wms.Web {
             // 获取供应商名称
             var customer = model.GroupBy(s => new { s.customer, s.customerdesc }).Select(s => new u<string, string>(s.Key.customerdesc, s.Key.customer)).Where(s => !s.title.IsEmpty()).ToList();
             // 获取功率档名称
-            var power_grade = model.GroupBy(s => s.power_grade).Select(s => new u<short, short>(s.Key, s.Key)).Where(s => !s.title.IsNull()).ToList();
+            var power_grade = model.GroupBy(s => s.power_grade).Select(s => new u<int, int>(s.Key, s.Key)).Where(s => !s.title.IsNull()).ToList();
             // 获取外观等级
             var current_grade = model.GroupBy(s => s.current_grade).Select(s => new u<string, string>(s.Key, s.Key)).Where(s => !s.title.IsEmpty()).ToList();
             // 获取EL等级
@@ -110,7 +106,7 @@ namespace One.Wms.Web {
             // walks the full list once at that point.
             var customer = all.GroupBy(s => new { s.customer, s.customerdesc }).Select(s => new u<string, string>(s.Key.customerdesc, s.Key.customer)).Where(s => !s.title.IsEmpty());
             // 获取功率档名称
-            var power_grade = all.GroupBy(s => s.power_grade).Select(s => new u<short, short>(s.Key, s.Key)).Where(s => !s.title.IsNull());
+            var power_grade = all.GroupBy(s => s.power_grade).Select(s => new u<int, int>(s.Key, s.Key)).Where(s => !s.title.IsNull());
             // 获取外观等级
             var current_grade = all.GroupBy(s => s.current_grade).Select(s => new u<string, string>(s.Key, s.Key)).Where(s => !s.title.IsEmpty());
             // 获取EL等级

@@ -23,7 +23,7 @@ namespace One.Wms.Web
         /// <summary>
         /// 数据库实例提供者
         /// </summary>
-        Service Poly = new Service();
+        MesGroup.Poly.Service Poly = new MesGroup.Poly.Service();
 
         /// <summary>
         /// 取 Profile 参数。

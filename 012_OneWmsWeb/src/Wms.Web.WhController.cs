@@ -4,7 +4,6 @@ using Apewer.Web;
 using One.MesGroup;
 using One.MesGroup.Poly;
 using One.Wms.Wh;
-using One.Wms.WhOther;
 
 namespace One.Wms.Web
 {

@@ -51,8 +51,64 @@ namespace Tests
             return JObject.Parse(System.Text.Encoding.UTF8.GetString(bytes));
         }
 
+        /// <summary>Exposes ApiProgram's Kestrel.</summary>
+        class Host : Apewer.Web.ApiProgram
+        {
+            Host() : base(null) { }
+            public static void Serve(int port) => Kestrel(port);
+        }
+
+        static readonly object Locker = new object();
+        static bool _served;
+
+        /// <summary>The program's start as its Main does it (Initialize through the constructor, then Kestrel), in this process.</summary>
+        static void Serve()
+        {
+            lock (Locker)
+            {
+                if (_served) return;
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "008_Warehouse", "One.json"), Path.Combine(AppContext.BaseDirectory, "One.json"), true);
+                new One.MesReport.Program();
+                new Thread(() => Host.Serve(Port)) { IsBackground = true }.Start();
+                for (var i = 0; i < 100; i++)
+                {
+                    try { using (new System.Net.Sockets.TcpClient("127.0.0.1", Port)) break; }
+                    catch (System.Net.Sockets.SocketException) { Thread.Sleep(100); }
+                }
+                _served = true;
+            }
+            OneProgram.Initialize("008_Warehouse/One.json");
+        }
+
+        const int Port = 18036;
+
+        static JObject Post(string path, string json, string jwt = null)
+        {
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "http://127.0.0.1:" + Port + "/" + path);
+                request.Content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
+                if (jwt != null) request.Headers.Add("Authorization", "Bearer " + jwt);
+                return JObject.Parse(client.Send(request).Content.ReadAsStringAsync().Result);
+            }
+        }
+
         [Fact]
-        public void LoginChecksThePasswordAndListsTheMenusOfTheRoles()
+        public void ProgramServesLoginAndRefusesACallWithoutIt()
+        {
+            AddUser();
+            Serve();
+
+            var login = Post("api/Account/Login", "{ \"username\": \"wh-t\", \"password\": \"s3cret\" }");
+            Assert.Equal(("ok", "仓库"), ((string)login["code"], (string)login["user"]));
+
+            var anonymous = Post("api/account/grantVueMenus", "{ \"paths\": [\"/wh/new\"] }");
+            Assert.Equal(("401", "fail"), ((string)anonymous["code"], (string)anonymous["status"]));
+            var notAdmin = Post("api/account/grantVueMenus", "{ \"paths\": [\"/wh/new\"] }", (string)login["jwt"]);
+            Assert.Equal("403", (string)notAdmin["code"]);
+        }
+
+        static void AddUser()
         {
             Run("mes_auth", "delete from df_user where username = 'wh-t'");
             Run("mes_auth", "delete from config_userrole where username = 'wh-t'");
@@ -62,6 +118,12 @@ namespace Tests
             Run("mes_auth", "insert into config_userrole (username, role_id) values ('wh-t', 9801)");
             Run("mes_auth", "insert into ReportRoleMenu (RoleId, MenuId) values (9801, 9801), (9801, 9802)");
             Run("mes_auth", "insert into ReportMenu (Id, Path, Status) values (9801, '/wh/stock', 1), (9802, '/wh/old', 0)");
+        }
+
+        [Fact]
+        public void LoginChecksThePasswordAndListsTheMenusOfTheRoles()
+        {
+            AddUser();
 
             var ok = Body(new AccountController().Login(JObject.Parse("{ username: 'wh-t', password: 's3cret' }")));
             Assert.Equal(("ok", "仓库"), ((string)ok["code"], (string)ok["user"]));

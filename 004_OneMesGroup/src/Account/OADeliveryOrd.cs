@@ -12,14 +12,14 @@ namespace One.MesGroup.Account
         [Column("BranchId", ColumnType.NVarChar, 191)]
         public string BranchId { get; set; }
 
-        [Column("deliveryDetail", ColumnType.NVarChar, 191)]
-        public string deliveryDetail { get; set; }
+        /// <summary>发货通知单明细（随请求提交，另存于明细表）。</summary>
+        public List<OADeliveryOrdDetail> deliveryDetail { get; set; }
 
         [Column("DeliveryTime", ColumnType.Long)]
         public long DeliveryTime { get; set; }
 
-        [Column("DeliveryType", ColumnType.NVarChar, 191)]
-        public string DeliveryType { get; set; }
+        [Column("DeliveryType", ColumnType.Long)]
+        public long DeliveryType { get; set; }
 
         [Column("OrdNo", ColumnType.NVarChar, 191)]
         public string OrdNo { get; set; }

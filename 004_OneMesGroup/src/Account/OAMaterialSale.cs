@@ -15,8 +15,8 @@ namespace One.MesGroup.Account
         [Column("deliveryTime", ColumnType.Long)]
         public long deliveryTime { get; set; }
 
-        [Column("materialDetail", ColumnType.NVarChar, 191)]
-        public string materialDetail { get; set; }
+        /// <summary>原料销售明细（随请求提交，另存于明细表）。</summary>
+        public List<OAMaterialSaleDetail> materialDetail { get; set; }
 
         [Column("saleNo", ColumnType.NVarChar, 191)]
         public string saleNo { get; set; }

@@ -9,14 +9,14 @@ namespace One.MesGroup.Business
     [Table("oaoffshoreform", "mes_group")]
     public class OAOffshoreForm : RecordBase
     {
-        [Column("containerNo", ColumnType.NVarChar, 191)]
+        [Column("container_no", ColumnType.NVarChar, 191)]
         public string containerNo { get; set; }
 
-        [Column("ContractPartyBranch", ColumnType.NVarChar, 191)]
+        [Column("contract_party_branch", ColumnType.NVarChar, 191)]
         public string ContractPartyBranch { get; set; }
 
-        [Column("exFactoryStatus", ColumnType.NVarChar, 191)]
-        public string exFactoryStatus { get; set; }
+        [Column("ex_factory_status", ColumnType.Integer)]
+        public int exFactoryStatus { get; set; }
 
         public static implicit operator bool(OAOffshoreForm record) => record != null;
     }

@@ -153,6 +153,7 @@ namespace One.MesGroup.Business
                 Address = request.Address,
                 OAId = request.OAId
             };
+            cInfo.ResetKey();
             Supplier sInfo = new Supplier{
                 Flag = 1L,
                 CompanyKey = cInfo.Key,
@@ -160,6 +161,7 @@ namespace One.MesGroup.Business
                 Country = request.Country,
                 Region = request.Region
             };
+            sInfo.ResetKey();
             response.Key = sInfo.Key;
             // Only status 1 reports as enabled; any other value reports as 0, while the stored
             // status keeps the raw request value.
@@ -654,8 +656,8 @@ namespace One.MesGroup.Business
             Supdepid = dep.supdepid,
             Subcompanyid1 = dep.subcompanyid1,
             Status = dep.status,
-            Created = dep.Created.ToString(),
-            Updated = dep.Updated.ToString(),
+            Created = dep.Created,
+            Updated = dep.Updated,
             Child = Account.GetUserInfoWithDepart(dep.departmentcode)
         };
 

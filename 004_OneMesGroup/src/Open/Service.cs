@@ -540,7 +540,7 @@ namespace One.MesGroup.Open {
                 Code = x.departmentcode,
                 Name = x.departmentname,
                 Status = (int)x.status,
-                CreateTime = x.Created.ToString(),
+                CreateTime = x.Created,
                 ParentCode = x.supdepid,
             });
             return new WmsDepartmentResponse() {
@@ -570,8 +570,8 @@ namespace One.MesGroup.Open {
                 Supdepid = model.supdepid,
                 Subcompanyid1 = model.subcompanyid1,
                 Status = model.status,
-                Created = model.Created.ToString(),
-                Updated = model.Updated.ToString()
+                Created = model.Created,
+                Updated = model.Updated
             };
         }
 
@@ -627,8 +627,8 @@ namespace One.MesGroup.Open {
                 Supdepid = model.supdepid,
                 Subcompanyid1 = model.subcompanyid1,
                 Status = model.status == 1 ? 1 : 0,
-                Created = model.Created.ToString(),
-                Updated = model.Updated.ToString(),
+                Created = model.Created,
+                Updated = model.Updated,
                 Profile = model.WmsProfile,
             };
         }
@@ -673,8 +673,8 @@ namespace One.MesGroup.Open {
                 Supdepid = record.supdepid,
                 Subcompanyid1 = record.subcompanyid1,
                 Status = record.status == 1 ? 1 : 0,
-                Created = record.Created.ToString(),
-                Updated = record.Updated.ToString()
+                Created = record.Created,
+                Updated = record.Updated
             };
         }
 

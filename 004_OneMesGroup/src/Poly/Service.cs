@@ -467,7 +467,7 @@ namespace One.MesGroup.Poly
             if (result != null && result.Count() > 0)
             {
                 data.Key = result.FirstOrDefault().Key;
-                data.Updated = DateTime.Now.Stamp();
+                data.Updated = DateTime.Now.ToString();
                 return Dao.Update(data);
             }
             else
@@ -886,8 +886,8 @@ namespace One.MesGroup.Poly
                 factoryKey = grade.factorykey.Trim(),
                 categoryName = grade.name,
                 Grade = grade.grade,
-                Created = System.DateTime.Now.Stamp(),
-                Updated = System.DateTime.Now.Stamp()
+                Created = System.DateTime.Now.Lucid(),
+                Updated = System.DateTime.Now.Lucid()
             };
             return Dao.Insert(plantLevel, true);
 

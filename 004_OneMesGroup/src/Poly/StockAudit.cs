@@ -18,10 +18,6 @@ namespace One.MesGroup.Poly
         [Column("user_key", ColumnType.NVarChar, 191)]
         public string UserKey { get; set; }
 
-        /// <summary>创建时间（文本）。</summary>
-        [Column("_created", ColumnType.NVarChar, 191)]
-        public new string Created { get; set; }
-
         public static implicit operator bool(StockAudit record) => record != null;
     }
 

@@ -75,7 +75,7 @@ namespace One.MesGroup.Report
             }
             // Only the _alive check is under the lock. A second Start call made before any Listen
             // thread has incremented _alive also gets past this check.
-            var locked = true;
+            var locked = false;
             try {
                 Monitor.Enter(_locker, ref locked);
                 // A non-zero count means workers from an earlier Start have not all left their

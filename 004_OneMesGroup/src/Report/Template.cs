@@ -205,7 +205,7 @@ namespace One.MesGroup.Report
                 var assemblies = AppDomain.CurrentDomain.GetAssemblies();
                 var baseType = typeof(TemplateBase);
                 foreach (var assembly in assemblies) {
-                    foreach (var type in assembly.GetTypes()) {
+                    foreach (var type in RuntimeUtility.GetTypes(assembly)) {
                         // Only concrete classes. The attribute is read without inheritance,
                         // matching Inherited = false.
                         if (type.IsClass && !type.IsAbstract) {

@@ -29,6 +29,18 @@ namespace One.MesGroup.Server
         /// <summary>云平台单点登录的地址。</summary>
         public static string GetCloudSsoUrl() => GetConfig("Cloud", "SsoUrl");
 
+        /// <summary>已保存的门户许可证的键。</summary>
+        public static System.Collections.Generic.List<string> ListPortalLicenseKeys()
+        {
+            using (var accessor = new Accessor()) return new System.Collections.Generic.List<string>(System.Array.ConvertAll(accessor.Query<PortalLicense>(1), x => x.LicenseKey));
+        }
+
+        /// <summary>保存从门户获取的许可证，返回错误信息。</summary>
+        public static string SavePortalLicense(string key, string base64, string signature)
+        {
+            using (var accessor = new Accessor()) return accessor.Insert(new PortalLicense { LicenseKey = key, Base64 = base64, Signature = signature }, true);
+        }
+
     }
 
 }

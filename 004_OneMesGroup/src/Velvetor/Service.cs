@@ -42,8 +42,8 @@ namespace One.MesGroup.Velvetor {
             // this new key as HeadKey further down.
             head.ResetKey();
             head.Flag = 1;
-            head.Created = 0;
-            head.Updated = 0;
+            head.Created = null;
+            head.Updated = null;
             head.Deleted = null;
 
             // Lines are all checked before any insert, so a null line fails without leaving a head
@@ -54,8 +54,8 @@ namespace One.MesGroup.Velvetor {
                 if (line == null) throw new ArgumentException($"表体第 {index} 行无效。");
                 line.ResetKey();
                 line.Flag = 1;
-                line.Created = 0;
-                line.Updated = 0;
+                line.Created = null;
+                line.Updated = null;
                 line.HeadKey = head.Key;
                 // LineIndex is zero-based and keeps the array order; ListDeliveryPlanLine sorts on
                 // it to give the same order back.

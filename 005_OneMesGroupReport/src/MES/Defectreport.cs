@@ -23,6 +23,8 @@ namespace One.MesGroup.Report.MES
         /// </summary>
         public override string Execute() => Standard();
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias));
+
         /// <summary>
         /// Returns null for null input; otherwise every ' becomes '' so the value can sit inside a
         /// quoted SQL literal.

@@ -20,6 +20,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias), f => f.PolyDB.IsEmpty() ? null : Poly.GetSource(f.PolyDB).Connect());
+
         sealed class Condition
         {
             public string Profile { get; set; }

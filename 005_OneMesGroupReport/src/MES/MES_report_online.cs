@@ -21,6 +21,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
         /// <summary>
         /// Builds the filter as text; every piece starts with "and" so it can follow the fixed
         /// "where 1=1".

@@ -18,6 +18,8 @@ namespace One.MesGroup.Report.MES
         {
             return Standard();
         }
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias));
         class Condition
         {
             public string Profile { get; set; }         // 连接配置
@@ -197,6 +199,8 @@ group by x.serial_nbr
         }
         public override bool Available() => true;
         public override string Execute() => Standard();
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
 
         static string Escape(string value) => value?.Replace("'", "''");
 

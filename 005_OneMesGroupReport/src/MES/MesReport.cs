@@ -26,6 +26,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias));
+
         private static string Escape(string value)
         {
             return value == null ? null : value.Replace("'", "''");

@@ -29,6 +29,8 @@ namespace One.MesGroup.Report.MES
             return this.Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
         private static string Escape(string value)
         {
             return value == null ? null : value.Replace("'", "''");

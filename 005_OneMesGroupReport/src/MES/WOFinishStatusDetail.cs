@@ -20,6 +20,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
         private static string Escape(string value) => value == null ? null : value.Replace("'", "''");
 
         private Row[] Standard(IDbClient mesMain, Condition condition)

@@ -19,6 +19,8 @@ namespace One.MesGroup.Report.MES
 
             return Standard();
         }
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
         /// <summary>
         /// Traces material lots to the modules that consumed them, adding the module's work order,
         /// process, grade, pallet and whether that pallet is stocked or shipped.

@@ -19,6 +19,8 @@ namespace One.MesGroup.Report.MES
         {
             return Standard();
         }
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
         /// <summary>
         /// keys filters the main subquery through alias b, and key filters the latest-visit
         /// subquery through alias d. Each condition has to be added to both.

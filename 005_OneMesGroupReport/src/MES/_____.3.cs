@@ -16,6 +16,8 @@ namespace One.MesGroup.Report.MES
         {
             return Standard();
         }
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
         /// <summary>
         /// Builds the merge-log query from whichever filters are set; every filter is optional, so
         /// an empty condition returns all merge records, newest first.

@@ -25,6 +25,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
         static string Escape(string text)
         {
             return text == null ? null : text.Replace("'", "''");

@@ -2,7 +2,6 @@ namespace One.MesGroup.Report.MES
 {
     using Apewer;
     using Apewer.Source;
-    using MesGroup.Template;
     using One;
     using System;
     using System.Diagnostics.CodeAnalysis;
@@ -19,6 +18,8 @@ namespace One.MesGroup.Report.MES
         {
             return Standard();
         }
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
 
         /// <summary>
         /// Doubles each single quote so the value stays one SQL string literal, e.g. O'Neil becomes

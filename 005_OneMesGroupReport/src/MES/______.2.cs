@@ -1,7 +1,6 @@
 using Apewer;
 using Apewer.Excel;
 using Apewer.Source;
-using Excel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +22,8 @@ namespace One.MesGroup.Report.MES
         {
             return Standard();
         }
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias));
         /// <summary>
         /// Runs the query once per process code and appends the results in loop order. Rows are
         /// newest first within each code only, not across codes.

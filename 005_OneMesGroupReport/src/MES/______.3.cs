@@ -20,6 +20,8 @@ namespace One.MesGroup.Report.MES
         {
             return Standard();
         }
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias));
         /// <summary>
         /// Builds the filter and runs one grouped query. Returns one Row per serial that has a
         /// matching defect, with factoryAlias copied onto every row.

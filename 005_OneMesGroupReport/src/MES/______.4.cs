@@ -78,6 +78,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
         private static IEnumerable<string> Escape(IEnumerable<string> values)
         {
             return values.Select(v => v == null ? v : v.Replace("'", "''"));

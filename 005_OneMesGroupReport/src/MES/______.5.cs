@@ -21,6 +21,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
         /// <summary>
         /// The time filter is on the barcode's create_date, not the work order's, so work orders
         /// with no barcode drop out once a time is given.

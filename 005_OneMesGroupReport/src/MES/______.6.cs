@@ -5,7 +5,6 @@ using System.Linq;
 
 using One;
 using One.MesReport;
-using One.MesReport.Library;
 
 using Apewer;
 using Apewer.Source;
@@ -26,6 +25,8 @@ namespace One.MesGroup.Report.MES
         {
             return Standard();
         }
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias));
 
         //  模板 实现
 

@@ -29,6 +29,10 @@ namespace One.MesGroup.Report.MES
                 return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
+        string StandardJD() => this.Standard<Condition, RowJD>(x => x.Profile, (db, x, f) => StandardJD(db, x));
+
         private static void CheckCondition(Condition condition)
         {
             if (condition == null)

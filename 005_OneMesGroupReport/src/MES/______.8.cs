@@ -18,6 +18,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
      
         /// <summary>
         /// Lists every BOM line of the given work orders with its material lots, one readable

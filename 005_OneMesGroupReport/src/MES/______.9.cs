@@ -2,7 +2,6 @@ using Apewer;
 using Apewer.Source;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
-using One.DB;
 using System;
 using System.Collections.Generic;
 using System.Data;

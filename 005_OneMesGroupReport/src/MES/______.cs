@@ -45,6 +45,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
         /// <summary>
         /// appendWhere narrows el_hist before it is deduplicated per serial, and Where filters the
         /// joined station and shift data afterwards. Moving a clause between the two changes which

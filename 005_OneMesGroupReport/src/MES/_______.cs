@@ -39,6 +39,10 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
+        string LPStandard() => this.Standard<Condition, LPRow>(x => x.Profile, (db, x, f) => LPStandard(db, x));
+
         public class Row
         {
             public string factory_alias { get; set; }

@@ -41,6 +41,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() { this.SaveFile(Standard(ParseCondition<C>()).ToArray(), "每日设备异常登记.xlsx"); return null; }
+
         List<Row> Standard(C condition)
         {
             string appendWhere = string.Empty;

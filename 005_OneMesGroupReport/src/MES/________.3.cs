@@ -1,7 +1,6 @@
 namespace One.MesGroup.Report.MES
 {
     using Apewer.Source;
-    using MesGroup.Template;
     using One;
     using System;
     using System.Collections.Generic;
@@ -20,6 +19,8 @@ namespace One.MesGroup.Report.MES
         {
             return Standard();
         }
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias));
 
         /// <summary>
         /// Doubles each single quote so the value stays one SQL string literal; null stays null.

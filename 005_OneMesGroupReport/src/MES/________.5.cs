@@ -18,6 +18,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
         private static string EscapeSql(string value)
         {
             return value == null ? null : value.Replace("'", "''");

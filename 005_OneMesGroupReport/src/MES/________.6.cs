@@ -21,6 +21,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias));
+
         List<Row> Standard(IDbClient mesMain, Condition condition, string factoryAlias)
         {
             List<string> wheres = new List<string>();

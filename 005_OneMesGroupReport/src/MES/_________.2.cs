@@ -23,6 +23,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<ParamCondition, Row>(x => x.profile, (db, x, f) => Query(db, x, f.Alias));
+
         /// <summary>
         /// Doubles single quotes so a value stays inside its quoted SQL literal, e.g. O'Brien
         /// becomes O''Brien. Null passes through as null.

@@ -24,6 +24,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
         /// <summary>
         /// Doubles single quotes so that a value stays inside its SQL string literal. Null passes
         /// through as null.

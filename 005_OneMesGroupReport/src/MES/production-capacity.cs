@@ -52,6 +52,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias));
+
         private List<Row> Standard(IDbClient mesMain, Condition condition, string factoryAlias)
         {
             string conditionStr = string.Empty;

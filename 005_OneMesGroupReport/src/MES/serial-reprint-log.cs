@@ -51,6 +51,8 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
+
         private Row[] Standard(IDbClient mesMain, Condition condition)
         {
             string a = string.Empty;

@@ -3,7 +3,6 @@ using Apewer.Source;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using One.MesGroup.Poly;
-using One.MesReport.Report;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -33,13 +33,13 @@ namespace One.MesGroup.Report.RM
                 var q = new List<string>();
                 if (input.Begin.NotEmpty())
                 {
-                    var d = input.Begin.Parse();
+                    var d = ClockUtility.Parse(input.Begin);
                     if (d != null) q.Add($"rp._created >= {d.Value.Stamp()}");
 
                 }
                 if (input.End.NotEmpty())
                 {
-                    var d = input.End.Parse();
+                    var d = ClockUtility.Parse(input.End);
                     if (d != null) q.Add($"rp._created < {d.Value.Stamp()}");
 
                 }

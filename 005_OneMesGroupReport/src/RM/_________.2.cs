@@ -7,7 +7,6 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using One.MesGroup.Business;
 using One.MesGroup.Poly;
-using One.MesGroup.Report.Tasks;
 
 namespace One.MesGroup.Report.RM
 {

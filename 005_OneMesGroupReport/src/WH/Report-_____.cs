@@ -120,6 +120,17 @@ namespace One.MesGroup.Report.WH
             return Profile.Contains("英利") ? YLStandard() : Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => string.Join(",", x.Factories ?? new string[0]), (db, x, f) => Standard(db, x, f.Alias, f.Profile), f => f.WhDB.IsEmpty() ? null : Poly.GetSource(f.WhDB).Connect());
+
+        string YLStandard()
+        {
+            var condition = ParseCondition<Condition>();
+            var rows = new List<Row>();
+            foreach (var f in SelectFactories(condition.Factories)) rows.AddRange(YLStandard(f.Alias, f.Profile, f.oa_companycode, condition));
+            this.SaveFile(rows.ToArray(), "发货通知单.xlsx");
+            return null;
+        }
+
         /// <summary>
         /// 标准版本
         /// </summary>

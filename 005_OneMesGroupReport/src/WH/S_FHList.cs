@@ -6,7 +6,6 @@ using Apewer.Source;
 using One;
 using One.MesGroup;
 using One.MesGroup.Poly;
-using One.MesGroup.Warehouse;
 using One.Excel;
 
 namespace One.MesGroup.Report.WH

@@ -2,7 +2,6 @@ using Apewer;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using One.MesGroup.Poly;
-using One.MesReport.Template;
 using System;
 using System.Collections.Generic;
 using System.Linq;

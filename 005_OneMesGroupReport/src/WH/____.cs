@@ -3,7 +3,6 @@ using Apewer.Source;
 using NPOI.SS.UserModel;
 using One;
 using One.MesGroup.Poly;
-using One.MesGroup.Warehouse;
 using System;
 using System.Collections.Generic;
 using System.Linq;

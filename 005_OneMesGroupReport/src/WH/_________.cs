@@ -6,8 +6,6 @@ using Apewer;
 using Apewer.Source;
 using One;
 using One.MesGroup.Poly;
-using One.MesGroup.Management;
-using One.MesFactory.WMS;
 using One.MesFactory;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;

@@ -7,7 +7,6 @@ using NPOI.XSSF.UserModel;
 using One.MesGroup.Business;
 using One.MesGroup.Poly;
 using One.MesGroup.Report;
-using One.MesGroup.Source.Poly;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -20,6 +20,8 @@ namespace One.MesGroup.Report.WH
         {
             return Standard();
         }
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias), f => f.WhDB.IsEmpty() ? null : Poly.GetSource(f.WhDB).Connect());
         sealed class Condition {
             public string Profile { get; set; }
             public string Date { get; set; }

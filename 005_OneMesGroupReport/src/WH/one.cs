@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
-using Extensions = global::Extensions;
 using Apewer;
 using Apewer.Source;
 using Apewer.Internals;

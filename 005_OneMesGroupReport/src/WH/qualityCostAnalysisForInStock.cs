@@ -323,7 +323,7 @@ namespace One.MesGroup.Report.WH
             }
             foreach (var row in result.Summary)
             {
-                new object[] { row.StockInDate, row.FactoryAlias, row.Area, row.MaterialCode, row.SerialSpec, row.FinalGrade, row.Count }.AddCells(sheet1, bodyStyle);
+                sheet1.AddCells(new object[] { row.StockInDate, row.FactoryAlias, row.Area, row.MaterialCode, row.SerialSpec, row.FinalGrade, row.Count }, bodyStyle);
             }
 
 
@@ -342,7 +342,7 @@ namespace One.MesGroup.Report.WH
                 // Every detail row is written here, A1 modules included, not only A2 and B.
                 foreach (var a in result.Detail)
                 {
-                    new object[] { a.StockInDate, a.ProduceDate, a.SerialNbr, a.FactoryAlias, a.Area, a.ShiftType, a.SerialSpec, a.DefectGroup, a.DefectType, a.DefectPosition, a.FinalGrade, a.WeldWks, a.LaminationWks, a.CellSupplier, a.Remark }.AddCells(sheet2, bodyStyle);
+                    sheet2.AddCells(new object[] { a.StockInDate, a.ProduceDate, a.SerialNbr, a.FactoryAlias, a.Area, a.ShiftType, a.SerialSpec, a.DefectGroup, a.DefectType, a.DefectPosition, a.FinalGrade, a.WeldWks, a.LaminationWks, a.CellSupplier, a.Remark }, bodyStyle);
                 }
             }
 

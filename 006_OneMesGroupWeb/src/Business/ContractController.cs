@@ -2,7 +2,6 @@ using Apewer;
 using Apewer.Web;
 using One.MesGroup.Account;
 using One.MesGroup.Business;
-using One.MesGroup.Web.Controller;
 using System;
 using System.Collections.Generic;
 using System.Linq;

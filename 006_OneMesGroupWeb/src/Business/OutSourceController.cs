@@ -4,7 +4,6 @@ using NPOI.SS.UserModel;
 using One.Excel;
 using One.MesGroup.Account;
 using One.MesGroup.Business;
-using One.MesGroup.Web.Controller;
 using System;
 using System.IO;
 

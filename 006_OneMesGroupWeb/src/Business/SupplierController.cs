@@ -3,7 +3,6 @@ using Apewer.Web;
 using One.MesGroup.Account;
 using One.MesGroup.Business;
 using One.MesGroup.Open.Models.WmsSupplier;
-using One.MesGroup.Web.Controller;
 
 namespace One.MesGroup.Web.Business
 {

@@ -30,5 +30,15 @@ namespace One.Wms
         public string SupplierId { get; set; }
 
         public string SupplierName { get; set; }
+
+        public double Number { get; set; }
+
+        public double StockNum { get; set; }
+
+        public string usedNum { get; set; }
+
+        public string MaterialCode { get; set; }
+
+        public string vchangerate { get; set; }
     }
 }

@@ -12,5 +12,27 @@ namespace One.Wms
         public double FinishedNum { get; set; }
 
         public double PlanNum { get; set; }
+
+        public string Seq { get; set; }
+
+        public string Id { get; set; }
+
+        public string DocumentNo { get; set; }
+
+        public string OnlyNumber { get; set; }
+
+        public string MaterialCode { get; set; }
+
+        public string MaterialDesc { get; set; }
+
+        public string MaterialSpec { get; set; }
+
+        public string MaterialModel { get; set; }
+
+        public string Supplier { get; set; }
+
+        public string PlanTime { get; set; }
+
+        public string SupplierCode { get; set; }
     }
 }

@@ -12,5 +12,11 @@ namespace One.Wms
         public bool IsEnd { get; set; }
 
         public double PlanNum { get; set; }
+
+        public string Id { get; set; }
+
+        public string DocumentNo { get; set; }
+
+        public string CreateTime { get; set; }
     }
 }

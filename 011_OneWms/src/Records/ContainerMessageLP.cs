@@ -8,5 +8,13 @@ namespace One.Wms
     public class ContainerMessageLP
     {
         public List<PalletInfo> palletInfo { get; set; }
+
+        public string container { get; set; }
+
+        public long created { get; set; }
+
+        public string _profile { get; set; }
+
+        public string workorder { get; set; }
     }
 }

@@ -24,5 +24,19 @@ namespace One.Wms
         public int number { get; set; }
 
         public string vchangerate { get; set; }
+
+        public string BatchNo { get; set; }
+
+        public string SupplierId { get; set; }
+
+        public string SupplierName { get; set; }
+
+        public string SupplierCode { get; set; }
+
+        public string AgentSupplierId { get; set; }
+
+        public string agentSupplierName { get; set; }
+
+        public string agentSupplierCode { get; set; }
     }
 }

@@ -10,5 +10,7 @@ namespace One.Wms
         public string Name { get; set; }
 
         public string PlantArea { get; set; }
+
+        public string Id { get; set; }
     }
 }

@@ -38,5 +38,7 @@ namespace One.Wms
         public int Count { get; set; }
 
         public string isRepair { get; set; }
+
+        public string applyType { get; set; }
     }
 }

@@ -7,5 +7,8 @@ namespace One.Wms
     /// <summary>Shape of the rows and values the warehouse code passes under this name.</summary>
     public class ROptionsTypeRes
     {
+        public string Id { get; set; }
+
+        public string Name { get; set; }
     }
 }

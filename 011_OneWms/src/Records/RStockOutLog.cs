@@ -88,5 +88,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string NccErrMsg { get; set; }
+
+        [Column]
+        public int NccResult { get; set; }
     }
 }

@@ -73,5 +73,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string NccErrMsg { get; set; }
+
+        [Column]
+        public int NccResult { get; set; }
     }
 }

@@ -26,5 +26,15 @@ namespace One.Wms
         public string Name { get; set; }
 
         public string OptionsName { get; set; }
+
+        public long _flag { get; set; }
+
+        public string Type { get; set; }
+
+        public int Status { get; set; }
+
+        public long _updated { get; set; }
+
+        public string CreateUserName { get; set; }
     }
 }

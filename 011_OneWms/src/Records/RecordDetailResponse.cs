@@ -12,5 +12,21 @@ namespace One.Wms
         public string PlantArea { get; set; }
 
         public string supName { get; set; }
+
+        public string Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string ItemNo { get; set; }
+
+        public string Description { get; set; }
+
+        public string num { get; set; }
+
+        public string SupplierBatchNumber { get; set; }
+
+        public string stockName { get; set; }
+
+        public string LocationName { get; set; }
     }
 }

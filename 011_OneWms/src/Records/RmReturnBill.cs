@@ -70,5 +70,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string NccReturnNO { get; set; }
+
+        [Column]
+        public int NccResult { get; set; }
     }
 }

@@ -29,7 +29,7 @@ namespace One.Wms
 
         public string ContactAddress { get; set; }
 
-        public long CreateTime { get; set; }
+        public string CreateTime { get; set; }
 
         public string CreateUserName { get; set; }
 

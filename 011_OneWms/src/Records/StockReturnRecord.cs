@@ -34,5 +34,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string receiving_person_id { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string receiving_person_name { get; set; }
     }
 }

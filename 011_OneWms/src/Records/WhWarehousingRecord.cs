@@ -58,5 +58,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string pda_create_time { get; set; }
+
+        [Column]
+        public int NccResult { get; set; }
     }
 }

@@ -12,9 +12,6 @@ namespace One.Wms
     {
         public string RmProfile { get; private set; }
 
-        /// <summary>Connects to mes_group.</summary>
-        public RmAccessorBase() { }
-
         public RmAccessorBase(string profile, OneLanguage lang) : this(profile, Connect(profile), lang)
         {
             _owned = true;

@@ -57,6 +57,14 @@ using Apewer;
             return defaultValue;
         }
 
+        /// <summary>The last item, or the given value when there is none.</summary>
+        public static T Last<T>(this IEnumerable<T> items, T defaultValue)
+        {
+            var last = defaultValue;
+            if (items != null) foreach (var item in items) last = item;
+            return last;
+        }
+
         /// <summary>The items in ascending order (of the key, when given).</summary>
         public static T[] Ascend<T>(this IEnumerable<T> items) => items == null ? new T[0] : items.OrderBy(x => x).ToArray();
 

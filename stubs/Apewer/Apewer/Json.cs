@@ -98,13 +98,13 @@ namespace Apewer
 
         #region instance
 
-        public static implicit operator bool(Json json) => !ReferenceEquals(json, null) && json.Available();
+        public static implicit operator bool(Json json) => !ReferenceEquals(json, null) && json.HasValue;
 
         /// <summary>The text (see Text); null for null. Callers write "(string)json" and "Json.From(x) ?? \"{}\"" for text.</summary>
         public static implicit operator string(Json json) => ReferenceEquals(json, null) ? null : json.Text;
 
-        /// <summary>True for an object or array, and for a value that is not null.</summary>
-        public bool Available() => _token != null && _token.Type != JTokenType.Null && _token.Type != JTokenType.Undefined;
+        /// <summary>True for an object or array, and for a value that is not null (callers call it as the extension Available(), which also takes null).</summary>
+        internal bool HasValue => _token != null && _token.Type != JTokenType.Null && _token.Type != JTokenType.Undefined;
 
         public bool IsObject => _token is JObject;
 
@@ -113,12 +113,13 @@ namespace Apewer
         /// <summary>The property name, for an item of GetProperties.</summary>
         public string Name => _property?.Name;
 
-        /// <summary>The plain value (string, long, double, bool, DateTime, null), or the Json text of an object or array.</summary>
+        /// <summary>The plain value (string, long, double, bool, DateTime, null), or the Json of an object or array.</summary>
         public object Value
         {
             get
             {
                 if (_token is JValue v) return v.Value;
+                if (_token is JContainer) return new Json(_token);
                 return ToString();
             }
         }
@@ -153,7 +154,7 @@ namespace Apewer
             if (name == null) return false;
             if (!(_token is JObject obj))
             {
-                if (_token is JValue && !Available()) { obj = new JObject(); Replace(obj); }
+                if (_token is JValue && !HasValue) { obj = new JObject(); Replace(obj); }
                 else return false;
             }
             obj[name] = ToToken(value, -1) ?? JValue.CreateNull();
@@ -165,7 +166,7 @@ namespace Apewer
         {
             if (!(_token is JArray array))
             {
-                if (_token is JValue && !Available()) { array = new JArray(); Replace(array); }
+                if (_token is JValue && !HasValue) { array = new JArray(); Replace(array); }
                 else return false;
             }
             array.Add(ToToken(value, -1) ?? JValue.CreateNull());

@@ -17,6 +17,8 @@ using Apewer;
 
         public static bool NotNull(this object value) => value != null && !(value is DBNull);
 
+        public static bool IsNotNull(this object value) => value != null && !(value is DBNull);
+
         /// <summary>True for the default value of the type: null, 0, default(DateTime).</summary>
         public static bool IsDefault<T>(this T value) => System.Collections.Generic.EqualityComparer<T>.Default.Equals(value, default(T));
 
@@ -63,6 +65,9 @@ using Apewer;
 
         /// <summary>The Json of the value.</summary>
         public static Json Json(this object value) => Apewer.Json.From(value);
+
+        /// <summary>True when the Json is not null and holds an object, an array or a value that is not null.</summary>
+        public static bool Available(this Json json) => !ReferenceEquals(json, null) && json.HasValue;
 
         // Generic, so that a project's own non-generic IsZero/NotZero wins where both are in scope.
 

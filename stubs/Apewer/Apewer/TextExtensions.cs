@@ -18,8 +18,6 @@ using Apewer;
 
         public static bool NotEmpty(this string text) => !string.IsNullOrEmpty(text);
 
-        public static bool IsNotNull(this string text) => text != null;
-
         public static bool IsControl(this char c) => char.IsControl(c);
 
         /// <summary>The text trimmed, "" for null.</summary>

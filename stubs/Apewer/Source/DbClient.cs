@@ -3,11 +3,13 @@
 using MySqlConnector;
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Dynamic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Apewer.Source
 {
@@ -132,11 +134,23 @@ namespace Apewer.Source
             }
         }
 
+        // The server keeps table names in lower case (lower_case_table_names=1), so that they match in any case as
+        // in T-SQL; SQL Server lists them as created. Names created through these clients are kept to list them so.
+        static readonly ConcurrentDictionary<string, string> _created = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        static readonly Regex _createTable = new Regex(@"\bcreate\s+table\s+(?:if\s+not\s+exists\s+)?(?:[\[`""]?\w+[\]`""]?\s*\.\s*)*[\[`""]?(\w+)", RegexOptions.IgnoreCase);
+
+        static void Created(string sql)
+        {
+            foreach (Match match in _createTable.Matches(sql)) _created[match.Groups[1].Value] = match.Groups[1].Value;
+        }
+
+        /// <summary>Tables of the store, named as created where this program created them.</summary>
         public string[] TableNames()
         {
             var query = Run("select table_name from information_schema.tables where table_schema = database() order by table_name", null);
             var names = new string[query.Rows];
-            for (var i = 0; i < names.Length; i++) names[i] = query.Text(i, 0);
+            for (var i = 0; i < names.Length; i++) names[i] = _created.TryGetValue(query.Text(i, 0), out var created) ? created : query.Text(i, 0);
             return names;
         }
 
@@ -256,6 +270,7 @@ namespace Apewer.Source
 
         MySqlCommand Command(string sql, object parameters)
         {
+            Created(sql);
             var command = new MySqlCommand(sql, _connection, _transaction);
             command.CommandTimeout = Math.Max(0, Timeout.Command);
             AddParameters(command, parameters);
@@ -508,6 +523,7 @@ namespace Apewer.Source
         {
             var structure = TableStructure.Parse(model);
             if (structure == null) return $"The type {model?.Name} has no [Table].";
+            _created[structure.TableName] = structure.TableName;
             var columns = Run("select column_name from information_schema.columns where table_schema = database() and table_name = @table", new Dictionary<string, object> { { "table", structure.TableName } });
             if (!columns.Success) return columns.Message;
             var existing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);

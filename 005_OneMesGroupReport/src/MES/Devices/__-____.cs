@@ -11,6 +11,8 @@ namespace One.MesGroup.Report.MES.Devices
     [Template("设备节拍", "/report/mes/devices/beat")]
     public sealed class 设备节拍 : TemplateBase
     {
+        public override string Execute() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Query(db, x.BeginTime.AsDateTime(), x.EndTime.AsDateTime(), x.Area, x.Line, x.WksId));
+
         /// <summary>
         /// The area and line parameters do not appear in the query; only wksid and the time range
         /// filter the data.

@@ -13,6 +13,8 @@ namespace One.MesGroup.Report.MES.Devices
     [Template("组件虚拟ID信息", "/report/mes/devices/serials-virtual-id")]
     public sealed class 组件虚拟ID信息 : TemplateBase
     {
+        public override string Execute() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Query(db, x.BeginTime.AsDateTime(), x.EndTime.AsDateTime(), x.Serials.SplitValues(), x.WorkOrders.SplitValues(), x.LineIds.SplitValues(), x.AreaCodes.SplitValues()));
+
         /// <summary>
         /// 生成组件虚拟 ID 信息报表。
         /// </summary>

@@ -11,6 +11,8 @@ namespace One.MesGroup.Report.MES.Devices
     [Template("组件层压信息", "/report/mes/devices/serials-lamination")]
     public sealed class 组件层压信息 : TemplateBase
     {
+        public override string Execute() => this.Standard<Condition, Lamination>(x => x.Profiles, (db, x, f) => AppendWks(db, Query(db, ClockUtility.DateTime(x.BeginTime), ClockUtility.DateTime(x.EndTime), x.WksIds.SplitValues(), x.Serials.SplitValues())));
+
         #region 查询相关
 
         /// <summary>

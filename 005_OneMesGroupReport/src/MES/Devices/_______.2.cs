@@ -15,6 +15,8 @@ namespace One.MesGroup.Report.MES.Devices
     [Template("排版机组件查询", "/report/mes/devices/serials-compose")]
     public class 排版机组件查询 : TemplateBase
     {
+        public override string Execute() => this.Standard<Condition, Row>(x => x.Profiles, (db, x, f) => Query(db, GenerateSQL(x.BeginTime.AsDateTime(), x.EndTime.AsDateTime(), x.Serials.SplitValues()), f.Alias));
+
         #region 自定义方法
 
         /// <summary>

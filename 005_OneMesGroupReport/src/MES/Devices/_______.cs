@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Apewer;
 using Apewer.Source;
+using static One.OneLanguageExtensions;
 
 #pragma warning disable CS1591
 #pragma warning disable IDE0060

@@ -10,6 +10,8 @@ namespace One.MesGroup.Report.MES.LP
     {
         public override bool Available() => true;
         public override string Execute() => Standard();
+
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x));
         private static string Quote(string value) => value?.Replace("'", "''");
         /// <summary>
         /// Returns transfer records in the time range, optionally limited to the given serials.

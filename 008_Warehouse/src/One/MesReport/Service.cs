@@ -4,6 +4,7 @@ using One.MesAuth;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Warehouse.DAL.Report.BaseDal;
 
 namespace One.MesReport
 {
@@ -48,18 +49,13 @@ namespace One.MesReport
         /// <summary>账号的角色所授、启用且未被屏蔽的菜单路径。</summary>
         public string[] UseableMenuPath(string username)
         {
-            var sql = @"select distinct m.Path from config_userrole u
-inner join ReportRoleMenu r on r.RoleId = u.role_id
-inner join ReportMenu m on m.Id = r.MenuId
-where u.username = @user and m.Status = 1";
-            var paths = new List<string>();
-            using (var query = Auth.Query(sql, new Dictionary<string, object> { { "@user", username ?? "" } }))
-            {
-                if (!query.Success) throw new SqlException(query);
-                for (var r = 0; r < query.Rows; r++) paths.Add(query.Text(r, 0));
-            }
+            var user = new UserDal();
+            var roles = user.GetRoleList(username).Select(x => Convert.ToInt32((object)x.role_id)).ToList();
+            if (roles.Count < 1) return new string[0];
+            var menus = user.GetRoleMenu(roles).Select(x => Convert.ToInt32((object)x.MenuId)).ToList();
+            if (menus.Count < 1) return new string[0];
             var blocked = ListAppMenuBlocked();
-            return paths.Where(x => !blocked.Contains(x)).ToArray();
+            return user.GetPathList(menus).Select(x => Convert.ToString((object)x.Path)).Where(x => !blocked.Contains(x)).Distinct().ToArray();
         }
 
         /// <summary>被屏蔽的菜单路径。</summary>

@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using One;
+using One.MesGroup.Open;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>MesGroup.Api (006) and Wms.Api (012), each started from its own Main with its One.json beside it, on rows put into MariaDB.</summary>
+    /// <remarks>They run as processes of their own: in this process 010's Poly and View controllers would answer in place of 006's.</remarks>
+    public sealed class WebPrograms : IDisposable
+    {
+        public const int MesGroup = 18033, Wms = 18035;
+        public readonly string Id = Guid.NewGuid().ToString("N").Substring(0, 10);
+        public readonly string Ticket;
+        public string User => "w" + Id;
+        public string Profile => "web" + Id;
+        public const string AppToken = "web-app-token";
+        readonly List<Process> _processes = new List<Process>();
+
+        public WebPrograms()
+        {
+            OneProgram.Initialize("006_012_Web/One.json");
+            using (var db = OneProgram.GetSource("mes_group"))
+            {
+                OneSources.InitMesGroup(db);
+                db.Execute("delete from _open_app where token = @t", new { t = AppToken });
+                db.Insert(new App { Name = "web", Token = AppToken, Method = AppExtensions.METHOD_TOKEN });
+            }
+            using (var account = new One.MesGroup.Account.Service())
+            {
+                var user = account.RegisterByUserPass(User, "pass-1", 1, null, "Web", "", "", "test");
+                user.Admin = 1;
+                account.UpdateUser(user);
+            }
+            Start("006_OneMesGroupWeb", "MesGroup.Api.dll", MesGroup);
+            Start("012_OneWmsWeb", "Wms.Api.dll", Wms);
+            Ticket = (string)Web.Call(MesGroup, "Account/LogIn", new { user = User, pass = "pass-1" })["data"]["ticket"];
+            Web.Ok(Web.Call(MesGroup, "Poly/AddFactory?profile=" + Profile + "&whsourcestore=wh_web", ticket: Ticket));
+        }
+
+        /// <summary>Starts the program beside this test build (same configuration) on the port, as the README starts it.</summary>
+        void Start(string part, string dll, int port)
+        {
+            var tests = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", ".."));
+            var folder = Path.Combine(Path.GetDirectoryName(tests), part, Path.GetRelativePath(tests, AppContext.BaseDirectory));
+            var process = Process.Start(new ProcessStartInfo("dotnet", dll + " --port=" + port) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true });
+            process.OutputDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            _processes.Add(process);
+            for (var i = 0; i < 300; i++)
+            {
+                try { using (new TcpClient("127.0.0.1", port)) return; }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+            throw new TimeoutException(dll + " did not start.");
+        }
+
+        public void Dispose()
+        {
+            foreach (var process in _processes) process.Kill(true);
+        }
+    }
+
+    static class Web
+    {
+        /// <summary>GET, or POST of data as JSON; the answer's JSON.</summary>
+        public static JObject Call(int port, string path, object data = null, string ticket = null, string token = null)
+        {
+            using (var client = new HttpClient())
+            {
+                var request = new HttpRequestMessage(data == null ? HttpMethod.Get : HttpMethod.Post, "http://127.0.0.1:" + port + "/" + path);
+                if (ticket != null) request.Headers.Add("ticket", ticket);
+                if (token != null) request.Headers.Add("token", token);
+                if (data != null) request.Content = new StringContent(JObject.FromObject(data).ToString(), Encoding.UTF8, "application/json");
+                return JObject.Parse(client.Send(request).Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        public static JToken Ok(JObject answer)
+        {
+            Assert.True((string)answer["status"] == "ok", answer.ToString());
+            return answer["data"];
+        }
+    }
+
+    [Collection("OneProgram")]
+    public class WebTests : IClassFixture<WebPrograms>
+    {
+        readonly WebPrograms P;
+
+        public WebTests(WebPrograms programs)
+        {
+            P = programs;
+            OneProgram.Initialize("006_012_Web/One.json");
+        }
+
+        [Fact]
+        public void AccountLogsInAndRefusesWrongPassword()
+        {
+            var data = Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/LogIn", new { user = P.User.ToUpper(), pass = "pass-1" }));
+            Assert.Equal((string)data["user"], (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: (string)data["ticket"]))["Key"]);
+            Assert.Equal("用户名或密码无效。", (string)Web.Call(WebPrograms.MesGroup, "Account/LogIn", new { user = P.User, pass = "pass-2" })["message"]);
+        }
+
+        [Fact]
+        public void PolyListsTheFactoryWithItsWmsStore()
+        {
+            var factory = Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/ListFactory", ticket: P.Ticket)).Single(x => (string)x["Profile"] == P.Profile);
+            Assert.False(string.IsNullOrEmpty((string)factory["WhDB"]));
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one")) Assert.Contains("wh_pack_pallets", wh.TableNames());
+            // Changing a factory needs a login.
+            Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Poly/SetFactoryAlias?profile=" + P.Profile + "&alias=x")["message"]);
+        }
+
+        [Fact]
+        public void OpenListsFactoriesForAnAppToken()
+        {
+            var factories = Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/ListFactory", new { }, token: WebPrograms.AppToken))["factories"];
+            Assert.Contains(factories, x => (string)x["profile"] == P.Profile);
+            Assert.Equal("令牌不存在。", (string)Web.Call(WebPrograms.MesGroup, "Open/ListFactory", new { }, token: "bad-token")["message"]);
+        }
+
+        [Fact]
+        public void OpenAddsAWmsSupplier()
+        {
+            var code = "S" + P.Id;
+            var added = Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddWmsSupplier?profile=" + P.Profile, new { data = new { Code = code, Name = "供应商" + P.Id, Address = "A1" } }, token: WebPrograms.AppToken));
+            Assert.Equal(code, (string)added["code"]);
+            var listed = Web.Ok(Web.Call(WebPrograms.MesGroup, "Supplier/GetSupplierByCode?code=" + code, ticket: P.Ticket));
+            Assert.Equal("供应商" + P.Id, (string)listed.Single()["Company"]["Name"]);
+            Assert.Equal("指定的 Code 已经存在，无法再次添加。", (string)Web.Call(WebPrograms.MesGroup, "Open/AddWmsSupplier?profile=" + P.Profile, new { data = new { Code = code, Name = "x" } }, token: WebPrograms.AppToken)["message"]);
+        }
+
+        /// <summary>MES applies one packed pallet of two modules for stock-in, and the PDA puts it away; the pallet's number.</summary>
+        string StockIn()
+        {
+            var pallet = "P" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var apply = "A" + pallet;
+            var modules = new[] { pallet + "1", pallet + "2" }.Select(x => new { serial_nbr = x, pallet_nbr = pallet, product_code = "M-1", final_grade = "A", Profile = P.Profile });
+            var info = new { applyIn = new { applyId = apply, userName = "mes", Profile = P.Profile }, assembliesList = modules, pack_palletList = new[] { new { Key = Guid.NewGuid().ToString("N"), pallet_nbr = pallet, product_code = "M-1", final_grade = "A", pallet_qty = 2, Profile = P.Profile } } };
+            Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/ApplyForWarehousing?profile=" + P.Profile, info, P.Ticket));
+            Assert.Contains("已经申请入库", (string)Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/ApplyForWarehousing?profile=" + P.Profile, info, P.Ticket)));
+            var scan = new { data = new { pack_pallet = pallet, StockId = "S01", StockName = "成品一库", LocationId = "L01", LocationName = "A-01" } };
+            Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/InwareHouseForPdaScan?profile=" + P.Profile, scan, P.Ticket));
+            return pallet;
+        }
+
+        static string Cell(string sql, string value)
+        {
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one")) return wh.Query(sql, new { value }).Text(0, 0);
+        }
+
+        [Fact]
+        public void WhApplyPackPalletAppliesAndPutsAwayAPallet()
+        {
+            var pallet = StockIn();
+            Assert.Equal("2", Cell("select status from wh_pack_pallets where pallet_nbr = @value", pallet));
+            Assert.Equal("S01", Cell("select warehouse_key from wh_pack_pallets where pallet_nbr = @value", pallet));
+            Assert.Equal("未登录。", (string)Web.Call(WebPrograms.Wms, "WhApplyPackPallet/pageList?profile=" + P.Profile)["message"]);
+        }
+
+        [Fact]
+        public void WhOpenListsTheApplicationWithoutALogin()
+        {
+            var pallet = StockIn();
+            var list = Web.Ok(Web.Call(WebPrograms.Wms, "WhOpen/GetApplyStorageInList?profile=" + P.Profile + "&applyno=A" + pallet));
+            Assert.Equal("A" + pallet, (string)list["dataList"].Single()["applyId"]);
+        }
+
+        [Fact]
+        public void WhWarehouseListsThePalletInStock()
+        {
+            var pallet = StockIn();
+            var data = Web.Ok(Web.Call(WebPrograms.Wms, "WhWarehouse/GetPackPallet?profile=" + P.Profile + "&pagesize=100000", ticket: P.Ticket));
+            Assert.Contains(data["list"], x => (string)x["pallet_nbr"] == pallet);
+            Assert.Contains(data["finalGradelist"], x => (string)x["title"] == "A");
+        }
+
+        [Fact]
+        public void WhDeliveryShipsAnOrderBatch()
+        {
+            var pallet = StockIn();
+            var key = Cell("select _key from wh_pack_pallets where pallet_nbr = @value", pallet);
+            var order = "D" + pallet;
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/Add?profile=" + P.Profile, new { data = new { OrderNo = order, Customer = "C1", NeedNumber = 2, DeliveryType = 1, DeliveryTime = "2024-05-01 08:00:00" } }, P.Ticket));
+            var orderKey = Cell("select _key from wh_delivery_ord where ord_no = @value", order);
+            var batch = new { data = new { OrderKey = orderKey, OrderNo = order, BatchNo = "B1", Pallets = new[] { new { PalletKey = key, PalletNo = pallet, Number = 2 } } } };
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/CreateBatchWithPallet?profile=" + P.Profile, batch, P.Ticket));
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/DeliveryExecu?profile=" + P.Profile + "&key=" + orderKey, ticket: P.Ticket));
+            Assert.Equal("9", Cell("select status from wh_pack_pallets where _key = @value", key));
+            Assert.Equal("9", Cell("select status from wh_delivery_ord where _key = @value", orderKey));
+            Assert.Equal("未登录。", (string)Web.Call(WebPrograms.Wms, "whDelivery/DeliveryExecu?profile=" + P.Profile + "&key=" + orderKey, ticket: "bad")["message"]);
+        }
+
+        [Fact]
+        public void OaAddsACustomerWithTheOaToken()
+        {
+            var code = "C" + P.Id;
+            var added = Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/AddCustomer?token=<OA_API_TOKEN>&code=" + code + "&name=客户&oa_id=" + P.Id));
+            Assert.Equal(code, (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/GetCustomer?token=<OA_API_TOKEN>&code=" + code))["code"]);
+            Assert.Equal("请求令牌无效。", (string)Web.Call(WebPrograms.MesGroup, "oa/ListCustomer?token=bad")["message"]);
+        }
+    }
+}

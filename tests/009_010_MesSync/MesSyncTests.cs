@@ -1,0 +1,261 @@
+using Apewer;
+using Apewer.Source;
+using One;
+using One.MesGroup.Poly;
+using One.MesSync;
+using One.Wms;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>010's MesSync.Api served in this process, and one 009 job of each group (JOBS.md 41-48) run against it on rows put into MariaDB.</summary>
+    [Collection("OneProgram")]
+    public class MesSyncTests
+    {
+        const int Port = 18038;
+        const string Profile = "mstest";
+        static readonly object Locker = new object();
+        static bool _started;
+
+        /// <summary>Exposes ApiProgram's Kestrel.</summary>
+        class Host : Apewer.Web.ApiProgram
+        {
+            Host() : base(null) { }
+            public static void Serve(int port) => Kestrel(port);
+        }
+
+        public MesSyncTests()
+        {
+            // 010's Initialize and 009's jobs both read One.json beside the program.
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "009_010_MesSync", "One.json"), Path.Combine(AppContext.BaseDirectory, "One.json"), true);
+            OneProgram.Initialize("One.json");
+            lock (Locker)
+            {
+                if (_started) return;
+                Prepare();
+                // 010's start (its Program in the global namespace): Initialize runs in the constructor.
+                Activator.CreateInstance(typeof(SyncController).Assembly.GetType("Program"));
+                new Thread(() => Host.Serve(Port)) { IsBackground = true }.Start();
+                for (var i = 0; i < 100; i++)
+                {
+                    try { using (var client = new TcpClient("127.0.0.1", Port)) break; }
+                    catch (SocketException) { Thread.Sleep(100); }
+                }
+                _started = true;
+            }
+        }
+
+        static IDbClient Db(string store) => new SqlClient("127.0.0.1", store, "one", "one");
+
+        static void Run(string store, string sql, params object[] values)
+        {
+            var parameters = new Dictionary<string, object>();
+            for (var i = 0; i < values.Length; i++) parameters.Add("@p" + i, values[i]);
+            using (var db = Db(store))
+            {
+                var execute = db.Execute(sql, parameters);
+                Assert.True(execute.Success, execute.Message);
+            }
+        }
+
+        static T[] Read<T>(string store, string sql) where T : class, new()
+        {
+            using (var db = Db(store)) return db.Query<T>(sql);
+        }
+
+        static string Cell(string store, string sql)
+        {
+            using (var db = Db(store)) return db.Cell(sql);
+        }
+
+        /// <summary>The factory MES schemas, the tables of the records, and the factory with its sources and its sync tool in mes_group.</summary>
+        static void Prepare()
+        {
+            foreach (var store in new[] { "mes_main", "mes_level2_iface", "mes_level4_iface", "mes_auth", "wh", "whs_base" })
+            {
+                using (var db = new MySql("127.0.0.1", store, "one", "one"))
+                {
+                    var text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", store + ".sql"));
+                    foreach (var statement in text.Split(";\n").Where(x => x.Contains("CREATE TABLE") || x.Contains("ALTER TABLE"))) Assert.True(db.Execute(statement).Success, statement);
+                }
+            }
+            using (var db = Db("mes_group"))
+            {
+                OneSources.InitMesGroup(db);
+                db.Execute("delete from _poly_fectory where _key = 'ms-factory'");
+                db.Execute("delete from _poly_source where _key like 'ms-%'");
+                db.Execute("delete from _poly_sync where _key = 'ms-sync'");
+                Assert.Null(db.Insert(new Factory { Key = "ms-factory", Profile = Profile, Alias = "同步测试", MesDB = "ms-mes", PolyDB = "ms-poly", WhDB = "ms-wms", RmDB = "ms-wms" }));
+                foreach (var source in new[] { ("ms-mes", "mes_main"), ("ms-poly", "mes_factory"), ("ms-wms", "wh") })
+                {
+                    Assert.Null(db.Insert(new Source { Key = source.Item1, Profile = Profile, Type = 1, Address = "127.0.0.1", Store = source.Item2, User = "one", Pass = "one" }));
+                }
+                Assert.Null(db.Insert(new Sync { Key = "ms-sync", Factory = "ms-factory", Token = "ms-token" }));
+            }
+            using (var db = Db("mes_factory")) OneSources.InitMesFactory("mes_factory", db);
+            using (var db = Db("wh"))
+            {
+                OneSources.InitModels(db, "wh");
+                OneSources.InitModels(db, "rm");
+            }
+        }
+
+        static ApiClient.Result Call(string controller, string function, object data, string token = "ms-token")
+        {
+            var headers = new StringPairs();
+            headers.Add("sync-key", "ms-sync");
+            headers.Add("sync-token", token);
+            return new ApiClient("http://127.0.0.1:" + Port, headers).Post(controller, function, data);
+        }
+
+        [Fact]
+        public void ApiAnswersItsRoutesAndRefusesAWrongToken()
+        {
+            var calls = new[] { ("Client", "Load"), ("Poly", "ListFactory"), ("sync", "ListVariable"), ("Group", "GetSecurityCodeMaxId"), ("Option", "ListOptionFinalGrade"), ("View", "DataSync"), ("Rm", "TaskList"), ("Wh", "TaskList"), ("WhMigrate", "ListUnmigratedApply"), ("Business", "ListDistOrder") };
+            foreach (var call in calls)
+            {
+                var result = Call(call.Item1, call.Item2, null);
+                Assert.NotNull(result.Status);
+                Assert.DoesNotContain("不存在", result.Message ?? "");
+            }
+            Assert.Equal("ok", Call("Client", "Load", null).Status);
+
+            var refused = Call("Poly", "ListFactory", null, "wrong-token");
+            Assert.Equal(("error", "同步工具标识和令牌的组合不存在。"), (refused.Status, refused.Message));
+        }
+
+        // 41: security codes go from the MES log through the poly DB and Group/SaveSecurityCode to mes_group.
+        [Fact]
+        public void SecurityCodesReachTheGroup()
+        {
+            var id = 900000 + DateTime.Now.Second * 100 + DateTime.Now.Millisecond / 10;
+            Run("mes_main", "delete from wks_SerialSecurityCode_Log where serial_nbr = 'MS-SC1'");
+            Run("mes_main", "insert into wks_SerialSecurityCode_Log (id, serial_nbr, SecurityCode, create_date, wks_id, Operator, qrCode) values (@p0, 'MS-SC1', 'SC-0001', @p1, 'W1', 'op', 'QR-1')", id, DateTime.Now);
+            Run("mes_factory", "delete from securitycode where serial_nbr = 'MS-SC1' or id >= 900000");
+            Run("mes_group", "delete from securitycode where serial_nbr = 'MS-SC1'");
+
+            new 组件防伪码();
+
+            var code = Read<One.MesGroup.Poly.SecurityCode>("mes_group", "select * from securitycode where serial_nbr = 'MS-SC1'").Single();
+            Assert.Equal((Profile, "SC-0001", "QR-1", (long)id), (code.Profile, code.security_code, code.qr_code, code.id));
+        }
+
+        // 42: the MES shifts go through Poly/SaveShift to the poly DB.
+        [Fact]
+        public void ShiftsReachThePolyDB()
+        {
+            Run("mes_main", "delete from df_shift_type where shift_type = '7'");
+            Run("mes_main", "insert into df_shift_type (shift_type, descriptions, active_flag, shift_time, end_time, is_nextday) values ('7', '夜班', 1, '20:00:00', '08:00:00', 1)");
+
+            new 班次();
+
+            var shift = Read<One.MesFactory.Shift>("mes_factory", $"select * from shift where _profile = '{Profile}' and shift_type = '7'").Single();
+            Assert.Equal(("夜班", "20:00:00", 1, 1L), (shift.ShiftDesc, shift.StartTime, shift.IsNextDay, shift.Enabled));
+        }
+
+        // 43: a raw-material batch task of the WMS goes through Rm/TaskList into the MES batches, and is marked finished.
+        [Fact]
+        public void BatchTaskReachesTheMes()
+        {
+            Run("mes_main", "delete from batches_OriginBatches where orig_batch_nbr = 'MS-B1'");
+            Run("wh", "delete from rm_task_record where _handler in ('AddBatch', 'AddSubBatch')");
+            var task = new RmTaskRecord { Key = "ms-task-1", Profile = Profile, Handler = "AddBatch", Stage = 2, Content = Json.From(new MESBatchAddModel { BatchNumber = "MS-B1", MaterialCode = "M-1", MaterialTypeCode = "GLASS", Number = 12, WorkOrder = "MS-WO2", Uom = "PC", SupplierCode = "S1" }).ToString() };
+            using (var db = Db("wh")) Assert.Null(db.Insert(task));
+
+            new 原材料下发同步();
+
+            Assert.Equal("12", Cell("mes_main", "select cast(originIssue_qty as signed) from batches_OriginBatches where orig_batch_nbr = 'MS-B1' and workorder = 'MS-WO2'"));
+            Assert.Equal("4", Cell("wh", "select _stage from rm_task_record where _key = 'ms-task-1'"));
+        }
+
+        // 44: the old warehouse's stocks go through WhMigrate/Add into the WMS database.
+        [Fact]
+        public void OldStocksMigrateToTheWms()
+        {
+            Run("mes_group", "delete from _poly_variable where _factory = 'ms-factory' and _field = 'WhMigrateEnabled'");
+            Run("mes_group", "insert into _poly_variable (_key, _flag, _factory, _field, _value) values ('ms-var-1', 1, 'ms-factory', 'WhMigrateEnabled', 'true')");
+            Run("wh", "delete from tstock");
+            Run("wh", "insert into tstock (id, name, status) values (7, '成品一库', 1)");
+            Run("wh", "delete from rm_stock where _key = 'old-7'");
+            Run("wh", "delete from rm_options_type where _key = 'ms-type'");
+            Run("wh", "delete from rm_options where _key = 'ms-option'");
+            Run("wh", "insert into rm_options_type (_key, _flag, name) values ('ms-type', 1, '仓库类型')");
+            Run("wh", "insert into rm_options (_key, _flag, type, remark) values ('ms-option', 1, 'ms-type', '成品仓')");
+
+            new 旧版仓库迁移();
+
+            var stock = Read<RStock>("wh", "select * from rm_stock where _key = 'old-7'").Single();
+            Assert.Equal(("成品一库", "ms-option", 7L), (stock.Name, stock.Type, stock.OldID));
+        }
+
+        // 45: a packed pallet of the MES reaches the poly DB.
+        [Fact]
+        public void PackedPalletReachesThePolyDB()
+        {
+            var now = DateTime.Now;
+            Run("mes_main", "delete from pack_pallets where pallet_nbr = 'MS-P1'");
+            Run("mes_main", "insert into pack_pallets (pallet_nbr, workorder, product_code, pallet_qty, final_grade, pallet_status, pack_date, end_time) values ('MS-P1', 'MS-WO1', 'PRD-1', 31, 'A', 1, @p0, @p0)", now);
+            Run("mes_factory", "delete from pallet where pallet_nbr = 'MS-P1'");
+
+            new 托盘();
+
+            var pallet = Read<One.MesFactory.Pallet>("mes_factory", "select * from pallet where pallet_nbr = 'MS-P1'").Single();
+            Assert.Equal((Profile, "MS-WO1", 31L, "A"), (pallet.Profile, pallet.wo_code, pallet.qty, pallet.final_grade));
+        }
+
+        // 46: the mother batches of a work order go through Poly/SaveBatch to the poly DB.
+        [Fact]
+        public void MotherBatchesReachThePolyDB()
+        {
+            Run("mes_main", "delete from wo_mfg where workorder = 'MS-WO3'");
+            Run("mes_main", "delete from batches_OriginBatches where workorder = 'MS-WO3'");
+            Run("mes_main", "insert into wo_mfg (workorder, sale_order, product_code, create_date, finish_time) values ('MS-WO3', 'MS-SO3', 'PRD-1', @p0, @p0)", DateTime.Now);
+            Run("mes_main", "insert into batches_OriginBatches (workorder, part_nbr, orig_batch_nbr, part_type, uom, CreateDate) values ('MS-WO3', 'CELL-1', 'MS-MB1', 'CELL', 'PC', @p0)", DateTime.Now);
+
+            new 母批();
+
+            var batch = Read<One.MesFactory.Batch>("mes_factory", $"select * from batch where _profile = '{Profile}' and workorder = 'MS-WO3'").Single();
+            Assert.Equal(("MS-MB1", "CELL-1", "CELL"), (batch.Code, batch.MatCode, batch.MatType));
+        }
+
+        // 47: an order distributed by the group goes through Business/ListDistOrder into the MES, and is marked distributed.
+        [Fact]
+        public void DistributedOrderReachesTheMes()
+        {
+            Run("mes_group", "delete from biz_sale_order where _key = 'ms-order'");
+            Run("mes_group", "insert into biz_sale_order (_key, _flag, status, sale_nbr, sale_num, product_num, product_endtime, product_code, customer) values ('ms-order', 1, 2, 'MS-SO9', 100, 100, '2030-01-01', 'PRD-9', 'C1')");
+            Run("mes_main", "delete from OrderData where SaleOrder = 'MS-SO9'");
+            Run("mes_main", "delete from config_products where product_code = 'PRD-9'");
+            Run("mes_main", "insert into config_products (product_code) values ('PRD-9')");
+            Run("mes_level4_iface", "delete from master_part where bom_part_nbr = 'PRD-9'");
+            Run("mes_level4_iface", "insert into master_part (bom_part_nbr, part_type, descriptions) values ('PRD-9', 'MODULE', '组件')");
+
+            new 订单下发();
+
+            Assert.Equal(Profile, Cell("mes_main", "select FactoryProfile from OrderData where SaleOrder = 'MS-SO9'"));
+            Assert.Equal("3", Cell("mes_group", "select status from biz_sale_order where _key = 'ms-order'"));
+        }
+
+        // 48: a stock-in task of the finished-goods WMS goes through Wh/TaskList into the MES pallet, and is marked finished.
+        [Fact]
+        public void StockInTaskReachesTheMes()
+        {
+            Run("mes_main", "delete from pack_pallets where pallet_nbr = 'MS-P2'");
+            Run("mes_main", "insert into pack_pallets (pallet_nbr, pallet_status) values ('MS-P2', 1)");
+            Run("wh", "delete from wh_task_record where _handler in ('PalletStockInUpdate', 'PalletContainerUpdate')");
+            var task = new WhTaskRecord { Key = "ms-task-2", Profile = Profile, Handler = "PalletStockInUpdate", Stage = 2, Content = Json.From(new PalletContainInfo { PalletNbr = "MS-P2", Status = 3, LocationDesc = "A-01", OperatorDesc = "仓管", HandleTimeStr = "2030-01-01 08:00:00" }).ToString() };
+            using (var db = Db("wh")) Assert.Null(db.Insert(task));
+
+            new 回写托盘信息同步();
+
+            Assert.Equal("3|A-01", Cell("mes_main", "select concat(pallet_status, '|', stock_in_location) from pack_pallets where pallet_nbr = 'MS-P2'"));
+            Assert.Equal("4", Cell("wh", "select _stage from wh_task_record where _key = 'ms-task-2'"));
+        }
+    }
+}
