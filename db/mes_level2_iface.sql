@@ -119,3 +119,20 @@ ALTER TABLE `separator_positions`
   ADD COLUMN IF NOT EXISTS `return_value` varchar(191),
   ADD COLUMN IF NOT EXISTS `separator_pos_desc` varchar(191),
   ADD COLUMN IF NOT EXISTS `active_flag` int;
+
+-- Read by the report web API (008_Warehouse); a table that stands above gets the columns it lacks.
+
+CREATE TABLE IF NOT EXISTS `iv` (`serial_nbr` varchar(191));
+ALTER TABLE `iv`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `env_temp` double,
+  ADD COLUMN IF NOT EXISTS `surf_temp` double;
+
+CREATE TABLE IF NOT EXISTS `PVM_Data` (`id` bigint);
+ALTER TABLE `PVM_Data`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
+  ADD COLUMN IF NOT EXISTS `barcode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `line_no` varchar(191),
+  ADD COLUMN IF NOT EXISTS `result1` varchar(191),
+  ADD COLUMN IF NOT EXISTS `result2` varchar(191),
+  ADD COLUMN IF NOT EXISTS `finish` datetime;

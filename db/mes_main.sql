@@ -613,3 +613,35 @@ CREATE TABLE IF NOT EXISTS `assembly_Reprintlog` (
 
 ALTER TABLE `df_areas`
   ADD COLUMN IF NOT EXISTS `plant_code` varchar(191);
+
+-- Read by the report web API (008_Warehouse); a table that stands above gets the columns it lacks.
+
+CREATE TABLE IF NOT EXISTS `df_pallet_status` (`pallet_status` int);
+ALTER TABLE `df_pallet_status`
+  ADD COLUMN IF NOT EXISTS `pallet_status` int,
+  ADD COLUMN IF NOT EXISTS `pallet_status_desc` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `df_source` (`source_value` varchar(191));
+ALTER TABLE `df_source`
+  ADD COLUMN IF NOT EXISTS `source_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `source_desc` varchar(191);
+
+-- 工单达成情况 (WOFinsihStatus.QueryInfo runs it through EXEC): one row per work order; empty arguments filter nothing.
+CREATE OR REPLACE PROCEDURE `prWOFinishStatus` (IN p_wo varchar(191), IN p_sales varchar(191), IN p_customer varchar(191), IN p_bt varchar(50), IN p_et varchar(50))
+SELECT w.create_date
+  , ifnull((SELECT min(a.create_date) FROM assembly_status a WHERE a.workorder = w.workorder), '') AS firstlottime
+  , ifnull(ds.source_desc, ifnull(w.customer, '')) AS customer, w.sale_order, w.workorder
+  , ifnull((SELECT a.serial_nbr FROM assembly_status a WHERE a.workorder = w.workorder ORDER BY a.create_date, a.serial_nbr LIMIT 1), '') AS firstlot
+  , w.product_code, w.plan_qty
+  , (SELECT count(DISTINCT t.serial_nbr) FROM trace_workstation_visit t JOIN config_workstation c ON c.wks_id = t.wks_id JOIN assembly_status a ON a.serial_nbr = t.serial_nbr WHERE a.workorder = w.workorder AND c.process_code = 'M15') AS laminationqty
+  , (SELECT count(DISTINCT t.serial_nbr) FROM trace_workstation_visit t JOIN config_workstation c ON c.wks_id = t.wks_id JOIN assembly_status a ON a.serial_nbr = t.serial_nbr WHERE a.workorder = w.workorder AND c.process_code = 'M45') AS ZKT
+  , (SELECT count(DISTINCT t.serial_nbr) FROM trace_workstation_visit t JOIN config_workstation c ON c.wks_id = t.wks_id JOIN assembly_status a ON a.serial_nbr = t.serial_nbr WHERE a.workorder = w.workorder AND c.process_code = 'N60') AS QXT
+  , ifnull((SELECT group_concat(DISTINCT ms.descriptions) FROM trace_componnet_lot l JOIN assembly_status a ON a.serial_nbr = l.serial_nbr JOIN mes_level4_iface.master_supplier ms ON ms.supplier_code = l.supplier_code WHERE a.workorder = w.workorder AND l.part_type = 'CELL'), '') AS cell_supplier_desc
+  , ifnull((SELECT group_concat(DISTINCT ca.attr_value) FROM trace_componnet_lot l JOIN assembly_status a ON a.serial_nbr = l.serial_nbr JOIN config_mat_cell_attr ca ON ca.part_nbr = l.part_nbr AND ca.attr_code = 'cell_uop' WHERE a.workorder = w.workorder AND l.part_type = 'CELL'), '') AS cell_uop
+  , (SELECT concat(count(CASE WHEN a.final_grade = 'A' THEN 1 END), '|', count(CASE WHEN a.final_grade = 'B' THEN 1 END), '|', count(CASE WHEN a.final_grade = 'C' THEN 1 END)) FROM assembly_status a WHERE a.workorder = w.workorder) AS gradeqty
+  , (SELECT concat(ifnull(round(max(iv.pmax), 2), 0), '|', ifnull(round(min(iv.pmax), 2), 0), '|', ifnull(round(avg(iv.pmax), 2), 0)) FROM mes_level2_iface.iv iv JOIN assembly_status a ON a.serial_nbr = iv.serial_nbr WHERE a.workorder = w.workorder) AS testpower
+FROM wo_mfg w
+LEFT JOIN df_source ds ON ds.source_value = w.customer
+WHERE (ifnull(p_wo, '') = '' OR w.workorder = p_wo) AND (ifnull(p_sales, '') = '' OR w.sale_order = p_sales) AND (ifnull(p_customer, '') = '' OR w.customer = p_customer)
+  AND (ifnull(p_bt, '') = '' OR ifnull(p_et, '') = '' OR (w.create_date >= p_bt AND w.create_date <= p_et))
+ORDER BY w.create_date DESC, w.workorder;

@@ -12,7 +12,7 @@ namespace One.Wms
     {
         #region 服务
 
-        /// <summary>创建成品仓服务：连接厂区的成品仓数据库（WhDB）。</summary>
+        /// <summary>创建成品仓服务：连接厂区的成品仓数据库（WhDB）；未指定语言时提示文本用中文。</summary>
         public static TService NewWhService<TService>(this Service poly, string profile, OneLanguage lang = null) where TService : WhService, new()
         {
             if (poly == null) throw new ArgumentNullException(nameof(poly));
@@ -22,7 +22,7 @@ namespace One.Wms
             service.Source = source;
             service.Profile = profile;
             service.Poly = poly;
-            service.Lang = lang;
+            service.Lang = lang ?? new OneLanguage(null);
             service.Init();
             return service;
         }

@@ -140,13 +140,16 @@ namespace Tests
             Assert.Equal("指定的 Code 已经存在，无法再次添加。", (string)Web.Call(WebPrograms.MesGroup, "Open/AddWmsSupplier?profile=" + P.Profile, new { data = new { Code = code, Name = "x" } }, token: WebPrograms.AppToken)["message"]);
         }
 
+        const string Product = "M0000000000000B545";
+
         /// <summary>MES applies one packed pallet of two modules for stock-in, and the PDA puts it away; the pallet's number.</summary>
         string StockIn()
         {
             var pallet = "P" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var apply = "A" + pallet;
-            var modules = new[] { pallet + "1", pallet + "2" }.Select(x => new { serial_nbr = x, pallet_nbr = pallet, product_code = "M-1", final_grade = "A", Profile = P.Profile });
-            var info = new { applyIn = new { applyId = apply, userName = "mes", Profile = P.Profile }, assembliesList = modules, pack_palletList = new[] { new { Key = Guid.NewGuid().ToString("N"), pallet_nbr = pallet, product_code = "M-1", final_grade = "A", pallet_qty = 2, Profile = P.Profile } } };
+            // The profile of the programs (telratra) checks the applicant's account and derives each module's material from product code and power grade.
+            var modules = new[] { pallet + "1", pallet + "2" }.Select(x => new { serial_nbr = x, pallet_nbr = pallet, product_code = Product, power_grade = 545, final_grade = "A", Profile = P.Profile });
+            var info = new { applyIn = new { applyId = apply, userName = P.User, Profile = P.Profile }, assembliesList = modules, pack_palletList = new[] { new { Key = Guid.NewGuid().ToString("N"), pallet_nbr = pallet, product_code = Product, power_grade = 545, final_grade = "A", pallet_qty = 2, Profile = P.Profile } } };
             Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/ApplyForWarehousing?profile=" + P.Profile, info, P.Ticket));
             Assert.Contains("已经申请入库", (string)Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/ApplyForWarehousing?profile=" + P.Profile, info, P.Ticket)));
             var scan = new { data = new { pack_pallet = pallet, StockId = "S01", StockName = "成品一库", LocationId = "L01", LocationName = "A-01" } };
@@ -172,8 +175,9 @@ namespace Tests
         public void WhOpenListsTheApplicationWithoutALogin()
         {
             var pallet = StockIn();
-            var list = Web.Ok(Web.Call(WebPrograms.Wms, "WhOpen/GetApplyStorageInList?profile=" + P.Profile + "&applyno=A" + pallet));
-            Assert.Equal("A" + pallet, (string)list["dataList"].Single()["applyId"]);
+            var apply = Cell("select _key from wh_apply where applyId = @value", "A" + pallet);
+            var pallets = Web.Ok(Web.Call(WebPrograms.Wms, "WhOpen/GetApplyDetailList?profile=" + P.Profile + "&applykey=" + apply));
+            Assert.Equal(pallet, (string)pallets.Single()["pallet_nbr"]);
         }
 
         [Fact]
@@ -199,6 +203,94 @@ namespace Tests
             Assert.Equal("9", Cell("select status from wh_pack_pallets where _key = @value", key));
             Assert.Equal("9", Cell("select status from wh_delivery_ord where _key = @value", orderKey));
             Assert.Equal("未登录。", (string)Web.Call(WebPrograms.Wms, "whDelivery/DeliveryExecu?profile=" + P.Profile + "&key=" + orderKey, ticket: "bad")["message"]);
+        }
+
+        [Fact]
+        public void CustomerIsAddedThenEditedByCode()
+        {
+            var code = "K" + P.Id;
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/AddOrEditCustomerByCode?code=" + code + "&name=一&country=CN", ticket: P.Ticket));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/AddOrEditCustomerByCode?code=" + code + "&name=二&country=CN", ticket: P.Ticket));
+            Assert.Equal("二", (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/GetCustomerByCode?code=" + code, ticket: P.Ticket)).Single()["Name"]);
+        }
+
+        [Fact]
+        public void OutSourceSavesIvDataOnce()
+        {
+            var serial = "O" + P.Id;
+            var body = new { data = new { data = new[] { new { serial_nbr = serial, final_grade = "A", pmax = "548.4" } } } };
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "OutSource/UploadIvData?profile=" + P.Profile, body, P.Ticket));
+            using (var db = OneProgram.GetSource("mes_group")) Assert.Equal("548.4", db.Query("select pmax from outsourceelandivdate where serial_nbr = @serial", new { serial }).Text(0, 0));
+            Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "OutSource/UploadIvData?profile=" + P.Profile, body)["message"]);
+        }
+
+        [Fact]
+        public void ViewKeepsTheSyncedResult()
+        {
+            var template = "T" + P.Id;
+            var query = "View/DataSync?sync-key=k1&sync-token=t1&profile=" + P.Profile + "&template=" + template + "&year=2024&month=5&day=1&hour=8";
+            Web.Ok(Web.Call(WebPrograms.MesGroup, query, new { rows = 3 }, P.Ticket));
+            Assert.Equal(3, (int)Web.Ok(Web.Call(WebPrograms.MesGroup, "View/GetResultJson?profile=" + P.Profile + "&template=" + template, ticket: P.Ticket))["rows"]);
+            Assert.Equal("时间节点无效。", (string)Web.Call(WebPrograms.MesGroup, query.Replace("month=5", "month=13"), new { rows = 3 }, P.Ticket)["message"]);
+        }
+
+        [Fact]
+        public void WhSalesReturnRefusesAnUnknownBatch()
+        {
+            Assert.Equal("JArray", Web.Ok(Web.Call(WebPrograms.Wms, "WhSalesReturn/ListHead?profile=" + P.Profile, ticket: P.Ticket)).GetType().Name);
+            Assert.Equal("发货批次不存在。", (string)Web.Call(WebPrograms.Wms, "WhSalesReturn/ReturnSerials?profile=" + P.Profile + "&pallet_nbr=P1&batchKey=none", ticket: P.Ticket)["message"]);
+        }
+
+        [Fact]
+        public void ServerTranslatesWithTheStoredStrings()
+        {
+            using (var db = OneProgram.GetSource("mes_group"))
+            {
+                OneLanguage.Initialize(db);
+                db.Execute("delete from one_language where _id = 990201");
+                db.Insert(new One.Tables.LanguageString { Id = 990201, Code = "en", Text = "Pallet" });
+            }
+            Assert.Contains("Pallet", Web.Ok(Web.Call(WebPrograms.Wms, "Server/ListLanguageStrings", ticket: P.Ticket)).ToString());
+            using (var client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Add("Accept-Language", "en");
+                var answer = JObject.Parse(client.GetStringAsync("http://127.0.0.1:" + WebPrograms.Wms + "/Server/LangFirst?id=990201&chinese=托盘").Result);
+                Assert.Equal("Pallet", (string)Web.Ok(answer)["text"]);
+            }
+        }
+
+        [Fact]
+        public void MesListsTheStocksOfThePeldanorErp()
+        {
+            using (var poly = new One.MesGroup.Poly.Service())
+            {
+                if (!poly.GetFactoryByProfile("talbenix")) Assert.Null(poly.AddFactory(new One.MesGroup.Poly.Factory { Profile = "talbenix", Alias = "talbenix" }));
+            }
+            using (var erp = new Apewer.Source.MySql("127.0.0.1", "U9CEDB", "one", "one"))
+            {
+                foreach (var statement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "U9CEDB.sql")).Split(";\n").Where(x => x.Contains("CREATE TABLE"))) Assert.True(erp.Execute(statement).Success, statement);
+                foreach (var sql in new[] { "delete from cust_organization", "delete from cust_warehouse", "delete from cust_bin", "insert into cust_organization values (19, 'N019'), (7, 'N007')",
+                    "insert into cust_warehouse values (1901, '成品库', 19), (1902, '空库', 19), (701, '他厂库', 7)", "insert into cust_bin values (190101, 'B1', 1901), (70101, 'B1', 701)" })
+                    Assert.True(erp.Execute(sql).Success, sql);
+            }
+            var stocks = Web.Ok(Web.Call(WebPrograms.MesGroup, "MES/ListErpStock?profile=talbenix"));
+            Assert.Equal("1901|成品库", string.Join(",", stocks.Select(x => (string)x["v"] + "|" + (string)x["t"])));
+            Assert.Equal("配置文件【nope】无效。", (string)Web.Call(WebPrograms.MesGroup, "MES/ListErpStock?profile=nope")["message"]);
+        }
+
+        [Fact]
+        public void TestCallsTheJalvirioErpWithItsSignature()
+        {
+            // The programs' One.json points jalvirio-erp-test-site at the stand-in's default address.
+            var erp = JalvirioErpServer.Program.Start("http://127.0.0.1:8095", Path.Combine(AppContext.BaseDirectory, "jalvirio.json"), 705,
+                "CONSUMER_KEY_PLACEHOLDER", "CONSUMER_SECRET_PLACEHOLDER", "ACCESS_TOKEN_PLACEHOLDER", "TOKEN_SECRET_PLACEHOLDER");
+            try
+            {
+                var answer = Web.Ok(Web.Call(WebPrograms.Wms, "Test/JalvirioErpTest"));
+                Assert.Equal(200, (int)answer["code"]);
+                Assert.Equal(new[] { "10.01.545.A", "10.01.545.B" }, answer["data"].Select(x => (string)x["itemcode2"]));
+            }
+            finally { erp.StopAsync().Wait(); }
         }
 
         [Fact]

@@ -13,6 +13,7 @@ using Warehouse.DAL.Report;
 using Warehouse.DAL.Report.BaseDal;
 using Warehouse.DAL.WarehouseReport;
 using Warehouse.WebApi;
+using Warehouse.WebApi.Model;
 using Xunit;
 
 namespace Tests
@@ -24,7 +25,7 @@ namespace Tests
         public WarehouseTests()
         {
             OneProgram.Initialize("008_Warehouse/One.json");
-            foreach (var store in new[] { "mes_auth", "mes_main", "wh" })
+            foreach (var store in new[] { "mes_auth", "mes_main", "wh", "mes_level2_iface", "mes_level4_iface" })
             {
                 var text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", store + ".sql"));
                 var statements = text.Split(";\n").Select(x => string.Join("\n", x.Split('\n').Where(l => !l.TrimStart().StartsWith("--")))).Where(x => x.Trim().Length > 0);
@@ -44,11 +45,11 @@ namespace Tests
             }
         }
 
-        static JObject Body(IHttpActionResult result)
+        static JToken Body(IHttpActionResult result)
         {
             var content = result.ExecuteAsync(CancellationToken.None).Result.Content;
             var bytes = (byte[])typeof(HttpContent).GetMethod("ReadBytes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(content, null);
-            return JObject.Parse(System.Text.Encoding.UTF8.GetString(bytes));
+            return JToken.Parse(System.Text.Encoding.UTF8.GetString(bytes));
         }
 
         /// <summary>Exposes ApiProgram's Kestrel.</summary>
@@ -91,6 +92,86 @@ namespace Tests
                 if (jwt != null) request.Headers.Add("Authorization", "Bearer " + jwt);
                 return JObject.Parse(client.Send(request).Content.ReadAsStringAsync().Result);
             }
+        }
+
+        static JObject Get(string pathAndQuery)
+        {
+            using (var client = new System.Net.Http.HttpClient()) return JObject.Parse(client.GetStringAsync("http://127.0.0.1:" + Port + "/" + pathAndQuery).Result);
+        }
+
+        /// <summary>A work order of 3 modules (2 packed on one pallet, 2 tested, grades A, A, B) and its passes of the M15 and M45 stations.</summary>
+        static void AddWorkOrder()
+        {
+            Run("mes_main", "delete from wo_mfg where workorder = 'WT-WO1'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'WT-S%'");
+            Run("mes_main", "delete from pack_pallets where pallet_nbr like 'WT-P%'");
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'WT-S%'");
+            Run("mes_main", "delete from config_workstation where wks_id like 'WT-K%'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr like 'WT-S%'");
+            Run("mes_main", "insert into wo_mfg (workorder, sale_order, customer, product_code, plan_qty, create_date, area_code) values ('WT-WO1', 'WT-SO', 'WT-C', 'P550', 3, '2031-05-01', 'WT1')");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder, final_grade, power_grade, create_date, pallet_nbr, pack_seq) values ('WT-S1', 'WT-WO1', 'A', '550', '2031-05-01 08:00', 'WT-P1', 1), ('WT-S2', 'WT-WO1', 'A', '550', '2031-05-01 09:00', 'WT-P1', 2), ('WT-S3', 'WT-WO1', 'B', null, '2031-05-01 10:00', null, null)");
+            Run("mes_main", "insert into pack_pallets (pallet_nbr, workorder, product_code, pallet_qty, power_grade, final_grade, pack_date, pallet_status) values ('WT-P1', 'WT-WO1', 'P550', 2, '550', 'A', '2031-05-01 12:00', 3)");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code) values ('WT-K1', 'M15'), ('WT-K2', 'M45')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, wks_id) values ('WT-S1', 'WT-K1'), ('WT-S2', 'WT-K1'), ('WT-S1', 'WT-K2')");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, pmax, voc, wks_visit_date) values ('WT-S1', 551.2, 49.5, '2031-05-01 11:00'), ('WT-S2', 549.8, 49.1, '2031-05-01 11:05')");
+        }
+
+        [Fact]
+        public void HomeBoardRatesTheModulesWithoutDefectsPerHour()
+        {
+            Run("mes_level2_iface", "delete from el where serial_nbr like 'WT-E%'");
+            Run("mes_main", "delete from defects where serial_nbr like 'WT-E%'");
+            Run("mes_level2_iface", "insert into el (serial_nbr, process_code, wks_visit_date) values ('WT-E1', 'HEL', '2031-06-01 08:10'), ('WT-E2', 'HEL', '2031-06-01 08:20'), ('WT-E3', 'HEL', '2031-06-01 09:30'), ('WT-E4', 'QEL', '2031-06-01 09:40')");
+            Run("mes_main", "insert into defects (serial_nbr, defect_type_id) values ('WT-E1', 1), ('WT-E1', 2), ('WT-E4', 1)");
+            Serve();
+
+            var data = Get("api/home/rateOfMolding?begin=2031-06-01 08:00&end=2031-06-01 10:00")["data"];
+
+            Assert.Equal(new[] { (1.0, 2.0), (1.0, 1.0) }, data["inCurrent"].Select(x => ((double)x["Numerator"], (double)x["Denominator"])).ToArray());
+            Assert.Equal((2.0, 3.0), ((double)data["current"]["Numerator"], (double)data["current"]["Denominator"]));
+        }
+
+        [Fact]
+        public void WorkOrderCompletionCountsStationsGradesAndPower()
+        {
+            AddWorkOrder();
+
+            var rows = Body(new WOFinsihStatusNewController().QueryInfoNew(new WOFinsihStatusModel { WorkOrder = "WT-WO1" }))["data"]["knowledges"];
+
+            var row = Assert.Single(rows);
+            Assert.Equal(("WT-SO", "3", "2", "1", "0"), ((string)row["sale_order"], (string)row["plan_qty"], (string)row["laminationqty"], (string)row["ZKT"], (string)row["QXT"]));
+            Assert.Equal(("2", "1", "0"), ((string)row["A"], (string)row["B"], (string)row["C"]));
+            Assert.Equal(("551.20", "549.80", "550.50"), ((string)row["ZG"], (string)row["LH"], (string)row["HC"]));
+        }
+
+        [Fact]
+        public void PackOutputListsThePalletModulesWithTheirTests()
+        {
+            AddWorkOrder();
+
+            var data = Body(new PackOutputNewController().QueryInfoRRNew(new PackOutputNewModel { PalletNum = "WT-P1\nWT-P9", WorkOrder = new List<string> { "WT-WO1" } }))["data"];
+
+            Assert.Equal(new[] { ("WT-S1", 551.2), ("WT-S2", 549.8) }, data.Select(x => ((string)x["serial_nbr"], (double)x["pmax"])).ToArray());
+            Assert.Empty(Body(new PackOutputNewController().QueryInfoRRNew(new PackOutputNewModel { PalletNum = "WT-P1", TestTimeBegin = "2031-05-02" }))["data"]);
+        }
+
+        [Fact]
+        public void FinishedGoodsStockHoldsThePalletsInStockNotShipped()
+        {
+            AddWorkOrder();
+            Run("mes_main", "insert into pack_pallets (pallet_nbr, workorder, product_code, pallet_qty, power_grade, final_grade) values ('WT-P2', 'WT-WO1', 'P550', 30, '545', 'A'), ('WT-P3', 'WT-WO1', 'P550', 31, '545', 'A')");
+            Run("wh", "delete from tstock where id = 9801");
+            Run("wh", "delete from tstoragelocation where id = 9801");
+            Run("wh", "delete from tstockinlog where palletno like 'WT-P%'");
+            Run("wh", "delete from tstockoutlog where palletno like 'WT-P%'");
+            Run("wh", "insert into tstock (id, name, status) values (9801, '成品一库', 1)");
+            Run("wh", "insert into tstoragelocation (id, stockid, locationname) values (9801, 9801, 'A-01')");
+            Run("wh", "insert into tstockinlog (id, palletno, storagelocationid, status, createtime) values (980101, 'WT-P1', 9801, 3, '2031-05-02'), (980102, 'WT-P2', 9801, 3, '2031-05-02'), (980103, 'WT-P3', 9801, 3, '2031-05-02')");
+            Run("wh", "insert into tstockoutlog (id, palletno, stockinlogid, stockouttype) values (980101, 'WT-P3', 980103, 1)");
+
+            var rows = Body(new DepotController().FinishedInventory(JObject.Parse("{ tstock: '9801' }")));
+
+            Assert.Equal(new[] { ("WT-P1", "A-01", 2), ("WT-P2", "A-01", 30) }, rows.Select(x => ((string)x["palletno"], (string)x["locationname"], (int)x["pallet_qty"])).ToArray());
         }
 
         [Fact]

@@ -1,3 +1,5 @@
+extern alias MesSyncApi;
+
 using Apewer;
 using Apewer.Source;
 using One;
@@ -39,8 +41,7 @@ namespace Tests
             {
                 if (_started) return;
                 Prepare();
-                // 010's start (its Program in the global namespace): Initialize runs in the constructor.
-                Activator.CreateInstance(typeof(SyncController).Assembly.GetType("Program"));
+                new MesSyncApi::Program();
                 new Thread(() => Host.Serve(Port)) { IsBackground = true }.Start();
                 for (var i = 0; i < 100; i++)
                 {
@@ -134,16 +135,15 @@ namespace Tests
         [Fact]
         public void SecurityCodesReachTheGroup()
         {
-            var id = 900000 + DateTime.Now.Second * 100 + DateTime.Now.Millisecond / 10;
             Run("mes_main", "delete from wks_SerialSecurityCode_Log where serial_nbr = 'MS-SC1'");
-            Run("mes_main", "insert into wks_SerialSecurityCode_Log (id, serial_nbr, SecurityCode, create_date, wks_id, Operator, qrCode) values (@p0, 'MS-SC1', 'SC-0001', @p1, 'W1', 'op', 'QR-1')", id, DateTime.Now);
+            Run("mes_main", "insert into wks_SerialSecurityCode_Log (id, serial_nbr, SecurityCode, create_date, wks_id, Operator, qrCode) values (900001, 'MS-SC1', 'SC-0001', @p0, 'W1', 'op', 'QR-1')", DateTime.Now);
             Run("mes_factory", "delete from securitycode where serial_nbr = 'MS-SC1' or id >= 900000");
             Run("mes_group", "delete from securitycode where serial_nbr = 'MS-SC1'");
 
             new 组件防伪码();
 
             var code = Read<One.MesGroup.Poly.SecurityCode>("mes_group", "select * from securitycode where serial_nbr = 'MS-SC1'").Single();
-            Assert.Equal((Profile, "SC-0001", "QR-1", (long)id), (code.Profile, code.security_code, code.qr_code, code.id));
+            Assert.Equal((Profile, "SC-0001", "QR-1", 900001L), (code.Profile, code.security_code, code.qr_code, code.id));
         }
 
         // 42: the MES shifts go through Poly/SaveShift to the poly DB.
@@ -164,7 +164,7 @@ namespace Tests
         public void BatchTaskReachesTheMes()
         {
             Run("mes_main", "delete from batches_OriginBatches where orig_batch_nbr = 'MS-B1'");
-            Run("wh", "delete from rm_task_record where _handler in ('AddBatch', 'AddSubBatch')");
+            Run("wh", "delete from rm_task_record where _key = 'ms-task-1'");
             var task = new RmTaskRecord { Key = "ms-task-1", Profile = Profile, Handler = "AddBatch", Stage = 2, Content = Json.From(new MESBatchAddModel { BatchNumber = "MS-B1", MaterialCode = "M-1", MaterialTypeCode = "GLASS", Number = 12, WorkOrder = "MS-WO2", Uom = "PC", SupplierCode = "S1" }).ToString() };
             using (var db = Db("wh")) Assert.Null(db.Insert(task));
 
@@ -182,7 +182,7 @@ namespace Tests
             Run("mes_group", "insert into _poly_variable (_key, _flag, _factory, _field, _value) values ('ms-var-1', 1, 'ms-factory', 'WhMigrateEnabled', 'true')");
             Run("wh", "delete from tstock");
             Run("wh", "insert into tstock (id, name, status) values (7, '成品一库', 1)");
-            Run("wh", "delete from rm_stock where _key = 'old-7'");
+            Run("wh", "delete from rm_stock where _key like 'old-%'");
             Run("wh", "delete from rm_options_type where _key = 'ms-type'");
             Run("wh", "delete from rm_options where _key = 'ms-option'");
             Run("wh", "insert into rm_options_type (_key, _flag, name) values ('ms-type', 1, '仓库类型')");
@@ -248,7 +248,7 @@ namespace Tests
         {
             Run("mes_main", "delete from pack_pallets where pallet_nbr = 'MS-P2'");
             Run("mes_main", "insert into pack_pallets (pallet_nbr, pallet_status) values ('MS-P2', 1)");
-            Run("wh", "delete from wh_task_record where _handler in ('PalletStockInUpdate', 'PalletContainerUpdate')");
+            Run("wh", "delete from wh_task_record where _key = 'ms-task-2'");
             var task = new WhTaskRecord { Key = "ms-task-2", Profile = Profile, Handler = "PalletStockInUpdate", Stage = 2, Content = Json.From(new PalletContainInfo { PalletNbr = "MS-P2", Status = 3, LocationDesc = "A-01", OperatorDesc = "仓管", HandleTimeStr = "2030-01-01 08:00:00" }).ToString() };
             using (var db = Db("wh")) Assert.Null(db.Insert(task));
 

@@ -7,6 +7,7 @@ using System.Linq;
 
 namespace One.MesGroup.Cron.View
 {
+    [Cron(CronCycle.Hourly, 0)]
     public class 高管看板
     {
         public 高管看板()

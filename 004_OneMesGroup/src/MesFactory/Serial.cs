@@ -10,25 +10,25 @@ namespace One.MesFactory
     public class Serial : FactoryRecord
     {
 
-        [Column("serial_nbr", ColumnType.NVarChar, 191)]
+        [Column("serial_nbr", ColumnType.NVarChar, 128)]
         public string serial_nbr { get; set; }
 
         [Column("serial_trace", ColumnType.Long)]
         public long serial_trace { get; set; }
 
-        [Column("pallet_nbr", ColumnType.NVarChar, 191)]
+        [Column("pallet_nbr", ColumnType.NVarChar, 128)]
         public string pallet_nbr { get; set; }
 
-        [Column("wo_code", ColumnType.NVarChar, 191)]
+        [Column("wo_code", ColumnType.NVarChar, 128)]
         public string wo_code { get; set; }
 
         [Column("wo_code_ex", ColumnType.NVarChar, 191)]
         public string wo_code_ex { get; set; }
 
-        [Column("ord_code", ColumnType.NVarChar, 191)]
+        [Column("ord_code", ColumnType.NVarChar, 128)]
         public string ord_code { get; set; }
 
-        [Column("prd_code", ColumnType.NVarChar, 191)]
+        [Column("prd_code", ColumnType.NVarChar, 128)]
         public string prd_code { get; set; }
 
         [Column("serial_prefix", ColumnType.NVarChar, 191)]

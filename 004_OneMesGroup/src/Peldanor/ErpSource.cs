@@ -19,10 +19,10 @@ namespace One.MesGroup.Peldanor
         private const string ProductEnv = "Data Source=10.80.9.53; Initial Catalog=U9CEDB; User ID=mes; Password=<password>";
 
         /// <summary>
-        /// Always connects to the ProductEnv connection string; TestEnv is declared but not used by
-        /// this constructor.
+        /// Connects to the connection string of the setting peldanor-erp-source, else to ProductEnv;
+        /// TestEnv is declared but not used by this constructor.
         /// </summary>
-        public ErpSource() : base(ProductEnv, (Timeout)null)
+        public ErpSource() : base(OneProgram.Settings("peldanor-erp-source") ?? ProductEnv, (Timeout)null)
         {
         }
 

@@ -177,12 +177,12 @@ namespace Warehouse
 namespace System.Data.Entity
 {
     /// <summary>
-    /// This class is empty and abstract, so the properties typed with it only name an entity type
-    /// and offer nothing to query or save. If EntityFramework is also referenced, this source
-    /// declaration takes precedence within the project, with compiler warning CS0436.
+    /// The rest of this class stands in One/MesReport/Dao.DbSet.cs. If EntityFramework is also
+    /// referenced, this source declaration takes precedence within the project, with compiler
+    /// warning CS0436.
     /// </summary>
     [Obsolete]
-    internal abstract class DbSet<T>
+    internal partial class DbSet<T>
     {
 
     }
@@ -309,13 +309,17 @@ namespace System.ComponentModel.DataAnnotations.Schema
     internal class ColumnAttribute : Attribute
     {
         /// <summary>
-        /// The optional name lets [Column] appear bare as well as with a name. The name is dropped,
-        /// while Order and TypeName, given as named arguments, keep their values.
+        /// The optional name lets [Column] appear bare as well as with a name. The name, Order and
+        /// TypeName keep their values.
         /// </summary>
         [Obsolete]
         public ColumnAttribute(string name = null)
         {
+            Name = name;
         }
+
+        [Obsolete]
+        public string Name { get; }
 
         [Obsolete]
         public int Order { get; set; }
@@ -327,25 +331,27 @@ namespace System.ComponentModel.DataAnnotations.Schema
     [Obsolete]
     internal class DatabaseGeneratedAttribute : Attribute
     {
-        /// <summary>
-        /// The option passed in is discarded.
-        /// </summary>
         [Obsolete]
         public DatabaseGeneratedAttribute(DatabaseGeneratedOption databaseGeneratedOption)
         {
+            DatabaseGeneratedOption = databaseGeneratedOption;
         }
+
+        [Obsolete]
+        public DatabaseGeneratedOption DatabaseGeneratedOption { get; }
     }
 
     [Obsolete]
     internal class TableAttribute : Attribute
     {
-        /// <summary>
-        /// The table name is discarded.
-        /// </summary>
         [Obsolete]
         public TableAttribute(string tableName)
         {
+            Name = tableName;
         }
+
+        [Obsolete]
+        public string Name { get; }
     }
 }
 

@@ -11,7 +11,7 @@ namespace Apewer.Source
     /// <summary>
     /// Rewrites the T-SQL forms that MariaDB (in sql_mode MSSQL) lacks, token by token, outside string literals:
     /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
-    /// CAST(x AS type), WITH(NOLOCK), #temp tables, SELECT .. INTO #t, DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t.
+    /// CAST(x AS type), WITH(NOLOCK), #temp tables, SELECT .. INTO #t, DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc.
     /// </summary>
     internal sealed class TSql
     {
@@ -485,6 +485,27 @@ namespace Apewer.Source
                     if (w == "declare" && KindAt(next) == Kind.Var)
                     {
                         i = Declare(sb, next) - 1;
+                        continue;
+                    }
+
+                    // EXEC[UTE] proc [@p =] value, ..: CALL proc(value, ..), the values in the order written.
+                    if ((w == "exec" || w == "execute") && KindAt(next) == Kind.Word)
+                    {
+                        var name = next;
+                        while (Is(Next(name), ".")) name = Next(Next(name));
+                        var end = StatementEnd(Next(name), false);
+                        var values = new List<string>();
+                        if (Next(name) < end)
+                        {
+                            foreach (var (start, stop) in Args(Next(name) - 1, end))
+                            {
+                                var value = Next(start - 1);
+                                if (KindAt(value) == Kind.Var && Is(Next(value), "=")) value = Next(Next(value));
+                                values.Add(Emit(value, stop).Trim());
+                            }
+                        }
+                        sb.Append("call ").Append(Emit(next, name + 1).Trim()).Append('(').Append(string.Join(", ", values)).Append(')');
+                        i = end - 1;
                         continue;
                     }
                 }

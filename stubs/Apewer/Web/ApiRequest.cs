@@ -51,7 +51,7 @@ namespace Apewer.Web
         /// <summary>请求 JSON 的 data 属性；没有该属性时为请求 JSON 本身。</summary>
         public Json Data { get; internal set; }
 
-        /// <summary>获取参数：依次查找 URL 查询与表单、请求 JSON 和 Data 的属性，返回第一个非空的值。</summary>
+        /// <summary>获取参数：依次查找 URL 查询与表单、请求 JSON 和 Data 的属性，返回第一个非空的值；都没有时返回 NULL（调用方写 Parameter(x) ?? 默认值）。</summary>
         public string Parameter(string name, params string[] alternates)
         {
             var value = GetParameter(name);
@@ -64,7 +64,7 @@ namespace Apewer.Web
                     if (!string.IsNullOrEmpty(value)) return value;
                 }
             }
-            return "";
+            return null;
         }
 
         string GetParameter(string name)

@@ -295,5 +295,94 @@ where vt.visit_type in ('M','H','RL','S')";
             }
         }
 
+        /// <summary>
+        /// 包装产出统计：托盘中每块组件的包装、测试（IV）、防伪码、电池片与柜号信息。
+        /// lot、container、pallet 是控制器拼好的引号列表（'a','b'），其值作参数传入。
+        /// </summary>
+        public List<dynamic> QueryInfo(string workshop, string bt, string et, string lot, string container, string pallet, string check, List<string> workorder)
+        {
+            using (var db = new mesModel())
+            {
+                var ps = new Dictionary<string, object>();
+                var where = ps.And("wm.area_code", "=", "workshop", workshop)
+                    + ps.And("ppk.pack_date", ">=", "bt", bt)
+                    + ps.And("ppk.pack_date", "<=", "et", et)
+                    + ps.AndIn("wh.containerno", "container", SqlParameters.Unquote(container))
+                    + ps.AndIn("ppk.pallet_nbr", "pallet", SqlParameters.Unquote(pallet))
+                    + ps.AndIn("ast.serial_nbr", "lot", SqlParameters.Unquote(lot))
+                    + ps.And("ppk.check_nbr", "=", "check", check)
+                    + ps.AndIn("ast.workorder", "wo", workorder);
+                string sql = @"select ast.serial_nbr, isnull(sc.SecurityCode, '') SecurityCode, ast.pallet_nbr, isnull(ast.pack_seq, 0) pack_seq, ast.workorder, isnull(wm.sale_order, '') sale_order
+      , isnull(convert(varchar(100), ast.pack_date, 120), '') pack_date, isnull(convert(varchar(100), iv.wks_visit_date, 120), '') wks_visit_date, isnull(iv.wks_id, '') wks_id
+      , isnull(ast.power_grade, '') power_grade, isnull(ast.current_grade, '') current_grade, isnull(ast.exterior_grade, '') exterior_grade, isnull(ast.el_grade, '') el_grade, isnull(ast.final_grade, '') final_grade
+      , isnull(iv.voc, 0) voc, isnull(iv.isc, 0) isc, isnull(iv.pmax, 0) pmax, isnull(iv.vpm, 0) vpm, isnull(iv.ipm, 0) ipm, isnull(iv.ff, 0) ff, isnull(iv.rs, 0) rs, isnull(iv.rsh, 0) rsh, isnull(iv.eff, 0) eff
+      , isnull(iv.env_temp, 0) env_temp, isnull(iv.surf_temp, 0) tmod
+      , isnull(cell.lot_nbr, '') cell_lot, isnull(ms.descriptions, '') cell_supplier
+      , isnull(ca.cell_uop, '') cell_uop, isnull(ca.cell_color, '') cell_color, isnull(ca.cell_grade, '') cell_grade, isnull(ca.cell_type, '') cell_type, isnull(ca.cell_eff, '') cell_eff
+      , isnull(dps.pallet_status_desc, '') pallet_status_desc, isnull(wh.containerno, '') container_nbr, isnull(ppk.check_nbr, '') check_nbr
+from mes_main.dbo.pack_pallets ppk
+join mes_main.dbo.assembly_status ast on ast.pallet_nbr = ppk.pallet_nbr
+left join mes_level2_iface.dbo.iv iv on iv.serial_nbr = ast.serial_nbr
+left join (select serial_nbr, max(SecurityCode) SecurityCode from mes_main.dbo.wks_SerialSecurityCode_Log group by serial_nbr) sc on sc.serial_nbr = ast.serial_nbr
+left join mes_main.dbo.trace_componnet_lot cell on cell.serial_nbr = ast.serial_nbr and cell.part_type = 'CELL'
+left join mes_level4_iface.dbo.master_supplier ms on ms.supplier_code = cell.supplier_code
+left join (select part_nbr
+      , max(case when attr_code = 'cell_uop' then attr_value end) cell_uop, max(case when attr_code = 'cell_color' then attr_value end) cell_color
+      , max(case when attr_code = 'cell_grade' then attr_value end) cell_grade, max(case when attr_code = 'cell_type' then attr_value end) cell_type
+      , max(case when attr_code = 'cell_eff' then attr_value end) cell_eff
+    from mes_main.dbo.config_mat_cell_attr group by part_nbr) ca on ca.part_nbr = cell.part_nbr
+left join mes_main.dbo.df_pallet_status dps on dps.pallet_status = ppk.pallet_status
+left join mes_main.dbo.wo_mfg wm on wm.workorder = ast.workorder
+left join wh.dbo.tcontainerpallet wh on wh.palletno = ast.pallet_nbr
+where 1=1 " + where + @"
+order by ppk.pallet_nbr, ast.pack_seq";
+                return db.DynamicListFromSql(sql, ps).ToList();
+            }
+        }
+
+        /// <summary>
+        /// 包装产出统计（MW装箱页面）：与 QueryInfo 相同的行。
+        /// </summary>
+        public List<dynamic> QueryInfoRR(string workshop, string bt, string et, string lot, string container, string pallet, string check, List<string> workorder)
+        {
+            return QueryInfo(workshop, bt, et, lot, container, pallet, check, workorder);
+        }
+
+        /// <summary>
+        /// 包装详细信息：托盘中每块组件的 IV 测试值、档位，与耐压测试（PVM）的接地电阻、直流耐压结果。
+        /// palletLikes 中的每一项按托盘号的一部分匹配。
+        /// </summary>
+        public List<dynamic> QueryDetailInfo(string workshop, string bt, string et, string serialNum, string containerNum, string palletNum, string check, List<string> workorder, string[] palletLikes)
+        {
+            using (var db = new mesModel())
+            {
+                var ps = new Dictionary<string, object>();
+                var where = ps.And("wm.area_code", "=", "workshop", workshop)
+                    + ps.And("ppk.pack_date", ">=", "bt", bt)
+                    + ps.And("ppk.pack_date", "<=", "et", et)
+                    + ps.AndIn("ast.serial_nbr", "sn", SqlParameters.Unquote(serialNum))
+                    + ps.AndIn("wh.containerno", "container", SqlParameters.Unquote(containerNum))
+                    + ps.AndIn("ppk.pallet_nbr", "pallet", SqlParameters.Unquote(palletNum))
+                    + ps.And("ppk.check_nbr", "=", "check", check)
+                    + ps.AndIn("ast.workorder", "wo", workorder);
+                var likes = (palletLikes ?? new string[0]).Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
+                if (likes.Count > 0) where += " and (" + string.Join(" or ", likes.Select((x, i) => { ps["@like" + i] = "%" + x + "%"; return "ppk.pallet_nbr like @like" + i; })) + ")";
+                string sql = @"select ast.pallet_nbr, ast.serial_nbr
+      , isnull(iv.voc, 0) voc, isnull(iv.isc, 0) isc, isnull(iv.pmax, 0) pmax, isnull(iv.vpm, 0) vpm, isnull(iv.ipm, 0) ipm, isnull(iv.ff, 0) ff
+      , isnull(ast.power_grade, '') powerGrade, isnull(ast.current_grade, '') currentGrade, isnull(ast.final_grade, '') finalGrade
+      , isnull(pvm.result1, '') result1, isnull(pvm.result2, '') result2
+      , isnull(convert(varchar(100), iv.wks_visit_date, 120), '') wks_visit_date
+from mes_main.dbo.pack_pallets ppk
+join mes_main.dbo.assembly_status ast on ast.pallet_nbr = ppk.pallet_nbr
+left join mes_level2_iface.dbo.iv iv on iv.serial_nbr = ast.serial_nbr
+left join (select p.barcode, p.result1, p.result2 from mes_level2_iface.dbo.PVM_Data p
+    join (select barcode, max(id) id from mes_level2_iface.dbo.PVM_Data group by barcode) l on l.id = p.id) pvm on pvm.barcode = ast.serial_nbr
+left join mes_main.dbo.wo_mfg wm on wm.workorder = ast.workorder
+left join wh.dbo.tcontainerpallet wh on wh.palletno = ast.pallet_nbr
+where 1=1 " + where + @"
+order by ast.pallet_nbr, ast.pack_seq";
+                return db.DynamicListFromSql(sql, ps).ToList();
+            }
+        }
     }
 }

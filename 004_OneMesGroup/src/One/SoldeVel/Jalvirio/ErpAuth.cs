@@ -91,10 +91,10 @@ namespace One.SoldeVel.Jalvirio
         /// </summary>
         public static ErpAuth FromTestEnv()
         {
-            // This preset fills every field directly and never reads the configuration, so it
-            // never throws.
+            // This preset fills every field directly and never throws; only the host may come from
+            // the setting jalvirio-erp-test-site.
             var auth = new ErpAuth();
-            auth.Site = "https://erp-sandbox.example";
+            auth.Site = One.OneProgram.Settings("jalvirio-erp-test-site") ?? "https://erp-sandbox.example";
             auth.Realm = "REALM_PLACEHOLDER";
             auth.ConsumerKey = "CONSUMER_KEY_PLACEHOLDER";
             auth.ConsumerSecret = "CONSUMER_SECRET_PLACEHOLDER";
