@@ -73,13 +73,14 @@ namespace Tests
     static class Web
     {
         /// <summary>GET, or POST of data as JSON; the answer's JSON.</summary>
-        public static JObject Call(int port, string path, object data = null, string ticket = null, string token = null)
+        public static JObject Call(int port, string path, object data = null, string ticket = null, string token = null, string language = null)
         {
             using (var client = new HttpClient())
             {
                 var request = new HttpRequestMessage(data == null ? HttpMethod.Get : HttpMethod.Post, "http://127.0.0.1:" + port + "/" + path);
                 if (ticket != null) request.Headers.Add("ticket", ticket);
                 if (token != null) request.Headers.Add("token", token);
+                if (language != null) request.Headers.Add("Accept-Language", language);
                 if (data != null) request.Content = new StringContent(JObject.FromObject(data).ToString(), Encoding.UTF8, "application/json");
                 return JObject.Parse(client.Send(request).Content.ReadAsStringAsync().Result);
             }
@@ -251,12 +252,7 @@ namespace Tests
                 db.Insert(new One.Tables.LanguageString { Id = 990201, Code = "en", Text = "Pallet" });
             }
             Assert.Contains("Pallet", Web.Ok(Web.Call(WebPrograms.Wms, "Server/ListLanguageStrings", ticket: P.Ticket)).ToString());
-            using (var client = new HttpClient())
-            {
-                client.DefaultRequestHeaders.Add("Accept-Language", "en");
-                var answer = JObject.Parse(client.GetStringAsync("http://127.0.0.1:" + WebPrograms.Wms + "/Server/LangFirst?id=990201&chinese=托盘").Result);
-                Assert.Equal("Pallet", (string)Web.Ok(answer)["text"]);
-            }
+            Assert.Equal("Pallet", (string)Web.Ok(Web.Call(WebPrograms.Wms, "Server/LangFirst?id=990201&chinese=托盘", language: "en"))["text"]);
         }
 
         [Fact]
@@ -279,7 +275,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TestCallsTheJalvirioErpWithItsSignature()
+        public async System.Threading.Tasks.Task TestCallsTheJalvirioErpWithItsSignature()
         {
             // The programs' One.json points jalvirio-erp-test-site at the stand-in's default address.
             var erp = JalvirioErpServer.Program.Start("http://127.0.0.1:8095", Path.Combine(AppContext.BaseDirectory, "jalvirio.json"), 705,
@@ -290,7 +286,7 @@ namespace Tests
                 Assert.Equal(200, (int)answer["code"]);
                 Assert.Equal(new[] { "10.01.545.A", "10.01.545.B" }, answer["data"].Select(x => (string)x["itemcode2"]));
             }
-            finally { erp.StopAsync().Wait(); }
+            finally { await erp.StopAsync(); }
         }
 
         [Fact]

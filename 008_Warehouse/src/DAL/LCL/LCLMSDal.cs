@@ -228,6 +228,26 @@ where e.pallet_nbr='" + EscapeSql(Pallet) + "' ORDER BY a.createtime desc";
             }
         }
 
+        /// <summary>
+        /// 货物出货清单：柜中的托盘与其工单、订单、产品、数量与档位。
+        /// </summary>
+        public List<object> QueryPalletListByContainer(string container)
+        {
+            using (whMSModel whEntities = new whMSModel())
+            {
+                string sql = @"select a.containerno, a.palletno, d.customno, d.billlading, e.workorder, w.sale_order, w.customer, e.product_code, f.mod_spec_desc,
+  e.pallet_qty, e.power_grade as powergrade, e.final_grade as finalgrade, e.current_grade as igrade, e.mod_color as color, f.cell_qty as cellqty
+from wh.dbo.tcontainerpallet a
+inner join wh.dbo.tcontainer d on d.containerno = a.containerno
+left join mes_main.dbo.pack_pallets e on e.pallet_nbr = a.palletno
+left join mes_main.dbo.wo_mfg w on w.workorder = e.workorder
+left join mes_main.dbo.config_products f on f.product_code = e.product_code
+where a.containerno = @container
+order by a.palletno";
+                return whEntities.DynamicListFromSql(sql, new Dictionary<string, object> { { "@container", container ?? "" } }).ToList();
+            }
+        }
+
         public List<tcontainerpallet> QueryAllPalletOfConatiner(string container)
         {
             using (whMSModel whEntities = new whMSModel())

@@ -112,6 +112,35 @@ group by b.sale_order) D
             }
         }
 
+        /// <summary>
+        /// 订单完成情况（MES）：近三个月有开立（O）工单的订单，预计数量、包装数量、完成率与成品率（A 级或 Q0 占包装数），车间为空时不限。
+        /// </summary>
+        public List<object> QueryStockInfoByPallet(string workshop)
+        {
+            using (var model = new mesModel())
+            {
+                var sql = @"select a.sale_order, a.expected_nbr, a.customer, a.Create_Date, isnull(b.pack_nbr, 0) as pack_nbr,
+  convert(varchar(50), cast(round(isnull(b.pack_nbr, 0) * 100.0 / a.expected_nbr, 2) as numeric(20,2))) + '%' as 完成率,
+  convert(varchar(50), cast(round(isnull(b.good_nbr, 0) * 100.0 / (case when isnull(b.pack_nbr, 0) = 0 then 1 else b.pack_nbr end), 2) as numeric(20,2))) + '%' as 成品率
+from (
+    select wo.sale_order, sum(wo.plan_qty) as expected_nbr, max(wo.customer) as customer, min(wo.create_date) as Create_Date
+    from mes_main.dbo.wo_mfg wo
+    where (@workshop = '' or wo.area_code = @workshop)
+    group by wo.sale_order
+) a
+left join (
+    select wo.sale_order, count(*) as pack_nbr, count(case when s.final_grade like '%A%' or s.final_grade = 'Q0' then 1 end) as good_nbr
+    from mes_main.dbo.assembly_status s
+    join mes_main.dbo.wo_mfg wo on wo.workorder = s.workorder
+    where isnull(s.pallet_nbr, '') <> ''
+    group by wo.sale_order
+) b on b.sale_order = a.sale_order
+where a.expected_nbr > 0 and a.sale_order in (select sale_order from mes_main.dbo.wo_mfg where wo_status = 'O' and create_date >= dateadd(month, -3, getdate()))
+order by a.Create_Date desc";
+                return model.DynamicListFromSql(sql, new Dictionary<string, object> { { "@workshop", workshop ?? "" } }).ToList();
+            }
+        }
+
         public List<dynamic> TwohoursHJ(string workshop)
         {
             using (var model = new mesModel())

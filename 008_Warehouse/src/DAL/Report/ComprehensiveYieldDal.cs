@@ -416,6 +416,39 @@ namespace Warehouse.DAL.Report
             }
         }
 
+        /// <summary>
+        /// 综合良率简易趋势：当前班次内车间各小时的返修比例（%），工序 M10、M15、N50：
+        /// 该小时以该工序为返修工序的 QC 记录数 / 该小时过该工序站点的组件数。
+        /// </summary>
+        public List<ComprehensiveYieldNewModel> ComprehensiveYieldNew(string area_code)
+        {
+            var shift = One.MesReport.Period.Shift();
+            using (mesModel context = new mesModel())
+            {
+                var sql = @"select m.area_code, m.process_code, m.hour, cast(isnull(n.qty, 0) * 100.0 / m.qty as float) as propor
+from (
+    select w.area_code, c.process_code, datepart(hour, v.wks_visit_date) as hour, count(distinct v.serial_nbr) as qty
+    from mes_main.dbo.trace_workstation_visit v
+    join mes_main.dbo.config_workstation c on c.wks_id = v.wks_id
+    join mes_main.dbo.assembly_status s on s.serial_nbr = v.serial_nbr
+    join mes_main.dbo.wo_mfg w on w.workorder = s.workorder
+    where w.area_code = @area and c.process_code in ('M10', 'M15', 'N50') and v.wks_visit_date >= @bt and v.wks_visit_date < @et
+    group by w.area_code, c.process_code, datepart(hour, v.wks_visit_date)
+) m
+left join (
+    select w.area_code, q.ReworkPorcessCode as process_code, datepart(hour, q.create_date) as hour, count(*) as qty
+    from mes_main.dbo.qc_visit q
+    join mes_main.dbo.assembly_status s on s.serial_nbr = q.serial_nbr
+    join mes_main.dbo.wo_mfg w on w.workorder = s.workorder
+    where w.area_code = @area and q.create_date >= @bt and q.create_date < @et
+    group by w.area_code, q.ReworkPorcessCode, datepart(hour, q.create_date)
+) n on n.area_code = m.area_code and n.process_code = m.process_code and n.hour = m.hour
+order by m.area_code, m.process_code, m.hour";
+                var parameters = new Dictionary<string, object> { { "@area", area_code ?? "" }, { "@bt", shift.BeginDateTime }, { "@et", shift.EndDateTime } };
+                return context.UseSource(source => source.Query<ComprehensiveYieldNewModel>(sql, parameters)).ToList();
+            }
+        }
+
         [System.Serializable]
         public class ComprehensiveYieldNewModel
         {

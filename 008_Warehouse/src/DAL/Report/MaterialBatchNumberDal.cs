@@ -32,5 +32,20 @@ namespace Warehouse.DAL.Report
                 return a.ToList();
             }
         }
+
+        /// <summary>
+        /// 过站物料：工单在该工序（M10、M15 等）绑定物料的记录。
+        /// </summary>
+        public List<object> GetMaterial(string workorder, string process)
+        {
+            using (var db = new mesModel())
+            {
+                var sql = @"select WorkOrder, ProcessCode, PartType, PartDetail, LotNbr, AreaCode, Line, ShiftType, ChangeType, LogDate, LogTime
+from mes_main.dbo.material_binding_log
+where WorkOrder = @workorder and ProcessCode = @process
+order by LogStamp";
+                return db.DynamicListFromSql(sql, new Dictionary<string, object> { { "@workorder", workorder ?? "" }, { "@process", process } }).ToList();
+            }
+        }
     }
 }

@@ -19,12 +19,12 @@ namespace Warehouse.DAL.StockIn
         /// Runs raw SQL against the MES main database. A null or empty statement returns an empty
         /// list without opening a connection.
         /// </summary>
-        static List<dynamic> QueryMes(string sql)
+        static List<dynamic> QueryMes(string sql, Dictionary<string, object> parameters = null)
         {
             if (string.IsNullOrEmpty(sql)) return new List<dynamic>();
             using (var db = Dao.MesMain())
             {
-                return db.DynamicListFromSql(sql, null).ToList<dynamic>();
+                return db.DynamicListFromSql(sql, parameters).ToList<dynamic>();
             }
         }
 
@@ -60,6 +60,37 @@ namespace Warehouse.DAL.StockIn
         /// <summary>
         /// Lists every location of a finished-goods stock together with its active condition.
         /// </summary>
+        /// <summary>
+        /// 库位当前启用（'Y'）的条件及库位名称。
+        /// </summary>
+        public List<dynamic> QueryLocationCondictionValue(int LocationId)
+        {
+            return QueryMes(@"select c.*, a.locationname from wh.dbo.tlocationcondition c
+inner join wh.dbo.tstoragelocation a on a.id = c.storagelocationid
+where c.storagelocationid = @location and c.status = 'Y'", new Dictionary<string, object> { { "@location", LocationId } });
+        }
+
+        /// <summary>
+        /// 净片率：碎片导入记录中投入的电池片与各类碎片，按班次日期、车间、班次、电池片类型与厂家汇总；
+        /// 净片率 = (投入 - 碎片合计) / 投入。CodeFront 按机台编号的前缀筛选，materialCode 按电池片厂家筛选。
+        /// </summary>
+        public List<dynamic> GetStockInLossRateList(string begTime, string endTime, string areaCode, string shiftId, string codeFront, string cellTypecode, string materialCode)
+        {
+            var ps = new Dictionary<string, object>();
+            var where = ps.And("f.ShiftDate", ">=", "begin", begTime) + ps.And("f.ShiftDate", "<=", "end", endTime) + ps.And("f.AreaCode", "=", "area", areaCode)
+                + ps.And("f.ShiftType", "=", "shift", shiftId) + ps.And("f.celltype", "=", "celltype", cellTypecode) + ps.And("f.cellsupplier", "=", "supplier", materialCode);
+            if (!string.IsNullOrEmpty(codeFront)) { where += " and f.WksId like @front"; ps["@front"] = codeFront.Trim() + "%"; }
+            return QueryMes(@"select f.ShiftDate, f.AreaCode, f.ShiftType, s.descriptions as ShiftName, f.celltype, f.cellsupplier,
+  sum(f.CellInput) as CellInput, sum(f.PurchaseDefect) as PurchaseDefect, sum(f.MachineDefect) as MachineDefect, sum(f.ArtificialDefect) as ArtificialDefect,
+  sum(f.TotalDefect) as TotalDefect,
+  case when sum(f.CellInput) > 0 then cast(round((sum(f.CellInput) - sum(f.TotalDefect)) * 100.0 / sum(f.CellInput), 2) as numeric(20,2)) else 0 end as NetRate
+from mes_main.dbo.defect_fragment_import f
+left join mes_main.dbo.df_shift_type s on s.shift_type = f.ShiftType
+where 1=1 " + where + @"
+group by f.ShiftDate, f.AreaCode, f.ShiftType, s.descriptions, f.celltype, f.cellsupplier
+order by f.ShiftDate, f.AreaCode, f.ShiftType", ps);
+        }
+
         public List<dynamic> QueryAllLocationCondction()
         {
             using (var Context = new whMSModel())

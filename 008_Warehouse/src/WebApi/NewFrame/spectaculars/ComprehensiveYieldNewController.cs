@@ -3,6 +3,7 @@ using One;
 using System.Collections.Generic;
 using System;
 using Warehouse.DAL.Report;
+using static Warehouse.DAL.Report.ComprehensiveYieldDal;
 
 namespace Warehouse.WebApi.NewFrame.spectaculars
 {
