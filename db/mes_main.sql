@@ -645,3 +645,48 @@ LEFT JOIN df_source ds ON ds.source_value = w.customer
 WHERE (ifnull(p_wo, '') = '' OR w.workorder = p_wo) AND (ifnull(p_sales, '') = '' OR w.sale_order = p_sales) AND (ifnull(p_customer, '') = '' OR w.customer = p_customer)
   AND (ifnull(p_bt, '') = '' OR ifnull(p_et, '') = '' OR (w.create_date >= p_bt AND w.create_date <= p_et))
 ORDER BY w.create_date DESC, w.workorder;
+
+CREATE TABLE IF NOT EXISTS `qc_visit` (`serial_nbr` varchar(191));
+ALTER TABLE `qc_visit`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `ReworkPorcessCode` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `assembly_basis` (`serial_nbr` varchar(191));
+ALTER TABLE `assembly_basis`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `glass_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `glass_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `glass_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `eva_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `eva_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `eva_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `bks_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `bks_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `bks_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `frame_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `frame_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `frame_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jbox_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jbox_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jbox_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `huiliu_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `huiliu_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `huiliu_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `hulian_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `hulian_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `hulian_lot_nbr` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `config_mat_cell` (`part_nbr` varchar(191));
+ALTER TABLE `config_mat_cell`
+  ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_uop` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_eff` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `assembly_status` (`serial_nbr` varchar(191));
+ALTER TABLE `assembly_status`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `product_code` varchar(191);

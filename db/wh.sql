@@ -104,3 +104,19 @@ ALTER TABLE `tcontainer`
 
 ALTER TABLE `tcontainer`
   ADD COLUMN IF NOT EXISTS `count` int;
+
+-- Read by the report web API (008_Warehouse); a table that stands above gets the columns it lacks.
+
+CREATE TABLE IF NOT EXISTS `tclosecondition` (`id` bigint auto_increment primary key);
+ALTER TABLE `tclosecondition`
+  ADD COLUMN IF NOT EXISTS `id` bigint auto_increment primary key,
+  ADD COLUMN IF NOT EXISTS `kind` varchar(191),
+  ADD COLUMN IF NOT EXISTS `power_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `current_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `color` varchar(191),
+  ADD COLUMN IF NOT EXISTS `final_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cellqty` varchar(191),
+  ADD COLUMN IF NOT EXISTS `bartype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `module_spec` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createtime` datetime,
+  ADD COLUMN IF NOT EXISTS `operatorr` varchar(191);

@@ -89,6 +89,8 @@ namespace One.MesGroup.Report
             // 发行点 ID
             public string WksId { get; set; }
             public string WksDesc { get => Wks?.wks_desc; }
+            // 表格中只列出 WksDesc。
+            [Hidden]
             public Workstation Wks { get; set; }
 
             // 区域编码
@@ -149,6 +151,26 @@ namespace One.MesGroup.Report
         }
 
         #endregion
+
+        public override string Execute() => this.Standard<Condition, DeviceStatusDuration>(x => x.Profiles.IsEmpty() ? x.Profile : string.Join(",", x.Profiles), (db, x, f) => Query(f, db, x), f => f.PolyDB.IsEmpty() ? null : Poly.GetSource(f.PolyDB).Connect());
+
+        // 一个基地在条件时段内的设备状态持续时间，按条件的区域、工序和设备类型筛选。
+        DeviceStatusDuration[] Query(Factory factory, Apewer.Source.IDbClient mesFactory, Condition condition)
+        {
+            var begin = ClockUtility.Parse(condition.Begin);
+            var end = ClockUtility.Parse(condition.End);
+            if (begin == null || end == null)
+                return new DeviceStatusDuration[0];
+            var durations = QueryDSD(factory, mesFactory, begin.Value.Stamp(), end.Value.Stamp());
+            foreach (var dur in durations)
+            {
+                dur.Profile = factory.Profile;
+                dur.FactoryAlias = factory.Alias;
+            }
+            return durations.FindAll(x => (condition.Areas.IsEmpty() || condition.Areas.Contains(x.AreaCode))
+                && (condition.Lines.IsEmpty() || condition.Lines.Contains(x.LineId))
+                && (condition.DeviceType.IsEmpty() || x.Type == condition.DeviceType));
+        }
         
         DeviceStatusDuration[] QueryDSD(Factory factory, Apewer.Source.IDbClient mesFactory, long begin, long end)
 		{

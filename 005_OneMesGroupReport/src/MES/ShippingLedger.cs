@@ -23,6 +23,22 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(f, x), f => f.WhDB.IsEmpty() || f.PolyDB.IsEmpty() ? null : Poly.GetSource(f.WhDB).Connect());
+
+        /// <summary>
+        /// 从成品仓库取已出货的柜与托盘，再按柜从聚合库汇总各柜托盘内的组件。
+        /// </summary>
+        private List<Row> Standard(Factory factory, Condition condition)
+        {
+            var rows = new List<Row>();
+            var containers = GetContainerList(factory, Poly.GetSource(factory.WhDB), condition);
+            foreach (var container in containers.GroupBy(x => x.container_nbr))
+            {
+                var pallets = string.Join(",", container.Select(x => x.pallet_nbr));
+                rows.AddRange(GetSerials(factory, container.Key, pallets, Poly.GetSource(factory.PolyDB), condition));
+            }
+            return rows;
+        }
 
         private List<ContainerModel> GetContainerList(Factory factory, Source source, Condition condition)
         {

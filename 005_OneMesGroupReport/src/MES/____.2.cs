@@ -17,6 +17,30 @@ namespace One.MesGroup.Report.MES
             return Standard();
         }
 
+        string Standard() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Standard(db, x, f.Alias));
+
+        /// <summary>
+        /// 由 One.MesReport.Table.数据查询 按条件筛选组件并查询其数据；Row 的各字段按同名的键取值。
+        /// </summary>
+        private Row[] Standard(Apewer.Source.IDbClient mesMain, Condition condition, string factoryAlias)
+        {
+            using var query = new One.MesReport.Table.数据查询(mesMain);
+            var serials = query.Serials(condition.WorkOrders, condition.Serials, condition.SerialBegin, condition.SerialEnd, condition.SerialStatus, condition.ProcessCode, Apewer.ClockUtility.Parse(condition.BeginTime), Apewer.ClockUtility.Parse(condition.EndTime));
+            var properties = typeof(Row).GetProperties();
+            var sets = query.Query(serials);
+            var rows = new Row[sets.Length];
+            for (var i = 0; i < sets.Length; i++)
+            {
+                rows[i] = new Row { 生产基地 = factoryAlias };
+                foreach (var property in properties)
+                {
+                    var value = sets[i][property.Name];
+                    if (value != null) property.SetValue(rows[i], Convert.ToString(value));
+                }
+            }
+            return rows;
+        }
+
         public sealed class Condition
         {
             public String Profile { get; set; }

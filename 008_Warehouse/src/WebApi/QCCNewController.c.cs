@@ -36,7 +36,7 @@ namespace Warehouse.WebApi
                 var result = new List<dynamic>();
                 if (OneProgram.ProfileName == "蚌埠英利")
                 {
-                    result = qc.QueryQCInfonewforMELLADOR(model) ;
+                    result = qc.QueryQCInfonewforBBYL(model) ;
                 }
                 else
                 {

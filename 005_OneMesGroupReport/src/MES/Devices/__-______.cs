@@ -13,6 +13,20 @@ namespace One.MesGroup.Report.MES.Devices
     [Template("绝缘耐压信息", "/report/mes/devices/serials-pvm")]
     public sealed class 绝缘耐压信息 : TemplateBase
     {
+        public override string Execute() => this.Standard<Condition, Row>(x => x.Profile, (db, x, f) => Query(db, x, f));
+
+        /// <summary>
+        /// 逐个读取耐压测试表（PVM 与 YD9860），一张表读取失败时仍读取另一张。
+        /// </summary>
+        List<Row> Query(IDbClient mes, Condition condition, Factory factory)
+        {
+            var list = new List<Row>();
+            foreach (var table in new[] { "mes_level2_iface.dbo.PVM_Data", "mes_level2_iface.dbo.YD9860_Data" })
+            {
+                QueryData(mes, table, condition.Serials.SplitValues(), condition.BeginTime.AsDateTime(), condition.EndTime.AsDateTime(), factory, list, condition.WorkOrders.SplitValues(), condition.AreaCodes.SplitValues());
+            }
+            return list;
+        }
 
         /// <summary>
         /// Query errors are logged and reported as false instead of thrown, so one failing table

@@ -10,6 +10,28 @@ namespace One.MesGroup.Report.MES.Devices
     [Template("功率分布信息报表", "/report/mes/power-distribution")]
     public class 功率分布信息报表 : TemplateBase<功率分布信息报表.Condition>
     {
+        /// <summary>
+        /// 以 GenerateSQL 逐个查询所选基地各功率档位的组件数，导出为表格。
+        /// </summary>
+        public override void Execute(Condition condition)
+        {
+            if (condition == null) throw new Exception(Lang.First(300636, "查询条件无效。"));
+            var factories = SelectFactories(condition.Profile);
+            if (factories.IsEmpty()) throw new ArgumentException(Lang.First(300641, "无厂区。"));
+            var sql = GenerateSQL(condition.BeginTime, condition.EndTime, condition.WorkOrders, condition.Areas);
+            var list = new List<Row>();
+            foreach (var factory in factories)
+            {
+                using (var db = Poly.MesSubscribedDB(factory.Key))
+                {
+                    if (db == null) continue;
+                    list.AddRange(Query(db, sql, factory.Alias));
+                }
+            }
+            if (list.IsEmpty()) throw new ArgumentException(Lang.First(300637, "无数据。"));
+            this.SaveFile(list.ToArray(), "功率分布信息报表.xlsx");
+        }
+
         public string GenerateSQL(
             DateTime? begin, DateTime? end, string[] workorders, string[] areaCodes)
         {

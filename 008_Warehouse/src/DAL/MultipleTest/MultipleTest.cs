@@ -97,6 +97,36 @@ namespace Warehouse.DAL.MultipleTest
 
 
         /// <summary>
+        /// 组件检测明细（条件来自页面的模型）：IV 历史测试记录及组件的工单、产品与电池片功率、效率，
+        /// 按测试时间、车间、工单、组件（每行一个）、订单与机台筛选。
+        /// </summary>
+        public List<dynamic> QueryStockInfoByPalletNew(MultipleTestDetailReportSeerchModel para)
+        {
+            using (var db = new mesModel())
+            {
+                var ps = new Dictionary<string, object>();
+                var where = ps.And("iv.wks_visit_date", ">=", "bt", para.TestTimeBegin) + ps.And("iv.wks_visit_date", "<=", "et", para.TestTimeEnd)
+                    + ps.AndIn("wm.workorder", "wo", para.WorkOrder) + ps.And("wm.sale_order", "=", "so", para.orderdata) + ps.And("iv.wks_id", "=", "wks", para.WksId)
+                    + ps.AndIn("iv.serial_nbr", "sn", (para.SerialNum ?? "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries));
+                if (!string.IsNullOrEmpty(para.WorkShop)) { where += " and wm.area_code like @area"; ps["@area"] = "%" + para.WorkShop + "%"; }
+                var sql = @"select convert(varchar(100), iv.wks_visit_date, 120) as wks_visit_date, iv.serial_nbr, iv.wks_id, sm.workorder, cmc.cell_uop, cmc.cell_eff,
+  iv.pmax, iv.voc, iv.isc, iv.ff, iv.vpm, iv.ipm, iv.rs, iv.rsh, iv.eff, iv.env_temp, iv.surf_temp, iv.surf_temp as tmod, iv.temp, iv.ivfile_path,
+  ab.product_code, ab.cell_part_nbr, ab.cell_lot_nbr, ab.cell_supplier_code, ab.glass_part_nbr, ab.glass_supplier_code, ab.glass_lot_nbr,
+  ab.eva_part_nbr, ab.eva_supplier_code, ab.eva_lot_nbr, ab.bks_part_nbr, ab.bks_supplier_code, ab.bks_lot_nbr, ab.frame_part_nbr, ab.frame_supplier_code, ab.frame_lot_nbr,
+  ab.jbox_part_nbr, ab.jbox_supplier_code, ab.jbox_lot_nbr, ab.huiliu_part_nbr, ab.huiliu_supplier_code, ab.huiliu_lot_nbr, ab.hulian_part_nbr, ab.hulian_supplier_code, ab.hulian_lot_nbr,
+  sm.el_grade
+from mes_level2_iface.dbo.iv_hist iv
+left join mes_main.dbo.assembly_status sm on iv.serial_nbr = sm.serial_nbr
+left join mes_main.dbo.wo_mfg wm on sm.workorder = wm.workorder
+left join mes_main.dbo.assembly_basis ab on ab.serial_nbr = sm.serial_nbr
+left join mes_main.dbo.config_mat_cell cmc on ab.cell_part_nbr = cmc.part_nbr
+where 1=1" + where + @"
+order by iv.wks_visit_date desc";
+                return db.DynamicListFromSql(sql, ps).ToList();
+            }
+        }
+
+        /// <summary>
         /// 组件检测明细表检测费用
         /// </summary>
         /// <returns></returns>

@@ -141,6 +141,26 @@ order by a.Create_Date desc";
             }
         }
 
+        /// <summary>
+        /// 订单及批次信息（对外接口）：订单下或该批次（组件序列号）的组件，带工单、产品、托盘、等级、封箱时间与功率。
+        /// </summary>
+        public List<dynamic> QueryInfo(string salesorder, string lot)
+        {
+            using (var model = new mesModel())
+            {
+                var ps = new Dictionary<string, object>();
+                var where = ps.And("w.sale_order", "=", "so", salesorder) + ps.And("s.serial_nbr", "=", "lot", lot);
+                if (where.Length < 1) return new List<dynamic>();
+                var sql = @"select w.sale_order, s.workorder, s.serial_nbr as lot, w.product_code, s.pallet_nbr, s.final_grade, s.power_grade, s.current_grade, s.pack_date, iv.pmax
+from mes_main.dbo.assembly_status s
+join mes_main.dbo.wo_mfg w on w.workorder = s.workorder
+left join mes_level2_iface.dbo.iv iv on iv.serial_nbr = s.serial_nbr
+where 1=1" + where + @"
+order by s.workorder, s.serial_nbr";
+                return model.DynamicListFromSql(sql, ps).ToList();
+            }
+        }
+
         public List<dynamic> TwohoursHJ(string workshop)
         {
             using (var model = new mesModel())

@@ -43,6 +43,25 @@ namespace Warehouse.DAL.Report
         /// Returns the largest cell_qty among products that have defects in the optional date
         /// range.
         /// </summary>
+        /// <summary>
+        /// 不良位置：按不良时间、不良分组、不良类型、工序与车间筛选的不良的位置。
+        /// </summary>
+        public List<string> GetDefectPosition2(DefSearchModel2 search)
+        {
+            using (var db = new mesModel())
+            {
+                var ps = new Dictionary<string, object>();
+                var where = ps.And("a.create_date", ">=", "bt", search.startDate) + ps.And("a.create_date", "<=", "et", search.endDate)
+                    + ps.AndIn("t.defect_group_id", "grp", search.defectGroupId) + ps.AndIn("a.defect_type_id", "type", search.defectTypeId)
+                    + ps.AndIn("c.process_code", "proc", search.processCode) + ps.And("c.area_code", "=", "area", search.areaCode);
+                string sql = @"select a.defect_position from mes_main.dbo.defects a
+left join mes_main.dbo.config_defect_type t on t.defect_type_id = a.defect_type_id
+left join mes_main.dbo.config_workstation c on c.wks_id = a.wks_id
+where isnull(a.defect_position, '') <> ''" + where;
+                return db.DynamicListFromSql(sql, ps).Select(x => ((dynamic)x).defect_position).OfType<string>().ToList();
+            }
+        }
+
         public int GetProductCellQty2(DefSearchModel2 search)
         {
             using (var db = new mesModel())

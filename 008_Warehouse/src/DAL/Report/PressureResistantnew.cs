@@ -327,6 +327,41 @@ where 1=1 and barcode !='' " + where;
         /// Splits on commas, accepts quoted or N-prefixed items, and re-escapes and quotes each
         /// value for the IN list.
         /// </summary>
+        /// <summary>
+        /// 耐压测试数据：PVM_Data 或 YD9860_Data 中的测试记录（带订单与工单）加入 list，按组件（引号列表）、测试时间（PVM 为 finish，YD9860 为 create_time）、工单与线别筛选。
+        /// </summary>
+        public void QueryDataNy(string lot, string bt, string et, string workorder, string lineno, string table, List<object> list)
+        {
+            QueryDataNy(lot, bt, et, workorder, null, null, lineno, table, list);
+        }
+
+        /// <summary>
+        /// 耐压测试数据：同上，按订单与车间筛选。
+        /// </summary>
+        public void QueryDataNy(string lot, string bt, string et, string workorder, List<string> orderNum, string areaCode, string table, List<object> list)
+        {
+            QueryDataNy(lot, bt, et, workorder, orderNum, areaCode, null, table, list);
+        }
+
+        void QueryDataNy(string lot, string bt, string et, string workorder, List<string> orderNum, string areaCode, string lineno, string table, List<object> list)
+        {
+            if (table != "PVM_Data" && table != "YD9860_Data") throw new ArgumentException("不支持的耐压测试表：" + table);
+            var time = table == "PVM_Data" ? "a.finish" : "a.create_time";
+            var ps = new Dictionary<string, object>();
+            var where = ps.And(time, ">=", "bt", bt) + ps.And(time, "<=", "et", et) + ps.And("c.workorder", "=", "wo", workorder)
+                + ps.AndIn("c.sale_order", "so", orderNum) + ps.And("c.area_code", "=", "area", areaCode) + ps.And("a.line_no", "=", "line", lineno)
+                + ps.AndIn("a.barcode", "sn", SqlParameters.Unquote(lot));
+            var sql = @"select c.sale_order, c.workorder, a.* from mes_level2_iface.dbo." + table + @" a
+left join mes_main.dbo.assembly_status b on a.barcode = b.serial_nbr
+left join mes_main.dbo.wo_mfg c on b.workorder = c.workorder
+where isnull(a.barcode, '') <> ''" + where + @"
+order by " + time;
+            using (var mdb = new mesModel())
+            {
+                list.AddRange(mdb.DynamicListFromSql(sql, ps));
+            }
+        }
+
         private static string ToInList(string list)
         {
             var values = new List<string>();

@@ -147,5 +147,33 @@ left join (
 ) q on q.datetimes = e.datetimes
 order by datetimes";
         }
+
+        /// <summary>线位：订单、工单组件不良的位置与次数。</summary>
+        public string LinePositionsSql(string sale_order, string workorder)
+        {
+            return @"select d.defect_position, count(*) as qty
+from mes_main.dbo.defects d
+join mes_main.dbo.assembly_status s on s.serial_nbr = d.serial_nbr
+left join mes_main.dbo.wo_mfg w on w.workorder = s.workorder
+where isnull(d.defect_position, '') <> ''" + And("w.sale_order", "=", sale_order) + AndIn("s.workorder", workorder) + @"
+group by d.defect_position
+order by qty desc, d.defect_position";
+        }
+
+        /// <summary>不良位置（defect_position，逗号分隔的电池片位置），按产品、机台与不良时间筛选。</summary>
+        public string GetDefectPositions(Warehouse.Models.SearchModel.SearchModel search)
+        {
+            return @"select d.defect_position
+from mes_main.dbo.defects d
+join mes_main.dbo.assembly_status s on s.serial_nbr = d.serial_nbr
+where isnull(d.defect_position, '') <> ''" + And("s.product_code", "=", search?.ProductCode) + And("d.wks_id", "=", search?.Machine)
+                + And("d.create_date", ">=", search?.StartDate) + And("d.create_date", "<=", search?.EndDate);
+        }
+
+        /// <summary>产品及其电池片数量。</summary>
+        public string GetProductList()
+        {
+            return "select product_code, cell_qty, mod_spec_desc from mes_main.dbo.config_products order by product_code";
+        }
     }
 }

@@ -15,6 +15,8 @@ namespace Warehouse.WebApi.NewReport
 {
     public class RateController : BaseController
     {
+        private global::Warehouse.DAL.Report.RateDal _rate = new global::Warehouse.DAL.Report.RateDal();
+
         [HttpPost]
         [Route("api/rate/getCTMLNdownLoad")]//电池片入库电池片良率报表导出
         public HttpResponseMessage DownloadCTMReport(CTMRequest model)

@@ -1,0 +1,31 @@
+-- Tables of the MES MySQL store (js_mes, the mymesModel context) that the code reads by raw SQL: only the columns it reads.
+-- Load: mariadb -h127.0.0.1 -uone -pone -e "create database if not exists js_mes" && mariadb -h127.0.0.1 -uone -pone js_mes < db/js_mes.sql
+
+-- Read by the report web API (008_Warehouse); a table that stands above gets the columns it lacks.
+
+CREATE TABLE IF NOT EXISTS `rt_worksite_common` (`module_id` varchar(191));
+ALTER TABLE `rt_worksite_common`
+  ADD COLUMN IF NOT EXISTS `module_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `create_time` datetime,
+  ADD COLUMN IF NOT EXISTS `workshop` varchar(191),
+  ADD COLUMN IF NOT EXISTS `worksite` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `rt_worksite_laminateqc` (`module_id` varchar(191));
+ALTER TABLE `rt_worksite_laminateqc`
+  ADD COLUMN IF NOT EXISTS `module_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `create_time` datetime,
+  ADD COLUMN IF NOT EXISTS `workshop` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `rt_mid_flash` (`Module_ID` varchar(191));
+ALTER TABLE `rt_mid_flash`
+  ADD COLUMN IF NOT EXISTS `Module_ID` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TEST_DATETIME` datetime,
+  ADD COLUMN IF NOT EXISTS `PMAX` double,
+  ADD COLUMN IF NOT EXISTS `workshop` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `df_config_condition_linkage` (`LINKDESCRIPTION` varchar(191));
+ALTER TABLE `df_config_condition_linkage`
+  ADD COLUMN IF NOT EXISTS `LINKDESCRIPTION` varchar(191),
+  ADD COLUMN IF NOT EXISTS `PRIDISPLAYNAME` varchar(191),
+  ADD COLUMN IF NOT EXISTS `PRISOURCENAME` varchar(191),
+  ADD COLUMN IF NOT EXISTS `State` varchar(191);
