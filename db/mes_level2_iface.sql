@@ -213,3 +213,8 @@ ALTER TABLE `YD9860_Data`
   ADD COLUMN IF NOT EXISTS `result` varchar(191),
   ADD COLUMN IF NOT EXISTS `create_time` datetime,
   ADD COLUMN IF NOT EXISTS `modify_time` datetime;
+
+CREATE TABLE IF NOT EXISTS `separator_positions` (`return_value` varchar(191));
+ALTER TABLE `separator_positions`
+  ADD COLUMN IF NOT EXISTS `return_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `line_id` varchar(191);

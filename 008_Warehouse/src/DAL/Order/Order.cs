@@ -120,8 +120,8 @@ group by b.sale_order) D
             using (var model = new mesModel())
             {
                 var sql = @"select a.sale_order, a.expected_nbr, a.customer, a.Create_Date, isnull(b.pack_nbr, 0) as pack_nbr,
-  convert(varchar(50), cast(round(isnull(b.pack_nbr, 0) * 100.0 / a.expected_nbr, 2) as numeric(20,2))) + '%' as 完成率,
-  convert(varchar(50), cast(round(isnull(b.good_nbr, 0) * 100.0 / (case when isnull(b.pack_nbr, 0) = 0 then 1 else b.pack_nbr end), 2) as numeric(20,2))) + '%' as 成品率
+  concat(cast(round(isnull(b.pack_nbr, 0) * 100.0 / a.expected_nbr, 2) as numeric(20,2)), '%') as 完成率,
+  concat(cast(round(isnull(b.good_nbr, 0) * 100.0 / (case when isnull(b.pack_nbr, 0) = 0 then 1 else b.pack_nbr end), 2) as numeric(20,2)), '%') as 成品率
 from (
     select wo.sale_order, sum(wo.plan_qty) as expected_nbr, max(wo.customer) as customer, min(wo.create_date) as Create_Date
     from mes_main.dbo.wo_mfg wo

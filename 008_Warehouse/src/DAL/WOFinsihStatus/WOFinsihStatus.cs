@@ -340,6 +340,70 @@ namespace Warehouse.DAL.WOFinsihStatus
         }
 
         /// <summary>
+        /// 获取车间的分选线体选项（车间为空时不限）
+        /// </summary>
+        public List<dynamic> GetSeparatorLineOptionCJ(string areaCode)
+        {
+            using (var model = new mesModel())
+            {
+                string sql = "select * from mes_level2_iface.dbo.separator_lines where active_flag = 1 and (@area = '' or area_code = @area)";
+                return model.DynamicListFromSql(sql, new Dictionary<string, object> { { "@area", areaCode ?? "" } }).ToList();
+            }
+        }
+
+        /// <summary>
+        /// 获取分选线体的分选位置选项（线体为空时不限）
+        /// </summary>
+        public List<dynamic> getLocationOption(string line)
+        {
+            using (var model = new mesModel())
+            {
+                string sql = "select * from mes_level2_iface.dbo.separator_positions where active_flag = 1 and (@line = '' or line_id = @line) order by return_value";
+                return model.DynamicListFromSql(sql, new Dictionary<string, object> { { "@line", line ?? "" } }).ToList();
+            }
+        }
+
+        /// <summary>
+        /// 降级明细：QC 扣留（H）的组件，扣留时的外观、EL 等级与此前的等级，其不良，最终等级，与扣留、放行（RL）的时间和人员；
+        /// 按车间、线别（扣留机台的）、工单、组件（控制器拼好的列表）、扣留时间、最终等级与班次筛选。
+        /// </summary>
+        public List<dynamic> GetDemotion(string areaCode, string lineId, List<string> workOrderList, string serialNbr, string beginTime, string endTime, string grade, string shiftType)
+        {
+            using (var model = new mesModel())
+            {
+                var ps = new Dictionary<string, object>();
+                var where = ps.And("c.area_code", "=", "area", areaCode) + ps.And("c.line_id", "=", "line", lineId) + ps.AndIn("s.workorder", "wo", workOrderList)
+                    + ps.AndIn("h.serial_nbr", "sn", SqlParameters.Unquote(serialNbr)) + ps.And("h.create_date", ">=", "bt", beginTime) + ps.And("h.create_date", "<=", "et", endTime)
+                    + ps.And("s.final_grade", "=", "grade", grade);
+                if (!string.IsNullOrEmpty(shiftType))
+                {
+                    where += " and exists (select 1 from mes_main.dbo.df_shift_type st where st.shift_type = @shift and (case when st.is_nextday = 1 then (convert(varchar(8), h.create_date, 108) >= st.shift_time or convert(varchar(8), h.create_date, 108) < st.end_time) else (convert(varchar(8), h.create_date, 108) >= st.shift_time and convert(varchar(8), h.create_date, 108) < st.end_time) end))";
+                    ps["@shift"] = shiftType;
+                }
+                string sql = @"select w.sale_order, s.workorder, h.serial_nbr, isnull(h.exterior_grade, '') as exGrade, isnull(h.el_grade, '') as elGrade,
+  isnull((select max(p.exterior_grade) from mes_main.dbo.qc_visit p where p.serial_nbr = h.serial_nbr and p.create_date = (select max(q.create_date) from mes_main.dbo.qc_visit q where q.serial_nbr = h.serial_nbr and q.create_date < h.create_date)), '') as oexGrade,
+  isnull((select max(p.el_grade) from mes_main.dbo.qc_visit p where p.serial_nbr = h.serial_nbr and p.create_date = (select max(q.create_date) from mes_main.dbo.qc_visit q where q.serial_nbr = h.serial_nbr and q.create_date < h.create_date)), '') as oelGrade,
+  isnull(s.final_grade, '') as finalGrade, isnull(s.final_grade, '') as final_grade,
+  isnull(g.defect_group_desc, '') as defect_group_desc, isnull(t.defect_type_desc, '') as defect_type_desc, isnull(d.defect_position, '') as defect_position, isnull(d.remark, '') as remark,
+  r.create_date as rlTime, isnull(ru.nickname, r.operator) as rlName, h.create_date as hTime, isnull(hu.nickname, h.operator) as hName, isnull(p.descriptions, '') as processName
+from mes_main.dbo.qc_visit h
+join mes_main.dbo.assembly_status s on s.serial_nbr = h.serial_nbr
+left join mes_main.dbo.wo_mfg w on w.workorder = s.workorder
+left join mes_main.dbo.config_workstation c on c.wks_id = h.wks_id
+left join mes_main.dbo.df_processes p on p.process_code = c.process_code
+left join mes_main.dbo.defects d on d.serial_nbr = h.serial_nbr and d.wks_id = h.wks_id
+left join mes_main.dbo.config_defect_type t on t.defect_type_id = d.defect_type_id
+left join mes_main.dbo.config_defect_group g on g.defect_group_id = t.defect_group_id
+left join mes_main.dbo.qc_visit r on r.serial_nbr = h.serial_nbr and r.visit_type = 'RL' and r.create_date = (select min(x.create_date) from mes_main.dbo.qc_visit x where x.serial_nbr = h.serial_nbr and x.visit_type = 'RL' and x.create_date > h.create_date)
+left join mes_auth.dbo.df_user hu on hu.username = h.operator
+left join mes_auth.dbo.df_user ru on ru.username = r.operator
+where h.visit_type = 'H'" + where + @"
+order by h.create_date desc";
+                return model.DynamicListFromSql(sql, ps).ToList();
+            }
+        }
+
+        /// <summary>
         /// IV生产明细
         /// </summary>
         /// <param name="serialNbr"></param>
