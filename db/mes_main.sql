@@ -690,3 +690,8 @@ CREATE TABLE IF NOT EXISTS `assembly_status` (`serial_nbr` varchar(191));
 ALTER TABLE `assembly_status`
   ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `product_code` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `trace_componnet_lot` (`serial_nbr` varchar(191));
+ALTER TABLE `trace_componnet_lot`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191);

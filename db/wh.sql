@@ -120,3 +120,8 @@ ALTER TABLE `tclosecondition`
   ADD COLUMN IF NOT EXISTS `module_spec` varchar(191),
   ADD COLUMN IF NOT EXISTS `createtime` datetime,
   ADD COLUMN IF NOT EXISTS `operatorr` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `tqcisenable` (`id` int);
+ALTER TABLE `tqcisenable`
+  ADD COLUMN IF NOT EXISTS `id` int,
+  ADD COLUMN IF NOT EXISTS `isenable` varchar(5);

@@ -13,7 +13,11 @@ using Warehouse.DAL.Report;
 using Warehouse.DAL.Report.BaseDal;
 using Warehouse.DAL.WarehouseReport;
 using Warehouse.WebApi;
+using Warehouse.WebApi.Dashboard;
 using Warehouse.WebApi.Model;
+using Warehouse.WebApi.NewFrame;
+using Warehouse.WebApi.SysConfig;
+using Warehouse.WebApi.YL;
 using Xunit;
 
 namespace Tests
@@ -25,7 +29,7 @@ namespace Tests
         public WarehouseTests()
         {
             OneProgram.Initialize("008_Warehouse/One.json");
-            foreach (var store in new[] { "mes_auth", "mes_main", "wh", "mes_level2_iface", "mes_level4_iface" })
+            foreach (var store in new[] { "mes_auth", "mes_main", "wh", "mes_level2_iface", "mes_level4_iface", "GalvevexLaminator" })
             {
                 var text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", store + ".sql"));
                 var statements = text.Split(";\n").Select(x => string.Join("\n", x.Split('\n').Where(l => !l.TrimStart().StartsWith("--")))).Where(x => x.Trim().Length > 0);
@@ -172,6 +176,103 @@ namespace Tests
             var rows = Body(new DepotController().FinishedInventory(JObject.Parse("{ tstock: '9801' }")));
 
             Assert.Equal(new[] { ("WT-P1", "A-01", 2), ("WT-P2", "A-01", 30) }, rows.Select(x => ((string)x["palletno"], (string)x["locationname"], (int)x["pallet_qty"])).ToArray());
+        }
+
+        [Fact]
+        public void WorkshopPowerBoardCountsTheTopThreeGradesOfEachLine()
+        {
+            Run("mes_main", "delete from df_areas where area_code = '98'");
+            Run("mes_main", "delete from df_lines where line_id = '981'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'WT-IV1'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'WT-W%'");
+            Run("mes_main", "delete from NormalGear where WorkOrder = 'WT-WO9'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr like 'WT-W%'");
+            Run("mes_main", "insert into df_areas (area_code, descriptions, active_flag) values ('98', '测试车间', 1)");
+            Run("mes_main", "insert into df_lines (line_id, area_code, descriptions, active_flag) values ('981', '98', '测试线', 1)");
+            Run("mes_main", "insert into config_workstation (wks_id, area_code, line_id, process_code) values ('WT-IV1', '98', '981', 'N50')");
+            Run("mes_main", "insert into NormalGear (WorkOrder, Type, Gear, Min, Max) values ('WT-WO9', 'NormalPowerGear', '545', 545, 550), ('WT-WO9', 'NormalPowerGear', '550', 550, 555), ('WT-WO9', 'NormalPowerGear', '555', 555, 560), ('WT-WO9', 'NormalPowerGear', '560', 560, 565)");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-W1', 'WT-WO9'), ('WT-W2', 'WT-WO9'), ('WT-W3', 'WT-WO9'), ('WT-W4', 'WT-WO9')");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, wks_id, pmax, wks_visit_date) values ('WT-W1', 'WT-IV1', 552, @p0), ('WT-W2', 'WT-IV1', 557, @p0), ('WT-W3', 'WT-IV1', 562, @p0), ('WT-W4', 'WT-IV1', 547, @p0)", DateTime.Now.AddSeconds(-5));
+
+            var line = Body(new WorkshopPowerController().IxleVo((object)null))["data"].Single(x => (int)x["lineId"] == 981);
+
+            Assert.Equal(new[] { 560, 555, 550 }, line["top3power"].ToObject<int[]>());
+            Assert.Equal((4, 3), ((int)line["periods"].Last()["TodayYield"], (int)line["periods"].Last()["TodayTop3Yield"]));
+        }
+
+        [Fact]
+        public void EquipmentAlarmsOfTheLaminatorsComeWithTheirNames()
+        {
+            Run("GalvevexLaminator", "delete from EquipmentAlarm where EquipmentCode = 'WT-LM1'");
+            Run("GalvevexLaminator", "delete from AlarmCode where Code = 'WT-A1'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'WT-LM1'");
+            Run("GalvevexLaminator", "insert into AlarmCode (Code, Name) values ('WT-A1', '真空不足')");
+            Run("GalvevexLaminator", "insert into EquipmentAlarm (EquipmentCode, AlarmCode, AlarmTime, IsHandled) values ('WT-LM1', 'WT-A1', '2031-06-02 10:00', 1), ('WT-LM1', 'WT-A1', '2031-06-05 10:00', 0)");
+            Run("mes_main", "insert into config_workstation (wks_id, wks_desc, process_code) values ('WT-LM1', '层压机1', 'N30')");
+
+            var rows = Body(new EquipmentNewController().Equip(new EuipmentModel { Station = "N30", TestTimeBegin = "2031-06-01", TestTimeEnd = "2031-06-03" }))["data"]["switch0"];
+
+            var row = Assert.Single(rows);
+            Assert.Equal(("WT-LM1", "层压机1", "真空不足", "1"), ((string)row["pno"], (string)row["pnn"], (string)row["pnm"], (string)row["pns"]));
+        }
+
+        [Fact]
+        public void DayPackCompletionComparesThePackedModulesWithThePlan()
+        {
+            AddWorkOrder();
+
+            var row = Assert.Single(Body(new DayPackCompleteNewController().Repair(new DayPackCompleteNewModel { WorkOrder = new List<string> { "WT-WO1" } }))["data"]["Data"]);
+
+            Assert.Equal(("WT-WO1", "3", "2", "66.67"), ((string)row["workorder"], (string)row["number"], (string)row["pack"], (string)row["prop"]));
+        }
+
+        [Fact]
+        public void UpshiftRateSharesTheTestedModulesByPowerGrade()
+        {
+            AddWorkOrder();
+            Run("mes_main", "update assembly_status set power_grade = '545' where serial_nbr = 'WT-S2'");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, pmax) values ('WT-S3', 548.1)");
+
+            var rows = Body(new UpshiftRateNewController().UpshiftRate(new UpshiftRateModel { WorkOrder = new List<string> { "WT-WO1" } }))["data"]["data"];
+
+            Assert.Equal(new[] { ("", "1", "33.33"), ("545", "1", "33.33"), ("550", "1", "33.33") }, rows.Select(x => ((string)x["name"], (string)x["num"], (string)x["grade"])).ToArray());
+        }
+
+        [Fact]
+        public void QcConfigIsSetOnceAndReadBack()
+        {
+            Run("wh", "delete from tqcisenable");
+            Run("wh", "insert into tqcisenable (id, isenable) values (1, 'N')");
+
+            Assert.Equal("success", (string)Body(new QCConfigController().SetConfig(JObject.Parse("{ setValue: 'Y' }")))["result"]);
+            Assert.Equal("fail", (string)Body(new QCConfigController().SetConfig(JObject.Parse("{ setValue: 'Y' }")))["result"]);
+            Assert.Equal("Y", (string)Body(new QCConfigController().QueryConfig())["isenable"]);
+        }
+
+        [Fact]
+        public void HipotDataComesFromBothTestersOfTheWorkOrder()
+        {
+            AddWorkOrder();
+            Run("mes_level2_iface", "delete from PVM_Data where barcode like 'WT-S%'");
+            Run("mes_level2_iface", "delete from YD9860_Data where barcode like 'WT-S%'");
+            Run("mes_level2_iface", "insert into PVM_Data (id, barcode, result1, finish) values (980101, 'WT-S1', 'PASS', '2031-05-01 13:00')");
+            Run("mes_level2_iface", "insert into YD9860_Data (id, barcode, result1, create_time) values (980101, 'WT-S2', 'FAIL', '2031-05-01 13:05'), (980102, 'WT-S9', 'PASS', '2031-05-01 13:06')");
+
+            var rows = Body(new PressureResistantNew2Controller().QualityZRNew(new PressureModelnew { SerialNum = "", workorder = "WT-WO1", TestTimeBegin = "2031-05-01", TestTimeEnd = "2031-05-02" }));
+
+            Assert.Equal(new[] { ("WT-S1", "PASS"), ("WT-S2", "FAIL") }, rows.Select(x => ((string)x["barcode"], (string)x["result1"])).ToArray());
+        }
+
+        [Fact]
+        public void MaterialBatchesCountTheModulesOfEachLot()
+        {
+            AddWorkOrder();
+            Run("mes_main", "delete from trace_componnet_lot where serial_nbr like 'WT-S%'");
+            Run("mes_main", "insert into trace_componnet_lot (serial_nbr, part_type, part_nbr, lot_nbr) values ('WT-S1', 'CELL', 'C-1', 'L-1'), ('WT-S2', 'CELL', 'C-1', 'L-1'), ('WT-S3', 'CELL', 'C-1', 'L-2'), ('WT-S1', 'GLASS', 'G-1', 'L-9')");
+
+            var rows = Body(new MaterialBatchNumberController().Repair(JObject.Parse("{ workorder: 'WT-WO1' }")));
+
+            Assert.Equal(new[] { ("CELL", "L-1", 2), ("CELL", "L-2", 1), ("GLASS", "L-9", 1) }, rows.Select(x => ((string)x["part_type"], (string)x["lot_nbr"], (int)x["qty"])).ToArray());
         }
 
         [Fact]

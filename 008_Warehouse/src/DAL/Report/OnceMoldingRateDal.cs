@@ -179,6 +179,16 @@ sqlEE +
                 }
             }
         }
+        /// <summary>
+        /// 一次成型率（按时段、车间）：与 TwohoursHJDefault 相同的查询。
+        /// </summary>
+        public List<object>[] TwohoursHJ(string worktime, string bt, string et, string workshop) => TwohoursHJDefault(worktime, bt, et, workshop);
+
+        /// <summary>
+        /// 一次成型率（telratra）：与 TwohoursHJDefault 相同的查询。
+        /// </summary>
+        public List<object>[] TwohoursHJnewMITEVAN(string worktime, string bt, string et, string workshop) => TwohoursHJDefault(worktime, bt, et, workshop);
+
         // 获取默认搜索当天所有数据表
         public List<object>[] TwohoursHJDefault(string worktime, string bt, string et, string workshop)
         {

@@ -22,7 +22,7 @@ namespace Warehouse.DAL.Report
             var sql = @"select a.descriptions, w.sale_order, s.workorder, count(*) as sn_qty, min(s.serial_nbr) as start_serial, max(s.serial_nbr) as end_serial,
   w.OEMcustomer, convert(varchar(10), s.create_date, 120) as create_date, w.create_date as wo_create_date, w.product_code,
   case when max(s.prefix) is null then null else concat(max(s.prefix), '|', isnull(max(s.suffix), '')) end as " + rule + @",
-  isnull(len(max(s.prefix)), 0) as before, len(max(s.serial_nbr)) - isnull(len(max(s.prefix)), 0) - isnull(len(max(s.suffix)), 0) as length
+  isnull(len(max(s.prefix)), 0) as [before], len(max(s.serial_nbr)) - isnull(len(max(s.prefix)), 0) - isnull(len(max(s.suffix)), 0) as [length]
 from mes_main.dbo.assembly_status s
 join mes_main.dbo.wo_mfg w on w.workorder = s.workorder
 left join mes_main.dbo.df_areas a on a.area_code = w.area_code

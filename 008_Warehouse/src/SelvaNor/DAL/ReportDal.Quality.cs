@@ -175,5 +175,67 @@ where isnull(d.defect_position, '') <> ''" + And("s.product_code", "=", search?.
         {
             return "select product_code, cell_qty, mod_spec_desc from mes_main.dbo.config_products order by product_code";
         }
+
+        /// <summary>
+        /// 质量统计（按日、线别、工单与问题）：QC 报检的组件数、外观 A2 的组件数与 A2 率，各不良类型的块数与比例，与评审后最终等级为 A1 的 A2 组件数。
+        /// </summary>
+        public string QualitySql(string wo, string serialnum, string bt, string et)
+        {
+            var where = AndIn("s.workorder", wo) + AndIn("q.serial_nbr", serialnum) + And("q.create_date", ">=", bt) + And("q.create_date", "<=", et);
+            return @"select t.日期, t.产线, t.订单客户名称, t.工单号, t.组件版型, t.报检数量, t.A2块数,
+  concat(cast(case when t.报检数量 = 0 then 0 else t.A2块数 * 100.0 / t.报检数量 end as numeric(20,2)), '%') as 总A2率,
+  isnull(d.defect_type_desc, '') as 问题明细, isnull(d.qty, 0) as 块数,
+  concat(cast(case when t.报检数量 = 0 then 0 else isnull(d.qty, 0) * 100.0 / t.报检数量 end as numeric(20,2)), '%') as 问题比例, t.评审走A1
+from (
+    select convert(varchar(10), q.create_date, 120) as 日期, isnull(c.line_id, '') as 产线, isnull(w.customer, '') as 订单客户名称, s.workorder as 工单号, isnull(w.product_code, '') as 组件版型,
+      count(distinct q.serial_nbr) as 报检数量, count(distinct case when q.exterior_grade = 'A2' then q.serial_nbr end) as A2块数,
+      count(distinct case when q.exterior_grade = 'A2' and s.final_grade = 'A1' then q.serial_nbr end) as 评审走A1
+    from mes_main.dbo.qc_visit q
+    join mes_main.dbo.assembly_status s on s.serial_nbr = q.serial_nbr
+    left join mes_main.dbo.wo_mfg w on w.workorder = s.workorder
+    left join mes_main.dbo.config_workstation c on c.wks_id = q.wks_id
+    where 1=1" + where + @"
+    group by convert(varchar(10), q.create_date, 120), c.line_id, w.customer, s.workorder, w.product_code
+) t
+left join (
+    select convert(varchar(10), q.create_date, 120) as day, isnull(c.line_id, '') as line_id, s.workorder, dt.defect_type_desc, count(distinct q.serial_nbr) as qty
+    from mes_main.dbo.qc_visit q
+    join mes_main.dbo.assembly_status s on s.serial_nbr = q.serial_nbr
+    left join mes_main.dbo.config_workstation c on c.wks_id = q.wks_id
+    join mes_main.dbo.defects df on df.serial_nbr = q.serial_nbr
+    join mes_main.dbo.config_defect_type dt on dt.defect_type_id = df.defect_type_id
+    where 1=1" + where + @"
+    group by convert(varchar(10), q.create_date, 120), c.line_id, s.workorder, dt.defect_type_desc
+) d on d.day = t.日期 and d.line_id = t.产线 and d.workorder = t.工单号
+order by t.日期, t.产线, t.工单号, 块数 desc";
+        }
+
+        /// <summary>质量统计汇总：时段内 QC 报检组件的各不良类型的块数。</summary>
+        public string QualitySql2(string wo, string serialnum, string bt, string et)
+        {
+            return @"select dt.defect_type_desc as 问题明细, count(distinct q.serial_nbr) as 块数
+from mes_main.dbo.qc_visit q
+join mes_main.dbo.assembly_status s on s.serial_nbr = q.serial_nbr
+join mes_main.dbo.defects df on df.serial_nbr = q.serial_nbr
+join mes_main.dbo.config_defect_type dt on dt.defect_type_id = df.defect_type_id
+where 1=1" + AndIn("s.workorder", wo) + AndIn("q.serial_nbr", serialnum) + And("q.create_date", ">=", bt) + And("q.create_date", "<=", et) + @"
+group by dt.defect_type_desc
+order by 块数 desc";
+        }
+
+        /// <summary>
+        /// 质量明细：QC 报检的组件及其不良；flag 为外观等级，workerorderdetail 为工单，defecttype 为不良类型名称。
+        /// </summary>
+        public string QualitySql3(string flag, string serialnum, string bt, string et, string workerorderdetail, string defecttype)
+        {
+            return @"select q.serial_nbr, s.workorder, isnull(dt.defect_type_desc, '') as defecttype, q.create_date, isnull(df.defect_position, '') as defect_position
+from mes_main.dbo.qc_visit q
+join mes_main.dbo.assembly_status s on s.serial_nbr = q.serial_nbr
+left join mes_main.dbo.defects df on df.serial_nbr = q.serial_nbr
+left join mes_main.dbo.config_defect_type dt on dt.defect_type_id = df.defect_type_id
+where 1=1" + And("q.exterior_grade", "=", flag) + AndIn("q.serial_nbr", serialnum) + And("q.create_date", ">=", bt) + And("q.create_date", "<=", et)
+                + And("s.workorder", "=", workerorderdetail) + And("dt.defect_type_desc", "=", defecttype) + @"
+order by q.create_date";
+        }
     }
 }
