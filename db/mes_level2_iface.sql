@@ -218,3 +218,11 @@ CREATE TABLE IF NOT EXISTS `separator_positions` (`return_value` varchar(191));
 ALTER TABLE `separator_positions`
   ADD COLUMN IF NOT EXISTS `return_value` varchar(191),
   ADD COLUMN IF NOT EXISTS `line_id` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `separator_request_log` (`serial_nbr` varchar(191));
+ALTER TABLE `separator_request_log`
+  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `line_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `return_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `error_msg` varchar(191),
+  ADD COLUMN IF NOT EXISTS `request_time` datetime;

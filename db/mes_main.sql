@@ -695,3 +695,11 @@ CREATE TABLE IF NOT EXISTS `trace_componnet_lot` (`serial_nbr` varchar(191));
 ALTER TABLE `trace_componnet_lot`
   ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_id` varchar(191);
+
+CREATE TABLE IF NOT EXISTS `MergeLot_Log` (`Username` varchar(191));
+ALTER TABLE `MergeLot_Log`
+  ADD COLUMN IF NOT EXISTS `Username` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Create_Date` datetime,
+  ADD COLUMN IF NOT EXISTS `Main_Batch` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Passive_Batch` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Lot_Qty` int;

@@ -125,3 +125,13 @@ CREATE TABLE IF NOT EXISTS `tqcisenable` (`id` int);
 ALTER TABLE `tqcisenable`
   ADD COLUMN IF NOT EXISTS `id` int,
   ADD COLUMN IF NOT EXISTS `isenable` varchar(5);
+
+CREATE TABLE IF NOT EXISTS `tmovestocklog` (`id` bigint);
+ALTER TABLE `tmovestocklog`
+  ADD COLUMN IF NOT EXISTS `id` bigint,
+  ADD COLUMN IF NOT EXISTS `pallet` varchar(191),
+  ADD COLUMN IF NOT EXISTS `oldstoragelocationid` bigint,
+  ADD COLUMN IF NOT EXISTS `newstoragelocationid` bigint,
+  ADD COLUMN IF NOT EXISTS `createuser` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createtime` datetime,
+  ADD COLUMN IF NOT EXISTS `remark` varchar(191);

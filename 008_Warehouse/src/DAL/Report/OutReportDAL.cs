@@ -26,6 +26,44 @@ namespace Warehouse.DAL.Report
                 .Select(v => "'" + SqlEscape(v) + "'"));
         }
 
+        /// <summary>
+        /// 工单跟踪表：工单（按创建时间、工单、订单筛选）的订单、客户、组件规格、订单数量、计划数量、完工与创建时间，
+        /// 及当前在各工序（启用的工序，列名为工序代码）的组件数；colume 为各列的标题与取值名。
+        /// </summary>
+        public OrderResponse OrderComponentInfo(string start, string end, string workorder, string sales)
+        {
+            var ps = new Dictionary<string, object>();
+            var where = ps.And("w.create_date", ">=", "bt", start) + ps.And("w.create_date", "<=", "et", end) + ps.AndIn("w.workorder", "wo", SqlParameters.Unquote(workorder)) + ps.And("w.sale_order", "=", "so", sales);
+            using (mesModel db = new mesModel())
+            {
+                var processes = db.DynamicListFromSql("select process_code, descriptions from mes_main.dbo.df_processes where active_flag = 1 order by process_seq, process_code");
+                var orders = db.DynamicListFromSql(@"select w.workorder, w.sale_order, isnull(w.customer, '') as customer, isnull(p.mod_spec_desc, '') as mod_spec_desc, isnull(o.TotalNum, 0) as TotalNum,
+  w.plan_qty, isnull(convert(varchar(100), w.create_date, 120), '') as plan_date, isnull(convert(varchar(100), w.finish_time, 120), '') as finish_time, isnull(convert(varchar(100), w.create_date, 120), '') as create_date
+from mes_main.dbo.wo_mfg w
+left join mes_main.dbo.config_products p on p.product_code = w.product_code
+left join (select SaleOrder, sum(TotalNum) as TotalNum from mes_main.dbo.OrderData group by SaleOrder) o on o.SaleOrder = w.sale_order
+where 1=1" + where + " order by w.create_date desc, w.workorder", ps);
+                var counts = db.DynamicListFromSql(@"select s.workorder, s.process_code, count(*) as qty
+from mes_main.dbo.assembly_status s
+join mes_main.dbo.wo_mfg w on w.workorder = s.workorder
+where 1=1" + where + " group by s.workorder, s.process_code", ps);
+                var colume = new List<Tableheand> {
+                    new Tableheand { name = "工单号", valueName = "workorder" }, new Tableheand { name = "订单号", valueName = "sale_order" }, new Tableheand { name = "客户", valueName = "customer" },
+                    new Tableheand { name = "组件规格", valueName = "mod_spec_desc" }, new Tableheand { name = "订单数量", valueName = "TotalNum" }, new Tableheand { name = "工单数量", valueName = "plan_qty" },
+                    new Tableheand { name = "计划日期", valueName = "plan_date" }, new Tableheand { name = "完工时间", valueName = "finish_time" }, new Tableheand { name = "创建时间", valueName = "create_date" } };
+                foreach (dynamic process in processes) colume.Add(new Tableheand { name = Convert.ToString(process.descriptions), valueName = Convert.ToString(process.process_code) });
+                foreach (IDictionary<string, object> order in orders)
+                {
+                    foreach (dynamic process in processes)
+                    {
+                        string code = Convert.ToString(process.process_code);
+                        order[code] = counts.Where(x => (string)Convert.ToString(((dynamic)x).workorder) == (string)Convert.ToString(order["workorder"]) && (string)Convert.ToString(((dynamic)x).process_code) == code).Sum(x => Convert.ToInt64(((dynamic)x).qty));
+                    }
+                }
+                return new OrderResponse { colume = colume, data = orders };
+            }
+        }
+
         public List<dynamic> Storage(string palletnbr, string inboundDate, string outboundDate)
         {
             using (mesModel db = new mesModel())

@@ -65,6 +65,9 @@ namespace Warehouse.WebApi.Model
         public string OtherUser { get; set; }
         public string VisitData { get; set; }
         public string LaminatorPosition { get; set; }
+        public string CELLLINECODE { get; set; }
+        public string CELLLINENAME { get; set; }
+        public string PROCESSNAME { get; set; }
     }
 
     /// <summary>
