@@ -703,3 +703,13 @@ ALTER TABLE `MergeLot_Log`
   ADD COLUMN IF NOT EXISTS `Main_Batch` varchar(191),
   ADD COLUMN IF NOT EXISTS `Passive_Batch` varchar(191),
   ADD COLUMN IF NOT EXISTS `Lot_Qty` int;
+
+CREATE TABLE IF NOT EXISTS `df_serial_status` (`serial_status` varchar(191), `descriptions` varchar(191));
+ALTER TABLE `qc_visit`
+  ADD COLUMN IF NOT EXISTS `schedule_nbr` varchar(191);
+
+-- 005 每日每班产量报表 (SubDB).
+CREATE TABLE IF NOT EXISTS `New_ProductAuthorizedState` (`product_code` varchar(191), `authorized_state` int);
+
+-- 008 时段产能分析 (PeriodCapacityAnalysisDal, HomeBoardDal): 基准均产（焊接/其他）与目标产能。
+CREATE TABLE IF NOT EXISTS `rule_setcapacity` (`type` varchar(191), `value` int);

@@ -33,6 +33,54 @@ namespace Tests
             Assert.Contains("托盘退库报表", templates.Keys);
         }
 
+        /// <summary>A factory whose MES (SubDB) is the mes_main store; no other task waits.</summary>
+        static string AddFactory()
+        {
+            using (var mesGroup = OneProgram.GetSource("mes_group")) mesGroup.Execute("update _report_task set _status = 3 where _status = 1");
+            var profile = "t005" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var poly = new One.MesGroup.Poly.Service();
+            var source = new Source { Profile = profile, Alias = "mes_main", Type = 1, Address = "127.0.0.1", Store = "mes_main", User = "one", Pass = "one" };
+            Assert.Null(poly.AddSource(source));
+            Assert.Null(poly.AddFactory(new Factory { Profile = profile, Alias = "T005", SubDB = source.Key }));
+            return profile;
+        }
+
+        [Fact]
+        public void AGradeYieldCountsEachModuleOnceAtFullInspection()
+        {
+            using (var mesMain = OneProgram.GetSource("mes_main"))
+            {
+                var tables = new[] { "assembly_status", "trace_workstation_visit", "config_workstation" };
+                var schema = System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "mes_main.sql"));
+                foreach (var sql in schema.Split(";\n").Where(x => tables.Any(t => x.Contains("EXISTS `" + t + "`") || x.Contains("ALTER TABLE `" + t + "`")))) Assert.True(mesMain.Execute(sql).Success, sql);
+                mesMain.Execute("delete from trace_workstation_visit where serial_nbr like 'T005-%'");
+                mesMain.Execute("delete from assembly_status where serial_nbr like 'T005-%'");
+                mesMain.Execute("delete from config_workstation where wks_id = 'T005-N60'");
+                Assert.True(mesMain.Execute("insert into config_workstation (wks_id, process_code, area_code) values ('T005-N60', 'N60', 'T005')").Success);
+                Assert.True(mesMain.Execute("insert into assembly_status (serial_nbr, final_grade) values ('T005-S1', 'A'), ('T005-S2', 'A'), ('T005-S3', 'A'), ('T005-S4', 'B')").Success);
+                // S1 passes full inspection twice: it counts once.
+                var now = new Dictionary<string, object> { { "@p0", DateTime.Now } };
+                Assert.True(mesMain.Execute("insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('T005-S1', 'T005-N60', @p0), ('T005-S1', 'T005-N60', @p0), ('T005-S2', 'T005-N60', @p0), ('T005-S3', 'T005-N60', @p0), ('T005-S4', 'T005-N60', @p0)", now).Success);
+            }
+            var profile = AddFactory();
+            using (var report = new One.MesGroup.Report.Service())
+            {
+                var condition = "{\"Profile\":\"" + profile + "\",\"season\":\"" + (DateTime.Now.Month + 2) / 3 + "\",\"AreaCode\":\"T005\"}";
+                var task = new Task { Template = "A级良率报表", Mode = 2, Status = 1, Condition = condition };
+                Assert.Null(report.AddTask(task));
+                Assert.Null(Runner.Instance.Execute(report.DispatchTask(1).Single()));
+                using (var stream = System.IO.File.OpenRead(report.GetTask(task.Key, true).Files.Single().Path))
+                {
+                    var sheet = new XSSFWorkbook(stream).GetSheetAt(0);
+                    // Columns: 生产基地, 时段, 开始时间, 结束时间, 组件数, 合格数, 良率(%); the month of now is the only month with modules.
+                    var month = Enumerable.Range(1, sheet.LastRowNum).Select(sheet.GetRow).Single(r => r.GetCell(1).StringCellValue == "月" && r.GetCell(4).NumericCellValue > 0);
+                    Assert.Equal(4, month.GetCell(4).NumericCellValue);
+                    Assert.Equal(3, month.GetCell(5).NumericCellValue);
+                    Assert.Equal(75, month.GetCell(6).NumericCellValue);
+                }
+            }
+        }
+
         [Fact]
         public void RunnerSavesTheXlsxOfATaskFromTheFactoryStore()
         {
@@ -44,14 +92,7 @@ namespace Tests
                 var now = new Dictionary<string, object> { { "@p0", DateTime.Now } };
                 Assert.True(mesMain.Execute("insert into wo_dosage_log (Workorder, bef_plan_num, add_plan_num, creator, time) values ('T005-WO1', 100, 20, 'tester', @p0), ('T005-WO2', 50, 5, 'tester', @p0)", now).Success);
             }
-            using (var mesGroup = OneProgram.GetSource("mes_group")) mesGroup.Execute("update _report_task set _status = 3 where _status = 1");
-
-            // A factory whose MES (SubDB) is the mes_main store.
-            var profile = "t005" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var poly = new One.MesGroup.Poly.Service();
-            var source = new Source { Profile = profile, Alias = "mes_main", Type = 1, Address = "127.0.0.1", Store = "mes_main", User = "one", Pass = "one" };
-            Assert.Null(poly.AddSource(source));
-            Assert.Null(poly.AddFactory(new Factory { Profile = profile, Alias = "T005", SubDB = source.Key }));
+            var profile = AddFactory();
 
             using (var report = new One.MesGroup.Report.Service())
             {

@@ -7,7 +7,7 @@ namespace One.MesGroup.Report.MES
     /// Standard handler.
     /// </summary>
     [TemplateAttribute("A级不良明细报表", "/report/mes/AlevelDefectDetail")]
-    public class A级不良明细报表 : TemplateBase
+    public partial class A级不良明细报表 : TemplateBase
     {
         public override bool Available()
         {

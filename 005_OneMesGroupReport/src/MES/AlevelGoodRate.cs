@@ -5,7 +5,7 @@ using System.Linq;
 namespace One.MesGroup.Report.MES
 {
     [TemplateAttribute("A级良率报表", "/report/mes/AlevelGoodRate")]
-    public class A级良率报表 : TemplateBase
+    public partial class A级良率报表 : TemplateBase
     {
         public override bool Available()
         {

@@ -5,7 +5,7 @@ using System.Linq;
 namespace One.MesGroup.Report.MES
 {
     [TemplateAttribute("FQC一次检", "/report/mes/FQCOneCheck")]
-    public class FQC一次检 : TemplateBase
+    public partial class FQC一次检 : TemplateBase
     {
         public override bool Available()
         {

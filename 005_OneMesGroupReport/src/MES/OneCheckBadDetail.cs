@@ -3,7 +3,7 @@ using System;
 namespace One.MesGroup.Report.MES
 {
     [TemplateAttribute("FQC一次检不良明细", "/report/mes/OneCheckBadDetail")]
-    public class FQC一次检不良明细 : TemplateBase
+    public partial class FQC一次检不良明细 : TemplateBase
     {
         public override bool Available()
         {

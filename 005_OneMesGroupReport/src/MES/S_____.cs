@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Apewer;
 using Apewer.Source;
-using Excel;
-using static One.MesReport.Constant;
 using Column = Apewer.Excel.Column;
 using Cell = Apewer.Excel.Cell;
 

@@ -56,6 +56,10 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string materialType { get; set; }
 
+        /// <summary>1 once 009's migration has moved the apply (010 WhMigrate lists the others).</summary>
+        [Column]
+        public long migrated { get; set; }
+
         [Column(ColumnType.NVarChar, 191)]
         public string NccCgeneralhid { get; set; }
 
