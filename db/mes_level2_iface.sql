@@ -43,7 +43,8 @@ ALTER TABLE `el`
   ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `operator` varchar(191),
   ADD COLUMN IF NOT EXISTS `el_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime;
+  ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime,
+  ADD COLUMN IF NOT EXISTS `el_path` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `el_hist` (`aiid` bigint);
 ALTER TABLE `el_hist`

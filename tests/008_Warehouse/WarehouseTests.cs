@@ -13,6 +13,7 @@ using Warehouse.DAL.Report;
 using Warehouse.DAL.Report.BaseDal;
 using Warehouse.DAL.WarehouseReport;
 using Warehouse.WebApi;
+using Warehouse.WebApi.appapi;
 using Warehouse.WebApi.Dashboard;
 using Warehouse.WebApi.Model;
 using Warehouse.WebApi.NewFrame;
@@ -276,6 +277,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ShopFloorAppHoldsAModuleAndShowsItHeld()
+        {
+            AddWorkOrder();
+            Run("mes_main", "delete from qc_visit where serial_nbr like 'WT-S%'");
+
+            Assert.Equal("success", (string)Body(new ModuleInfoController().holds(JObject.Parse("{ holdInfo: { module: 'WT-S1', workorder: 'WT-WO1' } }")))["data"]);
+
+            var row = Assert.Single(Body(new ModuleInfoController().ModuleInfo(JObject.Parse("{ module: 'WT-S1' }"))));
+            Assert.Equal(("扣留", "WT-WO1"), ((string)row["descriptions"], (string)row["workorder"]));
+        }
+
+        [Fact]
         public void ProgramServesLoginAndRefusesACallWithoutIt()
         {
             AddUser();
@@ -352,6 +365,43 @@ namespace Tests
             var rows = new RateDal().GetCTMDetailReportZRByMonth("2031-03-15");
 
             Assert.Equal(new[] { "wt-1" }, rows.Select(x => (string)((dynamic)x)._key).ToArray());
+        }
+
+        [Fact]
+        public void ETravellerGathersTheMaterialsLaminationAndHipotOfAModule()
+        {
+            AddWorkOrder();
+            Run("mes_main", "delete from trace_componnet_lot where serial_nbr like 'WT-S%'");
+            Run("mes_main", "delete from config_mat_attr where part_nbr in ('WT-C1', 'WT-G1')");
+            Run("mes_level2_iface", "delete from laminate where LotNumber like 'WT-S%'");
+            Run("mes_level2_iface", "delete from YD9860_Data where barcode like 'WT-S%'");
+            Run("mes_main", "insert into trace_componnet_lot (serial_nbr, part_type, part_nbr, lot_nbr) values ('WT-S1', 'CELL', 'WT-C1', 'L-1'), ('WT-S1', 'GLASS', 'WT-G1', 'L-9'), ('WT-S2', 'CELL', 'WT-C1', 'L-2')");
+            Run("mes_main", "insert into config_mat_attr (part_nbr, part_type, attr_code, attr_value) values ('WT-C1', 'CELL', 'crys_type', '单晶'), ('WT-C1', 'CELL', 'cell_eff', '23.5'), ('WT-G1', 'GLASS', 'glass_size', '2278*1134')");
+            Run("mes_level2_iface", "insert into laminate (LotNumber, Position, TemperatureSettingValue) values ('WT-S1', '2-A', '145')");
+            Run("mes_level2_iface", "insert into YD9860_Data (id, barcode, line_no, result, create_time) values (980201, 'WT-S1', 'NY1', 'FAIL', '2031-05-01 13:00'), (980202, 'WT-S1', 'NY2', 'PASS', '2031-05-01 14:00')");
+
+            var row = Assert.Single(Body(new dianziliuzhuandanController().Dataquery(new DianziModel { SerialNum = "WT-S1" })));
+
+            Assert.Equal(("WT-WO1", "L-1", "单晶", "23.5", "2278*1134"), ((string)row["工单号"], (string)row["电池片批次"], (string)row["电池种类"], (string)row["电池片效率"], (string)row["玻璃规格"]));
+            Assert.Equal(("2-A", "145", "NY2", "PASS"), ((string)row["层压机台"], (string)row["层压温度"], (string)row["耐压测试机台名称"], (string)row["耐压测试结果"]));
+            Assert.Equal(1001, (int)Body(new dianziliuzhuandanController().Dataquery(new DianziModel()))["code"]);
+        }
+
+        [Fact]
+        public void WeldSynthesizeRatesTheWeldedModulesWithoutWeldDefectsPerLine()
+        {
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'WS-%'");
+            Run("mes_main", "delete from config_workstation where wks_id like 'WS-K%'");
+            Run("mes_main", "delete from defects where serial_nbr like 'WS-%'");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code, area_code, line_id) values ('WS-K1', 'M10', 'WS', 'WS-L1'), ('WS-K2', 'M10', 'WS', 'WS-L2'), ('WS-K3', 'N30', 'WS', 'WS-L1')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('WS-1', 'WS-K1', '2032-01-01 09:00'), ('WS-2', 'WS-K1', '2032-01-01 09:10'), ('WS-3', 'WS-K1', '2032-01-01 09:20'), ('WS-4', 'WS-K1', '2032-01-01 09:30'), ('WS-1', 'WS-K3', '2032-01-01 10:00'), ('WS-5', 'WS-K2', '2032-01-01 09:40'), ('WS-6', 'WS-K1', '2032-01-02 09:00')");
+            Run("mes_main", "insert into defects (serial_nbr, process_code) values ('WS-1', 'M10'), ('WS-1', 'M10'), ('WS-2', 'N30')");
+            var controller = new Warehouse.WebApi.NewFrame.dynamicboard.WeldSynthesizeController();
+
+            var data = Body(controller.LineWeldingYield(new One.MesReport.Web.LineWeldingRequestModel { TestTimeBegin = "2032-01-01", TestTimeEnd = "2032-01-02" }))["data"];
+
+            Assert.Equal(new[] { ("WS-L1", 75.0), ("WS-L2", 100.0) }, data.Select(x => ((string)x["name"], (double)x["rate"])).ToArray());
+            Assert.Equal(0, (int)Body(controller.LineWeldingYield(new One.MesReport.Web.LineWeldingRequestModel { TestTimeBegin = "x", TestTimeEnd = "2032-01-02" }))["state"]);
         }
     }
 }

@@ -2115,5 +2115,72 @@ FROM timeData
 
 
 
+
+        /// <summary>
+        /// 时段产能分析表。xdata 为要查询的时段（"8~9" 或 "8:00~9:00"，按钟点），班次从 testdate 当日 testtime（HHmm）起，共
+        /// intervalhour 小时；早于班次起点的时段算次日。每个时段一行：times、基准均产（rule_setcapacity 的焊接或其他）、
+        /// 时段产量（该工序站点的过站次数）、剩余时间（时段末到班次末的小时数）、剩余产量（目标产能减累计产量，不小于 0）、
+        /// 剩余均产（剩余产量 / 剩余时间，取整；剩余时间为 0 时为 0）。workshop 为空时不筛选车间。
+        /// </summary>
+        public List<dynamic> QueryInfo(string workshop, string station, string testdate, string testtime, string[] xdata, int intervalhour)
+        {
+            var begin = System.DateTime.Parse(testdate).Date + System.TimeSpan.ParseExact(testtime, "hhmm", null);
+            var shiftEnd = begin.AddHours(intervalhour);
+            var parameters = new Dictionary<string, object> { { "@area", workshop ?? "" }, { "@process", station ?? "" } };
+            var ends = new List<System.DateTime>();
+            var selects = new List<string>();
+            foreach (var slot in xdata ?? new string[0])
+            {
+                var bounds = slot.Split('~').Select(x => x.Contains(":") ? System.TimeSpan.Parse(x) : System.TimeSpan.FromHours(int.Parse(x))).ToArray();
+                var start = begin.Date + bounds[0];
+                if (start.AddHours(1) <= begin) start = start.AddDays(1);
+                var end = start + (bounds[1] > bounds[0] ? bounds[1] - bounds[0] : bounds[1] - bounds[0] + System.TimeSpan.FromDays(1));
+                var i = ends.Count;
+                parameters.Add("@t" + i, slot);
+                parameters.Add("@b" + i, start);
+                parameters.Add("@e" + i, end);
+                ends.Add(end);
+                selects.Add(@"select " + i + @" as slot, @t" + i + @" as times, count(*) as qty
+from mes_main.dbo.trace_workstation_visit a
+join mes_main.dbo.config_workstation b on a.wks_id = b.wks_id
+where b.process_code = @process and (@area = '' or b.area_code = @area) and a.wks_visit_date >= @b" + i + " and a.wks_visit_date < @e" + i);
+            }
+            var list = new List<dynamic>();
+            if (selects.Count == 0) return list;
+            using (var db = new mesModel())
+            {
+                var rule = new Dictionary<string, double>();
+                foreach (var x in db.DynamicListFromSql("select type, value from mes_main.dbo.rule_setcapacity")) rule[(string)x.type] = System.Convert.ToDouble(x.value);
+                rule.TryGetValue(station == "M10" ? "焊接" : "其他", out var aver);
+                rule.TryGetValue("目标产能", out var target);
+                double sum = 0;
+                foreach (var x in db.DynamicListFromSql(string.Join("\nunion all\n", selects) + "\norder by slot", parameters))
+                {
+                    double qty = System.Convert.ToDouble(x.qty);
+                    int slot = System.Convert.ToInt32(x.slot);
+                    sum += qty;
+                    var surtime = System.Math.Max(0, (shiftEnd - ends[slot]).TotalHours);
+                    var rema = System.Math.Max(0, target - sum);
+                    IDictionary<string, object> row = new ExpandoObject();
+                    row["times"] = x.times;
+                    row["基准均产"] = aver;
+                    row["时段产量"] = qty;
+                    row["剩余时间"] = surtime;
+                    row["剩余产量"] = rema;
+                    row["剩余均产"] = surtime == 0 ? 0 : System.Math.Round(rema / surtime);
+                    list.Add(row);
+                }
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// 时段产能分析表-线体，按元组给出：Item1 到 Item6 依次为 times、基准均产、时段产量、剩余时间、剩余产量、剩余均产，
+        /// 取自 QueryInfoLineBBYL（整点时段）。
+        /// </summary>
+        public List<System.Tuple<object, object, object, object, object, object>> QueryInfoLine(string workshop, string lineid, string station, string begintime, string endtime)
+        {
+            return QueryInfoLineBBYL(workshop, lineid, station, begintime, endtime).Select(x => new System.Tuple<object, object, object, object, object, object>(x.times, x.基准均产, x.时段产量, x.剩余时间, x.剩余产量, x.剩余均产)).ToList();
+        }
     }
 }
