@@ -227,3 +227,20 @@ ALTER TABLE `separator_request_log`
   ADD COLUMN IF NOT EXISTS `return_value` varchar(191),
   ADD COLUMN IF NOT EXISTS `error_msg` varchar(191),
   ADD COLUMN IF NOT EXISTS `request_time` datetime;
+
+-- 008 reports: hipot tester readings, and the EL grade of each image folder.
+CREATE TABLE IF NOT EXISTS `PressureResistant` (
+  `BarCode` varchar(191),
+  `MemoryId` varchar(191),
+  `StepId` varchar(191),
+  `UserId` varchar(191),
+  `ReadMode` varchar(191),
+  `Source` varchar(191),
+  `ReadData1` varchar(191),
+  `Limit` varchar(191),
+  `ReadData2` varchar(191),
+  `ReadTime` datetime,
+  `ReadResult` varchar(191),
+  `LastTime` datetime
+);
+CREATE TABLE IF NOT EXISTS `config_elgrade_mapping` (`dir_name` varchar(191), `wks_id` varchar(191), `el_grade` varchar(191));

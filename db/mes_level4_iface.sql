@@ -44,3 +44,6 @@ ALTER TABLE `df_part_attr`
   ADD COLUMN IF NOT EXISTS `attr_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_name` varchar(191),
   ADD COLUMN IF NOT EXISTS `active_flag` int;
+
+-- 008 reports: part types by name.
+CREATE TABLE IF NOT EXISTS `df_part_type` (`part_type` varchar(191), `descriptions` varchar(191), `active_flag` int);

@@ -725,3 +725,51 @@ CREATE TABLE IF NOT EXISTS `dicing_info_input` (
   `cell_input` int,
   `fragment_qty` int
 );
+
+-- 008 reports (工序路线, 访问类型, 功率档, 良率指标, 产线目标产能).
+CREATE TABLE IF NOT EXISTS `config_process` (`process_group_id` int, `process_code` varchar(191), `process_idx` int);
+CREATE TABLE IF NOT EXISTS `config_process_group` (`process_group_id` int, `descriptions` varchar(191), `process_group_code` varchar(191), `active_flag` int);
+CREATE TABLE IF NOT EXISTS `df_wks_visit_type` (`visit_type` varchar(191), `visit_type_desc` varchar(191));
+CREATE TABLE IF NOT EXISTS `config_power` (`power_grade_group_id` int, `power_grade` int, `lower_power` decimal(18,4), `upper_power` decimal(18,4));
+CREATE TABLE IF NOT EXISTS `config_yield` (`LineName` varchar(191), `LineValue` varchar(191));
+ALTER TABLE `df_lines` ADD COLUMN IF NOT EXISTS `TargetCapacity` int;
+ALTER TABLE `New_WorkOrder_info`
+  ADD COLUMN IF NOT EXISTS `ProcessGroupId` int,
+  ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `PowerGearRange2` varchar(191);
+ALTER TABLE `config_defect_type`
+  ADD COLUMN IF NOT EXISTS `defect_type_name` varchar(191),
+  ADD COLUMN IF NOT EXISTS `active_flag` int;
+ALTER TABLE `config_products`
+  ADD COLUMN IF NOT EXISTS `feature_code_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_group_id` int;
+ALTER TABLE `defects` ADD COLUMN IF NOT EXISTS `according_std` varchar(191);
+ALTER TABLE `df_processes` ADD COLUMN IF NOT EXISTS `Seq` int;
+ALTER TABLE `df_source`
+  ADD COLUMN IF NOT EXISTS `source_group_name` varchar(191),
+  ADD COLUMN IF NOT EXISTS `source_group_desc` varchar(191);
+ALTER TABLE `pack_pallets` ADD COLUMN IF NOT EXISTS `oba_spot_check` varchar(191);
+ALTER TABLE `wo_mfg` ADD COLUMN IF NOT EXISTS `power_grade_group_id` int;
+ALTER TABLE `qc_visit`
+  ADD COLUMN IF NOT EXISTS `original_el_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `original_exterior_grade` varchar(191);
+ALTER TABLE `pallets_deleted_hist` ADD COLUMN IF NOT EXISTS `machine_name` varchar(191);
+ALTER TABLE `pack_pallets` ADD COLUMN IF NOT EXISTS `cell_crys_type_id` varchar(191);
+ALTER TABLE `df_source`
+  ADD COLUMN IF NOT EXISTS `source_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `source_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `snd_group` varchar(191);
+ALTER TABLE `pallets_deleted_hist` ADD COLUMN IF NOT EXISTS `wks_id` varchar(191);
+CREATE TABLE IF NOT EXISTS `config_power_current` (`power_grade_group_id` int, `power_grade` int, `current_grade` varchar(191), `lower_current` decimal(18,4), `upper_current` decimal(18,4));
+CREATE TABLE IF NOT EXISTS `pallets_module_replace` (`pallet_nbr` varchar(191), `ori_serial_nbr` varchar(191), `new_serial_nbr` varchar(191), `create_date` datetime);
+CREATE TABLE IF NOT EXISTS `pallets_del_his` (
+  `pallet_nbr` varchar(191),
+  `serial_nbr` varchar(191),
+  `power_grade` varchar(191),
+  `current_grade` varchar(191),
+  `final_grade` varchar(191),
+  `workorder` varchar(191),
+  `del_time` datetime,
+  `operator` varchar(191),
+  `machine_name` varchar(191)
+);

@@ -135,3 +135,18 @@ ALTER TABLE `tmovestocklog`
   ADD COLUMN IF NOT EXISTS `createuser` varchar(191),
   ADD COLUMN IF NOT EXISTS `createtime` datetime,
   ADD COLUMN IF NOT EXISTS `remark` varchar(191);
+
+-- 008 reports (拼柜, 出货, 库位条件, 库存申请).
+ALTER TABLE `tcontainerpallet` ADD COLUMN IF NOT EXISTS `subid` varchar(191);
+ALTER TABLE `tcontainer` ADD COLUMN IF NOT EXISTS `shipmenttime` datetime;
+ALTER TABLE `tstock` ADD COLUMN IF NOT EXISTS `type` varchar(191);
+ALTER TABLE `tlocationcondition` ADD COLUMN IF NOT EXISTS `celltype` varchar(191);
+ALTER TABLE `tapplyidinfo` ADD COLUMN IF NOT EXISTS `status` varchar(191);
+ALTER TABLE `tlocationcondition`
+  ADD COLUMN IF NOT EXISTS `frame` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jbox` varchar(191),
+  ADD COLUMN IF NOT EXISTS `bartype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createuser` varchar(191);
+ALTER TABLE `tstockoutlog` ADD COLUMN IF NOT EXISTS `storagelocationid` bigint;
+ALTER TABLE `tapplystoragein` ADD COLUMN IF NOT EXISTS `status` varchar(191);
+CREATE TABLE IF NOT EXISTS `treturnstocklog` (`id` bigint, `pallet` varchar(191), `storagelocationid` bigint, `createuser` varchar(191), `createtime` datetime);

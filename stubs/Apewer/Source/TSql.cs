@@ -10,8 +10,10 @@ namespace Apewer.Source
 
     /// <summary>
     /// Rewrites the T-SQL forms that MariaDB (in sql_mode MSSQL) lacks, token by token, outside string literals:
-    /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
-    /// CAST(x AS type), WITH(NOLOCK), #temp tables, SELECT .. INTO #t, DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc.
+    /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, ROUND, STUFF, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
+    /// CAST(x AS type), WITH(NOLOCK), #temp tables, [WITH ..] SELECT .. INTO #t, IF OBJECT_ID('tempdb..#t') .. DROP TABLE #t,
+    /// DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc, text + text, FOR XML PATH(''), "< =", UNION .. ORDER BY t.x;
+    /// statements that follow each other without ";", BEGIN .. END blocks and IF .. ELSE (run as a compound statement).
     /// </summary>
     internal sealed class TSql
     {
@@ -28,14 +30,17 @@ namespace Apewer.Source
         readonly List<Token> _t;
         readonly Dictionary<int, string> _before = new Dictionary<int, string>();
         readonly HashSet<int> _skip = new HashSet<int>();
+        readonly HashSet<int> _starts = new HashSet<int>();
+        readonly HashSet<int> _concat = new HashSet<int>();
 
-        TSql(string sql) { _t = Tokenize(sql); }
+        TSql(string sql) { _t = Tokenize(sql); Split(); Concat(); }
 
         public static string Rewrite(string sql)
         {
             if (string.IsNullOrEmpty(sql)) return sql;
             var t = new TSql(sql);
-            return t.Emit(0, t._t.Count);
+            var text = t.Emit(0, t._t.Count);
+            return t._wrap ? Tidy("begin not atomic " + text + "; end") : text;
         }
 
         #region Tokens
@@ -150,7 +155,7 @@ namespace Apewer.Source
             {
                 if (Is(i, "(")) depth++;
                 else if (Is(i, ")")) { if (--depth < 0) return i; }
-                else if (depth == 0 && (Is(i, ";") || (comma && Is(i, ",")) || (_t[i].Kind == Kind.Word && Statements.Contains(W(i))))) return i;
+                else if (depth == 0 && (Is(i, ";") || _starts.Contains(i) || (comma && Is(i, ",")) || (_t[i].Kind == Kind.Word && Statements.Contains(W(i))))) return i;
             }
             return _t.Count;
         }
@@ -163,9 +168,241 @@ namespace Apewer.Source
             {
                 if (Is(i, "(")) depth++;
                 else if (Is(i, ")")) { if (--depth < 0) return i; }
-                else if (depth == 0 && (Is(i, ";") || Is(i, "union") || Is(i, "except") || Is(i, "intersect"))) return i;
+                else if (depth == 0 && (Is(i, ";") || _starts.Contains(i) || Is(i, "union") || Is(i, "except") || Is(i, "intersect"))) return i;
             }
             return _t.Count;
+        }
+
+        /// <summary>Words after which a statement goes on: a keyword that a statement keyword may follow.</summary>
+        static readonly HashSet<string> Open = new HashSet<string> {
+            "union", "all", "except", "intersect", "as", "else", "then", "when", "begin", "and", "or", "not", "on", "in", "is", "from", "where",
+            "by", "into", "values", "select", "distinct", "exists", "set", "if", "while", "top", "with", "like", "between", "case", "return",
+            "join", "having", "table", "for", "go" };
+
+        /// <summary>Words before which IF [NOT] EXISTS belongs to MariaDB's own DDL.</summary>
+        static readonly HashSet<string> Ddl = new HashSet<string> { "table", "column", "index", "key", "constraint", "database", "schema", "view", "procedure", "function", "trigger", "partition", "sequence" };
+
+        /// <summary>An IF being read: State 0 its condition, 1 its body, 2 after ELSE, 3 the ELSE body; Block the depth of its BEGIN .. END, -1 for one statement.</summary>
+        sealed class If { public int State; public int Block = -1; }
+
+        /// <summary>The batch holds an IF: it runs as a compound statement (BEGIN NOT ATOMIC .. END).</summary>
+        bool _wrap;
+
+        void Add(int at, string text) => _before[at] = (_before.TryGetValue(at, out var b) ? b : "") + text;
+
+        /// <summary>
+        /// Marks where a statement starts that T-SQL lets follow the one before without ";": a statement keyword at depth 0 after
+        /// a complete statement. A BEGIN .. END block that no IF/WHILE/ELSE holds only groups statements: both words are dropped.
+        /// IF cond stmt|BEGIN .. END [ELSE ..] becomes IF cond THEN ..; [ELSE ..;] END IF.
+        /// </summary>
+        void Split()
+        {
+            string kind = null;
+            var more = false;
+            var depth = 0;
+            var prev = -1;
+            var semi = false;
+            // 0: CASE, 1: a block that only groups, 2: a block that IF/ELSE holds.
+            var blocks = new Stack<int>();
+            var ifs = new Stack<If>();
+            // The statement before "at" is complete: the IFs whose body (or ELSE body) it was end there, or go on to their ELSE.
+            void Finish(int at)
+            {
+                while (ifs.Count > 0 && (ifs.Peek().State == 1 || ifs.Peek().State == 3) && ifs.Peek().Block < 0)
+                {
+                    if (ifs.Peek().State == 1 && Is(at, "else")) { Add(at, "; "); ifs.Peek().State = 2; return; }
+                    Add(at, "; end if; ");
+                    ifs.Pop();
+                }
+            }
+            // A statement or a BEGIN block starts at i: the body of the IF that waits for one.
+            void Body(int i, bool block)
+            {
+                if (ifs.Count < 1 || (ifs.Peek().State != 0 && ifs.Peek().State != 2)) return;
+                var f = ifs.Peek();
+                if (f.State == 0) Add(i, " then ");
+                f.State++;
+                if (block) { _skip.Add(i); f.Block = blocks.Count + 1; }
+            }
+            for (var i = 0; i < _t.Count; i++)
+            {
+                if (_t[i].Kind == Kind.Space) continue;
+                var w = W(i);
+                // IF [NOT] EXISTS of MariaDB's own DDL is no statement.
+                var word = _t[i].Kind == Kind.Word && _t[i].Text.Length == w.Length && !(w == "if" && Ddl.Contains(W(prev)));
+                if (semi && depth == 0) { semi = false; Finish(i); }
+                if (w == "(") depth++;
+                else if (w == ")") depth--;
+                else if (depth > 0) { }
+                else if (w == ";") { kind = null; semi = true; }
+                else if (word && w == "case") blocks.Push(0);
+                else if (word && w == "begin" && !Is(Next(i), "tran") && !Is(Next(i), "transaction") && !Is(Next(i), "try") && !Is(Next(i), "catch"))
+                {
+                    var bare = (kind == null || kind == "end") && KindAt(Next(i)) == Kind.Word && (Statements.Contains(W(Next(i))) || Is(Next(i), "begin") || Is(Next(i), "with"));
+                    if (bare) _skip.Add(i);
+                    else { kind = null; Body(i, true); }
+                    blocks.Push(bare ? 1 : 2);
+                }
+                else if (word && w == "end" && blocks.Count > 0)
+                {
+                    if (blocks.Peek() > 0) { Finish(i); kind = "end"; }
+                    if (blocks.Pop() == 1) _skip.Add(i);
+                    if (ifs.Count > 0 && ifs.Peek().Block == blocks.Count + 1)
+                    {
+                        _skip.Add(i);
+                        Add(i, "; ");
+                        ifs.Peek().Block = -1;
+                        Finish(Next(i));
+                    }
+                }
+                else if (word && w == "else" && (blocks.Count < 1 || blocks.Peek() > 0)) { Finish(i); kind = "else"; }
+                else if (word && w == "values" && kind == "insert") more = false;
+                else if (word && (Statements.Contains(w) || (w == "with" && KindAt(Next(i)) == Kind.Word && (Is(Next(Next(i)), "as") || Is(Next(Next(i)), "(")))))
+                {
+                    var goesOn = false;
+                    if (kind != null && kind != "if" && kind != "while" && kind != "else" && kind != "end")
+                    {
+                        var p = W(prev);
+                        goesOn = kind == "merge" || (KindAt(prev) == Kind.Punct && p != ")") || (KindAt(prev) == Kind.Word && Open.Contains(p) && _t[prev].Text.Length == p.Length);
+                        if (more && ((w == "select" && (kind == "insert" || kind == "with" || kind == "create")) || (w == "set" && kind == "update"))) { more = false; goesOn = true; }
+                        if (!goesOn) { Finish(i); _starts.Add(i); }
+                    }
+                    else if (kind == "end") _starts.Add(i);
+                    if (!goesOn)
+                    {
+                        Body(i, false);
+                        kind = w;
+                        more = w == "insert" || w == "with" || w == "create" || w == "update";
+                        if (w == "if" && DropIf(i) < 0) { ifs.Push(new If()); _wrap = true; }
+                    }
+                }
+                prev = i;
+            }
+            Finish(_t.Count);
+        }
+
+        /// <summary>
+        /// IF OBJECT_ID('tempdb..#t') IS NOT NULL / IF EXISTS (.. OBJECT_ID('tempdb..#t') ..) [BEGIN] DROP TABLE #t: the index of #t, else -1.
+        /// </summary>
+        int DropIf(int i)
+        {
+            var next = Next(i);
+            if (!Is(next, "object_id") && !Is(next, "exists")) return -1;
+            var end = Is(next, "exists") ? Close(Next(next)) : Next(Next(Next(Close(Next(next)))));
+            var temp = false;
+            for (var k = next; k < end && k < _t.Count; k++) temp |= KindAt(k) == Kind.Str && _t[k].Text.TrimStart('N', 'n').StartsWith("'tempdb..", StringComparison.OrdinalIgnoreCase);
+            var drop = Next(end);
+            if (Is(drop, "begin")) drop = Next(drop);
+            var name = Next(Next(drop));
+            return temp && Is(drop, "drop") && Is(Next(drop), "table") && KindAt(name) == Kind.Temp ? name : -1;
+        }
+
+        #region Concatenation
+
+        static readonly HashSet<string> TextFunctions = new HashSet<string> { "left", "right", "substring", "ltrim", "rtrim", "replace", "upper", "lower", "stuff", "space", "datename", "concat" };
+
+        static readonly HashSet<string> TextTypes = new HashSet<string> { "varchar", "nvarchar", "char", "nchar", "text", "ntext" };
+
+        /// <summary>Whether the call name(..) at "(" open gives text.</summary>
+        bool TextCall(int name, int open)
+        {
+            var w = W(name);
+            if (TextFunctions.Contains(w)) return true;
+            var close = Close(open);
+            if (w == "convert") return TextTypes.Contains(W(Next(open)));
+            if (w == "cast")
+            {
+                var depth = 0;
+                for (var k = open + 1; k < close; k++)
+                {
+                    if (Is(k, "(")) depth++;
+                    else if (Is(k, ")")) depth--;
+                    else if (depth == 0 && Is(k, "as")) return TextTypes.Contains(W(Next(k)));
+                }
+                return false;
+            }
+            if (w == "isnull" || w == "coalesce")
+            {
+                foreach (var (start, end) in Args(open, close)) { var k = Next(start - 1); if (Next(k) >= end && Text(k)) return true; }
+            }
+            return false;
+        }
+
+        /// <summary>A string literal that is no number.</summary>
+        bool Text(int k) => KindAt(k) == Kind.Str && !decimal.TryParse(_t[k].Text.TrimStart('N', 'n').Trim('\''), out _);
+
+        /// <summary>Start of the operand that ends at k (-1 where none), and whether it is text.</summary>
+        int Before(int k, out bool text)
+        {
+            text = Text(k);
+            var kind = KindAt(k);
+            if (k < 0 || kind == Kind.Space) return -1;
+            if (kind == Kind.Str || kind == Kind.Num || kind == Kind.Var || kind == Kind.Temp) return k;
+            if (Is(k, ")"))
+            {
+                var depth = 0;
+                var open = k;
+                for (; open >= 0; open--) { if (Is(open, ")")) depth++; else if (Is(open, "(") && --depth == 0) break; }
+                if (open < 0) return -1;
+                var name = Prev(open);
+                if (KindAt(name) != Kind.Word || Open.Contains(W(name))) return open;
+                text = TextCall(name, open);
+                return name;
+            }
+            if (kind != Kind.Word) return -1;
+            while (Is(Prev(k), ".") && KindAt(Prev(Prev(k))) == Kind.Word) k = Prev(Prev(k));
+            return k;
+        }
+
+        /// <summary>End of the operand that starts at k (-1 where none), and whether it is text.</summary>
+        int After(int k, out bool text)
+        {
+            text = Text(k);
+            var kind = KindAt(k);
+            if (k >= _t.Count || kind == Kind.Space) return -1;
+            if (kind == Kind.Str || kind == Kind.Num || kind == Kind.Var || kind == Kind.Temp) return k;
+            if (Is(k, "(")) return Close(k);
+            if (kind != Kind.Word) return -1;
+            if (Is(Next(k), "(")) { text = TextCall(k, Next(k)); return Close(Next(k)); }
+            while (Is(Next(k), ".") && KindAt(Next(Next(k))) == Kind.Word) k = Next(Next(k));
+            return k;
+        }
+
+        /// <summary>Marks the "+" of each chain a + b + .. that has a text operand: they join text ("||" in sql_mode MSSQL).</summary>
+        void Concat()
+        {
+            var done = new HashSet<int>();
+            for (var i = 0; i < _t.Count; i++)
+            {
+                if (!Is(i, "+") || done.Contains(i)) continue;
+                var plus = new List<int> { i };
+                var start = Before(Prev(i), out var text);
+                while (start >= 0 && Is(Prev(start), "+")) { plus.Add(Prev(start)); start = Before(Prev(Prev(start)), out var t); text |= t; }
+                var end = After(Next(i), out var u);
+                text |= u;
+                while (end >= 0 && Is(Next(end), "+")) { plus.Add(Next(end)); end = After(Next(Next(end)), out var t); text |= t; }
+                done.UnionWith(plus);
+                if (text) _concat.UnionWith(plus);
+            }
+        }
+
+        #endregion
+
+        /// <summary>Drops the ";" that follow another ";" or start a compound statement's part.</summary>
+        static string Tidy(string sql)
+        {
+            var t = Tokenize(sql);
+            var sb = new StringBuilder();
+            var last = "then";
+            foreach (var token in t)
+            {
+                if (token.Kind == Kind.Space) { sb.Append(token.Text); continue; }
+                var w = token.Text.ToLowerInvariant();
+                if (w == ";" && (last == ";" || last == "then" || last == "else" || last == "atomic")) continue;
+                sb.Append(token.Text);
+                last = w;
+            }
+            return sb.ToString();
         }
 
         #endregion
@@ -271,6 +508,9 @@ namespace Apewer.Source
                 case "charindex": return "locate(" + string.Join(", ", a) + ")";
                 case "iif": return "if(" + string.Join(", ", a) + ")";
                 case "replicate": return "repeat(" + string.Join(", ", a) + ")";
+                case "stuff": return "insert(" + string.Join(", ", a) + ")";
+                // ROUND(x, n, f): f other than 0 truncates.
+                case "round": return a.Count > 2 ? (Arg(2).Trim() == "0" ? "round(" : "truncate(") + Arg(0) + ", " + Arg(1) + ")" : "round(" + string.Join(", ", a) + ")";
                 case "dateadd":
                     {
                         var unit = Unit(Arg(0));
@@ -331,7 +571,7 @@ namespace Apewer.Source
         }
 
         static readonly HashSet<string> Functions = new HashSet<string> {
-            "getdate", "getutcdate", "sysdatetime", "newid", "isnull", "len", "datalength", "charindex", "iif", "replicate",
+            "getdate", "getutcdate", "sysdatetime", "newid", "isnull", "len", "datalength", "charindex", "iif", "replicate", "round", "stuff",
             "dateadd", "datediff", "datepart", "datename", "convert", "cast" };
 
         #endregion
@@ -343,11 +583,14 @@ namespace Apewer.Source
             for (var i = from; i < to; i++)
             {
                 if (_before.TryGetValue(i, out var before)) { sb.Append(before); _before.Remove(i); }
+                if (_starts.Contains(i)) sb.Append("; ");
                 if (_skip.Contains(i)) continue;
                 var t = _t[i];
                 var w = W(i);
                 // LINES is reserved in MariaDB, not in T-SQL, where queries take it as a name.
                 if (t.Kind == Kind.Word && w == "lines" && t.Text.Length == w.Length) { sb.Append('`').Append(t.Text).Append('`'); continue; }
+                // So is ROWS, where a query names a column so (AS rows, x.rows).
+                if (t.Kind == Kind.Word && w == "rows" && t.Text.Length == w.Length && (Is(Prev(i), "as") || Is(Prev(i), "."))) { sb.Append('`').Append(t.Text).Append('`'); continue; }
 
                 if (t.Kind == Kind.Word)
                 {
@@ -418,24 +661,47 @@ namespace Apewer.Source
                         continue;
                     }
 
-                    // SELECT .. INTO #t FROM ..: CREATE TEMPORARY TABLE #t AS SELECT ..
+                    // (SELECT x FROM .. FOR XML PATH('')): (SELECT GROUP_CONCAT(x SEPARATOR '') FROM ..)
                     if (w == "select")
                     {
-                        var end = ScopeEnd(next);
-                        var depth = 0;
+                        int end = ScopeEnd(next), fromAt = -1, xml = -1, depth = 0;
                         for (var k = next; k < end; k++)
                         {
                             if (Is(k, "(")) depth++;
                             else if (Is(k, ")")) depth--;
-                            else if (depth == 0 && Is(k, "from")) break;
-                            else if (depth == 0 && Is(k, "into") && KindAt(Next(k)) == Kind.Temp)
-                            {
-                                var name = Next(k);
-                                sb.Append("create temporary table `").Append(_t[name].Text).Append("` as ");
-                                for (var s = k; s <= name; s++) _skip.Add(s);
-                                break;
-                            }
+                            else if (depth == 0 && fromAt < 0 && Is(k, "from")) fromAt = k;
+                            else if (depth == 0 && Is(k, "for") && Is(Next(k), "xml") && Is(Next(Next(k)), "path") && Is(Next(Next(Next(k))), "(") && W(Next(Next(Next(Next(k))))) == "" && _t[Next(Next(Next(Next(k))))].Text == "''") xml = k;
                         }
+                        if (fromAt > 0 && xml > fromAt)
+                        {
+                            sb.Append(t.Text).Append(" group_concat(").Append(Emit(next, fromAt).Trim()).Append(" separator '') ").Append(Emit(fromAt, xml).Trim()).Append(' ');
+                            i = Close(Next(Next(Next(xml))));
+                            continue;
+                        }
+                    }
+
+                    // [WITH ..] SELECT .. INTO #t FROM ..: CREATE TEMPORARY TABLE #t AS [WITH ..] SELECT ..
+                    var into = w == "select" ? IntoTemp(i) : w == "with" && KindAt(next) == Kind.Word && (Is(Next(next), "as") || Is(Next(next), "(")) ? IntoTemp(MainSelect(i)) : -1;
+                    if (into >= 0)
+                    {
+                        var name = Next(into);
+                        sb.Append("create temporary table `").Append(_t[name].Text).Append("` as ");
+                        for (var s = into; s <= name; s++) _skip.Add(s);
+                    }
+
+                    // IF OBJECT_ID('tempdb..#t') IS NOT NULL / IF EXISTS (.. OBJECT_ID('tempdb..#t') ..) [BEGIN] DROP TABLE #t [END]:
+                    // DROP TEMPORARY TABLE IF EXISTS #t.
+                    var dropped = w == "if" ? DropIf(i) : -1;
+                    if (dropped >= 0)
+                    {
+                        sb.Append("drop temporary table if exists `").Append(_t[dropped].Text).Append('`');
+                        i = dropped;
+                        if (Is(Prev(Prev(Prev(i))), "begin"))
+                        {
+                            if (Is(Next(i), ";")) i = Next(i);
+                            if (Is(Next(i), "end")) i = Next(i);
+                        }
+                        continue;
                     }
 
                     // CREATE TABLE #t / DROP TABLE #t: temporary tables.
@@ -460,26 +726,27 @@ namespace Apewer.Source
                         if (!Is(after, "from") && !Is(after, ",")) { sb.Append("delete from"); continue; }
                     }
 
-                    // db.dbo.t, dbo.t: the schema is dropped (each store is a database).
-                    if (w == "dbo" && Is(next, ".")) { i = next; continue; }
-
-                    // SET @x = ..: ends with ";" where T-SQL lets it run on to the next statement.
-                    if (w == "set" && KindAt(next) == Kind.Var)
+                    // .. UNION .. ORDER BY t.x: ORDER BY x (MariaDB orders a union by its columns).
+                    if (w == "order" && Is(next, "by"))
                     {
-                        var k = Prev(i);
                         var depth = 0;
-                        for (; k >= 0; k = Prev(k))
+                        var union = false;
+                        for (var k = Prev(i); k >= 0 && depth >= 0 && !Is(k, ";") && !_starts.Contains(k); k = Prev(k))
                         {
                             if (Is(k, ")")) depth++;
                             else if (Is(k, "(")) depth--;
-                            else if (depth == 0 && (Is(k, ";") || (KindAt(k) == Kind.Word && Statements.Contains(W(k))))) break;
+                            else if (depth == 0 && Is(k, "union")) union = true;
                         }
-                        if (!Is(k, "update"))
+                        var end = ScopeEnd(next);
+                        for (var k = Next(next); union && k < end; k = Next(k))
                         {
-                            var end = StatementEnd(Next(next), false);
-                            if (end < _t.Count && !Is(end, ";") && !Is(end, ")")) _before[end] = (_before.TryGetValue(end, out var b) ? b : "") + "; ";
+                            if (Is(k, "(")) k = Close(k);
+                            else if (KindAt(k) == Kind.Word && Is(Next(k), ".") && KindAt(Next(Next(k))) == Kind.Word) { for (var s = k; s <= Next(k); s++) _skip.Add(s); k = Next(k); }
                         }
                     }
+
+                    // db.dbo.t, dbo.t: the schema is dropped (each store is a database).
+                    if (w == "dbo" && Is(next, ".")) { i = next; continue; }
 
                     // DECLARE @x type [= value], ..: SET @x = value (NULL where none).
                     if (w == "declare" && KindAt(next) == Kind.Var)
@@ -517,13 +784,22 @@ namespace Apewer.Source
                 // SELECT @x = ..: SELECT @x := ..
                 else if (t.Kind == Kind.Var && Is(Next(i), "=") && (Is(Prev(i), "select") || (Is(Prev(i), ",") && InSelectList(i))))
                 {
-                    sb.Append(t.Text).Append(" :");
+                    sb.Append(t.Text).Append(" :=");
+                    i = Next(i);
                     continue;
                 }
                 else if (t.Kind == Kind.Punct)
                 {
                     // db..t
                     if (w == "." && i + 1 < _t.Count && Is(i + 1, ".")) continue;
+                    if (w == "+" && _concat.Contains(i)) { sb.Append("||"); continue; }
+                    // "< =", "> =", "! =", "< >": T-SQL takes them with a space between.
+                    if ((w == "<" || w == ">" || w == "!") && KindAt(i + 1) == Kind.Space && (Is(i + 2, "=") || (w == "<" && Is(i + 2, ">"))))
+                    {
+                        sb.Append(w).Append(_t[i + 2].Text);
+                        i += 2;
+                        continue;
+                    }
                     // t (NOLOCK)
                     if (w == "(" && Hints.Contains(W(Next(i))) && KindAt(Prev(i)) == Kind.Word)
                     {
@@ -537,10 +813,43 @@ namespace Apewer.Source
             return sb.ToString();
         }
 
+        /// <summary>Index of the INTO of a SELECT .. INTO #t, else -1.</summary>
+        int IntoTemp(int select)
+        {
+            if (select < 0 || select >= _t.Count) return -1;
+            var end = ScopeEnd(Next(select));
+            var depth = 0;
+            for (var k = Next(select); k < end; k++)
+            {
+                if (Is(k, "(")) depth++;
+                else if (Is(k, ")")) depth--;
+                else if (depth == 0 && Is(k, "from")) break;
+                else if (depth == 0 && Is(k, "into") && KindAt(Next(k)) == Kind.Temp && !_skip.Contains(k)) return k;
+            }
+            return -1;
+        }
+
+        /// <summary>The SELECT that a WITH's common table expressions are for.</summary>
+        int MainSelect(int with)
+        {
+            var depth = 0;
+            for (var k = Next(with); k < _t.Count; k++)
+            {
+                if (Is(k, "(")) depth++;
+                else if (Is(k, ")")) depth--;
+                else if (depth == 0 && (Is(k, "select") || Is(k, ";") || _starts.Contains(k))) return Is(k, "select") ? k : -1;
+            }
+            return -1;
+        }
+
         bool InSelectList(int i)
         {
+            var depth = 0;
             for (var k = Prev(i); k >= 0; k = Prev(k))
             {
+                if (Is(k, ")")) { depth++; continue; }
+                if (Is(k, "(") && depth > 0) { depth--; continue; }
+                if (depth > 0) continue;
                 if (Is(k, "select")) return true;
                 if (Is(k, "from") || Is(k, "where") || Is(k, "set") || Is(k, ";") || Is(k, "(") || Is(k, ")")) return false;
             }
@@ -572,7 +881,6 @@ namespace Apewer.Source
                 break;
             }
             sb.Append("set ").Append(string.Join(", ", parts));
-            if (!Is(i, ";")) sb.Append(';');
             return i;
         }
 

@@ -1,0 +1,56 @@
+using One;
+using System.Collections.Generic;
+using System.Linq;
+using Warehouse.DAL.Report.TalneLinDal;
+using Warehouse.DAL.spectaculars;
+using Warehouse.WebApi.Model;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Reports of 008 whose T-SQL batch runs several statements (blocks, DECLARE, IF .. ELSE) without ";".</summary>
+    [Collection("OneProgram")]
+    public class TSqlBatchTests
+    {
+        public TSqlBatchTests() { new WarehouseTests(); }
+
+        static void Run(string store, string sql)
+        {
+            using (var db = OneProgram.GetSource(store))
+            {
+                var execute = db.Execute(sql);
+                Assert.True(execute.Success, execute.Message + "\n" + sql);
+            }
+        }
+
+        [Fact]
+        public void DowngradeRateSharesTheDefectiveModulesOfTheVisitsAtN60()
+        {
+            foreach (var table in new[] { "defects", "trace_workstation_visit", "assembly_status" }) Run("mes_main", $"delete from {table} where serial_nbr like 'WT-M%'");
+            Run("mes_main", "delete from wo_mfg where workorder = 'WT-MD1'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'WT-Q60'");
+            Run("mes_main", "insert into wo_mfg (workorder, sale_order, product_code) values ('WT-MD1', 'WT-SO2', 'P1')");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code) values ('WT-Q60', 'N60')");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-M1', 'WT-MD1'), ('WT-M2', 'WT-MD1'), ('WT-M3', 'WT-MD1'), ('WT-M4', 'WT-MD1')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date, shift_type) values ('WT-M1', 'WT-Q60', '2031-07-01 10:00', 9), ('WT-M2', 'WT-Q60', '2031-07-01 10:01', 9), ('WT-M3', 'WT-Q60', '2031-07-01 10:02', 9), ('WT-M4', 'WT-Q60', '2031-07-01 10:03', 9)");
+            Run("mes_main", "insert into defects (serial_nbr, wks_id, create_date) values ('WT-M1', 'WT-Q60', '2031-07-01 10:05'), ('WT-M1', 'WT-Q60', '2031-07-01 10:06')");
+
+            var rows = new MalDistributionDal().GetDowngrade(new MalDistributionModel { BeginTime = "2031-07-01", EndTime = "2031-07-02", WorkOrder = new List<string> { "WT-MD1" } });
+
+            dynamic row = Assert.Single(rows);
+            Assert.Equal((4, 1, 0.75), ((int)row.VisitTotal, (int)row.QcTotal, (double)row.rate));
+        }
+
+        [Fact]
+        public void CapacityProportionTakesTheNewestStandardOrZeros()
+        {
+            Run("mes_report", "delete from SiteCapacityStand where workshop = 'WT-WS'");
+            Run("mes_report", "insert into SiteCapacityStand (workshop, weld, laminatedInspection, complete, createtime) values ('WT-WS', 10, 1, 2, '2031-07-01'), ('WT-WS', 20, 3, 4, '2031-07-02')");
+
+            dynamic row = Assert.Single(new SaleYieldDal().SearchCapacityProportion("WT-WS"));
+            Assert.Equal((20, 3, 4), ((int)row.weld, (int)row.complete, (int)row.back));
+            dynamic none = Assert.Single(new SaleYieldDal().SearchCapacityProportion("WT-NONE"));
+            Assert.Equal((0, 0), ((int)none.weld, (int)none.back));
+        }
+    }
+}
