@@ -18,3 +18,28 @@ ALTER TABLE `LaminatorData`
   ADD COLUMN IF NOT EXISTS `Pressure2SettingValue` varchar(191),
   ADD COLUMN IF NOT EXISTS `Pressure3DelayValue` varchar(191),
   ADD COLUMN IF NOT EXISTS `Pressure3SettingValue` varchar(191);
+
+-- 串焊机状态时长 (008 LaminatorDal.GetStringerReportNew, sp_stringer): seconds (TotalTime) a stringer (Name) spent in a status, per statistics time.
+CREATE TABLE IF NOT EXISTS `StringerStatistics` (`Name` varchar(191), `Status` int, `TotalTime` decimal(18,4), `StatisticsTime` datetime);
+
+-- 叠片机状态时长 (sp_laminator), kept like StringerStatistics: Name is the laminator's scanner_id (mes_main.df_laminate_config).
+CREATE TABLE IF NOT EXISTS `LaminatorStatistics` (`Name` varchar(191), `Status` int, `TotalTime` decimal(18,4), `StatisticsTime` datetime);
+
+-- 串焊统计 (008 LaminatorDal.GetStringerReport: GetStringerFaultRateOld status 3, GetStringerUseRateOld status 1): per stringer (code) and status, the seconds in it between the two times (total) and their share of the stringer's seconds (rate).
+CREATE OR REPLACE PROCEDURE `sp_stringer` (IN p_bt varchar(50), IN p_et varchar(50))
+SELECT s.Name AS code, s.Status AS status, sum(s.TotalTime) AS total
+  , ifnull(sum(s.TotalTime) / nullif((SELECT sum(a.TotalTime) FROM StringerStatistics a WHERE a.Name = s.Name AND a.StatisticsTime >= p_bt AND a.StatisticsTime <= p_et), 0), 0) AS rate
+FROM StringerStatistics s
+WHERE s.StatisticsTime >= p_bt AND s.StatisticsTime <= p_et
+GROUP BY s.Name, s.Status;
+
+-- 叠片统计 (008 LaminatorDal.GetLaminatorReport: GetFaultRate status 3): per laminator (code) and status, the seconds in it between the two times (total) and their share of the laminator's seconds (rate).
+CREATE OR REPLACE PROCEDURE `sp_laminator` (IN p_bt varchar(50), IN p_et varchar(50))
+SELECT s.Name AS code, s.Status AS status, sum(s.TotalTime) AS total
+  , ifnull(sum(s.TotalTime) / nullif((SELECT sum(a.TotalTime) FROM LaminatorStatistics a WHERE a.Name = s.Name AND a.StatisticsTime >= p_bt AND a.StatisticsTime <= p_et), 0), 0) AS rate
+FROM LaminatorStatistics s
+WHERE s.StatisticsTime >= p_bt AND s.StatisticsTime <= p_et
+GROUP BY s.Name, s.Status;
+
+-- 008 HomeBoardDal: stringer readings (total and bad strings per machine name).
+CREATE TABLE IF NOT EXISTS `IIoT_XNStringerReadData` (`Name` varchar(191), `TotalString` int, `BadNumber` int, `ReadTime` datetime);

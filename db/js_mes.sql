@@ -29,3 +29,9 @@ ALTER TABLE `df_config_condition_linkage`
   ADD COLUMN IF NOT EXISTS `PRIDISPLAYNAME` varchar(191),
   ADD COLUMN IF NOT EXISTS `PRISOURCENAME` varchar(191),
   ADD COLUMN IF NOT EXISTS `State` varchar(191);
+
+-- 008 reports: worksites (DropDownListDal.worksiteL6) and sale-order completion (Order.Qbdd: work orders, packed modules, lots).
+CREATE TABLE IF NOT EXISTS `df_worksite_list` (`wroksite_id` varchar(191), `desc` varchar(191), `worksite_seq` int, `query_sql` varchar(191));
+CREATE TABLE IF NOT EXISTS `df_wo_info` (`workorder_id` varchar(191), `sale_order` varchar(191), `customer` varchar(191), `qty` int, `Create_Date` datetime, `State` varchar(191));
+CREATE TABLE IF NOT EXISTS `rt_mid_packing` (`WorkOrder_ID` varchar(191), `Module_ID` varchar(191), `Module_Grade` varchar(191));
+CREATE TABLE IF NOT EXISTS `lotbasis` (`module_id` varchar(191), `sale_order` varchar(191), `status` varchar(191));

@@ -244,3 +244,52 @@ CREATE TABLE IF NOT EXISTS `PressureResistant` (
   `LastTime` datetime
 );
 CREATE TABLE IF NOT EXISTS `config_elgrade_mapping` (`dir_name` varchar(191), `wks_id` varchar(191), `el_grade` varchar(191));
+
+-- 008 reports: columns their queries read (EL history grade, module virtual id, hipot tests 5 and 6, work order of a hipot row).
+ALTER TABLE `el_hist` ADD COLUMN IF NOT EXISTS `el_grade` varchar(191);
+CREATE TABLE IF NOT EXISTS `compose_hist` (`virtual_id` varchar(191), `zr21000` varchar(191));
+ALTER TABLE `PVM_Data`
+  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `para5` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set15` varchar(191),
+  ADD COLUMN IF NOT EXISTS `test15` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set2hi5` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set2lo5` varchar(191),
+  ADD COLUMN IF NOT EXISTS `test25` varchar(191),
+  ADD COLUMN IF NOT EXISTS `result5` varchar(191),
+  ADD COLUMN IF NOT EXISTS `para6` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set16` varchar(191),
+  ADD COLUMN IF NOT EXISTS `test16` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set2hi6` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set2lo6` varchar(191),
+  ADD COLUMN IF NOT EXISTS `test26` varchar(191),
+  ADD COLUMN IF NOT EXISTS `result6` varchar(191);
+ALTER TABLE `laminate`
+  ADD COLUMN IF NOT EXISTS `Status` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Count` int,
+  ADD COLUMN IF NOT EXISTS `Creator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Line` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue2` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue3` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue4` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue5` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue6` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue7` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue8` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue9` varchar(191);
+CREATE TABLE IF NOT EXISTS `laminate_hist` (`LotNumber` varchar(191));
+ALTER TABLE `laminate_hist`
+  ADD COLUMN IF NOT EXISTS `Status` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Count` int,
+  ADD COLUMN IF NOT EXISTS `Creator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Line` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue2` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue3` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue4` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue5` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue6` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue7` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue8` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue9` varchar(191);

@@ -773,3 +773,125 @@ CREATE TABLE IF NOT EXISTS `pallets_del_his` (
   `operator` varchar(191),
   `machine_name` varchar(191)
 );
+
+-- 综合直通率 (008 ComprehensiveYieldDal, for the sp_report_ComprehensiveYield* and wh.sp_ComprehensiveYield* procedures): per area, process and hour, the modules through the process's stations (qty) and the QC records that send modules back to it (rework_qty), propor = rework_qty * 100 / qty.
+CREATE OR REPLACE VIEW `v_report_yield_hourly` AS
+SELECT m.area_code, m.process_code, m.hour_begin, hour(m.hour_begin) AS hour, m.qty, ifnull(n.qty, 0) AS rework_qty, cast(ifnull(n.qty, 0) * 100.0 / m.qty AS decimal(18, 2)) AS propor
+FROM (SELECT w.area_code, c.process_code, cast(date_format(v.wks_visit_date, '%Y-%m-%d %H:00:00') AS datetime) AS hour_begin, count(DISTINCT v.serial_nbr) AS qty
+    FROM trace_workstation_visit v JOIN config_workstation c ON c.wks_id = v.wks_id JOIN assembly_status s ON s.serial_nbr = v.serial_nbr JOIN wo_mfg w ON w.workorder = s.workorder
+    GROUP BY w.area_code, c.process_code, hour_begin) m
+LEFT JOIN (SELECT w.area_code, q.ReworkPorcessCode AS process_code, cast(date_format(q.create_date, '%Y-%m-%d %H:00:00') AS datetime) AS hour_begin, count(*) AS qty
+    FROM qc_visit q JOIN assembly_status s ON s.serial_nbr = q.serial_nbr JOIN wo_mfg w ON w.workorder = s.workorder
+    GROUP BY w.area_code, q.ReworkPorcessCode, hour_begin) n ON n.area_code = m.area_code AND n.process_code = m.process_code AND n.hour_begin = m.hour_begin;
+
+-- 最终产出 (综合直通率-最终产出): each module at its last N50 visit, with the station's area and line; ok = 1 when it is 'G' with no QC visit and no defect (the rule of HomeBoardDal.GetStraightRate).
+CREATE OR REPLACE VIEW `v_report_final_yield` AS
+SELECT c.area_code, c.line_id, v.serial_nbr, max(v.wks_visit_date) AS visit_date
+  , max(CASE WHEN s.serial_status = 'G' AND NOT EXISTS (SELECT 1 FROM qc_visit q WHERE q.serial_nbr = v.serial_nbr) AND NOT EXISTS (SELECT 1 FROM defects d WHERE d.serial_nbr = v.serial_nbr) THEN 1 ELSE 0 END) AS ok
+FROM trace_workstation_visit v JOIN config_workstation c ON c.wks_id = v.wks_id LEFT JOIN assembly_status s ON s.serial_nbr = v.serial_nbr
+WHERE c.process_code = 'N50'
+GROUP BY c.area_code, c.line_id, v.serial_nbr;
+
+-- 当前班次 (the window of ComprehensiveYieldDal.ComprehensiveYieldNew2): the df_shift_type row whose today's or yesterday's window (shift_time to end_time, next day when is_nextday = 1) holds now().
+CREATE OR REPLACE VIEW `v_report_shift_now` AS
+SELECT timestamp(d.d, s.shift_time) AS bt, timestamp(d.d + INTERVAL ifnull(s.is_nextday, 0) DAY, s.end_time) AS et
+FROM df_shift_type s JOIN (SELECT curdate() AS d UNION SELECT curdate() - INTERVAL 1 DAY) d
+WHERE now() >= timestamp(d.d, s.shift_time) AND now() < timestamp(d.d + INTERVAL ifnull(s.is_nextday, 0) DAY, s.end_time);
+
+-- 综合直通率-替换时间 (ComprehensiveYieldDal.ComprehensiveYieldNewWithTime: HomeBoard 直通率/叠返率, ComprehensiveYieldWithTimeNew): hourly propor of M10, M15, N50 in the area between the two times; callers may wrap the values in quotes.
+CREATE OR REPLACE PROCEDURE `sp_report_ComprehensiveYieldWithTime` (IN v_areacode varchar(50), IN v_begintime varchar(50), IN v_endtime varchar(50))
+SELECT area_code, process_code, hour, propor FROM v_report_yield_hourly
+WHERE area_code = replace(v_areacode, '''', '') AND process_code IN ('M10', 'M15', 'N50')
+  AND hour_begin >= replace(v_begintime, '''', '') AND hour_begin <= replace(v_endtime, '''', '')
+ORDER BY area_code, process_code, hour_begin;
+
+-- 综合直通率-最终产出-替换时间 (ComprehensiveYieldDal.ComprehensiveYieldFinalYieldWithTime: HomeBoard, ComprehensiveYieldFinalYieldWithTimeNew): the area's modules at N50 between the two times (qty), those without QC or defect (ok_qty), propor = ok_qty * 100 / qty.
+CREATE OR REPLACE PROCEDURE `sp_report_ComprehensiveYield_finalyieldWitnTime` (IN v_areacode varchar(50), IN v_begintime varchar(50), IN v_endtime varchar(50))
+SELECT area_code, count(*) AS qty, sum(ok) AS ok_qty, cast(sum(ok) * 100.0 / count(*) AS decimal(18, 2)) AS propor FROM v_report_final_yield
+WHERE area_code = replace(v_areacode, '''', '') AND visit_date >= replace(v_begintime, '''', '') AND visit_date <= replace(v_endtime, '''', '')
+GROUP BY area_code;
+
+-- 综合直通率-最终产出 (ComprehensiveYieldDal.ComprehensiveYieldFinalYieldNew, ComprehensiveYieldFinalYieldNew): as above for the current shift.
+CREATE OR REPLACE PROCEDURE `sp_report_ComprehensiveYield_finalyield_Zy` (IN v_areacode varchar(50))
+SELECT y.area_code, count(*) AS qty, sum(y.ok) AS ok_qty, cast(sum(y.ok) * 100.0 / count(*) AS decimal(18, 2)) AS propor
+FROM v_report_final_yield y JOIN v_report_shift_now t ON y.visit_date >= t.bt AND y.visit_date < t.et
+WHERE y.area_code = replace(v_areacode, '''', '')
+GROUP BY y.area_code;
+
+-- 综合直通率-最终产出 (ComprehensiveYieldDal.ComprehensiveYieldFinalYieldNewLine under the 蠡县英利 profile): as above.
+CREATE OR REPLACE PROCEDURE `sp_report_ComprehensiveYield_finalyield` (IN v_areacode varchar(50))
+SELECT y.area_code, count(*) AS qty, sum(y.ok) AS ok_qty, cast(sum(y.ok) * 100.0 / count(*) AS decimal(18, 2)) AS propor
+FROM v_report_final_yield y JOIN v_report_shift_now t ON y.visit_date >= t.bt AND y.visit_date < t.et
+WHERE y.area_code = replace(v_areacode, '''', '')
+GROUP BY y.area_code;
+
+-- 综合直通率-最终产出-线别 (ComprehensiveYieldDal.ComprehensiveYieldFinalYieldNewLine, ComprehensiveYieldFinalYieldLineNew): as above for one line of the area.
+CREATE OR REPLACE PROCEDURE `sp_report_ComprehensiveYield_finalyield_Ln` (IN v_areacode varchar(50), IN v_lineid varchar(50))
+SELECT y.area_code, y.line_id, count(*) AS qty, sum(y.ok) AS ok_qty, cast(sum(y.ok) * 100.0 / count(*) AS decimal(18, 2)) AS propor
+FROM v_report_final_yield y JOIN v_report_shift_now t ON y.visit_date >= t.bt AND y.visit_date < t.et
+WHERE y.area_code = replace(v_areacode, '''', '') AND y.line_id = replace(v_lineid, '''', '')
+GROUP BY y.area_code, y.line_id;
+
+-- 008 reports: tables and columns their queries read (FTP of EL images, stock-in log, laminator scanners, home board, fragment records, daily plan, BOM).
+CREATE TABLE IF NOT EXISTS `FTPSetting` (`Sort` varchar(191), `Address` varchar(191), `Port` int, `Account` varchar(191), `Password` varchar(191));
+CREATE TABLE IF NOT EXISTS `tstockinlog` (`palletno` varchar(191), `status` int, `createtime` datetime);
+CREATE TABLE IF NOT EXISTS `df_laminate_config` (`wks_id` varchar(191), `scanner_id` varchar(191));
+CREATE TABLE IF NOT EXISTS `HomeBoard` (`Id` int auto_increment primary key, `WorkShop` varchar(191), `CreateTime` datetime, `Type` varchar(191), `Value` longtext);
+-- FragmentRecord's inserts give no column list, as SQL Server allows past the identity: Id is invisible to them.
+CREATE TABLE IF NOT EXISTS `FragmentRecord` (
+  `Id` int auto_increment primary key invisible,
+  `StatisticsDate` datetime,
+  `AreaCode` varchar(191),
+  `ShiftType` int,
+  `MaterialLoss` int,
+  `MachineLoss` int,
+  `StringLoss` int,
+  `LaminatedCapacity` int,
+  `CellCost` int,
+  `FoldLoss` int,
+  `FragmentRate` decimal(18,4),
+  `TargetRate` decimal(18,4),
+  `CreateTime` datetime,
+  `ProductionLine` varchar(191),
+  `PickingQuantity` int,
+  `InputQuantity` int,
+  `ArtificialLoss` int,
+  `Yield` decimal(18,4)
+);
+CREATE TABLE IF NOT EXISTS `daily_production_qty` (`PlanDate` datetime, `PlanQty` int);
+CREATE TABLE IF NOT EXISTS `config_bom` (`product_code` varchar(191), `bom_part_nbr` varchar(191), `part_type` varchar(191), `serial_requirement` decimal(18,4));
+ALTER TABLE `assembly_basis` ADD COLUMN IF NOT EXISTS `workorder` varchar(191);
+ALTER TABLE `assembly_status` ADD COLUMN IF NOT EXISTS `pallettranDate` datetime;
+ALTER TABLE `sample`
+  ADD COLUMN IF NOT EXISTS `tmod` double,
+  ADD COLUMN IF NOT EXISTS `productiontype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `moduletype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `endtime` datetime;
+ALTER TABLE `config_defect_group` ADD COLUMN IF NOT EXISTS `defect_group_name` varchar(191);
+ALTER TABLE `trace_workstation_visit` ADD COLUMN IF NOT EXISTS `ProcessCode` varchar(191);
+ALTER TABLE `df_processes` ADD COLUMN IF NOT EXISTS `area_code` varchar(191);
+ALTER TABLE `rule_setcapacity` ADD COLUMN IF NOT EXISTS `id` int;
+ALTER TABLE `config_products` ADD COLUMN IF NOT EXISTS `crys_type_value` varchar(191);
+ALTER TABLE `df_source` ADD COLUMN IF NOT EXISTS `active_flag` int;
+ALTER TABLE `pallets_deleted_hist` ADD COLUMN IF NOT EXISTS `operator` varchar(191);
+ALTER TABLE `OrderData` ADD COLUMN IF NOT EXISTS `DeliveryDate` datetime;
+ALTER TABLE `sample` ADD COLUMN IF NOT EXISTS `_created` datetime;
+ALTER TABLE `assembly_status`
+  ADD COLUMN IF NOT EXISTS `vid` varchar(191),
+  ADD COLUMN IF NOT EXISTS `username` varchar(191);
+ALTER TABLE `pack_pallets`
+  ADD COLUMN IF NOT EXISTS `mark_label` varchar(191),
+  ADD COLUMN IF NOT EXISTS `tpt_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `is_bond` int,
+  ADD COLUMN IF NOT EXISTS `bonded_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pitch_hole` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jbox_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `shelve_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `workorder_original` varchar(191),
+  ADD COLUMN IF NOT EXISTS `packrule_string` varchar(191),
+  ADD COLUMN IF NOT EXISTS `product_code_original` varchar(191),
+  ADD COLUMN IF NOT EXISTS `power_grade_group_id` int,
+  ADD COLUMN IF NOT EXISTS `pallet_station` varchar(191);
+ALTER TABLE `config_products`
+  ADD COLUMN IF NOT EXISTS `crys_type_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mod_spec_id` varchar(191);

@@ -150,3 +150,46 @@ ALTER TABLE `tlocationcondition`
 ALTER TABLE `tstockoutlog` ADD COLUMN IF NOT EXISTS `storagelocationid` bigint;
 ALTER TABLE `tapplystoragein` ADD COLUMN IF NOT EXISTS `status` varchar(191);
 CREATE TABLE IF NOT EXISTS `treturnstocklog` (`id` bigint, `pallet` varchar(191), `storagelocationid` bigint, `createuser` varchar(191), `createtime` datetime);
+
+-- 综合直通率-包装 (008 ComprehensiveYieldDal.ComprehensiveYield, api/ComprehensiveYield): hourly propor of N50 in the area for the current shift (mes_main's v_report_yield_hourly, v_report_shift_now).
+CREATE OR REPLACE PROCEDURE `sp_ComprehensiveYield` (IN v_area_code varchar(50))
+SELECT y.area_code, y.process_code, y.hour, y.propor
+FROM mes_main.v_report_yield_hourly y JOIN mes_main.v_report_shift_now t ON y.hour_begin >= t.bt AND y.hour_begin < t.et
+WHERE y.area_code = v_area_code AND y.process_code = 'N50'
+ORDER BY y.hour_begin;
+
+-- 综合直通率-最终产出 (008 ComprehensiveYieldDal.ComprehensiveYieldFinalYield, api/ComprehensiveYieldFinalYield): the area's modules at N50 in the current shift, those without QC or defect, and their share (%).
+CREATE OR REPLACE PROCEDURE `sp_ComprehensiveYield_finalyield` (IN v_area_code varchar(50))
+SELECT y.area_code, count(*) AS qty, sum(y.ok) AS ok_qty, cast(sum(y.ok) * 100.0 / count(*) AS decimal(18, 2)) AS propor
+FROM mes_main.v_report_final_yield y JOIN mes_main.v_report_shift_now t ON y.visit_date >= t.bt AND y.visit_date < t.et
+WHERE y.area_code = v_area_code
+GROUP BY y.area_code;
+
+-- 综合直通率返工 (叠返, 008 ComprehensiveYieldDal.ComprehensiveYieldFoldBack, api/ComprehensiveYieldFoldBack): hourly propor of M15 in the area for the current shift.
+CREATE OR REPLACE PROCEDURE `sp_ComprehensiveYield_Foldback` (IN v_area_code varchar(50))
+SELECT y.area_code, y.process_code, y.hour, y.propor
+FROM mes_main.v_report_yield_hourly y JOIN mes_main.v_report_shift_now t ON y.hour_begin >= t.bt AND y.hour_begin < t.et
+WHERE y.area_code = v_area_code AND y.process_code = 'M15'
+ORDER BY y.hour_begin;
+
+-- 综合直通率返修 (串返, 008 ComprehensiveYieldDal.ComprehensiveYieldWeldBack, api/ComprehensiveYieldWeldBack): hourly propor of M10 in the area for the current shift.
+CREATE OR REPLACE PROCEDURE `sp_ComprehensiveYield_Weldback` (IN v_area_code varchar(50))
+SELECT y.area_code, y.process_code, y.hour, y.propor
+FROM mes_main.v_report_yield_hourly y JOIN mes_main.v_report_shift_now t ON y.hour_begin >= t.bt AND y.hour_begin < t.et
+WHERE y.area_code = v_area_code AND y.process_code = 'M10'
+ORDER BY y.hour_begin;
+
+-- 008 reports: tables and columns their queries read (warehouse details, applying shift, LCL users and their permissions, container deletions).
+ALTER TABLE `tstock`
+  ADD COLUMN IF NOT EXISTS `area` varchar(191),
+  ADD COLUMN IF NOT EXISTS `person` varchar(191),
+  ADD COLUMN IF NOT EXISTS `phone` varchar(191),
+  ADD COLUMN IF NOT EXISTS `address` varchar(191),
+  ADD COLUMN IF NOT EXISTS `remark` varchar(191);
+ALTER TABLE `tapplyidinfo` ADD COLUMN IF NOT EXISTS `shift_type` int;
+CREATE TABLE IF NOT EXISTS `tusers` (`UserId` int, `Username` varchar(191), `Password` varchar(191));
+CREATE TABLE IF NOT EXISTS `tuserroles` (`UserId` int, `RoleId` int);
+CREATE TABLE IF NOT EXISTS `trolepermissions` (`RoleId` int, `PermissionId` int);
+CREATE TABLE IF NOT EXISTS `tpermission` (`PermissionId` int, `PermissionName` varchar(191));
+CREATE TABLE IF NOT EXISTS `tdelcontainerlog` (`id` bigint, `pallet` varchar(191), `container` varchar(191), `createuser` varchar(191), `createtime` datetime, `remark` varchar(191));
+ALTER TABLE `tcontainer` ADD COLUMN IF NOT EXISTS `cellqty` varchar(191);

@@ -162,5 +162,30 @@ namespace Tests
                 Assert.Equal("收货数量超出计划收货数量", service.AddOABatch(Receive("5"), Profile, "u1"));
             }
         }
+
+        [Fact]
+        public void PendingApplicationIsListedWithItsPallets()
+        {
+            using (var poly = new Service())
+            {
+                var pallet = StockIn(poly);
+                using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+                {
+                    // As MES sends them: the pallet names its application, which names its user and project.
+                    var apply = service.Get<WhApply>(pallet.applyKey);
+                    apply.UserNick = "mes";
+                    apply.Project = "P1";
+                    Ok(service.Source.Update(apply));
+                    pallet.applyId = apply.applyId;
+                    Ok(service.Source.Update(pallet));
+                    var page = service.GetTypePage("1", 1, 10, apply.applyId);
+                    var row = Assert.Single(page.DataList);
+                    Assert.Equal(apply.applyId, row.applyId);
+                    Assert.Equal(1, page.Total);
+                    Assert.Equal(2, row.palletqty);
+                    Assert.Equal("M-1", row.product_code);
+                }
+            }
+        }
     }
 }

@@ -12,7 +12,8 @@ namespace Apewer.Source
     /// Rewrites the T-SQL forms that MariaDB (in sql_mode MSSQL) lacks, token by token, outside string literals:
     /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, ROUND, STUFF, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
     /// CAST(x AS type), WITH(NOLOCK), #temp tables, [WITH ..] SELECT .. INTO #t, IF OBJECT_ID('tempdb..#t') .. DROP TABLE #t,
-    /// DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc, text + text, FOR XML PATH(''), "< =", UNION .. ORDER BY t.x;
+    /// DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc, text + text, FOR XML PATH(''), "< =", UNION .. ORDER BY t.x,
+    /// ISNUMERIC, the table functions Split/STRING_SPLIT(text, separator), MariaDB's reserved words that T-SQL takes as names, SELECT name = x;
     /// statements that follow each other without ";", BEGIN .. END blocks and IF .. ELSE (run as a compound statement).
     /// </summary>
     internal sealed class TSql
@@ -509,6 +510,8 @@ namespace Apewer.Source
                 case "iif": return "if(" + string.Join(", ", a) + ")";
                 case "replicate": return "repeat(" + string.Join(", ", a) + ")";
                 case "stuff": return "insert(" + string.Join(", ", a) + ")";
+                // 1 where the text reads as a number, else 0.
+                case "isnumeric": return "(ifnull(" + Arg(0) + ", '') regexp '^[[:space:]]*[-+]?([0-9]+[.]?[0-9]*|[.][0-9]+)([eE][-+]?[0-9]+)?[[:space:]]*$')";
                 // ROUND(x, n, f): f other than 0 truncates.
                 case "round": return a.Count > 2 ? (Arg(2).Trim() == "0" ? "round(" : "truncate(") + Arg(0) + ", " + Arg(1) + ")" : "round(" + string.Join(", ", a) + ")";
                 case "dateadd":
@@ -572,7 +575,10 @@ namespace Apewer.Source
 
         static readonly HashSet<string> Functions = new HashSet<string> {
             "getdate", "getutcdate", "sysdatetime", "newid", "isnull", "len", "datalength", "charindex", "iif", "replicate", "round", "stuff",
-            "dateadd", "datediff", "datepart", "datename", "convert", "cast" };
+            "dateadd", "datediff", "datepart", "datename", "convert", "cast", "isnumeric" };
+
+        /// <summary>Words that may follow a table in FROM and are no alias.</summary>
+        static readonly HashSet<string> Joins = new HashSet<string> { "left", "right", "inner", "outer", "cross", "full", "group", "order", "limit" };
 
         #endregion
 
@@ -587,14 +593,30 @@ namespace Apewer.Source
                 if (_skip.Contains(i)) continue;
                 var t = _t[i];
                 var w = W(i);
-                // LINES is reserved in MariaDB, not in T-SQL, where queries take it as a name.
-                if (t.Kind == Kind.Word && w == "lines" && t.Text.Length == w.Length) { sb.Append('`').Append(t.Text).Append('`'); continue; }
+                // LINES and ROW_NUMBER are reserved in MariaDB, not in T-SQL, where queries take them as names (ROW_NUMBER() stays the function).
+                if (t.Kind == Kind.Word && (w == "lines" || w == "row_number") && t.Text.Length == w.Length && !Is(Next(i), "(")) { sb.Append('`').Append(t.Text).Append('`'); continue; }
                 // So is ROWS, where a query names a column so (AS rows, x.rows).
                 if (t.Kind == Kind.Word && w == "rows" && t.Text.Length == w.Length && (Is(Prev(i), "as") || Is(Prev(i), "."))) { sb.Append('`').Append(t.Text).Append('`'); continue; }
 
                 if (t.Kind == Kind.Word)
                 {
                     var next = Next(i);
+
+                    // SELECT name = expr, ..: expr AS name.
+                    if (Is(next, "=") && (Is(Prev(i), "select") || Is(Prev(i), "distinct") || (Is(Prev(i), ",") && InSelectList(i))))
+                    {
+                        var end = ScopeEnd(next);
+                        var depth = 0;
+                        for (var k = Next(next); k < end; k++)
+                        {
+                            if (Is(k, "(")) depth++;
+                            else if (Is(k, ")")) depth--;
+                            else if (depth == 0 && (Is(k, ",") || Is(k, "from") || Is(k, "into") || Is(k, "where"))) { end = k; break; }
+                        }
+                        sb.Append(Emit(Next(next), end).Trim()).Append(" as ").Append(t.Text).Append(' ');
+                        i = end - 1;
+                        continue;
+                    }
 
                     // Functions.
                     if (Functions.Contains(w) && Is(next, "(") && !Is(Prev(i), "."))
@@ -632,6 +654,21 @@ namespace Apewer.Source
                             sb.Append(' ').Append(_t[op].Text).Append(" interval ").Append(_t[Next(op)].Text).Append(" day");
                             i = Next(op);
                         }
+                        continue;
+                    }
+
+                    // FROM|JOIN [dbo.]Split(text, separator) / STRING_SPLIT(..): JSON_TABLE over the parts as a JSON array, column value.
+                    var owner = Is(Prev(i), ".") && Is(Prev(Prev(i)), "dbo") ? Prev(Prev(Prev(i))) : Prev(i);
+                    if ((w == "split" || w == "string_split") && Is(next, "(") && (Is(owner, "from") || Is(owner, "join")) && Args(next, Close(next)).Count == 2)
+                    {
+                        var close = Close(next);
+                        var ranges = Args(next, close);
+                        sb.Append("json_table(concat('[', replace(json_quote(").Append(Emit(ranges[0].Item1, ranges[0].Item2).Trim()).Append("), ")
+                            .Append(Emit(ranges[1].Item1, ranges[1].Item2).Trim()).Append(", '\",\"'), ']'), '$[*]' columns (value varchar(191) path '$'))");
+                        // MariaDB wants an alias for a table function.
+                        var after = Next(close);
+                        if (!Is(after, "as") && (KindAt(after) != Kind.Word || Open.Contains(W(after)) || Joins.Contains(W(after)))) sb.Append(" as _split");
+                        i = close;
                         continue;
                     }
 

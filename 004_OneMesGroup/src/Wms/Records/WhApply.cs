@@ -14,7 +14,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string applyType { get; set; }
 
-        [Column("area_desc", ColumnType.NVarChar, 191)]
+        [Column(ColumnType.NVarChar, 191)]
         public string AreaDesc { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -40,6 +40,9 @@ namespace One.Wms
 
         [Column("doc_detail_key", ColumnType.NVarChar, 191)]
         public string DocDetailKey { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string customerdesc { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string DocumentNo { get; set; }
