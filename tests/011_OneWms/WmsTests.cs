@@ -171,6 +171,8 @@ namespace Tests
                 var pallet = StockIn(poly);
                 using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
                 {
+                    // The list joins rm_options in the warehouse's own store.
+                    Ok(service.Source.Initialize(typeof(ROptions)));
                     // As MES sends them: the pallet names its application, which names its user and project.
                     var apply = service.Get<WhApply>(pallet.applyKey);
                     apply.UserNick = "mes";
