@@ -286,6 +286,7 @@ namespace Tests
 
             var row = Assert.Single(Body(new ModuleInfoController().ModuleInfo(JObject.Parse("{ module: 'WT-S1' }"))));
             Assert.Equal(("扣留", "WT-WO1"), ((string)row["descriptions"], (string)row["workorder"]));
+            using (var db = OneProgram.GetSource("mes_main")) Assert.Equal(DateTime.Today, ((DateTime)db.Query("select create_date from qc_visit where serial_nbr = 'WT-S1'").Value()).Date);
         }
 
         [Fact]

@@ -598,6 +598,9 @@ namespace Apewer.Source
                 // So is ROWS, where a query names a column so (AS rows, x.rows).
                 if (t.Kind == Kind.Word && w == "rows" && t.Text.Length == w.Length && (Is(Prev(i), "as") || Is(Prev(i), "."))) { sb.Append('`').Append(t.Text).Append('`'); continue; }
 
+                // SQL Server (us_english) reads 'M/d/yyyy H:mm:ss', as a DateTime prints in the invariant culture, as a date; MariaDB reads 'yyyy-MM-dd HH:mm:ss'.
+                if (t.Kind == Kind.Str && DateTime.TryParseExact(t.Text.Trim('\''), "M/d/yyyy H:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var date)) { sb.Append('\'').Append(date.ToString("yyyy-MM-dd HH:mm:ss")).Append('\''); continue; }
+
                 if (t.Kind == Kind.Word)
                 {
                     var next = Next(i);
