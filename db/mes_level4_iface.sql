@@ -47,3 +47,5 @@ ALTER TABLE `df_part_attr`
 
 -- 008 reports: part types by name.
 CREATE TABLE IF NOT EXISTS `df_part_type` (`part_type` varchar(191), `descriptions` varchar(191), `active_flag` int);
+
+CREATE TABLE IF NOT EXISTS `customers` (`cust_id` varchar(191), `cust_desc` varchar(191));

@@ -161,6 +161,18 @@ namespace Tests
         }
 
         [Fact]
+        public void PackedModulesComeWithTheLotsOfTheirMaterials()
+        {
+            AddWorkOrder();
+            Run("mes_main", "delete from trace_componnet_lot where serial_nbr like 'WT-S%'");
+            Run("mes_main", "insert into trace_componnet_lot (serial_nbr, part_type, part_nbr, lot_nbr) values ('WT-S1', 'EVA', 'E-1', 'EL-1'), ('WT-S1', 'GLASS', 'G-1', 'GL-1'), ('WT-S2', 'EVA', 'E-1', 'EL-2')");
+
+            var rows = Body(new PackOutputNewController().QueryInfoZXNew(new PackOutputControllerModel { PalletNum = "WT-P1" }))["data"]["result"];
+
+            Assert.Equal(new[] { ("WT-S1", "EL-1", "GL-1"), ("WT-S2", "EL-2", null) }, rows.Select(x => ((string)x["serial_nbr"], (string)x["evalotnbr"], (string)x["glasslotnbr"])).OrderBy(x => x.Item1).ToArray());
+        }
+
+        [Fact]
         public void FinishedGoodsStockHoldsThePalletsInStockNotShipped()
         {
             AddWorkOrder();

@@ -13,7 +13,7 @@ namespace Apewer.Source
     /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, ROUND, STUFF, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
     /// CAST(x AS type), WITH(NOLOCK), #temp tables, [WITH ..] SELECT .. INTO #t, IF OBJECT_ID('tempdb..#t') .. DROP TABLE #t,
     /// DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc, text + text, FOR XML PATH(''), "< =", UNION .. ORDER BY t.x,
-    /// ISNUMERIC, the table functions Split/STRING_SPLIT(text, separator), MariaDB's reserved words that T-SQL takes as names, SELECT name = x;
+    /// ISNUMERIC, the table functions Split/STRING_SPLIT(text, separator), PIVOT over a subquery, MariaDB's reserved words that T-SQL takes as names, SELECT name = x;
     /// statements that follow each other without ";", BEGIN .. END blocks and IF .. ELSE (run as a compound statement).
     /// </summary>
     internal sealed class TSql
@@ -39,7 +39,7 @@ namespace Apewer.Source
         public static string Rewrite(string sql)
         {
             if (string.IsNullOrEmpty(sql)) return sql;
-            var t = new TSql(sql);
+            var t = new TSql(Pivot(sql));
             var text = t.Emit(0, t._t.Count);
             return t._wrap ? Tidy("begin not atomic " + text + "; end") : text;
         }
@@ -404,6 +404,38 @@ namespace Apewer.Source
                 last = w;
             }
             return sb.ToString();
+        }
+
+        #endregion
+
+        #region Pivot
+
+        /// <summary>
+        /// (SELECT a, .., k, v FROM ..) t PIVOT (AGG(v) FOR k IN (x, ..)) AS p:
+        /// (SELECT a, .., AGG(CASE WHEN k = 'x' THEN v END) AS x, .. FROM (SELECT ..) t GROUP BY a, ..) AS p.
+        /// </summary>
+        static string Pivot(string sql)
+        {
+            var m = System.Text.RegularExpressions.Regex.Match(sql, @"\)\s*(\w+)\s+pivot\s*\(\s*(\w+)\s*\(\s*\[?(\w+)\]?\s*\)\s*for\s+\[?(\w+)\]?\s+in\s*\(([^)]*)\)\s*\)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            if (!m.Success) return sql;
+            // The source's opening parenthesis, matched backwards.
+            var open = m.Index;
+            for (var depth = 0; open >= 0; open--)
+            {
+                if (sql[open] == ')') depth++;
+                else if (sql[open] == '(' && --depth == 0) break;
+            }
+            if (open < 0) return sql;
+            var source = sql.Substring(open + 1, m.Index - open - 1);
+            var list = System.Text.RegularExpressions.Regex.Match(source, @"^\s*select\s+(.*?)\s+from\s", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+            if (!list.Success) return sql;
+            var value = m.Groups[3].Value;
+            var key = m.Groups[4].Value;
+            var names = list.Groups[1].Value.Split(',').Select(x => x.Trim().Split('.').Last().Trim('[', ']')).ToList();
+            var others = string.Join(", ", names.Where(x => !x.Equals(value, StringComparison.OrdinalIgnoreCase) && !x.Equals(key, StringComparison.OrdinalIgnoreCase)));
+            var columns = m.Groups[5].Value.Split(',').Select(x => x.Trim().Trim('[', ']')).Select(x => $"{m.Groups[2].Value}(case when {key} = '{x}' then {value} end) as {x}");
+            var rewritten = $"(select {others}, {string.Join(", ", columns)} from ({source}) {m.Groups[1].Value} group by {others})";
+            return Pivot(sql.Substring(0, open) + rewritten + sql.Substring(m.Index + m.Length));
         }
 
         #endregion
