@@ -8,6 +8,9 @@ CREATE TABLE IF NOT EXISTS `el` (
   `el_grade` varchar(191),
   `wks_visit_date` datetime
 );
+ALTER TABLE `el`
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `el_path` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `el_hist` (
   `aiid` bigint,
@@ -16,6 +19,8 @@ CREATE TABLE IF NOT EXISTS `el_hist` (
   `process_code` varchar(191),
   `wks_visit_date` datetime
 );
+ALTER TABLE `el_hist`
+  ADD COLUMN IF NOT EXISTS `el_grade` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `iv` (
   `serial_nbr` varchar(191),
@@ -33,44 +38,15 @@ CREATE TABLE IF NOT EXISTS `iv` (
   `temp` double,
   `sun_ref` double
 );
-
--- Read by the sync client (009_OneMesSync); a table that stands above gets the columns it lacks.
-
-CREATE TABLE IF NOT EXISTS `el` (`serial_nbr` varchar(191));
-ALTER TABLE `el`
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
-  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
-  ADD COLUMN IF NOT EXISTS `el_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime,
-  ADD COLUMN IF NOT EXISTS `el_path` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `el_hist` (`aiid` bigint);
-ALTER TABLE `el_hist`
-  ADD COLUMN IF NOT EXISTS `aiid` bigint,
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `process_code` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `iv` (`serial_nbr` varchar(191));
 ALTER TABLE `iv`
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime,
   ADD COLUMN IF NOT EXISTS `operator` varchar(191),
-  ADD COLUMN IF NOT EXISTS `pmax` double,
-  ADD COLUMN IF NOT EXISTS `voc` double,
-  ADD COLUMN IF NOT EXISTS `isc` double,
-  ADD COLUMN IF NOT EXISTS `ipm` double,
-  ADD COLUMN IF NOT EXISTS `vpm` double,
-  ADD COLUMN IF NOT EXISTS `ff` double,
-  ADD COLUMN IF NOT EXISTS `eff` double,
-  ADD COLUMN IF NOT EXISTS `rs` double,
-  ADD COLUMN IF NOT EXISTS `rsh` double;
+  ADD COLUMN IF NOT EXISTS `env_temp` double,
+  ADD COLUMN IF NOT EXISTS `surf_temp` double;
+
+-- Read by the sync client (009_OneMesSync).
 
 CREATE TABLE IF NOT EXISTS `iv_hist` (`aiid` bigint);
 ALTER TABLE `iv_hist`
-  ADD COLUMN IF NOT EXISTS `aiid` bigint,
   ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime,
@@ -89,11 +65,12 @@ ALTER TABLE `iv_hist`
   ADD COLUMN IF NOT EXISTS `std_isc` double,
   ADD COLUMN IF NOT EXISTS `env_temp` double,
   ADD COLUMN IF NOT EXISTS `surf_temp` double,
-  ADD COLUMN IF NOT EXISTS `sunf_temp` double;
+  ADD COLUMN IF NOT EXISTS `sunf_temp` double,
+  ADD COLUMN IF NOT EXISTS `temp` double,
+  ADD COLUMN IF NOT EXISTS `ivfile_path` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `laminate` (`LotNumber` varchar(191));
 ALTER TABLE `laminate`
-  ADD COLUMN IF NOT EXISTS `LotNumber` varchar(191),
   ADD COLUMN IF NOT EXISTS `Position` varchar(191),
   ADD COLUMN IF NOT EXISTS `TemperatureSettingValue` varchar(191),
   ADD COLUMN IF NOT EXISTS `LaminateTimeValue` varchar(191),
@@ -105,7 +82,20 @@ ALTER TABLE `laminate`
   ADD COLUMN IF NOT EXISTS `Pressure2DelayValue` varchar(191),
   ADD COLUMN IF NOT EXISTS `Pressure2SettingValue` varchar(191),
   ADD COLUMN IF NOT EXISTS `Pressure3DelayValue` varchar(191),
-  ADD COLUMN IF NOT EXISTS `Pressure3SettingValue` varchar(191);
+  ADD COLUMN IF NOT EXISTS `Pressure3SettingValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Status` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Count` int,
+  ADD COLUMN IF NOT EXISTS `Creator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Line` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue2` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue3` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue4` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue5` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue6` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue7` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue8` varchar(191),
+  ADD COLUMN IF NOT EXISTS `TemperatureValue9` varchar(191);
 
 -- 001 生成查询条件_公共 (MesDB): the separator lines and positions.
 CREATE TABLE IF NOT EXISTS `separator_lines` (`line_id` varchar(191));
@@ -117,21 +107,14 @@ ALTER TABLE `separator_lines`
 
 CREATE TABLE IF NOT EXISTS `separator_positions` (`return_value` varchar(191));
 ALTER TABLE `separator_positions`
-  ADD COLUMN IF NOT EXISTS `return_value` varchar(191),
   ADD COLUMN IF NOT EXISTS `separator_pos_desc` varchar(191),
-  ADD COLUMN IF NOT EXISTS `active_flag` int;
+  ADD COLUMN IF NOT EXISTS `active_flag` int,
+  ADD COLUMN IF NOT EXISTS `line_id` varchar(191);
 
--- Read by the report web API (008_Warehouse); a table that stands above gets the columns it lacks.
-
-CREATE TABLE IF NOT EXISTS `iv` (`serial_nbr` varchar(191));
-ALTER TABLE `iv`
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `env_temp` double,
-  ADD COLUMN IF NOT EXISTS `surf_temp` double;
+-- Read by the report web API (008_Warehouse).
 
 CREATE TABLE IF NOT EXISTS `PVM_Data` (`id` bigint);
 ALTER TABLE `PVM_Data`
-  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `barcode` varchar(191),
   ADD COLUMN IF NOT EXISTS `line_no` varchar(191),
   ADD COLUMN IF NOT EXISTS `para1` varchar(191),
@@ -167,13 +150,22 @@ ALTER TABLE `PVM_Data`
   ADD COLUMN IF NOT EXISTS `total_sec` double,
   ADD COLUMN IF NOT EXISTS `result` varchar(191),
   ADD COLUMN IF NOT EXISTS `create_time` datetime,
-  ADD COLUMN IF NOT EXISTS `modify_time` datetime;
-
-CREATE TABLE IF NOT EXISTS `iv_hist` (`serial_nbr` varchar(191));
-ALTER TABLE `iv_hist`
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `temp` double,
-  ADD COLUMN IF NOT EXISTS `ivfile_path` varchar(191);
+  ADD COLUMN IF NOT EXISTS `modify_time` datetime,
+  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `para5` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set15` varchar(191),
+  ADD COLUMN IF NOT EXISTS `test15` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set2hi5` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set2lo5` varchar(191),
+  ADD COLUMN IF NOT EXISTS `test25` varchar(191),
+  ADD COLUMN IF NOT EXISTS `result5` varchar(191),
+  ADD COLUMN IF NOT EXISTS `para6` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set16` varchar(191),
+  ADD COLUMN IF NOT EXISTS `test16` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set2hi6` varchar(191),
+  ADD COLUMN IF NOT EXISTS `set2lo6` varchar(191),
+  ADD COLUMN IF NOT EXISTS `test26` varchar(191),
+  ADD COLUMN IF NOT EXISTS `result6` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `YD9860_Data` (`id` bigint);
 ALTER TABLE `YD9860_Data`
@@ -215,11 +207,6 @@ ALTER TABLE `YD9860_Data`
   ADD COLUMN IF NOT EXISTS `create_time` datetime,
   ADD COLUMN IF NOT EXISTS `modify_time` datetime;
 
-CREATE TABLE IF NOT EXISTS `separator_positions` (`return_value` varchar(191));
-ALTER TABLE `separator_positions`
-  ADD COLUMN IF NOT EXISTS `return_value` varchar(191),
-  ADD COLUMN IF NOT EXISTS `line_id` varchar(191);
-
 CREATE TABLE IF NOT EXISTS `separator_request_log` (`serial_nbr` varchar(191));
 ALTER TABLE `separator_request_log`
   ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
@@ -246,38 +233,7 @@ CREATE TABLE IF NOT EXISTS `PressureResistant` (
 CREATE TABLE IF NOT EXISTS `config_elgrade_mapping` (`dir_name` varchar(191), `wks_id` varchar(191), `el_grade` varchar(191));
 
 -- 008 reports: columns their queries read (EL history grade, module virtual id, hipot tests 5 and 6, work order of a hipot row).
-ALTER TABLE `el_hist` ADD COLUMN IF NOT EXISTS `el_grade` varchar(191);
 CREATE TABLE IF NOT EXISTS `compose_hist` (`virtual_id` varchar(191), `zr21000` varchar(191));
-ALTER TABLE `PVM_Data`
-  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
-  ADD COLUMN IF NOT EXISTS `para5` varchar(191),
-  ADD COLUMN IF NOT EXISTS `set15` varchar(191),
-  ADD COLUMN IF NOT EXISTS `test15` varchar(191),
-  ADD COLUMN IF NOT EXISTS `set2hi5` varchar(191),
-  ADD COLUMN IF NOT EXISTS `set2lo5` varchar(191),
-  ADD COLUMN IF NOT EXISTS `test25` varchar(191),
-  ADD COLUMN IF NOT EXISTS `result5` varchar(191),
-  ADD COLUMN IF NOT EXISTS `para6` varchar(191),
-  ADD COLUMN IF NOT EXISTS `set16` varchar(191),
-  ADD COLUMN IF NOT EXISTS `test16` varchar(191),
-  ADD COLUMN IF NOT EXISTS `set2hi6` varchar(191),
-  ADD COLUMN IF NOT EXISTS `set2lo6` varchar(191),
-  ADD COLUMN IF NOT EXISTS `test26` varchar(191),
-  ADD COLUMN IF NOT EXISTS `result6` varchar(191);
-ALTER TABLE `laminate`
-  ADD COLUMN IF NOT EXISTS `Status` varchar(191),
-  ADD COLUMN IF NOT EXISTS `Count` int,
-  ADD COLUMN IF NOT EXISTS `Creator` varchar(191),
-  ADD COLUMN IF NOT EXISTS `Line` varchar(191),
-  ADD COLUMN IF NOT EXISTS `TemperatureValue` varchar(191),
-  ADD COLUMN IF NOT EXISTS `TemperatureValue2` varchar(191),
-  ADD COLUMN IF NOT EXISTS `TemperatureValue3` varchar(191),
-  ADD COLUMN IF NOT EXISTS `TemperatureValue4` varchar(191),
-  ADD COLUMN IF NOT EXISTS `TemperatureValue5` varchar(191),
-  ADD COLUMN IF NOT EXISTS `TemperatureValue6` varchar(191),
-  ADD COLUMN IF NOT EXISTS `TemperatureValue7` varchar(191),
-  ADD COLUMN IF NOT EXISTS `TemperatureValue8` varchar(191),
-  ADD COLUMN IF NOT EXISTS `TemperatureValue9` varchar(191);
 CREATE TABLE IF NOT EXISTS `laminate_hist` (`LotNumber` varchar(191));
 ALTER TABLE `laminate_hist`
   ADD COLUMN IF NOT EXISTS `Status` varchar(191),

@@ -5,22 +5,7 @@ CREATE TABLE IF NOT EXISTS `master_supplier` (
   `supplier_code` varchar(191),
   `descriptions` varchar(191)
 );
-
--- Read by the sync client (009_OneMesSync); a table that stands above gets the columns it lacks.
-
-CREATE TABLE IF NOT EXISTS `master_part` (`bom_part_nbr` varchar(191));
-ALTER TABLE `master_part`
-  ADD COLUMN IF NOT EXISTS `bom_part_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
-  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
-  ADD COLUMN IF NOT EXISTS `active_flag` int,
-  ADD COLUMN IF NOT EXISTS `CreateTime` datetime,
-  ADD COLUMN IF NOT EXISTS `stamp` bigint;
-
-CREATE TABLE IF NOT EXISTS `master_supplier` (`supplier_code` varchar(191));
 ALTER TABLE `master_supplier`
-  ADD COLUMN IF NOT EXISTS `supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
   ADD COLUMN IF NOT EXISTS `active_flag` int,
   ADD COLUMN IF NOT EXISTS `v_flag_abglue` int,
   ADD COLUMN IF NOT EXISTS `v_flag_bks` int,
@@ -36,6 +21,17 @@ ALTER TABLE `master_supplier`
   ADD COLUMN IF NOT EXISTS `v_flag_jbox` int,
   ADD COLUMN IF NOT EXISTS `v_flag_jboxglue` int,
   ADD COLUMN IF NOT EXISTS `v_flag_solder` int;
+
+-- Read by the sync client (009_OneMesSync).
+
+CREATE TABLE IF NOT EXISTS `master_part` (`bom_part_nbr` varchar(191));
+ALTER TABLE `master_part`
+  ADD COLUMN IF NOT EXISTS `bom_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
+  ADD COLUMN IF NOT EXISTS `active_flag` int,
+  ADD COLUMN IF NOT EXISTS `CreateTime` datetime,
+  ADD COLUMN IF NOT EXISTS `stamp` bigint;
 
 CREATE TABLE IF NOT EXISTS `df_part_attr` (`part_type` varchar(191));
 ALTER TABLE `df_part_attr`

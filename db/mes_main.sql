@@ -15,18 +15,39 @@ CREATE TABLE IF NOT EXISTS `assembly_status` (
   `serial_status` varchar(191),
   `process_idx` int
 );
+ALTER TABLE `assembly_status`
+  ADD COLUMN IF NOT EXISTS `ex_workorder` varchar(191),
+  ADD COLUMN IF NOT EXISTS `module_color` varchar(191),
+  ADD COLUMN IF NOT EXISTS `prefix` varchar(191),
+  ADD COLUMN IF NOT EXISTS `suffix` varchar(191),
+  ADD COLUMN IF NOT EXISTS `watercode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `ny_result` varchar(191),
+  ADD COLUMN IF NOT EXISTS `current_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pack_seq` int,
+  ADD COLUMN IF NOT EXISTS `last_update` datetime,
+  ADD COLUMN IF NOT EXISTS `isRepair` int,
+  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pallettranDate` datetime,
+  ADD COLUMN IF NOT EXISTS `vid` varchar(191),
+  ADD COLUMN IF NOT EXISTS `username` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `config_defect_group` (
   `defect_group_id` int,
   `defect_group_desc` varchar(191),
   `active_flag` int
 );
+ALTER TABLE `config_defect_group`
+  ADD COLUMN IF NOT EXISTS `defect_group_name` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `config_defect_type` (
   `defect_type_id` int,
   `defect_type_desc` varchar(191),
   `defect_group_id` int
 );
+ALTER TABLE `config_defect_type`
+  ADD COLUMN IF NOT EXISTS `defect_type_name` varchar(191),
+  ADD COLUMN IF NOT EXISTS `active_flag` int;
 
 CREATE TABLE IF NOT EXISTS `config_mat_cell_attr` (
   `part_nbr` varchar(191),
@@ -34,12 +55,30 @@ CREATE TABLE IF NOT EXISTS `config_mat_cell_attr` (
   `attr_code` varchar(191),
   `attr_value` varchar(191)
 );
+ALTER TABLE `config_mat_cell_attr`
+  ADD COLUMN IF NOT EXISTS `attr_valuecode` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `config_products` (
   `product_code` varchar(191),
   `cell_qty_value` int,
   `busbar_type_desc` varchar(191)
 );
+ALTER TABLE `config_products`
+  ADD COLUMN IF NOT EXISTS `family_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `crys_type_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_qty` int,
+  ADD COLUMN IF NOT EXISTS `cell_color_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mod_spec_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mod_spec_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_type_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_type_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mod_weight` varchar(191),
+  ADD COLUMN IF NOT EXISTS `feature_code_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_group_id` int,
+  ADD COLUMN IF NOT EXISTS `crys_type_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `crys_type_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mod_spec_id` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `config_workstation` (
   `wks_id` varchar(191),
@@ -57,12 +96,23 @@ CREATE TABLE IF NOT EXISTS `defects` (
   `defect_type_id` int,
   `create_date` datetime
 );
+ALTER TABLE `defects`
+  ADD COLUMN IF NOT EXISTS `aiid` bigint,
+  ADD COLUMN IF NOT EXISTS `defect_position` varchar(191),
+  ADD COLUMN IF NOT EXISTS `remark` varchar(191),
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `process_code_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `uniqueid` varchar(191),
+  ADD COLUMN IF NOT EXISTS `according_std` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `df_areas` (
   `area_code` varchar(191),
   `descriptions` varchar(191),
   `active_flag` int
 );
+ALTER TABLE `df_areas`
+  ADD COLUMN IF NOT EXISTS `plant_code` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `df_lines` (
   `line_id` varchar(191),
@@ -70,6 +120,8 @@ CREATE TABLE IF NOT EXISTS `df_lines` (
   `descriptions` varchar(191),
   `active_flag` int
 );
+ALTER TABLE `df_lines`
+  ADD COLUMN IF NOT EXISTS `TargetCapacity` int;
 
 CREATE TABLE IF NOT EXISTS `df_processes` (
   `process_code` varchar(191),
@@ -77,12 +129,20 @@ CREATE TABLE IF NOT EXISTS `df_processes` (
   `site_group` varchar(191),
   `active_flag` int
 );
+ALTER TABLE `df_processes`
+  ADD COLUMN IF NOT EXISTS `process_seq` int,
+  ADD COLUMN IF NOT EXISTS `Seq` int,
+  ADD COLUMN IF NOT EXISTS `area_code` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `df_shift_type` (
   `shift_type` varchar(191),
   `shift_time` varchar(191),
   `descriptions` varchar(191)
 );
+ALTER TABLE `df_shift_type`
+  ADD COLUMN IF NOT EXISTS `active_flag` int,
+  ADD COLUMN IF NOT EXISTS `end_time` varchar(191),
+  ADD COLUMN IF NOT EXISTS `is_nextday` int;
 
 CREATE TABLE IF NOT EXISTS `New_WorkOrder_info` (
   `workorder` varchar(191),
@@ -102,6 +162,25 @@ CREATE TABLE IF NOT EXISTS `OrderData` (
   `TotalNum` bigint,
   `CreateTime` datetime
 );
+ALTER TABLE `OrderData`
+  ADD COLUMN IF NOT EXISTS `Id` bigint auto_increment primary key,
+  ADD COLUMN IF NOT EXISTS `ProductCode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Customer` varchar(191),
+  ADD COLUMN IF NOT EXISTS `OfflineNum` bigint,
+  ADD COLUMN IF NOT EXISTS `OnlineNum` bigint,
+  ADD COLUMN IF NOT EXISTS `InboundNum` bigint,
+  ADD COLUMN IF NOT EXISTS `SaleNum` bigint,
+  ADD COLUMN IF NOT EXISTS `PowerGear` varchar(191),
+  ADD COLUMN IF NOT EXISTS `PowerGearRange1` varchar(191),
+  ADD COLUMN IF NOT EXISTS `PowerGearRange2` varchar(191),
+  ADD COLUMN IF NOT EXISTS `BeginTime` datetime,
+  ADD COLUMN IF NOT EXISTS `EndTime` datetime,
+  ADD COLUMN IF NOT EXISTS `CreateUser` varchar(191),
+  ADD COLUMN IF NOT EXISTS `Type` int,
+  ADD COLUMN IF NOT EXISTS `HeadquartersKey` varchar(191),
+  ADD COLUMN IF NOT EXISTS `FactoryProfile` varchar(191),
+  ADD COLUMN IF NOT EXISTS `FactoryAlias` varchar(191),
+  ADD COLUMN IF NOT EXISTS `DeliveryDate` datetime;
 
 CREATE TABLE IF NOT EXISTS `pack_pallets` (
   `pallet_nbr` varchar(191),
@@ -111,6 +190,36 @@ CREATE TABLE IF NOT EXISTS `pack_pallets` (
   `wks_id` varchar(191),
   `end_time` datetime
 );
+ALTER TABLE `pack_pallets`
+  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `final_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `power_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `current_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_color` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mod_color` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pack_date` datetime,
+  ADD COLUMN IF NOT EXISTS `shift_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `check_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `check_status` varchar(191),
+  ADD COLUMN IF NOT EXISTS `container_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `stock_in_location` varchar(191),
+  ADD COLUMN IF NOT EXISTS `stock_in_operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `WarehousTime` datetime,
+  ADD COLUMN IF NOT EXISTS `WarehousApplyTime` datetime,
+  ADD COLUMN IF NOT EXISTS `oba_spot_check` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_crys_type_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mark_label` varchar(191),
+  ADD COLUMN IF NOT EXISTS `tpt_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `is_bond` int,
+  ADD COLUMN IF NOT EXISTS `bonded_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `pitch_hole` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jbox_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `shelve_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `workorder_original` varchar(191),
+  ADD COLUMN IF NOT EXISTS `packrule_string` varchar(191),
+  ADD COLUMN IF NOT EXISTS `product_code_original` varchar(191),
+  ADD COLUMN IF NOT EXISTS `power_grade_group_id` int,
+  ADD COLUMN IF NOT EXISTS `pallet_station` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `qc_visit` (
   `serial_nbr` varchar(191),
@@ -118,6 +227,20 @@ CREATE TABLE IF NOT EXISTS `qc_visit` (
   `serial_status` varchar(191),
   `create_date` datetime
 );
+ALTER TABLE `qc_visit`
+  ADD COLUMN IF NOT EXISTS `aiid` bigint,
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `visit_type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `exterior_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `el_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `changeNumber` int,
+  ADD COLUMN IF NOT EXISTS `changeLot` varchar(191),
+  ADD COLUMN IF NOT EXISTS `uniqueid` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mendingoperator` varchar(191),
+  ADD COLUMN IF NOT EXISTS `ReworkPorcessCode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `schedule_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `original_el_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `original_exterior_grade` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `trace_componnet_lot` (
   `serial_nbr` varchar(191),
@@ -127,6 +250,9 @@ CREATE TABLE IF NOT EXISTS `trace_componnet_lot` (
   `lot_nbr` varchar(191),
   `wks_visit_date` datetime
 );
+ALTER TABLE `trace_componnet_lot`
+  ADD COLUMN IF NOT EXISTS `aiid` bigint,
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `trace_workstation_visit` (
   `serial_nbr` varchar(191),
@@ -138,6 +264,9 @@ CREATE TABLE IF NOT EXISTS `trace_workstation_visit` (
   `operator` varchar(191),
   `classtime` datetime
 );
+ALTER TABLE `trace_workstation_visit`
+  ADD COLUMN IF NOT EXISTS `aiid` bigint,
+  ADD COLUMN IF NOT EXISTS `ProcessCode` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `wo_mfg` (
   `workorder` varchar(191),
@@ -150,76 +279,47 @@ CREATE TABLE IF NOT EXISTS `wo_mfg` (
   `crys_type` varchar(191),
   `workorder_type` varchar(191)
 );
-
--- Read by the sync client (009_OneMesSync); a table that stands above gets the columns it lacks.
-
-CREATE TABLE IF NOT EXISTS `assembly_status` (`serial_nbr` varchar(191));
-ALTER TABLE `assembly_status`
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `pallet_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
-  ADD COLUMN IF NOT EXISTS `ex_workorder` varchar(191),
-  ADD COLUMN IF NOT EXISTS `module_color` varchar(191),
-  ADD COLUMN IF NOT EXISTS `prefix` varchar(191),
-  ADD COLUMN IF NOT EXISTS `suffix` varchar(191),
-  ADD COLUMN IF NOT EXISTS `watercode` varchar(191),
-  ADD COLUMN IF NOT EXISTS `serial_status` varchar(191),
-  ADD COLUMN IF NOT EXISTS `ny_result` varchar(191),
-  ADD COLUMN IF NOT EXISTS `exterior_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `el_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `final_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `power_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `current_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `create_date` datetime,
-  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `pack_date` datetime,
-  ADD COLUMN IF NOT EXISTS `pack_seq` int,
-  ADD COLUMN IF NOT EXISTS `last_update` datetime;
-
-CREATE TABLE IF NOT EXISTS `assembly_basis` (`serial_nbr` varchar(191));
-ALTER TABLE `assembly_basis`
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `pro_req_num` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `wo_mfg` (`workorder` varchar(191));
 ALTER TABLE `wo_mfg`
-  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
-  ADD COLUMN IF NOT EXISTS `sale_order` varchar(191),
-  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `workorder_type` varchar(191),
   ADD COLUMN IF NOT EXISTS `wo_status` varchar(191),
-  ADD COLUMN IF NOT EXISTS `plan_qty` int,
   ADD COLUMN IF NOT EXISTS `warning_qty` int,
   ADD COLUMN IF NOT EXISTS `target_qty` int,
-  ADD COLUMN IF NOT EXISTS `create_date` datetime,
   ADD COLUMN IF NOT EXISTS `finish_time` datetime,
   ADD COLUMN IF NOT EXISTS `customer` varchar(191),
   ADD COLUMN IF NOT EXISTS `OEMcustomer` varchar(191),
-  ADD COLUMN IF NOT EXISTS `Order_Type` varchar(191);
+  ADD COLUMN IF NOT EXISTS `Order_Type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `power_grade_group_id` int;
 
-CREATE TABLE IF NOT EXISTS `OrderData` (`Id` bigint auto_increment primary key);
-ALTER TABLE `OrderData`
-  ADD COLUMN IF NOT EXISTS `Id` bigint auto_increment primary key,
-  ADD COLUMN IF NOT EXISTS `SaleOrder` varchar(191),
-  ADD COLUMN IF NOT EXISTS `ProductCode` varchar(191),
-  ADD COLUMN IF NOT EXISTS `Customer` varchar(191),
-  ADD COLUMN IF NOT EXISTS `TotalNum` bigint,
-  ADD COLUMN IF NOT EXISTS `OfflineNum` bigint,
-  ADD COLUMN IF NOT EXISTS `OnlineNum` bigint,
-  ADD COLUMN IF NOT EXISTS `InboundNum` bigint,
-  ADD COLUMN IF NOT EXISTS `SaleNum` bigint,
-  ADD COLUMN IF NOT EXISTS `PowerGear` varchar(191),
-  ADD COLUMN IF NOT EXISTS `PowerGearRange1` varchar(191),
-  ADD COLUMN IF NOT EXISTS `PowerGearRange2` varchar(191),
-  ADD COLUMN IF NOT EXISTS `CreateTime` datetime,
-  ADD COLUMN IF NOT EXISTS `BeginTime` datetime,
-  ADD COLUMN IF NOT EXISTS `EndTime` datetime,
-  ADD COLUMN IF NOT EXISTS `CreateUser` varchar(191),
-  ADD COLUMN IF NOT EXISTS `Type` int,
-  ADD COLUMN IF NOT EXISTS `HeadquartersKey` varchar(191),
-  ADD COLUMN IF NOT EXISTS `FactoryProfile` varchar(191),
-  ADD COLUMN IF NOT EXISTS `FactoryAlias` varchar(191);
+-- Read by the sync client (009_OneMesSync).
+
+CREATE TABLE IF NOT EXISTS `assembly_basis` (`serial_nbr` varchar(191));
+ALTER TABLE `assembly_basis`
+  ADD COLUMN IF NOT EXISTS `pro_req_num` varchar(191),
+  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `cell_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `glass_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `glass_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `glass_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `eva_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `eva_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `eva_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `bks_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `bks_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `bks_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `frame_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `frame_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `frame_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jbox_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jbox_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jbox_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `huiliu_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `huiliu_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `huiliu_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `hulian_part_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `hulian_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `hulian_lot_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `workorder` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `OrderDataDetail` (`Id` bigint auto_increment primary key);
 ALTER TABLE `OrderDataDetail`
@@ -231,52 +331,6 @@ ALTER TABLE `OrderDataDetail`
   ADD COLUMN IF NOT EXISTS `sales_area` varchar(191),
   ADD COLUMN IF NOT EXISTS `product_num` bigint;
 
-CREATE TABLE IF NOT EXISTS `trace_workstation_visit` (`aiid` bigint);
-ALTER TABLE `trace_workstation_visit`
-  ADD COLUMN IF NOT EXISTS `aiid` bigint,
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `schedule_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime,
-  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
-  ADD COLUMN IF NOT EXISTS `shift_type` int;
-
-CREATE TABLE IF NOT EXISTS `config_workstation` (`wks_id` varchar(191));
-ALTER TABLE `config_workstation`
-  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_desc` varchar(191),
-  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `line_id` varchar(191),
-  ADD COLUMN IF NOT EXISTS `active_flag` int;
-
-CREATE TABLE IF NOT EXISTS `df_areas` (`area_code` varchar(191));
-ALTER TABLE `df_areas`
-  ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
-  ADD COLUMN IF NOT EXISTS `active_flag` int;
-
-CREATE TABLE IF NOT EXISTS `df_lines` (`line_id` varchar(191));
-ALTER TABLE `df_lines`
-  ADD COLUMN IF NOT EXISTS `line_id` varchar(191),
-  ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
-  ADD COLUMN IF NOT EXISTS `active_flag` int;
-
-CREATE TABLE IF NOT EXISTS `df_shift_type` (`shift_type` varchar(191));
-ALTER TABLE `df_shift_type`
-  ADD COLUMN IF NOT EXISTS `shift_type` varchar(191),
-  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191),
-  ADD COLUMN IF NOT EXISTS `active_flag` int,
-  ADD COLUMN IF NOT EXISTS `shift_time` varchar(191),
-  ADD COLUMN IF NOT EXISTS `end_time` varchar(191),
-  ADD COLUMN IF NOT EXISTS `is_nextday` int;
-
-CREATE TABLE IF NOT EXISTS `df_processes` (`process_code` varchar(191));
-ALTER TABLE `df_processes`
-  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `descriptions` varchar(191);
-
 CREATE TABLE IF NOT EXISTS `df_wo_type` (`workorder_type` varchar(191));
 ALTER TABLE `df_wo_type`
   ADD COLUMN IF NOT EXISTS `workorder_type` varchar(191),
@@ -284,36 +338,22 @@ ALTER TABLE `df_wo_type`
 
 CREATE TABLE IF NOT EXISTS `df_source` (`source_id` varchar(191));
 ALTER TABLE `df_source`
-  ADD COLUMN IF NOT EXISTS `source_id` varchar(191),
-  ADD COLUMN IF NOT EXISTS `source_desc` varchar(191);
+  ADD COLUMN IF NOT EXISTS `source_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `source_value` varchar(191),
+  ADD COLUMN IF NOT EXISTS `source_group_name` varchar(191),
+  ADD COLUMN IF NOT EXISTS `source_group_desc` varchar(191),
+  ADD COLUMN IF NOT EXISTS `snd_group` varchar(191),
+  ADD COLUMN IF NOT EXISTS `active_flag` int;
 
 CREATE TABLE IF NOT EXISTS `df_check_status` (`check_status` varchar(191));
 ALTER TABLE `df_check_status`
   ADD COLUMN IF NOT EXISTS `check_status` varchar(191),
   ADD COLUMN IF NOT EXISTS `check_status_desc` varchar(191);
 
-CREATE TABLE IF NOT EXISTS `trace_componnet_lot` (`aiid` bigint);
-ALTER TABLE `trace_componnet_lot`
-  ADD COLUMN IF NOT EXISTS `aiid` bigint,
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
-  ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `lot_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_visit_date` datetime;
-
 CREATE TABLE IF NOT EXISTS `config_mat_attr` (`part_nbr` varchar(191));
 ALTER TABLE `config_mat_attr`
   ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `part_type` varchar(191),
-  ADD COLUMN IF NOT EXISTS `attr_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `attr_value` varchar(191),
-  ADD COLUMN IF NOT EXISTS `attr_valuecode` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `config_mat_cell_attr` (`lot_nbr` varchar(191));
-ALTER TABLE `config_mat_cell_attr`
-  ADD COLUMN IF NOT EXISTS `lot_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_value` varchar(191),
   ADD COLUMN IF NOT EXISTS `attr_valuecode` varchar(191);
@@ -330,34 +370,12 @@ ALTER TABLE `config_mat_cell_attr_log`
   ADD COLUMN IF NOT EXISTS `userid` varchar(191),
   ADD COLUMN IF NOT EXISTS `inserttime` varchar(191);
 
-CREATE TABLE IF NOT EXISTS `pack_pallets` (`pallet_nbr` varchar(191));
-ALTER TABLE `pack_pallets`
-  ADD COLUMN IF NOT EXISTS `pallet_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `workorder` varchar(191),
-  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
-  ADD COLUMN IF NOT EXISTS `pallet_qty` int,
-  ADD COLUMN IF NOT EXISTS `final_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `power_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `current_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `cell_color` varchar(191),
-  ADD COLUMN IF NOT EXISTS `mod_color` varchar(191),
-  ADD COLUMN IF NOT EXISTS `pallet_status` int,
-  ADD COLUMN IF NOT EXISTS `pack_date` datetime,
-  ADD COLUMN IF NOT EXISTS `end_time` datetime,
-  ADD COLUMN IF NOT EXISTS `shift_type` varchar(191),
-  ADD COLUMN IF NOT EXISTS `check_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `check_status` varchar(191),
-  ADD COLUMN IF NOT EXISTS `container_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `stock_in_location` varchar(191),
-  ADD COLUMN IF NOT EXISTS `stock_in_operator` varchar(191),
-  ADD COLUMN IF NOT EXISTS `WarehousTime` datetime,
-  ADD COLUMN IF NOT EXISTS `WarehousApplyTime` datetime;
-
 CREATE TABLE IF NOT EXISTS `pallets_deleted_hist` (`pallet_nbr` varchar(191));
 ALTER TABLE `pallets_deleted_hist`
-  ADD COLUMN IF NOT EXISTS `pallet_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `del_time` datetime;
+  ADD COLUMN IF NOT EXISTS `del_time` datetime,
+  ADD COLUMN IF NOT EXISTS `machine_name` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `pallets_check` (`check_nbr` varchar(191));
 ALTER TABLE `pallets_check`
@@ -365,61 +383,6 @@ ALTER TABLE `pallets_check`
   ADD COLUMN IF NOT EXISTS `create_date` datetime,
   ADD COLUMN IF NOT EXISTS `operator` varchar(191),
   ADD COLUMN IF NOT EXISTS `check_status` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `qc_visit` (`aiid` bigint);
-ALTER TABLE `qc_visit`
-  ADD COLUMN IF NOT EXISTS `aiid` bigint,
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `create_date` datetime,
-  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
-  ADD COLUMN IF NOT EXISTS `visit_type` varchar(191),
-  ADD COLUMN IF NOT EXISTS `exterior_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `el_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `changeNumber` int,
-  ADD COLUMN IF NOT EXISTS `changeLot` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
-  ADD COLUMN IF NOT EXISTS `uniqueid` varchar(191),
-  ADD COLUMN IF NOT EXISTS `mendingoperator` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `defects` (`aiid` bigint);
-ALTER TABLE `defects`
-  ADD COLUMN IF NOT EXISTS `aiid` bigint,
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
-  ADD COLUMN IF NOT EXISTS `create_date` datetime,
-  ADD COLUMN IF NOT EXISTS `defect_type_id` int,
-  ADD COLUMN IF NOT EXISTS `defect_position` varchar(191),
-  ADD COLUMN IF NOT EXISTS `remark` varchar(191),
-  ADD COLUMN IF NOT EXISTS `operator` varchar(191),
-  ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `process_code_desc` varchar(191),
-  ADD COLUMN IF NOT EXISTS `uniqueid` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `config_defect_group` (`defect_group_id` int);
-ALTER TABLE `config_defect_group`
-  ADD COLUMN IF NOT EXISTS `defect_group_id` int,
-  ADD COLUMN IF NOT EXISTS `defect_group_desc` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `config_defect_type` (`defect_type_id` int);
-ALTER TABLE `config_defect_type`
-  ADD COLUMN IF NOT EXISTS `defect_type_id` int,
-  ADD COLUMN IF NOT EXISTS `defect_type_desc` varchar(191),
-  ADD COLUMN IF NOT EXISTS `defect_group_id` int;
-
-CREATE TABLE IF NOT EXISTS `config_products` (`product_code` varchar(191));
-ALTER TABLE `config_products`
-  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `family_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `crys_type_desc` varchar(191),
-  ADD COLUMN IF NOT EXISTS `busbar_type_desc` varchar(191),
-  ADD COLUMN IF NOT EXISTS `cell_qty` int,
-  ADD COLUMN IF NOT EXISTS `cell_color_desc` varchar(191),
-  ADD COLUMN IF NOT EXISTS `mod_spec_desc` varchar(191),
-  ADD COLUMN IF NOT EXISTS `mod_spec_value` varchar(191),
-  ADD COLUMN IF NOT EXISTS `process_type` varchar(191),
-  ADD COLUMN IF NOT EXISTS `process_type_desc` varchar(191),
-  ADD COLUMN IF NOT EXISTS `process_type_value` varchar(191),
-  ADD COLUMN IF NOT EXISTS `mod_weight` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `config_bom_mfg` (`product_code` varchar(191));
 ALTER TABLE `config_bom_mfg`
@@ -526,7 +489,6 @@ ALTER TABLE `config_finalgrade`
 
 CREATE TABLE IF NOT EXISTS `sample` (`id` bigint);
 ALTER TABLE `sample`
-  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `sn` varchar(191),
   ADD COLUMN IF NOT EXISTS `pmax` double,
   ADD COLUMN IF NOT EXISTS `voc` double,
@@ -534,7 +496,12 @@ ALTER TABLE `sample`
   ADD COLUMN IF NOT EXISTS `vpm` double,
   ADD COLUMN IF NOT EXISTS `ipm` double,
   ADD COLUMN IF NOT EXISTS `ff` double,
-  ADD COLUMN IF NOT EXISTS `_flag` int;
+  ADD COLUMN IF NOT EXISTS `_flag` int,
+  ADD COLUMN IF NOT EXISTS `tmod` double,
+  ADD COLUMN IF NOT EXISTS `productiontype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `moduletype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `endtime` datetime,
+  ADD COLUMN IF NOT EXISTS `_created` datetime;
 
 CREATE TABLE IF NOT EXISTS `material_binding_log` (`Id` bigint);
 ALTER TABLE `material_binding_log`
@@ -579,13 +546,6 @@ ALTER TABLE `defect_fragment_import`
   ADD COLUMN IF NOT EXISTS `WeldAfter` int,
   ADD COLUMN IF NOT EXISTS `TotalDefect` int;
 
-ALTER TABLE `assembly_status`
-  ADD COLUMN IF NOT EXISTS `isRepair` int;
-
--- 001 生成查询条件_公共 (MesDB): config_workstation, df_processes, config_mat_attr.
-ALTER TABLE `df_processes`
-  ADD COLUMN IF NOT EXISTS `process_seq` int;
-
 -- 005 工单加量记录 (SubDB).
 CREATE TABLE IF NOT EXISTS `wo_dosage_log` (
   `Workorder` varchar(191),
@@ -611,20 +571,10 @@ CREATE TABLE IF NOT EXISTS `assembly_Reprintlog` (
 
 -- Read by the report web API (008_Warehouse).
 
-ALTER TABLE `df_areas`
-  ADD COLUMN IF NOT EXISTS `plant_code` varchar(191);
-
--- Read by the report web API (008_Warehouse); a table that stands above gets the columns it lacks.
-
 CREATE TABLE IF NOT EXISTS `df_pallet_status` (`pallet_status` int);
 ALTER TABLE `df_pallet_status`
   ADD COLUMN IF NOT EXISTS `pallet_status` int,
   ADD COLUMN IF NOT EXISTS `pallet_status_desc` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `df_source` (`source_value` varchar(191));
-ALTER TABLE `df_source`
-  ADD COLUMN IF NOT EXISTS `source_value` varchar(191),
-  ADD COLUMN IF NOT EXISTS `source_desc` varchar(191);
 
 -- 工单达成情况 (WOFinsihStatus.QueryInfo runs it through EXEC): one row per work order; empty arguments filter nothing.
 CREATE OR REPLACE PROCEDURE `prWOFinishStatus` (IN p_wo varchar(191), IN p_sales varchar(191), IN p_customer varchar(191), IN p_bt varchar(50), IN p_et varchar(50))
@@ -646,55 +596,11 @@ WHERE (ifnull(p_wo, '') = '' OR w.workorder = p_wo) AND (ifnull(p_sales, '') = '
   AND (ifnull(p_bt, '') = '' OR ifnull(p_et, '') = '' OR (w.create_date >= p_bt AND w.create_date <= p_et))
 ORDER BY w.create_date DESC, w.workorder;
 
-CREATE TABLE IF NOT EXISTS `qc_visit` (`serial_nbr` varchar(191));
-ALTER TABLE `qc_visit`
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `ReworkPorcessCode` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `assembly_basis` (`serial_nbr` varchar(191));
-ALTER TABLE `assembly_basis`
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `product_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `cell_part_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `cell_supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `cell_lot_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `glass_part_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `glass_supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `glass_lot_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `eva_part_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `eva_supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `eva_lot_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `bks_part_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `bks_supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `bks_lot_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `frame_part_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `frame_supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `frame_lot_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `jbox_part_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `jbox_supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `jbox_lot_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `huiliu_part_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `huiliu_supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `huiliu_lot_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `hulian_part_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `hulian_supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `hulian_lot_nbr` varchar(191);
-
 CREATE TABLE IF NOT EXISTS `config_mat_cell` (`part_nbr` varchar(191));
 ALTER TABLE `config_mat_cell`
   ADD COLUMN IF NOT EXISTS `part_nbr` varchar(191),
   ADD COLUMN IF NOT EXISTS `cell_uop` varchar(191),
   ADD COLUMN IF NOT EXISTS `cell_eff` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `assembly_status` (`serial_nbr` varchar(191));
-ALTER TABLE `assembly_status`
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `product_code` varchar(191);
-
-CREATE TABLE IF NOT EXISTS `trace_componnet_lot` (`serial_nbr` varchar(191));
-ALTER TABLE `trace_componnet_lot`
-  ADD COLUMN IF NOT EXISTS `serial_nbr` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `MergeLot_Log` (`Username` varchar(191));
 ALTER TABLE `MergeLot_Log`
@@ -705,8 +611,6 @@ ALTER TABLE `MergeLot_Log`
   ADD COLUMN IF NOT EXISTS `Lot_Qty` int;
 
 CREATE TABLE IF NOT EXISTS `df_serial_status` (`serial_status` varchar(191), `descriptions` varchar(191));
-ALTER TABLE `qc_visit`
-  ADD COLUMN IF NOT EXISTS `schedule_nbr` varchar(191);
 
 -- 005 每日每班产量报表 (SubDB).
 CREATE TABLE IF NOT EXISTS `New_ProductAuthorizedState` (`product_code` varchar(191), `authorized_state` int);
@@ -732,34 +636,10 @@ CREATE TABLE IF NOT EXISTS `config_process_group` (`process_group_id` int, `desc
 CREATE TABLE IF NOT EXISTS `df_wks_visit_type` (`visit_type` varchar(191), `visit_type_desc` varchar(191));
 CREATE TABLE IF NOT EXISTS `config_power` (`power_grade_group_id` int, `power_grade` int, `lower_power` decimal(18,4), `upper_power` decimal(18,4));
 CREATE TABLE IF NOT EXISTS `config_yield` (`LineName` varchar(191), `LineValue` varchar(191));
-ALTER TABLE `df_lines` ADD COLUMN IF NOT EXISTS `TargetCapacity` int;
 ALTER TABLE `New_WorkOrder_info`
   ADD COLUMN IF NOT EXISTS `ProcessGroupId` int,
   ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `PowerGearRange2` varchar(191);
-ALTER TABLE `config_defect_type`
-  ADD COLUMN IF NOT EXISTS `defect_type_name` varchar(191),
-  ADD COLUMN IF NOT EXISTS `active_flag` int;
-ALTER TABLE `config_products`
-  ADD COLUMN IF NOT EXISTS `feature_code_desc` varchar(191),
-  ADD COLUMN IF NOT EXISTS `process_group_id` int;
-ALTER TABLE `defects` ADD COLUMN IF NOT EXISTS `according_std` varchar(191);
-ALTER TABLE `df_processes` ADD COLUMN IF NOT EXISTS `Seq` int;
-ALTER TABLE `df_source`
-  ADD COLUMN IF NOT EXISTS `source_group_name` varchar(191),
-  ADD COLUMN IF NOT EXISTS `source_group_desc` varchar(191);
-ALTER TABLE `pack_pallets` ADD COLUMN IF NOT EXISTS `oba_spot_check` varchar(191);
-ALTER TABLE `wo_mfg` ADD COLUMN IF NOT EXISTS `power_grade_group_id` int;
-ALTER TABLE `qc_visit`
-  ADD COLUMN IF NOT EXISTS `original_el_grade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `original_exterior_grade` varchar(191);
-ALTER TABLE `pallets_deleted_hist` ADD COLUMN IF NOT EXISTS `machine_name` varchar(191);
-ALTER TABLE `pack_pallets` ADD COLUMN IF NOT EXISTS `cell_crys_type_id` varchar(191);
-ALTER TABLE `df_source`
-  ADD COLUMN IF NOT EXISTS `source_desc` varchar(191),
-  ADD COLUMN IF NOT EXISTS `source_value` varchar(191),
-  ADD COLUMN IF NOT EXISTS `snd_group` varchar(191);
-ALTER TABLE `pallets_deleted_hist` ADD COLUMN IF NOT EXISTS `wks_id` varchar(191);
 CREATE TABLE IF NOT EXISTS `config_power_current` (`power_grade_group_id` int, `power_grade` int, `current_grade` varchar(191), `lower_current` decimal(18,4), `upper_current` decimal(18,4));
 CREATE TABLE IF NOT EXISTS `pallets_module_replace` (`pallet_nbr` varchar(191), `ori_serial_nbr` varchar(191), `new_serial_nbr` varchar(191), `create_date` datetime);
 CREATE TABLE IF NOT EXISTS `pallets_del_his` (
@@ -860,38 +740,4 @@ CREATE TABLE IF NOT EXISTS `FragmentRecord` (
 );
 CREATE TABLE IF NOT EXISTS `daily_production_qty` (`PlanDate` datetime, `PlanQty` int);
 CREATE TABLE IF NOT EXISTS `config_bom` (`product_code` varchar(191), `bom_part_nbr` varchar(191), `part_type` varchar(191), `serial_requirement` decimal(18,4));
-ALTER TABLE `assembly_basis` ADD COLUMN IF NOT EXISTS `workorder` varchar(191);
-ALTER TABLE `assembly_status` ADD COLUMN IF NOT EXISTS `pallettranDate` datetime;
-ALTER TABLE `sample`
-  ADD COLUMN IF NOT EXISTS `tmod` double,
-  ADD COLUMN IF NOT EXISTS `productiontype` varchar(191),
-  ADD COLUMN IF NOT EXISTS `moduletype` varchar(191),
-  ADD COLUMN IF NOT EXISTS `endtime` datetime;
-ALTER TABLE `config_defect_group` ADD COLUMN IF NOT EXISTS `defect_group_name` varchar(191);
-ALTER TABLE `trace_workstation_visit` ADD COLUMN IF NOT EXISTS `ProcessCode` varchar(191);
-ALTER TABLE `df_processes` ADD COLUMN IF NOT EXISTS `area_code` varchar(191);
 ALTER TABLE `rule_setcapacity` ADD COLUMN IF NOT EXISTS `id` int;
-ALTER TABLE `config_products` ADD COLUMN IF NOT EXISTS `crys_type_value` varchar(191);
-ALTER TABLE `df_source` ADD COLUMN IF NOT EXISTS `active_flag` int;
-ALTER TABLE `pallets_deleted_hist` ADD COLUMN IF NOT EXISTS `operator` varchar(191);
-ALTER TABLE `OrderData` ADD COLUMN IF NOT EXISTS `DeliveryDate` datetime;
-ALTER TABLE `sample` ADD COLUMN IF NOT EXISTS `_created` datetime;
-ALTER TABLE `assembly_status`
-  ADD COLUMN IF NOT EXISTS `vid` varchar(191),
-  ADD COLUMN IF NOT EXISTS `username` varchar(191);
-ALTER TABLE `pack_pallets`
-  ADD COLUMN IF NOT EXISTS `mark_label` varchar(191),
-  ADD COLUMN IF NOT EXISTS `tpt_type` varchar(191),
-  ADD COLUMN IF NOT EXISTS `is_bond` int,
-  ADD COLUMN IF NOT EXISTS `bonded_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `pitch_hole` varchar(191),
-  ADD COLUMN IF NOT EXISTS `jbox_type` varchar(191),
-  ADD COLUMN IF NOT EXISTS `shelve_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `workorder_original` varchar(191),
-  ADD COLUMN IF NOT EXISTS `packrule_string` varchar(191),
-  ADD COLUMN IF NOT EXISTS `product_code_original` varchar(191),
-  ADD COLUMN IF NOT EXISTS `power_grade_group_id` int,
-  ADD COLUMN IF NOT EXISTS `pallet_station` varchar(191);
-ALTER TABLE `config_products`
-  ADD COLUMN IF NOT EXISTS `crys_type_id` varchar(191),
-  ADD COLUMN IF NOT EXISTS `mod_spec_id` varchar(191);

@@ -1,13 +1,18 @@
 -- Tables of wh that the code reads by raw SQL: only the columns it reads.
 -- Load: mariadb -h127.0.0.1 -uone -pone -e "create database if not exists wh" && mariadb -h127.0.0.1 -uone -pone wh < db/wh.sql
 
--- Read by the sync client (009_OneMesSync); a table that stands above gets the columns it lacks.
+-- Read by the sync client (009_OneMesSync).
 
 CREATE TABLE IF NOT EXISTS `tstock` (`id` bigint);
 ALTER TABLE `tstock`
-  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `name` varchar(191),
-  ADD COLUMN IF NOT EXISTS `status` int;
+  ADD COLUMN IF NOT EXISTS `status` int,
+  ADD COLUMN IF NOT EXISTS `type` varchar(191),
+  ADD COLUMN IF NOT EXISTS `area` varchar(191),
+  ADD COLUMN IF NOT EXISTS `person` varchar(191),
+  ADD COLUMN IF NOT EXISTS `phone` varchar(191),
+  ADD COLUMN IF NOT EXISTS `address` varchar(191),
+  ADD COLUMN IF NOT EXISTS `remark` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `tstoragelocation` (`id` bigint);
 ALTER TABLE `tstoragelocation`
@@ -19,7 +24,6 @@ ALTER TABLE `tstoragelocation`
 
 CREATE TABLE IF NOT EXISTS `tlocationcondition` (`storagelocationid` bigint);
 ALTER TABLE `tlocationcondition`
-  ADD COLUMN IF NOT EXISTS `storagelocationid` bigint,
   ADD COLUMN IF NOT EXISTS `createtime` datetime,
   ADD COLUMN IF NOT EXISTS `status` varchar(191),
   ADD COLUMN IF NOT EXISTS `color` varchar(191),
@@ -27,7 +31,12 @@ ALTER TABLE `tlocationcondition`
   ADD COLUMN IF NOT EXISTS `cellqty` varchar(191),
   ADD COLUMN IF NOT EXISTS `powergrade` varchar(191),
   ADD COLUMN IF NOT EXISTS `igrade` varchar(191),
-  ADD COLUMN IF NOT EXISTS `finalgrade` varchar(191);
+  ADD COLUMN IF NOT EXISTS `finalgrade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `celltype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `frame` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jbox` varchar(191),
+  ADD COLUMN IF NOT EXISTS `bartype` varchar(191),
+  ADD COLUMN IF NOT EXISTS `createuser` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `tstockinlog` (`id` bigint);
 ALTER TABLE `tstockinlog`
@@ -40,41 +49,40 @@ ALTER TABLE `tstockinlog`
 
 CREATE TABLE IF NOT EXISTS `tstockoutlog` (`id` bigint);
 ALTER TABLE `tstockoutlog`
-  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `palletno` varchar(191),
   ADD COLUMN IF NOT EXISTS `stockinlogid` bigint,
   ADD COLUMN IF NOT EXISTS `stockouttype` int,
   ADD COLUMN IF NOT EXISTS `createuser` varchar(191),
-  ADD COLUMN IF NOT EXISTS `createtime` datetime;
+  ADD COLUMN IF NOT EXISTS `createtime` datetime,
+  ADD COLUMN IF NOT EXISTS `storagelocationid` bigint;
 
 CREATE TABLE IF NOT EXISTS `tapplyidinfo` (`id` bigint);
 ALTER TABLE `tapplyidinfo`
-  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `applyid` varchar(191),
   ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `createuser` varchar(191),
   ADD COLUMN IF NOT EXISTS `createtime` datetime,
-  ADD COLUMN IF NOT EXISTS `status` int;
+  ADD COLUMN IF NOT EXISTS `status` int,
+  ADD COLUMN IF NOT EXISTS `shift_type` int;
 
 CREATE TABLE IF NOT EXISTS `tapplystoragein` (`id` bigint);
 ALTER TABLE `tapplystoragein`
-  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `applyid` varchar(191),
-  ADD COLUMN IF NOT EXISTS `pallet` varchar(191);
+  ADD COLUMN IF NOT EXISTS `pallet` varchar(191),
+  ADD COLUMN IF NOT EXISTS `status` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `tcontainerpallet` (`id` bigint);
 ALTER TABLE `tcontainerpallet`
-  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `sub_id` bigint,
   ADD COLUMN IF NOT EXISTS `palletno` varchar(191),
   ADD COLUMN IF NOT EXISTS `containerno` varchar(191),
   ADD COLUMN IF NOT EXISTS `createuser` varchar(191),
   ADD COLUMN IF NOT EXISTS `createtime` datetime,
-  ADD COLUMN IF NOT EXISTS `status` int;
+  ADD COLUMN IF NOT EXISTS `status` int,
+  ADD COLUMN IF NOT EXISTS `subid` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `tcontainer` (`id` bigint);
 ALTER TABLE `tcontainer`
-  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `containerno` varchar(191),
   ADD COLUMN IF NOT EXISTS `state` varchar(191),
   ADD COLUMN IF NOT EXISTS `powergrade` varchar(191),
@@ -98,14 +106,12 @@ ALTER TABLE `tcontainer`
   ADD COLUMN IF NOT EXISTS `plateno` varchar(191),
   ADD COLUMN IF NOT EXISTS `materialcompany` varchar(191),
   ADD COLUMN IF NOT EXISTS `shipmentcarton` varchar(191),
-  ADD COLUMN IF NOT EXISTS `shipmentuser` varchar(191);
+  ADD COLUMN IF NOT EXISTS `shipmentuser` varchar(191),
+  ADD COLUMN IF NOT EXISTS `count` int,
+  ADD COLUMN IF NOT EXISTS `shipmenttime` datetime,
+  ADD COLUMN IF NOT EXISTS `cellqty` varchar(191);
 
--- Read by the report web API (008_Warehouse): the LCL report.
-
-ALTER TABLE `tcontainer`
-  ADD COLUMN IF NOT EXISTS `count` int;
-
--- Read by the report web API (008_Warehouse); a table that stands above gets the columns it lacks.
+-- Read by the report web API (008_Warehouse).
 
 CREATE TABLE IF NOT EXISTS `tclosecondition` (`id` bigint auto_increment primary key);
 ALTER TABLE `tclosecondition`
@@ -137,18 +143,6 @@ ALTER TABLE `tmovestocklog`
   ADD COLUMN IF NOT EXISTS `remark` varchar(191);
 
 -- 008 reports (拼柜, 出货, 库位条件, 库存申请).
-ALTER TABLE `tcontainerpallet` ADD COLUMN IF NOT EXISTS `subid` varchar(191);
-ALTER TABLE `tcontainer` ADD COLUMN IF NOT EXISTS `shipmenttime` datetime;
-ALTER TABLE `tstock` ADD COLUMN IF NOT EXISTS `type` varchar(191);
-ALTER TABLE `tlocationcondition` ADD COLUMN IF NOT EXISTS `celltype` varchar(191);
-ALTER TABLE `tapplyidinfo` ADD COLUMN IF NOT EXISTS `status` varchar(191);
-ALTER TABLE `tlocationcondition`
-  ADD COLUMN IF NOT EXISTS `frame` varchar(191),
-  ADD COLUMN IF NOT EXISTS `jbox` varchar(191),
-  ADD COLUMN IF NOT EXISTS `bartype` varchar(191),
-  ADD COLUMN IF NOT EXISTS `createuser` varchar(191);
-ALTER TABLE `tstockoutlog` ADD COLUMN IF NOT EXISTS `storagelocationid` bigint;
-ALTER TABLE `tapplystoragein` ADD COLUMN IF NOT EXISTS `status` varchar(191);
 CREATE TABLE IF NOT EXISTS `treturnstocklog` (`id` bigint, `pallet` varchar(191), `storagelocationid` bigint, `createuser` varchar(191), `createtime` datetime);
 
 -- 综合直通率-包装 (008 ComprehensiveYieldDal.ComprehensiveYield, api/ComprehensiveYield): hourly propor of N50 in the area for the current shift (mes_main's v_report_yield_hourly, v_report_shift_now).
@@ -180,16 +174,8 @@ WHERE y.area_code = v_area_code AND y.process_code = 'M10'
 ORDER BY y.hour_begin;
 
 -- 008 reports: tables and columns their queries read (warehouse details, applying shift, LCL users and their permissions, container deletions).
-ALTER TABLE `tstock`
-  ADD COLUMN IF NOT EXISTS `area` varchar(191),
-  ADD COLUMN IF NOT EXISTS `person` varchar(191),
-  ADD COLUMN IF NOT EXISTS `phone` varchar(191),
-  ADD COLUMN IF NOT EXISTS `address` varchar(191),
-  ADD COLUMN IF NOT EXISTS `remark` varchar(191);
-ALTER TABLE `tapplyidinfo` ADD COLUMN IF NOT EXISTS `shift_type` int;
 CREATE TABLE IF NOT EXISTS `tusers` (`UserId` int, `Username` varchar(191), `Password` varchar(191));
 CREATE TABLE IF NOT EXISTS `tuserroles` (`UserId` int, `RoleId` int);
 CREATE TABLE IF NOT EXISTS `trolepermissions` (`RoleId` int, `PermissionId` int);
 CREATE TABLE IF NOT EXISTS `tpermission` (`PermissionId` int, `PermissionName` varchar(191));
 CREATE TABLE IF NOT EXISTS `tdelcontainerlog` (`id` bigint, `pallet` varchar(191), `container` varchar(191), `createuser` varchar(191), `createtime` datetime, `remark` varchar(191));
-ALTER TABLE `tcontainer` ADD COLUMN IF NOT EXISTS `cellqty` varchar(191);
