@@ -59,7 +59,7 @@ namespace One.MesLevel2
         [Column("zr21000", ColumnType.NVarChar191)]
         public string ZR21000 { get; set; }
 
-        [Column("update_user_id", ColumnType.NVarChar191)]
+        [Column("UpdateUserId", ColumnType.NVarChar191)]
         public string UpdateUserId { get; set; }
     }
 }

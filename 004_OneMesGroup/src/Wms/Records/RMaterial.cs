@@ -87,6 +87,9 @@ namespace One.Wms
         public string vchangerate { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
+        public string version { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
         public string CreateUserId { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -71,6 +71,9 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string MaterialTypeId { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
+        public string nccStorageInCode { get; set; }
+
         [Column(ColumnType.Integer)]
         public int NeedCheck { get; set; }
 

@@ -47,10 +47,10 @@ namespace One.Wms
         [Column("creator_key", ColumnType.NVarChar, 191)]
         public string CreatorKey { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("current_grade", ColumnType.NVarChar, 191)]
         public string CurrentGrade { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("final_grade", ColumnType.NVarChar, 191)]
         public string FinalGrade { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -76,7 +76,7 @@ namespace One.Wms
         /// <summary>更新时间的文本（按此排序）。</summary>
         public string UpdatedLucid => Apewer.ClockUtility.DateTime(Updated).Lucid();
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("power_grade", ColumnType.NVarChar, 191)]
         public string PowerGrade { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

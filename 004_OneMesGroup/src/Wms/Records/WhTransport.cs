@@ -14,7 +14,7 @@ namespace One.Wms
         [Column("auto_plate", ColumnType.NVarChar, 191)]
         public string AutoPlate { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("batch_no", ColumnType.NVarChar, 191)]
         public string BatchNo { get; set; }
 
         [Column("bill_no", ColumnType.NVarChar, 191)]
@@ -26,7 +26,7 @@ namespace One.Wms
         [Column("container_key", ColumnType.NVarChar, 191)]
         public string ContainerKey { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("container_no", ColumnType.NVarChar, 191)]
         public string ContainerNo { get; set; }
 
         [Column("driver_name", ColumnType.NVarChar, 191)]
