@@ -20,7 +20,8 @@ CREATE TABLE IF NOT EXISTS `el_hist` (
   `wks_visit_date` datetime
 );
 ALTER TABLE `el_hist`
-  ADD COLUMN IF NOT EXISTS `el_grade` varchar(191);
+  ADD COLUMN IF NOT EXISTS `el_grade` varchar(191),
+  ADD COLUMN IF NOT EXISTS `operator` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `iv` (
   `serial_nbr` varchar(191),
@@ -41,7 +42,9 @@ CREATE TABLE IF NOT EXISTS `iv` (
 ALTER TABLE `iv`
   ADD COLUMN IF NOT EXISTS `operator` varchar(191),
   ADD COLUMN IF NOT EXISTS `env_temp` double,
-  ADD COLUMN IF NOT EXISTS `surf_temp` double;
+  ADD COLUMN IF NOT EXISTS `surf_temp` double,
+  ADD COLUMN IF NOT EXISTS `std_isc` double,
+  ADD COLUMN IF NOT EXISTS `jigname` varchar(191);
 
 -- Read by the sync client (009_OneMesSync).
 
@@ -67,7 +70,8 @@ ALTER TABLE `iv_hist`
   ADD COLUMN IF NOT EXISTS `surf_temp` double,
   ADD COLUMN IF NOT EXISTS `sunf_temp` double,
   ADD COLUMN IF NOT EXISTS `temp` double,
-  ADD COLUMN IF NOT EXISTS `ivfile_path` varchar(191);
+  ADD COLUMN IF NOT EXISTS `ivfile_path` varchar(191),
+  ADD COLUMN IF NOT EXISTS `jigname` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `laminate` (`LotNumber` varchar(191));
 ALTER TABLE `laminate`
@@ -95,7 +99,9 @@ ALTER TABLE `laminate`
   ADD COLUMN IF NOT EXISTS `TemperatureValue6` varchar(191),
   ADD COLUMN IF NOT EXISTS `TemperatureValue7` varchar(191),
   ADD COLUMN IF NOT EXISTS `TemperatureValue8` varchar(191),
-  ADD COLUMN IF NOT EXISTS `TemperatureValue9` varchar(191);
+  ADD COLUMN IF NOT EXISTS `TemperatureValue9` varchar(191),
+  ADD COLUMN IF NOT EXISTS `PhaseTime` datetime,
+  ADD COLUMN IF NOT EXISTS `EquipmentCode` varchar(191);
 
 -- 001 生成查询条件_公共 (MesDB): the separator lines and positions.
 CREATE TABLE IF NOT EXISTS `separator_lines` (`line_id` varchar(191));
@@ -213,7 +219,8 @@ ALTER TABLE `separator_request_log`
   ADD COLUMN IF NOT EXISTS `line_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `return_value` varchar(191),
   ADD COLUMN IF NOT EXISTS `error_msg` varchar(191),
-  ADD COLUMN IF NOT EXISTS `request_time` datetime;
+  ADD COLUMN IF NOT EXISTS `request_time` datetime,
+  ADD COLUMN IF NOT EXISTS `aiid` bigint;
 
 -- 008 reports: hipot tester readings, and the EL grade of each image folder.
 CREATE TABLE IF NOT EXISTS `PressureResistant` (
@@ -249,3 +256,73 @@ ALTER TABLE `laminate_hist`
   ADD COLUMN IF NOT EXISTS `TemperatureValue7` varchar(191),
   ADD COLUMN IF NOT EXISTS `TemperatureValue8` varchar(191),
   ADD COLUMN IF NOT EXISTS `TemperatureValue9` varchar(191);
+
+-- 005 电池片不良明细报表: the cell defects of each line, day and shift.
+CREATE TABLE IF NOT EXISTS `cell_defect_detail` (
+  `_flag` int,
+  `area_code` varchar(191),
+  `line_id` varchar(191),
+  `belong_date` date,
+  `shift_type` varchar(191),
+  `supplier_name` varchar(191),
+  `input_num` double,
+  `material_bbtj_num` double,
+  `material_qj_num` double,
+  `material_yh_num` double,
+  `materia_other_num` double,
+  `scribing_xf_num` double,
+  `scribing_hp_num` double,
+  `weld_fragment_num1` double,
+  `weld_fragment_num2` double,
+  `weld_fragment_num3` double,
+  `weld_fragment_num4` double,
+  `weld_fragment_num5` double,
+  `weld_fragment_num6` double,
+  `weld_fragment_num7` double,
+  `weld_fragment_num8` double,
+  `weld_fragment_num9` double,
+  `weldp_bd_num1` double,
+  `weldp_fragment_num1` double,
+  `weldp_bd_num2` double,
+  `weldp_fragment_num2` double,
+  `weldp_bd_num3` double,
+  `weldp_fragment_num3` double,
+  `weldp_bd_num4` double,
+  `weldp_fragment_num4` double,
+  `weldp_bd_num5` double,
+  `weldp_fragment_num5` double,
+  `weldp_bd_num6` double,
+  `weldp_fragment_num6` double,
+  `weldp_bd_num7` double,
+  `weldp_fragment_num7` double,
+  `weldp_bd_num8` double,
+  `weldp_fragment_num8` double,
+  `weldp_bd_num9` double,
+  `weldp_fragment_num9` double,
+  `lab_back_num1` double,
+  `lab_fragment_num1` double,
+  `lab_back_num2` double,
+  `lab_fragment_num2` double,
+  `lab_back_num3` double,
+  `lab_fragment_num3` double,
+  `lab_back_num4` double,
+  `lab_fragment_num4` double,
+  `lab_back_num5` double,
+  `lab_fragment_num5` double,
+  `lab_back_num6` double,
+  `lab_fragment_num6` double,
+  `lab_back_num7` double,
+  `lab_fragment_num7` double,
+  `lab_back_num8` double,
+  `lab_fragment_num8` double,
+  `lab_back_num9` double,
+  `lab_fragment_num9` double,
+  `other_fragment_num` double,
+  `total_count` double,
+  `total_fragment_rate` varchar(191),
+  `llremark` varchar(191),
+  `hpremark` varchar(191),
+  `hjxfremark` varchar(191),
+  `hjcremark` varchar(191),
+  `dfremark` varchar(191)
+);

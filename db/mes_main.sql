@@ -104,7 +104,8 @@ ALTER TABLE `defects`
   ADD COLUMN IF NOT EXISTS `process_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `process_code_desc` varchar(191),
   ADD COLUMN IF NOT EXISTS `uniqueid` varchar(191),
-  ADD COLUMN IF NOT EXISTS `according_std` varchar(191);
+  ADD COLUMN IF NOT EXISTS `according_std` varchar(191),
+  ADD COLUMN IF NOT EXISTS `defect_cell_qty` int;
 
 CREATE TABLE IF NOT EXISTS `df_areas` (
   `area_code` varchar(191),
@@ -131,8 +132,7 @@ CREATE TABLE IF NOT EXISTS `df_processes` (
 );
 ALTER TABLE `df_processes`
   ADD COLUMN IF NOT EXISTS `process_seq` int,
-  ADD COLUMN IF NOT EXISTS `Seq` int,
-  ADD COLUMN IF NOT EXISTS `area_code` varchar(191);
+  ADD COLUMN IF NOT EXISTS `Seq` int;
 
 CREATE TABLE IF NOT EXISTS `df_shift_type` (
   `shift_type` varchar(191),
@@ -156,6 +156,11 @@ CREATE TABLE IF NOT EXISTS `NormalGear` (
   `Min` decimal(18,4),
   `Max` decimal(18,4)
 );
+ALTER TABLE `NormalGear`
+  ADD COLUMN IF NOT EXISTS `Id` int,
+  ADD COLUMN IF NOT EXISTS `OptionId` int,
+  ADD COLUMN IF NOT EXISTS `ManagerData` varchar(191);
+CREATE TABLE IF NOT EXISTS `WoSettingOption` (`Id` int, `value` varchar(191));
 
 CREATE TABLE IF NOT EXISTS `OrderData` (
   `SaleOrder` varchar(191),
@@ -219,7 +224,8 @@ ALTER TABLE `pack_pallets`
   ADD COLUMN IF NOT EXISTS `packrule_string` varchar(191),
   ADD COLUMN IF NOT EXISTS `product_code_original` varchar(191),
   ADD COLUMN IF NOT EXISTS `power_grade_group_id` int,
-  ADD COLUMN IF NOT EXISTS `pallet_station` varchar(191);
+  ADD COLUMN IF NOT EXISTS `pallet_station` varchar(191),
+  ADD COLUMN IF NOT EXISTS `operators` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `qc_visit` (
   `serial_nbr` varchar(191),
@@ -266,7 +272,8 @@ CREATE TABLE IF NOT EXISTS `trace_workstation_visit` (
 );
 ALTER TABLE `trace_workstation_visit`
   ADD COLUMN IF NOT EXISTS `aiid` bigint,
-  ADD COLUMN IF NOT EXISTS `ProcessCode` varchar(191);
+  ADD COLUMN IF NOT EXISTS `ProcessCode` varchar(191),
+  ADD COLUMN IF NOT EXISTS `other_user` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `wo_mfg` (
   `workorder` varchar(191),
@@ -287,7 +294,9 @@ ALTER TABLE `wo_mfg`
   ADD COLUMN IF NOT EXISTS `customer` varchar(191),
   ADD COLUMN IF NOT EXISTS `OEMcustomer` varchar(191),
   ADD COLUMN IF NOT EXISTS `Order_Type` varchar(191),
-  ADD COLUMN IF NOT EXISTS `power_grade_group_id` int;
+  ADD COLUMN IF NOT EXISTS `power_grade_group_id` int,
+  ADD COLUMN IF NOT EXISTS `plan_date` date,
+  ADD COLUMN IF NOT EXISTS `mod_color` varchar(191);
 
 -- Read by the sync client (009_OneMesSync).
 
@@ -396,7 +405,9 @@ ALTER TABLE `config_bom_mfg`
   ADD COLUMN IF NOT EXISTS `primary_part` varchar(191),
   ADD COLUMN IF NOT EXISTS `serial_requirement` double,
   ADD COLUMN IF NOT EXISTS `lost_ratio` double,
-  ADD COLUMN IF NOT EXISTS `uom` varchar(191);
+  ADD COLUMN IF NOT EXISTS `uom` varchar(191),
+  ADD COLUMN IF NOT EXISTS `real_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `orig_batch_nbr` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `batches_OriginBatches` (`id` bigint auto_increment primary key);
 ALTER TABLE `batches_OriginBatches`
@@ -476,7 +487,10 @@ ALTER TABLE `wks_SerialSecurityCode_Log`
   ADD COLUMN IF NOT EXISTS `qrCode` varchar(191),
   ADD COLUMN IF NOT EXISTS `nameplateCode` varchar(191),
   ADD COLUMN IF NOT EXISTS `valiType` varchar(191),
-  ADD COLUMN IF NOT EXISTS `Message` varchar(191);
+  ADD COLUMN IF NOT EXISTS `Message` varchar(191),
+  ADD COLUMN IF NOT EXISTS `second_serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `third_serial_nbr` varchar(191),
+  ADD COLUMN IF NOT EXISTS `result` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `config_finalgrade` (`customer` varchar(191));
 ALTER TABLE `config_finalgrade`
@@ -639,7 +653,8 @@ CREATE TABLE IF NOT EXISTS `config_yield` (`LineName` varchar(191), `LineValue` 
 ALTER TABLE `New_WorkOrder_info`
   ADD COLUMN IF NOT EXISTS `ProcessGroupId` int,
   ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `PowerGearRange2` varchar(191);
+  ADD COLUMN IF NOT EXISTS `PowerGearRange2` varchar(191),
+  ADD COLUMN IF NOT EXISTS `SerialCodeRule` varchar(191);
 CREATE TABLE IF NOT EXISTS `config_power_current` (`power_grade_group_id` int, `power_grade` int, `current_grade` varchar(191), `lower_current` decimal(18,4), `upper_current` decimal(18,4));
 CREATE TABLE IF NOT EXISTS `pallets_module_replace` (`pallet_nbr` varchar(191), `ori_serial_nbr` varchar(191), `new_serial_nbr` varchar(191), `create_date` datetime);
 CREATE TABLE IF NOT EXISTS `pallets_del_his` (
@@ -741,3 +756,10 @@ CREATE TABLE IF NOT EXISTS `FragmentRecord` (
 CREATE TABLE IF NOT EXISTS `daily_production_qty` (`PlanDate` datetime, `PlanQty` int);
 CREATE TABLE IF NOT EXISTS `config_bom` (`product_code` varchar(191), `bom_part_nbr` varchar(191), `part_type` varchar(191), `serial_requirement` decimal(18,4));
 ALTER TABLE `rule_setcapacity` ADD COLUMN IF NOT EXISTS `id` int;
+
+-- 005 reports: tables their queries read (班次, 编码规则, 订单类型, 条码下发, 转工单).
+CREATE TABLE IF NOT EXISTS `ClassesTime` (`Id` int, `Classes` varchar(191));
+CREATE TABLE IF NOT EXISTS `rule_CodeSectionConfig` (`CodingRule_Code` varchar(191), `CodeSection_Seq` int, `CodeSection_Lenght` int, `CodeSection_Decs` varchar(191), `CodeSection_Code` varchar(191));
+CREATE TABLE IF NOT EXISTS `df_order_type` (`order_type` varchar(191), `descriptions` varchar(191));
+CREATE TABLE IF NOT EXISTS `serial_Distribute_log` (`serial_nbr` varchar(191), `workorder` varchar(191), `request_time` datetime, `wks_id` varchar(191), `vid` varchar(191));
+CREATE TABLE IF NOT EXISTS `serial_transwo_log` (`serial_nbr` varchar(191), `original_ex_wo` varchar(191), `new_ex_wo` varchar(191), `create_date` datetime, `username` varchar(191));

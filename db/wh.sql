@@ -3,7 +3,7 @@
 
 -- Read by the sync client (009_OneMesSync).
 
-CREATE TABLE IF NOT EXISTS `tstock` (`id` bigint);
+CREATE TABLE IF NOT EXISTS `tstock` (`id` bigint AUTO_INCREMENT PRIMARY KEY);
 ALTER TABLE `tstock`
   ADD COLUMN IF NOT EXISTS `name` varchar(191),
   ADD COLUMN IF NOT EXISTS `status` int,
@@ -14,13 +14,14 @@ ALTER TABLE `tstock`
   ADD COLUMN IF NOT EXISTS `address` varchar(191),
   ADD COLUMN IF NOT EXISTS `remark` varchar(191);
 
-CREATE TABLE IF NOT EXISTS `tstoragelocation` (`id` bigint);
+CREATE TABLE IF NOT EXISTS `tstoragelocation` (`id` bigint AUTO_INCREMENT PRIMARY KEY);
 ALTER TABLE `tstoragelocation`
-  ADD COLUMN IF NOT EXISTS `id` bigint,
   ADD COLUMN IF NOT EXISTS `stockid` bigint,
   ADD COLUMN IF NOT EXISTS `locationname` varchar(191),
   ADD COLUMN IF NOT EXISTS `status` int,
-  ADD COLUMN IF NOT EXISTS `deleted` int;
+  ADD COLUMN IF NOT EXISTS `deleted` int,
+  ADD COLUMN IF NOT EXISTS `slarea` varchar(191),
+  ADD COLUMN IF NOT EXISTS `changeuserid` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `tlocationcondition` (`storagelocationid` bigint);
 ALTER TABLE `tlocationcondition`
