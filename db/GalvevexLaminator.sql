@@ -79,3 +79,15 @@ CREATE TABLE IF NOT EXISTS `Shift` (
   `EndTime` varchar(191),
   `IsOverday` varchar(191)
 );
+
+CREATE TABLE IF NOT EXISTS `LaminatorHistoryData` (
+  `EquipmentCode` varchar(191),
+  `Cavity` varchar(191),
+  `Status` varchar(191),
+  `CreateTime` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `Device` (
+  `Code` varchar(191),
+  `Wks` varchar(191)
+);

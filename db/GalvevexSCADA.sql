@@ -82,3 +82,91 @@ CREATE TABLE IF NOT EXISTS `XNStringer_IIoT_RealData` (
   `A_BadNumber` bigint,
   `B_BadNumber` bigint
 );
+
+CREATE TABLE IF NOT EXISTS `Scada2_CommonHistoryData` (
+  `EquipmentCode` varchar(191),
+  `Address` varchar(191),
+  `Data` varchar(191),
+  `ReadTime` datetime,
+  `Timestamp` bigint,
+  `CreationTime` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `Scada2_LBHLH_Data` (
+  `EquipmentCode` varchar(191),
+  `ReadTime` datetime,
+  `NormetoStatus` int,
+  `D19300` int,
+  `D27000` int,
+  `D26000` int,
+  `D26010` int,
+  `D26020` int,
+  `D26030` int,
+  `D26040` int,
+  `D26050` int,
+  `D26060` int,
+  `D26070` int,
+  `D26080` int,
+  `D26090` int,
+  `D26100` int,
+  `D26110` int,
+  `D26120` int,
+  `D26130` int,
+  `D26140` int,
+  `D26150` int,
+  `D26160` int,
+  `D26170` int,
+  `D26180` int,
+  `D26190` int,
+  `D26200` int,
+  `D26210` int,
+  `D26220` int,
+  `D26230` int
+);
+
+CREATE TABLE IF NOT EXISTS `Scada2_DRLPBJ_Data` (
+  `EquipmentCode` varchar(191),
+  `ReadTime` datetime,
+  `NormetoStatus` int,
+  `D9500` int,
+  `D9510` int,
+  `D9512` int,
+  `D9514` int,
+  `D9516` int,
+  `D9518` int,
+  `D9520` int,
+  `D9522` int,
+  `D9524` int,
+  `D9526` int,
+  `D9528` int,
+  `D9530` int,
+  `D9532` int,
+  `D9534` int,
+  `D9536` int,
+  `D9538` int,
+  `D9540` int,
+  `D9542` int,
+  `D9544` int,
+  `D9546` int,
+  `D9548` int,
+  `D9550` int,
+  `D9552` int,
+  `D9554` int,
+  `D9556` int,
+  `D9570` int
+);
+
+CREATE TABLE IF NOT EXISTS `scada2_equipmentstatelog` (
+  `Id` bigint,
+  `EquipmentId` bigint,
+  `FromEquipmentStateId` bigint,
+  `StartTime` datetime,
+  `EndTime` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `FMM_EquipmentState` (
+  `Id` bigint,
+  `StateType` int,
+  `Code` varchar(191),
+  `Name` varchar(191)
+);

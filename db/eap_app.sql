@@ -372,6 +372,13 @@ CREATE TABLE IF NOT EXISTS `OverWelder` (
   `Remark` varchar(191)
 );
 
+CREATE TABLE IF NOT EXISTS `OvWelder` (
+  `Id` bigint,
+  `EquipmentCode` varchar(191),
+  `CreateTime` datetime,
+  `OkQty` bigint
+);
+
 CREATE TABLE IF NOT EXISTS `Power` (
   `EquipmentCode` varchar(191),
   `CreateTime` datetime,
@@ -385,5 +392,10 @@ CREATE TABLE IF NOT EXISTS `ResistanceData` (
   `ToolNoVal` varchar(191),
   `ResistanceVal` varchar(191),
   `EquipmentCode` varchar(191),
+  `CreateTime` datetime
+);
+
+CREATE TABLE IF NOT EXISTS `LaminatorDataHistory` (
+  `Id` bigint,
   `CreateTime` datetime
 );
