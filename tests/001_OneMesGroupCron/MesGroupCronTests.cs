@@ -198,9 +198,17 @@ namespace Tests
                 poly.Insert(new One.MesFactory.Order { Profile = "cron_f1", ord_code = "ORD-1" });
                 poly.Insert(new One.MesFactory.Batch { Profile = "cron_f1", Code = "B-1", Workorder = "WO-1", MatType = "CELL" });
             }
+            using (var mes = Store("mes_main"))
+            {
+                var schema = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "mes_main.sql"));
+                foreach (var sql in schema.Split(";\n").Where(x => x.Contains("EXISTS `config_workstation`") || x.Contains("`df_processes`"))) Assert.True(mes.Execute(sql).Success, sql);
+                mes.Execute("delete from config_workstation where wks_id = 'CRON-N30'");
+                mes.Execute("insert into config_workstation (wks_id, wks_desc, process_code, area_code, line_id, active_flag) values ('CRON-N30', '层压机一', 'N30', 'C1', 'C1-1', 1)");
+            }
             new 生成查询条件_公共();
             new 生成查询条件_母批();
             Assert.Contains("ORD-1", One.MesGroup.Report.Config.CommonConditions);
+            Assert.Contains("\"wkscode\":\"CRON-N30\"", One.MesGroup.Report.Config.CommonConditions);
             Assert.Contains("\"code\":\"B-1\"", One.MesGroup.Report.Config.MesBatchConditions);
         }
 

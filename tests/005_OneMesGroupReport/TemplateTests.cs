@@ -1,8 +1,11 @@
+using Apewer.Source;
+using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using One;
 using One.MesGroup.Poly;
 using One.MesGroup.Report;
 using One.MesGroup.Report.MES;
+using One.Wms;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,16 +36,51 @@ namespace Tests
             Assert.Contains("托盘退库报表", templates.Keys);
         }
 
-        /// <summary>A factory whose MES (SubDB) is the mes_main store; no other task waits.</summary>
-        static string AddFactory()
+        /// <summary>A factory whose MES (SubDB) is the mes_main store, its warehouses (WhDB, RmDB) and its aggregation (PolyDB) the stores given; no other task waits.</summary>
+        static string AddFactory(string wms = null, string poly = null)
         {
             using (var mesGroup = OneProgram.GetSource("mes_group")) mesGroup.Execute("update _report_task set _status = 3 where _status = 1");
             var profile = "t005" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var poly = new One.MesGroup.Poly.Service();
-            var source = new Source { Profile = profile, Alias = "mes_main", Type = 1, Address = "127.0.0.1", Store = "mes_main", User = "one", Pass = "one" };
-            Assert.Null(poly.AddSource(source));
-            Assert.Null(poly.AddFactory(new Factory { Profile = profile, Alias = "T005", SubDB = source.Key }));
+            var service = new One.MesGroup.Poly.Service();
+            string Add(string store)
+            {
+                if (store == null) return null;
+                var source = new Source { Profile = profile, Alias = store, Type = 1, Address = "127.0.0.1", Store = store, User = "one", Pass = "one" };
+                Assert.Null(service.AddSource(source));
+                return source.Key;
+            }
+            var whDB = Add(wms);
+            Assert.Null(service.AddFactory(new Factory { Profile = profile, Alias = "T005", SubDB = Add("mes_main"), WhDB = whDB, RmDB = whDB, PolyDB = Add(poly) }));
             return profile;
+        }
+
+        /// <summary>Creates the tables of a db/ schema file in the store.</summary>
+        static void Schema(string store, params string[] tables)
+        {
+            var schema = System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", store + ".sql"));
+            using (var db = new SqlClient("127.0.0.1", store, "one", "one"))
+            {
+                foreach (var sql in schema.Split(";\n").Where(x => tables.Any(t => x.Contains("EXISTS `" + t + "`") || x.Contains("ALTER TABLE `" + t + "`")))) Assert.True(db.Execute(sql).Success, sql);
+            }
+        }
+
+        /// <summary>Runs a task of the template through the Runner: the first sheet of the xlsx it saves.</summary>
+        static ISheet Run(string template, string condition)
+        {
+            using (var report = new One.MesGroup.Report.Service())
+            {
+                var task = new Task { Template = template, Mode = 2, Status = 1, Condition = condition };
+                Assert.Null(report.AddTask(task));
+                Assert.Null(Runner.Instance.Execute(report.DispatchTask(1).Single()));
+                using (var stream = System.IO.File.OpenRead(report.GetTask(task.Key, true).Files.Single(x => x.Name.EndsWith(".xlsx")).Path)) return new XSSFWorkbook(stream).GetSheetAt(0);
+            }
+        }
+
+        /// <summary>The text of a cell of the row, in the column of the title.</summary>
+        static string Cell(ISheet sheet, int row, string title)
+        {
+            var column = Enumerable.Range(0, sheet.GetRow(0).LastCellNum).Single(i => sheet.GetRow(0).GetCell(i).StringCellValue == title);
+            return sheet.GetRow(row).GetCell(column).ToString();
         }
 
         [Fact]
@@ -117,6 +155,83 @@ namespace Tests
                     Assert.Equal(20, sheet.GetRow(1).GetCell(5).NumericCellValue);
                 }
             }
+        }
+
+        [Fact]
+        public void ThreeCodeCheckListsTheCodesOfTheSerial()
+        {
+            Schema("mes_main", "wks_SerialSecurityCode_Log");
+            using (var mesMain = OneProgram.GetSource("mes_main"))
+            {
+                mesMain.Execute("delete from wks_SerialSecurityCode_Log where serial_nbr like 'T005-%'");
+                Assert.True(mesMain.Execute("insert into wks_SerialSecurityCode_Log (serial_nbr, SecurityCode, second_serial_nbr, third_serial_nbr, result) values ('T005-S1', 'SC-1', 'T005-S1B', 'T005-S1C', 'OK'), ('T005-S2', 'SC-2', 'T005-S2B', 'T005-S2C', 'NG')").Success);
+            }
+
+            var sheet = Run("三码查询", "{\"Profile\":\"" + AddFactory() + "\",\"Serials\":[\"T005-S1\"]}");
+
+            Assert.Equal(1, sheet.LastRowNum);
+            Assert.Equal(new[] { "T005-S1", "SC-1", "T005-S1B", "T005-S1C", "OK" }, Enumerable.Range(0, 5).Select(i => sheet.GetRow(1).GetCell(i).ToString()));
+        }
+
+        [Fact]
+        public void FinalPowerTestShowsTheTesterReadingsOfTheModule()
+        {
+            Schema("mes_main", "assembly_status", "wo_mfg", "config_products", "trace_componnet_lot", "config_mat_cell_attr", "pack_pallets", "NormalGear", "WoSettingOption");
+            Schema("mes_level2_iface", "iv");
+            Schema("mes_level4_iface", "master_supplier");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from assembly_status where serial_nbr like 'T005-%'");
+                db.Execute("delete from mes_level2_iface.iv where serial_nbr like 'T005-%'");
+                Assert.True(db.Execute("insert into assembly_status (serial_nbr, workorder, power_grade, current_grade, final_grade) values ('T005-P1', 'T005-WO9', '550', 'I1', 'A')").Success);
+                Assert.True(db.Execute("insert into mes_level2_iface.iv (serial_nbr, wks_visit_date, pmax, isc, std_isc, jigname) values ('T005-P1', @p0, 551.2, 13.9, 13.85, 'J-7')", new Dictionary<string, object> { { "@p0", DateTime.Now } }).Success);
+            }
+
+            var sheet = Run("最终功率测试", "{\"Profile\":\"" + AddFactory() + "\",\"Serials\":\"T005-P1\"}");
+
+            Assert.Equal(("T005-P1", "550", "13.85", "J-7"), (Cell(sheet, 1, "serial_nbr"), Cell(sheet, 1, "power_grade"), Cell(sheet, 1, "std_isc"), Cell(sheet, 1, "jigname")));
+        }
+
+        [Fact]
+        public void ShippingListShowsTheGradesOfTheContainerAndItsTransport()
+        {
+            using (var wms = new SqlClient("127.0.0.1", "t005_wms", "one", "one"))
+            {
+                foreach (var type in new[] { typeof(WhContainer), typeof(WhTransport), typeof(WhDeliveryBatch), typeof(WhDeliveryOrder), typeof(WhCombine), typeof(WhPackPallets), typeof(assembly_status) }) Assert.True(string.IsNullOrEmpty(wms.Initialize(type)));
+                wms.Execute("delete from wh_container");
+                wms.Execute("delete from wh_transport");
+                var container = new WhContainer { Code = "T005-C1", PowerGrade = "550", CurrentGrade = "I2", FinalGrade = "A" };
+                Assert.Null(wms.Insert(container));
+                Assert.Null(wms.Insert(new WhTransport { ContainerKey = container.Key, ContainerNo = "TGHU0000001", BatchNo = "T005-B1" }));
+            }
+            var factory = new One.MesGroup.Poly.Service().GetFactory(AddFactory("t005_wms"));
+
+            var sheet = Run("发货流水", "{\"Factories\":[\"" + factory.Key + "\"],\"Begin\":\"2020-01-01\",\"End\":\"2035-01-01\"}");
+
+            Assert.Equal(("T005-C1", "550", "I2", "A", "TGHU0000001", "T005-B1"), (Cell(sheet, 1, "柜号"), Cell(sheet, 1, "功率"), Cell(sheet, 1, "电流"), Cell(sheet, 1, "最终等级"), Cell(sheet, 1, "集装箱号"), Cell(sheet, 1, "发货批次")));
+        }
+
+        [Fact]
+        public void RawMaterialStockShowsTheVersionAndTheStockInItsBatch()
+        {
+            using (var wms = new SqlClient("127.0.0.1", "t005_wms", "one", "one"))
+            {
+                foreach (var type in new[] { typeof(RMaterialBatch), typeof(RMaterial), typeof(RMaterialType), typeof(RStock), typeof(RStockLocation), typeof(ROptions), typeof(RStockInLog) }) Assert.True(string.IsNullOrEmpty(wms.Initialize(type)));
+                foreach (var table in new[] { "rm_material_batch", "rm_material", "rm_material_type", "rm_stock", "rm_stock_in_log" }) wms.Execute("delete from " + table);
+                var materialType = new RMaterialType { Name = "玻璃" };
+                var stock = new RStock { Name = "原料一库" };
+                Assert.Null(wms.Insert(materialType));
+                Assert.Null(wms.Insert(stock));
+                Assert.Null(wms.Insert(new RMaterial { Code = "T005-M1", Description = "光伏玻璃", version = "3.2mm" }));
+                var batch = new RMaterialBatch { MaterialCode = "T005-M1", MaterialTypeId = materialType.Key, StockId = stock.Key, Number = "T005-B1", Status = 5, StockNum = 20, nccStorageInCode = "NC-IN-1" };
+                Assert.Null(wms.Insert(batch));
+                Assert.Null(wms.Insert(new RStockInLog { BatchId = batch.Key, BatchNumber = batch.Number, MaterialType = materialType.Key, number = "20" }));
+            }
+            var condition = "{\"Factories\":[\"" + AddFactory("t005_wms") + "\"]}";
+
+            var stockSheet = Run("原材料库存报表", condition);
+            Assert.Equal(("T005-M1", "3.2mm"), (Cell(stockSheet, 1, "物料编码"), Cell(stockSheet, 1, "型号")));
+            Assert.Equal("T005-B1", Cell(Run("原材料入库历史", condition), 1, "批次号"));
         }
     }
 }

@@ -217,5 +217,42 @@ namespace Tests
             var history = Read<LaminateHistory>("mes_level2_iface", "select * from laminate_hist").Single();
             Assert.Equal(("LH-SN001", 1, "2", "145", 11L), (history.LotNumber, history.AreaNo, history.Cavity, history.TemperatureSettingValue, history.ID));
         }
+
+        [Fact]
+        public void ScadaStatesAreSummedPerHour()
+        {
+            Use("test");
+            var hour = Now.Date.AddHours(Now.Hour).AddHours(-2);
+            Run("GalvevexSCADA", "delete from scada2_equipmentstatelog");
+            Run("GalvevexSCADA", "delete from FMM_EquipmentState where Id = 92");
+            Run("GalvevexSCADA", "delete from FMM_Equipment where Code = 'NS-01'");
+            Run("GalvevexSCADA", "insert into FMM_Equipment (Id, Code, Name) values (91, 'NS-01', '串焊机 NS-01')");
+            Run("GalvevexSCADA", "insert into FMM_EquipmentState (Id, StateType, Code, Name) values (92, 1, 'Run', '运行')");
+            Run("GalvevexSCADA", "insert into scada2_equipmentstatelog (Id, EquipmentId, FromEquipmentStateId, StartTime, EndTime) values (1, 91, 92, @p0, @p1)", hour.AddMinutes(10), hour.AddMinutes(40));
+            Run("mes_report", "delete from device_status_hourly");
+
+            new 每小时设备状态();
+
+            var status = Read<DeviceStatusHourly>("mes_report", "select * from device_status_hourly where code = 'NS-01'").Single();
+            Assert.Equal((Apewer.ClockUtility.Stamp(hour), 1800d), (status.Begin, status.Running));
+        }
+
+        [Fact]
+        public void StackWelderHoursTakeTheLastReadingOfTheHour()
+        {
+            Use("test");
+            var hour = Now.Date.AddHours(Now.Hour);
+            var counter = "D" + (26000 + hour.Hour * 10);
+            Run("GalvevexSCADA", "delete from Scada2_LBHLH_Data");
+            Run("GalvevexSCADA", "delete from FMM_Equipment where Code = 'LP-01'");
+            Run("GalvevexSCADA", "insert into FMM_Equipment (Id, Code, Name) values (81, 'LP-01', '叠焊机 01')");
+            Run("GalvevexSCADA", "insert into Scada2_LBHLH_Data (EquipmentCode, ReadTime, D19300, " + counter + ") values ('LP-01', @p0, 1, 40), ('LP-01', @p1, 1, 55)", hour.AddMinutes(5), hour.AddMinutes(30));
+            Run("mes_report", "delete from lbhlh");
+
+            new 联鹏叠焊机();
+
+            var record = Read<LBHLH>("mes_report", "select * from lbhlh where _code = 'LP-01'").Single();
+            Assert.Equal(("叠焊机 01", "自动", 55), (record.Name, record.StatusName, record.Yield));
+        }
     }
 }

@@ -299,6 +299,28 @@ namespace Tests
             var row = Assert.Single(Body(new ModuleInfoController().ModuleInfo(JObject.Parse("{ module: 'WT-S1' }"))));
             Assert.Equal(("扣留", "WT-WO1"), ((string)row["descriptions"], (string)row["workorder"]));
             using (var db = OneProgram.GetSource("mes_main")) Assert.Equal(DateTime.Today, ((DateTime)db.Query("select create_date from qc_visit where serial_nbr = 'WT-S1'").Value()).Date);
+
+            // A defect entered in the app is in the module's defect record.
+            Run("mes_main", "delete from defects where serial_nbr = 'WT-S1'");
+            Assert.Equal("success", (string)Body(new ModuleInfoController().addBadnesss(JObject.Parse("{ defectInfo: { module: 'WT-S1', wks_id: 'WT-K2', create_time: '2031-05-01 10:00', defect_type_id: '1', position: 'A3,B4', defect_cell_qty: '2', process_code: 'M45' } }")))["data"]);
+            var defect = Assert.Single(Body(new ModuleInfoController().DefectRecord(JObject.Parse("{ module: 'WT-S1' }"))));
+            Assert.Equal(("WT-K2", "A3,B4"), ((string)defect["wks_id"], (string)defect["defect_position"]));
+        }
+
+        [Fact]
+        public void StockAndLocationAreAddedOnceWithIdsOfTheirOwn()
+        {
+            Run("wh", "delete from tstock where name = 'WT-库'");
+            Run("wh", "delete from tstoragelocation where locationname = 'WT-A1'");
+            var controller = new Warehouse.WebApi.AddLocation.AddLocationController();
+
+            Assert.Equal("success", (string)Body(controller.AddStock(JObject.Parse("{ stand: 'WT-库' }")))["data"]);
+            string stock;
+            using (var db = OneProgram.GetSource("wh")) stock = db.Cell("select id from tstock where name = 'WT-库'");
+            Assert.Equal("success", (string)Body(controller.AddLocation(JObject.Parse("{ stand: ['" + stock + "'], location: ['WT-A1'] }")))["data"]);
+            Assert.Equal("库位已存在", (string)Body(controller.AddLocation(JObject.Parse("{ stand: ['" + stock + "'], location: ['WT-A1'] }")))["data"]);
+
+            using (var db = OneProgram.GetSource("wh")) Assert.NotNull(db.Cell("select id from tstoragelocation where locationname = 'WT-A1' and stockid = " + stock));
         }
 
         [Fact]
