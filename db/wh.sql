@@ -20,7 +20,7 @@ ALTER TABLE `tstoragelocation`
   ADD COLUMN IF NOT EXISTS `locationname` varchar(191),
   ADD COLUMN IF NOT EXISTS `status` int,
   ADD COLUMN IF NOT EXISTS `deleted` int,
-  ADD COLUMN IF NOT EXISTS `slarea` varchar(191),
+  ADD COLUMN IF NOT EXISTS `slarea` int,
   ADD COLUMN IF NOT EXISTS `changeuserid` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `tlocationcondition` (`storagelocationid` bigint);
