@@ -47,6 +47,7 @@ namespace One.MesGroup.Cron
 
 					}
 				}
+				new Wms.Initializer(service).InitWms();
 			}
 		}
 		internal class AsService : System.ServiceProcess.ServiceBase

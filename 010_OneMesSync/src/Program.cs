@@ -59,6 +59,7 @@ public class Program : ApiProgram
 
                     }
                 }
+                new One.MesGroup.Wms.Initializer(svs).InitWms();
 
             }
 

@@ -26,6 +26,7 @@ namespace One.MesGroup.Web
                 using (var svs = new One.MesGroup.Poly.Service())
                 {
                     One.OneSources.InitMesGroup(new One.MesGroup.AccessorBase(svs.Source).Source); // MesGroup 数据库
+                    One.OneLanguage.Initialize(svs.Source);
                     foreach (var f in svs.ListFactory())
                     {
                         var polydb = svs.GetSource(f.PolyDB);
@@ -40,6 +41,7 @@ namespace One.MesGroup.Web
                             }, false);
                         }
                     }
+                    new Wms.Initializer(svs).InitWms();
                 }
             }, true);
 
