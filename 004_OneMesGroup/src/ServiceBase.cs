@@ -1,5 +1,6 @@
 using Apewer.Source;
 using System;
+using System.Collections.Generic;
 
 namespace One.MesGroup
 {
@@ -45,6 +46,9 @@ namespace One.MesGroup
 
         /// <summary>插入记录，返回错误信息。</summary>
         public string Insert<T>(T record, bool resetKey = false) => Dao.Insert(record, resetKey);
+
+        /// <summary>逐条插入记录，返回第一条失败的错误信息。</summary>
+        public string Insert<T>(List<T> list) where T : IRecord => Dao.Insert(list).Message;
 
         /// <summary>更新记录，返回错误信息。</summary>
         public string Update<T>(T record) where T : IRecord => Dao.Update(record);
