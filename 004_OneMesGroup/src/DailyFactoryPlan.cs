@@ -12,7 +12,7 @@ namespace One.MesGroup
         [Column("Alias", ColumnType.NVarChar, 191)]
         public string Alias { get; set; }
 
-        [Column("Date", ColumnType.NVarChar, 191)]
+        [Column("_date", ColumnType.NVarChar, 191)]
         public string Date { get; set; }
 
         [Column("PlanQty", ColumnType.NVarChar, 191)]

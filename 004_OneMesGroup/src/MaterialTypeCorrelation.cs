@@ -9,10 +9,10 @@ namespace One.MesGroup
     [Table("open_mat_type_correlation", "mes_group")]
     public class MaterialTypeCorrelation : RecordBase
     {
-        [Column("ErpCode", ColumnType.NVarChar, 191)]
+        [Column("erp_code", ColumnType.NVarChar, 191)]
         public string ErpCode { get; set; }
 
-        [Column("MaterialTypeCode", ColumnType.NVarChar, 191)]
+        [Column("material_type_code", ColumnType.NVarChar, 191)]
         public string MaterialTypeCode { get; set; }
 
         [Column("Profile", ColumnType.NVarChar, 191)]

@@ -99,6 +99,9 @@ namespace One.MesGroup
         [Column("msg", ColumnType.NVarChar, 191)]
         public string msg { get; set; }
 
+        [Column("publisher_id", ColumnType.NVarChar, 191)]
+        public string publisher_id { get; set; }
+
         public static implicit operator bool(SaleOrder record) => record != null;
     }
 

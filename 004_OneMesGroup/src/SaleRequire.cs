@@ -15,7 +15,7 @@ namespace One.MesGroup
         [Column("bill_status", ColumnType.Long)]
         public int bill_status { get; set; }
 
-        [Column("BillNo", ColumnType.NVarChar, 191)]
+        [Column("bill_no", ColumnType.NVarChar, 191)]
         public string BillNo { get; set; }
 
         [Column("border_form", ColumnType.NVarChar, 191)]

@@ -113,7 +113,7 @@ namespace Tests
             OneProgram.Initialize(json);
             AddFactory("cron_f1", mes: "mes_main");
             new ERP物料类别同步();
-            Assert.Equal(23, Column("select distinct ErpCode from open_mat_type_correlation where Profile = 'cron_f1'").Length);
+            Assert.Equal(23, Column("select distinct erp_code from open_mat_type_correlation where Profile = 'cron_f1'").Length);
         }
 
         [Fact]

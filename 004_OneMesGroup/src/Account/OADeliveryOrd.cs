@@ -9,7 +9,7 @@ namespace One.MesGroup.Account
     [Table("oadeliveryord", "mes_group")]
     public class OADeliveryOrd : RecordBase
     {
-        [Column("BranchId", ColumnType.NVarChar, 191)]
+        [Column("branch_id", ColumnType.NVarChar, 191)]
         public string BranchId { get; set; }
 
         /// <summary>发货通知单明细（随请求提交，另存于明细表）。</summary>
@@ -21,7 +21,7 @@ namespace One.MesGroup.Account
         [Column("DeliveryType", ColumnType.Long)]
         public long DeliveryType { get; set; }
 
-        [Column("OrdNo", ColumnType.NVarChar, 191)]
+        [Column("ord_no", ColumnType.NVarChar, 191)]
         public string OrdNo { get; set; }
 
         public static implicit operator bool(OADeliveryOrd record) => record != null;

@@ -60,7 +60,7 @@ namespace One.MesGroup.Account
         [Column("OnlyNumber", ColumnType.NVarChar, 191)]
         public string OnlyNumber { get; set; }
 
-        [Column("OrdNoKey", ColumnType.NVarChar, 191)]
+        [Column("ord_no_key", ColumnType.NVarChar, 191)]
         public string OrdNoKey { get; set; }
 
         [Column("Power", ColumnType.NVarChar, 191)]

@@ -18,7 +18,7 @@ namespace One.MesGroup.Account
         /// <summary>原料销售明细（随请求提交，另存于明细表）。</summary>
         public List<OAMaterialSaleDetail> materialDetail { get; set; }
 
-        [Column("saleNo", ColumnType.NVarChar, 191)]
+        [Column("sale_no", ColumnType.NVarChar, 191)]
         public string saleNo { get; set; }
 
         public static implicit operator bool(OAMaterialSale record) => record != null;

@@ -27,6 +27,10 @@ namespace One.MesGroup.Account
         [Column("id", ColumnType.NVarChar, 191)]
         public string id { get; set; }
 
+        /// <summary>OA 人员 id 的另一列，与 id 相同：Business 按 _id 读取人员（Accessor.Sale.cs GetUserById），其余按 id。</summary>
+        [Column("_id", ColumnType.NVarChar, 191)]
+        public string OaId { get { return id; } set { if (value != null) id = value; } }
+
         [Column("IdCard", ColumnType.NVarChar, 191)]
         public string IdCard { get; set; }
 

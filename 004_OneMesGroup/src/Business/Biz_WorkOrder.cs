@@ -24,7 +24,7 @@ namespace One.MesGroup.Business
         [Column("Profile", ColumnType.NVarChar, 191)]
         public string Profile { get; set; }
 
-        [Column("WoCode", ColumnType.NVarChar, 191)]
+        [Column("wo_code", ColumnType.NVarChar, 191)]
         public string WoCode { get; set; }
 
         public static implicit operator bool(Biz_WorkOrder record) => record != null;

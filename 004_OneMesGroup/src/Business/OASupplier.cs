@@ -21,7 +21,7 @@ namespace One.MesGroup.Business
         [Column("Status", ColumnType.Long)]
         public int Status { get; set; }
 
-        [Column("SupplierCode", ColumnType.NVarChar, 191)]
+        [Column("nccpk", ColumnType.NVarChar, 191)]
         public string SupplierCode { get; set; }
 
         [Column("SupplierName", ColumnType.NVarChar, 191)]

@@ -27,6 +27,12 @@ namespace One.MesGroup.Option
         [Column("pk_defdoc", ColumnType.NVarChar, 191)]
         public string PkDefdoc { get; set; }
 
+        [Column("creator", ColumnType.NVarChar, 191)]
+        public string Creator { get; set; }
+
+        [Column("creator_id", ColumnType.NVarChar, 191)]
+        public string CreatorId { get; set; }
+
         public static implicit operator bool(OptionSource record) => record != null;
     }
 

@@ -6,16 +6,16 @@ using System.Collections.Generic;
 namespace One.MesGroup.Poly
 {
 
-    [Table("plantlevel", "mes_group")]
+    [Table("_plant_level", "mes_group")]
     public class PlantLevel : RecordBase
     {
-        [Column("categoryName", ColumnType.NVarChar, 191)]
+        [Column("_category_name", ColumnType.NVarChar, 191)]
         public string categoryName { get; set; }
 
-        [Column("factoryKey", ColumnType.NVarChar, 191)]
+        [Column("_factory_key", ColumnType.NVarChar, 191)]
         public string factoryKey { get; set; }
 
-        [Column("Grade", ColumnType.NVarChar, 191)]
+        [Column("_grade", ColumnType.NVarChar, 191)]
         public string Grade { get; set; }
 
         public static implicit operator bool(PlantLevel record) => record != null;

@@ -8,5 +8,7 @@ namespace One.Wms
     [Table("rm_app_version", "rm")]
     public class APPVersion : RmRecord
     {
+        [Column(ColumnType.NVarChar, 191)]
+        public string name { get; set; }
     }
 }

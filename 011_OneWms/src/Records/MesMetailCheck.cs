@@ -59,7 +59,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string StockReturnDepartment { get; set; }
 
-        [Column("stock_return_no", ColumnType.NVarChar, 191)]
+        [Column(ColumnType.NVarChar, 191)]
         public string StockReturnNo { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

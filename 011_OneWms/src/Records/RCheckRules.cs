@@ -16,5 +16,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string RuleType { get; set; }
+
+        [Column(ColumnType.Integer)]
+        public int Id { get; set; }
     }
 }

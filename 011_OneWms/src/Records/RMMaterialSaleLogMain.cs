@@ -53,7 +53,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string Project { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("sale_no", ColumnType.NVarChar, 191)]
         public string saleNo { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

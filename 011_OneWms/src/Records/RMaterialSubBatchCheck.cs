@@ -19,5 +19,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string SubNumber { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string CheckId { get; set; }
     }
 }

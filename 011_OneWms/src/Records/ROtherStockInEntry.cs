@@ -55,5 +55,35 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string supplier_key { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string material_key { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string specification { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string unit_key { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string cunitid { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string castunitid { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string castunit { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string vchangerate { get; set; }
+
+        [Column]
+        public double cast_stockin_qty { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string material_typeid { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string agentSupplier { get; set; }
     }
 }

@@ -40,5 +40,35 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string supplierCode { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string material_key { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string material_code { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string specification { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string location_key { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string remark { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string cunitid { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string castunitid { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string castunit { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string vchangerate { get; set; }
+
+        [Column]
+        public double cast_stockin_qty { get; set; }
     }
 }

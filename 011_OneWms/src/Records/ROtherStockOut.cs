@@ -67,5 +67,14 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string work_order { get; set; }
+
+        [Column("creator", ColumnType.NVarChar, 191)]
+        public string creator { get; set; }
+
+        [Column("stockin_entry_key", ColumnType.NVarChar, 191)]
+        public string stockin_entry_key { get; set; }
+
+        [Column("stockout_qty")]
+        public double stockout_qty { get; set; }
     }
 }

@@ -71,5 +71,16 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string unit { get; set; }
 
+        [Column(ColumnType.NVarChar, 191)]
+        public string cunitid { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string castunitid { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string castunit { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string vchangerate { get; set; }
     }
 }

@@ -25,5 +25,11 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string ReceivingArea { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string StockId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string LocationId { get; set; }
     }
 }

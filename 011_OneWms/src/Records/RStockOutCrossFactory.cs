@@ -8,7 +8,7 @@ namespace One.Wms
     [Table("rm_stockout_crossfactory", "rm")]
     public class RStockOutCrossFactory : RmRecord
     {
-        [Column("bill_no", ColumnType.NVarChar, 191)]
+        [Column(ColumnType.NVarChar, 191)]
         public string BillNo { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -52,5 +52,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string Status { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string TransferNo { get; set; }
     }
 }

@@ -17,7 +17,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string BatchNumber { get; set; }
 
-        [Column]
+        [Column("cast_stockout_qty")]
         public double CastStockOutQty { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -35,7 +35,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string LineStockId { get; set; }
 
-        [Column("line_stock_name", ColumnType.NVarChar, 191)]
+        [Column(ColumnType.NVarChar, 191)]
         public string LineStockName { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -74,7 +74,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string SubBatchId { get; set; }
 
-        [Column("sub_batch_number", ColumnType.NVarChar, 191)]
+        [Column(ColumnType.NVarChar, 191)]
         public string SubBatchNumber { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -17,7 +17,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string CreateTime { get; set; }
 
-        [Column("department_code_one", ColumnType.NVarChar, 191)]
+        [Column(ColumnType.NVarChar, 191)]
         public string DepartmentCodeOne { get; set; }
 
         [Column("department_code_two", ColumnType.NVarChar, 191)]

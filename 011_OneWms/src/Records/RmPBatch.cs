@@ -46,7 +46,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string StockReturnKey { get; set; }
 
-        [Column("stock_return_no", ColumnType.NVarChar, 191)]
+        [Column(ColumnType.NVarChar, 191)]
         public string StockReturnNo { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -29,13 +29,13 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string NccOutReturnCgeneralhid { get; set; }
 
-        [Column("ncc_out_return_no", ColumnType.NVarChar, 191)]
+        [Column(ColumnType.NVarChar, 191)]
         public string NccOutReturnNO { get; set; }
 
         [Column(ColumnType.Integer)]
         public int NccResult { get; set; }
 
-        [Column("ncc_stock_return_no", ColumnType.NVarChar, 191)]
+        [Column(ColumnType.NVarChar, 191)]
         public string NccStockReturnNo { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -62,7 +62,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string StockReturnDepartment { get; set; }
 
-        [Column("stock_return_no", ColumnType.NVarChar, 191)]
+        [Column(ColumnType.NVarChar, 191)]
         public string StockReturnNo { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

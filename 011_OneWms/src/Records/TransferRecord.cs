@@ -55,5 +55,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string WarehousePeo { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccReturnNO { get; set; }
     }
 }

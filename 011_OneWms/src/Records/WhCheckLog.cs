@@ -8,7 +8,7 @@ namespace One.Wms
     [Table("wh_checklog", "wh")]
     public class WhCheckLog : WhRecord
     {
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("create_time", ColumnType.NVarChar, 191)]
         public string CreateTime { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -17,7 +17,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string Pallet_Nbr { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("plan_messagekey", ColumnType.NVarChar, 191)]
         public string PlanMessageKey { get; set; }
     }
 }

@@ -20,7 +20,7 @@ namespace One.Wms
         [Column("plan_name", ColumnType.NVarChar, 191)]
         public string PlanName { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("stock_key", ColumnType.NVarChar, 191)]
         public string StockKey { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

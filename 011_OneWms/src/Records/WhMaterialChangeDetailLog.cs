@@ -46,5 +46,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string user_key { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string parent_key { get; set; }
     }
 }

@@ -28,5 +28,8 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string user_key { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string NccReturnNO { get; set; }
     }
 }

@@ -6,7 +6,7 @@ namespace One.Wms
 {
     /// <summary>Row of wh_move_order; columns as the warehouse code reads and writes them.</summary>
     [Table("wh_move_order", "wh")]
-    public class WhMoveOrder : WhRecord
+    public class WhMoveOrder : RmRecord
     {
         [Column(ColumnType.NVarChar, 191)]
         public string arrival_key { get; set; }
@@ -29,7 +29,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string out_factory { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("outorder_key", ColumnType.NVarChar, 191)]
         public string OutOrderKey { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

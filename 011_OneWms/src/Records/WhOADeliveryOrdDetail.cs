@@ -20,7 +20,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string kjddjmid { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("material_code", ColumnType.NVarChar, 191)]
         public string MaterialCode { get; set; }
 
         [Column]

@@ -6,7 +6,7 @@ namespace One.Wms
 {
     /// <summary>Row of wh_other_stockin_entry; columns as the warehouse code reads and writes them.</summary>
     [Table("wh_other_stockin_entry", "wh")]
-    public class WhOtherStockInEntry : WhRecord
+    public class WhOtherStockInEntry : RmRecord
     {
         [Column(ColumnType.NVarChar, 191)]
         public string bill_key { get; set; }

@@ -20,7 +20,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string materialSaleTime { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("sale_no", ColumnType.NVarChar, 191)]
         public string saleNo { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

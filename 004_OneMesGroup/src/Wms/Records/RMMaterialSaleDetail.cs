@@ -50,7 +50,7 @@ namespace One.Wms
         [Column("customer_code", ColumnType.NVarChar, 191)]
         public string customerCode { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("discrip_tionOf_goods", ColumnType.NVarChar, 191)]
         public string discripTionOfGoods { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -59,7 +59,7 @@ namespace One.Wms
         [Column(ColumnType.Long)]
         public long isGift { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("material_code", ColumnType.NVarChar, 191)]
         public string materialCode { get; set; }
 
         [Column]
@@ -68,10 +68,10 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string onlyNumber { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("sale_no", ColumnType.NVarChar, 191)]
         public string saleNo { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("sale_no_key", ColumnType.NVarChar, 191)]
         public string saleNoKey { get; set; }
 
         [Column]
@@ -91,5 +91,11 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string xsddjmid { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string supplier_name { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string agent_supplier_name { get; set; }
     }
 }

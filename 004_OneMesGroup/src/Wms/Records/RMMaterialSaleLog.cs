@@ -46,5 +46,23 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string vchangerate { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string SupplierId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string SupplierName { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string SupplierCode { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string AgentSupplierId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string AgentSupplierName { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string agentSupplierCode { get; set; }
     }
 }

@@ -91,5 +91,11 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string CreateUserName { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string Name { get; set; }
+
+        [Column(ColumnType.Integer)]
+        public int Id { get; set; }
     }
 }

@@ -6,7 +6,7 @@ namespace One.Wms
 {
     /// <summary>Row of rm_notice_of_arrival_detail; columns as the warehouse code reads and writes them.</summary>
     [Table("rm_notice_of_arrival_detail", "rm")]
-    public class RmNoticeOfArrivalDetail : RmRecord
+    public class RmNoticeOfArrivalDetail : WhRecord
     {
         [Column(ColumnType.NVarChar, 191)]
         public string agency_supplier_code { get; set; }

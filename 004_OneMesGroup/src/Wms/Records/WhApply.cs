@@ -44,7 +44,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string customerdesc { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("document_no", ColumnType.NVarChar, 191)]
         public string DocumentNo { get; set; }
 
         [Column(ColumnType.Integer)]
@@ -105,7 +105,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string stockId { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("supplier_key", ColumnType.NVarChar, 191)]
         public string SupplierKey { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

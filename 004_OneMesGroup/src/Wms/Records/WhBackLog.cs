@@ -26,7 +26,7 @@ namespace One.Wms
         [Column("location_key", ColumnType.NVarChar, 191)]
         public string LocationKey { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("location_name", ColumnType.NVarChar, 191)]
         public string LocationName { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -53,7 +53,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string StockKey { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("stock_name", ColumnType.NVarChar, 191)]
         public string StockName { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -22,5 +22,8 @@ namespace One.Wms
 
         [Column("user_nick", ColumnType.NVarChar, 191)]
         public string UserNick { get; set; }
+
+        [Column("deleter_key", ColumnType.NVarChar, 191)]
+        public string DeleterKey { get; set; }
     }
 }

@@ -34,7 +34,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string DeliveryNeed { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("discrip_tionOf_goods", ColumnType.NVarChar, 191)]
         public string DiscripTionOfGoods { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -55,7 +55,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string kjddjmid { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("material_code", ColumnType.NVarChar, 191)]
         public string MaterialCode { get; set; }
 
         [Column(ColumnType.Long)]
@@ -90,5 +90,8 @@ namespace One.Wms
 
         [Column]
         public int NccResult { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string workorder { get; set; }
     }
 }

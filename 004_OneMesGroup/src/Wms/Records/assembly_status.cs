@@ -147,5 +147,8 @@ namespace One.Wms
         /// <summary>更新时间：写入时间戳的文本。</summary>
         [Column("_updated", ColumnType.NVarChar, 191)]
         public new string Updated { get; set; }
+
+        [Column("isRepair", ColumnType.NVarChar, 191)]
+        public string isRepair { get; set; }
     }
 }
