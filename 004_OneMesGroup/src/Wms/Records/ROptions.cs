@@ -14,8 +14,9 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string CreateTime { get; set; }
 
+        /// <summary>创建人的主键；InitWms 写入的默认选项没有创建人，为空文本。</summary>
         [Column(ColumnType.NVarChar, 191)]
-        public string CreateUserId { get; set; }
+        public string CreateUserId { get; set; } = "";
 
         [Column(ColumnType.NVarChar, 191)]
         public string ncc_code { get; set; }
