@@ -6,8 +6,12 @@ namespace One.Wms
 {
     /// <summary>Row of wh_assembly_status_init; columns as the warehouse code reads and writes them.</summary>
     [Table("wh_assembly_status_init", "wh")]
-    public class AssemblyStatusInit : WhRecord
+    public class AssemblyStatusInit : OneRecordStamp
     {
+        /// <summary>厂区。</summary>
+        [Column("profile", ColumnType.NVarChar, 191)]
+        public string Profile { get; set; }
+
         [Column(ColumnType.NVarChar, 191)]
         public string ApplyId { get; set; }
 
@@ -35,7 +39,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string ProductCode { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("sale_order", ColumnType.NVarChar, 191)]
         public string SaleOrder { get; set; }
 
         [Column("serial_nbr", ColumnType.NVarChar, 191)]

@@ -31,5 +31,11 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string LocationId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string ReceivingTime { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string ReceivingId { get; set; }
     }
 }

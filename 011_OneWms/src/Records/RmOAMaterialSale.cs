@@ -8,5 +8,7 @@ namespace One.Wms
     [Table("rm_oa_material_sale", "rm")]
     public class RmOAMaterialSale : RmRecord
     {
+        [Column(ColumnType.Integer)]
+        public int Interior { get; set; }
     }
 }

@@ -8,5 +8,10 @@ namespace One.Wms
     [Table("rm_oa_material_sale_detail", "rm")]
     public class RmOAMaterialSaleDetail : RmRecord
     {
+        [Column(ColumnType.NVarChar, 191)]
+        public string sale_no_key { get; set; }
+
+        [Column(ColumnType.Integer)]
+        public int Interior { get; set; }
     }
 }
