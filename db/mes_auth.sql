@@ -12,7 +12,8 @@ ALTER TABLE `df_user`
   ADD COLUMN IF NOT EXISTS `isactive` int,
   ADD COLUMN IF NOT EXISTS `area_code` varchar(191),
   ADD COLUMN IF NOT EXISTS `station_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191);
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `erp_id` bigint;
 
 -- Read by the report web API (008_Warehouse): login and its menus.
 

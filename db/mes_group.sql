@@ -11,3 +11,11 @@ ALTER TABLE `common_api_server`
   ADD COLUMN IF NOT EXISTS `stamp` bigint,
   ADD COLUMN IF NOT EXISTS `request` longtext,
   ADD COLUMN IF NOT EXISTS `existattr` int;
+
+-- Read by the Account controller (ListPermission): the permissions given to a user.
+
+CREATE TABLE IF NOT EXISTS `_account_permission` (`_key` varchar(191), `_flag` int, `_user` varchar(191), `_id` varchar(191));
+
+-- Read by MesSync.Api's Option controller (ListOptionDefectGroup): the group's defect groups, with the columns of 004's MesFactory.DefectGroup.
+
+CREATE TABLE IF NOT EXISTS `defect_group` (`_key` varchar(191), `_flag` int, `_created` bigint, `_updated` bigint, `_profile` varchar(191), `enabled` bigint, `group_id` bigint, `group_desc` varchar(191));

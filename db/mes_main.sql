@@ -148,6 +148,9 @@ CREATE TABLE IF NOT EXISTS `New_WorkOrder_info` (
   `workorder` varchar(191),
   `sale_order` varchar(191)
 );
+ALTER TABLE `New_WorkOrder_info`
+  ADD COLUMN IF NOT EXISTS `completewh` bigint,
+  ADD COLUMN IF NOT EXISTS `completebin` bigint;
 
 CREATE TABLE IF NOT EXISTS `NormalGear` (
   `WorkOrder` varchar(191),
@@ -741,3 +744,6 @@ CREATE TABLE IF NOT EXISTS `FragmentRecord` (
 CREATE TABLE IF NOT EXISTS `daily_production_qty` (`PlanDate` datetime, `PlanQty` int);
 CREATE TABLE IF NOT EXISTS `config_bom` (`product_code` varchar(191), `bom_part_nbr` varchar(191), `part_type` varchar(191), `serial_requirement` decimal(18,4));
 ALTER TABLE `rule_setcapacity` ADD COLUMN IF NOT EXISTS `id` int;
+
+-- Read by MesGroup.Api's Open controller (the factory's system variables).
+CREATE TABLE IF NOT EXISTS `system_variables` (`name` varchar(191), `value` varchar(191));

@@ -267,13 +267,17 @@ namespace Tests
             }
             using (var erp = new Apewer.Source.MySql("127.0.0.1", "U9CEDB", "one", "one"))
             {
-                foreach (var statement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "U9CEDB.sql")).Split(";\n").Where(x => x.Contains("CREATE TABLE"))) Assert.True(erp.Execute(statement).Success, statement);
-                foreach (var sql in new[] { "delete from cust_organization", "delete from cust_warehouse", "delete from cust_bin", "insert into cust_organization values (19, 'N019'), (7, 'N007')",
-                    "insert into cust_warehouse values (1901, '成品库', 19), (1902, '空库', 19), (701, '他厂库', 7)", "insert into cust_bin values (190101, 'B1', 1901), (70101, 'B1', 701)" })
+                foreach (var statement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "U9CEDB.sql")).Split(";\n").Where(x => x.Contains("CREATE TABLE") || x.Contains("ALTER TABLE"))) Assert.True(erp.Execute(statement).Success, statement);
+                foreach (var sql in new[] { "delete from cust_organization", "delete from cust_warehouse", "delete from cust_bin", "delete from cust_operators", "delete from cust_rcvrptdoctype",
+                    "insert into cust_organization (id, code) values (19, 'N019'), (7, 'N007')",
+                    "insert into cust_warehouse (id, name, org) values (1901, '成品库', 19), (1902, '空库', 19), (701, '他厂库', 7)", "insert into cust_bin (bin, binname, warehouse) values (190101, 'B1', 1901), (70101, 'B1', 701)",
+                    "insert into cust_operators (id, name, org) values (1, '张三', 19), (2, '李四', 7)", "insert into cust_rcvrptdoctype (id, name, org) values (11, '完工入库', 19), (12, '退货', 19)" })
                     Assert.True(erp.Execute(sql).Success, sql);
             }
             var stocks = Web.Ok(Web.Call(WebPrograms.MesGroup, "MES/ListErpStock?profile=talbenix"));
             Assert.Equal("1901|成品库", string.Join(",", stocks.Select(x => (string)x["v"] + "|" + (string)x["t"])));
+            Assert.Equal("1|张三", string.Join(",", Web.Ok(Web.Call(WebPrograms.MesGroup, "MES/ListErpSalesman?profile=talbenix")).Select(x => (string)x["v"] + "|" + (string)x["t"])));
+            Assert.Equal("11|完工入库", string.Join(",", Web.Ok(Web.Call(WebPrograms.MesGroup, "MES/ListErpStockInType?profile=talbenix")).Select(x => (string)x["v"] + "|" + (string)x["t"])));
             Assert.Equal("配置文件【nope】无效。", (string)Web.Call(WebPrograms.MesGroup, "MES/ListErpStock?profile=nope")["message"]);
         }
 
