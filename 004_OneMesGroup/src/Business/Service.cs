@@ -153,7 +153,6 @@ namespace One.MesGroup.Business
                 Address = request.Address,
                 OAId = request.OAId
             };
-            cInfo.ResetKey();
             Supplier sInfo = new Supplier{
                 Flag = 1L,
                 CompanyKey = cInfo.Key,
@@ -161,7 +160,6 @@ namespace One.MesGroup.Business
                 Country = request.Country,
                 Region = request.Region
             };
-            sInfo.ResetKey();
             response.Key = sInfo.Key;
             // Only status 1 reports as enabled; any other value reports as 0, while the stored
             // status keeps the raw request value.
