@@ -5,7 +5,7 @@ namespace One
 {
     /// <summary>带有主键、标记、创建时间和更新时间的数据模型；创建时间和更新时间为文本。</summary>
     [Serializable]
-    public abstract class RecordBase : OneRecord
+    public abstract class RecordBase : OneRecord, IRecordMoment
     {
         /// <summary>此记录的创建时间。</summary>
         [Column("_created", ColumnType.VarChar, 191)]

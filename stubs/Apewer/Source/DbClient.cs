@@ -602,6 +602,11 @@ namespace Apewer.Source
                     if (stamped.Created == 0) stamped.Created = stamped.GenerateStamp();
                     if (stamped.Updated == 0) stamped.Updated = stamped.Created;
                 }
+                if (record is IRecordMoment moment)
+                {
+                    if (string.IsNullOrEmpty(moment.Created)) moment.Created = ClockUtility.Lucid(DateTime.Now, true, true, true, true);
+                    if (string.IsNullOrEmpty(moment.Updated)) moment.Updated = moment.Created;
+                }
             }
             var columns = structure.Columns.Where(x => insertUid || !x.Incremental).ToArray();
             var parameters = new Dictionary<string, object>();
@@ -632,6 +637,7 @@ namespace Apewer.Source
             var key = KeyOf(structure);
             if (key == null) return $"The type {record.GetType().Name} has no key column.";
             if (adjust && record is IRecordStamp stamped) stamped.Updated = stamped.GenerateStamp();
+            if (adjust && record is IRecordMoment moment) moment.Updated = ClockUtility.Lucid(DateTime.Now, true, true, true, true);
             var columns = structure.Columns.Where(x => x != key && (updateUid || !x.Incremental)).ToArray();
             if (columns.Length < 1) return null;
             var parameters = new Dictionary<string, object>();

@@ -3,7 +3,14 @@
 namespace Apewer.Source
 {
 
-    /// <summary>A record that marks a moment.</summary>
-    public interface IRecordMoment { }
+    /// <summary>A record that marks its moments as text: Insert fills Created and Updated where empty, Update sets Updated.</summary>
+    public interface IRecordMoment
+    {
+
+        string Created { get; set; }
+
+        string Updated { get; set; }
+
+    }
 
 }
