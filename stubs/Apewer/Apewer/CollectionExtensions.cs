@@ -65,26 +65,43 @@ using Apewer;
             return last;
         }
 
-        /// <summary>The items in ascending order (of the key, when given).</summary>
-        public static T[] Ascend<T>(this IEnumerable<T> items) => items == null ? new T[0] : items.OrderBy(x => x).ToArray();
+        /// <summary>Sorts the array or list in place, in ascending order (of the key, when given), and returns it.</summary>
+        public static T[] Ascend<T>(this T[] items) => Sort(items, items?.OrderBy(x => x));
 
-        public static T[] Ascend<T, TKey>(this IEnumerable<T> items, Func<T, TKey> key) => items == null ? new T[0] : items.OrderBy(key).ToArray();
+        public static T[] Ascend<T, TKey>(this T[] items, Func<T, TKey> key) => Sort(items, items?.OrderBy(key));
 
-        /// <summary>The items in descending order (of the key, when given).</summary>
-        public static T[] Descend<T>(this IEnumerable<T> items) => items == null ? new T[0] : items.OrderByDescending(x => x).ToArray();
+        public static List<T> Ascend<T>(this List<T> items) => Sort(items, items?.OrderBy(x => x));
 
-        public static T[] Descend<T, TKey>(this IEnumerable<T> items, Func<T, TKey> key) => items == null ? new T[0] : items.OrderByDescending(key).ToArray();
+        public static List<T> Ascend<T, TKey>(this List<T> items, Func<T, TKey> key) => Sort(items, items?.OrderBy(key));
+
+        /// <summary>Sorts the array or list in place, in descending order (of the key, when given), and returns it.</summary>
+        public static T[] Descend<T>(this T[] items) => Sort(items, items?.OrderByDescending(x => x));
+
+        public static T[] Descend<T, TKey>(this T[] items, Func<T, TKey> key) => Sort(items, items?.OrderByDescending(key));
+
+        public static List<T> Descend<T>(this List<T> items) => Sort(items, items?.OrderByDescending(x => x));
+
+        public static List<T> Descend<T, TKey>(this List<T> items, Func<T, TKey> key) => Sort(items, items?.OrderByDescending(key));
+
+        /// <summary>Writes the items back in the order given (a stable sort: equal keys keep their order).</summary>
+        static TList Sort<TList, T>(TList items, IEnumerable<T> order) where TList : IList<T>
+        {
+            if (items == null) return items;
+            var sorted = order.ToArray();
+            for (var i = 0; i < sorted.Length; i++) items[i] = sorted[i];
+            return items;
+        }
 
         /// <summary>The distinct items of the array, as an array, in their first order.</summary>
         public static T[] Distinct<T>(this T[] items) => items == null ? new T[0] : Enumerable.Distinct(items).ToArray();
 
         public static int Count<T>(this T[] items) => items == null ? 0 : items.Length;
 
-        /// <summary>The items by key; a key that repeats throws.</summary>
+        /// <summary>The items by key; a key that repeats keeps its first item.</summary>
         public static Dictionary<TKey, T> ToDictionary<T, TKey>(this T[] items, Func<T, TKey> key)
         {
             var result = new Dictionary<TKey, T>();
-            if (items != null) foreach (var item in items) result.Add(key(item), item);
+            if (items != null) foreach (var item in items) result.TryAdd(key(item), item);
             return result;
         }
 
