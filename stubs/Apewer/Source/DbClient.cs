@@ -8,6 +8,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Dynamic;
 using System.Linq;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
+using System.Reflection.PortableExecutable;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -135,7 +138,8 @@ namespace Apewer.Source
         }
 
         // The server keeps table names in lower case (lower_case_table_names=1), so that they match in any case as
-        // in T-SQL; SQL Server lists them as created. Names created through these clients are kept to list them so.
+        // in T-SQL; SQL Server lists them as created. Names created through these clients are kept to list them so;
+        // a table created elsewhere (the db/*.sql schemas, by hand) is listed as the program's code spells its name.
         static readonly ConcurrentDictionary<string, string> _created = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         static readonly Regex _createTable = new Regex(@"\bcreate\s+table\s+(?:if\s+not\s+exists\s+)?(?:[\[`""]?\w+[\]`""]?\s*\.\s*)*[\[`""]?(\w+)", RegexOptions.IgnoreCase);
@@ -145,12 +149,45 @@ namespace Apewer.Source
             foreach (Match match in _createTable.Matches(sql)) _created[match.Groups[1].Value] = match.Groups[1].Value;
         }
 
-        /// <summary>Tables of the store, named as created where this program created them.</summary>
+        static readonly ConcurrentDictionary<string, string> _spelled = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        static readonly ConcurrentDictionary<string, bool> _read = new ConcurrentDictionary<string, bool>();
+
+        /// <summary>The names the program's code spells in its texts (the string literals of the assemblies that use these clients), with upper-case letters.</summary>
+        static void ReadSpellings()
+        {
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.IsDynamic || string.IsNullOrEmpty(assembly.Location) || !_read.TryAdd(assembly.Location, true)) continue;
+                if (!assembly.GetReferencedAssemblies().Any(x => x.Name == "Apewer")) continue;
+                try
+                {
+                    using (var pe = new PEReader(System.IO.File.OpenRead(assembly.Location)))
+                    {
+                        var reader = pe.GetMetadataReader();
+                        if (reader.GetHeapSize(HeapIndex.UserString) < 2) continue;
+                        for (var handle = MetadataTokens.UserStringHandle(1); !handle.IsNil; handle = reader.GetNextHandle(handle))
+                        {
+                            foreach (Match word in Regex.Matches(reader.GetUserString(handle), @"\w+"))
+                                if (word.Value.Any(char.IsUpper)) _spelled.TryAdd(word.Value, word.Value);
+                        }
+                    }
+                }
+                catch { }
+            }
+        }
+
+        /// <summary>Tables of the store, named as created where this program created them, else as its code spells them.</summary>
         public string[] TableNames()
         {
+            ReadSpellings();
             var query = Run("select table_name from information_schema.tables where table_schema = database() order by table_name", null);
             var names = new string[query.Rows];
-            for (var i = 0; i < names.Length; i++) names[i] = _created.TryGetValue(query.Text(i, 0), out var created) ? created : query.Text(i, 0);
+            for (var i = 0; i < names.Length; i++)
+            {
+                var name = query.Text(i, 0);
+                names[i] = _created.TryGetValue(name, out var created) ? created : _spelled.TryGetValue(name, out var spelled) ? spelled : name;
+            }
             return names;
         }
 
