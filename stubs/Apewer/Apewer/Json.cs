@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Dynamic;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -11,8 +12,8 @@ using Newtonsoft.Json.Linq;
 namespace Apewer
 {
 
-    /// <summary>A JSON value (object, array or plain value) over Newtonsoft.Json's JToken.</summary>
-    public class Json
+    /// <summary>A JSON value (object, array or plain value) over Newtonsoft.Json's JToken. As dynamic, a member set sets the property.</summary>
+    public class Json : DynamicObject
     {
 
         JToken _token;
@@ -160,6 +161,8 @@ namespace Apewer
             obj[name] = ToToken(value, -1) ?? JValue.CreateNull();
             return true;
         }
+
+        public override bool TrySetMember(SetMemberBinder binder, object value) => SetProperty(binder.Name, value);
 
         /// <summary>Appends the value to an array.</summary>
         public bool AddItem(object value)

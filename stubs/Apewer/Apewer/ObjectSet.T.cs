@@ -1,12 +1,13 @@
 // Part of the stand-in for the Apewer library (no registry serves it), written from the callers.
 using System;
 using System.Collections.Generic;
+using System.Dynamic;
 
 namespace Apewer
 {
 
-    /// <summary>A dictionary of T by text; a missing key reads as default(T), so "set[key] += n" counts.</summary>
-    public class ObjectSet<T>
+    /// <summary>A dictionary of T by text; a missing key reads as default(T), so "set[key] += n" counts. As dynamic, its members are its items.</summary>
+    public class ObjectSet<T> : DynamicObject
     {
 
         readonly Dictionary<string, T> _origin;
@@ -25,6 +26,18 @@ namespace Apewer
         }
 
         public Dictionary<string, T> Origin() => _origin;
+
+        public override bool TryGetMember(GetMemberBinder binder, out object result)
+        {
+            result = this[binder.Name];
+            return true;
+        }
+
+        public override bool TrySetMember(SetMemberBinder binder, object value)
+        {
+            this[binder.Name] = value is T item ? item : (T)System.Convert.ChangeType(value, typeof(T));
+            return true;
+        }
 
         /// <summary>A copy of the items with each value converted to TValue.</summary>
         public Dictionary<string, TValue> Origin<TValue>()

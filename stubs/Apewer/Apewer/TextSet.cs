@@ -1,12 +1,13 @@
 // Part of the stand-in for the Apewer library (no registry serves it), written from the callers.
 using System;
 using System.Collections.Generic;
+using System.Dynamic;
 
 namespace Apewer
 {
 
-    /// <summary>A dictionary of text by text; a missing key reads as null.</summary>
-    public class TextSet
+    /// <summary>A dictionary of text by text; a missing key reads as null. As dynamic, a member set stores its text.</summary>
+    public class TextSet : DynamicObject
     {
 
         readonly Dictionary<string, string> _origin;
@@ -30,6 +31,12 @@ namespace Apewer
         }
 
         public Dictionary<string, string> Origin() => _origin;
+
+        public override bool TrySetMember(SetMemberBinder binder, object value)
+        {
+            this[binder.Name] = value?.ToString();
+            return true;
+        }
 
     }
 
