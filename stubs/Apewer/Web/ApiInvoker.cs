@@ -260,7 +260,7 @@ namespace Apewer.Web
             }
         }
 
-        /// <summary>方法的参数：[FromBody] 从 Data 解析，其它按名称从参数获取。</summary>
+        /// <summary>方法的参数：[FromBody] 从 Data 解析，类从 Data 或表单解析，其它按名称从参数获取。</summary>
         static object[] Arguments(MethodInfo method, ApiRequest request)
         {
             var parameters = method.GetParameters();
@@ -275,6 +275,14 @@ namespace Apewer.Web
                     continue;
                 }
                 var text = request.Parameter(p.Name);
+                // 类的参数（string 以外）取请求的对象：JSON 的 Data，或表单与查询的各项。
+                if (string.IsNullOrEmpty(text) && !type.IsValueType && type != typeof(string))
+                {
+                    var form = new JObject();
+                    foreach (var pair in request.Parameters) if (form[pair.Key] == null) form[pair.Key] = pair.Value;
+                    args[i] = Json.Object(type, request.Data != null && request.Data.IsObject ? request.Data : new Json(form), true, null, false);
+                    continue;
+                }
                 if (string.IsNullOrEmpty(text))
                 {
                     args[i] = p.HasDefaultValue ? p.DefaultValue : (type.IsValueType ? Activator.CreateInstance(type) : null);
