@@ -2,6 +2,7 @@
 
 using MySqlConnector;
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
 
 namespace Apewer.Source
@@ -38,8 +39,25 @@ namespace Apewer.Source
         protected override string Prepare(string sql)
         {
             // A text the rewrite can't follow goes as it is; the server then reports what it lacks.
-            try { return TSql.Rewrite(sql); }
+            try { return TSql.Rewrite(sql, IntegerColumn); }
             catch { return sql; }
+        }
+
+        HashSet<string> _integers;
+        string _integersStore;
+
+        /// <summary>Whether the store's columns of the name are all of integer types (read once per client and store).</summary>
+        bool IntegerColumn(string name)
+        {
+            if (_integers == null || _integersStore != Store)
+            {
+                var query = Run("select column_name from information_schema.columns where table_schema = database() group by column_name"
+                    + " having sum(data_type not in ('tinyint', 'smallint', 'mediumint', 'int', 'bigint')) = 0", null);
+                _integers = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                for (var i = 0; i < query.Rows; i++) _integers.Add(query.Text(i, 0));
+                _integersStore = Store;
+            }
+            return _integers.Contains(name);
         }
 
         /// <summary>Creates a store (database) where it is missing; an error text, empty on success.</summary>

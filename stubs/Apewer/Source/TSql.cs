@@ -13,7 +13,8 @@ namespace Apewer.Source
     /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, ROUND, STUFF, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
     /// CAST(x AS type), WITH(NOLOCK), #temp tables, [WITH ..] SELECT .. INTO #t, IF OBJECT_ID('tempdb..#t') .. DROP TABLE #t,
     /// DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc, text + text, FOR XML PATH(''), "< =", UNION .. ORDER BY t.x,
-    /// ISNUMERIC, the table functions Split/STRING_SPLIT(text, separator), PIVOT over a subquery, MariaDB's reserved words that T-SQL takes as names, SELECT name = x;
+    /// ISNUMERIC, the table functions Split/STRING_SPLIT(text, separator), PIVOT over a subquery, MariaDB's reserved words that T-SQL takes as names, SELECT name = x,
+    /// SET x += n, UPDATE t SET .. FROM .. JOIN .., integer / integer (DIV, where the operands are integer literals, columns or functions);
     /// statements that follow each other without ";", BEGIN .. END blocks and IF .. ELSE (run as a compound statement).
     /// </summary>
     internal sealed class TSql
@@ -34,12 +35,15 @@ namespace Apewer.Source
         readonly HashSet<int> _starts = new HashSet<int>();
         readonly HashSet<int> _concat = new HashSet<int>();
 
-        TSql(string sql) { _t = Tokenize(sql); Split(); Concat(); }
+        /// <summary>Whether the store's columns of a name are of integer types.</summary>
+        readonly Func<string, bool> _integer;
 
-        public static string Rewrite(string sql)
+        TSql(string sql, Func<string, bool> integer) { _integer = integer ?? (x => false); _t = Tokenize(sql); Split(); Concat(); }
+
+        public static string Rewrite(string sql, Func<string, bool> integer = null)
         {
             if (string.IsNullOrEmpty(sql)) return sql;
-            var t = new TSql(Pivot(sql));
+            var t = new TSql(Pivot(sql), integer);
             var text = t.Emit(0, t._t.Count);
             return t._wrap ? Tidy("begin not atomic " + text + "; end") : text;
         }
@@ -736,13 +740,22 @@ namespace Apewer.Source
                     // (SELECT x FROM .. FOR XML PATH('')): (SELECT GROUP_CONCAT(x SEPARATOR '') FROM ..)
                     if (w == "select")
                     {
-                        int end = ScopeEnd(next), fromAt = -1, xml = -1, depth = 0;
+                        int end = ScopeEnd(next), fromAt = -1, xml = -1, groupAt = -1, depth = 0;
                         for (var k = next; k < end; k++)
                         {
                             if (Is(k, "(")) depth++;
                             else if (Is(k, ")")) depth--;
                             else if (depth == 0 && fromAt < 0 && Is(k, "from")) fromAt = k;
+                            else if (depth == 0 && fromAt > 0 && Is(k, "group") && Is(Next(k), "by")) groupAt = k;
                             else if (depth == 0 && Is(k, "for") && Is(Next(k), "xml") && Is(Next(Next(k)), "path") && Is(Next(Next(Next(k))), "(") && W(Next(Next(Next(Next(k))))) == "" && _t[Next(Next(Next(Next(k))))].Text == "''") xml = k;
+                        }
+                        // .. GROUP BY x, where the text is made of x: each group gives its text once (DISTINCT).
+                        var list = Raw(next, fromAt).ToLowerInvariant();
+                        if (fromAt > 0 && xml > groupAt && groupAt > fromAt && !Is(next, "distinct") && Args(Next(groupAt), xml).All(x => list.Contains(Raw(x.Item1, x.Item2).ToLowerInvariant())))
+                        {
+                            sb.Append(t.Text).Append(" group_concat(distinct ").Append(Emit(next, fromAt).Trim()).Append(" separator '') ").Append(Emit(fromAt, groupAt).Trim()).Append(' ');
+                            i = Close(Next(Next(Next(xml))));
+                            continue;
                         }
                         if (fromAt > 0 && xml > fromAt)
                         {
@@ -817,6 +830,39 @@ namespace Apewer.Source
                         }
                     }
 
+                    // UPDATE t SET x = .. FROM a [JOIN ..] [WHERE ..]: UPDATE a [JOIN ..] SET t.x = .. [WHERE ..], t as FROM names it
+                    // (UPDATE t, a .. where FROM doesn't hold it).
+                    if (w == "update" && KindAt(next) == Kind.Word)
+                    {
+                        var name = next;
+                        while (Is(Next(name), ".")) name = Next(Next(name));
+                        var set = Next(name);
+                        int end = Is(set, "set") ? ScopeEnd(Next(set)) : -1, fromAt = -1, whereAt = end, depth = 0;
+                        for (var k = Next(set); k < end; k++)
+                        {
+                            if (Is(k, "(")) depth++;
+                            else if (Is(k, ")")) depth--;
+                            else if (depth == 0 && fromAt < 0 && Is(k, "from")) fromAt = k;
+                            else if (depth == 0 && fromAt > 0 && Is(k, "where")) { whereAt = k; break; }
+                        }
+                        if (fromAt > 0)
+                        {
+                            var target = TableIn(Next(fromAt), whereAt, W(name));
+                            sb.Append("update ");
+                            if (target == null) { target = _t[name].Text; sb.Append(Emit(next, name + 1).Trim()).Append(", "); }
+                            sb.Append(Emit(Next(fromAt), whereAt).Trim()).Append(" set ");
+                            var parts = new List<string>();
+                            foreach (var (start, stop) in Args(set, fromAt))
+                            {
+                                var column = Next(start - 1);
+                                parts.Add((KindAt(column) == Kind.Word && !Is(Next(column), ".") ? target + "." : "") + Emit(column, stop).Trim());
+                            }
+                            sb.Append(string.Join(", ", parts)).Append(' ');
+                            i = whereAt - 1;
+                            continue;
+                        }
+                    }
+
                     // db.dbo.t, dbo.t: the schema is dropped (each store is a database).
                     if (w == "dbo" && Is(next, ".")) { i = next; continue; }
 
@@ -864,7 +910,21 @@ namespace Apewer.Source
                 {
                     // db..t
                     if (w == "." && i + 1 < _t.Count && Is(i + 1, ".")) continue;
+                    // SET x += n / x -= n: SET x = x + n.
+                    if ((w == "+" || w == "-") && Is(i + 1, "=") && Before(Prev(i), out _) is var column && column >= 0)
+                    {
+                        sb.Append("= ").Append(Raw(column, Prev(i) + 1)).Append(' ').Append(w == "+" && Text(Next(i + 1)) ? "||" : w);
+                        i++;
+                        continue;
+                    }
                     if (w == "+" && _concat.Contains(i)) { sb.Append("||"); continue; }
+                    // a / b: T-SQL divides an integer by an integer to an integer, MariaDB to a decimal.
+                    if (w == "/" && Dividend(i) is var dividend && dividend >= 0 && After(Next(i), out _) is var divisor && divisor >= 0
+                        && Integer(dividend, Prev(i) + 1) && Integer(Next(i), divisor + 1))
+                    {
+                        sb.Append(" div ");
+                        continue;
+                    }
                     // "< =", "> =", "! =", "< >": T-SQL takes them with a space between.
                     if ((w == "<" || w == ">" || w == "!") && KindAt(i + 1) == Kind.Space && (Is(i + 2, "=") || (w == "<" && Is(i + 2, ">"))))
                     {
@@ -883,6 +943,73 @@ namespace Apewer.Source
             }
             if (_before.TryGetValue(to, out var tail)) { sb.Append(tail); _before.Remove(to); }
             return sb.ToString();
+        }
+
+        /// <summary>How FROM (from..to) names the table or alias "name": its alias, or its name; null where it doesn't hold it.</summary>
+        string TableIn(int from, int to, string name)
+        {
+            var depth = 0;
+            for (var k = from; k < to; k++)
+            {
+                if (Is(k, "(")) depth++;
+                else if (Is(k, ")")) depth--;
+                else if (depth == 0 && KindAt(k) == Kind.Word && (k == from || Is(Prev(k), "join") || Is(Prev(k), ",")))
+                {
+                    var last = k;
+                    while (Is(Next(last), ".")) last = Next(Next(last));
+                    var alias = Is(Next(last), "as") ? Next(Next(last)) : Next(last);
+                    var aliased = alias < to && KindAt(alias) == Kind.Word && !Open.Contains(W(alias)) && !Joins.Contains(W(alias));
+                    if (aliased && W(alias) == name) return _t[alias].Text;
+                    if (W(last) == name) return aliased ? _t[alias].Text : _t[last].Text;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Start of the dividend of the "/" at i: the operands before it that "*", "/" and "%" join; -1 where none.</summary>
+        int Dividend(int i)
+        {
+            var start = Before(Prev(i), out _);
+            while (start >= 0 && (Is(Prev(start), "*") || Is(Prev(start), "/") || Is(Prev(start), "%"))) start = Before(Prev(Prev(start)), out _);
+            return start;
+        }
+
+        static readonly HashSet<string> IntegerTypes = new HashSet<string> { "int", "integer", "bigint", "smallint", "tinyint" };
+
+        static readonly HashSet<string> IntegerFunctions = new HashSet<string> { "count", "count_big", "datediff", "datepart", "len", "datalength", "charindex", "year", "month", "day" };
+
+        /// <summary>Whether the expression from..to is of integers: integer literals and columns, and functions that give an integer, joined by + - * / %.</summary>
+        bool Integer(int from, int to)
+        {
+            for (var k = from; k < to; k++)
+            {
+                var kind = KindAt(k);
+                if (kind == Kind.Space || Is(k, "(") || Is(k, ")") || Is(k, "+") || Is(k, "-") || Is(k, "*") || Is(k, "/") || Is(k, "%")) continue;
+                if (kind == Kind.Num) { if (_t[k].Text.Contains('.')) return false; continue; }
+                if (kind != Kind.Word) return false;
+                var open = Next(k);
+                if (Is(open, "("))
+                {
+                    var close = Close(open);
+                    var f = W(k);
+                    if (f == "cast" || f == "convert")
+                    {
+                        var type = W(Next(open));
+                        if (f == "cast") for (int a = open + 1, depth = 0; a < close; a++) { if (Is(a, "(")) depth++; else if (Is(a, ")")) depth--; else if (depth == 0 && Is(a, "as")) type = W(Next(a)); }
+                        if (!IntegerTypes.Contains(type)) return false;
+                    }
+                    else if (f == "sum" || f == "max" || f == "min" || f == "abs" || f == "isnull" || f == "coalesce")
+                    {
+                        if (!Args(open, close).All(x => Integer(x.Item1, x.Item2))) return false;
+                    }
+                    else if (!IntegerFunctions.Contains(f)) return false;
+                    k = close;
+                    continue;
+                }
+                while (Is(Next(k), ".")) k = Next(Next(k));
+                if (!_integer(W(k))) return false;
+            }
+            return true;
         }
 
         /// <summary>Index of the INTO of a SELECT .. INTO #t, else -1.</summary>
