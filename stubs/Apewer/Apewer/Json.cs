@@ -421,7 +421,7 @@ namespace Apewer
                     serializer.Serialize(writer, type.GetProperty("Value").GetValue(value));
                     return;
                 }
-                serializer.Serialize(writer, type.GetMethod("Origin", Type.EmptyTypes).Invoke(value, null));
+                serializer.Serialize(writer, type.GetMethod("Origin", 0, Type.EmptyTypes).Invoke(value, null));
             }
 
         }
