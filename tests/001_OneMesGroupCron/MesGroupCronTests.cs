@@ -196,12 +196,14 @@ namespace Tests
                 poly.Execute("delete from ord");
                 poly.Execute("delete from batch");
                 poly.Insert(new One.MesFactory.Order { Profile = "cron_f1", ord_code = "ORD-1" });
+                poly.Insert(new One.MesFactory.Batch { Profile = "cron_f1", Code = "B-2", Workorder = "WO-1", MatType = "CELL" });
                 poly.Insert(new One.MesFactory.Batch { Profile = "cron_f1", Code = "B-1", Workorder = "WO-1", MatType = "CELL" });
             }
             new 生成查询条件_公共();
             new 生成查询条件_母批();
             Assert.Contains("ORD-1", One.MesGroup.Report.Config.CommonConditions);
-            Assert.Contains("\"code\":\"B-1\"", One.MesGroup.Report.Config.MesBatchConditions);
+            // Each factory's batches come sorted by code.
+            Assert.Matches("\"code\":\"B-1\".*\"code\":\"B-2\"", One.MesGroup.Report.Config.MesBatchConditions);
         }
 
         [Fact]
@@ -211,13 +213,14 @@ namespace Tests
             using (var poly = Store("cron_poly"))
             {
                 poly.Execute("delete from pallet");
-                poly.Insert(new One.MesFactory.Pallet { Profile = "cron_f1", pallet_nbr = "P1", qty = 30, power_grade = "400", end_stamp = DateTime.Now.Stamp() });
-                poly.Insert(new One.MesFactory.Pallet { Profile = "cron_f1", pallet_nbr = "P2", qty = 20, power_grade = "410", end_stamp = DateTime.Now.Stamp() });
+                poly.Insert(new One.MesFactory.Pallet { Profile = "cron_f1", pallet_nbr = "P1", qty = 30, power_grade = "400", end_stamp = DateTime.Today.AddHours(12).Stamp() });
+                poly.Insert(new One.MesFactory.Pallet { Profile = "cron_f1", pallet_nbr = "P2", qty = 20, power_grade = "410", end_stamp = DateTime.Today.AddHours(13).Stamp() });
             }
             new One.MesGroup.Cron.View.生产管理看板();
             var file = Column("select file_path from view_result where template = '生产管理看板'").Single();
             var kanban = Json.From(File.ReadAllText(file));
-            Assert.Contains("\"counts\":50,\"powercount\":20200", kanban.ToString().Replace(" ", "").Replace("\r", "").Replace("\n", ""));
+            // The factory's day and the group's day each hold both pallets.
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(kanban.ToString().Replace(" ", "").Replace("\r", "").Replace("\n", ""), "\"counts\":50,\"powercount\":20200").Count);
         }
     }
 }

@@ -164,7 +164,7 @@ namespace Tests
         public void BatchTaskReachesTheMes()
         {
             Run("mes_main", "delete from batches_OriginBatches where orig_batch_nbr = 'MS-B1'");
-            Run("wh", "delete from rm_task_record where _key = 'ms-task-1'");
+            Run("wh", "delete from rm_task_record where _key in ('ms-task-1', 'ms-task-2')");
             var task = new RmTaskRecord { Key = "ms-task-1", Profile = Profile, Handler = "AddBatch", Stage = 2, Content = Json.From(new MESBatchAddModel { BatchNumber = "MS-B1", MaterialCode = "M-1", MaterialTypeCode = "GLASS", Number = 12, WorkOrder = "MS-WO2", Uom = "PC", SupplierCode = "S1" }).ToString() };
             using (var db = Db("wh")) Assert.Null(db.Insert(task));
 
@@ -172,6 +172,12 @@ namespace Tests
 
             Assert.Equal("12", Cell("mes_main", "select cast(originIssue_qty as signed) from batches_OriginBatches where orig_batch_nbr = 'MS-B1' and workorder = 'MS-WO2'"));
             Assert.Equal("4", Cell("wh", "select _stage from rm_task_record where _key = 'ms-task-1'"));
+
+            // A second task of the batch adds its quantity to the batch.
+            task = new RmTaskRecord { Key = "ms-task-2", Profile = Profile, Handler = "AddBatch", Stage = 2, Content = Json.From(new MESBatchAddModel { BatchNumber = "MS-B1", MaterialCode = "M-1", MaterialTypeCode = "GLASS", Number = 5, WorkOrder = "MS-WO2", Uom = "PC", SupplierCode = "S1" }).ToString() };
+            using (var db = Db("wh")) Assert.Null(db.Insert(task));
+            new 原材料下发同步();
+            Assert.Equal("17", Cell("mes_main", "select cast(originIssue_qty as signed) from batches_OriginBatches where orig_batch_nbr = 'MS-B1' and workorder = 'MS-WO2'"));
         }
 
         // 44: the old warehouse's stocks go through WhMigrate/Add into the WMS database.
