@@ -150,7 +150,8 @@ CREATE TABLE IF NOT EXISTS `New_WorkOrder_info` (
 );
 ALTER TABLE `New_WorkOrder_info`
   ADD COLUMN IF NOT EXISTS `completewh` bigint,
-  ADD COLUMN IF NOT EXISTS `completebin` bigint;
+  ADD COLUMN IF NOT EXISTS `completebin` bigint,
+  ADD COLUMN IF NOT EXISTS `product_code` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `NormalGear` (
   `WorkOrder` varchar(191),
@@ -222,7 +223,8 @@ ALTER TABLE `pack_pallets`
   ADD COLUMN IF NOT EXISTS `packrule_string` varchar(191),
   ADD COLUMN IF NOT EXISTS `product_code_original` varchar(191),
   ADD COLUMN IF NOT EXISTS `power_grade_group_id` int,
-  ADD COLUMN IF NOT EXISTS `pallet_station` varchar(191);
+  ADD COLUMN IF NOT EXISTS `pallet_station` varchar(191),
+  ADD COLUMN IF NOT EXISTS `material_code` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `qc_visit` (
   `serial_nbr` varchar(191),
@@ -290,7 +292,8 @@ ALTER TABLE `wo_mfg`
   ADD COLUMN IF NOT EXISTS `customer` varchar(191),
   ADD COLUMN IF NOT EXISTS `OEMcustomer` varchar(191),
   ADD COLUMN IF NOT EXISTS `Order_Type` varchar(191),
-  ADD COLUMN IF NOT EXISTS `power_grade_group_id` int;
+  ADD COLUMN IF NOT EXISTS `power_grade_group_id` int,
+  ADD COLUMN IF NOT EXISTS `erpwork` varchar(191);
 
 -- Read by the sync client (009_OneMesSync).
 
@@ -440,7 +443,8 @@ ALTER TABLE `pack_material_lot`
   ADD COLUMN IF NOT EXISTS `operator` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `second_supplier_code` varchar(191);
+  ADD COLUMN IF NOT EXISTS `second_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mark` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `MaterialBack` (`backNum` varchar(191));
 ALTER TABLE `MaterialBack`
