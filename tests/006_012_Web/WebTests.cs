@@ -182,6 +182,8 @@ namespace Tests
             var apply = Cell("select _key from wh_apply where applyId = @value", "A" + pallet);
             var pallets = Web.Ok(Web.Call(WebPrograms.Wms, "WhOpen/GetApplyDetailList?profile=" + P.Profile + "&applykey=" + apply));
             Assert.Equal(pallet, (string)pallets.Single()["pallet_nbr"]);
+            // The default options that InitWms writes have no creator.
+            Assert.Contains(Web.Ok(Web.Call(WebPrograms.Wms, "WhOpen/GetRmOptionList?profile=" + P.Profile))["datalist"], x => (string)x["code"] == "XBC");
         }
 
         [Fact]
@@ -207,6 +209,37 @@ namespace Tests
             Assert.Equal("9", Cell("select status from wh_pack_pallets where _key = @value", key));
             Assert.Equal("9", Cell("select status from wh_delivery_ord where _key = @value", orderKey));
             Assert.Equal("未登录。", (string)Web.Call(WebPrograms.Wms, "whDelivery/DeliveryExecu?profile=" + P.Profile + "&key=" + orderKey, ticket: "bad")["message"]);
+        }
+
+        [Fact]
+        public void WhWarehouseRefusesACrossRegionMove()
+        {
+            // The sending factory has a WMS store of its own, made at its registration.
+            var sender = "s" + P.Id;
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/AddFactory?profile=" + sender + "&whsourcestore=wh_web_s", ticket: P.Ticket));
+            using (var db = OneProgram.GetSource("mes_group"))
+            using (var init = new One.MesGroup.Wms.Initializer(db)) init.InitWms();
+            string order = "YK" + P.Id, moveIn = "mi" + P.Id, moveOut = "mo" + P.Id, log = "cr" + P.Id, pallet = "p" + P.Id, batch = "b" + P.Id;
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one"))
+            {
+                Assert.True(wh.Execute("insert into wh_move_order (_key, _flag, moveorder, rm_profile, type, status, out_factory, batch_key) values (@moveIn, 1, @order, @profile, 1, 0, @sender, @batch)", new { moveIn, order, profile = P.Profile, sender, batch }).Success);
+                Assert.True(wh.Execute("insert into wh_cr_movepallet_log (_key, _flag, local_factory, receive_factory, pallet_key, crmoveorder_key, status, pallet_qty) values (@log, 1, @sender, @profile, @pallet, @moveIn, 0, 2)", new { log, sender, profile = P.Profile, pallet, moveIn }).Success);
+            }
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web_s", "one", "one"))
+            {
+                Assert.True(wh.Execute("insert into wh_move_order (_key, _flag, moveorder, rm_profile, type, status, batch_key) values (@moveOut, 1, @order, @sender, 0, 0, @batch)", new { moveOut, order, sender, batch }).Success);
+                Assert.True(wh.Execute("insert into wh_cr_movepallet_log (_key, _flag, local_factory, pallet_key, crmoveorder_key, status, pallet_qty) values (@log, 1, @sender, @pallet, @moveOut, 0, 2)", new { log, sender, pallet, moveOut }).Success);
+                Assert.True(wh.Execute("insert into wh_pack_pallets (_key, _flag, _profile, pallet_nbr, status, pallet_qty) values (@pallet, 1, @sender, @pallet, 7, 2)", new { pallet, sender }).Success);
+                Assert.True(wh.Execute("insert into wh_oa_delivery_ord_detail (_key, _flag, deliver_num) values (@batch, 1, 2)", new { batch }).Success);
+            }
+            Web.Ok(Web.Call(WebPrograms.Wms, "WhWarehouse/ReturnCRMovePalletLogStatus?profile=" + P.Profile, new { list = new[] { log }, orderlist = new[] { order } }, P.Ticket));
+            Assert.Equal("2", Cell("select status from wh_move_order where _key = @value", moveIn));
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web_s", "one", "one"))
+            {
+                // The sender takes its pallet back and ships two fewer.
+                Assert.Equal("2", wh.Query("select status from wh_pack_pallets where _key = @pallet", new { pallet }).Text(0, 0));
+                Assert.Equal("0", wh.Query("select deliver_num from wh_oa_delivery_ord_detail where _key = @batch", new { batch }).Text(0, 0));
+            }
         }
 
         [Fact]
@@ -239,9 +272,16 @@ namespace Tests
         }
 
         [Fact]
-        public void WhSalesReturnRefusesAnUnknownBatch()
+        public void WhSalesReturnListsItsHeadsAndRefusesAnUnknownBatch()
         {
-            Assert.Equal("JArray", Web.Ok(Web.Call(WebPrograms.Wms, "WhSalesReturn/ListHead?profile=" + P.Profile, ticket: P.Ticket)).GetType().Name);
+            var batch = "B" + P.Id;
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one"))
+            {
+                Assert.True(wh.Execute("insert into wh_delivery_batch (_key, _flag, _profile, batch_no, material_code) values (@batch, 1, @profile, @batch, 'M-545')", new { batch, profile = P.Profile }).Success);
+                Assert.True(wh.Execute("insert into wh_sales_return_head (_key, _flag, _profile, batch_key) values (@head, 1, @profile, @batch)", new { head = "H" + P.Id, batch, profile = P.Profile }).Success);
+            }
+            var heads = Web.Ok(Web.Call(WebPrograms.Wms, "WhSalesReturn/ListHead?profile=" + P.Profile, ticket: P.Ticket));
+            Assert.Equal("M-545", (string)heads.Single(x => (string)x["batchKey"] == batch)["materialCode"]);
             Assert.Equal("发货批次不存在。", (string)Web.Call(WebPrograms.Wms, "WhSalesReturn/ReturnSerials?profile=" + P.Profile + "&pallet_nbr=P1&batchKey=none", ticket: P.Ticket)["message"]);
         }
 
@@ -294,6 +334,63 @@ namespace Tests
                 Assert.Equal(new[] { "10.01.545.A", "10.01.545.B" }, answer["data"].Select(x => (string)x["itemcode2"]));
             }
             finally { await erp.StopAsync(); }
+        }
+
+        [Fact]
+        public void PolyKeepsAFactorysGrades()
+        {
+            var grade = "G" + P.Id;
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/AddGrade?name=" + grade, ticket: P.Ticket));
+            var factory = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/ListFactory", ticket: P.Ticket)).Single(x => (string)x["Profile"] == P.Profile)["Key"];
+            // The second save changes the grade the first one added.
+            foreach (var value in new[] { "A1", "A2" })
+                Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/SaveFactoryGrade", new { data = new[] { new { factorykey = factory, name = grade, grade = value } } }, P.Ticket));
+            Assert.Equal("A2", (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/GetGradeByFactorykey?key=" + factory, ticket: P.Ticket)).Single(x => (string)x["name"] == grade)["grade"]);
+        }
+
+        [Fact]
+        public void OpenAddsAVelvetorDeliveryPlanOnceAndListsTheMesVariables()
+        {
+            var bill = "FH" + P.Id;
+            var plan = new { data = new { BillCode = bill, Profile = P.Profile, Lines = new[] { new { }, new { } } } };
+            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/VelvetorAddDeliveryPlan?profile=" + P.Profile, plan, token: WebPrograms.AppToken))["key"];
+            Assert.Equal(2, Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/VelvetorGetDeliveryPlan?key=" + key, token: WebPrograms.AppToken))["lines"].Count());
+            Assert.Equal("单据号【" + bill + "】已存在，无法再次添加。", (string)Web.Call(WebPrograms.MesGroup, "Open/VelvetorAddDeliveryPlan?profile=" + P.Profile, plan, token: WebPrograms.AppToken)["message"]);
+
+            // A factory whose MES is mes_main answers its system variables.
+            var profile = "mes" + P.Id;
+            using (var mes = new Apewer.Source.MySql("127.0.0.1", "mes_main", "one", "one"))
+            {
+                foreach (var statement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "mes_main.sql")).Split(";\n").Where(x => x.Contains("`system_variables`"))) Assert.True(mes.Execute(statement).Success, statement);
+                Assert.True(mes.Execute("delete from system_variables where name = 'web-test'").Success);
+                Assert.True(mes.Execute("insert into system_variables (name, value) values ('web-test', '6')").Success);
+            }
+            using (var poly = new One.MesGroup.Poly.Service())
+            {
+                var source = new One.MesGroup.Poly.Source { Profile = profile, Type = 1, Address = "127.0.0.1", Store = "mes_main", User = "one", Pass = "one" };
+                Assert.Null(poly.AddSource(source));
+                Assert.Null(poly.AddFactory(new One.MesGroup.Poly.Factory { Profile = profile, Alias = profile, MesDB = source.Key }));
+            }
+            var variables = Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/MesSystemVariables?profile=" + profile, new { }, token: WebPrograms.AppToken));
+            Assert.Equal("6", (string)variables.Single(x => (string)x["name"] == "web-test")["value"]);
+        }
+
+        [Fact]
+        public void OaKeepsUsersSuppliersAndDeliveryOrders()
+        {
+            const string Token = "token=<OA_API_TOKEN>";
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/AddUser?" + Token + "&id=U" + P.Id + "&nick=oa" + P.Id + "&name=李&flag=1"));
+            Assert.Equal("oa" + P.Id, (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/GetUser?" + Token + "&id=U" + P.Id))["nick"]);
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/AddSupplier?" + Token + "&code=OS" + P.Id + "&name=供应商&status=1"));
+            Assert.Equal("供应商", (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/GetSupplier?" + Token + "&code=OS" + P.Id))["supplierName"]);
+            Assert.Equal("指定的 Code 已经存在，无法再次添加。", (string)Web.Call(WebPrograms.MesGroup, "oa/AddSupplier?" + Token + "&code=OS" + P.Id + "&name=x")["message"]);
+
+            // A delivery order's lines go to the factory whose OA code is the contract party and the branch.
+            using (var db = OneProgram.GetSource("mes_group")) db.Execute("update _poly_fectory set oa_code = @code where _profile = @profile", new { code = "12_" + P.Id, profile = P.Profile });
+            var order = new { data = new { OrdNo = "FT" + P.Id, BranchId = P.Id, deliveryDetail = new[] { new { OnlyNumber = "L1", contract_party = "12", Number = 5 }, new { OnlyNumber = "L2", contract_party = "12", Number = 6 } } } };
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/AddDeliveryOrd?" + Token, order));
+            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/GetDeliveryOrd?" + Token + "&ordNo=FT" + P.Id))["key"];
+            using (var db = OneProgram.GetSource("mes_group")) Assert.Equal(new[] { "L1", "L2" }, db.Column("select OnlyNumber from oadeliveryorddetail where ord_no_key = '" + key + "' order by OnlyNumber"));
         }
 
         [Fact]

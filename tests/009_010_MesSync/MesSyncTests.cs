@@ -48,6 +48,9 @@ namespace Tests
                     try { using (var client = new TcpClient("127.0.0.1", Port)) break; }
                     catch (SocketException) { Thread.Sleep(100); }
                 }
+                // MesSync.Api's start creates the WMS tables of the factories in mes_group (InitWms).
+                var tables = OneRecord.EnumModels("wh", "rm").Select(x => TableAttribute.Parse(x).Name.ToLower()).ToArray();
+                using (var wh = Db("wh")) for (var i = 0; i < 300 && tables.Except(wh.TableNames().Select(x => x.ToLower())).Any(); i++) Thread.Sleep(100);
                 _started = true;
             }
         }
@@ -100,11 +103,6 @@ namespace Tests
                 Assert.Null(db.Insert(new Sync { Key = "ms-sync", Factory = "ms-factory", Token = "ms-token" }));
             }
             using (var db = Db("mes_factory")) OneSources.InitMesFactory("mes_factory", db);
-            using (var db = Db("wh"))
-            {
-                OneSources.InitModels(db, "wh");
-                OneSources.InitModels(db, "rm");
-            }
         }
 
         static ApiClient.Result Call(string controller, string function, object data, string token = "ms-token")
