@@ -6,13 +6,13 @@ using System.Collections.Generic;
 namespace One.MesGroup.Poly
 {
 
-    [Table("palletcheckentity", "mes_group")]
+    [Table("pallet_check", "mes_group")]
     public class PalletCheckEntity : RecordBase
     {
         [Column("AppLicant", ColumnType.NVarChar, 191)]
         public string AppLicant { get; set; }
 
-        [Column("CheckNbr", ColumnType.NVarChar, 191)]
+        [Column("check_nbr", ColumnType.NVarChar, 191)]
         public string CheckNbr { get; set; }
 
         [Column("CreateTime", ColumnType.Long)]

@@ -24,7 +24,7 @@ namespace One.MesGroup.Poly
         [Column("Profile", ColumnType.NVarChar, 191)]
         public string Profile { get; set; }
 
-        [Column("SerialNbr", ColumnType.NVarChar, 191)]
+        [Column("serial_nbr", ColumnType.NVarChar, 191)]
         public string SerialNbr { get; set; }
 
         [Column("Voc", ColumnType.NVarChar, 191)]
