@@ -15,6 +15,8 @@ namespace One.MesGroup.Cron
 			OneProgram.Initialize("One.json");
 			// 报表系统。
 			typeof(_Extensions).ToString();
+			// 仓库系统：InitWms 也创建其数据模型。
+			typeof(One.Wms.WhService).ToString();
 			RuntimeUtility.InBackground(InitModels);
 			Runner.Instance.Start();
 			Logger.Write("Program", "Started Runner");

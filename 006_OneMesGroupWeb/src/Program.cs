@@ -5,7 +5,12 @@ namespace One.MesGroup.Web
     public class Program : WebProgram
     {
 
-        static int Main(string[] args) => Run(args, "MesGroup.Api", Config.HttpPort);
+        static int Main(string[] args)
+        {
+            // 仓库系统：InitWms 也创建其数据模型。
+            typeof(One.Wms.WhService).ToString();
+            return Run(args, "MesGroup.Api", Config.HttpPort);
+        }
 
     }
 

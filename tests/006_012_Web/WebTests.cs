@@ -45,7 +45,7 @@ namespace Tests
             Start("012_OneWmsWeb", "Wms.Api.dll", Wms);
             Ticket = (string)Web.Call(MesGroup, "Account/LogIn", new { user = User, pass = "pass-1" })["data"]["ticket"];
             Web.Ok(Web.Call(MesGroup, "Poly/AddFactory?profile=" + Profile + "&whsourcestore=wh_web", ticket: Ticket));
-            // MesGroup.Api creates the tables of the WMS records it holds; 011's own come with InitWms, as for any factory.
+            // Poly/AddFactory made the WMS store with the tables of the records; InitWms writes its default options, as the starts do.
             using (var db = OneProgram.GetSource("mes_group"))
             using (var init = new One.MesGroup.Wms.Initializer(db)) init.InitWms();
         }
