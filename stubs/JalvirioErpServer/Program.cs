@@ -5,7 +5,7 @@
 // item-code query of script inf05 ({itemcode1, power, level}) with {"code":200,"errorMessage":null,"data":[...]}:
 // the items of its JSON file ({"inf05":[{itemcode1, itemcode2, power, level}]}) that match every field the
 // request gives. A bad signature gets 401; another script gets code 404.
-// Start: dotnet JalvirioErpServer.dll [--url=http://127.0.0.1:8095] [--data=jalvirio.json] [--inf05=705]
+// Start: dotnet JalvirioErpServer.dll [--url=http://127.0.0.1:8095 | --port=8095] [--data=jalvirio.json] [--inf05=705]
 //        [--consumer-key=... --consumer-secret=... --token=... --token-secret=...]
 using System;
 using System.Collections.Generic;
@@ -27,7 +27,7 @@ namespace JalvirioErpServer
         public static void Main(string[] args)
         {
             string Arg(string name, string value) => args.FirstOrDefault(x => x.StartsWith(name))?.Substring(name.Length) ?? value;
-            Start(Arg("--url=", "http://127.0.0.1:8095"), Arg("--data=", Path.Combine(AppContext.BaseDirectory, "jalvirio.json")), int.Parse(Arg("--inf05=", "705")),
+            Start(Arg("--url=", "http://127.0.0.1:" + Arg("--port=", "8095")), Arg("--data=", Path.Combine(AppContext.BaseDirectory, "jalvirio.json")), int.Parse(Arg("--inf05=", "705")),
                 Arg("--consumer-key=", "CONSUMER_KEY_PLACEHOLDER"), Arg("--consumer-secret=", "CONSUMER_SECRET_PLACEHOLDER"),
                 Arg("--token=", "ACCESS_TOKEN_PLACEHOLDER"), Arg("--token-secret=", "TOKEN_SECRET_PLACEHOLDER")).WaitForShutdown();
         }

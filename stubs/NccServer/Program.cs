@@ -3,7 +3,7 @@
 // callers alone: GET or POST /{list}/{page}/ answers {"message":"OK","page":<page count>,"data":[...]}, the
 // items of that page ({code, name, org_code, pk_defdoc}) from the lists it holds in a JSON file
 // ({"bd_defdoc5":[...],"bd_defdoc6":[...]}); an unknown list gets another message.
-// Start: dotnet NccServer.dll [--url=http://127.0.0.1:8092] [--data=ncc.json] [--page-size=100]
+// Start: dotnet NccServer.dll [--url=http://127.0.0.1:8092 | --port=8092] [--data=ncc.json] [--page-size=100]
 using System;
 using System.IO;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace NccServer
         public static void Main(string[] args)
         {
             string Arg(string name) => args.FirstOrDefault(x => x.StartsWith(name))?.Substring(name.Length);
-            Start(Arg("--url=") ?? "http://127.0.0.1:8092", Arg("--data=") ?? Path.Combine(AppContext.BaseDirectory, "ncc.json"), int.Parse(Arg("--page-size=") ?? "100")).WaitForShutdown();
+            Start(Arg("--url=") ?? "http://127.0.0.1:" + (Arg("--port=") ?? "8092"), Arg("--data=") ?? Path.Combine(AppContext.BaseDirectory, "ncc.json"), int.Parse(Arg("--page-size=") ?? "100")).WaitForShutdown();
         }
 
         /// <summary>Starts the server on the url; the data file is read again on each request.</summary>

@@ -3,7 +3,7 @@
 // signature they send (headers key = MD5(key + ts) in upper-case hex, and ts), and answers their POST
 // {pagesize, updatetime} with {"code":"1","data":{"dataList":[...]}} from the HR data it holds in a JSON
 // file ({"subcompanies":[...],"departments":[...],"users":[...]}): the rows modified after updatetime, at
-// most pagesize of them. Start: dotnet OaServer.dll [--url=http://127.0.0.1:8091] [--data=oa.json] [--key=...]
+// most pagesize of them. Start: dotnet OaServer.dll [--url=http://127.0.0.1:8091 | --port=8091] [--data=oa.json] [--key=...]
 using System;
 using System.IO;
 using System.Linq;
@@ -23,7 +23,7 @@ namespace OaServer
         public static void Main(string[] args)
         {
             string Arg(string name) => args.FirstOrDefault(x => x.StartsWith(name))?.Substring(name.Length);
-            Start(Arg("--url=") ?? "http://127.0.0.1:8091", Arg("--data=") ?? Path.Combine(AppContext.BaseDirectory, "oa.json"), Arg("--key=") ?? "YOUR_OA_KEY").WaitForShutdown();
+            Start(Arg("--url=") ?? "http://127.0.0.1:" + (Arg("--port=") ?? "8091"), Arg("--data=") ?? Path.Combine(AppContext.BaseDirectory, "oa.json"), Arg("--key=") ?? "YOUR_OA_KEY").WaitForShutdown();
         }
 
         /// <summary>Starts the server on the url; the data file is read again on each request.</summary>

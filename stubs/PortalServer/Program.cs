@@ -2,7 +2,7 @@
 // asks for the group's licence keys (POST {url}/Group/ListLicenseKey) and each licence (Group/GetLicense),
 // in the Apewer API shape {"status","message","data"}. The licence check stays in force: this stand-in holds
 // no licence and refuses every request, naming what was asked and for which group-key.
-// Start: dotnet PortalServer.dll [--url=http://127.0.0.1:8093]
+// Start: dotnet PortalServer.dll [--url=http://127.0.0.1:8093 | --port=8093]
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -16,7 +16,8 @@ namespace PortalServer
     {
         public static void Main(string[] args)
         {
-            Start(args.FirstOrDefault(x => x.StartsWith("--url="))?.Substring(6) ?? "http://127.0.0.1:8093").WaitForShutdown();
+            string Arg(string name) => args.FirstOrDefault(x => x.StartsWith(name))?.Substring(name.Length);
+            Start(Arg("--url=") ?? "http://127.0.0.1:" + (Arg("--port=") ?? "8093")).WaitForShutdown();
         }
 
         public static WebApplication Start(string url)
