@@ -730,7 +730,7 @@ namespace One.MesGroup.Account {
         public string ListPortalUsers() {
             return Require(Permission.AccountEdit, (User admin) => {
                 if (OneProgram.ProfileName.Contains("英利")) {
-                    var client = new ApiClient("https://portal-api.example/");
+                    var client = new ApiClient(OneProgram.Settings("portal-url") ?? "https://portal-api.example/");
                     var param = new { user = "" };
                     var response = client.Post("Account", "ListMeltezaUsers", param, null, 30000);
                     if (response.Status != "ok") {
