@@ -23,10 +23,10 @@ namespace One.MesGroup
         public static bool AdjustNumberOfGlass2 { get { return true; } }
 
         /// <summary>NCC 服务器。</summary>
-        const string ErpApi = "http://203.0.113.17/";
+        static string ErpApi => OneProgram.Settings("ncc-url") ?? "http://203.0.113.17/";
 
         /// <summary>OpenJDK，用于计算签名。</summary>
-        const string OpenJdkApi = "http://203.0.113.113:8535/";
+        static string OpenJdkApi => OneProgram.Settings("ncc-openjdk-url") ?? "http://203.0.113.113:8535/";
 
         // --------------------------
         // 不允许修改的参数。
@@ -317,7 +317,7 @@ namespace One.MesGroup
                     }
                 }
             }
-            var fetchResult = FetchMaterialInfo(materialCode, "http://203.0.113.69:9922/view_bom_zlcp/");
+            var fetchResult = FetchMaterialInfo(materialCode, OneProgram.Settings("ncc-bom-url") ?? "http://203.0.113.69:9922/view_bom_zlcp/");
             return ParseMaterialInfo(materialCode, fetchResult);
         }
 

@@ -35,7 +35,7 @@ namespace One.MesGroup
         {
             if (urlPath.IsEmpty()) return default;
             while (urlPath.StartsWith("/")) urlPath = urlPath.Substring(1);
-            return TextUtility.AssureEnds("http://203.0.113.66/") + urlPath;
+            return TextUtility.AssureEnds(OneProgram.Settings("oa-url") ?? "http://203.0.113.66/") + urlPath;
         }
 
         /// <summary>
