@@ -24,7 +24,10 @@ namespace Tests
         public string User => "w" + Id;
         public string Profile => "web" + Id;
         public const string AppToken = "web-app-token";
+        /// <summary>The data files of the OA and NCC stand-ins, which Wms.Api's One.json points at (oa-url, ncc-url, ...), as the FILES stand-in (files-api).</summary>
+        public readonly string OaData, NccData;
         readonly List<Process> _processes = new List<Process>();
+        readonly List<Microsoft.AspNetCore.Builder.WebApplication> _servers = new List<Microsoft.AspNetCore.Builder.WebApplication>();
 
         public WebPrograms()
         {
@@ -39,8 +42,18 @@ namespace Tests
             {
                 var user = account.RegisterByUserPass(User, "pass-1", 1, null, "Web", "", "", "test");
                 user.Admin = 1;
+                // Its OA account, which the telratra profile's OA and NCC calls name.
+                (user.id, user.workcode, user.department, user.subcompanyid1) = ("1" + Id.Substring(0, 4), "E" + Id, "D" + Id, "1");
                 account.UpdateUser(user);
             }
+            var data = Path.Combine(AppContext.BaseDirectory, "web-" + Id);
+            Directory.CreateDirectory(data);
+            (OaData, NccData) = (Path.Combine(data, "oa.json"), Path.Combine(data, "ncc.json"));
+            File.WriteAllText(OaData, @"{ ""orders"": [] }");
+            File.WriteAllText(NccData, @"{ ""view_bom_zlcp"": [] }");
+            _servers.Add(OaServer.Program.Start("http://127.0.0.1:8091", OaData, "YOUR_OA_KEY"));
+            _servers.Add(NccServer.Program.Start("http://127.0.0.1:8092", NccData, 100));
+            _servers.Add(FilesServer.Program.Start("http://127.0.0.1:8096", Path.Combine(data, "files")));
             Start("006_OneMesGroupWeb", "MesGroup.Api.dll", MesGroup);
             Start("012_OneWmsWeb", "Wms.Api.dll", Wms);
             Ticket = (string)Web.Call(MesGroup, "Account/LogIn", new { user = User, pass = "pass-1" })["data"]["ticket"];
@@ -48,6 +61,27 @@ namespace Tests
             // MesGroup.Api creates the tables of the WMS records it holds; 011's own come with InitWms, as for any factory.
             using (var db = OneProgram.GetSource("mes_group"))
             using (var init = new One.MesGroup.Wms.Initializer(db)) init.InitWms();
+            // What the telratra profile's NCC bills name: the factory's OA codes and supplier, the user's OA department, the stock's code.
+            using (var db = OneProgram.GetSource("mes_group"))
+            {
+                db.Execute("update _poly_fectory set _code = 'W', oa_code = @code, oa_companycode = 'YL01', supplier_code = @supplier where _profile = @profile", new { code = "JD_" + Id, supplier = "N" + Id, profile = Profile });
+                db.Insert(new One.MesGroup.Business.Department { id = "D" + Id, departmentcode = "IT" + Id, departmentname = "信息部" });
+            }
+            Web.Ok(Web.Call(MesGroup, "Open/AddWmsSupplier?profile=" + Profile, new { data = new { Code = "N" + Id, Name = "供应商" + Id } }, token: AppToken));
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one"))
+            {
+                wh.Execute("delete from rm_stock where _key = 'S01'");
+                wh.Insert(new One.Wms.RStock { Key = "S01", Code = "CK01", Name = "成品一库", Status = 1 });
+            }
+            // Columns that 011's SQL reads and the records don't hold yet: ConfirmWarehousing's wh_assembly_status.isRepair,
+            // SetContainerDelivered's wh_apply.supplier_key (WhApply.SupplierKey is the column SupplierKey), WhSalesReturn's
+            // wh_delivery_batch.material_code (WhDeliveryBatch.MaterialCode is the column MaterialCode).
+            using (var wh = new Apewer.Source.MySql("127.0.0.1", "wh_web", "one", "one"))
+            {
+                wh.Execute("alter table wh_assembly_status add column if not exists isRepair varchar(191)");
+                wh.Execute("alter table wh_apply add column if not exists supplier_key varchar(191)");
+                wh.Execute("alter table wh_delivery_batch add column if not exists material_code varchar(191)");
+            }
         }
 
         /// <summary>Starts the program beside this test build (same configuration) on the port, as the README starts it.</summary>
@@ -70,13 +104,20 @@ namespace Tests
         public void Dispose()
         {
             foreach (var process in _processes) process.Kill(true);
+            foreach (var server in _servers) server.StopAsync().Wait();
         }
     }
 
     static class Web
     {
-        /// <summary>GET, or POST of data as JSON; the answer's JSON.</summary>
+        /// <summary>GET, or POST of data as JSON (bytes as they are); the answer's JSON.</summary>
         public static JObject Call(int port, string path, object data = null, string ticket = null, string token = null, string language = null)
+        {
+            return JObject.Parse(Encoding.UTF8.GetString(Bytes(port, path, data, ticket, token, language)));
+        }
+
+        /// <summary>GET, or POST of data as JSON (bytes as they are); the answer's bytes.</summary>
+        public static byte[] Bytes(int port, string path, object data = null, string ticket = null, string token = null, string language = null)
         {
             using (var client = new HttpClient())
             {
@@ -84,8 +125,8 @@ namespace Tests
                 if (ticket != null) request.Headers.Add("ticket", ticket);
                 if (token != null) request.Headers.Add("token", token);
                 if (language != null) request.Headers.Add("Accept-Language", language);
-                if (data != null) request.Content = new StringContent(JObject.FromObject(data).ToString(), Encoding.UTF8, "application/json");
-                return JObject.Parse(client.Send(request).Content.ReadAsStringAsync().Result);
+                if (data != null) request.Content = data is byte[] bytes ? new ByteArrayContent(bytes) : new StringContent(JObject.FromObject(data).ToString(), Encoding.UTF8, "application/json");
+                return client.Send(request).Content.ReadAsByteArrayAsync().Result;
             }
         }
 
@@ -152,13 +193,23 @@ namespace Tests
             var pallet = "P" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var apply = "A" + pallet;
             // The profile of the programs (telratra) checks the applicant's account and derives each module's material from product code and power grade.
-            var modules = new[] { pallet + "1", pallet + "2" }.Select(x => new { serial_nbr = x, pallet_nbr = pallet, product_code = Product, power_grade = 545, final_grade = "A", Profile = P.Profile });
-            var info = new { applyIn = new { applyId = apply, userName = P.User, Profile = P.Profile }, assembliesList = modules, pack_palletList = new[] { new { Key = Guid.NewGuid().ToString("N"), pallet_nbr = pallet, product_code = Product, power_grade = 545, final_grade = "A", pallet_qty = 2, Profile = P.Profile } } };
+            var modules = new[] { pallet + "1", pallet + "2" }.Select(x => new { serial_nbr = x, pallet_nbr = pallet, applyId = apply, product_code = Product, power_grade = 545, final_grade = "A", Profile = P.Profile });
+            var info = new { applyIn = new { applyId = apply, userName = P.User, Profile = P.Profile }, assembliesList = modules, pack_palletList = new[] { new { Key = Guid.NewGuid().ToString("N"), pallet_nbr = pallet, applyId = apply, product_code = Product, power_grade = 545, final_grade = "A", pallet_qty = 2, Profile = P.Profile } } };
             Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/ApplyForWarehousing?profile=" + P.Profile, info, P.Ticket));
             Assert.Contains("已经申请入库", (string)Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/ApplyForWarehousing?profile=" + P.Profile, info, P.Ticket)));
             var scan = new { data = new { pack_pallet = pallet, StockId = "S01", StockName = "成品一库", LocationId = "L01", LocationName = "A-01" } };
             Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/InwareHouseForPdaScan?profile=" + P.Profile, scan, P.Ticket));
             return pallet;
+        }
+
+        /// <summary>A picture of 400 x 300 pixels, in PNG.</summary>
+        static byte[] Picture()
+        {
+            using (var bitmap = new SkiaSharp.SKBitmap(400, 300))
+            {
+                bitmap.Erase(SkiaSharp.SKColors.Orange);
+                return bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).ToArray();
+            }
         }
 
         static string Cell(string sql, string value)
@@ -172,6 +223,13 @@ namespace Tests
             var pallet = StockIn();
             Assert.Equal("2", Cell("select status from wh_pack_pallets where pallet_nbr = @value", pallet));
             Assert.Equal("S01", Cell("select warehouse_key from wh_pack_pallets where pallet_nbr = @value", pallet));
+            // The confirmation books a finished-goods stock-in in NCC (its stand-in), with the brand of the material from NCC's view.
+            var apply = Cell("select _key from wh_apply where applyId = @value", "A" + pallet);
+            var material = Cell("select materialCode from wh_assembly_status where pallet_nbr = @value", pallet);
+            File.WriteAllText(P.NccData, new JObject { ["view_bom_zlcp"] = new JArray(new JObject { ["MAT"] = material, ["F_MAT"] = "YL", ["MAT_TYPE"] = "1" }) }.ToString());
+            Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/ChangApplyStatus?profile=" + P.Profile + "&id=" + apply + "&type=2&stockinTime=2024-05-01 08:00:00&department=D" + P.Id, ticket: P.Ticket));
+            Assert.Equal("2", Cell("select status from wh_apply where _key = @value", apply));
+            Assert.StartsWith("FinProdIn", Cell("select nccStorageInCode from wh_apply where _key = @value", apply));
             Assert.Equal("未登录。", (string)Web.Call(WebPrograms.Wms, "WhApplyPackPallet/pageList?profile=" + P.Profile)["message"]);
         }
 
@@ -182,6 +240,11 @@ namespace Tests
             var apply = Cell("select _key from wh_apply where applyId = @value", "A" + pallet);
             var pallets = Web.Ok(Web.Call(WebPrograms.Wms, "WhOpen/GetApplyDetailList?profile=" + P.Profile + "&applykey=" + apply));
             Assert.Equal(pallet, (string)pallets.Single()["pallet_nbr"]);
+            // A loading picture kept on the FILES server (its stand-in), and its thumbnail for the MES.
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/UploadPic?profile=" + P.Profile, new { containkey = apply, picType = "1", picUrl = "data:image/png;base64," + Convert.ToBase64String(Picture()) }, P.Ticket));
+            var url = (string)Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/GetAllPic?profile=" + P.Profile + "&containkey=" + apply, ticket: P.Ticket)).Single()["url"];
+            using (var thumbnail = SkiaSharp.SKBitmap.Decode(Web.Bytes(WebPrograms.Wms, "WhOpen/GetThumbnail?profile=" + P.Profile + "&path=" + Uri.EscapeDataString(url))))
+                Assert.True(thumbnail.Width < 400, url);
         }
 
         [Fact]
@@ -207,6 +270,39 @@ namespace Tests
             Assert.Equal("9", Cell("select status from wh_pack_pallets where _key = @value", key));
             Assert.Equal("9", Cell("select status from wh_delivery_ord where _key = @value", orderKey));
             Assert.Equal("未登录。", (string)Web.Call(WebPrograms.Wms, "whDelivery/DeliveryExecu?profile=" + P.Profile + "&key=" + orderKey, ticket: "bad")["message"]);
+        }
+
+        /// <summary>Ships a stocked-in pallet in a container of an order's batch, through OA and NCC (their stand-ins); the pallet's number.</summary>
+        string ShipInAContainer(out string container, out string batchKey)
+        {
+            var pallet = StockIn();
+            var key = Cell("select _key from wh_pack_pallets where pallet_nbr = @value", pallet);
+            var (order, batchNo) = ("D" + pallet, "B" + pallet);
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/Add?profile=" + P.Profile, new { data = new { OrderNo = order, Customer = "C1", NeedNumber = 2, DeliveryType = 1, DeliveryTime = "2024-05-01 08:00:00" } }, P.Ticket));
+            var orderKey = Cell("select _key from wh_delivery_ord where ord_no = @value", order);
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/CreateBatchWithPallet?profile=" + P.Profile, new { data = new { OrderKey = orderKey, OrderNo = order, BatchNo = batchNo, Pallets = new[] { new { PalletKey = key, PalletNo = pallet, Number = 2 } } } }, P.Ticket));
+            batchKey = Cell("select _key from wh_delivery_batch where ord_key = @value", orderKey);
+            container = (string)Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/Combine?profile=" + P.Profile + "&batchkey=" + batchKey + "&palletKey=" + key + "&code=C" + pallet, ticket: P.Ticket))["key"];
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/AddTransport?profile=" + P.Profile + "&containerkey=" + container, new { data = new { ContainerKey = container, AutoPlate = "A12345", DriverName = "王五", DriverPhone = "13800000000" } }, P.Ticket));
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/SetContainerReady?profile=" + P.Profile + "&key=" + container, ticket: P.Ticket));
+            // The OA holds the NCC keys of the order's batch; NCC books the sales out-bill and the OA the exit pass.
+            var keys = new JObject { ["orderNo"] = order, ["onlyNo"] = batchNo, ["ncc_order_head_pk"] = "H" + pallet, ["ncc_order_body_pk"] = "B" + pallet, ["ncc_order_crowno"] = "10", ["ncc_order_trade"] = "30", ["ncc_order_trade_type"] = "30-Cxx-01" };
+            File.WriteAllText(P.OaData, new JObject { ["orders"] = new JArray(keys) }.ToString());
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/SetContainerDelivered?profile=" + P.Profile + "&key=" + container + "&outTime=2024-05-02 08:00:00", ticket: P.Ticket));
+            return pallet;
+        }
+
+        [Fact]
+        public void WhDeliveryShipsAContainerThroughOaAndNcc()
+        {
+            var pallet = ShipInAContainer(out var container, out _);
+            Assert.Equal("3", Cell("select status from wh_container where _key = @value", container));
+            Assert.Equal("9", Cell("select status from wh_pack_pallets where pallet_nbr = @value", pallet));
+            Assert.StartsWith("SaleOut", Cell("select bill_code from wh_container where _key = @value", container));
+            // Its packing list goes to the FILES server (its stand-in) and comes back from it.
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/SaveContainerAttachment?profile=" + P.Profile + "&key=" + container + "&name=packing.png", Picture(), P.Ticket));
+            var attachment = (string)Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/ListContainerAttachment?profile=" + P.Profile + "&key=" + container, ticket: P.Ticket)).Single()["key"];
+            Assert.Equal(Picture(), Web.Bytes(WebPrograms.Wms, "whDelivery/DownloadAttachment?profile=" + P.Profile + "&key=" + attachment, ticket: P.Ticket));
         }
 
         [Fact]
@@ -243,6 +339,11 @@ namespace Tests
         {
             Assert.Equal("JArray", Web.Ok(Web.Call(WebPrograms.Wms, "WhSalesReturn/ListHead?profile=" + P.Profile, ticket: P.Ticket)).GetType().Name);
             Assert.Equal("发货批次不存在。", (string)Web.Call(WebPrograms.Wms, "WhSalesReturn/ReturnSerials?profile=" + P.Profile + "&pallet_nbr=P1&batchKey=none", ticket: P.Ticket)["message"]);
+            // A module of a shipped container comes back: NCC (its stand-in) books the return against the order's keys in OA.
+            var pallet = ShipInAContainer(out _, out var batchKey);
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one")) wh.Execute("update wh_delivery_batch set bill_no = @value where _key = @key", new { value = "D" + pallet, key = batchKey });
+            var head = Web.Ok(Web.Call(WebPrograms.Wms, "WhSalesReturn/ReturnSerials?profile=" + P.Profile + "&pallet_nbr=" + pallet + "1&batchKey=" + batchKey, ticket: P.Ticket));
+            Assert.StartsWith("SaleOut", Cell("select bill_code from wh_sales_return_head where _key = @value", (string)head["key"]));
         }
 
         [Fact]
