@@ -321,6 +321,11 @@ namespace Tests
             var body = new { data = new { data = new[] { new { serial_nbr = serial, final_grade = "A", pmax = "548.4" } } } };
             Web.Ok(Web.Call(WebPrograms.MesGroup, "OutSource/UploadIvData?profile=" + P.Profile, body, P.Ticket));
             using (var db = OneProgram.GetSource("mes_group")) Assert.Equal("548.4", db.Query("select pmax from outsourceelandivdate where serial_nbr = @serial", new { serial }).Text(0, 0));
+            // Its EL picture goes to the FILES server (its stand-in), and the module keeps the path.
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "OutSource/SaveOutSourceAttachment?profile=" + P.Profile + "&serial=" + serial + "&ext=png&type=EL", Picture(), P.Ticket));
+            using (var db = OneProgram.GetSource("mes_group"))
+            using (var client = new HttpClient())
+                Assert.Equal(Picture(), client.GetByteArrayAsync("http://127.0.0.1:8096" + db.Query("select el_path from outsourceelandivdate where serial_nbr = @serial", new { serial }).Text(0, 0)).Result);
             Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "OutSource/UploadIvData?profile=" + P.Profile, body)["message"]);
         }
 

@@ -159,6 +159,24 @@ namespace Tests
             Assert.Equal(("夜班", "20:00:00", 1, 1L), (shift.ShiftDesc, shift.StartTime, shift.IsNextDay, shift.Enabled));
         }
 
+        // 42: an EL picture goes through Poly/UploadEl to the FILES server (its stand-in, setting files-api), and the poly DB keeps its path.
+        [Fact]
+        public void ElPictureReachesTheFilesServer()
+        {
+            Run("mes_factory", "delete from el where aiid = 900001");
+            Assert.Equal("ok", Call("Poly", "InsertEl", new[] { new { aiid = 900001, serial_nbr = "MS-EL1", el_grade = "A", el_stamp = 1714521600000 } }).Status);
+            var picture = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+            var files = FilesServer.Program.Start("http://127.0.0.1:18096", Path.Combine(AppContext.BaseDirectory, "ms-files"));
+            try
+            {
+                Assert.Equal("ok", Call("Poly", "UploadEl", new { aiid = 900001, ext = "png", base64 = Convert.ToBase64String(picture) }).Status);
+                var el = Read<One.MesFactory.El>("mes_factory", "select * from el where aiid = 900001").Single();
+                Assert.Equal(2, el.el_img_status);
+                using (var client = new System.Net.Http.HttpClient()) Assert.Equal(picture, client.GetByteArrayAsync("http://127.0.0.1:18096" + el.el_urlpath).Result);
+            }
+            finally { files.StopAsync().Wait(); }
+        }
+
         // 43: a raw-material batch task of the WMS goes through Rm/TaskList into the MES batches, and is marked finished.
         [Fact]
         public void BatchTaskReachesTheMes()
