@@ -87,6 +87,7 @@ namespace NccServer
             {
                 var request = JsonNode.Parse(await new StreamReader(context.Request.Body).ReadToEndAsync());
                 var args = request?["Args"];
+                if (args == null) return Results.Json(new { code = 400, message = "缺少 Args。" });
                 string result;
                 try
                 {
@@ -95,7 +96,7 @@ namespace NccServer
                         case "PubEncrypt":
                             using (var rsa = RSA.Create())
                             {
-                                rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String((string)args["rsaPublicKey"]), out _);
+                                rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String((string)args["rsaPublicKey"] ?? ""), out _);
                                 result = Convert.ToBase64String(rsa.Encrypt(Encoding.UTF8.GetBytes((string)args["encryptStr"] ?? ""), RSAEncryptionPadding.Pkcs1));
                             }
                             break;
@@ -106,7 +107,7 @@ namespace NccServer
                             return Results.Json(new { code = 404, message = "不支持的函数 " + (string)request?["Func"] + "。" });
                     }
                 }
-                catch (Exception ex) when (ex is FormatException || ex is CryptographicException || ex is NullReferenceException)
+                catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
                 {
                     return Results.Json(new { code = 400, message = ex.Message });
                 }
