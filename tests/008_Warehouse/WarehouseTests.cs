@@ -126,14 +126,20 @@ namespace Tests
         {
             Run("mes_level2_iface", "delete from el where serial_nbr like 'WT-E%'");
             Run("mes_main", "delete from defects where serial_nbr like 'WT-E%'");
-            Run("mes_level2_iface", "insert into el (serial_nbr, process_code, wks_visit_date) values ('WT-E1', 'HEL', '2031-06-01 08:10'), ('WT-E2', 'HEL', '2031-06-01 08:20'), ('WT-E3', 'HEL', '2031-06-01 09:30'), ('WT-E4', 'QEL', '2031-06-01 09:40')");
+            Run("mes_main", "delete from config_workstation where wks_id = 'WT-KE'");
+            Run("mes_level2_iface", "insert into el (serial_nbr, process_code, wks_id, wks_visit_date) values ('WT-E1', 'HEL', 'WT-KE', '2031-06-01 08:10'), ('WT-E2', 'HEL', 'WT-KE', '2031-06-01 08:20'), ('WT-E3', 'HEL', 'WT-KE', '2031-06-01 09:30'), ('WT-E4', 'QEL', 'WT-KE', '2031-06-01 09:40')");
             Run("mes_main", "insert into defects (serial_nbr, defect_type_id) values ('WT-E1', 1), ('WT-E1', 2), ('WT-E4', 1)");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code, area_code) values ('WT-KE', 'HEL', '96')");
             Serve();
 
             var data = Get("api/home/rateOfMolding?begin=2031-06-01 08:00&end=2031-06-01 10:00")["data"];
 
             Assert.Equal(new[] { (1.0, 2.0), (1.0, 1.0) }, data["inCurrent"].Select(x => ((double)x["Numerator"], (double)x["Denominator"])).ToArray());
             Assert.Equal((2.0, 3.0), ((double)data["current"]["Numerator"], (double)data["current"]["Denominator"]));
+            // The home board's day: 2 of the workshop's 4 EL-tested modules without defects, none the day before; no welding or cleaning.
+            var board = Post("api/homeBoard/getData", "{ \"WorkShopId\": 96, \"SearchBeginTime\": \"2031-06-01\" }")["data"];
+            Assert.Equal(("50.00%", 1, "50.00%", 1), ((string)board["CurrentMonthRate"], (int)board["CurrentMonthGrow"], (string)board["CurrentMonthThanRate"], (int)board["CurrentMonthThanGrow"]));
+            Assert.Equal(("0.00%", "0%", "0.00%"), ((string)board["StringCrowRate"], (string)board["OnceRatePercent"], (string)board["StraightRatePercent"]));
         }
 
         [Fact]

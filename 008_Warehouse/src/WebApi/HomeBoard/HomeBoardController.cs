@@ -99,41 +99,41 @@ namespace Warehouse.WebApi.HomeBoard
 
             var powerTrend = GetPowerTrend(model);
 
-            // The four rate groups share one shape: the current value, its growth, and a
-            // comparison value with its growth.
-            var currentMonthRate = finishProductRate.rate;
-            var currentMonthGrow = finishProductRate.grow;
-            var currentMonthThanRate = finishProductRate.thanRate;
-            var currentMonthThanGrow = finishProductRate.thanGrow;
+            // Each rate group holds the current value, its trend, and the change from the
+            // previous day with its trend, each group under names of its own.
+            var currentMonthRate = finishProductRate.value;
+            var currentMonthGrow = finishProductRate.status;
+            var currentMonthThanRate = finishProductRate.compare;
+            var currentMonthThanGrow = finishProductRate.cstatus;
 
-            var stringCrowRate = stringRate.rate;
-            var stringCrowGrow = stringRate.grow;
-            var stringCrowThanRate = stringRate.thanRate;
-            var stringCrowThanGrow = stringRate.thanGrow;
+            var stringCrowRate = stringRate.result;
+            var stringCrowGrow = stringRate.icon;
+            var stringCrowThanRate = stringRate.resultDiff;
+            var stringCrowThanGrow = stringRate.iconDiff;
 
-            var onceRatePercent = onceRate.rate;
-            var onceRateGrow = onceRate.grow;
-            var onceRateThanRate = onceRate.thanRate;
-            var onceRateThanGrow = onceRate.thanGrow;
+            var onceRatePercent = onceRate.BeforeOnceDefectRate;
+            var onceRateGrow = onceRate.boforeOnceRateFlag;
+            var onceRateThanRate = onceRate.RateComparisonBeforeDay;
+            var onceRateThanGrow = onceRate.onceRateFlag;
 
-            var straightRatePercent = straightRate.rate;
-            var straightRateGrow = straightRate.grow;
-            var straightRateThanRate = straightRate.thanRate;
-            var straightRateThanGrow = straightRate.thanGrow;
+            var straightRatePercent = straightRate.straightRate;
+            var straightRateGrow = straightRate.straightRateTrend;
+            var straightRateThanRate = straightRate.straightRateDiffer;
+            var straightRateThanGrow = straightRate.straightRateDifferTrend;
 
             var stringData = stringChart;
 
-            var straightData = straightChart.dataInfo;
+            var straightData = straightChart.analyes;
 
-            var badPowerInfo = badChart.list;
+            var badPowerInfo = badChart.data;
 
-            var stationNameInfo = stationCapacity.list;
+            var stationNameInfo = stationCapacity.data;
 
-            var workOrderCode = workOrderFinishProcess.list;
+            var workOrderCode = workOrderFinishProcess.data;
 
-            var stationoInWorkInfo = stationInWork.list;
+            var stationoInWorkInfo = stationInWork.data;
 
-            var powerList = powerTrend.list;
+            var powerList = powerTrend.data;
 
             // The property names are the JSON keys the dashboard reads, so renaming one changes
             // the response contract.
