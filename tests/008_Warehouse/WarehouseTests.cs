@@ -164,6 +164,8 @@ namespace Tests
 
             Assert.Equal(new[] { ("WT-S1", 551.2), ("WT-S2", 549.8) }, data.Select(x => ((string)x["serial_nbr"], (double)x["pmax"])).ToArray());
             Assert.Empty(Body(new PackOutputNewController().QueryInfoRRNew(new PackOutputNewModel { PalletNum = "WT-P1", TestTimeBegin = "2031-05-02" }))["data"]);
+            var rows = Body(new PackOutputController().QueryInfo(JObject.Parse("{ containerno: '', lotno: '', palletno: 'WT-P1 WT-P9', workorder: ['WT-WO1'] }")));
+            Assert.Equal(new[] { "WT-S1", "WT-S2" }, rows.Select(x => (string)x["serial_nbr"]).ToArray());
         }
 
         [Fact]

@@ -20,13 +20,13 @@ namespace Warehouse.WebApi
            string endtime = para.endtime;
            string checkno = para.checkno;
            string workshop = para.workshop;
-           string containerno= Regex.Replace(para.containerno , @"\s", " ");
+           string containerno= Regex.Replace((string)para.containerno , @"\s", " ");
            string containerno_ = "'" + containerno.Replace("'", "''").Replace(" ", "','") + "'";
-           string lotno= Regex.Replace(para.lotno, @"\s", " ");
+           string lotno= Regex.Replace((string)para.lotno, @"\s", " ");
            string lotno_ = "'" + lotno.Replace("'", "''").Replace(" ", "','") + "'";
-           string palletno= Regex.Replace(para.palletno, @"\s", " ");
+           string palletno= Regex.Replace((string)para.palletno, @"\s", " ");
            string palletno_ = "'" + palletno.Replace("'", "''").Replace(" ", "','") + "'";
-           List<string> workorder = para.workorder;
+           List<string> workorder = para.workorder?.ToObject<List<string>>();
            List<Object> list = (List<Object>)Pot.QueryInfo(workshop, begintime, endtime, lotno_, containerno_, palletno_, checkno,workorder);
            return Json(list);
         }
