@@ -349,6 +349,11 @@ namespace Tests
             var refused = Body(new AccountController().Login(JObject.Parse("{ username: 'wh-t', password: 'wrong' }")));
             Assert.Equal(("401", "fail"), ((string)refused["code"], (string)refused["status"]));
             Assert.Null(refused["jwt"]);
+
+            // A blocked menu leaves the menus of the roles until it is unblocked (the forms the board posts).
+            Assert.Contains("/wh/stock", Body(new AccountController().AddAppMenuBlock(JObject.Parse("{ path: '/wh/stock' }")))["data"]["paths"].ToObject<string[]>());
+            Assert.Empty(Body(new AccountController().Login(JObject.Parse("{ username: 'wh-t', password: 's3cret' }")))["menuPaths"]);
+            Assert.DoesNotContain("/wh/stock", Body(new AccountController().DeleteAppMenuBlock(JObject.Parse("{ path: '/wh/stock' }")))["data"]["paths"].ToObject<string[]>());
         }
 
         [Fact]

@@ -114,7 +114,7 @@ namespace Warehouse.WebApi
         [HttpPost]
         [Route("api/account/addAppMenuBlocked")]
         public IHttpActionResult AddAppMenuBlock(dynamic args) {
-            return AddAppMenuBlocked(args.path);
+            return AddAppMenuBlocked((string)args.path);
         }
 
         [HttpGet]
