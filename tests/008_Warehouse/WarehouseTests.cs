@@ -383,6 +383,18 @@ namespace Tests
         }
 
         [Fact]
+        public void LclStockInConditionsAreSavedAndReadBack()
+        {
+            Run("wh", "delete from tclosecondition where kind = 'LCL'");
+            Serve();
+
+            Assert.Equal("更新成功", (string)Post("api/CloseCondition/UpdateLCLInfoNew", "{ \"SelectKg\": [\"功率\", \"颜色\"] }")["data"]);
+
+            var keys = Post("api/CloseCondition/SearchConsolidationInfo", "{}")["data"]["keyList"].Where(x => (bool)x["value"]).Select(x => (string)x["key"]);
+            Assert.Equal(new[] { "功率", "颜色" }, keys.ToArray());
+        }
+
+        [Fact]
         public void CtmMonthlyReportReadsTheMonthFromMesReport()
         {
             Run("mes_report", "delete from ctm_monthly where _key like 'wt-%'");

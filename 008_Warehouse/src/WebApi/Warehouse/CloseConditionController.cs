@@ -236,6 +236,7 @@ namespace Warehouse.WebApi.Warehouse
                 }
                 LCLcondition.createtime = DateTime.Now;
                 LCLcondition.operatorr = Request.Cookies["userid"];
+                DT.UpdateLCLCondition(LCLcondition);
                 return Success("更新成功");
             }
             catch (Exception ex)
