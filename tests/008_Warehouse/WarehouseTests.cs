@@ -395,6 +395,24 @@ namespace Tests
         }
 
         [Fact]
+        public void FirstPassYieldHasAColumnForEveryDayOfTheMonth()
+        {
+            Run("mes_main", "delete from config_workstation where wks_id in ('WT-FE', 'WT-FQ')");
+            Run("mes_level2_iface", "delete from el where serial_nbr like 'WT-F%'");
+            Run("mes_main", "delete from qc_visit where serial_nbr like 'WT-F%'");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code, area_code) values ('WT-FE', 'HEL', 'WF'), ('WT-FQ', 'N60', 'WF')");
+            Run("mes_level2_iface", "insert into el (serial_nbr, wks_id, el_grade, wks_visit_date) values ('WT-F1', 'WT-FE', 'Q1', '2031-03-02 09:00'), ('WT-F2', 'WT-FE', 'Q2', '2031-03-02 10:00'), ('WT-F3', 'WT-FE', 'Q1', '2031-03-31 23:00')");
+            Run("mes_main", "insert into qc_visit (serial_nbr, wks_id, exterior_grade, create_date) values ('WT-F1', 'WT-FQ', 'Q0', '2031-03-05 09:00'), ('WT-F2', 'WT-FQ', 'Q2', '2031-03-05 10:00')");
+
+            // Rows: EL tested, EL Q2, QC checked, Q0, Q2, Q3, first-pass %, product %; a column for each day, each week from its Monday and the month.
+            var rows = Body(new FirstPassYieldController().FirstPassYield(JObject.Parse("{ workshop: 'WF', time: '2031-03' }")));
+
+            Assert.Equal(31 + 4 + 1, ((JObject)rows[0]).Count);
+            Assert.Equal(("2", "0", "1", "3"), ((string)rows[0]["2031/03/02"], (string)rows[0]["2031/03/03"], (string)rows[0]["2031/03/31"], (string)rows[0]["3月"]));
+            Assert.Equal(("50.00", "2", "50.00"), ((string)rows[6]["2031/03/02"], (string)rows[2]["第一周"], (string)rows[7]["2031/03/05"]));
+        }
+
+        [Fact]
         public void CtmMonthlyReportReadsTheMonthFromMesReport()
         {
             Run("mes_report", "delete from ctm_monthly where _key like 'wt-%'");

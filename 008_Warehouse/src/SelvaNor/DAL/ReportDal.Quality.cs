@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SelvaNor.DAL
 {
@@ -120,23 +121,26 @@ order by v.wks_visit_date";
         }
 
         /// <summary>
-        /// 一次合格率（按月逐日）：EL 测试数与 Q2 数、终检（QC）数与 Q0/Q2/Q3 数，EL 一次合格率与终检成品率（%）。time 为 yyyy-MM。
+        /// 一次合格率（按月逐日，该月每天一行，没有数据的天为 0）：EL 测试数与 Q2 数、终检（QC）数与 Q0/Q2/Q3 数，EL 一次合格率与终检成品率（%）。time 为 yyyy-MM。
         /// </summary>
         public string FirstPassYieldSql(string workshop, string time)
         {
             var month = (time ?? "").Length >= 7 ? time.Substring(0, 7).Replace('/', '-') : time;
             var area = And("c.area_code", "=", workshop);
-            return @"select coalesce(e.datetimes, q.datetimes) as datetimes, isnull(e.allelqty, 0) as allelqty, isnull(e.elq2qty, 0) as elq2qty,
+            var first = System.DateTime.ParseExact(month + "-01", "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+            var days = string.Join(" union all ", Enumerable.Range(0, System.DateTime.DaysInMonth(first.Year, first.Month)).Select(i => "select " + Q(first.AddDays(i).ToString("yyyy'/'MM'/'dd")) + " as datetimes"));
+            return @"select d.datetimes, isnull(e.allelqty, 0) as allelqty, isnull(e.elq2qty, 0) as elq2qty,
   isnull(q.allfqcqty, 0) as allfqcqty, isnull(q.q0fqcqty, 0) as q0fqcqty, isnull(q.q2fqcqty, 0) as q2fqcqty, isnull(q.q3fqcqty, 0) as q3fqcqty,
   case when isnull(e.allelqty, 0) = 0 then 0 else cast(round((e.allelqty - e.elq2qty) * 100.0 / e.allelqty, 2) as numeric(20,2)) end as firstpass,
   case when isnull(q.allfqcqty, 0) = 0 then 0 else cast(round(q.q0fqcqty * 100.0 / q.allfqcqty, 2) as numeric(20,2)) end as productpass
-from (
+from (" + days + @") d
+left join (
     select convert(varchar(10), el.wks_visit_date, 111) as datetimes, count(*) as allelqty, count(case when el.el_grade = 'Q2' then 1 end) as elq2qty
     from mes_level2_iface.dbo.el el
     left join mes_main.dbo.config_workstation c on c.wks_id = el.wks_id
     where convert(varchar(7), el.wks_visit_date, 120) = " + Q(month) + area + @"
     group by convert(varchar(10), el.wks_visit_date, 111)
-) e
+) e on e.datetimes = d.datetimes
 left join (
     select convert(varchar(10), qv.create_date, 111) as datetimes, count(*) as allfqcqty, count(case when qv.exterior_grade = 'Q0' then 1 end) as q0fqcqty,
       count(case when qv.exterior_grade = 'Q2' then 1 end) as q2fqcqty, count(case when qv.exterior_grade = 'Q3' then 1 end) as q3fqcqty
@@ -144,8 +148,8 @@ left join (
     left join mes_main.dbo.config_workstation c on c.wks_id = qv.wks_id
     where convert(varchar(7), qv.create_date, 120) = " + Q(month) + area + @"
     group by convert(varchar(10), qv.create_date, 111)
-) q on q.datetimes = e.datetimes
-order by datetimes";
+) q on q.datetimes = d.datetimes
+order by d.datetimes";
         }
 
         /// <summary>线位：订单、工单组件不良的位置与次数。</summary>
