@@ -43,7 +43,7 @@ namespace One.Wms.WhDelivery
 
             var result = accessor.InTransaction(() =>
             {
-                return "";
+                return accessor.Update(info);
             });
 
             if (!ncclog.IsEmpty())
