@@ -23,6 +23,15 @@ CREATE TABLE IF NOT EXISTS `Scada2_ATWStringer_Data` (
   `ReadTime` datetime
 );
 
+CREATE TABLE IF NOT EXISTS `Scada2_CommonHistoryData` (
+  `EquipmentCode` varchar(191),
+  `CreationTime` datetime,
+  `ReadTime` datetime,
+  `Timestamp` varchar(191),
+  `Address` varchar(191),
+  `Data` varchar(191)
+);
+
 CREATE TABLE IF NOT EXISTS `Scada2_JCZKJ_Data` (
   `Id` bigint,
   `EquipmentCode` varchar(191),

@@ -296,11 +296,10 @@ namespace One.MesReport.Cron
                                     }
                                 }
                             }
-                            // This loop stops before the end hour, and it does nothing when the
-                            // end hour is not greater than the begin hour. For a shift that
-                            // crosses midnight, today's hours are therefore not added here, and
-                            // the total holds only the pre-midnight part.
-                            for (int i = shift.BeginDateTime.Hour; i < shift.EndDateTime.Hour; i++)
+                            // Today's hours of the shift are added: from its start hour (from
+                            // midnight when it began the day before) up to its end hour (through
+                            // 23 when it ends after today), beside the pre-midnight part above.
+                            for (int i = shift.BeginDateTime < today00h00 ? 0 : shift.BeginDateTime.Hour; i < (shift.EndDateTime.Date > today00h00 ? 24 : shift.EndDateTime.Hour); i++)
                             {
                                 item.Yield += ctsumhour[i];
                                 item.DurationBaoyang += run_th[i];

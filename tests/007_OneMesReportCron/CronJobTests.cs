@@ -72,6 +72,35 @@ namespace Tests
         }
 
         [Fact]
+        public void TelratraWelderBoardSumsTheNightShiftBeforeMidnight()
+        {
+            // The local clock is set (through TZ) to 22:00-22:59, in the night shift (20:00 to 08:00).
+            var offset = (22 - DateTime.UtcNow.Hour + 36) % 24 - 12;
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", offset == 0 ? "Etc/GMT" : offset > 0 ? "Etc/GMT-" + offset : "Etc/GMT+" + -offset);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Use("telratra");
+                var now = DateTime.Now;
+                Run("GalvevexSCADA", "delete from Scada2_CommonHistoryData where EquipmentCode = 'TL01'");
+                // Hourly output of hours 19, 20 and 21 (ZR700+h and ZR724+h) and the production time of hour 20 (ZR871) in the latest snapshot.
+                Run("GalvevexSCADA", "insert into Scada2_CommonHistoryData (EquipmentCode, CreationTime, ReadTime, Timestamp, Address, Data) values ('TL01', @p0, @p0, @p1, 'ZR719', '77'), ('TL01', @p0, @p0, @p1, 'ZR720', '30'), ('TL01', @p0, @p0, @p1, 'ZR744', '5'), ('TL01', @p0, @p0, @p1, 'ZR721', '40'), ('TL01', @p0, @p0, @p1, 'ZR871', '600')", now.AddSeconds(-1), now.AddSeconds(-1).ToString("yyyyMMddHHmmssfff"));
+                Run("mes_report", "delete from welding_shiftly_info where _device_code = 'TL01'");
+
+                new 焊接机看板_telratra();
+
+                var info = Read<WeldingShiftlyInfo>("mes_report", "select * from welding_shiftly_info where _device_code = 'TL01'").Single();
+                Assert.Equal(("夜班", 75L, 600d), (info.Shift, info.Yield, info.DurationShengchan));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void DailyDefectsCountEachProductionDay()
         {
             Use("test");
