@@ -151,6 +151,27 @@ namespace Tests
         }
 
         [Fact]
+        public void CtmMonthlyTheoryPowerIsTheCellPowerOfHalfTheCells()
+        {
+            Use("valbenex");
+            Run("mes_main", "delete from wo_mfg where workorder = 'CT-WO'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'CT-%'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr like 'CT-%'");
+            Run("mes_main", "delete from trace_componnet_lot where serial_nbr like 'CT-%'");
+            Run("mes_main", "delete from config_mat_cell_attr where part_nbr = 'CT-CELL'");
+            Run("mes_main", "insert into wo_mfg (workorder, sale_order, cell_qty) values ('CT-WO', 'CT-SO', '144')");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder, power_grade) values ('CT-1', 'CT-WO', '570'), ('CT-2', 'CT-WO', '570')");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, pmax, wks_visit_date) values ('CT-1', 570.2, '2022-01-10 10:00'), ('CT-2', 574.6, '2022-01-11 10:00')");
+            Run("mes_main", "insert into trace_componnet_lot (serial_nbr, part_type, part_nbr, lot_nbr) values ('CT-1', 'CELL', 'CT-CELL', 'CT-LOT'), ('CT-2', 'CELL', 'CT-CELL', 'CT-LOT')");
+            Run("mes_main", "insert into config_mat_cell_attr (part_nbr, lot_nbr, attr_code, attr_value) values ('CT-CELL', 'CT-LOT', 'cell_uop', '8')");
+
+            new CTM月度汇总_瞩日();
+
+            var summary = Read<CtmMonthly>("mes_report", "select * from ctm_monthly where _year = 2022 and _month = 1 and WoCode = 'CT-WO'").Single();
+            Assert.Equal((576d, 0.9938), (summary.TheoryPower, summary.CTM));
+        }
+
+        [Fact]
         public void ScadaDeviceTypesAreKeptInTheReport()
         {
             Use("test");

@@ -88,7 +88,7 @@ order by iv.wks_visit_date";
                 var power = first["power_grade"] as string;
                 var nominal = NumberUtility.Double(power);
                 var average = pmaxes.Average();
-                var theory = cellUop * cellQty;
+                var theory = cellUop * ((int)cellQty / 2);
 
                 var summary = new CtmMonthly
                 {
