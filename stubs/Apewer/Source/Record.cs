@@ -10,6 +10,9 @@ namespace Apewer.Source
     public abstract class Record : IRecord
     {
 
+        /// <summary>A new record has its key at once, also one read from JSON without a key: callers hand it on before the record is saved (a pallet's key to its modules).</summary>
+        protected Record() => ResetKey();
+
         [Column("_key", ColumnType.NVarChar, 191)]
         public virtual string Key { get; set; }
 
