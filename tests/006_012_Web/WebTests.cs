@@ -213,7 +213,8 @@ namespace Tests
         public void WhDeliveryConfirmsAnOtherStockOut()
         {
             var pallet = StockIn();
-            var bill = new { data = new { bill_type = "T1", stock_id = "S01", bill_date = "2024-05-02", entry = new[] { new { pallet_key = Cell("select _key from wh_pack_pallets where pallet_nbr = @value", pallet), pallet_nbr = pallet } } } };
+            // A new bill posts its empty key.
+            var bill = new { data = new { Key = "", bill_type = "T1", stock_id = "S01", bill_date = "2024-05-02", entry = new[] { new { pallet_key = Cell("select _key from wh_pack_pallets where pallet_nbr = @value", pallet), pallet_nbr = pallet } } } };
             var key = (string)Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/WhOtherStockOutSave?profile=" + P.Profile, bill, P.Ticket))["key"];
             Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/setWhOtherStockOutEntryStatus?profile=" + P.Profile, new { data = new { Key = key, bill_type = "T1", bill_date = "2024-05-03", remark = "确认" } }, P.Ticket));
             Assert.Equal("2|2024-05-03|确认", Cell("select concat(status, '|', bill_date, '|', remark) from wh_other_stockout where _key = @value", key));
