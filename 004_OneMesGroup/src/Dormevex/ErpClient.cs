@@ -18,10 +18,10 @@ namespace One.MesGroup.Dormevex
         const string ShpOrdService = "ShpOrdService.ashx";
 
         /// <summary>ERP 的原点，Web 应用程序的根路径。</summary>
-        public string Origin80 { get; } = "http://203.0.113.50";
+        public string Origin80 { get; } = OneProgram.Settings("dormevex-erp-url") ?? "http://203.0.113.50";
 
         /// <summary>ERP 的原点，Web 应用程序的根路径。</summary>
-        public string Origin8008 { get; } = "http://203.0.113.50:8008";
+        public string Origin8008 { get; } = OneProgram.Settings("dormevex-erp-url-8008") ?? "http://203.0.113.50:8008";
 
         /// <summary>分配给 MES 的账套。</summary>
         public string Contract { get; } = "JDGN";

@@ -18,7 +18,7 @@ namespace One.MesGroup.Peldanor {
         /// HTTP timeout, in milliseconds (10 seconds).
         /// </summary>
         private const int timeout = 10000;
-        private static readonly string urlprefix = "http://203.0.113.10";
+        private static readonly string urlprefix = OneProgram.Settings("peldanor-erp-url") ?? "http://203.0.113.10";
         private static readonly string clientid = "<client-id>";
         private static readonly string clientsecret = "<client-secret>";
 

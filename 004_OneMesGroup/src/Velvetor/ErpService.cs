@@ -45,7 +45,7 @@ namespace One.MesGroup.Velvetor
         {
             if (OneProgram.ProfileName == "telvofen")
             {
-                Client = new ErpClient("http://192.168.1.234/ERPAPI", 180000);
+                Client = new ErpClient(OneProgram.Settings("velvetor-erp-url") ?? "http://192.168.1.234/ERPAPI", 180000);
             }
         }
 

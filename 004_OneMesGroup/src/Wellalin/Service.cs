@@ -20,9 +20,10 @@ namespace One.MesGroup.Wellalin
         Poly.Factory Factory;
         Accessor _accessor;
         /// <summary>
-        /// Always empty in this code, so every cart-service URL built from it is a relative path.
+        /// The AGV system's root, from the setting wellalin-agv-host; without it every cart-service
+        /// URL built from it is a relative path.
         /// </summary>
-        public readonly string AgvHost = "";
+        public readonly string AgvHost = OneProgram.Settings("wellalin-agv-host") ?? "";
         public Service() : base() => Construct();
         public Service(Apewer.Source.IDbClient source) : base(new Accessor(source)) => Construct();
         public override void Dispose()
