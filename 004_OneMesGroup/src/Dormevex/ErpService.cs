@@ -144,9 +144,8 @@ where p.pallet_nbr in ({pallets.Map(x => $"'{x?.Replace("'", "''")}'").Join(", "
                 WAREHOUSE_ID = x.WAREHOUSE_ID,
                 WAREHOUSE_DESC = x.WAREHOUSE_DESC,
             });
-            // ToDictionary throws on duplicate keys, so locations sharing a warehouse and group
-            // make this throw instead of being merged.
-            var dict = groups.ToDictionary(x => x.WAREHOUSE_ID + "|" + x.LOCATION_GROUP);
+            // Locations sharing a warehouse and group are merged into the first of them.
+            var dict = groups.GroupBy(x => x.WAREHOUSE_ID + "|" + x.LOCATION_GROUP).ToDictionary(x => x.Key, x => x.First());
             var groups_ = dict.Values.ToArray();
             return groups_;
         }
