@@ -275,6 +275,17 @@ namespace Apewer
 
         static JsonSerializer Serializer => JsonSerializer.Create(Settings);
 
+        /// <summary>The serializer of Object&lt;T&gt;: a text member takes a JSON object or array as its JSON text.</summary>
+        static JsonSerializer ObjectSerializer
+        {
+            get
+            {
+                var serializer = JsonSerializer.Create(Settings);
+                serializer.Converters.Add(new TextConverter());
+                return serializer;
+            }
+        }
+
         void Replace(JToken token)
         {
             if (_property != null) _property.Value = token;
@@ -370,7 +381,7 @@ namespace Apewer
                 }
                 token = renamed;
             }
-            try { return token.ToObject(type, Serializer); }
+            try { return token.ToObject(type, ObjectSerializer); }
             catch
             {
                 if (token is JValue jv) { try { return System.Convert.ChangeType(jv.Value, Nullable.GetUnderlyingType(type) ?? type); } catch { } }
@@ -420,6 +431,24 @@ namespace Apewer
                 }
                 serializer.Serialize(writer, type.GetMethod("Origin").Invoke(value, null));
             }
+
+        }
+
+        /// <summary>Reads a JSON object or array into a text member as its JSON text (004's Velvetor.ErpClient reads the ERP's Data so).</summary>
+        class TextConverter : JsonConverter
+        {
+
+            public override bool CanConvert(Type objectType) => objectType == typeof(string);
+
+            public override bool CanWrite => false;
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                var token = JToken.ReadFrom(reader);
+                return token is JContainer ? token.ToString(Formatting.None) : (string)token;
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
 
         }
 
