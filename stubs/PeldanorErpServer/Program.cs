@@ -83,6 +83,6 @@ namespace PeldanorErpServer
             return app;
         }
 
-        static IResult Answer(bool success, string message, string data = null) => Results.Json(new { ResCode = success ? 0 : 1, Success = success, ResMsg = message, Data = data });
+        static IResult Answer(bool success, string message, string data = null) => Results.Json(new JsonObject { ["ResCode"] = success ? 0 : 1, ["Success"] = success, ["ResMsg"] = message, ["Data"] = data });
     }
 }

@@ -42,7 +42,8 @@ namespace VelvetorErpServer
             var sequence = 0;
             var reportLines = new ConcurrentDictionary<long, double>();
 
-            app.MapPost("/ERPAPI/{service}/{function}", async (HttpContext context, string service, string function) =>
+                        // The client joins its prefix and path each with a slash of its own (ERPAPI//CompRpt/...): empty segments are skipped.
+            app.MapPost("/ERPAPI/{**path}", async (HttpContext context, string path) =>
             {
                 var data = JsonNode.Parse(File.ReadAllText(dataFile));
                 var body = JsonNode.Parse(await new StreamReader(context.Request.Body).ReadToEndAsync()) as JsonObject ?? new JsonObject();
@@ -59,7 +60,7 @@ namespace VelvetorErpServer
                 else if (lines.Any(x => Quantity(x["RcvQty"] ?? x["Qty"] ?? x["IssueQty"]) <= 0)) error = "单据行的数量必须大于零。";
                 if (error != null) return Answer(error);
 
-                switch (service + "/" + function)
+                switch (string.Join("/", path.Split('/', StringSplitOptions.RemoveEmptyEntries)))
                 {
                     case "CompRpt/CreateCompRptSrv":
                         if (lines.Sum(x => Quantity(x["RcvQty"])) != Quantity(body["RcvQty"])) return Answer("行数量之和不等于入库数量。");

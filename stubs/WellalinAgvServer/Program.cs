@@ -4,9 +4,8 @@
 // SupplierDesc} and UpdateParentBatchInfo {MatCode, BatchNumber, Count} keep the material, supplier or parent batch
 // (in memory) when its code is given (and, for a batch, a count above zero). MesToCallMaterial {Line, WksId,
 // SubBatchNumber, Cover} sends a cart to the workstation when the line and its workstation are in its JSON file
-// ({"lines":[{line, workstations:[...]}]}) and a sub-batch is given; a sub-batch already called to that workstation
-// is called again only with Cover. It answers {"State":1,"Message","ResultData": the task number}, or State -1 with
-// the reason in Message.
+// ({"lines":[{line, workstations:[...]}]}) and a sub-batch is given. It answers {"State":1,"Message","ResultData":
+// the task number}, or State -1 with the reason in Message.
 // Start: dotnet WellalinAgvServer.dll [--url=http://127.0.0.1:8100 | --port=8100] [--data=wellalin.json]
 using System;
 using System.Collections.Concurrent;
@@ -38,7 +37,6 @@ namespace WellalinAgvServer
             builder.Logging.ClearProviders();
             var app = builder.Build();
             var records = new ConcurrentDictionary<string, JsonNode>();
-            var tasks = new ConcurrentDictionary<string, string>();
             var sequence = 0;
 
             app.MapPost("/api/OpenApi/{function}", async (HttpContext context, string function) =>
@@ -65,10 +63,7 @@ namespace WellalinAgvServer
                         if (line == null) return Answer("产线【" + Text("Line") + "】不存在。");
                         if (!line["workstations"].AsArray().Any(x => (string)x == Text("WksId"))) return Answer("产线【" + Text("Line") + "】没有机台【" + Text("WksId") + "】。");
                         if (Text("SubBatchNumber").Length == 0) return Answer("未指定子批。");
-                        var key = Text("WksId") + "|" + Text("SubBatchNumber");
-                        if (tasks.ContainsKey(key) && (bool?)body["Cover"] != true) return Answer("子批【" + Text("SubBatchNumber") + "】已叫料，任务【" + tasks[key] + "】。");
                         var task = "AGV" + DateTime.Now.ToString("yyyyMMdd") + Interlocked.Increment(ref sequence).ToString("0000");
-                        tasks[key] = task;
                         return Results.Json(new JsonObject { ["State"] = 1, ["Message"] = "已派车至机台【" + Text("WksId") + "】。", ["ResultData"] = task });
                     default:
                         return Results.NotFound();
