@@ -277,6 +277,60 @@ namespace Tests
             Assert.Equal("配置文件【nope】无效。", (string)Web.Call(WebPrograms.MesGroup, "MES/ListErpStock?profile=nope")["message"]);
         }
 
+        /// <summary>Adds the factory of the profile, with its MES on the store mes_main, unless it is there.</summary>
+        static void AddFactoryWithMes(string profile)
+        {
+            using (var poly = new One.MesGroup.Poly.Service())
+            {
+                if (poly.GetFactoryByProfile(profile)) return;
+                var mes = new One.MesGroup.Poly.Source { Profile = profile, Type = 1, Address = "127.0.0.1", Store = "mes_main", User = "one", Pass = "one" };
+                Assert.Null(poly.AddSource(mes));
+                Assert.Null(poly.AddFactory(new One.MesGroup.Poly.Factory { Profile = profile, Alias = profile, MesDB = mes.Key }));
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task MesListsTheStocksAndLocationsOfTheDormevexErp()
+        {
+            AddFactoryWithMes("norvanix");
+            // The ERP user is the MES account's name and nickname.
+            using (var auth = new Apewer.Source.MySql("127.0.0.1", "mes_auth", "one", "one"))
+            {
+                foreach (var statement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "mes_auth.sql")).Split(";\n").Where(x => x.Contains("CREATE TABLE"))) Assert.True(auth.Execute(statement).Success, statement);
+                Assert.True(auth.Execute("delete from df_user where username = @u", new { u = P.User }).Success);
+                Assert.True(auth.Execute("insert into df_user (username, nickname) values (@u, 'Web')", new { u = P.User }).Success);
+            }
+            // The programs' One.json points dormevex-erp-url and dormevex-erp-url-8008 at the stand-in's default address.
+            var erp = DormevexErpServer.Program.Start("http://127.0.0.1:8099", Path.Combine(AppContext.BaseDirectory, "dormevex.json"));
+            try
+            {
+                // Stocks are the ERP's warehouses and location groups, each once however many locations it holds.
+                var stocks = Web.Ok(Web.Call(WebPrograms.MesGroup, "MES/ListErpStock?profile=norvanix&username=" + P.User));
+                Assert.Equal(new[] { "1000|XBC001", "2000|XBC002" }, stocks.Select(x => (string)x["v"]));
+                var locations = Web.Ok(Web.Call(WebPrograms.MesGroup, "MES/ListErpLocation?profile=norvanix&username=" + P.User + "&stock=1000|XBC001"));
+                Assert.Equal(new[] { "01-01-01-B1", "01-01-02-B2" }, locations.Select(x => (string)x["v"]));
+                Assert.Equal("用户【nobody】的姓名无效。", (string)Web.Call(WebPrograms.MesGroup, "MES/ListErpStock?profile=norvanix&username=nobody")["message"]);
+            }
+            finally { await erp.StopAsync(); }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task MesCallsTheAgvToAWorkstation()
+        {
+            // The MES controller serves the AGV under the profile sylerex; the Wellalin service works on the factory 泉为.
+            AddFactoryWithMes("sylerex");
+            AddFactoryWithMes("泉为");
+            // The programs' One.json points wellalin-agv-host at the stand-in's default address.
+            var agv = WellalinAgvServer.Program.Start("http://127.0.0.1:8100", Path.Combine(AppContext.BaseDirectory, "wellalin.json"));
+            try
+            {
+                var called = Web.Ok(Web.Call(WebPrograms.MesGroup, "MES/CallAgv?profile=sylerex", new { Line = "L1", WksId = "N05-01", SubBatchNumber = "SB" + P.Id }));
+                Assert.StartsWith("AGV", (string)called["DATA"]);
+                Assert.Equal("产线【L1】没有机台【N05-09】。", (string)Web.Call(WebPrograms.MesGroup, "MES/CallAgv?profile=sylerex", new { Line = "L1", WksId = "N05-09", SubBatchNumber = "SB" + P.Id })["message"]);
+            }
+            finally { await agv.StopAsync(); }
+        }
+
         [Fact]
         public async System.Threading.Tasks.Task TestCallsTheJalvirioErpWithItsSignature()
         {
