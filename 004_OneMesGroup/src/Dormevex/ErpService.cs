@@ -145,7 +145,7 @@ where p.pallet_nbr in ({pallets.Map(x => $"'{x?.Replace("'", "''")}'").Join(", "
                 WAREHOUSE_DESC = x.WAREHOUSE_DESC,
             });
             // Locations sharing a warehouse and group are merged into the first of them.
-            var dict = groups.GroupBy(x => x.WAREHOUSE_ID + "|" + x.LOCATION_GROUP).ToDictionary(x => x.Key, x => x.First());
+            var dict = groups.ToDictionary(x => x.WAREHOUSE_ID + "|" + x.LOCATION_GROUP);
             var groups_ = dict.Values.ToArray();
             return groups_;
         }
