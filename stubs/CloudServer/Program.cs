@@ -5,7 +5,7 @@
 // Requests are in the Apewer API shape {"application","function","data"}. It keeps the last data of each
 // function per organisation in {data folder}/{org}/{function}.json and answers {"status":"ok","data":{"count":n}},
 // n being the items received; a request without an organisation key is refused.
-// Start: dotnet CloudServer.dll [--url=http://127.0.0.1:8094] [--data=cloud-data]
+// Start: dotnet CloudServer.dll [--url=http://127.0.0.1:8094 | --port=8094] [--data=cloud-data]
 using System;
 using System.IO;
 using System.Linq;
@@ -23,7 +23,7 @@ namespace CloudServer
         public static void Main(string[] args)
         {
             string Arg(string name) => args.FirstOrDefault(x => x.StartsWith(name))?.Substring(name.Length);
-            Start(Arg("--url=") ?? "http://127.0.0.1:8094", Arg("--data=") ?? Path.Combine(AppContext.BaseDirectory, "cloud-data")).WaitForShutdown();
+            Start(Arg("--url=") ?? "http://127.0.0.1:" + (Arg("--port=") ?? "8094"), Arg("--data=") ?? Path.Combine(AppContext.BaseDirectory, "cloud-data")).WaitForShutdown();
         }
 
         public static WebApplication Start(string url, string dataFolder)
