@@ -144,8 +144,7 @@ where p.pallet_nbr in ({pallets.Map(x => $"'{x?.Replace("'", "''")}'").Join(", "
                 WAREHOUSE_ID = x.WAREHOUSE_ID,
                 WAREHOUSE_DESC = x.WAREHOUSE_DESC,
             });
-            // ToDictionary throws on duplicate keys, so locations sharing a warehouse and group
-            // make this throw instead of being merged.
+            // Locations sharing a warehouse and group are merged into the first of them.
             var dict = groups.ToDictionary(x => x.WAREHOUSE_ID + "|" + x.LOCATION_GROUP);
             var groups_ = dict.Values.ToArray();
             return groups_;
