@@ -14,7 +14,8 @@ namespace Apewer.Source
     /// CAST(x AS type), WITH(NOLOCK), #temp tables, [WITH ..] SELECT .. INTO #t, IF OBJECT_ID('tempdb..#t') .. DROP TABLE #t,
     /// DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc, text + text, FOR XML PATH(''), "< =", UNION .. ORDER BY t.x,
     /// ISNUMERIC, the table functions Split/STRING_SPLIT(text, separator), PIVOT over a subquery, MariaDB's reserved words that T-SQL takes as names, SELECT name = x,
-    /// SET x += n, UPDATE t SET .. FROM .. JOIN .., integer / integer (DIV, where the operands are integer literals, columns or functions);
+    /// SET x += n, UPDATE t SET .. FROM .. JOIN .., integer / integer (DIV, where the operands are integer literals, columns or functions),
+    /// the catalog views sys.indexes, sys.all_objects and sysobjects;
     /// statements that follow each other without ";", BEGIN .. END blocks and IF .. ELSE (run as a compound statement).
     /// </summary>
     internal sealed class TSql
@@ -616,6 +617,17 @@ namespace Apewer.Source
         /// <summary>Words that may follow a table in FROM and are no alias.</summary>
         static readonly HashSet<string> Joins = new HashSet<string> { "left", "right", "inner", "outer", "cross", "full", "group", "order", "limit" };
 
+        /// <summary>Words after a table that start the next clause.</summary>
+        static readonly HashSet<string> Clauses = new HashSet<string> { "where", "join", "on", "union", "having" };
+
+        /// <summary>SQL Server's catalog views, as this store's information_schema holds them.</summary>
+        static readonly Dictionary<string, string> Catalog = new Dictionary<string, string>
+        {
+            ["indexes"] = "(select distinct index_name as name, table_name as object_id, index_name = 'PRIMARY' as is_primary_key, non_unique = 0 as is_unique from information_schema.statistics where table_schema = database())",
+            ["all_objects"] = "(select table_name as object_id, table_name as name, if(table_type = 'VIEW', 'V', 'U') as type from information_schema.tables where table_schema = database())",
+            ["sysobjects"] = "(select table_name as id, table_name as name, if(table_type = 'VIEW', 'V', 'U') as type from information_schema.tables where table_schema = database())",
+        };
+
         #endregion
 
         /// <summary>Writes the tokens from..to, rewritten.</summary>
@@ -865,6 +877,17 @@ namespace Apewer.Source
 
                     // db.dbo.t, dbo.t: the schema is dropped (each store is a database).
                     if (w == "dbo" && Is(next, ".")) { i = next; continue; }
+
+                    // SQL Server's catalog views sys.indexes, sys.all_objects and sysobjects: derived tables over the store's information_schema.
+                    var view = w == "sys" && Is(next, ".") ? Next(next) : w == "sysobjects" ? i : -1;
+                    if (view >= 0 && Catalog.TryGetValue(W(view), out var catalog))
+                    {
+                        var after = Next(view);
+                        var aliased = KindAt(after) == Kind.Word && !Joins.Contains(W(after)) && !Clauses.Contains(W(after));
+                        sb.Append(catalog).Append(aliased ? " " : " as " + W(view) + " ");
+                        i = view;
+                        continue;
+                    }
 
                     // DECLARE @x type [= value], ..: SET @x = value (NULL where none).
                     if (w == "declare" && KindAt(next) == Kind.Var)
