@@ -23,6 +23,15 @@ CREATE TABLE IF NOT EXISTS `Scada2_ATWStringer_Data` (
   `ReadTime` datetime
 );
 
+CREATE TABLE IF NOT EXISTS `Scada2_CommonHistoryData` (
+  `EquipmentCode` varchar(191),
+  `CreationTime` datetime,
+  `ReadTime` datetime,
+  `Timestamp` varchar(191),
+  `Address` varchar(191),
+  `Data` varchar(191)
+);
+
 CREATE TABLE IF NOT EXISTS `Scada2_JCZKJ_Data` (
   `Id` bigint,
   `EquipmentCode` varchar(191),
@@ -81,15 +90,6 @@ CREATE TABLE IF NOT EXISTS `XNStringer_IIoT_RealData` (
   `BadNumber` bigint,
   `A_BadNumber` bigint,
   `B_BadNumber` bigint
-);
-
-CREATE TABLE IF NOT EXISTS `Scada2_CommonHistoryData` (
-  `EquipmentCode` varchar(191),
-  `Address` varchar(191),
-  `Data` varchar(191),
-  `ReadTime` datetime,
-  `Timestamp` bigint,
-  `CreationTime` datetime
 );
 
 CREATE TABLE IF NOT EXISTS `Scada2_LBHLH_Data` (

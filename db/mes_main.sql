@@ -148,6 +148,10 @@ CREATE TABLE IF NOT EXISTS `New_WorkOrder_info` (
   `workorder` varchar(191),
   `sale_order` varchar(191)
 );
+ALTER TABLE `New_WorkOrder_info`
+  ADD COLUMN IF NOT EXISTS `completewh` bigint,
+  ADD COLUMN IF NOT EXISTS `completebin` bigint,
+  ADD COLUMN IF NOT EXISTS `product_code` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `NormalGear` (
   `WorkOrder` varchar(191),
@@ -225,7 +229,8 @@ ALTER TABLE `pack_pallets`
   ADD COLUMN IF NOT EXISTS `product_code_original` varchar(191),
   ADD COLUMN IF NOT EXISTS `power_grade_group_id` int,
   ADD COLUMN IF NOT EXISTS `pallet_station` varchar(191),
-  ADD COLUMN IF NOT EXISTS `operators` varchar(191);
+  ADD COLUMN IF NOT EXISTS `operators` varchar(191),
+  ADD COLUMN IF NOT EXISTS `material_code` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `qc_visit` (
   `serial_nbr` varchar(191),
@@ -296,7 +301,8 @@ ALTER TABLE `wo_mfg`
   ADD COLUMN IF NOT EXISTS `Order_Type` varchar(191),
   ADD COLUMN IF NOT EXISTS `power_grade_group_id` int,
   ADD COLUMN IF NOT EXISTS `plan_date` date,
-  ADD COLUMN IF NOT EXISTS `mod_color` varchar(191);
+  ADD COLUMN IF NOT EXISTS `mod_color` varchar(191),
+  ADD COLUMN IF NOT EXISTS `erpwork` varchar(191);
 
 -- Read by the sync client (009_OneMesSync).
 
@@ -448,7 +454,8 @@ ALTER TABLE `pack_material_lot`
   ADD COLUMN IF NOT EXISTS `operator` varchar(191),
   ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `supplier_code` varchar(191),
-  ADD COLUMN IF NOT EXISTS `second_supplier_code` varchar(191);
+  ADD COLUMN IF NOT EXISTS `second_supplier_code` varchar(191),
+  ADD COLUMN IF NOT EXISTS `mark` varchar(191);
 
 CREATE TABLE IF NOT EXISTS `MaterialBack` (`backNum` varchar(191));
 ALTER TABLE `MaterialBack`
@@ -763,3 +770,6 @@ CREATE TABLE IF NOT EXISTS `rule_CodeSectionConfig` (`CodingRule_Code` varchar(1
 CREATE TABLE IF NOT EXISTS `df_order_type` (`order_type` varchar(191), `descriptions` varchar(191));
 CREATE TABLE IF NOT EXISTS `serial_Distribute_log` (`serial_nbr` varchar(191), `workorder` varchar(191), `request_time` datetime, `wks_id` varchar(191), `vid` varchar(191));
 CREATE TABLE IF NOT EXISTS `serial_transwo_log` (`serial_nbr` varchar(191), `original_ex_wo` varchar(191), `new_ex_wo` varchar(191), `create_date` datetime, `username` varchar(191));
+
+-- Read by MesGroup.Api's Open controller (the factory's system variables).
+CREATE TABLE IF NOT EXISTS `system_variables` (`name` varchar(191), `value` varchar(191));

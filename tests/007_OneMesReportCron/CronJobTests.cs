@@ -72,6 +72,35 @@ namespace Tests
         }
 
         [Fact]
+        public void TelratraWelderBoardSumsTheNightShiftBeforeMidnight()
+        {
+            // The local clock is set (through TZ) to 22:00-22:59, in the night shift (20:00 to 08:00).
+            var offset = (22 - DateTime.UtcNow.Hour + 36) % 24 - 12;
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", offset == 0 ? "Etc/GMT" : offset > 0 ? "Etc/GMT-" + offset : "Etc/GMT+" + -offset);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Use("telratra");
+                var now = DateTime.Now;
+                Run("GalvevexSCADA", "delete from Scada2_CommonHistoryData where EquipmentCode = 'TL01'");
+                // Hourly output of hours 19, 20 and 21 (ZR700+h and ZR724+h) and the production time of hour 20 (ZR871) in the latest snapshot.
+                Run("GalvevexSCADA", "insert into Scada2_CommonHistoryData (EquipmentCode, CreationTime, ReadTime, Timestamp, Address, Data) values ('TL01', @p0, @p0, @p1, 'ZR719', '77'), ('TL01', @p0, @p0, @p1, 'ZR720', '30'), ('TL01', @p0, @p0, @p1, 'ZR744', '5'), ('TL01', @p0, @p0, @p1, 'ZR721', '40'), ('TL01', @p0, @p0, @p1, 'ZR871', '600')", now.AddSeconds(-1), now.AddSeconds(-1).ToString("yyyyMMddHHmmssfff"));
+                Run("mes_report", "delete from welding_shiftly_info where _device_code = 'TL01'");
+
+                new 焊接机看板_telratra();
+
+                var info = Read<WeldingShiftlyInfo>("mes_report", "select * from welding_shiftly_info where _device_code = 'TL01'").Single();
+                Assert.Equal(("夜班", 75L, 600d), (info.Shift, info.Yield, info.DurationShengchan));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void DailyDefectsCountEachProductionDay()
         {
             Use("test");
@@ -119,6 +148,43 @@ namespace Tests
 
             var info = Read<salesOrderInfo>("mes_report", "select * from salesOrderInfo where saleOrder = 'WB-SO'").Single();
             Assert.Equal(("7701", "7701 线", 2L, 2L), (info.lineCode, info.lineDesc, info.M10All, info.M10));
+        }
+
+        [Fact]
+        public void CtmMonthlyTheoryPowerIsTheCellPowerOfHalfTheCells()
+        {
+            Use("valbenex");
+            Run("mes_main", "delete from wo_mfg where workorder = 'CT-WO'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'CT-%'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr like 'CT-%'");
+            Run("mes_main", "delete from trace_componnet_lot where serial_nbr like 'CT-%'");
+            Run("mes_main", "delete from config_mat_cell_attr where part_nbr = 'CT-CELL'");
+            Run("mes_main", "insert into wo_mfg (workorder, sale_order, cell_qty) values ('CT-WO', 'CT-SO', '144')");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder, power_grade) values ('CT-1', 'CT-WO', '570'), ('CT-2', 'CT-WO', '570')");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, pmax, wks_visit_date) values ('CT-1', 570.2, '2022-01-10 10:00'), ('CT-2', 574.6, '2022-01-11 10:00')");
+            Run("mes_main", "insert into trace_componnet_lot (serial_nbr, part_type, part_nbr, lot_nbr) values ('CT-1', 'CELL', 'CT-CELL', 'CT-LOT'), ('CT-2', 'CELL', 'CT-CELL', 'CT-LOT')");
+            Run("mes_main", "insert into config_mat_cell_attr (part_nbr, lot_nbr, attr_code, attr_value) values ('CT-CELL', 'CT-LOT', 'cell_uop', '8')");
+
+            new CTM月度汇总_瞩日();
+
+            var summary = Read<CtmMonthly>("mes_report", "select * from ctm_monthly where _year = 2022 and _month = 1 and WoCode = 'CT-WO'").Single();
+            Assert.Equal((576d, 0.9938), (summary.TheoryPower, summary.CTM));
+        }
+
+        [Fact]
+        public void OverWelderSyncEndsOnceCaughtUp()
+        {
+            Use("test");
+            var hour = new DateTime(2031, 1, 1, 10, 0, 0);
+            Run("eap", "delete from OverWelder");
+            Run("mes_report", "delete from atwdhj");
+            // The last reading counts nothing (rate 0), so it is never copied and the next run starts from its hour again.
+            Run("eap", "insert into OverWelder (Id, EquipmentCode, CreateTime, MachineState, ProductionRate) values (1, 'ATW-01', @p0, 1, 100), (2, 'ATW-01', @p1, 1, 160), (3, 'ATW-01', @p2, 1, 250), (4, 'ATW-01', @p3, 2, 0)", hour.AddMinutes(10), hour.AddMinutes(50), hour.AddMinutes(110), hour.AddMinutes(115));
+
+            var sync = System.Threading.Tasks.Task.Run(() => new 奥特维叠焊机());
+
+            Assert.True(sync.Wait(TimeSpan.FromSeconds(30)), "奥特维叠焊机 still syncing after 30 s.");
+            Assert.Equal(new[] { (10, 160L), (11, 90L) }, Read<ATWDHJ>("mes_report", "select * from atwdhj").Select(x => (x.Hour, x.Yield)).OrderBy(x => x).ToArray());
         }
 
         [Fact]

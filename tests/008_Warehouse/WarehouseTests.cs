@@ -126,14 +126,20 @@ namespace Tests
         {
             Run("mes_level2_iface", "delete from el where serial_nbr like 'WT-E%'");
             Run("mes_main", "delete from defects where serial_nbr like 'WT-E%'");
-            Run("mes_level2_iface", "insert into el (serial_nbr, process_code, wks_visit_date) values ('WT-E1', 'HEL', '2031-06-01 08:10'), ('WT-E2', 'HEL', '2031-06-01 08:20'), ('WT-E3', 'HEL', '2031-06-01 09:30'), ('WT-E4', 'QEL', '2031-06-01 09:40')");
+            Run("mes_main", "delete from config_workstation where wks_id = 'WT-KE'");
+            Run("mes_level2_iface", "insert into el (serial_nbr, process_code, wks_id, wks_visit_date) values ('WT-E1', 'HEL', 'WT-KE', '2031-06-01 08:10'), ('WT-E2', 'HEL', 'WT-KE', '2031-06-01 08:20'), ('WT-E3', 'HEL', 'WT-KE', '2031-06-01 09:30'), ('WT-E4', 'QEL', 'WT-KE', '2031-06-01 09:40')");
             Run("mes_main", "insert into defects (serial_nbr, defect_type_id) values ('WT-E1', 1), ('WT-E1', 2), ('WT-E4', 1)");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code, area_code) values ('WT-KE', 'HEL', '96')");
             Serve();
 
             var data = Get("api/home/rateOfMolding?begin=2031-06-01 08:00&end=2031-06-01 10:00")["data"];
 
             Assert.Equal(new[] { (1.0, 2.0), (1.0, 1.0) }, data["inCurrent"].Select(x => ((double)x["Numerator"], (double)x["Denominator"])).ToArray());
             Assert.Equal((2.0, 3.0), ((double)data["current"]["Numerator"], (double)data["current"]["Denominator"]));
+            // The home board's day: 2 of the workshop's 4 EL-tested modules without defects, none the day before; no welding or cleaning.
+            var board = Post("api/homeBoard/getData", "{ \"WorkShopId\": 96, \"SearchBeginTime\": \"2031-06-01\" }")["data"];
+            Assert.Equal(("50.00%", 1, "50.00%", 1), ((string)board["CurrentMonthRate"], (int)board["CurrentMonthGrow"], (string)board["CurrentMonthThanRate"], (int)board["CurrentMonthThanGrow"]));
+            Assert.Equal(("0.00%", "0%", "0.00%"), ((string)board["StringCrowRate"], (string)board["OnceRatePercent"], (string)board["StraightRatePercent"]));
         }
 
         [Fact]
@@ -158,6 +164,8 @@ namespace Tests
 
             Assert.Equal(new[] { ("WT-S1", 551.2), ("WT-S2", 549.8) }, data.Select(x => ((string)x["serial_nbr"], (double)x["pmax"])).ToArray());
             Assert.Empty(Body(new PackOutputNewController().QueryInfoRRNew(new PackOutputNewModel { PalletNum = "WT-P1", TestTimeBegin = "2031-05-02" }))["data"]);
+            var rows = Body(new PackOutputController().QueryInfo(JObject.Parse("{ containerno: '', lotno: '', palletno: 'WT-P1 WT-P9', workorder: ['WT-WO1'] }")));
+            Assert.Equal(new[] { "WT-S1", "WT-S2" }, rows.Select(x => (string)x["serial_nbr"]).ToArray());
         }
 
         [Fact]
@@ -363,6 +371,11 @@ namespace Tests
             var refused = Body(new AccountController().Login(JObject.Parse("{ username: 'wh-t', password: 'wrong' }")));
             Assert.Equal(("401", "fail"), ((string)refused["code"], (string)refused["status"]));
             Assert.Null(refused["jwt"]);
+
+            // A blocked menu leaves the menus of the roles until it is unblocked (the forms the board posts).
+            Assert.Contains("/wh/stock", Body(new AccountController().AddAppMenuBlock(JObject.Parse("{ path: '/wh/stock' }")))["data"]["paths"].ToObject<string[]>());
+            Assert.Empty(Body(new AccountController().Login(JObject.Parse("{ username: 'wh-t', password: 's3cret' }")))["menuPaths"]);
+            Assert.DoesNotContain("/wh/stock", Body(new AccountController().DeleteAppMenuBlock(JObject.Parse("{ path: '/wh/stock' }")))["data"]["paths"].ToObject<string[]>());
         }
 
         [Fact]
@@ -389,6 +402,36 @@ namespace Tests
 
             Assert.Equal(new[] { "P-01", "P-02" }, rows.Select(x => (string)x.palletno).OrderBy(x => x).ToArray());
             Assert.All(rows, x => Assert.Equal("550", (string)x.powergrade));
+        }
+
+        [Fact]
+        public void LclStockInConditionsAreSavedAndReadBack()
+        {
+            Run("wh", "delete from tclosecondition where kind = 'LCL'");
+            Serve();
+
+            Assert.Equal("更新成功", (string)Post("api/CloseCondition/UpdateLCLInfoNew", "{ \"SelectKg\": [\"功率\", \"颜色\"] }")["data"]);
+
+            var keys = Post("api/CloseCondition/SearchConsolidationInfo", "{}")["data"]["keyList"].Where(x => (bool)x["value"]).Select(x => (string)x["key"]);
+            Assert.Equal(new[] { "功率", "颜色" }, keys.ToArray());
+        }
+
+        [Fact]
+        public void FirstPassYieldHasAColumnForEveryDayOfTheMonth()
+        {
+            Run("mes_main", "delete from config_workstation where wks_id in ('WT-FE', 'WT-FQ')");
+            Run("mes_level2_iface", "delete from el where serial_nbr like 'WT-F%'");
+            Run("mes_main", "delete from qc_visit where serial_nbr like 'WT-F%'");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code, area_code) values ('WT-FE', 'HEL', 'WF'), ('WT-FQ', 'N60', 'WF')");
+            Run("mes_level2_iface", "insert into el (serial_nbr, wks_id, el_grade, wks_visit_date) values ('WT-F1', 'WT-FE', 'Q1', '2031-03-02 09:00'), ('WT-F2', 'WT-FE', 'Q2', '2031-03-02 10:00'), ('WT-F3', 'WT-FE', 'Q1', '2031-03-31 23:00')");
+            Run("mes_main", "insert into qc_visit (serial_nbr, wks_id, exterior_grade, create_date) values ('WT-F1', 'WT-FQ', 'Q0', '2031-03-05 09:00'), ('WT-F2', 'WT-FQ', 'Q2', '2031-03-05 10:00')");
+
+            // Rows: EL tested, EL Q2, QC checked, Q0, Q2, Q3, first-pass %, product %; a column for each day, each week from its Monday and the month.
+            var rows = Body(new FirstPassYieldController().FirstPassYield(JObject.Parse("{ workshop: 'WF', time: '2031-03' }")));
+
+            Assert.Equal(31 + 4 + 1, ((JObject)rows[0]).Count);
+            Assert.Equal(("2", "0", "1", "3"), ((string)rows[0]["2031/03/02"], (string)rows[0]["2031/03/03"], (string)rows[0]["2031/03/31"], (string)rows[0]["3月"]));
+            Assert.Equal(("50.00", "2", "50.00"), ((string)rows[6]["2031/03/02"], (string)rows[2]["第一周"], (string)rows[7]["2031/03/05"]));
         }
 
         [Fact]

@@ -48,6 +48,9 @@ namespace Tests
                     try { using (var client = new TcpClient("127.0.0.1", Port)) break; }
                     catch (SocketException) { Thread.Sleep(100); }
                 }
+                // MesSync.Api's start creates the WMS tables of the factories in mes_group (InitWms).
+                var tables = OneRecord.EnumModels("wh", "rm").Select(x => TableAttribute.Parse(x).Name.ToLower()).ToArray();
+                using (var wh = Db("wh")) for (var i = 0; i < 300 && tables.Except(wh.TableNames().Select(x => x.ToLower())).Any(); i++) Thread.Sleep(100);
                 _started = true;
             }
         }
@@ -100,11 +103,6 @@ namespace Tests
                 Assert.Null(db.Insert(new Sync { Key = "ms-sync", Factory = "ms-factory", Token = "ms-token" }));
             }
             using (var db = Db("mes_factory")) OneSources.InitMesFactory("mes_factory", db);
-            using (var db = Db("wh"))
-            {
-                OneSources.InitModels(db, "wh");
-                OneSources.InitModels(db, "rm");
-            }
         }
 
         static ApiClient.Result Call(string controller, string function, object data, string token = "ms-token")
@@ -159,12 +157,30 @@ namespace Tests
             Assert.Equal(("夜班", "20:00:00", 1, 1L), (shift.ShiftDesc, shift.StartTime, shift.IsNextDay, shift.Enabled));
         }
 
+        // 42: an EL picture goes through Poly/UploadEl to the FILES server (its stand-in, setting files-api), and the poly DB keeps its path.
+        [Fact]
+        public void ElPictureReachesTheFilesServer()
+        {
+            Run("mes_factory", "delete from el where aiid = 900001");
+            Assert.Equal("ok", Call("Poly", "InsertEl", new[] { new { aiid = 900001, serial_nbr = "MS-EL1", el_grade = "A", el_stamp = 1714521600000 } }).Status);
+            var picture = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+            var files = FilesServer.Program.Start("http://127.0.0.1:18096", Path.Combine(AppContext.BaseDirectory, "ms-files"));
+            try
+            {
+                Assert.Equal("ok", Call("Poly", "UploadEl", new { aiid = 900001, ext = "png", base64 = Convert.ToBase64String(picture) }).Status);
+                var el = Read<One.MesFactory.El>("mes_factory", "select * from el where aiid = 900001").Single();
+                Assert.Equal(2, el.el_img_status);
+                using (var client = new System.Net.Http.HttpClient()) Assert.Equal(picture, client.GetByteArrayAsync("http://127.0.0.1:18096" + el.el_urlpath).Result);
+            }
+            finally { files.StopAsync().Wait(); }
+        }
+
         // 43: a raw-material batch task of the WMS goes through Rm/TaskList into the MES batches, and is marked finished.
         [Fact]
         public void BatchTaskReachesTheMes()
         {
             Run("mes_main", "delete from batches_OriginBatches where orig_batch_nbr = 'MS-B1'");
-            Run("wh", "delete from rm_task_record where _key = 'ms-task-1'");
+            Run("wh", "delete from rm_task_record where _key in ('ms-task-1', 'ms-task-2')");
             var task = new RmTaskRecord { Key = "ms-task-1", Profile = Profile, Handler = "AddBatch", Stage = 2, Content = Json.From(new MESBatchAddModel { BatchNumber = "MS-B1", MaterialCode = "M-1", MaterialTypeCode = "GLASS", Number = 12, WorkOrder = "MS-WO2", Uom = "PC", SupplierCode = "S1" }).ToString() };
             using (var db = Db("wh")) Assert.Null(db.Insert(task));
 
@@ -172,6 +188,12 @@ namespace Tests
 
             Assert.Equal("12", Cell("mes_main", "select cast(originIssue_qty as signed) from batches_OriginBatches where orig_batch_nbr = 'MS-B1' and workorder = 'MS-WO2'"));
             Assert.Equal("4", Cell("wh", "select _stage from rm_task_record where _key = 'ms-task-1'"));
+
+            // A second task of the batch adds its quantity to the batch.
+            task = new RmTaskRecord { Key = "ms-task-2", Profile = Profile, Handler = "AddBatch", Stage = 2, Content = Json.From(new MESBatchAddModel { BatchNumber = "MS-B1", MaterialCode = "M-1", MaterialTypeCode = "GLASS", Number = 5, WorkOrder = "MS-WO2", Uom = "PC", SupplierCode = "S1" }).ToString() };
+            using (var db = Db("wh")) Assert.Null(db.Insert(task));
+            new 原材料下发同步();
+            Assert.Equal("17", Cell("mes_main", "select cast(originIssue_qty as signed) from batches_OriginBatches where orig_batch_nbr = 'MS-B1' and workorder = 'MS-WO2'"));
         }
 
         // 44: the old warehouse's stocks go through WhMigrate/Add into the WMS database.

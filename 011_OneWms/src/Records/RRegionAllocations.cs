@@ -25,5 +25,17 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string ReceivingArea { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string StockId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string LocationId { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string ReceivingTime { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
+        public string ReceivingId { get; set; }
     }
 }

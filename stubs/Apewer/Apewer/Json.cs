@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Dynamic;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -11,8 +12,8 @@ using Newtonsoft.Json.Linq;
 namespace Apewer
 {
 
-    /// <summary>A JSON value (object, array or plain value) over Newtonsoft.Json's JToken.</summary>
-    public class Json
+    /// <summary>A JSON value (object, array or plain value) over Newtonsoft.Json's JToken. As dynamic, a member set sets the property.</summary>
+    public class Json : DynamicObject
     {
 
         JToken _token;
@@ -161,6 +162,8 @@ namespace Apewer
             return true;
         }
 
+        public override bool TrySetMember(SetMemberBinder binder, object value) => SetProperty(binder.Name, value);
+
         /// <summary>Appends the value to an array.</summary>
         public bool AddItem(object value)
         {
@@ -275,6 +278,17 @@ namespace Apewer
 
         static JsonSerializer Serializer => JsonSerializer.Create(Settings);
 
+        /// <summary>The serializer of Object&lt;T&gt;: a text member takes a JSON object or array as its JSON text.</summary>
+        static JsonSerializer ObjectSerializer
+        {
+            get
+            {
+                var serializer = JsonSerializer.Create(Settings);
+                serializer.Converters.Add(new TextConverter());
+                return serializer;
+            }
+        }
+
         void Replace(JToken token)
         {
             if (_property != null) _property.Value = token;
@@ -370,7 +384,7 @@ namespace Apewer
                 }
                 token = renamed;
             }
-            try { return token.ToObject(type, Serializer); }
+            try { return token.ToObject(type, ObjectSerializer); }
             catch
             {
                 if (token is JValue jv) { try { return System.Convert.ChangeType(jv.Value, Nullable.GetUnderlyingType(type) ?? type); } catch { } }
@@ -418,8 +432,26 @@ namespace Apewer
                     serializer.Serialize(writer, type.GetProperty("Value").GetValue(value));
                     return;
                 }
-                serializer.Serialize(writer, type.GetMethod("Origin").Invoke(value, null));
+                serializer.Serialize(writer, type.GetMethod("Origin", 0, Type.EmptyTypes).Invoke(value, null));
             }
+
+        }
+
+        /// <summary>Reads a JSON object or array into a text member as its JSON text (004's Velvetor.ErpClient reads the ERP's Data so).</summary>
+        class TextConverter : JsonConverter
+        {
+
+            public override bool CanConvert(Type objectType) => objectType == typeof(string);
+
+            public override bool CanWrite => false;
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                var token = JToken.ReadFrom(reader);
+                return token is JContainer ? token.ToString(Formatting.None) : (string)token;
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
 
         }
 
