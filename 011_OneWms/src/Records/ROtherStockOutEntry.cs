@@ -14,6 +14,9 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string batch_id { get; set; }
 
+        [Column]
+        public double cast_stockout_qty { get; set; }
+
         [Column(ColumnType.NVarChar, 191)]
         public string batch_no { get; set; }
 
@@ -65,7 +68,7 @@ namespace One.Wms
         [Column(ColumnType.NVarChar, 191)]
         public string supplier { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("supplierCode", ColumnType.NVarChar, 191)]
         public string supplier_code { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

@@ -27,6 +27,9 @@ namespace One.Wms
         public string Location { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
+        public string NccInReturnNo { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
         public string NccStorageMoveInCode { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

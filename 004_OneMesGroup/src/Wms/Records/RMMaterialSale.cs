@@ -8,7 +8,7 @@ namespace One.Wms
     [Table("rm_material_sale", "rm")]
     public class RMMaterialSale : RmRecord
     {
-        [Column(ColumnType.Long)]
+        [Column("business_type", ColumnType.Long)]
         public long BusinessType { get; set; }
 
         [Column("delivery_time", ColumnType.NVarChar, 191)]
