@@ -233,5 +233,26 @@ namespace Tests
             Assert.Equal(("T005-M1", "3.2mm"), (Cell(stockSheet, 1, "物料编码"), Cell(stockSheet, 1, "型号")));
             Assert.Equal("T005-B1", Cell(Run("原材料入库历史", condition), 1, "批次号"));
         }
+
+        [Fact]
+        public void PowerTestCountsTheModulesOfEachPowerGrade()
+        {
+            using (var poly = new SqlClient("127.0.0.1", "t005_poly", "one", "one"))
+            {
+                OneSources.InitMesFactory("t005_poly", poly);
+                foreach (var table in new[] { "iv_hist", "serial", "product" }) poly.Execute("delete from " + table);
+                var stamp = new DateTime(2031, 5, 1, 10, 0, 0);
+                Assert.Null(poly.Insert(new One.MesFactory.IvHist { aiid = 1, serial_nbr = "T005-S1", iv_stamp = Apewer.ClockUtility.Stamp(stamp), iv_area_desc = "一车间", iv_line_desc = "一线", iv_create_type = "normal", iv_pmax = 551.2, pmax5 = 550, product_code = "P550" }));
+                Assert.Null(poly.Insert(new One.MesFactory.IvHist { aiid = 2, serial_nbr = "T005-S2", iv_stamp = Apewer.ClockUtility.Stamp(stamp.AddHours(1)), iv_area_desc = "一车间", iv_line_desc = "一线", iv_create_type = "normal", iv_pmax = 547.3, pmax5 = 545, product_code = "P550" }));
+                Assert.Null(poly.Insert(new One.MesFactory.Serial { serial_nbr = "T005-S1", prd_code = "P550", cell_uop = "10.5W" }));
+                Assert.Null(poly.Insert(new One.MesFactory.Serial { serial_nbr = "T005-S2", prd_code = "P550", cell_uop = "10.5W" }));
+                Assert.Null(poly.Insert(new One.MesFactory.Product { prd_code = "P550", prd_desc = "550W", prd_cells = 144, prd_split = 2 }));
+            }
+            var condition = "{\"factorykey\":\"" + AddFactory(poly: "t005_poly") + "\",\"areacode\":\"\",\"linecode\":\"\",\"productcode\":\"P550\",\"begintime\":\"2031-05-01\",\"endtime\":\"2031-05-02\",\"powerrange\":\"5\"}";
+
+            var sheet = Run("功率测试报表", condition);
+
+            Assert.Equal(("2", "1", "1", "50"), (Cell(sheet, 1, "qty"), Cell(sheet, 1, "qty545"), Cell(sheet, 1, "qty550"), Cell(sheet, 1, "550_pct")));
+        }
     }
 }
