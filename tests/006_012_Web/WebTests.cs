@@ -73,15 +73,6 @@ namespace Tests
                 wh.Execute("delete from rm_stock where _key = 'S01'");
                 wh.Insert(new One.Wms.RStock { Key = "S01", Code = "CK01", Name = "成品一库", Status = 1 });
             }
-            // Columns that 011's SQL reads and the records don't hold yet: ConfirmWarehousing's wh_assembly_status.isRepair,
-            // SetContainerDelivered's wh_apply.supplier_key (WhApply.SupplierKey is the column SupplierKey), WhSalesReturn's
-            // wh_delivery_batch.material_code (WhDeliveryBatch.MaterialCode is the column MaterialCode).
-            using (var wh = new Apewer.Source.MySql("127.0.0.1", "wh_web", "one", "one"))
-            {
-                wh.Execute("alter table wh_assembly_status add column if not exists isRepair varchar(191)");
-                wh.Execute("alter table wh_apply add column if not exists supplier_key varchar(191)");
-                wh.Execute("alter table wh_delivery_batch add column if not exists material_code varchar(191)");
-            }
         }
 
         /// <summary>Starts the program beside this test build (same configuration) on the port, as the README starts it.</summary>

@@ -76,7 +76,7 @@ namespace One.Wms
         public string nccOutType { get; set; }
 
         [Column]
-        public int? NccResult { get; set; }
+        public int NccResult { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
         public string nccStorageInCode { get; set; }
