@@ -641,8 +641,8 @@ namespace Apewer.Source
                 if (_skip.Contains(i)) continue;
                 var t = _t[i];
                 var w = W(i);
-                // LINES and ROW_NUMBER are reserved in MariaDB, not in T-SQL, where queries take them as names (ROW_NUMBER() stays the function).
-                if (t.Kind == Kind.Word && (w == "lines" || w == "row_number") && t.Text.Length == w.Length && !Is(Next(i), "(")) { sb.Append('`').Append(t.Text).Append('`'); continue; }
+                // LINES, ROW_NUMBER and BEFORE are reserved in MariaDB, not in T-SQL, where queries take them as names (ROW_NUMBER() stays the function).
+                if (t.Kind == Kind.Word && (w == "lines" || w == "row_number" || w == "before") && t.Text.Length == w.Length && !Is(Next(i), "(")) { sb.Append('`').Append(t.Text).Append('`'); continue; }
                 // So is ROWS, where a query names a column so (AS rows, x.rows).
                 if (t.Kind == Kind.Word && w == "rows" && t.Text.Length == w.Length && (Is(Prev(i), "as") || Is(Prev(i), "."))) { sb.Append('`').Append(t.Text).Append('`'); continue; }
 
