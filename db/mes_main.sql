@@ -302,7 +302,8 @@ ALTER TABLE `wo_mfg`
   ADD COLUMN IF NOT EXISTS `power_grade_group_id` int,
   ADD COLUMN IF NOT EXISTS `plan_date` date,
   ADD COLUMN IF NOT EXISTS `mod_color` varchar(191),
-  ADD COLUMN IF NOT EXISTS `erpwork` varchar(191);
+  ADD COLUMN IF NOT EXISTS `erpwork` varchar(191),
+  ADD COLUMN IF NOT EXISTS `sn_qty` int;
 
 -- Read by the sync client (009_OneMesSync).
 

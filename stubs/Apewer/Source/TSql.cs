@@ -13,7 +13,7 @@ namespace Apewer.Source
     /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, ROUND, STUFF, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
     /// CAST(x AS type), WITH(NOLOCK), #temp tables, [WITH ..] SELECT .. INTO #t, IF OBJECT_ID('tempdb..#t') .. DROP TABLE #t,
     /// DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc, text + text, FOR XML PATH(''), "< =", UNION .. ORDER BY t.x,
-    /// ISNUMERIC, the table functions Split/STRING_SPLIT(text, separator), PIVOT over a subquery, MariaDB's reserved words that T-SQL takes as names, SELECT name = x,
+    /// ISNUMERIC, the table functions Split/STRING_SPLIT(text, separator), PIVOT over a subquery, MariaDB's reserved words that T-SQL takes as names, SELECT name = x, SELECT x, * (t.*),
     /// SET x += n, UPDATE t SET .. FROM .. JOIN .., integer / integer (DIV, where the operands are integer literals, columns or functions),
     /// the catalog views sys.indexes, sys.all_objects and sysobjects;
     /// statements that follow each other without ";", BEGIN .. END blocks and IF .. ELSE (run as a compound statement).
@@ -941,6 +941,8 @@ namespace Apewer.Source
                         continue;
                     }
                     if (w == "+" && _concat.Contains(i)) { sb.Append("||"); continue; }
+                    // SELECT x, * FROM ..: MariaDB takes a bare * only first in the list; it becomes t.* for each table of the FROM.
+                    if (w == "*" && Is(Prev(i), ",") && InSelectList(i) && Stars(i) is var stars && stars.Count > 0) { sb.Append(string.Join(", ", stars)); continue; }
                     // a / b: T-SQL divides an integer by an integer to an integer, MariaDB to a decimal.
                     if (w == "/" && Dividend(i) is var dividend && dividend >= 0 && After(Next(i), out _) is var divisor && divisor >= 0
                         && Integer(dividend, Prev(i) + 1) && Integer(Next(i), divisor + 1))
@@ -968,25 +970,64 @@ namespace Apewer.Source
             return sb.ToString();
         }
 
-        /// <summary>How FROM (from..to) names the table or alias "name": its alias, or its name; null where it doesn't hold it.</summary>
-        string TableIn(int from, int to, string name)
+        /// <summary>The tables of FROM (from..to): the last token of each (the ")" of a derived table or table function), and its alias (-1 where none).</summary>
+        List<(int Last, int Alias)> Tables(int from, int to)
         {
+            var tables = new List<(int, int)>();
             var depth = 0;
             for (var k = from; k < to; k++)
             {
-                if (Is(k, "(")) depth++;
-                else if (Is(k, ")")) depth--;
-                else if (depth == 0 && KindAt(k) == Kind.Word && (k == from || Is(Prev(k), "join") || Is(Prev(k), ",")))
+                var first = depth == 0 && (k == from || Is(Prev(k), "join") || Is(Prev(k), ","));
+                if (first && (Is(k, "(") || KindAt(k) == Kind.Word || KindAt(k) == Kind.Temp))
                 {
                     var last = k;
-                    while (Is(Next(last), ".")) last = Next(Next(last));
+                    if (Is(k, "(")) last = Close(k);
+                    else while (Is(Next(last), ".")) last = Next(Next(last));
+                    // A table function: name(..).
+                    if (Is(Next(last), "(")) last = Close(Next(last));
                     var alias = Is(Next(last), "as") ? Next(Next(last)) : Next(last);
                     var aliased = alias < to && KindAt(alias) == Kind.Word && !Open.Contains(W(alias)) && !Joins.Contains(W(alias));
-                    if (aliased && W(alias) == name) return _t[alias].Text;
-                    if (W(last) == name) return aliased ? _t[alias].Text : _t[last].Text;
+                    tables.Add((last, aliased ? alias : -1));
+                    k = last;
                 }
+                else if (Is(k, "(")) depth++;
+                else if (Is(k, ")")) depth--;
+            }
+            return tables;
+        }
+
+        /// <summary>How FROM (from..to) names the table or alias "name": its alias, or its name; null where it doesn't hold it.</summary>
+        string TableIn(int from, int to, string name)
+        {
+            foreach (var (last, alias) in Tables(from, to))
+            {
+                if (alias >= 0 && W(alias) == name) return _t[alias].Text;
+                if (W(last) == name) return alias >= 0 ? _t[alias].Text : _t[last].Text;
             }
             return null;
+        }
+
+        /// <summary>Each table of the FROM of the SELECT list that holds i qualified, as t.*; empty where one has no name.</summary>
+        List<string> Stars(int i)
+        {
+            int end = ScopeEnd(i), from = -1, to = end, depth = 0;
+            for (var k = i; k < end && to == end; k++)
+            {
+                if (Is(k, "(")) depth++;
+                else if (Is(k, ")")) depth--;
+                else if (depth == 0 && from < 0 && Is(k, "from")) from = k;
+                else if (depth == 0 && from > 0 && (Is(k, "where") || Is(k, "group") || Is(k, "order") || Is(k, "having") || Is(k, "for") || Is(k, "option"))) to = k;
+            }
+            var stars = new List<string>();
+            if (from < 0) return stars;
+            foreach (var (last, alias) in Tables(Next(from), to))
+            {
+                var name = alias >= 0 ? alias : last;
+                if (KindAt(name) == Kind.Temp) stars.Add("`" + _t[name].Text + "`.*");
+                else if (KindAt(name) == Kind.Word) stars.Add(_t[name].Text + ".*");
+                else return new List<string>();
+            }
+            return stars;
         }
 
         /// <summary>Start of the dividend of the "/" at i: the operands before it that "*", "/" and "%" join; -1 where none.</summary>
