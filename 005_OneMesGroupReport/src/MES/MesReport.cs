@@ -221,12 +221,13 @@ beginHoursMinutes, Escape(condition.BeginTime) ?? "", intervalMinute, tableHourS
                 DateTime dtEnd = DateTime.Parse(endTime);
                 TimeSpan ts = dtEnd.Subtract(dtStr);
                 double dateDiff = ts.TotalHours;
-                double count = dateDiff / Convert.ToInt32(condition.Interval);
-                double remainder = dateDiff % Convert.ToInt32(condition.Interval);
+                // Periods of the interval the SQL groups by (an hour where the condition gives none).
+                double count = dateDiff / (intervalMinute / 60);
+                double remainder = dateDiff % (intervalMinute / 60);
                 DateTime dtT = DateTime.Parse(beginTime.ToString());
                 for (int i = 0; i < (int)count; i++)
                 {
-                    dtT = dtT.AddHours(Convert.ToInt32(condition.Interval));
+                    dtT = dtT.AddHours(intervalMinute / 60);
                     listTime.Add(dtT.ToString("yyyy-MM-dd HH:mm"));
                 }
 

@@ -388,7 +388,9 @@ namespace Apewer.Source
                 text |= u;
                 while (end >= 0 && Is(Next(end), "+")) { plus.Add(Next(end)); end = After(Next(Next(end)), out var t); text |= t; }
                 done.UnionWith(plus);
-                if (text) _concat.UnionWith(plus);
+                // A term that is multiplied or divided is a number (datename(hh, x) * 60 + datename(mi, x)): the chain adds.
+                bool Factor(int k) => Is(k, "*") || Is(k, "/") || Is(k, "%");
+                if (text && !(start >= 0 && Factor(Prev(start))) && !(end >= 0 && Factor(Next(end)))) _concat.UnionWith(plus);
             }
         }
 
@@ -1040,7 +1042,8 @@ namespace Apewer.Source
 
         static readonly HashSet<string> IntegerTypes = new HashSet<string> { "int", "integer", "bigint", "smallint", "tinyint" };
 
-        static readonly HashSet<string> IntegerFunctions = new HashSet<string> { "count", "count_big", "datediff", "datepart", "len", "datalength", "charindex", "year", "month", "day" };
+        /// <summary>Functions that give an integer (DATENAME's text, a number of the date part, is one in arithmetic).</summary>
+        static readonly HashSet<string> IntegerFunctions = new HashSet<string> { "count", "count_big", "datediff", "datepart", "datename", "len", "datalength", "charindex", "year", "month", "day" };
 
         /// <summary>Whether the expression from..to is of integers: integer literals and columns, and functions that give an integer, joined by + - * / %.</summary>
         bool Integer(int from, int to)
