@@ -254,5 +254,99 @@ namespace Tests
 
             Assert.Equal(("2", "1", "1", "50"), (Cell(sheet, 1, "qty"), Cell(sheet, 1, "qty545"), Cell(sheet, 1, "qty550"), Cell(sheet, 1, "550_pct")));
         }
+
+        [Fact]
+        public void SiteCapacityCountsTheWeldsOfEachHourWhereNoIntervalIsGiven()
+        {
+            Schema("mes_main", "trace_workstation_visit", "config_workstation", "df_lines", "assembly_status");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from trace_workstation_visit where serial_nbr like 'T005-C%'");
+                db.Execute("delete from assembly_status where serial_nbr like 'T005-C%'");
+                db.Execute("delete from config_workstation where wks_id = 'T005-M10'");
+                db.Execute("delete from df_lines where line_id = 'T005-L1'");
+                Assert.True(db.Execute("insert into df_lines (line_id, descriptions) values ('T005-L1', 'T005一线')").Success);
+                Assert.True(db.Execute("insert into config_workstation (wks_id, process_code, area_code, line_id) values ('T005-M10', 'M10', 'T005', 'T005-L1')").Success);
+                Assert.True(db.Execute("insert into assembly_status (serial_nbr) values ('T005-C1'), ('T005-C2'), ('T005-C3')").Success);
+                // Two welds in the first hour, one in the second.
+                Assert.True(db.Execute("insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date, aiid) values ('T005-C1', 'T005-M10', '2031-03-01 08:10:00', 90051), ('T005-C2', 'T005-M10', '2031-03-01 08:40:00', 90052), ('T005-C3', 'T005-M10', '2031-03-01 09:20:00', 90053)").Success);
+            }
+
+            var sheet = Run("各站点产能报表", "{\"Profile\":\"" + AddFactory() + "\",\"AreaCodes\":\"T005\",\"BeginTime\":\"2031-03-01 08:00:00\",\"EndTime\":\"2031-03-01 10:00:00\"}");
+
+            Assert.Equal(2, sheet.LastRowNum);
+            Assert.Equal(("2031-03-01 08:00-2031-03-01 09:00", "2"), (Cell(sheet, 1, "Timeout"), Cell(sheet, 1, "Weld")));
+            Assert.Equal(("2031-03-01 09:00-2031-03-01 10:00", "1"), (Cell(sheet, 2, "Timeout"), Cell(sheet, 2, "Weld")));
+        }
+
+        [Fact]
+        public void PowerDistributionCountsEachModuleByItsLatestTest()
+        {
+            Schema("mes_main", "assembly_status", "wo_mfg", "NormalGear");
+            Schema("mes_level2_iface", "iv");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from assembly_status where serial_nbr like 'T005-G%'");
+                db.Execute("delete from mes_level2_iface.iv where serial_nbr like 'T005-G%'");
+                db.Execute("delete from wo_mfg where workorder = 'T005-WO5'");
+                db.Execute("delete from NormalGear where WorkOrder = 'T005-WO5'");
+                Assert.True(db.Execute("insert into wo_mfg (workorder, area_code) values ('T005-WO5', 'T005')").Success);
+                Assert.True(db.Execute("insert into assembly_status (serial_nbr, workorder) values ('T005-G1', 'T005-WO5'), ('T005-G2', 'T005-WO5'), ('T005-G3', 'T005-WO5')").Success);
+                Assert.True(db.Execute("insert into NormalGear (WorkOrder, Type, Gear, Min, Max) values ('T005-WO5', 'NormalPowerGear', '545', 545, 550), ('T005-WO5', 'NormalPowerGear', '550', 550, 555)").Success);
+                // G1 was tested twice: its latest reading, 551.2, counts.
+                Assert.True(db.Execute("insert into mes_level2_iface.iv (serial_nbr, wks_visit_date, pmax) values ('T005-G1', '2031-02-03 09:00:00', 548.5), ('T005-G1', '2031-02-03 10:00:00', 551.2), ('T005-G2', '2031-02-03 09:30:00', 546), ('T005-G3', '2031-02-03 09:40:00', 552)").Success);
+            }
+
+            var sheet = Run("功率分布信息报表", "{\"Profile\":\"" + AddFactory() + "\",\"WorkOrders\":[\"T005-WO5\"],\"BeginTime\":\"2031-02-03\",\"EndTime\":\"2031-02-04\"}");
+
+            var numbers = Enumerable.Range(1, sheet.LastRowNum).ToDictionary(r => Cell(sheet, r, "power_grade"), r => Cell(sheet, r, "number"));
+            Assert.Equal(new Dictionary<string, string> { { "545", "1" }, { "550", "2" } }, numbers);
+        }
+
+        [Fact]
+        public void WorkOrderLotShowsTheSerialRangeAndWhereTheRunningNumberStarts()
+        {
+            Schema("mes_main", "wo_mfg", "assembly_basis", "assembly_status", "df_areas", "df_source", "New_WorkOrder_info", "rule_CodeSectionConfig");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from wo_mfg where workorder = 'T005-WO7'");
+                db.Execute("delete from assembly_basis where workorder = 'T005-WO7'");
+                db.Execute("delete from assembly_status where serial_nbr like 'T005-B%'");
+                db.Execute("delete from New_WorkOrder_info where workorder = 'T005-WO7'");
+                db.Execute("delete from rule_CodeSectionConfig where CodingRule_Code = 'T005-R1'");
+                Assert.True(db.Execute("insert into wo_mfg (workorder, area_code, sale_order, plan_qty, sn_qty, create_date) values ('T005-WO7', 'T005', 'T005-SO7', 10, 3, '2031-02-01 08:00:00')").Success);
+                Assert.True(db.Execute("insert into assembly_basis (serial_nbr, workorder) values ('T005-B1', 'T005-WO7'), ('T005-B2', 'T005-WO7'), ('T005-B3', 'T005-WO7')").Success);
+                Assert.True(db.Execute("insert into assembly_status (serial_nbr, workorder, create_date) values ('T005-B1', 'T005-WO7', '2031-02-02 09:00:00'), ('T005-B2', 'T005-WO7', '2031-02-02 09:00:00'), ('T005-B3', 'T005-WO7', '2031-02-02 09:00:00')").Success);
+                Assert.True(db.Execute("insert into New_WorkOrder_info (workorder, SerialCodeRule) values ('T005-WO7', 'T005-R1')").Success);
+                // The running number (流水码) follows sections of 4 and 6 characters.
+                Assert.True(db.Execute("insert into rule_CodeSectionConfig (CodingRule_Code, CodeSection_Seq, CodeSection_Lenght, CodeSection_Decs) values ('T005-R1', 1, 4, '前缀'), ('T005-R1', 2, 6, '日期'), ('T005-R1', 3, 5, '流水码')").Success);
+            }
+
+            var sheet = Run("工单条码登记", "{\"Profile\":\"" + AddFactory() + "\",\"WorkOrders\":\"T005-WO7\"}");
+
+            Assert.Equal(1, sheet.LastRowNum);
+            Assert.Equal(("T005-B1", "T005-B3", "3", "10", "5"), (Cell(sheet, 1, "start_serial"), Cell(sheet, 1, "end_serial"), Cell(sheet, 1, "sn_qty"), Cell(sheet, 1, "before"), Cell(sheet, 1, "length")));
+        }
+
+        [Fact]
+        public void OperatorOutputCountsTheModulesWhoseLatestCheckTheOperatorDid()
+        {
+            Schema("mes_auth", "df_user");
+            Schema("mes_main", "qc_visit", "df_shift_type", "trace_workstation_visit", "config_workstation");
+            Schema("mes_level2_iface", "el");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from mes_auth.df_user where username like 'T005-%'");
+                db.Execute("delete from qc_visit where serial_nbr like 'T005-Q%'");
+                Assert.True(db.Execute("insert into mes_auth.df_user (username, nickname) values ('T005-U1', '质检一'), ('T005-U2', '质检二')").Success);
+                // Q1 was checked last by U2: it counts for U2 alone.
+                Assert.True(db.Execute("insert into qc_visit (serial_nbr, operator, create_date) values ('T005-Q1', 'T005-U1', '2031-04-01 08:00:00'), ('T005-Q1', 'T005-U2', '2031-04-01 09:00:00'), ('T005-Q2', 'T005-U1', '2031-04-01 09:30:00')").Success);
+            }
+
+            var sheet = Run("员工产量查询", "{\"Profile\":\"" + AddFactory() + "\",\"EmployeeCode\":\"T005-U1\",\"BeginTime\":\"2031-04-01\",\"EndTime\":\"2031-04-02\"}");
+
+            Assert.Equal(1, sheet.LastRowNum);
+            Assert.Equal(("T005-U1", "1"), (Cell(sheet, 1, "工号"), Cell(sheet, 1, "改片数量")));
+        }
     }
 }
