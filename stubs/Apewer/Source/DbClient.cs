@@ -629,16 +629,6 @@ namespace Apewer.Source
         public string Insert(object record, string table = null, bool adjust = true, bool ignoreError = false, bool insertUid = false)
         {
             if (record == null) return "The record is null.";
-            // A list of records (callers hand over an order's details at once): each is inserted, up to the first error.
-            if (record is IEnumerable records && !(record is string))
-            {
-                foreach (var item in records)
-                {
-                    var error = Insert(item, table, adjust, ignoreError, insertUid);
-                    if (!string.IsNullOrEmpty(error)) return error;
-                }
-                return null;
-            }
             var structure = StructureOf(record.GetType());
             if (string.IsNullOrEmpty(table)) table = structure.TableName;
             if (adjust)

@@ -619,9 +619,6 @@ namespace Apewer.Source
         /// <summary>Words that may follow a table in FROM and are no alias.</summary>
         static readonly HashSet<string> Joins = new HashSet<string> { "left", "right", "inner", "outer", "cross", "full", "group", "order", "limit" };
 
-        /// <summary>Words after a table that start the next clause.</summary>
-        static readonly HashSet<string> Clauses = new HashSet<string> { "where", "join", "on", "union", "having" };
-
         /// <summary>SQL Server's catalog views, as this store's information_schema holds them.</summary>
         static readonly Dictionary<string, string> Catalog = new Dictionary<string, string>
         {
@@ -885,7 +882,7 @@ namespace Apewer.Source
                     if (view >= 0 && Catalog.TryGetValue(W(view), out var catalog))
                     {
                         var after = Next(view);
-                        var aliased = KindAt(after) == Kind.Word && !Joins.Contains(W(after)) && !Clauses.Contains(W(after));
+                        var aliased = Is(after, "as") || (KindAt(after) == Kind.Word && !Open.Contains(W(after)) && !Joins.Contains(W(after)));
                         sb.Append(catalog).Append(aliased ? " " : " as " + W(view) + " ");
                         i = view;
                         continue;
