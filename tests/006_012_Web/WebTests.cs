@@ -511,6 +511,15 @@ namespace Tests
         }
 
         [Fact]
+        public void PolyAnswersTheSyncItSaved()
+        {
+            var factory = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/ListFactory", ticket: P.Ticket)).Single(x => (string)x["Profile"] == P.Profile)["Key"];
+            var sync = Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/AddSync?factory=" + factory, ticket: P.Ticket));
+            // The sync tool calls with the key and token it was given.
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/SyncSetVersion?sync-key=" + sync["Key"] + "&sync-token=" + sync["Token"] + "&value=1.2", ticket: P.Ticket));
+        }
+
+        [Fact]
         public void OpenAddsAVelvetorDeliveryPlanOnceAndListsTheMesVariables()
         {
             var bill = "FH" + P.Id;

@@ -448,7 +448,7 @@ namespace One.MesGroup.Poly
             var factory = GetFactoryByKey(sync.Factory);
             if (!factory) return "指定的厂区不存在。";
 
-            var newSync = new Sync();
+            var newSync = sync;
             newSync.Factory = factory.Key;
             newSync.Token = TextUtility.Key();
 
