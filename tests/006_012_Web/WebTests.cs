@@ -547,6 +547,15 @@ namespace Tests
         }
 
         [Fact]
+        public void OpenDeletesAVelvetorDeliveryPlanNotYetDispatched()
+        {
+            var plan = new { data = new { BillCode = "FD" + P.Id, Profile = P.Profile, Lines = new[] { new { } } } };
+            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/VelvetorAddDeliveryPlan?profile=" + P.Profile, plan, token: WebPrograms.AppToken))["key"];
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/VelvetorDeleteDeliveryPlan?profile=" + P.Profile + "&key=" + key, new { }, token: WebPrograms.AppToken));
+            Assert.Equal("未指定有效的发货计划。", (string)Web.Call(WebPrograms.MesGroup, "Open/VelvetorGetDeliveryPlan?key=" + key, token: WebPrograms.AppToken)["message"]);
+        }
+
+        [Fact]
         public void OaKeepsUsersSuppliersAndDeliveryOrders()
         {
             const string Token = "token=<OA_API_TOKEN>";

@@ -164,6 +164,7 @@ namespace One.MesGroup.Velvetor {
                     return null;
                 });
                 if (message.NotEmpty()) throw new SqlException(message);
+                return;
             }
 
             // 处理出货计划已经派发的情况。
