@@ -55,8 +55,8 @@ left join ord c on c.ord_code=b.wo_ord_code
 left join product d on a.prd_code=d.prd_code
 where 1=1 " + MesConditionStr + "  \r\nGROUP BY c.ord_code,b.wo_code,b.wo_oem ,c.ord_total,d.prd_spec,a.power_grade,a.final_grade ";
             
-            if (f.MesDB.NotEmpty()) {
-                using (var source = Poly.GetSource(f.MesDB).Connect()) {
+            if (f.PolyDB.NotEmpty()) {
+                using (var source = Poly.GetSource(f.PolyDB).Connect()) {
                     using (var query = source.Query(mesSql)) {
                         var packs = query.Fill<MesPackInfo>();
                         tempList.Add(packs);

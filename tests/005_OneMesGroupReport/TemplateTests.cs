@@ -256,6 +256,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ModuleTraceCountsThePacksAndTheOrderOfTheFactorysAggregation()
+        {
+            using (var poly = new SqlClient("127.0.0.1", "t005_poly", "one", "one"))
+            {
+                OneSources.InitMesFactory("t005_poly", poly);
+                foreach (var table in new[] { "pallet", "workorder", "ord" }) poly.Execute("delete from " + table);
+                Assert.Null(poly.Insert(new One.MesFactory.Order { ord_code = "T005-O1", ord_total = 600 }));
+                Assert.Null(poly.Insert(new One.MesFactory.Workorder { wo_code = "T005-WO1", wo_ord_code = "T005-O1" }));
+                foreach (var pallet in new[] { "T005-PL1", "T005-PL2" }) Assert.Null(poly.Insert(new One.MesFactory.Pallet { pallet_nbr = pallet, wo_code = "T005-WO1", qty = 30, power_grade = "550", final_grade = "A", end_dt = new DateTime(2031, 5, 1, 10, 0, 0) }));
+            }
+            var condition = "{\"factorykey\":\"" + AddFactory(poly: "t005_poly") + "\",\"begintime\":\"2031-05-01\",\"endtime\":\"2031-05-02\"}";
+
+            var sheet = Run("组件跟踪报表", condition);
+
+            Assert.Equal(("T005-O1", "600", "60"), (Cell(sheet, 1, "销售订单号"), Cell(sheet, 1, "订单数量"), Cell(sheet, 1, "\t包装数")));
+        }
+
+        [Fact]
         public void SiteCapacityCountsTheWeldsOfEachHourWhereNoIntervalIsGiven()
         {
             Schema("mes_main", "trace_workstation_visit", "config_workstation", "df_lines", "assembly_status");
