@@ -265,8 +265,8 @@ namespace Tests
             Assert.Equal("未登录。", (string)Web.Call(WebPrograms.Wms, "whDelivery/DeliveryExecu?profile=" + P.Profile + "&key=" + orderKey, ticket: "bad")["message"]);
         }
 
-        /// <summary>Ships a stocked-in pallet in a container of an order's batch, through OA and NCC (their stand-ins); the pallet's number.</summary>
-        string ShipInAContainer(out string container, out string batchKey)
+        /// <summary>Ships a stocked-in pallet in a container of an order's batch, through OA and NCC (their stand-ins); the pallet's number. A plate given makes the transport at combining.</summary>
+        string ShipInAContainer(out string container, out string batchKey, string plate = null)
         {
             var pallet = StockIn();
             var key = Cell("select _key from wh_pack_pallets where pallet_nbr = @value", pallet);
@@ -275,8 +275,8 @@ namespace Tests
             var orderKey = Cell("select _key from wh_delivery_ord where ord_no = @value", order);
             Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/CreateBatchWithPallet?profile=" + P.Profile, new { data = new { OrderKey = orderKey, OrderNo = order, BatchNo = batchNo, Pallets = new[] { new { PalletKey = key, PalletNo = pallet, Number = 2 } } } }, P.Ticket));
             batchKey = Cell("select _key from wh_delivery_batch where ord_key = @value", orderKey);
-            container = (string)Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/Combine?profile=" + P.Profile + "&batchkey=" + batchKey + "&palletKey=" + key + "&code=C" + pallet, ticket: P.Ticket))["key"];
-            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/AddTransport?profile=" + P.Profile + "&containerkey=" + container, new { data = new { ContainerKey = container, AutoPlate = "A12345", DriverName = "王五", DriverPhone = "13800000000" } }, P.Ticket));
+            container = (string)Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/Combine?profile=" + P.Profile + "&batchkey=" + batchKey + "&palletKey=" + key + "&code=C" + pallet + (plate == null ? "" : "&AutoPlate=" + plate), ticket: P.Ticket))["key"];
+            if (plate == null) Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/AddTransport?profile=" + P.Profile + "&containerkey=" + container, new { data = new { ContainerKey = container, AutoPlate = "A12345", DriverName = "王五", DriverPhone = "13800000000" } }, P.Ticket));
             Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/SetContainerReady?profile=" + P.Profile + "&key=" + container, ticket: P.Ticket));
             // The OA holds the NCC keys of the order's batch; NCC books the sales out-bill and the OA the exit pass.
             var keys = new JObject { ["orderNo"] = order, ["onlyNo"] = batchNo, ["ncc_order_head_pk"] = "H" + pallet, ["ncc_order_body_pk"] = "B" + pallet, ["ncc_order_crowno"] = "10", ["ncc_order_trade"] = "30", ["ncc_order_trade_type"] = "30-Cxx-01" };
@@ -296,6 +296,13 @@ namespace Tests
             Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/SaveContainerAttachment?profile=" + P.Profile + "&key=" + container + "&name=packing.png", Picture(), P.Ticket));
             var attachment = (string)Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/ListContainerAttachment?profile=" + P.Profile + "&key=" + container, ticket: P.Ticket)).Single()["key"];
             Assert.Equal(Picture(), Web.Bytes(WebPrograms.Wms, "whDelivery/DownloadAttachment?profile=" + P.Profile + "&key=" + attachment, ticket: P.Ticket));
+        }
+
+        [Fact]
+        public void WhDeliveryShipsAContainerWithThePlateGivenAtCombining()
+        {
+            ShipInAContainer(out var container, out _, "A12345");
+            Assert.Equal("3|A12345", Cell("select concat(c.status, '|', t.auto_plate) from wh_container c join wh_transport t on t._key = c.transport_key and t.container_key = c._key where c._key = @value", container));
         }
 
         [Fact]

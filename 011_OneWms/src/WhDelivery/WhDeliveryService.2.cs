@@ -80,7 +80,7 @@ namespace One.Wms.WhDelivery
                 }
             }
 
-            var key = Dao.Insert(record);
+            var key = Dao.Insert(record, false);
             if (key.IsEmpty())
             {
                 Log("container", "柜新增", record.Code, record.Key, 0L, nameof(AddContainer), record.CreatorKey);
