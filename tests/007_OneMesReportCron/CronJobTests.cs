@@ -172,19 +172,19 @@ namespace Tests
         }
 
         [Fact]
-        public void OverWelderSyncEndsOnceCaughtUp()
+        public void OverWelderSyncWalksPastAStopAndEndsOnceCaughtUp()
         {
             Use("test");
             var hour = new DateTime(2031, 1, 1, 10, 0, 0);
             Run("eap", "delete from OverWelder");
             Run("mes_report", "delete from atwdhj");
-            // The last reading counts nothing (rate 0), so it is never copied and the next run starts from its hour again.
-            Run("eap", "insert into OverWelder (Id, EquipmentCode, CreateTime, MachineState, ProductionRate) values (1, 'ATW-01', @p0, 1, 100), (2, 'ATW-01', @p1, 1, 160), (3, 'ATW-01', @p2, 1, 250), (4, 'ATW-01', @p3, 2, 0)", hour.AddMinutes(10), hour.AddMinutes(50), hour.AddMinutes(110), hour.AddMinutes(115));
+            // The machine stands still at 12:00 and 13:00. The last reading counts nothing (rate 0), so it is never copied and the next run starts from its hour again.
+            Run("eap", "insert into OverWelder (Id, EquipmentCode, CreateTime, MachineState, ProductionRate) values (1, 'ATW-01', @p0, 1, 100), (2, 'ATW-01', @p1, 1, 160), (3, 'ATW-01', @p2, 1, 250), (4, 'ATW-01', @p3, 1, 400), (5, 'ATW-01', @p4, 2, 0)", hour.AddMinutes(10), hour.AddMinutes(50), hour.AddMinutes(110), hour.AddMinutes(250), hour.AddMinutes(255));
 
             var sync = System.Threading.Tasks.Task.Run(() => new 奥特维叠焊机());
 
             Assert.True(sync.Wait(TimeSpan.FromSeconds(30)), "奥特维叠焊机 still syncing after 30 s.");
-            Assert.Equal(new[] { (10, 160L), (11, 90L) }, Read<ATWDHJ>("mes_report", "select * from atwdhj").Select(x => (x.Hour, x.Yield)).OrderBy(x => x).ToArray());
+            Assert.Equal(new[] { (10, 160L), (11, 90L), (14, 150L) }, Read<ATWDHJ>("mes_report", "select * from atwdhj").Select(x => (x.Hour, x.Yield)).OrderBy(x => x).ToArray());
         }
 
         [Fact]

@@ -50,9 +50,9 @@ namespace One.MesReport.Cron.Device
 
             // 同步随后的各个小时（共 24 次）
             DateTime append = begin;
-            int hs = 0;
+            int hs = 0, synced = 0;
             // Processes the 24 hours after the starting hour; an empty hour makes the loop also
-            // try the next one within the same pass, and a second empty hour ends it (caught up).
+            // try the next one within the same pass, so one pass can advance up to 48 hours.
             while (hs <= 23)
             {
                 append = append.AddHours(1D);
@@ -63,12 +63,13 @@ namespace One.MesReport.Cron.Device
                     append = append.AddHours(1D);
                     synchs = Sync(srcTable, dstTable, append);
                     Logger.Write(this, $"已同步后一小时的 {synchs} 行记录。", append.Lucid(true, true, false, true));
-                    if (synchs < 1) break;
                 }
+                synced += synchs;
                 hs++;
             }
-            // hs is 24 only when every pass found data; more may remain, so Sync runs again.
-            if (hs > 23) return true; // 已同步随后的各个小时，立即循环。
+            // hs is always 24 once the loop above ends: a pass that synced rows may leave more, so
+            // Sync runs again; one that synced nothing ends the catch-up loop.
+            if (hs > 23) return synced > 0; // 已同步随后的各个小时，立即循环。
 
             // 同步之前小时
             if (hs > 0) return false;
