@@ -15,10 +15,11 @@
 //   {access_token, security_key, refresh_token, expires_in, ts}} (milliseconds); the secret and password come encrypted
 //   with NCC's public key, which this stand-in can't read: it checks only that they are there. The document calls
 //   POST /nccloud/api/ic/{bill}/... carry headers access_token (one given out here), client_id and signature, and a
-//   JSON body of documents ({head, body:[...]} or {param, paramlist:[...]}, one or an array). A save answers
-//   {"success":true,"data":[{"ic.{Vo}HeadVO":{...},"ic.{Vo}BodyVO":[...]}]}, one item per document: the head's and
-//   lines' fields as sent, with a new cgeneralhid and vbillcode, vtrantypecode from the head's transaction type,
-//   and per line a new cgeneralbid, crowno, nnum and nassistnum (the line's quantity) and ninvoicenum (= nnum). Vo
+//   JSON body of documents ({head, body:[...]}, {param, paramlist:[...]} or {bean, bodys:[...]}, one or an array). A
+//   save answers {"success":true,"data":[{"ic.{Vo}HeadVO":{...},"ic.{Vo}BodyVO":[...]}]}, one item per document: the
+//   head's and lines' fields as sent, with a new cgeneralhid and vbillcode, vtrantypecode from the head's transaction
+//   or bill type, and per line a new cgeneralbid, crowno, nnum and nassistnum (the line's quantity, or its out
+//   quantity noutassistnum) and ninvoicenum (= nnum). Vo
 //   follows the bill: saleoutext SaleOut, generaloutext GeneralOut, generalinext GeneralIn, productinext FinProdIn,
 //   materialoutext MaterialOut, billext PurchaseIn. A .../operation/delete with {pk_generalh:[...]} removes those
 //   documents of the ones saved since start. Failures answer {"success":false,"message":...}.
@@ -145,19 +146,19 @@ namespace NccServer
                 var items = new JsonArray();
                 foreach (var document in body is JsonArray array ? array.ToArray() : new[] { body })
                 {
-                    var head = (document?["head"] ?? document?["param"]) as JsonObject;
-                    var lines = (document?["body"] ?? document?["paramlist"]) as JsonArray;
+                    var head = (document?["head"] ?? document?["param"] ?? document?["bean"]) as JsonObject;
+                    var lines = (document?["body"] ?? document?["paramlist"] ?? document?["bodys"]) as JsonArray;
                     if (head == null || lines == null || lines.Count < 1) return Failure("单据缺少表头或表体。");
                     var headVo = head.DeepClone().AsObject();
                     var hid = NewId();
                     headVo["cgeneralhid"] = hid;
                     headVo["vbillcode"] = vo + hid;
-                    headVo["vtrantypecode"] = (string)head["vtrantypecode"] ?? (string)head["ctrantypeid"] ?? (string)head["transType"];
+                    headVo["vtrantypecode"] = (string)head["vtrantypecode"] ?? (string)head["ctrantypeid"] ?? (string)head["transType"] ?? (string)head["cbilltypecode"];
                     var bodyVo = new JsonArray();
                     for (var i = 0; i < lines.Count; i++)
                     {
                         var line = lines[i].DeepClone().AsObject();
-                        var number = (line["nnum"] ?? line["qty"])?.ToString();
+                        var number = (line["nnum"] ?? line["qty"] ?? line["noutassistnum"])?.ToString();
                         line["cgeneralhid"] = hid;
                         line["cgeneralbid"] = NewId();
                         if (string.IsNullOrEmpty(line["crowno"]?.ToString())) line["crowno"] = ((i + 1) * 10).ToString();

@@ -341,6 +341,49 @@ namespace Tests
         }
 
         [Fact]
+        public void WhWarehouseReceivesACrossRegionMoveThroughOaAndNcc()
+        {
+            // The sender ships a pallet of two modules; its NCC codes are its OA company and supplier.
+            var sender = "r" + P.Id;
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/AddFactory?profile=" + sender + "&whsourcestore=wh_web_r", ticket: P.Ticket));
+            using (var db = OneProgram.GetSource("mes_group"))
+            using (var init = new One.MesGroup.Wms.Initializer(db))
+            {
+                init.InitWms();
+                db.Execute("update _poly_fectory set oa_companycode = 'YL02', supplier_code = @supplier where _profile = @sender", new { supplier = "N" + P.Id, sender });
+            }
+            var user = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
+            var v = new { order = "YR" + P.Id, moveIn = "ri" + P.Id, moveOut = "ro" + P.Id, log = "rl" + P.Id, pallet = "rp" + P.Id, batch = "rb" + P.Id, ord = "rd" + P.Id, arrival = "ra" + P.Id, material = "RM" + P.Id, profile = P.Profile, sender, user, ywy = "1" + P.Id.Substring(0, 4), workcode = "E" + P.Id };
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one"))
+            {
+                Assert.True(wh.Execute("insert into rm_notice_of_arrival_detail (_key, _flag, material_code, planArrivalNumber, receiveArrivalNumber, ywy) values (@arrival, 1, @material, 10, 0, @ywy)", v).Success);
+                Assert.True(wh.Execute("insert into rm_material (_key, _flag, Code) values (@material, 1, @material)", v).Success);
+                Assert.True(wh.Execute("insert into rm_stock_location (_key, _flag, LocationName) values (@arrival, 1, 'A-01')", v).Success);
+                Assert.True(wh.Execute("insert into wh_move_order (_key, _flag, moveorder, rm_profile, type, status, out_factory, batch_key, user_key, outorder_key) values (@moveIn, 1, @order, @profile, 1, 0, @sender, @batch, @user, @moveOut)", v).Success);
+                Assert.True(wh.Execute("insert into wh_cr_movepallet_log (_key, _flag, local_factory, receive_factory, pallet_key, pallet_nbr, crmoveorder_key, status, pallet_qty) values (@log, 1, @sender, @profile, @pallet, @pallet, @moveIn, 0, 2)", v).Success);
+            }
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web_r", "one", "one"))
+            {
+                Assert.True(wh.Execute("insert into wh_move_order (_key, _flag, moveorder, rm_profile, type, status, batch_key) values (@moveOut, 1, @order, @sender, 0, 0, @batch)", v).Success);
+                Assert.True(wh.Execute("insert into wh_cr_movepallet_log (_key, _flag, local_factory, pallet_key, crmoveorder_key, status, pallet_qty) values (@log, 1, @sender, @pallet, @moveOut, 0, 2)", v).Success);
+                Assert.True(wh.Execute("insert into rm_stock (_key, _flag, Code, Name, Status) values (@pallet, 1, 'CK02', '成品二库', 1)", v).Success);
+                Assert.True(wh.Execute("insert into wh_pack_pallets (_key, _flag, _profile, pallet_nbr, status, pallet_qty, cr_key, warehouse_key) values (@pallet, 1, @sender, @pallet, 21, 2, @log, @pallet)", v).Success);
+                Assert.True(wh.Execute("insert into wh_assembly_status (_key, _flag, pallet_key, pallet_nbr, serial_nbr, materialCode) values (concat(@pallet, '1'), 1, @pallet, @pallet, concat(@pallet, '1'), @material), (concat(@pallet, '2'), 1, @pallet, @pallet, concat(@pallet, '2'), @material)", v).Success);
+                Assert.True(wh.Execute("insert into wh_oa_delivery_ord_detail (_key, _flag, deliver_num, ord_no_key, OnlyNumber, ywy) values (@batch, 1, 2, @ord, @batch, @workcode)", v).Success);
+                Assert.True(wh.Execute("insert into wh_oa_delivery_ord (_key, _flag, OrdNo) values (@ord, 1, @ord)", v).Success);
+            }
+            // The OA holds the NCC keys of the sender's order; NCC books the sender's sales out-bill and the receiver's purchase in-bill.
+            File.WriteAllText(P.OaData, new JObject { ["orders"] = new JArray(new JObject { ["orderNo"] = v.ord, ["onlyNo"] = v.batch, ["ncc_order_head_pk"] = "H" + P.Id }) }.ToString());
+            var move = new { list = new[] { v.log }, orderlist = new[] { v.order } };
+            Web.Ok(Web.Call(WebPrograms.Wms, "WhWarehouse/ReciveCRMovePalletLogStatus?profile=" + P.Profile + "&stockkey=S01&stolockey=" + v.arrival + "&arrival_key=" + v.arrival + "&stockintime=2024-05-03 08:00:00", move, P.Ticket));
+            Assert.StartsWith("PurchaseIn", Cell("select nccStorageInCode from wh_move_order where _key = @value", v.moveIn));
+            Assert.StartsWith("SaleOut", Cell("select nccStorageOutCode from wh_web_r.wh_move_order where _key = @value", v.moveOut));
+            Assert.Equal("2", Cell("select status from wh_pack_pallets where cr_key = @value", v.log));
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web_r", "one", "one"))
+                Assert.Equal("22", wh.Query("select status from wh_pack_pallets where _key = @pallet", v).Text(0, 0));
+        }
+
+        [Fact]
         public void CustomerIsAddedThenEditedByCode()
         {
             var code = "K" + P.Id;
