@@ -466,6 +466,25 @@ namespace Tests
         }
 
         [Fact]
+        public void DefectParetoSharesTheDefectsOfEachType()
+        {
+            Run("mes_main", "delete from defects where serial_nbr like 'WT-D%'");
+            Run("mes_main", "delete from config_defect_type where defect_type_id between 9801 and 9803");
+            Run("mes_main", "delete from config_workstation where wks_id = 'WT-KD'");
+            Run("mes_main", "insert into config_defect_type (defect_type_id, defect_type_desc) values (9801, 'Crack'), (9802, 'BlackCell'), (9803, 'Scratch')");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code) values ('WT-KD', 'QC')");
+            Run("mes_main", "insert into defects (serial_nbr, wks_id, defect_type_id, create_date) values ('WT-D1', 'WT-KD', 9801, '2033-02-01 08:00'), ('WT-D2', 'WT-KD', 9801, '2033-02-01 09:00'), ('WT-D3', 'WT-KD', 9802, '2033-02-01 10:00'), ('WT-D4', 'WT-KD', 9803, '2033-02-01 11:00')");
+
+            var station = Body(new StationDefectNewController().QueryDataNew(new One.MesReport.Web.StationDefectModel { BeginTime = "2033-02-01", EndTime = "2033-02-02" }))["data"]["data"];
+            var qc = Body(new QCDefectNewController().QueryDataNew(new One.MesReport.Web.QCDefectModel { BeginTime = "2033-02" }))["data"]["data"];
+
+            // The total of all defects (4) is set into @allnbr, which gives no rows of its own: Crack 2 is 50%, BlackCell and Scratch 25% each.
+            Assert.Equal(("Crack", 50.0, "50.00", 4), ((string)station[0]["defect_type_desc"], (double)station[0]["DefectProb"], (string)station[0]["DefectPlato"], station.Count()));
+            Assert.Equal(("合计", 4.0), ((string)station[3]["defect_type_desc"], (double)station[3]["number"]));
+            Assert.Equal(new[] { 50.0, 25.0, 25.0 }, qc.Select(x => (double)x["DefectProb"]));
+        }
+
+        [Fact]
         public void WeldSynthesizeRatesTheWeldedModulesWithoutWeldDefectsPerLine()
         {
             Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'WS-%'");

@@ -318,7 +318,9 @@ namespace Apewer.Source
 
         public IExecute Execute(string sql, object parameters = null, bool autoTransaction = false) => RunExecute(Prepare(sql), parameters, autoTransaction);
 
-        /// <summary>Reads the first result set that has columns.</summary>
+        static readonly Regex _assignment = new Regex(@"^@\w+\s*:=");
+
+        /// <summary>Reads the first result set that has columns, other than one of variable assignments only.</summary>
         internal IQuery Run(string sql, object parameters)
         {
             if (string.IsNullOrWhiteSpace(sql)) return new Query(false, "The SQL is empty.");
@@ -335,6 +337,8 @@ namespace Apewer.Source
                         do
                         {
                             if (reader.FieldCount < 1) continue;
+                            // T-SQL's SELECT @x = .. (rewritten SELECT @x := ..) sets variables and gives no result set.
+                            if (Enumerable.Range(0, reader.FieldCount).All(x => _assignment.IsMatch(reader.GetName(x) ?? ""))) continue;
                             for (var i = 0; i < reader.FieldCount; i++)
                             {
                                 var name = reader.GetName(i);
