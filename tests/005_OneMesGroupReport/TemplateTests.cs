@@ -235,6 +235,21 @@ namespace Tests
         }
 
         [Fact]
+        public void InstantStockWithBlankFiltersListsEveryWorkOrder()
+        {
+            using (var wh = new SqlClient("127.0.0.1", "t005_wh", "one", "one"))
+            {
+                Assert.True(string.IsNullOrEmpty(wh.Initialize(typeof(WhPackPallets))));
+                wh.Execute("delete from wh_pack_pallets");
+                Assert.True(wh.Execute("insert into wh_pack_pallets (_key, _flag, pallet_nbr, status, pallet_qty, workorder, product_code, power_grade, current_grade, final_grade) values ('t005-p1', 1, 'T005-P1', 2, 30, 'T005-W1', 'T005-M1', '550', 'I1', 'A')").Success);
+            }
+
+            var sheet = Run("即时库存报表", "{\"factorykey\":\"" + AddFactory("t005_wh") + "\",\"wo\":\"\",\"finalgrade\":\"\"}");
+
+            Assert.Equal(("T005-W1", "A", "30"), (Cell(sheet, 1, "工单号"), Cell(sheet, 1, "组件等级"), Cell(sheet, 1, "库存数量")));
+        }
+
+        [Fact]
         public void PowerTestCountsTheModulesOfEachPowerGrade()
         {
             using (var poly = new SqlClient("127.0.0.1", "t005_poly", "one", "one"))
