@@ -153,15 +153,16 @@ namespace Apewer.Source
 
         static readonly ConcurrentDictionary<string, bool> _read = new ConcurrentDictionary<string, bool>();
 
-        /// <summary>The names the program's code spells in its texts (the string literals of the assemblies that use these clients), with upper-case letters.</summary>
+        /// <summary>The names the program's code spells in its texts (the string literals of the assemblies that use these clients), with upper-case letters.
+        /// Callers that come together wait under the lock; an assembly is marked read once its words are in.</summary>
         static void ReadSpellings()
         {
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            lock (_read) foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                if (assembly.IsDynamic || string.IsNullOrEmpty(assembly.Location) || !_read.TryAdd(assembly.Location, true)) continue;
-                if (!assembly.GetReferencedAssemblies().Any(x => x.Name == "Apewer")) continue;
+                if (assembly.IsDynamic || string.IsNullOrEmpty(assembly.Location) || _read.ContainsKey(assembly.Location)) continue;
                 try
                 {
+                    if (!assembly.GetReferencedAssemblies().Any(x => x.Name == "Apewer")) continue;
                     using (var pe = new PEReader(System.IO.File.OpenRead(assembly.Location)))
                     {
                         var reader = pe.GetMetadataReader();
@@ -174,6 +175,7 @@ namespace Apewer.Source
                     }
                 }
                 catch { }
+                finally { _read.TryAdd(assembly.Location, true); }
             }
         }
 
