@@ -106,6 +106,8 @@ namespace Tests
             new 研发项目数据同步();
             Assert.Equal(new[] { "ZJ001", "ZJ002" }, Column("select code from option_source where group_code = 'ConstructionProcess' order by code"));
             Assert.Equal(new[] { "YF001" }, Column("select code from option_source where group_code = 'ResearchProject'"));
+            // The update keeps the time the row was created.
+            Assert.All(Column("select _created from option_source where group_code = 'ConstructionProcess'"), x => Assert.False(string.IsNullOrEmpty(x)));
 
             // The material types are added for the factories with a MES, under any other profile.
             var json = Path.Combine(Data, "One.telratra.json");

@@ -681,7 +681,9 @@ namespace Apewer.Source
             if (key == null) return $"The type {record.GetType().Name} has no key column.";
             if (adjust && record is IRecordStamp stamped) stamped.Updated = stamped.GenerateStamp();
             if (adjust && record is IRecordMoment moment) moment.Updated = ClockUtility.Lucid(DateTime.Now, true, true, true, true);
-            var columns = structure.Columns.Where(x => x != key && (updateUid || !x.Incremental)).ToArray();
+            // A record whose Created is empty (callers fill a fresh one and copy the stored key into it) keeps the stored one.
+            var keepCreated = (record is IRecordStamp s && s.Created == 0) || (record is IRecordMoment m && string.IsNullOrEmpty(m.Created));
+            var columns = structure.Columns.Where(x => x != key && (updateUid || !x.Incremental) && !(keepCreated && x.Property.Name == "Created")).ToArray();
             if (columns.Length < 1) return null;
             var parameters = new Dictionary<string, object>();
             for (var i = 0; i < columns.Length; i++) parameters.Add("@p" + i.ToString(), ToParameter(columns[i], record));
