@@ -153,15 +153,16 @@ namespace Apewer.Source
 
         static readonly ConcurrentDictionary<string, bool> _read = new ConcurrentDictionary<string, bool>();
 
-        /// <summary>The names the program's code spells in its texts (the string literals of the assemblies that use these clients), with upper-case letters.</summary>
+        /// <summary>The names the program's code spells in its texts (the string literals of the assemblies that use these clients), with upper-case letters.
+        /// Callers that come together wait under the lock; an assembly is marked read once its words are in.</summary>
         static void ReadSpellings()
         {
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            lock (_read) foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                if (assembly.IsDynamic || string.IsNullOrEmpty(assembly.Location) || !_read.TryAdd(assembly.Location, true)) continue;
-                if (!assembly.GetReferencedAssemblies().Any(x => x.Name == "Apewer")) continue;
+                if (assembly.IsDynamic || string.IsNullOrEmpty(assembly.Location) || _read.ContainsKey(assembly.Location)) continue;
                 try
                 {
+                    if (!assembly.GetReferencedAssemblies().Any(x => x.Name == "Apewer")) continue;
                     using (var pe = new PEReader(System.IO.File.OpenRead(assembly.Location)))
                     {
                         var reader = pe.GetMetadataReader();
@@ -174,6 +175,7 @@ namespace Apewer.Source
                     }
                 }
                 catch { }
+                finally { _read.TryAdd(assembly.Location, true); }
             }
         }
 
@@ -318,7 +320,9 @@ namespace Apewer.Source
 
         public IExecute Execute(string sql, object parameters = null, bool autoTransaction = false) => RunExecute(Prepare(sql), parameters, autoTransaction);
 
-        /// <summary>Reads the first result set that has columns.</summary>
+        static readonly Regex _assignment = new Regex(@"^@\w+\s*:=");
+
+        /// <summary>Reads the first result set that has columns, other than one of variable assignments only.</summary>
         internal IQuery Run(string sql, object parameters)
         {
             if (string.IsNullOrWhiteSpace(sql)) return new Query(false, "The SQL is empty.");
@@ -335,6 +339,8 @@ namespace Apewer.Source
                         do
                         {
                             if (reader.FieldCount < 1) continue;
+                            // T-SQL's SELECT @x = .. (rewritten SELECT @x := ..) sets variables and gives no result set.
+                            if (Enumerable.Range(0, reader.FieldCount).All(x => _assignment.IsMatch(reader.GetName(x) ?? ""))) continue;
                             for (var i = 0; i < reader.FieldCount; i++)
                             {
                                 var name = reader.GetName(i);
@@ -675,7 +681,9 @@ namespace Apewer.Source
             if (key == null) return $"The type {record.GetType().Name} has no key column.";
             if (adjust && record is IRecordStamp stamped) stamped.Updated = stamped.GenerateStamp();
             if (adjust && record is IRecordMoment moment) moment.Updated = ClockUtility.Lucid(DateTime.Now, true, true, true, true);
-            var columns = structure.Columns.Where(x => x != key && (updateUid || !x.Incremental)).ToArray();
+            // A record whose Created is empty (callers fill a fresh one and copy the stored key into it) keeps the stored one.
+            var keepCreated = (record is IRecordStamp s && s.Created == 0) || (record is IRecordMoment m && string.IsNullOrEmpty(m.Created));
+            var columns = structure.Columns.Where(x => x != key && (updateUid || !x.Incremental) && !(keepCreated && x.Property.Name == "Created")).ToArray();
             if (columns.Length < 1) return null;
             var parameters = new Dictionary<string, object>();
             for (var i = 0; i < columns.Length; i++) parameters.Add("@p" + i.ToString(), ToParameter(columns[i], record));
