@@ -405,6 +405,27 @@ namespace Tests
         }
 
         [Fact]
+        public void PalletChangeMovesTheContainerToAFreshPallet()
+        {
+            Run("wh", "delete from tcontainer where containerno = 'WT-C3'");
+            Run("wh", "delete from tcontainerpallet where containerno = 'WT-C3' or palletno in ('WT-PO', 'WT-PN')");
+            Run("wh", "delete from tstockinlog where palletno in ('WT-PO', 'WT-PN')");
+            Run("mes_main", "delete from pack_pallets where pallet_nbr = 'WT-PN'");
+            Run("mes_main", "delete from config_products where product_code = 'WT-P'");
+            Run("wh", "insert into tcontainer (containerno, state, powergrade) values ('WT-C3', '装柜中', '550')");
+            Run("wh", "insert into tcontainerpallet (id, containerno, palletno) values (9000001, 'WT-C3', 'WT-PO')");
+            Run("wh", "insert into tstockinlog (id, palletno, status) values (9000001, 'WT-PO', 1)");
+            Run("mes_main", "insert into pack_pallets (pallet_nbr, product_code, power_grade) values ('WT-PN', 'WT-P', '550')");
+            Run("mes_main", "insert into config_products (product_code) values ('WT-P')");
+            Serve();
+
+            // WT-PN has no stock-in log yet.
+            var answer = Post("api/PalletChange/Change", "{ \"oldlot\": \"WT-PO\", \"newlot\": \"WT-PN\" }");
+            Assert.Equal(("success", ""), ((string)answer["data"], (string)answer["message"]));
+            using (var db = OneProgram.GetSource("wh")) Assert.Equal("WT-PN", db.Cell("select palletno from tcontainerpallet where containerno = 'WT-C3'"));
+        }
+
+        [Fact]
         public void LclStockInConditionsAreSavedAndReadBack()
         {
             Run("wh", "delete from tclosecondition where kind = 'LCL'");

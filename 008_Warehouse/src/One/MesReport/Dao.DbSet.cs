@@ -85,6 +85,9 @@ namespace System.Data.Entity
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
+        /// <summary>条件所选的行。</summary>
+        public DbQuery<T> Where(Func<T, bool> predicate) => new DbQuery<T>(Enumerable.Where(this, predicate));
+
         /// <summary>加入一行，SaveChanges 时插入。</summary>
         public T Add(T entity)
         {
@@ -185,6 +188,21 @@ namespace System.Data.Entity
             if (_rows != null) foreach (var row in _rows.ToArray()) count += ((DbSetWriter)this).Update(row);
             return count;
         }
+    }
+
+    /// <summary>表中按条件选出的行。</summary>
+    internal class DbQuery<T> : IEnumerable<T>
+    {
+        readonly IEnumerable<T> _rows;
+
+        internal DbQuery(IEnumerable<T> rows) { _rows = rows; }
+
+        public IEnumerator<T> GetEnumerator() => _rows.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        /// <summary>如数据库的 MAX：没有行时为 null。</summary>
+        public TResult? Max<TResult>(Func<T, TResult> selector) where TResult : struct => Enumerable.Max(_rows, x => (TResult?)selector(x));
     }
 
     /// <summary>写回一张表的行。</summary>
