@@ -13,9 +13,10 @@ namespace One
             return AddCells(sheet, heads, null);
         }
 
-        /// <summary>在工作表末尾添加一行，依次写入各值。</summary>
+        /// <summary>在工作表末尾添加一行，依次写入各值；最后一值是 ICellStyle 时，它是各单元格的样式。</summary>
         public static IRow AddCells(this ISheet sheet, params object[] values)
         {
+            if (values != null && values.Length > 0 && values[values.Length - 1] is ICellStyle style) return AddCells(sheet, values[..^1], style);
             return AddCells(sheet, values, null);
         }
 
