@@ -399,3 +399,38 @@ CREATE TABLE IF NOT EXISTS `LaminatorDataHistory` (
   `Id` bigint,
   `CreateTime` datetime
 );
+
+-- Read by 007's 小牛排版机 (EAP path): the layup records, one table by profile.
+
+CREATE TABLE IF NOT EXISTS `Layup` (
+  `Id` bigint,
+  `EquipmentCode` varchar(191),
+  `VirtualId` varchar(191),
+  `CreateTime` datetime,
+  `IsActive` int,
+  `UpdateUserId` bigint,
+  `ClusterId1` varchar(191),
+  `ClusterId2` varchar(191),
+  `ClusterId3` varchar(191),
+  `ClusterId4` varchar(191),
+  `ClusterId5` varchar(191),
+  `ClusterId6` varchar(191),
+  `ClusterId7` varchar(191),
+  `ClusterId8` varchar(191),
+  `ClusterId9` varchar(191),
+  `ClusterId10` varchar(191),
+  `ClusterId11` varchar(191),
+  `ClusterId12` varchar(191),
+  `ClusterId13` varchar(191),
+  `ClusterId14` varchar(191),
+  `ClusterId15` varchar(191),
+  `ClusterId16` varchar(191),
+  `ClusterId17` varchar(191),
+  `ClusterId18` varchar(191),
+  `ClusterId19` varchar(191),
+  `ClusterId20` varchar(191)
+);
+
+CREATE TABLE IF NOT EXISTS `LayupVir` LIKE `Layup`;
+
+CREATE TABLE IF NOT EXISTS `DataLayupVirId` LIKE `Layup`;

@@ -135,7 +135,7 @@ ALTER TABLE `df_processes`
   ADD COLUMN IF NOT EXISTS `Seq` int;
 
 CREATE TABLE IF NOT EXISTS `df_shift_type` (
-  `shift_type` varchar(191),
+  `shift_type` tinyint,
   `shift_time` varchar(191),
   `descriptions` varchar(191)
 );
@@ -263,9 +263,11 @@ CREATE TABLE IF NOT EXISTS `trace_componnet_lot` (
 );
 ALTER TABLE `trace_componnet_lot`
   ADD COLUMN IF NOT EXISTS `aiid` bigint,
-  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191);
+  ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
+  ADD COLUMN IF NOT EXISTS `wks_visit_aiid` bigint;
 
 CREATE TABLE IF NOT EXISTS `trace_workstation_visit` (
+  `aiid` bigint AUTO_INCREMENT PRIMARY KEY,
   `serial_nbr` varchar(191),
   `schedule_nbr` varchar(191),
   `wks_id` varchar(191),
@@ -276,7 +278,6 @@ CREATE TABLE IF NOT EXISTS `trace_workstation_visit` (
   `classtime` datetime
 );
 ALTER TABLE `trace_workstation_visit`
-  ADD COLUMN IF NOT EXISTS `aiid` bigint,
   ADD COLUMN IF NOT EXISTS `ProcessCode` varchar(191),
   ADD COLUMN IF NOT EXISTS `other_user` varchar(191);
 

@@ -6,7 +6,7 @@
 CREATE TABLE IF NOT EXISTS `tstock` (`id` bigint AUTO_INCREMENT PRIMARY KEY);
 ALTER TABLE `tstock`
   ADD COLUMN IF NOT EXISTS `name` varchar(191),
-  ADD COLUMN IF NOT EXISTS `status` int,
+  ADD COLUMN IF NOT EXISTS `status` int DEFAULT 1,
   ADD COLUMN IF NOT EXISTS `type` varchar(191),
   ADD COLUMN IF NOT EXISTS `area` varchar(191),
   ADD COLUMN IF NOT EXISTS `person` varchar(191),
