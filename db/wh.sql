@@ -72,7 +72,7 @@ ALTER TABLE `tapplystoragein`
   ADD COLUMN IF NOT EXISTS `pallet` varchar(191),
   ADD COLUMN IF NOT EXISTS `status` varchar(191);
 
-CREATE TABLE IF NOT EXISTS `tcontainerpallet` (`id` bigint);
+CREATE TABLE IF NOT EXISTS `tcontainerpallet` (`id` bigint AUTO_INCREMENT PRIMARY KEY);
 ALTER TABLE `tcontainerpallet`
   ADD COLUMN IF NOT EXISTS `sub_id` bigint,
   ADD COLUMN IF NOT EXISTS `palletno` varchar(191),
