@@ -148,6 +148,15 @@ namespace Tests
         }
 
         [Fact]
+        public void AccountEnumeratesThePermissionsByGroup()
+        {
+            var groups = Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/EnumPermission?byGroup=true"));
+            var pda = groups.Single(x => (string)x["id"] == "pda_menu");
+            Assert.Equal("PDA", (string)pda["caption"]);
+            Assert.Contains(pda["permissions"], x => (string)x["id"] == "PdaMenu_YLC_StockIn" && (string)x["caption"] == "PDA-原材料入库");
+        }
+
+        [Fact]
         public void PolyListsTheFactoryWithItsWmsStore()
         {
             var factory = Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/ListFactory", ticket: P.Ticket)).Single(x => (string)x["Profile"] == P.Profile);

@@ -273,7 +273,7 @@ namespace Apewer
         {
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             DateParseHandling = DateParseHandling.None,
-            Converters = new List<JsonConverter> { new ApewerConverter() },
+            Converters = new List<JsonConverter> { new ApewerConverter(), new ToJsonConverter() },
         };
 
         static JsonSerializer Serializer => JsonSerializer.Create(Settings);
@@ -393,6 +393,18 @@ namespace Apewer
         }
 
         /// <summary>Writes Json, Class&lt;T&gt; and the Apewer sets as their content.</summary>
+        /// <summary>A value that makes its own Json (IToJson) gives it also inside other values, as Json.From gives it alone.</summary>
+        class ToJsonConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType) => typeof(IToJson).IsAssignableFrom(objectType);
+
+            public override bool CanRead => false;
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) => throw new NotSupportedException();
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => ToToken(value, -1).WriteTo(writer);
+        }
+
         class ApewerConverter : JsonConverter
         {
 
