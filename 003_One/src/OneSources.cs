@@ -405,8 +405,8 @@ namespace One
             { "idx_serial_qel_area" , "create index idx_serial_qel_area on serial (qel_area_code ASC)" },
 
             { "idx_defect_serial", "create index idx_defect_serial on defect (serial_nbr)" },
-            { "idx_defect_area", "create index idx_defect_area on defect (sdef_area_code)" },
-            { "idx_defect_stamp", "create index idx_defect_stamp on defect (sdef_stamp)" },
+            { "idx_defect_area", "create index idx_defect_area on defect (def_area_code)" },
+            { "idx_defect_stamp", "create index idx_defect_stamp on defect (def_stamp)" },
 
             { "idx_qc_uniqueid", "create index idx_qc_uniqueid on qc (qc_unique_id ASC, qc_visit_type ASC, serial_nbr ASC, qc_stamp ASC)" },
             { "idx_qc_serial_nbr", "create index idx_qc_serial_nbr on qc (serial_nbr ASC)" },
