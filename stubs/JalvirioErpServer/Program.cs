@@ -87,23 +87,25 @@ namespace JalvirioErpServer
                 var prefix = script == inf11.ToString() ? "IR" : script == inf10.ToString() ? "IT" : script == inf15.ToString() ? "IF" : null;
                 if (prefix == null) return Results.Json(new { code = 404, errorMessage = "脚本 " + script + " 不存在。" });
 
-                // The lines and their details, as each script names them.
+                // The lines and their details, as each script names them; a stock-in has one item for all its lines.
+                var stockIn = prefix == "IR";
+                string detailsName = stockIn ? "inventoryDetail" : "Inventorydetail", detailQuantity = stockIn ? "SNqty" : "invdetQuantity",
+                    lineQuantity = stockIn ? "invdetQuantity" : "lineQuantity", lineId = stockIn ? "invdetLineid" : "lineId";
                 var known = Texts(data["items"]);
                 var lines = (body["line"] as JsonArray ?? new JsonArray()).Select(x => x as JsonObject ?? new JsonObject()).ToArray();
                 string error = null;
                 if (lines.Length < 1) error = "单据没有明细行。";
-                else if (prefix == "IR" && !known.Contains((string)body["item"])) error = "物料 " + (string)body["item"] + " 不存在。";
                 else if (prefix == "IF" && !Texts(data["shipnotes"]).Contains((string)body["shippingnote"])) error = "发货通知单 " + (string)body["shippingnote"] + " 不存在。";
                 foreach (var line in lines)
                 {
                     if (error != null) break;
-                    var details = (line[prefix == "IR" ? "inventoryDetail" : "Inventorydetail"] as JsonArray ?? new JsonArray()).Select(x => Number(x?[prefix == "IR" ? "SNqty" : "invdetQuantity"])).Sum();
-                    var quantity = Number(line[prefix == "IR" ? "invdetQuantity" : "lineQuantity"]);
-                    var item = prefix == "IR" ? (string)body["item"] : (string)line["lineitemId"];
+                    var details = (line[detailsName] as JsonArray ?? new JsonArray()).Select(x => Number(x?[detailQuantity])).Sum();
+                    var quantity = Number(line[lineQuantity]);
+                    var item = stockIn ? (string)body["item"] : (string)line["lineitemId"];
                     if (!known.Contains(item)) error = "物料 " + item + " 不存在。";
-                    else if (Math.Abs(quantity - details) > 0.000001) error = "明细行 " + line[prefix == "IR" ? "invdetLineid" : "lineId"] + " 的数量 " + quantity + " 与其库存明细的合计 " + details + " 不符。";
+                    else if (Math.Abs(quantity - details) > 0.000001) error = "明细行 " + line[lineId] + " 的数量 " + quantity + " 与其库存明细的合计 " + details + " 不符。";
                 }
-                var answer = new JsonObject { ["code"] = error == null ? 200 : 400, [prefix == "IR" ? "errorMsg" : "message"] = error, ["externalId"] = (string)body["externalId"] };
+                var answer = new JsonObject { ["code"] = error == null ? 200 : 400, [stockIn ? "errorMsg" : "message"] = error, ["externalId"] = (string)body["externalId"] };
                 if (error == null) answer["trainId"] = prefix + DateTime.Now.ToString("yyMMdd") + Interlocked.Increment(ref lastNumber).ToString("D5");
                 return Results.Json(answer);
             });

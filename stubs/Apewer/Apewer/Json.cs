@@ -392,7 +392,6 @@ namespace Apewer
             }
         }
 
-        /// <summary>Writes Json, Class&lt;T&gt; and the Apewer sets as their content.</summary>
         /// <summary>A value that makes its own Json (IToJson) gives it also inside other values, as Json.From gives it alone.</summary>
         class ToJsonConverter : JsonConverter
         {
@@ -405,6 +404,7 @@ namespace Apewer
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => ToToken(value, -1).WriteTo(writer);
         }
 
+        /// <summary>Writes Json, Class&lt;T&gt; and the Apewer sets as their content.</summary>
         class ApewerConverter : JsonConverter
         {
 

@@ -151,7 +151,7 @@ namespace Apewer.Source
 
         static readonly ConcurrentDictionary<string, string> _spelled = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-        static readonly ConcurrentDictionary<string, bool> _read = new ConcurrentDictionary<string, bool>();
+        static readonly HashSet<string> _read = new HashSet<string>();
 
         /// <summary>The names the program's code spells in its texts (the string literals of the assemblies that use these clients), with upper-case letters.
         /// Callers that come together wait under the lock; an assembly is marked read once its words are in.</summary>
@@ -159,7 +159,7 @@ namespace Apewer.Source
         {
             lock (_read) foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                if (assembly.IsDynamic || string.IsNullOrEmpty(assembly.Location) || _read.ContainsKey(assembly.Location)) continue;
+                if (assembly.IsDynamic || string.IsNullOrEmpty(assembly.Location) || _read.Contains(assembly.Location)) continue;
                 try
                 {
                     if (!assembly.GetReferencedAssemblies().Any(x => x.Name == "Apewer")) continue;
@@ -175,7 +175,7 @@ namespace Apewer.Source
                     }
                 }
                 catch { }
-                finally { _read.TryAdd(assembly.Location, true); }
+                finally { _read.Add(assembly.Location); }
             }
         }
 
