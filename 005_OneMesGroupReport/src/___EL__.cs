@@ -41,7 +41,7 @@ namespace One.MesGroup.Report
                 // Serial numbers arrive one per line. Each newline becomes "','" so "M1\nM2" reads
                 // as ('M1','M2'), and single quotes are doubled before that.
                 if (requestData.serialNbr.Length > 0)
-                    sqliv += " and  serialNbr in ('" + requestData.serialNbr.Replace("'", "''").Replace("\n", "','") + "') ";
+                    sqliv += " and  serial_nbr in ('" + requestData.serialNbr.Replace("'", "''").Replace("\n", "','") + "') ";
                 var sqlel = @"SELECT * FROM [dbo].[el]  where _flag=1 ";
                 if (requestData.serialNbr.Length > 0)
                     sqlel += " and serial_nbr in ('" + requestData.serialNbr.Replace("'", "''").Replace("\n", "','") + "') ";

@@ -381,5 +381,78 @@ namespace Tests
             Assert.Equal(1, sheet.LastRowNum);
             Assert.Equal(("T005-U1", "1"), (Cell(sheet, 1, "工号"), Cell(sheet, 1, "改片数量")));
         }
+
+        [Fact]
+        public void MaterialTraceShowsEachModuleOnceWithTheSizeOfItsPart()
+        {
+            Schema("mes_main", "pack_material_lot", "trace_componnet_lot", "assembly_status", "pack_pallets", "df_processes", "config_workstation", "config_mat_attr");
+            Schema("mes_level4_iface", "master_supplier");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from pack_material_lot where lot_nbr = 'T005-L1'");
+                db.Execute("delete from trace_componnet_lot where lot_nbr = 'T005-L1'");
+                db.Execute("delete from assembly_status where serial_nbr = 'T005-T1'");
+                db.Execute("delete from config_mat_attr where part_nbr = 'T005-PN1'");
+                Assert.True(db.Execute("insert into pack_material_lot (lot_nbr, part_nbr) values ('T005-L1', 'T005-PN1')").Success);
+                Assert.True(db.Execute("insert into trace_componnet_lot (serial_nbr, lot_nbr, part_type) values ('T005-T1', 'T005-L1', 'CELL')").Success);
+                Assert.True(db.Execute("insert into assembly_status (serial_nbr) values ('T005-T1')").Success);
+                // The part has two attributes: the module shows once all the same.
+                Assert.True(db.Execute("insert into config_mat_attr (part_nbr, part_type, attr_code, attr_value) values ('T005-PN1', 'CELL', 'cell_type', '182-10BB'), ('T005-PN1', 'CELL', 'cell_color', 'blue')").Success);
+            }
+
+            var sheet = Run("材料追溯表", "{\"Profile\":\"" + AddFactory() + "\",\"ChildBatches\":\"T005-L1\"}");
+
+            Assert.Equal(1, sheet.LastRowNum);
+            Assert.Equal(("T005-T1", "182-10BB"), (Cell(sheet, 1, "serial_nbr"), Cell(sheet, 1, "part_size")));
+        }
+
+        [Fact]
+        public void FoundryElQueryListsTheIvTestsOfTheSerial()
+        {
+            using (var poly = new SqlClient("127.0.0.1", "t005_poly", "one", "one"))
+            {
+                OneSources.InitMesFactory("t005_poly", poly);
+                foreach (var table in new[] { "iv", "el" }) poly.Execute("delete from " + table);
+                Assert.Null(poly.Insert(new One.MesFactory.Iv { serial_nbr = "T005-E1", iv_wks_desc = "IV-1" }));
+                Assert.Null(poly.Insert(new One.MesFactory.El { serial_nbr = "T005-E1" }));
+            }
+
+            var sheet = Run("代工厂EL查询", "{\"factorykey\":\"" + AddFactory(poly: "t005_poly") + "\",\"serialNbr\":\"T005-E1\",\"selecttype\":\"\"}");
+
+            Assert.Equal(1, sheet.LastRowNum);
+            Assert.Equal(("T005-E1", "IV-1"), (Cell(sheet, 1, "组件号"), Cell(sheet, 1, "测试机台")));
+        }
+
+        [Fact]
+        public void RepairReportWithoutFiltersListsTheDefects()
+        {
+            Schema("mes_auth", "df_user");
+            Schema("mes_main", "defects", "config_defect_type", "config_workstation", "assembly_status", "wo_mfg", "qc_visit", "trace_workstation_visit", "config_defect_group", "config_products", "df_source", "trace_componnet_lot", "df_shift_type");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from defects where serial_nbr = 'T005-D1'");
+                db.Execute("delete from config_workstation where wks_id = 'T005-QEL'");
+                Assert.True(db.Execute("insert into config_workstation (wks_id, process_code) values ('T005-QEL', 'QEL')").Success);
+                Assert.True(db.Execute("insert into defects (aiid, serial_nbr, wks_id, process_code, create_date) values (90061, 'T005-D1', 'T005-QEL', 'MENDING', '2031-06-01 08:00:00')").Success);
+            }
+
+            var sheet = Run("返修报表", "{\"Profile\":\"" + AddFactory() + "\"}");
+
+            Assert.Contains(Enumerable.Range(1, sheet.LastRowNum), r => (Cell(sheet, r, "SerialNbr"), Cell(sheet, r, "IsMend")) == ("T005-D1", "未返修"));
+        }
+
+        [Fact]
+        public void DeliveryNoticeUnderYingliAnswersThatNoValidFactoryIsPicked()
+        {
+            var json = Path.Combine(Path.GetTempPath(), "t005-yingli.json");
+            System.IO.File.WriteAllText(json, System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "003_One/One.json")).Replace("\"test\"", "\"英利集团\""));
+            OneProgram.Initialize(json);
+            using (var report = new One.MesGroup.Report.Service())
+            {
+                var task = new Task { Template = "发货通知单", Mode = 2, Status = 1, Condition = "{\"Factories\":[\"t005-none\"]}" };
+                Assert.Null(report.AddTask(task));
+                Assert.Equal("没有指定有效的生产基地。", Runner.Instance.Execute(task));
+            }
+        }
     }
 }

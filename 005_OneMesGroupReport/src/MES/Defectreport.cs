@@ -61,10 +61,7 @@ namespace One.MesGroup.Report.MES
             //不良
             var defects = Quote(condition.Defects).SplitValues();
             if (defects.NotEmpty()) wheresqlArray.Add($" dt.defect_group_id in ('{defects.Join("','")}') ");
-            // The prefix "and " is always added, so at least one filter must be present; with none
-            // the text becomes "and " alone after the fixed station condition, which is not valid
-            // SQL.
-            var wheresql = "and " + wheresqlArray.Join(" and ");
+            var wheresql = wheresqlArray.Count > 0 ? "and " + wheresqlArray.Join(" and ") : "";
 
 
             // The inner query groups by d.aiid so each defect appears once, taking the highest

@@ -126,7 +126,9 @@ namespace One.MesGroup.Report.WH
         {
             var condition = ParseCondition<Condition>();
             var rows = new List<Row>();
-            foreach (var f in SelectFactories(condition.Factories)) rows.AddRange(YLStandard(f.Alias, f.Profile, f.oa_companycode, condition));
+            var factories = SelectFactories(condition.Factories);
+            if (factories.Length < 1) return Lang.First(300042, "没有指定有效的生产基地。");
+            foreach (var f in factories) rows.AddRange(YLStandard(f.Alias, f.Profile, f.oa_companycode, condition));
             this.SaveFile(rows.ToArray(), "发货通知单.xlsx");
             return null;
         }
