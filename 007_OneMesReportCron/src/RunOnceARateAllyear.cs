@@ -98,9 +98,9 @@ namespace One.MesReport.Cron
 										throw new SqlException(query);
 								}
 
-								// A min() query always returns one row, so on an empty table this
-								// returns a row holding null, not zero rows.
-								if (query.Rows < 1)
+								// A min() query always returns one row, so on an empty table the
+								// row holds null.
+								if (query.Rows < 1 || One.OneExtensions.DateTime(query, 0, 0) == null)
 								{
 										return null;
 								}

@@ -61,7 +61,7 @@ namespace One.MesReport.Cron
 
             foreach (var e in realtimes)
             {
-                var device = e.Key;
+                var device = e.Value.EquipmentCode;
                 // A device seen live but not yet saved gets a blank row for the current shift,
                 // marked new so it is inserted.
                 if (!shiftlys.ContainsKey(device))
@@ -84,7 +84,7 @@ namespace One.MesReport.Cron
 
             foreach (var e in realtimes)
             {
-                var device = e.Key;
+                var device = e.Value.EquipmentCode;
                 if (shiftlys.ContainsKey(device))
                 {
                     var r = e.Value;
@@ -327,7 +327,7 @@ namespace One.MesReport.Cron
         }
 
         /// <summary>
-        /// 读取实时表数据。返回以层压机编号为键的字典集合。
+        /// 读取实时表数据。返回以层压机编号和型腔号为键的字典集合。
         /// </summary>
         private Dictionary<string, LaminatorRealData> ReadRealtime(IDbClient laminator)        // 读取实时表
         {
@@ -342,9 +342,8 @@ namespace One.MesReport.Cron
             // update.
             foreach (var q in query) { if (q.Status.Int32() != 0) { receiver.Add(q); } }
 
-            // The list is keyed by equipment code, so each device should appear in at most one
-            // kept row.
-            return receiver.Dictify(x => x.EquipmentCode);
+            // The list is keyed by equipment code and cavity, so both cavities of a device are kept.
+            return receiver.Dictify(x => x.EquipmentCode.IsEmpty() ? null : x.EquipmentCode + "/" + x.Cavity);
         }
 
         /// <summary>

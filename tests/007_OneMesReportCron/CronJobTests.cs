@@ -233,17 +233,66 @@ namespace Tests
         }
 
         [Fact]
-        public void CuringRecordsAreCopiedToLevel2()
+        public void CuringAndResistanceRecordsAreCopiedToLevel2()
         {
             Use("test");
             Run("eap", "delete from BarcodeTcp");
+            Run("eap", "delete from ResistanceData");
             Run("mes_level2_iface", "delete from gh_trace");
-            Run("eap", "insert into BarcodeTcp (ID, Barcode, Line, EquipmentCode, CreateTime) values (5, ' GH-SN1 ', 'L1', 'GH01', @p0), (6, 'GH-SN2', 'L1', '', @p0)", Now);
+            Run("mes_level2_iface", "delete from resistance");
+            // Rows without equipment code or with an empty barcode are left out.
+            Run("eap", "insert into BarcodeTcp (ID, Barcode, Line, EquipmentCode, CreateTime) values (5, ' GH-SN1 ', 'L1', 'GH01', @p0), (6, 'GH-SN2', 'L1', '', @p0), (7, '', 'L1', 'GH01', @p0)", Now);
+            Run("eap", "insert into ResistanceData (ID, Barcode, ResistanceVal, EquipmentCode, CreateTime) values (5, 'RS-SN1', '0.8', 'RS01', @p0), (6, '', '0.9', 'RS01', @p0)", Now);
 
             new 固化记录();
+            new 工装电阻数据记录();
 
             var trace = Read<GHTrace>("mes_level2_iface", "select * from gh_trace").Single();
             Assert.Equal(("GH-SN1", 5L, "GH01"), (trace.Barcode, trace.ID, trace.EquipmentCode));
+            Assert.Equal("RS-SN1", Read<Resistance>("mes_level2_iface", "select * from resistance").Single().Barcode);
+        }
+
+        [Fact]
+        public void LaminatorBoardFillsBothCavities()
+        {
+            Use("tordedor");
+            Run("GalvevexLaminator", "delete from Shift");
+            Run("GalvevexLaminator", "delete from LaminatorRealData");
+            Run("GalvevexLaminator", "insert into Shift (ShiftValue, StartTime, EndTime, IsOverday) values ('全天', '00:00', '00:00', '1')");
+            Run("GalvevexLaminator", "insert into LaminatorRealData (EquipmentCode, Cavity, Status, PhaseTime, TemperatureSettingValue) values ('LB01', '1', '2', @p0, '140'), ('LB01', '2', '3', @p0, '150')", Now.AddMinutes(30));
+            Run("mes_report", "delete from laminator_shiftly_info where _device = 'LB01'");
+
+            new 层压机看板();
+
+            var info = Read<LaminatorShiftlyInfo>("mes_report", "select * from laminator_shiftly_info where _device = 'LB01'").Single();
+            Assert.Equal(("2", 140d, "3", 150d), (info.B1Status, info.B1Temp, info.B2Status, info.B2Temp));
+        }
+
+        [Fact]
+        public void OnceARateWaitsForTheFirstElRecord()
+        {
+            Use("test");
+            Run("mes_report", "delete from once_arate_record");
+            Run("mes_level2_iface", "delete from el");
+
+            new RunOnceARateAllyear();
+
+            Assert.Empty(Read<OnceARateRecord>("mes_report", "select * from once_arate_record"));
+        }
+
+        [Fact]
+        public void LaminatorStatusOfANewSiteStartsItsTimeline()
+        {
+            Use("test");
+            var hour = Now.Date.AddHours(Now.Hour);
+            Run("mes_report", "delete from device_status where _store = 'GalvevexLaminator'");
+            Run("GalvevexLaminator", "delete from LaminatorHistoryData");
+            Run("GalvevexLaminator", "insert into LaminatorHistoryData (EquipmentCode, Cavity, Status, CreateTime) values ('LS01', '1', 'Run', @p0), ('LS01', '1', 'Stop', @p1)", hour.AddHours(-2), hour.AddHours(-1));
+
+            new 设备状态_一车间层压机();
+
+            var statuses = Read<DeviceStatus>("mes_report", "select * from device_status where _store = 'GalvevexLaminator' order by _begin");
+            Assert.Equal(new[] { ("LS01", "1", "Run"), ("LS01", "1", "Stop") }, statuses.Select(x => (x.Code, x.Side, x.Status)).ToArray());
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace One.MesReport.Cron.Device
             if (Program.CronBreaking)
                 return 0;
             string srcSql = $@"
-            select top {limit} * from {srcTable} where Id > '{maxid}' and (Barcode != '' or Barcode is not null)
+            select top {limit} * from {srcTable} where Id > '{maxid}' and (Barcode != '' and Barcode is not null)
             ";
             using (var eapq = eapDB.Query(srcSql))
             {

@@ -136,9 +136,6 @@ left join {table} b on b._flag = 1 and a._code = b._code and a._side = b._side a
 
             // 获取数据库中已保存的设备（最后一行记录）。
             var devices = this.ReportDao.Query<DeviceStatus>(sql); // 结果不会为 null。
-            // When the report table holds no rows for this store, nothing is enumerated or
-            // inserted.
-            if (devices.IsEmpty()) return;
 
             if (Program.CronBreaking) return;
 
