@@ -402,6 +402,12 @@ namespace Tests
 
             Assert.Equal(new[] { "P-01", "P-02" }, rows.Select(x => (string)x.palletno).OrderBy(x => x).ToArray());
             Assert.All(rows, x => Assert.Equal("550", (string)x.powergrade));
+
+            // Tospellark: a blank work-order box and no pallet field filter nothing.
+            Run("mes_main", "delete from pack_pallets where pallet_nbr = 'WT-P9'");
+            Run("mes_main", "insert into pack_pallets (pallet_nbr, pack_date) values ('WT-P9', '2031-06-07 10:00')");
+            var free = Body(new Warehouse.WebApi.WarehouseReport.LCLReportController().Tospellark(JObject.Parse("{ \"StartDateTime\": \"2031-06-07\", \"EndDateTime\": \"2031-06-08\", \"workorder\": \"\" }")));
+            Assert.Equal("WT-P9", (string)free.Single()["pallet_nbr"]);
         }
 
         [Fact]
@@ -520,6 +526,47 @@ namespace Tests
 
             Assert.Equal(new[] { ("WS-L1", 75.0), ("WS-L2", 100.0) }, data.Select(x => ((string)x["name"], (double)x["rate"])).ToArray());
             Assert.Equal(0, (int)Body(controller.LineWeldingYield(new One.MesReport.Web.LineWeldingRequestModel { TestTimeBegin = "x", TestTimeEnd = "2032-01-02" }))["state"]);
+        }
+
+        static void AddNightShift()
+        {
+            Run("mes_main", "delete from df_shift_type where shift_type = 2");
+            Run("mes_main", "insert into df_shift_type (shift_type, shift_time, end_time, active_flag) values (2, '20:00', '08:00', 1)");
+        }
+
+        [Fact]
+        public void FragmentAddDataStoresTheShiftRecord()
+        {
+            AddNightShift();
+            Run("mes_main", "delete from FragmentRecord where AreaCode = 'WT-F'");
+
+            var answer = Body(new ProductionReportNewController().AddFragmentData(new One.MesReport.Web.AddFragmentModel { StatisticsDate = "2031-05-02", AreaCode = "WT-F", LineId = "WT12", ShiftType = 2, LaminatedCapacity = 100, CellCost = 2, MachineLoss = 4 }));
+
+            Assert.Equal(1, (int)answer["state"]);
+            using (var db = OneProgram.GetSource("mes_main")) Assert.Equal("WT12", db.Cell("select ProductionLine from FragmentRecord where AreaCode = 'WT-F'"));
+        }
+
+        [Fact]
+        public void YieldIndexNightShiftCountsTheVisitsBeforeAndAfterMidnight()
+        {
+            AddNightShift();
+            Run("mes_main", "delete from config_workstation where wks_id = 'WT-Y1'");
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'WT-Y%'");
+            Run("mes_main", "insert into config_workstation (wks_id, line_id, process_code) values ('WT-Y1', 'WT12', 'M10')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('WT-Y1', 'WT-Y1', '2031-05-02 21:00'), ('WT-Y2', 'WT-Y1', '2031-05-02 03:00')");
+
+            var sql = new YieldIndexController().ordinary("WT12", "2031-05-02", "2", "M10");
+
+            Assert.Equal(2, Convert.ToInt32(new Warehouse.DAL.YieldIndex.YieldIndex().GetYieldConfig(sql)[0].total));
+        }
+
+        [Fact]
+        public void YieldPer2HAnswersTheRangesAsTheyMakeTheirJson()
+        {
+            var range = Body(new YieldPer2H().Query("WT1", "WT12", "M10"))["data"]["ranges"][0];
+
+            Assert.Equal(new[] { "begin", "end", "sites" }, ((JObject)range).Properties().Select(x => x.Name));
+            Assert.Equal(new[] { "code", "process", "trace" }, ((JObject)range["sites"][0]).Properties().Select(x => x.Name));
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Warehouse.WebApi
 
         IHttpActionResult Result(int state, string message, object data, bool ignoreNull)
         {
-            var serializer = JsonSerializer.CreateDefault(new JsonSerializerSettings { NullValueHandling = ignoreNull ? NullValueHandling.Ignore : NullValueHandling.Include });
+            var serializer = JsonSerializer.CreateDefault(new JsonSerializerSettings { NullValueHandling = ignoreNull ? NullValueHandling.Ignore : NullValueHandling.Include, Converters = { new Apewer.Json.ToJsonConverter() } });
             var json = new JObject();
             json["state"] = state;
             json["message"] = message;

@@ -188,7 +188,7 @@ namespace Warehouse.WebApi
                     }
                     else
                     {
-                        sb.Append("and ((a.wks_visit_date >= '" + time + " " + list[i].shift_time + "' and a.wks_visit_date <= '" + time + " 24:00') " + " or");
+                        sb.Append("and ((a.wks_visit_date >= '" + time + " " + list[i].shift_time + "' and a.wks_visit_date <= '" + time + " 23:59:59') " + " or");
                         sb.Append(" (a.wks_visit_date >= '" + time + " 00:00' and a.wks_visit_date <= '" + time + " " + list[i].end_time + "')) ");
                     }
                 }
@@ -215,7 +215,7 @@ namespace Warehouse.WebApi
                     }
                     else
                     {
-                        sb.Append("and ((a.wks_visit_date >= '" + time + " " + list[i].shift_time + "' and a.wks_visit_date <= '" + time + " 24:00') " + " or");
+                        sb.Append("and ((a.wks_visit_date >= '" + time + " " + list[i].shift_time + "' and a.wks_visit_date <= '" + time + " 23:59:59') " + " or");
                         sb.Append(" (a.wks_visit_date >= '" + time + " 00:00' and a.wks_visit_date <= '" + time + " " + list[i].end_time + "')) ");
                     }
                 }
@@ -243,7 +243,7 @@ namespace Warehouse.WebApi
                     }
                     else
                     {
-                        sb.Append("and ((a.pack_date >= '" + time + " " + list[i].shift_time + "' and a.pack_date <= '" + time + " 24:00') " + " or");
+                        sb.Append("and ((a.pack_date >= '" + time + " " + list[i].shift_time + "' and a.pack_date <= '" + time + " 23:59:59') " + " or");
                         sb.Append(" (a.pack_date >= '" + time + " 00:00' and a.pack_date <= '" + time + " " + list[i].end_time + "')) ");
                     }
                 }

@@ -393,7 +393,7 @@ namespace Apewer
         }
 
         /// <summary>A value that makes its own Json (IToJson) gives it also inside other values, as Json.From gives it alone.</summary>
-        class ToJsonConverter : JsonConverter
+        public class ToJsonConverter : JsonConverter
         {
             public override bool CanConvert(Type objectType) => typeof(IToJson).IsAssignableFrom(objectType);
 

@@ -570,16 +570,15 @@ where a.AreaCode = '{EscapeLiteral(areaCode)}'
         }
 
         /// <summary>
-        /// The INSERT has no column list. Values bind by position, so their order must match the
-        /// FragmentRecord column order noted beside each value. Null model fields are stored as
-        /// NULL.
+        /// The INSERT names the 13 FragmentRecord columns it fills; the four that AddFragmentDataJX
+        /// adds stay NULL. Null model fields are stored as NULL.
         /// </summary>
         public string AddFragmentData(AddFragmentModel model)
         { 
             // CreateTime is the web server's local time, not the database server's.
             DateTime now = DateTime.Now;
             string sql = @"
-            INSERT INTO mes_main.dbo.FragmentRecord
+            INSERT INTO mes_main.dbo.FragmentRecord (StatisticsDate, AreaCode, ShiftType, MaterialLoss, MachineLoss, StringLoss, LaminatedCapacity, CellCost, FoldLoss, FragmentRate, TargetRate, CreateTime, ProductionLine)
                         VALUES (
                         @statisticsDate, --StatisticsDate
                         @areaCode, --AreaCode
@@ -616,9 +615,9 @@ where a.AreaCode = '{EscapeLiteral(areaCode)}'
         }
 
         /// <summary>
-        /// This is the same positional insert as AddFragmentData, followed by four more values:
-        /// picking quantity, input quantity, artificial loss and yield. The table's column order
-        /// must match these trailing values too.
+        /// This is AddFragmentData's insert without a column list, so values bind by position,
+        /// followed by four more values: picking quantity, input quantity, artificial loss and
+        /// yield. The table's column order must match all 17 values.
         /// </summary>
         public string AddFragmentDataJX(AddFragmentModel model)
         {

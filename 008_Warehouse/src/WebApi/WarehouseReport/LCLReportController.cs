@@ -41,12 +41,12 @@ namespace Warehouse.WebApi.WarehouseReport {
             var StartDateTime = (string)para.StartDateTime;
             var EndDateTime = (string)para.EndDateTime;
             var workorder = (string)para.workorder;
-            workorder = System.Text.RegularExpressions.Regex.Replace(workorder, @"\s", " ");
-            workorder = "'" + workorder.Replace("'", "''").Replace(" ", "','") + "'";
+            workorder = System.Text.RegularExpressions.Regex.Replace(workorder ?? "", @"\s", " ");
+            workorder = workorder.Trim() == "" ? "" : "'" + workorder.Replace("'", "''").Replace(" ", "','") + "'";
             var power_grade = (string)para.power_grade;
             var pallet_nbr = (string)para.pallet_nbr;
-            pallet_nbr = System.Text.RegularExpressions.Regex.Replace(pallet_nbr, @"\s", " ");
-            pallet_nbr = "'" + pallet_nbr.Replace("'", "''").Replace(" ", "','") + "'";
+            pallet_nbr = System.Text.RegularExpressions.Regex.Replace(pallet_nbr ?? "", @"\s", " ");
+            pallet_nbr = pallet_nbr.Trim() == "" ? "" : "'" + pallet_nbr.Replace("'", "''").Replace(" ", "','") + "'";
             var product_code = (string)para.product_code;
             var final_grade = (string)para.final_grade;
             var current_grade = (string)para.current_grade;
@@ -69,8 +69,8 @@ namespace Warehouse.WebApi.WarehouseReport {
             var oldstoragelocationid = (string)para.oldstoragelocationid;
             var newstoragelocationid = (string)para.newstoragelocationid;
             var pallet = (string)para.pallet;
-            pallet = System.Text.RegularExpressions.Regex.Replace(pallet, @"\s", " ");
-            pallet = "'" + pallet.Replace("'", "''").Replace(" ", "','") + "'";
+            pallet = System.Text.RegularExpressions.Regex.Replace(pallet ?? "", @"\s", " ");
+            pallet = pallet.Trim() == "" ? "" : "'" + pallet.Replace("'", "''").Replace(" ", "','") + "'";
             List<object> Result = DT.tmovestocklog(StartDateTime, EndDateTime, oldstoragelocationid, newstoragelocationid, pallet);
             return base.Json<List<object>>(Result);
         }
@@ -82,8 +82,8 @@ namespace Warehouse.WebApi.WarehouseReport {
             var EndDateTime = (string)para.EndDateTime;
             var container = (string)para.container;
             var pallet = (string)para.pallet;
-            pallet = System.Text.RegularExpressions.Regex.Replace(pallet, @"\s", " ");
-            pallet = "'" + pallet.Replace("'", "''").Replace(" ", "','") + "'";
+            pallet = System.Text.RegularExpressions.Regex.Replace(pallet ?? "", @"\s", " ");
+            pallet = pallet.Trim() == "" ? "" : "'" + pallet.Replace("'", "''").Replace(" ", "','") + "'";
             List<object> Result = DT.delcontainerlog(StartDateTime, EndDateTime, container, pallet);
             return base.Json<List<object>>(Result);
         }
@@ -93,8 +93,8 @@ namespace Warehouse.WebApi.WarehouseReport {
             var StartDateTime = (string)para.StartDateTime;
             var EndDateTime = (string)para.EndDateTime;
             var pallet = (string)para.pallet;
-            pallet = System.Text.RegularExpressions.Regex.Replace(pallet, @"\s", " ");
-            pallet = "'" + pallet.Replace("'", "''").Replace(" ", "','") + "'";
+            pallet = System.Text.RegularExpressions.Regex.Replace(pallet ?? "", @"\s", " ");
+            pallet = pallet.Trim() == "" ? "" : "'" + pallet.Replace("'", "''").Replace(" ", "','") + "'";
             List<object> Result = DT.returnstocklog(StartDateTime, EndDateTime,  pallet);
             return base.Json<List<object>>(Result);
         }
