@@ -173,11 +173,8 @@ namespace Tests
                 {
                     // The list joins rm_options in the warehouse's own store.
                     Ok(service.Source.Initialize(typeof(ROptions)));
-                    // As MES sends them: the pallet names its application, which names its user and project.
+                    // As MES sends them: the pallet names its application, which has no project yet (nor, out of NCC, a user nick).
                     var apply = service.Get<WhApply>(pallet.applyKey);
-                    apply.UserNick = "mes";
-                    apply.Project = "P1";
-                    Ok(service.Source.Update(apply));
                     pallet.applyId = apply.applyId;
                     Ok(service.Source.Update(pallet));
                     var page = service.GetTypePage("1", 1, 10, apply.applyId);

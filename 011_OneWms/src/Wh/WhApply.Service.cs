@@ -843,7 +843,7 @@ namespace One.Wms.Wh
                         if (Message_NO.NotEmpty())
                         {
                             applyData.nccStorageInCode = Message_NO;
-                            Dao.Update(applyData);
+                            Dao.Execute("update [wh_apply] set nccStorageInCode=@code WHERE [_key] = @key and _flag=1", new Dictionary<string, object> { { "@code", Message_NO }, { "@key", applyData.Key } });
                         }
                     }
                 }

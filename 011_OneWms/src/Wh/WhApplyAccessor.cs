@@ -507,13 +507,11 @@ namespace One.Wms.Wh
                 var optionsDict = options.Where(x => x.Code != null).GroupBy(x => x.Code).ToDictionary(g => g.Key, g => g.First());
                 foreach (var item in list)
                 {
-                    // TryGetValue throws on a null key, so userName and project must be non-null
-                    // on every listed row.
-                    if (departmentDict.TryGetValue(item.userName, out User user))
+                    if (item.userName != null && departmentDict.TryGetValue(item.userName, out User user))
                     {
                         item.department = user.department ?? "";
                     }
-                    if (optionsDict.TryGetValue(item.project, out One.MesGroup.Option.OptionBaseResponse optio))
+                    if (item.project != null && optionsDict.TryGetValue(item.project, out One.MesGroup.Option.OptionBaseResponse optio))
                     {
                         item.description = optio.Desc;
                     }
