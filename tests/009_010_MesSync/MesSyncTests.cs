@@ -229,6 +229,13 @@ namespace Tests
 
             var pallet = Read<One.MesFactory.Pallet>("mes_factory", "select * from pallet where pallet_nbr = 'MS-P1'").Single();
             Assert.Equal((Profile, "MS-WO1", 31L, "A"), (pallet.Profile, pallet.wo_code, pallet.qty, pallet.final_grade));
+
+            // Posted again without a key, the pallet and a serial each keep the one row their number keys.
+            Run("mes_factory", "delete from serial where serial_nbr = 'MS-SN1'");
+            for (var i = 0; i < 2; i++) Assert.Equal("ok", Call("sync", "SaveSerial", new { serials = new[] { new { serial_nbr = "MS-SN1" } } }).Status);
+            Assert.Equal("ok", Call("sync", "SavePackPallet", new { Pallets = new[] { new { pallet_nbr = "MS-P1" } } }).Status);
+            Assert.Single(Read<One.MesFactory.Pallet>("mes_factory", "select * from pallet where pallet_nbr = 'MS-P1'"));
+            Assert.Single(Read<One.MesFactory.Serial>("mes_factory", "select * from serial where serial_nbr = 'MS-SN1'"));
         }
 
         // 46: the mother batches of a work order go through Poly/SaveBatch to the poly DB.

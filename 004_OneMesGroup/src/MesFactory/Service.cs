@@ -155,7 +155,7 @@ namespace One.MesFactory
             {
                 foreach (var record in pallet.Pallets)
                 {
-                    if (record != null && record.Key.IsEmpty()) record.Key = OneExtensions.MD5(record.pallet_nbr);
+                    if (record != null) record.Key = OneExtensions.MD5(record.pallet_nbr);
                 }
                 var error = Save(pallet.Pallets);
                 if (error.NotEmpty()) return error;
@@ -208,7 +208,7 @@ namespace One.MesFactory
             if (serial == null || serial.serials == null) return "没有指定组件。";
             foreach (var record in serial.serials)
             {
-                if (record != null && record.Key.IsEmpty()) record.Key = OneExtensions.MD5(record.serial_nbr);
+                if (record != null) record.Key = OneExtensions.MD5(record.serial_nbr);
             }
             var error = Save(serial.serials);
             if (error.NotEmpty()) return error;
@@ -236,7 +236,7 @@ namespace One.MesFactory
             {
                 foreach (var detail in request.details)
                 {
-                    if (detail != null && detail.Key.IsEmpty()) detail.Key = OneExtensions.MD5(detail.check_nbr + "|" + detail.pack_pallet);
+                    if (detail != null) detail.Key = OneExtensions.MD5(detail.check_nbr + "|" + detail.pack_pallet);
                 }
             }
             return Save(request.details);
