@@ -100,14 +100,18 @@ namespace Tests
         [Fact]
         public void ErpCodeListsSyncIntoOptions()
         {
-            // Twice: the second run updates the rows that the first inserted.
+            // Twice: the second run updates the rows that the first inserted; a third inserts ZJ001 anew before it updates ZJ002.
             new 在建工程数据同步();
+            new 在建工程数据同步();
+            var created = Column("select _created from option_source where code = 'ZJ002'");
+            using (var group = OneProgram.GetSource("mes_group")) group.Execute("delete from option_source where code = 'ZJ001'");
             new 在建工程数据同步();
             new 研发项目数据同步();
             Assert.Equal(new[] { "ZJ001", "ZJ002" }, Column("select code from option_source where group_code = 'ConstructionProcess' order by code"));
             Assert.Equal(new[] { "YF001" }, Column("select code from option_source where group_code = 'ResearchProject'"));
             // The update keeps the time the row was created.
             Assert.All(Column("select _created from option_source where group_code = 'ConstructionProcess'"), x => Assert.False(string.IsNullOrEmpty(x)));
+            Assert.Equal(created, Column("select _created from option_source where code = 'ZJ002'"));
 
             // The material types are added for the factories with a MES, under any other profile.
             var json = Path.Combine(Data, "One.telratra.json");

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Reflection.Metadata;
 using System.Reflection.Metadata.Ecma335;
 using System.Reflection.PortableExecutable;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -632,6 +633,9 @@ namespace Apewer.Source
 
         static ColumnAttribute FlagOf(TableStructure structure) => Array.Find(structure.Columns, x => string.Equals(x.Field, "_flag", StringComparison.OrdinalIgnoreCase));
 
+        // The Created that Insert gave a record that had none: callers fill one record for many rows, and it is not another row's.
+        static readonly ConditionalWeakTable<object, object> _givenCreated = new ConditionalWeakTable<object, object>();
+
         public string Insert(object record, string table = null, bool adjust = true, bool ignoreError = false, bool insertUid = false)
         {
             if (record == null) return "The record is null.";
@@ -642,12 +646,12 @@ namespace Apewer.Source
                 if (record is IRecord keyed && string.IsNullOrEmpty(keyed.Key)) keyed.ResetKey();
                 if (record is IRecordStamp stamped)
                 {
-                    if (stamped.Created == 0) stamped.Created = stamped.GenerateStamp();
+                    if (stamped.Created == 0) _givenCreated.AddOrUpdate(record, stamped.Created = stamped.GenerateStamp());
                     if (stamped.Updated == 0) stamped.Updated = stamped.Created;
                 }
                 if (record is IRecordMoment moment)
                 {
-                    if (string.IsNullOrEmpty(moment.Created)) moment.Created = ClockUtility.Lucid(DateTime.Now, true, true, true, true);
+                    if (string.IsNullOrEmpty(moment.Created)) _givenCreated.AddOrUpdate(record, moment.Created = ClockUtility.Lucid(DateTime.Now, true, true, true, true));
                     if (string.IsNullOrEmpty(moment.Updated)) moment.Updated = moment.Created;
                 }
             }
@@ -681,8 +685,9 @@ namespace Apewer.Source
             if (key == null) return $"The type {record.GetType().Name} has no key column.";
             if (adjust && record is IRecordStamp stamped) stamped.Updated = stamped.GenerateStamp();
             if (adjust && record is IRecordMoment moment) moment.Updated = ClockUtility.Lucid(DateTime.Now, true, true, true, true);
-            // A record whose Created is empty (callers fill a fresh one and copy the stored key into it) keeps the stored one.
-            var keepCreated = (record is IRecordStamp s && s.Created == 0) || (record is IRecordMoment m && string.IsNullOrEmpty(m.Created));
+            // A record whose Created is empty (callers fill a fresh one and copy the stored key into it), or still the one Insert gave it, keeps the stored one.
+            var given = _givenCreated.TryGetValue(record, out var created) ? created : null;
+            var keepCreated = (record is IRecordStamp s && (s.Created == 0 || Equals(given, s.Created))) || (record is IRecordMoment m && (string.IsNullOrEmpty(m.Created) || Equals(given, m.Created)));
             var columns = structure.Columns.Where(x => x != key && (updateUid || !x.Incremental) && !(keepCreated && x.Property.Name == "Created")).ToArray();
             if (columns.Length < 1) return null;
             var parameters = new Dictionary<string, object>();
