@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Apewer.Source;
 using One;
@@ -184,6 +185,40 @@ namespace Tests
                     Assert.Equal(2, row.palletqty);
                     Assert.Equal("M-1", row.product_code);
                 }
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task JalvirioStockInKeepsItsConfirmationTimeBesideTheErpNumber()
+        {
+            using (var poly = new Service())
+            {
+                var pallet = StockIn(poly);
+                // The Jalvirio ERP takes the application's material, an item it knows, and the serials' test data from the factory's MES.
+                var factory = poly.GetFactoryByProfile(Profile);
+                var mes = new Source { Profile = Profile, Type = 1, Address = "127.0.0.1", Store = "mes_main", User = "one", Pass = "one" };
+                if (string.IsNullOrEmpty(factory.MesDB)) { Ok(poly.AddSource(mes)); Ok(poly.SetFactoryMesDB(factory.Key, mes.Key)); }
+                using (var rm = poly.RmDB(Profile)) Ok(rm.Insert(new RMaterial { Code = "10.01.545.A", Profile = Profile }));
+                var json = Path.Combine(Path.GetTempPath(), "t011-jalvirio.json");
+                File.WriteAllText(json, File.ReadAllText("003_One/One.json").Replace("\"test\"", "\"jalvirio\"").Replace("\"settings\": { }", "\"settings\": { " + string.Join(", ",
+                    "site=http://127.0.0.1:8095 realm=R consumer-key=K consumer-secret=KS access-token=T token-secret=TS script-inf05=705 script-inf10=717 script-inf11=711 script-inf13=716 script-inf15=722"
+                    .Split(' ').Select(x => "\"jalvirio-erp-" + x.Replace("=", "\": \"") + "\"")) + " }"));
+                OneProgram.Initialize(json);
+                var erp = JalvirioErpServer.Program.Start("http://127.0.0.1:8095", Path.Combine(AppContext.BaseDirectory, "jalvirio.json"), 705, "K", "KS", "T", "TS");
+                try
+                {
+                    using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+                    {
+                        var apply = service.Get<WhApply>(pallet.applyKey);
+                        apply.MaterialCode = "10.01.545.A";
+                        Ok(service.Source.Update(apply));
+                        Ok(service.ConfirmWarehousing(apply.Key, "2", "u1", "tester", "2024-05-01 08:00:00", null));
+                        apply = service.Get<WhApply>(apply.Key);
+                        Assert.Equal("2024-05-01 08:00:00", apply.confirm_stockin_time);
+                        Assert.StartsWith("IR", apply.nccStorageInCode);
+                    }
+                }
+                finally { await erp.StopAsync(); }
             }
         }
     }
