@@ -236,6 +236,11 @@ namespace Tests
             Assert.Equal("ok", Call("sync", "SavePackPallet", new { Pallets = new[] { new { pallet_nbr = "MS-P1" } } }).Status);
             Assert.Single(Read<One.MesFactory.Pallet>("mes_factory", "select * from pallet where pallet_nbr = 'MS-P1'"));
             Assert.Single(Read<One.MesFactory.Serial>("mes_factory", "select * from serial where serial_nbr = 'MS-SN1'"));
+
+            // So does a check header, as the 009 client keys it.
+            Run("mes_factory", "delete from pallet_check where check_nbr = 'MS-CK1'");
+            for (var i = 0; i < 2; i++) Assert.Equal("ok", Call("sync", "SaveChackPallet", new { checks = new[] { new { check_nbr = "MS-CK1" } } }).Status);
+            Assert.Single(Read<One.MesFactory.PalletCheck>("mes_factory", "select * from pallet_check where check_nbr = 'MS-CK1'"));
         }
 
         // 46: the mother batches of a work order go through Poly/SaveBatch to the poly DB.

@@ -230,6 +230,13 @@ namespace One.MesFactory
         public string SaveCheckPallet(PackCheckRequest request)
         {
             if (request == null) return "没有指定报检单。";
+            if (request.checks != null)
+            {
+                foreach (var check in request.checks)
+                {
+                    if (check != null) check.Key = OneExtensions.MD5(check.check_nbr);
+                }
+            }
             var error = Save(request.checks);
             if (error.NotEmpty()) return error;
             if (request.details != null)
