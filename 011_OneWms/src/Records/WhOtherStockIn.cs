@@ -65,8 +65,9 @@ namespace One.Wms
         [Column(ColumnType.Integer)]
         public int serial_count { get; set; }
 
+        /// <summary>单据状态：导入后待确认为 1，确认后为 2。</summary>
         [Column(ColumnType.Integer)]
-        public int status { get; set; }
+        public int status { get; set; } = 1;
 
         [Column(ColumnType.NVarChar, 191)]
         public string stock_id { get; set; }
