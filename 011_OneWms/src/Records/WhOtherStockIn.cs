@@ -24,6 +24,9 @@ namespace One.Wms
         public string bill_type_desc { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
+        public string confirm_date { get; set; }
+
+        [Column(ColumnType.NVarChar, 191)]
         public string department_code { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]

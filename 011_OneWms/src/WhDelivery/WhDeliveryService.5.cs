@@ -455,7 +455,7 @@ namespace One.Wms.WhDelivery
                     this.Dao.Update<assembly_status>(item);
                 }
                 // Status 2 marks the bill as confirmed, with the current time as the confirm date.
-                Dao.Execute($@"update wh_wms_other_stockin set `status`= '2',`confirm_date` = '{DateTime.Now}' where _flag = 1 and bill_no = '{EscapeSqlValue(WhOtherStockInOne.bill_no)}'");
+                Dao.Execute($@"update wh_other_stockin set `status`= '2',`confirm_date` = '{DateTime.Now}' where _flag = 1 and bill_no = '{EscapeSqlValue(WhOtherStockInOne.bill_no)}'");
                 string re= this.Dao.Insert<WhOtherStockInLog>(log, true);
                 if(re.NotEmpty())
                 {
