@@ -326,6 +326,27 @@ namespace Tests
         }
 
         [Fact]
+        public void WhDeliveryConfirmsAnImportedOtherStockInOnce()
+        {
+            // A 4A (其他入库) type, a location and a material; the sheet holds one module of that material.
+            var v = new { key = "Q" + Guid.NewGuid().ToString("N").Substring(0, 10) };
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one"))
+                Assert.True(wh.Execute("insert into rm_options (_key, _flag, ncc_code) values (@key, 1, '4A'); insert into rm_stock_location (_key, _flag) values (@key, 1); insert into rm_material (_key, _flag, Code) values (@key, 1, @key)", v).Success);
+            var book = new NPOI.XSSF.UserModel.XSSFWorkbook();
+            var row = book.CreateSheet().CreateRow(1);
+            foreach (var (column, text) in new[] { (0, v.key + "1"), (2, v.key), (3, v.key), (7, "545") }) row.CreateCell(column).SetCellValue(text);
+            var sheet = new MemoryStream();
+            book.Write(sheet);
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/WhOtherStockInImport?profile=" + P.Profile + "&bill_date=2024-05-02&bill_type=" + v.key + "&stock_id=S01&stock_id_loc_id=" + v.key, sheet.ToArray(), P.Ticket));
+            var bill = Cell("select bill_no from wh_other_stockin_entry where pallet_nbr = @value", v.key);
+            var confirm = "whDelivery/WhOtherStockIn?profile=" + P.Profile + "&bill_date=2024-05-03&bill_no=" + bill;
+            Web.Ok(Web.Call(WebPrograms.Wms, confirm, ticket: P.Ticket));
+            // Confirmed, the bill is no more to confirm: no second application, no second pallet.
+            Assert.Equal("没有选择交易类型。", (string)Web.Call(WebPrograms.Wms, confirm, ticket: P.Ticket)["message"]);
+            Assert.Equal("1|1", Cell("select concat((select count(*) from wh_apply where applyId = @value), '|', (select count(*) from wh_pack_pallets where applyId = @value))", bill));
+        }
+
+        [Fact]
         public void WhWarehouseRefusesACrossRegionMove()
         {
             // The sending factory has a WMS store of its own, made at its registration.
