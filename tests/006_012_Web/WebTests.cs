@@ -326,6 +326,20 @@ namespace Tests
         }
 
         [Fact]
+        public void WhDeliveryConfirmsAnOtherStockOutReturn()
+        {
+            // A returned pallet of one module goes back to a location of stock S01, from the supplier the start added.
+            string pallet = "R" + Guid.NewGuid().ToString("N").Substring(0, 10), location = "L" + pallet;
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one")) Assert.True(wh.Execute("insert into rm_stock_location (_key, _flag, LocationName) values (@location, 1, 'R-01')", new { location }).Success);
+            var supplier_id = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Supplier/GetSupplierByCode?code=N" + P.Id, ticket: P.Ticket)).Single()["Key"];
+            var bill = new { Key = "", bill_type = "T1", stock_id = "S01", location_id = location, supplier_id, bill_date = "2024-05-02", entry = new[] { new { serial_nbr = pallet + "1", pallet_nbr = pallet, product_code = Product, power_grade = 545, final_grade = "A", profile = P.Profile } } };
+            var key = (string)Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/WhOtherStockOutReturnSave?profile=" + P.Profile, new { data = bill }, P.Ticket))["key"];
+            // The confirmation writes the return's application, with the pallets it builds, which no row holds yet.
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/setWhOtherStockOutReturnEntryStatus?profile=" + P.Profile, new { data = new { Key = key, bill_type = "T1", stock_id = "S01", location_id = location, supplier_id, bill_date = "2024-05-03" } }, P.Ticket));
+            Assert.Equal("2|CPQTCK", Cell("select concat(a.status, '|', a.applyType) from wh_apply a join wh_other_stockout_return r on r.bill_no = a.applyId where r._key = @value", key));
+        }
+
+        [Fact]
         public void WhWarehouseRefusesACrossRegionMove()
         {
             // The sending factory has a WMS store of its own, made at its registration.

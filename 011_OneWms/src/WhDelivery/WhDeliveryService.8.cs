@@ -387,7 +387,7 @@ ORDER BY t.Seq desc;";
             var suppliers = new Rm.RmSupplierService().GetPage(Profile);
             // The supplier is resolved by key to get its code, which is used as the vendor code. A
             // missing code stops confirmation by throwing before anything is written.
-            var cvendorid = suppliers.Find(x => x.Code == suppliers.Find(y => y.Key == model.supplier_id).Code).Code;
+            var cvendorid = suppliers.Find(x => x.Code == suppliers.Find(y => y.Id == model.supplier_id).Code).Code;
             if (cvendorid.IsEmpty() || cvendorid.IsNull()) { throw new Exception("缺少供应商 NCC 编码。"); }
             //1 获取出库单据详情
             //查询单据号

@@ -697,7 +697,6 @@ namespace Apewer.Source
                 + " where " + Quote(key.Field) + " = @key";
             var execute = RunExecute(sql, parameters, false);
             if (!execute.Success) return execute.Message;
-            if (execute.Rows < 1) return "The record to update doesn't exist.";
             return null;
         }
 
