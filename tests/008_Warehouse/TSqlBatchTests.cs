@@ -1,6 +1,7 @@
 using One;
 using System.Collections.Generic;
 using System.Linq;
+using Warehouse.DAL.Report;
 using Warehouse.DAL.Report.TalneLinDal;
 using Warehouse.DAL.spectaculars;
 using Warehouse.WebApi.Model;
@@ -39,6 +40,26 @@ namespace Tests
 
             dynamic row = Assert.Single(rows);
             Assert.Equal((4, 1, 0.75), ((int)row.VisitTotal, (int)row.QcTotal, (double)row.rate));
+        }
+
+        [Fact]
+        public void OnceMoldingRateRunsTheDayColumnsItBuiltForEachMachineAndShift()
+        {
+            foreach (var table in new[] { "trace_workstation_visit", "assembly_status", "qc_visit" }) Run("mes_main", $"delete from {table} where serial_nbr like 'WT-OM%'");
+            Run("mes_level2_iface", "delete from el where serial_nbr like 'WT-OM%'");
+            Run("mes_main", "delete from config_workstation where wks_id like 'WT-OM%'");
+            Run("mes_main", "delete from df_shift_type where shift_type = 97");
+            Run("mes_main", "insert into config_workstation (wks_id, wks_desc, process_code) values ('WT-OM1', 'L1', 'M10'), ('WT-OM2', 'L2', 'M10')");
+            Run("mes_main", "insert into df_shift_type (shift_type, descriptions) values (97, 'Day')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date, shift_type) values ('WT-OM1', 'WT-OM1', '2031-08-01 09:00', 97), ('WT-OM2', 'WT-OM1', '2031-08-01 10:00', 97), ('WT-OM3', 'WT-OM1', '2031-08-02 09:00', 97), ('WT-OM4', 'WT-OM2', '2031-08-01 09:00', 97), ('WT-OM5', 'WT-OM2', '2031-08-02 09:00', 97)");
+            Run("mes_main", "insert into assembly_status (serial_nbr) values ('WT-OM1'), ('WT-OM2'), ('WT-OM3'), ('WT-OM4'), ('WT-OM5')");
+            Run("mes_level2_iface", "insert into el (serial_nbr, process_code) values ('WT-OM1', 'QEL'), ('WT-OM2', 'QEL'), ('WT-OM3', 'QEL'), ('WT-OM4', 'QEL'), ('WT-OM5', 'QEL')");
+            Run("mes_main", "insert into qc_visit (serial_nbr, wks_id) values ('WT-OM2', 'WT-Q1')");
+
+            var rows = new OnceMoldingRateDal().TwohoursHJ(null, null, null, "2031-08-01", "2031-08-03")[0].Cast<IDictionary<string, object>>().ToList();
+
+            Assert.Equal(new[] { "WT-OM1", "WT-OM2" }, rows.Select(x => x["机台"].ToString()));
+            Assert.Equal(new[] { "2", "1", "50%", "1", "1", "100%" }, new[] { "2031-08-01过站数", "2031-08-01良品数", "2031-08-01良品率", "2031-08-02过站数", "2031-08-02良品数", "2031-08-02良品率" }.Select(x => rows[0][x].ToString()));
         }
 
         [Fact]

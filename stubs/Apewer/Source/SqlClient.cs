@@ -4,6 +4,7 @@ using MySqlConnector;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Text.RegularExpressions;
 
 namespace Apewer.Source
 {
@@ -38,8 +39,24 @@ namespace Apewer.Source
 
         protected override string Prepare(string sql)
         {
+            // A batch that ends in EXEC (@x) runs the statements before it, then the text @x holds; the integer columns
+            // (integer, or decimal without fraction digits) of the #temp tables that text reads now stand and are told too.
+            var integer = (Func<string, bool>)IntegerColumn;
+            var before = TSql.Exec(sql, out var variable);
+            if (before != null)
+            {
+                RunExecute(Prepare(before), null, false);
+                sql = Run("select " + variable, null).Text(0, 0);
+                var temp = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                foreach (Match match in Regex.Matches(sql ?? "", @"#\w+"))
+                {
+                    var columns = Run("show columns from `" + match.Value + "`", null);
+                    for (var i = 0; i < columns.Rows; i++) if (Regex.IsMatch(columns.Text(i, 1), @"^((tiny|small|medium|big)?int|decimal\(\d+,0\))")) temp.Add(columns.Text(i, 0));
+                }
+                integer = x => temp.Contains(x) || IntegerColumn(x);
+            }
             // A text the rewrite can't follow goes as it is; the server then reports what it lacks.
-            try { return TSql.Rewrite(sql, IntegerColumn); }
+            try { return TSql.Rewrite(sql, integer); }
             catch { return sql; }
         }
 

@@ -12,7 +12,7 @@ namespace Apewer.Source
     /// Rewrites the T-SQL forms that MariaDB (in sql_mode MSSQL) lacks, token by token, outside string literals:
     /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, ROUND, STUFF, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
     /// CAST(x AS type), WITH(NOLOCK), #temp tables, [WITH ..] SELECT .. INTO #t, IF OBJECT_ID('tempdb..#t') .. DROP TABLE #t,
-    /// DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc, text + text, FOR XML PATH(''), "< =", UNION .. ORDER BY t.x,
+    /// DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc, PRINT x, text + text, FOR XML PATH(''), "< =", UNION .. ORDER BY t.x,
     /// ISNUMERIC, the table functions Split/STRING_SPLIT(text, separator), PIVOT over a subquery, MariaDB's reserved words that T-SQL takes as names, SELECT name = x, SELECT x, * (t.*),
     /// SET x += n, UPDATE t SET .. FROM .. JOIN .., integer / integer (DIV, where the operands are integer literals, columns or functions),
     /// the catalog views sys.indexes, sys.all_objects and sysobjects;
@@ -47,6 +47,19 @@ namespace Apewer.Source
             var t = new TSql(Pivot(sql), integer);
             var text = t.Emit(0, t._t.Count);
             return t._wrap ? Tidy("begin not atomic " + text + "; end") : text;
+        }
+
+        /// <summary>A batch that ends in EXEC (@x): the statements before it, and @x in variable; else null.</summary>
+        public static string Exec(string sql, out string variable)
+        {
+            variable = null;
+            var t = Tokenize(sql ?? "");
+            var n = Enumerable.Range(0, t.Count).Where(i => t[i].Kind != Kind.Space).ToList();
+            if (n.Count > 0 && t[n[n.Count - 1]].Text == ";") n.RemoveAt(n.Count - 1);
+            var exec = n.Count < 4 ? "" : t[n[n.Count - 4]].Text.ToLowerInvariant();
+            if ((exec != "exec" && exec != "execute") || t[n[n.Count - 3]].Text != "(" || t[n[n.Count - 2]].Kind != Kind.Var || t[n[n.Count - 1]].Text != ")") return null;
+            variable = t[n[n.Count - 2]].Text;
+            return string.Concat(t.Take(n[n.Count - 4]).Select(x => x.Text));
         }
 
         #region Tokens
@@ -894,6 +907,9 @@ namespace Apewer.Source
                         i = Declare(sb, next) - 1;
                         continue;
                     }
+
+                    // PRINT x: DO x (the value goes to no result).
+                    if (w == "print" && t.Text.Length == w.Length) { sb.Append("do"); continue; }
 
                     // EXEC[UTE] proc [@p =] value, ..: CALL proc(value, ..), the values in the order written.
                     if ((w == "exec" || w == "execute") && KindAt(next) == Kind.Word)
