@@ -743,6 +743,9 @@ namespace One.Wms.Wh
                 // 100 ms after the second.
                 Thread.Sleep(50 * (attempt + 1));
             }
+            // The ERPs' numbers are saved alone: writing back the whole application would clear
+            // confirm_stockin_time and its stamp, set by the confirmation's SQL above.
+            void SaveErpNumbers() => Dao.Execute("update [wh_apply] set nccStorageInCode=@code,NccCgeneralhid=@id WHERE [_key] = @key and _flag=1", new Dictionary<string, object> { { "@code", applyData.nccStorageInCode }, { "@id", applyData.NccCgeneralhid }, { "@key", applyData.Key } });
             //call ERP api
             try
             {
@@ -773,7 +776,7 @@ namespace One.Wms.Wh
                         }
                         applyData.nccStorageInCode = res.Data.DocNo ?? "";
                         applyData.NccCgeneralhid = res.Data.DocID.ToString();
-                        Dao.Update(applyData);
+                        SaveErpNumbers();
                         // One update is built per warehouse and location group, and each group
                         // takes the ERP document line at the same position. This relies on the ERP
                         // returning its lines in the same order and number as these groups; a
@@ -817,7 +820,7 @@ namespace One.Wms.Wh
                         if (stockInCode.NotEmpty())
                         {
                             applyData.nccStorageInCode = stockInCode;
-                            Dao.Update(applyData);
+                            SaveErpNumbers();
                         }
                     }
                 }
@@ -843,7 +846,7 @@ namespace One.Wms.Wh
                         if (Message_NO.NotEmpty())
                         {
                             applyData.nccStorageInCode = Message_NO;
-                            Dao.Execute("update [wh_apply] set nccStorageInCode=@code WHERE [_key] = @key and _flag=1", new Dictionary<string, object> { { "@code", Message_NO }, { "@key", applyData.Key } });
+                            SaveErpNumbers();
                         }
                     }
                 }

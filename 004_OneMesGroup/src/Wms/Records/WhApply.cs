@@ -29,10 +29,10 @@ namespace One.Wms
         [Column(ColumnType.Integer)]
         public int bill_type { get; set; }
 
-        [Column]
+        [Column("confirm_stockin_stamp")]
         public long confirmStockInStamp { get; set; }
 
-        [Column(ColumnType.NVarChar, 191)]
+        [Column("confirm_stockin_time", ColumnType.NVarChar, 191)]
         public string confirmStockInTime { get; set; }
 
         [Column(ColumnType.NVarChar, 191)]
@@ -119,11 +119,5 @@ namespace One.Wms
 
         [Column(ColumnType.NVarChar, 191)]
         public string workshopId { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string confirm_stockin_stamp { get; set; }
-
-        [Column(ColumnType.NVarChar, 191)]
-        public string confirm_stockin_time { get; set; }
     }
 }
