@@ -189,33 +189,77 @@ namespace Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task JalvirioStockInKeepsItsConfirmationTimeBesideTheErpNumber()
+        public void OtherStockInIsListedWithItsStockInTime()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+            {
+                // The bill as its import leaves it: an other stock-in type (4A), a warehouse and its location, one module.
+                Ok(service.Source.Initialize(typeof(ROptions)));
+                var type = new ROptions { Code = "4A-01", ncc_code = "4A", Profile = Profile };
+                Ok(service.Source.Insert(type));
+                var stock = new RStock { Code = "S02", Name = "成品二库", Profile = Profile };
+                var location = new RStockLocation { LocationName = "B-01", Profile = Profile };
+                using (var rm = poly.RmDB(Profile)) { Ok(rm.Insert(stock)); Ok(rm.Insert(location)); }
+                var bill = new WhOtherStockIn { bill_no = NewCode("QT"), bill_type = type.Key, stock_id = stock.Key, stock_id_loc_id = location.Key, status = 1, Profile = Profile };
+                Ok(service.Source.Insert(bill));
+                Ok(service.Source.Insert(new WhOtherStockInEntry { bill_key = bill.Key, bill_no = bill.bill_no, serial_nbr = NewCode("S"), pallet_nbr = NewCode("P"), product_code = "M-1", final_grade = "A", Profile = Profile }));
+                using (var account = new One.MesGroup.Account.Service())
+                    Ok(service.WhOtherStockIn(bill.bill_no, "2026-12-14 15:00:00", account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null)));
+                using (var applies = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+                    Assert.Equal("2026-12-14 15:00:00", Assert.Single(applies.GetTypePage("2", 1, 10, bill.bill_no).DataList).stockinTime);
+            }
+        }
+
+        [Theory]
+        [InlineData("jalvirio", "IR")]
+        [InlineData("telvofen", "CR")]
+        [InlineData("alralor", "SCRK")]
+        public async System.Threading.Tasks.Task StockInKeepsItsConfirmationTimeBesideTheErpNumber(string profile, string number)
         {
             using (var poly = new Service())
             {
                 var pallet = StockIn(poly);
-                // The Jalvirio ERP takes the application's material, an item it knows, and the serials' test data from the factory's MES.
+                // Jalvirio takes the application's material, an item it knows, and the serials' test data from the factory's MES;
+                // Velvetor the factory's organisation, a work order of it and an applicant with a work code; VelriVex the work order as the group MES holds it, and an in-stock type, colour and current grade.
                 var factory = poly.GetFactoryByProfile(Profile);
                 var mes = new Source { Profile = Profile, Type = 1, Address = "127.0.0.1", Store = "mes_main", User = "one", Pass = "one" };
                 if (string.IsNullOrEmpty(factory.MesDB)) { Ok(poly.AddSource(mes)); Ok(poly.SetFactoryMesDB(factory.Key, mes.Key)); }
                 using (var rm = poly.RmDB(Profile)) Ok(rm.Insert(new RMaterial { Code = "10.01.545.A", Profile = Profile }));
-                var json = Path.Combine(Path.GetTempPath(), "t011-jalvirio.json");
-                File.WriteAllText(json, File.ReadAllText("003_One/One.json").Replace("\"test\"", "\"jalvirio\"").Replace("\"settings\": { }", "\"settings\": { " + string.Join(", ",
-                    "site=http://127.0.0.1:8095 realm=R consumer-key=K consumer-secret=KS access-token=T token-secret=TS script-inf05=705 script-inf10=717 script-inf11=711 script-inf13=716 script-inf15=722"
-                    .Split(' ').Select(x => "\"jalvirio-erp-" + x.Replace("=", "\": \"") + "\"")) + " }"));
+                var workorder = profile == "telvofen" ? "MO-LP-0001" : "MO-JX-0001";
+                using (var mesGroup = OneProgram.GetSource("mes_group"))
+                {
+                    Ok(mesGroup.Execute("update _poly_fectory set _code = 'LP01' where _key = @key", new { key = factory.Key }).Message);
+                    Ok(mesGroup.Initialize(typeof(One.MesGroup.Business.Biz_WorkOrder)));
+                    Ok(mesGroup.Insert(new One.MesGroup.Business.Biz_WorkOrder { WoCode = workorder, Profile = Profile, Id = "100001", EntryId = "100101" }));
+                }
+                var applicant = NewCode("a");
+                using (var account = new One.MesGroup.Account.Service()) account.RegisterByUserPass(applicant, "secret-1", 1, null, "Applicant", "E0301", "", null);
+                var json = Path.Combine(Path.GetTempPath(), "t011-" + profile + ".json");
+                File.WriteAllText(json, File.ReadAllText("003_One/One.json").Replace("\"test\"", "\"" + profile + "\"").Replace("\"settings\": { }", "\"settings\": { " + string.Join(", ",
+                    ("jalvirio-erp-site=http://127.0.0.1:8095 jalvirio-erp-realm=R jalvirio-erp-consumer-key=K jalvirio-erp-consumer-secret=KS jalvirio-erp-access-token=T jalvirio-erp-token-secret=TS "
+                    + "jalvirio-erp-script-inf05=705 jalvirio-erp-script-inf10=717 jalvirio-erp-script-inf11=711 jalvirio-erp-script-inf13=716 jalvirio-erp-script-inf15=722 velvetor-erp-url=http://127.0.0.1:8098/ERPAPI "
+                    + "kingdee-galaxy-proxyurl=http://127.0.0.1:8534/ kingdee-galaxy-serverurl=http://127.0.0.1:8534/k3cloud/ kingdee-galaxy-acctid=galaxy-acct kingdee-galaxy-username=mes kingdee-galaxy-appid=galaxy-app kingdee-galaxy-appsec=galaxy-secret")
+                    .Split(' ').Select(x => "\"" + x.Replace("=", "\": \"") + "\"")) + " }"));
                 OneProgram.Initialize(json);
-                var erp = JalvirioErpServer.Program.Start("http://127.0.0.1:8095", Path.Combine(AppContext.BaseDirectory, "jalvirio.json"), 705, "K", "KS", "T", "TS");
+                var erp = profile == "jalvirio" ? JalvirioErpServer.Program.Start("http://127.0.0.1:8095", Path.Combine(AppContext.BaseDirectory, "jalvirio.json"), 705, "K", "KS", "T", "TS")
+                    : profile == "telvofen" ? VelvetorErpServer.Program.Start("http://127.0.0.1:8098", Path.Combine(AppContext.BaseDirectory, "velvetor.json"))
+                    : KingdeeGalaxyServer.Program.Start("http://127.0.0.1:8534", Path.Combine(AppContext.BaseDirectory, "kingdee.json"));
                 try
                 {
                     using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
                     {
                         var apply = service.Get<WhApply>(pallet.applyKey);
                         apply.MaterialCode = "10.01.545.A";
+                        apply.userName = applicant;
+                        apply.nccOutType = "1";
                         Ok(service.Source.Update(apply));
-                        Ok(service.ConfirmWarehousing(apply.Key, "2", "u1", "tester", "2024-05-01 08:00:00", null));
+                        pallet.workorder = workorder; pallet.mod_color = "DB"; pallet.current_grade = "I1";
+                        Ok(service.Source.Update(pallet));
+                        Ok(service.ConfirmWarehousing(apply.Key, "2", "u1", "tester", "2024-05-01 08:00:00", "D01"));
                         apply = service.Get<WhApply>(apply.Key);
-                        Assert.Equal("2024-05-01 08:00:00", apply.confirm_stockin_time);
-                        Assert.StartsWith("IR", apply.nccStorageInCode);
+                        Assert.Equal("2024-05-01 08:00:00", apply.confirmStockInTime);
+                        Assert.StartsWith(number, apply.nccStorageInCode);
                     }
                 }
                 finally { await erp.StopAsync(); }
