@@ -63,6 +63,16 @@ namespace Tests
         }
 
         [Fact]
+        public void SubstringFromBelowOneCountsTheMissingPositionsAgainstTheLength()
+        {
+            using (var db = OneProgram.GetSource("mes_main"))
+            using (var query = db.Query("SELECT SUBSTRING('2031-07-01 10:00:00', 0, 11), SUBSTRING('abc', -1, 3), SUBSTRING('abc', -1, 2), SUBSTRING('abc', 2, 5)"))
+            {
+                Assert.Equal(("2031-07-01", "a", "", "bc"), (query.Text(0, 0), query.Text(0, 1), query.Text(0, 2), query.Text(0, 3)));
+            }
+        }
+
+        [Fact]
         public void CapacityProportionTakesTheNewestStandardOrZeros()
         {
             Run("mes_report", "delete from SiteCapacityStand where workshop = 'WT-WS'");

@@ -10,7 +10,7 @@ namespace Apewer.Source
 
     /// <summary>
     /// Rewrites the T-SQL forms that MariaDB (in sql_mode MSSQL) lacks, token by token, outside string literals:
-    /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, ROUND, STUFF, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
+    /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, ROUND, STUFF, SUBSTRING from below 1, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
     /// CAST(x AS type), WITH(NOLOCK), #temp tables, [WITH ..] SELECT .. INTO #t, IF OBJECT_ID('tempdb..#t') .. DROP TABLE #t,
     /// DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc, PRINT x, text + text, FOR XML PATH(''), "< =", UNION .. ORDER BY t.x,
     /// ISNUMERIC, the table functions Split/STRING_SPLIT(text, separator), PIVOT over a subquery, MariaDB's reserved words that T-SQL takes as names, SELECT name = x, SELECT x, * (t.*),
@@ -562,6 +562,10 @@ namespace Apewer.Source
                 case "iif": return "if(" + string.Join(", ", a) + ")";
                 case "replicate": return "repeat(" + string.Join(", ", a) + ")";
                 case "stuff": return "insert(" + string.Join(", ", a) + ")";
+                // SUBSTRING(x, s, n): T-SQL counts a start below 1 against the length (SUBSTRING(x, 0, 11) is the first 10 characters); MariaDB answers ''.
+                case "substring":
+                    if (a.Count != 3 || int.TryParse(Arg(1), out var start) && start > 0) return "substring(" + string.Join(", ", a) + ")";
+                    return $"substring({Arg(0)}, greatest({Arg(1)}, 1), greatest(({Arg(1)}) + ({Arg(2)}) - greatest({Arg(1)}, 1), 0))";
                 // 1 where the text reads as a number, else 0.
                 case "isnumeric": return "(ifnull(" + Arg(0) + ", '') regexp '^[[:space:]]*[-+]?([0-9]+[.]?[0-9]*|[.][0-9]+)([eE][-+]?[0-9]+)?[[:space:]]*$')";
                 // ROUND(x, n, f): f other than 0 truncates.
@@ -626,7 +630,7 @@ namespace Apewer.Source
         }
 
         static readonly HashSet<string> Functions = new HashSet<string> {
-            "getdate", "getutcdate", "sysdatetime", "newid", "isnull", "len", "datalength", "charindex", "iif", "replicate", "round", "stuff",
+            "getdate", "getutcdate", "sysdatetime", "newid", "isnull", "len", "datalength", "charindex", "iif", "replicate", "round", "stuff", "substring",
             "dateadd", "datediff", "datepart", "datename", "convert", "cast", "isnumeric" };
 
         /// <summary>Words that may follow a table in FROM and are no alias.</summary>
