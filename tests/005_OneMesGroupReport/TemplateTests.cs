@@ -250,6 +250,44 @@ namespace Tests
         }
 
         [Fact]
+        public void DailyProductionGivesTheInputStockInAndPlanOfEachProductionDay()
+        {
+            var profile = AddFactory("t005_wh", "t005_poly");
+            var day = new DateTime(2031, 6, 10);
+            using (var poly = new SqlClient("127.0.0.1", "t005_poly", "one", "one"))
+            {
+                OneSources.InitMesFactory("t005_poly", poly);
+                foreach (var table in new[] { "serial", "product" }) poly.Execute("delete from " + table);
+                Assert.Null(poly.Insert(new One.MesFactory.Product { prd_code = "P900", prd_cells = 144, prd_split = 2 }));
+                // 72 cells of 12500 W each: 0.9 MW a module. A scan before 08:00 counts to the day before; the first is before the first day.
+                foreach (var hours in new[] { 7, 9, 24 + 7, 24 + 10 })
+                    Assert.Null(poly.Insert(new One.MesFactory.Serial { Profile = profile, serial_nbr = "T005-D" + hours, prd_code = "P900", cell_uop = "12500W", m10_lucid = day.AddHours(hours).ToString("yyyy-MM-dd HH:mm:ss"), m10_stamp = Apewer.ClockUtility.Stamp(day.AddHours(hours)) }));
+            }
+            using (var wh = new SqlClient("127.0.0.1", "t005_wh", "one", "one"))
+            {
+                foreach (var type in new[] { typeof(WhApply), typeof(assembly_status), typeof(RMaterial) }) Assert.True(string.IsNullOrEmpty(wh.Initialize(type)));
+                foreach (var table in new[] { "wh_apply", "wh_assembly_status", "rm_material" }) wh.Execute("delete from " + table);
+                Assert.Null(wh.Insert(new RMaterial { Code = "T005-M9" }));
+                // Stock-in on the first day of 0.5 + 0.25 MW and 0.1 MW downgraded, on the second (before 08:00) of 0.4 MW.
+                foreach (var (apply, hours) in new[] { ("T005-A1", 15), ("T005-A2", 24 + 3) })
+                    Assert.Null(wh.Insert(new WhApply { Profile = profile, applyId = apply, confirmStockInTime = day.AddHours(hours).ToString("yyyy-MM-dd HH:mm:ss"), confirmStockInStamp = Apewer.ClockUtility.Stamp(day.AddHours(hours)) }));
+                foreach (var (apply, power, wy) in new[] { ("T005-A1", 500000, 0), ("T005-A1", 250000, 0), ("T005-A1", 100000, 1), ("T005-A2", 400000, 0) })
+                    Assert.Null(wh.Insert(new assembly_status { applyId = apply, power_grade = power, iswy = wy, materialCode = "T005-M9" }));
+            }
+            using (var mesGroup = OneProgram.GetSource("mes_group")) Assert.Null(mesGroup.Insert(new One.MesGroup.DailyFactoryPlan { Profile = profile, Alias = "T005", Date = "2031-06-10", PlanQty = 2.5 }));
+
+            using (var report = new One.MesGroup.Report.Service())
+            {
+                var task = new Task { Template = "组件生产日报表", Mode = 2, Status = 1, Condition = "{\"Begin\":\"2031-06-10\",\"End\":\"2031-06-12\"}" };
+                Assert.Null(report.AddTask(task));
+                Assert.Null(Runner.Instance.Execute(report.DispatchTask(1).Single()));
+                var json = Newtonsoft.Json.Linq.JArray.Parse(System.IO.File.ReadAllText(report.GetTask(task.Key, true).Files.Single(x => x.Name == "table.json").Path));
+                var rows = json[0]["detailData"].Where(x => (string)x["profile"] == profile).Select(x => ((string)x["prd_date"], (double)x["plan_qty"], (double)x["input_qty"], (double)x["prd_qty"], (double)x["wy_qty"]));
+                Assert.Equal(new[] { ("2031-06-10", 2.5, 1.8, 0.75, 0.1), ("2031-06-11", 0, 0.9, 0.4, 0) }, rows);
+            }
+        }
+
+        [Fact]
         public void PowerTestCountsTheModulesOfEachPowerGrade()
         {
             using (var poly = new SqlClient("127.0.0.1", "t005_poly", "one", "one"))

@@ -31,8 +31,8 @@ namespace One.MesGroup.Report.WH
 
             // Both dates are rewritten into one text form, because later steps append " 08:00:00"
             // to them and compare them as strings.
-            input.Begin = ClockUtility.DateTime(input.Begin).Lucid(true);
-            input.End = ClockUtility.DateTime(input.End).Lucid(true);
+            input.Begin = ClockUtility.DateTime(input.Begin).Lucid(true, false, false, false);
+            input.End = ClockUtility.DateTime(input.End).Lucid(true, false, false, false);
             // Only factories with both a production database and a warehouse database are queried.
             // The full list is kept separately for looking up aliases by profile.
             var listFactory = Poly.ListFactory().Where(x => x.PolyDB.NotEmpty() && x.WhDB.NotEmpty());
