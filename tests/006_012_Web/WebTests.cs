@@ -344,6 +344,14 @@ namespace Tests
             // Confirmed, the bill is no more to confirm: no second application, no second pallet.
             Assert.Equal("没有选择交易类型。", (string)Web.Call(WebPrograms.Wms, confirm, ticket: P.Ticket)["message"]);
             Assert.Equal("1|1", Cell("select concat((select count(*) from wh_apply where applyId = @value), '|', (select count(*) from wh_pack_pallets where applyId = @value))", bill));
+            // The bill keeps the application's key, whose pallets hold the module.
+            var apply = Cell("select apply_id from wh_other_stockin where bill_no = @value", bill);
+            Assert.Equal(Cell("select _key from wh_apply where applyId = @value", bill), apply);
+            Assert.Equal(v.key, (string)Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/getPackListbyApply?profile=" + P.Profile + "&applykey=" + apply, ticket: P.Ticket)).Single()["pallet_nbr"]);
+            Assert.Equal(v.key + "1", (string)Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/GetAssemblyInfoByPallet?profile=" + P.Profile, new { data = new { SearchParam = v.key } }, P.Ticket)).Single()["serial_nbr"]);
+            // Under telratra the delete needs the NCC receipt's key, which no confirmation stored: it changes nothing.
+            Assert.StartsWith("单据" + bill + "成品其他入库时时未存储NCC其他入库单主键", (string)Web.Call(WebPrograms.Wms, "whDelivery/WhOtherStockInDelete?profile=" + P.Profile + "&bill_no=" + bill, ticket: P.Ticket)["message"]);
+            Assert.Equal("1|1", Cell("select concat(_flag, '|', (select _flag from wh_apply where _key = apply_id)) from wh_other_stockin where bill_no = @value", bill));
         }
 
         [Fact]

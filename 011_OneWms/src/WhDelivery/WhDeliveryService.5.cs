@@ -349,7 +349,7 @@ namespace One.Wms.WhDelivery
                 List<WhOtherStockInEntry> palletContainer= whOtherStockInEntryList.FindAll(x => x.pallet_nbr == palletdata[i].Key);
                 #region 构造出库单当中的WMS托盘 把信息都复制到出库单
                 //明细关联key
-                outwarehousepallet.applyKey = "";
+                outwarehousepallet.applyKey = applymodel.Key;
                 //入库单单号
                 outwarehousepallet.applyId = WhOtherStockInOne.bill_no;
                 //物资流动Status
@@ -430,32 +430,33 @@ namespace One.Wms.WhDelivery
             };
             #endregion
 
-            // Pallets, apply header, serial updates, status change and log are written together. A
+            // Pallets, apply header, serial inserts, status change and log are written together. A
             // failing pallet or apply insert returns a message; a failing log insert throws.
             Dao.InTransaction(() =>
 
             {
                 foreach (var outwarehousepallet in outpallet)
                 {
-                    string rsFlag= this.Dao.Insert<WhPackPallets>(outwarehousepallet, true);
+                    string rsFlag= this.Dao.Insert<WhPackPallets>(outwarehousepallet, false);
                     if (rsFlag.NotEmpty()) {
                         return Lang.First(333330, "插入出库托盘表错误");
                     }
                 }
-               string rsFlag1= this.Dao.Insert<WhApply>(applymodel, true);
+               string rsFlag1= this.Dao.Insert<WhApply>(applymodel, false);
                 if (rsFlag1.NotEmpty())
                 {
                     return Lang.First(333330, "插入出库单表错误");
                 }
-                //更新条码
+                //插入条码
                 foreach (var item in serialInfo)
                 {
                     // Updated is refreshed at write time, not when the record was built.
                     item.Updated = DateTime.Now.Stamp().ToString();
-                    this.Dao.Update<assembly_status>(item);
+                    this.Dao.Insert<assembly_status>(item);
                 }
-                // Status 2 marks the bill as confirmed, with the current time as the confirm date.
-                Dao.Execute($@"update wh_other_stockin set `status`= '2',`confirm_date` = '{DateTime.Now}' where _flag = 1 and bill_no = '{EscapeSqlValue(WhOtherStockInOne.bill_no)}'");
+                // Status 2 marks the bill as confirmed, with the current time as the confirm date and the
+                // application's key.
+                Dao.Execute($@"update wh_other_stockin set `status`= '2',`confirm_date` = '{DateTime.Now}',`apply_id` = @apply where _flag = 1 and bill_no = '{EscapeSqlValue(WhOtherStockInOne.bill_no)}'", new Dictionary<string, object> { { "@apply", applymodel.Key } });
                 string re= this.Dao.Insert<WhOtherStockInLog>(log, true);
                 if(re.NotEmpty())
                 {

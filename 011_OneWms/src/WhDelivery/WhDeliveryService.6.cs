@@ -75,7 +75,7 @@ namespace One.Wms.WhDelivery
                     m.Flag = 2;
                 }
             }
-            Dao.InTransaction( () =>
+            return Dao.InTransaction( () =>
             {
                 // Status 1 only needs the header, lines and log; status 2 additionally removes the
                 // apply record, its pallets and the ERP receipt.
@@ -140,9 +140,6 @@ namespace One.Wms.WhDelivery
                 }
                 return null;
             } );
-
-
-            return null;
         }
 
         private string WhOtherStockOutCreateBillNo()
