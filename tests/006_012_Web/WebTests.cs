@@ -352,6 +352,17 @@ namespace Tests
             // Under telratra the delete needs the NCC receipt's key, which no confirmation stored: it changes nothing.
             Assert.StartsWith("单据" + bill + "成品其他入库时时未存储NCC其他入库单主键", (string)Web.Call(WebPrograms.Wms, "whDelivery/WhOtherStockInDelete?profile=" + P.Profile + "&bill_no=" + bill, ticket: P.Ticket)["message"]);
             Assert.Equal("1|1", Cell("select concat(_flag, '|', (select _flag from wh_apply where _key = apply_id)) from wh_other_stockin where bill_no = @value", bill));
+            // With the key of a receipt that NCC holds, the delete also flags the modules of the application's pallets.
+            using (var ncc = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:8092") })
+            {
+                var token = (string)JObject.Parse(ncc.PostAsync("nccloud/opm/accesstoken?grant_type=client_credentials&client_id=c&usercode=u&client_secret=s&password=p&signature=g", null).Result.Content.ReadAsStringAsync().Result)["data"]["access_token"];
+                var save = new HttpRequestMessage(HttpMethod.Post, "nccloud/api/ic/generalinext/save") { Content = new StringContent(@"{ ""head"": { }, ""body"": [ { } ] }") };
+                foreach (var (name, value) in new[] { ("access_token", token), ("client_id", "c"), ("signature", "g") }) save.Headers.Add(name, value);
+                var receipt = (string)JObject.Parse(ncc.Send(save).Content.ReadAsStringAsync().Result)["data"][0]["ic.GeneralInHeadVO"]["cgeneralhid"];
+                using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one")) Assert.True(wh.Execute("update wh_other_stockin set NccCgeneralhid = @receipt where bill_no = @bill", new { receipt, bill }).Success);
+            }
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/WhOtherStockInDelete?profile=" + P.Profile + "&bill_no=" + bill, ticket: P.Ticket));
+            Assert.Equal("2|2", Cell("select concat((select _flag from wh_apply where _key = apply_id), '|', (select group_concat(distinct _flag) from wh_assembly_status where serial_nbr = @value)) from wh_other_stockin where bill_no = (select bill_no from wh_other_stockin_entry where serial_nbr = @value)", v.key + "1"));
         }
 
         [Fact]
@@ -369,6 +380,11 @@ namespace Tests
             // With it, the confirmation writes the return's application, with the pallets it builds, which no row holds yet.
             Web.Ok(Web.Call(WebPrograms.Wms, confirm, new { data = new { Key = key, bill_type = "T1", stock_id = "S01", location_id = location, supplier_id, bill_date = "2024-05-03" } }, P.Ticket));
             Assert.Equal("2|CPQTCK", Cell("select concat(a.status, '|', a.applyType) from wh_apply a join wh_other_stockout_return r on r.bill_no = a.applyId where r._key = @value", key));
+            // The application keeps the key its pallets took, and its modules the pallets' keys.
+            var apply = Cell("select a._key from wh_apply a join wh_other_stockout_return r on r.bill_no = a.applyId where r._key = @value", key);
+            var listed = Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/getPackListbyApply?profile=" + P.Profile + "&applykey=" + apply, ticket: P.Ticket)).Single();
+            Assert.Equal(pallet + "|6", (string)listed["pallet_nbr"] + "|" + (string)listed["status"]);
+            Assert.Equal((string)listed["Key"], Cell("select pallet_key from wh_assembly_status where serial_nbr = @value", pallet + "1"));
         }
 
         [Fact]

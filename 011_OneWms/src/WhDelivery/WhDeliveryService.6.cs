@@ -78,7 +78,7 @@ namespace One.Wms.WhDelivery
             return Dao.InTransaction( () =>
             {
                 // Status 1 only needs the header, lines and log; status 2 additionally removes the
-                // apply record, its pallets and the ERP receipt.
+                // apply record, its pallets, their modules and the ERP receipt.
                 if( info.status == 1 )
                 {
                     info.Flag = 2;
@@ -110,6 +110,9 @@ namespace One.Wms.WhDelivery
 
                     var result3 = dao.Update( palletList );
                     if( !result3.Success ) { throw new Exception( result3.Message ); }
+                    // 标记托盘的组件删除
+                    var result4 = dao.Execute( "update wh_assembly_status set _flag = 2 where _flag = 1 and pallet_key in (select _key from wh_pack_pallets where applyKey = @apply)", new Dictionary<string, object> { { "@apply", applyidInfo.Key } } );
+                    if( !result4.Success ) { throw new Exception( result4.Message ); }
 
                     //对接NCC
                     if( MeltezaNccClient.Required )

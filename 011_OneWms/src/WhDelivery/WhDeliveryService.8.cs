@@ -580,7 +580,7 @@ ORDER BY t.Seq desc;";
                     else
                     {
                         //添加单据 12001
-                        var err2 = accessor.Insert(applymodel);
+                        var err2 = accessor.Insert(applymodel, false);
                         if (err2.NotEmpty())
                         {
                             return err2;
@@ -595,10 +595,9 @@ ORDER BY t.Seq desc;";
                                 return "添加收货单子单据出错";
                             }
 
-                            // Flag is set to 6 and written first. Status is then set to 6 with a
-                            // second update, because every pallet here was built with status 2.
-                            item.Flag = 6;
-                            var err3 = accessor.Update(item);
+                            // The pallet is inserted under the key handed on. Status is then set to 6 with
+                            // a second update, because every pallet here was built with status 2.
+                            var err3 = accessor.Insert(item, false);
                             if (err3.NotEmpty())
                             {
                                 return err3;
