@@ -71,6 +71,7 @@ namespace One.MesGroup.Cron
 							var data2 = Newtonsoft.Json.Linq.JArray.Parse(jj["data"]["dataList"].ToString());
 							foreach (var itet in data2)
 							{
+								user = new Account.User();
 								//将同步的数据转换成数据模型。
 								user.Created = Convert.ToString(itet["createdate"]);
                                 user.Updated = Convert.ToString(itet["modified"]);
