@@ -61,6 +61,7 @@ namespace One.MesGroup.Cron
 							var data2 = Newtonsoft.Json.Linq.JArray.Parse(jj["data"]["dataList"].ToString());
 							foreach (var itet in data2)
 							{
+								oa = new SubCompany();
 								//将同步的数据转换成数据模型。
 								oa.subcompanydesc = Convert.ToString(itet["subcompanydesc"]);
 								oa.canceled = Convert.ToString(itet["canceled"]);
