@@ -16,11 +16,11 @@ namespace One.MesGroup.Cron.View
             {
                 DateTime date = DateTime.Now.Date;
                 DateTime begin = new DateTime(date.Year, date.Month, 1);
-                // Moves back from the 1st of the month so that weeks count from an earlier anchor
-                // day. For example, if the 1st is a Wednesday (3), it steps back 4 days to the
-                // Saturday before. If the 1st is a Sunday, it steps back 6 days to the Monday
-                // before.
-                var monthBegin = begin.AddDays(begin.DayOfWeek == DayOfWeek.Sunday ? -6 : -(int)begin.DayOfWeek - 1).Stamp();
+                // Moves back from the 1st of the month so that weeks count from the Monday of the
+                // week that holds the 1st. For example, if the 1st is a Wednesday (3), it steps back
+                // 2 days to the Monday before. If the 1st is a Sunday, it steps back 6 days to the
+                // Monday before.
+                var monthBegin = begin.AddDays(begin.DayOfWeek == DayOfWeek.Sunday ? -6 : -(int)begin.DayOfWeek + 1).Stamp();
                 // 执行业务。 
                 SyncFactoryData(poly, monthBegin);// 同步 工厂数据
             }
