@@ -245,8 +245,8 @@ namespace One.MesGroup.Cron
                 {
                     item.profile = factory.Profile;
                     // Adds a percent sign only when it is missing. Example: "22.5" becomes "22.5%"
-                    // and "22.5%" stays the same. A null value throws here.
-                    if (!item.value.EndsWith("%")) item.value += "%";
+                    // and "22.5%" stays the same. A null value is left as it is.
+                    if (item.value != null && !item.value.EndsWith("%")) item.value += "%";
                 }
                 );
             }
