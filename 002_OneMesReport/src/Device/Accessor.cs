@@ -22,7 +22,7 @@ namespace One.MesReport.Device
             if (table.Store != base.Store) throw new ArgumentException("类型 <" + name + "> 的 Store 不符合删除要求。");
             var tableName = table.Name;
             if (tableName.IsEmpty()) throw new ArgumentException("无法获取 <" + name + "> 表名称。");
-            var sql = "delete * from " + tableName;
+            var sql = "delete from " + tableName;
             return this.Execute(sql);
         }
 
