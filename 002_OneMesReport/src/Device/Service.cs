@@ -19,6 +19,8 @@ namespace One.MesReport.Device
         /// </summary>
         public IDbClient Source { get; private set; }
 
+        private bool _ownsSource;
+
 
         // CONSTRUCTOR
 
@@ -30,12 +32,13 @@ namespace One.MesReport.Device
         {
             // With no client given, the report connection is opened here and is owned by this
             // instance, which releases it in Dispose.
+            this._ownsSource = mesReport == null;
             this.Source = mesReport ?? One.OneSources.MesReport(true);
         }
 
         public void Dispose()
         {
-            RuntimeUtility.Dispose(Source);
+            if (_ownsSource) RuntimeUtility.Dispose(Source);
         }
 
 
@@ -73,9 +76,9 @@ namespace One.MesReport.Device
             // 读缓存。
 
             var tableName = TableAttribute.Parse<DeviceStatusDuration>(true).Name;
-            // Cached rows are read only inside [begin, end). Any cached row for the range counts
+            // Cached rows are read only inside [begin, end]. Any cached row for the range counts
             // as a hit, so a partial cache is returned as it stands.
-            var sql = string.Format("select * from {0} where _flag = {1} and _begin >= {2} and _end < {3} order by _type, _code, _side", tableName, 1, begin, end);
+            var sql = string.Format("select * from {0} where _flag = {1} and _begin >= {2} and _end <= {3} order by _type, _code, _side", tableName, 1, begin, end);
             using (var query = Source.Query(sql))
             {
                 if (!query.Success) throw new SqlException(query);
@@ -375,7 +378,7 @@ namespace One.MesReport.Device
         {
             var b = begin.Stamp();
             var e = end.Stamp();
-            // Unlike QueryDSD, period_end may equal the end of the range, and the result is never
+            // As in QueryDSD, period_end may equal the end of the range, but the result is never
             // cached.
             var sql = string.Format("select * from device_hourly_info where _flag = {0} and period_begin >= {1} and period_end <= {2}", 1, b, e);
             Dictionary<int, DeviceHourlyInfo> records = new Dictionary<int, DeviceHourlyInfo>();
