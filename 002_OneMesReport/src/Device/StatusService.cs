@@ -231,14 +231,13 @@ select _code, _side, _status, _begin, _end, _eqtype
 from device_status
 where _flag = 1 and _store = '{store}' and _begin >= {begin} and _end < {end}
 order by _code, _side, _begin";
-            // A failed query is logged and yields null, the same result as having no rows at all.
+            // A failed query is logged and yields null.
             using (var iv = _dao.Query(SQL)) {
                 if (!iv.Success) {
                     Logger.Write(this, store, iv.Message);
                     return null;
                 }
                 var rows = iv.Rows;
-                if (rows < 1) return null;
                 for (var r = 0; r < rows; r++) {
                     var code = iv.Text(r, fields[0]);                    // 设备编号
                     var side = iv.Text(r, fields[1]) ?? "";              // 工位
@@ -247,10 +246,10 @@ order by _code, _side, _begin";
                     var statusEnd = iv.Int64(r, fields[4]);              // 状态结束时间（未知时为 0）
                     var eqtype = iv.Text(r, fields[5]);                  // 设备类型
                     if (status.IsEmpty() || code.IsEmpty() || statusBegin == 0L) continue;
-                    // An open status with no end only counts when it is the last row of the whole
-                    // result; it is then closed at the window end.
+                    // An open status with no end only counts when it is the last row of its device
+                    // and side; it is then closed at the window end.
                     if (statusEnd == 0L) {
-                        if (r + 1 != rows) continue; // 可能存在多行没有 end 的，只处理最后一行。（数据库面有状态缓存，故可能存在多行同时没有 end）
+                        if (r + 1 != rows && iv.Text(r + 1, fields[0]) == code && (iv.Text(r + 1, fields[1]) ?? "") == side) continue; // 可能存在多行没有 end 的，只处理最后一行。（数据库面有状态缓存，故可能存在多行同时没有 end）
                         statusEnd = end;
                     }
                     // For example, a begin of 1,000,000 and an end of 1,360,000 gives 360 seconds.
@@ -303,10 +302,11 @@ left join device_status b on b._flag = 1 and b._store = '{store}'
                     if (code.IsEmpty()) continue;
                     var status = r.Status;
                     if (status.IsEmpty()) continue;
-                    if (r.End < 1) continue;
+                    var statusEnd = r.End < 1 ? end : r.End;
+                    if (r.End < 1 && bySide.ContainsKey(code) && bySide[code].ContainsKey(r.Side ?? "")) continue;
                     // A status that ended before the window opened adds nothing.
-                    if (r.End <= begin) continue;
-                    var seconds = (r.End - begin) / 1000.0;
+                    if (statusEnd <= begin) continue;
+                    var seconds = (statusEnd - begin) / 1000.0;
                     if (seconds < 0) continue;
                     var side = r.Side ?? "";
                     var isNew = false;
