@@ -216,11 +216,10 @@ order by v.wks_visit_date
             var ands = area > 0 ? $"and w.area_code = '{area}'" : "";
             var ander = line > 0 ? $"and w.line_id = '{line}'" : "";
 
-            // x.defects + x.held is null when either count is null, and Rate treats a null as
-            // zero. So a row is counted bad only when the serial has both a defect and a QC hold
-            // in the window.
+            // A null count is read as zero, so a row is counted bad when the serial has a defect
+            // or a QC hold in the window.
             var sql = $@"
-select x.wks_visit_date, x.serial_nbr, x.defects + x.held
+select x.wks_visit_date, x.serial_nbr, isnull(x.defects, 0) + isnull(x.held, 0)
 from (
     select v.wks_visit_date, v.serial_nbr, d.defects, qc.held
     from trace_workstation_visit v
@@ -303,8 +302,8 @@ order by x.wks_visit_date
 
         public string getFragmentRate(DateTime begin, DateTime end, int area)
         {
-            // Any positive area filters on area code 1, whatever value was passed.
-            string areaCode = area > 0 ? " AND AreaCode = '1'" : "";
+            // Any positive area filters on that area code.
+            string areaCode = area > 0 ? $" AND AreaCode = '{area}'" : "";
             string startTime = begin.NotNull() ? " AND StatisticsDate >= '" + begin.Sql() + "'" : "";
             string endTime = end.NotNull() ? " AND StatisticsDate < '" + end.Sql() + "'" : "";
             var sql = @"SELECT
@@ -1215,7 +1214,7 @@ HAVING
             if (area > 0)
             {
                 // The area filter on work orders parses area_code as Int32, matching the int
-                // parameter. The line parameter is never applied.
+                // parameter. The line parameter is applied to the packed counts below.
                 wos = wos.Where(x => x.area_code.Int32() == area).ToArray();
             }
 
@@ -1246,7 +1245,7 @@ group by a.workorder, w.area_code, w.line_id
                     var lineId = query.Int32(r, 2);
                     var count = query.Int64(r, 3);
                     if (workorder.IsEmpty()) continue;
-                    if (area <= 0 || area == areaCode)
+                    if ((area <= 0 || area == areaCode) && (line <= 0 || line == lineId))
                         os[workorder] += count; // 根据区域再汇总。
                 }
             }
