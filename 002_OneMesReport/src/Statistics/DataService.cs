@@ -181,14 +181,14 @@ namespace One.MesReport.Statistics
                 // for the work order. The CASE returns 0 rather than dividing when no serial was
                 // recorded.
                 sql_rate = @"WITH FirstQuery AS (
-    SELECT COUNT(a.serial_nbr) as first_count
+    SELECT COUNT(DISTINCT a.serial_nbr) as first_count
 		FROM (SELECT serial_nbr,Max(wks_visit_date) wks_visit_date from mes_level2_iface.dbo.el GROUP BY serial_nbr) a
 		LEFT JOIN mes_level2_iface.dbo.el b on a.serial_nbr = b.serial_nbr
 		LEFT JOIN mes_main.dbo.assembly_status c on a.serial_nbr = c.serial_nbr
 		WHERE b.process_code = 'HEL' AND c.final_grade = 'A' AND c.workorder = '" + SqlText(order[0].workorder) + @"'
 ),
 SecondQuery AS (
-    SELECT COUNT(a.serial_nbr) as second_count
+    SELECT COUNT(DISTINCT a.serial_nbr) as second_count
 		FROM (SELECT serial_nbr,Max(wks_visit_date) wks_visit_date from mes_level2_iface.dbo.el GROUP BY serial_nbr) a
 		LEFT JOIN mes_level2_iface.dbo.el b on a.serial_nbr = b.serial_nbr
 		LEFT JOIN mes_main.dbo.assembly_status c on a.serial_nbr = c.serial_nbr
@@ -278,6 +278,7 @@ FROM ( SELECT
             Model.WeekSaleOrderInfo[] weekSale = null;
             Model.WeekSaleOrderInfo[] retSerial = new Model.WeekSaleOrderInfo[0];
             Model.WeekSaleOrderInfo[] retSerialM45 = new Model.WeekSaleOrderInfo[0];
+            var attrKey = "c.sale_order";
 
 
             Apewer.Logger.Write(new string[] { "one配置", One.OneProgram.ProfileName });
@@ -319,7 +320,7 @@ left join orderdata ord on ord.saleorder = wo.sale_order
 left join config_products prd on prd.product_code = ord.productcode
 left join assembly_status ser on ser.workorder = wo.workorder
 where wo.workorder in ('" + SqlText(mom_Workorder_array).Join("', '", false) + @"')
-and ord.saleorder is not null and ord.saleorder!='HYBDN132-720'  and ser.pallet_nbr is not null and BeginTime>='" + start_time + @"'
+and ord.saleorder is not null and ord.saleorder!='HYBDN132-720'  and ser.pallet_nbr is not null and ord.DeliveryDate>='" + start_time + @"'
 group by ord.saleorder, ord.Customer, ord.DeliveryDate, ord.salenum, prd.crys_type_desc
 having SUM(CASE WHEN ser.pallet_nbr is not null THEN 1 else 0 END) != '0'
 order by ord.saleorder
@@ -362,6 +363,7 @@ and ord.saleorder is not null and ord.saleorder != 'HYBDN132-720'
                 case "bribelix":
                 case "旭合100":
                     Apewer.Logger.Write(20241204, LogPriority.Information, LogStatus.Unknow, "", "", "", "目前的sql" + t_start.Sql());
+                    attrKey = "a.workorder";
 
                     var sql_WeekWorkorder1 = @"select distinct a.workorder from assembly_status a 
                                 LEFT JOIN wo_mfg b ON a.workorder = b.workorder
@@ -396,6 +398,7 @@ order by x.workorder
                     weekSale = source.Query<Model.WeekSaleOrderInfo>(sql_order1, null);
                     break;
                 case "sellator":
+                    attrKey = "a.workorder";
                     var sql_WeekWorkorder2 = @"select distinct a.workorder from assembly_status a 
                                 LEFT JOIN wo_mfg b ON a.workorder = b.workorder
                                 where a.create_date > '" + t_start.Sql() + @"'
@@ -459,7 +462,7 @@ order by ord.saleorder
 
             //材料信息
 
-            var sql_SourceGroup = @"SELECT  c.sale_order,isnull(b.Code,a.code) SourceGroup_Code, isnull(a.ValueDesc,a.Description) Source_Desc
+            var sql_SourceGroup = @"SELECT  " + attrKey + @" sale_order,isnull(b.Code,a.code) SourceGroup_Code, isnull(a.ValueDesc,a.Description) Source_Desc
                                 FROM mes_main.dbo.WoAttributeData a
                                     LEFT JOIN mes_main.dbo.WoAttributeOption b ON a.AttributeId = b.Id
 									left join wo_mfg c on a.workorder = c.workorder
