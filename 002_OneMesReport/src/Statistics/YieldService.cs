@@ -776,7 +776,7 @@ group by v.process_code
 
         public long Trace(DateTime begin, DateTime end, string proc_code, string area_code, string line_id)
         {
-            var proc = (proc_code.IsEmpty()) ? "" : "wks.process_code = '" + Escape(proc_code) + "'";
+            var proc = (proc_code.IsEmpty()) ? "1=1" : "wks.process_code = '" + Escape(proc_code) + "'";
             var area = area_code.IsEmpty() ? "" : "and wks.area_code = '" + Escape(area_code) + "'";
             var line = line_id.IsEmpty() ? "" : "and wks.line_id = '" + Escape(line_id) + "'";
             var sql = @"
@@ -820,7 +820,7 @@ from (
     from mes_main.dbo.defects a
     left join mes_main.dbo.config_workstation wks on wks.wks_id = a.wks_id
     left join mes_main.dbo.df_lines lines on lines.line_id = wks.line_id
-    where 1=1 --" + area + " " + line + @"
+    where 1=1 " + area + " " + line + @"
     group by a.serial_nbr
 ) b
 where b.dt >= '" + begin.Sql() + @"' and b.dt < '" + end.Sql() + @"'
@@ -1384,7 +1384,7 @@ GROUP BY c.defect_type_name, c.defect_type_desc
             if (currentperiod.shiftName == "白班")
             {
                 // Counts log rows per line whose vid prefix matches no configured machine.
-                sql2 = @"select a.line_id,count(a.prefix)
+                sql2 = @"select a.line_id,count(a.prefix) as num
 							from
 							(select b.prefix,b.line_id
 							from (select left(vid, 5) as prefix, serial_nbr,a.wks_id,b.line_id
@@ -1398,7 +1398,7 @@ GROUP BY c.defect_type_name, c.defect_type_desc
             }
             else
             {
-                sql2 = @"select a.line_id,count(a.prefix)
+                sql2 = @"select a.line_id,count(a.prefix) as num
 							from
 							(select b.prefix,b.line_id
 							from (select left(vid, 5) as prefix, serial_nbr,a.wks_id,b.line_id
@@ -1628,7 +1628,7 @@ where  (a.pallet_nbr is null or a.pallet_nbr='') and a.serial_status!='S' and a.
                              SELECT DISTINCT(A.serial_nbr) , a.create_date FROM [mes_main].[dbo].[defects] a
                              left join mes_main.dbo.config_workstation d on d.wks_id = a.wks_id
                              left join mes_main.dbo.config_defect_type c on a.defect_type_id =c.defect_type_id				 
-                             where a.create_date >= '" + period.BeginLucid + @"'   and a.create_date <= '" + period.EndLucid + @"'   and d.process_code = 'QEL' and d.area_code = '" + Escape(area_code) + @"'
+                             where a.create_date >= '" + period.BeginLucid + @"'   and a.create_date <= '" + period.EndLucid + @"'   and d.process_code = 'QEL' " + (area_code.NotEmpty() ? "and d.area_code = '" + Escape(area_code) + "'" : "") + @"
                        ) z  GROUP BY z.serial_nbr";
             // Under this profile, defects are taken from N40 and N60 while the denominator stays
             // at QEL passes.
@@ -1638,7 +1638,7 @@ where  (a.pallet_nbr is null or a.pallet_nbr='') and a.serial_status!='S' and a.
                              SELECT DISTINCT(A.serial_nbr) , a.create_date FROM [mes_main].[dbo].[defects] a
                              left join mes_main.dbo.config_workstation d on d.wks_id = a.wks_id
                              left join mes_main.dbo.config_defect_type c on a.defect_type_id =c.defect_type_id				 
-                             where a.create_date >= '" + period.BeginLucid + @"'   and a.create_date <= '" + period.EndLucid + @"'   and d.process_code in ('N40','N60') and d.area_code = '" + Escape(area_code) + @"'
+                             where a.create_date >= '" + period.BeginLucid + @"'   and a.create_date <= '" + period.EndLucid + @"'   and d.process_code in ('N40','N60') " + (area_code.NotEmpty() ? "and d.area_code = '" + Escape(area_code) + "'" : "") + @"
                        ) z  GROUP BY z.serial_nbr";
             }
             var qcBadInfo = source.Query<QCBadInfo>(sql);
@@ -1689,7 +1689,7 @@ where  (a.pallet_nbr is null or a.pallet_nbr='') and a.serial_status!='S' and a.
 
             string wksid = "";
             string serial = "";
-            using (var source = this.source)
+            var source = this.source;
             {
                 var query = source.Query(sql, null);
                 serial = query.Text(0, 0) ?? "";
@@ -2055,7 +2055,7 @@ group by wks.process_code
                             }
                             // Each machine's yield is filed under the process code of its newest
                             // row. Machines sharing a process code add into one entry.
-                            var processCode = wksdata[0].ProcessCode;
+                            var processCode = wksdata[0].ProcessCode ?? "";
                             if (dic.ContainsKey(processCode)) dic[processCode] += yield;
                             else dic.Add(processCode, yield);
                         }
@@ -2070,7 +2070,7 @@ group by wks.process_code
             Dictionary<string, long> dic = new Dictionary<string, long>();
             var area_my = area_code.IsEmpty() ? "" : " AND b.area_code = '" + Escape(area_code) + "'";
             var line_my = line_id.IsEmpty() ? "" : " AND b.line_id = '" + Escape(line_id) + "'";
-            var sql = @"SELECT equipment_code,SUM(yield_ok) 
+            var sql = @"SELECT equipment_code as EquipmentCode,SUM(yield_ok) as OkQty
                         FROM mes_report.dbo.welding_hourly_yield a 
                         LEFT JOIN mes_main.dbo.config_workstation b ON a.equipment_code = b.wks_id
                         WHERE latest_create_time >= '" + begin.Sql() + "' AND latest_create_time <= '" + end.Sql() + @"'
