@@ -127,7 +127,9 @@ $@"select top 1000000 log.id,down.serial_nbr,log.create_date,log.SecurityCode,lo
         public String SaveDownload(string[] serials)
         {
             if (serials.IsEmpty()) return "未指定组件序列号。";
-            string sql = $"select serial_nbr from serial_security_code_down where serial_nbr in ('{Escape(serials).Join("', '")}')";
+            string[] trimmed = new string[serials.Length];
+            for (int t = 0; t < serials.Length; t++) trimmed[t] = serials[t].ToTrim();
+            string sql = $"select serial_nbr from serial_security_code_down where serial_nbr in ('{Escape(trimmed).Join("', '")}')";
             string[] exists = report.Column(sql);
             // Entries are trimmed, and blank ones, ones already stored and repeats are skipped, so
             // each serial is saved only once.
