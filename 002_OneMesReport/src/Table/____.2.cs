@@ -1241,6 +1241,7 @@ namespace One.MesReport.Table
 
                     LaminationRD  mLaminationRD = new LaminationRD();
                     mLaminationRD.机台 = workstations[i].wks_desc;
+                    if (areas.Find(x => x.area_code == workstations[i].area_code) == null || lines.Find(m => m.line_id == workstations[i].line_id) == null) continue;
                     // The workshop comes from the active area whose code matches the workstation.
                     mLaminationRD.车间 = areas.Find(x => x.area_code == workstations[i].area_code).descriptions;
                     // The line comes from the active line whose id matches the workstation.
