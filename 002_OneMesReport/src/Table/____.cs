@@ -108,7 +108,7 @@ left join (
 where " + string.Join(" and ", where) + @"
 group by asm.serial_nbr";
             }
-            else if (traceProcessCode.EndsWith("EL") && (traceBegin || traceEnd))
+            else if (traceProcessCode != null && traceProcessCode.EndsWith("EL") && (traceBegin || traceEnd))
             {
                 if (traceBegin) where.Add("el.visit >= '" + traceBegin.Value.Lucid(date: true, time: true, mill: true, split: true) + "'"  );
                 if (traceEnd) where.Add("el.visit <= '" + traceEnd.Value.Lucid(date: true, time: true, mill: true, split: true) + "'"  );
@@ -475,28 +475,28 @@ group by temp.serial_nbr
 
             // DATEDIFF gives whole seconds between the latest infeed and outfeed scan. When either
             // end is missing, '0' is implicitly converted to the integer 0. Both sub-queries group
-            // by Line, so a barcode scanned on two lines yields two rows.
+            // by barcode only and report the highest Line, so each barcode yields one row.
             var solidify_sql = @"
 select temp.serial_nbr as solidify_serial,c.进料时间,d.出料时间,c.Line as '固化线别', 
 case when c.进料时间 is not null and d.出料时间 is not null then DATEDIFF(Second, c.进料时间, d.出料时间) 
 else '0' end solidify_time
 from " + TempTable + @" temp
 LEFT JOIN (
-SELECT Barcode, MAX(GhTime) as '进料时间',Line
+SELECT Barcode, MAX(GhTime) as '进料时间',MAX(Line) as Line
 FROM [mes_level2_iface].[dbo].[ghtrace] a
 left join mes_main.dbo.config_workstation b
 on a.EquipmentCode = b.wks_id
 where b.process_code = 'barcode-tcp'
-GROUP BY BarCode,Line
+GROUP BY BarCode
 )c 
 on temp.serial_nbr = c.Barcode
 left JOIN(
-SELECT Barcode, MAX(GhTime) as '出料时间',Line
+SELECT Barcode, MAX(GhTime) as '出料时间',MAX(Line) as Line
 FROM [mes_level2_iface].[dbo].[ghtrace] a
 left join mes_main.dbo.config_workstation b
 on a.EquipmentCode = b.wks_id
 where b.process_code = 'barcodeout-tcp'
-GROUP BY BarCode,Line
+GROUP BY BarCode
 )d
 on temp.serial_nbr = d.Barcode
 --where 1=1 and c.Line = d.Line
@@ -523,6 +523,7 @@ left join df_areas area on area.area_code = wo.area_code
 
 -- IV
 left join mes_level2_iface.dbo.iv iv on iv.serial_nbr = asm.serial_nbr
+    and iv.wks_visit_date = (select max(latest_iv.wks_visit_date) from mes_level2_iface.dbo.iv latest_iv where latest_iv.serial_nbr = asm.serial_nbr)
 left join config_workstation ivwks on iv.wks_id = ivwks.wks_id
 ";
            
@@ -552,9 +553,8 @@ left join config_workstation ivwks on iv.wks_id = ivwks.wks_id
 
             ticker.Tick("主查询。", true);
 
-            // ToDictionary throws ArgumentException on a repeated serial. main_sql joins iv
-            // without aggregating, so a module with more than one IV row fails here rather than
-            // producing duplicate output rows.
+            // ToDictionary throws ArgumentException on a repeated serial. main_sql takes only the
+            // latest IV row of each module, so every serial appears once.
             var sets = main_table.ToDictionary(x => x["serial_nbr"] as string);
             Append(sets, cost_sql, "cost_serial"); ticker.Tick("材料", true);
             Append(sets, trace_sql, "trace_serial"); ticker.Tick("过站", true);
@@ -887,11 +887,11 @@ left join config_workstation ivwks on iv.wks_id = ivwks.wks_id
                     //电池片批次属性
                     if (cpc.Length > 0)
                     {
-                        output["电池片效率"] = ReadMatCellAttr(part_nbr, lot_nbr, "cell_eff", cpc);
-                        output["单片功率"] = ReadMatCellAttr(part_nbr, lot_nbr, "cell_uop", cpc);
-                        output["片源规格"] = ReadMatCellAttr(part_nbr, lot_nbr, "cell_size", cpc);
-                        output["片源档位"] = ReadMatCellAttr(part_nbr, lot_nbr, "cell_grade", cpc);
-                        output["片源颜色"] = ReadMatCellAttr(part_nbr, lot_nbr, "cell_color", cpc);
+                        output["电池片效率"] = ReadMatCellAttr(part_nbr, lot_nbr, "cell_eff", cpc) ?? output["电池片效率"];
+                        output["单片功率"] = ReadMatCellAttr(part_nbr, lot_nbr, "cell_uop", cpc) ?? output["单片功率"];
+                        output["片源规格"] = ReadMatCellAttr(part_nbr, lot_nbr, "cell_size", cpc) ?? output["片源规格"];
+                        output["片源档位"] = ReadMatCellAttr(part_nbr, lot_nbr, "cell_grade", cpc) ?? output["片源档位"];
+                        output["片源颜色"] = ReadMatCellAttr(part_nbr, lot_nbr, "cell_color", cpc) ?? output["片源颜色"];
                     }
 
                     
@@ -1073,8 +1073,8 @@ left join config_workstation ivwks on iv.wks_id = ivwks.wks_id
             {
                 if (!page.Success) throw new Exception(page.Message);
                 // Each sub-query must return at most one row per key column, because ToDictionary
-                // throws on duplicates. A null key would also throw.
-                results = page.ObjectSet().ToDictionary(x => x[key] as string);
+                // throws on duplicates. Rows with a null key are skipped.
+                results = page.ObjectSet().Where(x => x[key] as string != null).ToDictionary(x => x[key] as string);
             }
             foreach (var item in results)
             {
@@ -1603,6 +1603,7 @@ left join df_areas area on area.area_code = wo.area_code
 
 -- IV
 left join mes_level2_iface.dbo.iv iv on iv.serial_nbr = asm.serial_nbr
+    and iv.wks_visit_date = (select max(latest_iv.wks_visit_date) from mes_level2_iface.dbo.iv latest_iv where latest_iv.serial_nbr = asm.serial_nbr)
 left join config_workstation ivwks on iv.wks_id = ivwks.wks_id
 ";
            
@@ -1627,7 +1628,7 @@ left join config_workstation ivwks on iv.wks_id = ivwks.wks_id
 
             ticker.Tick("主查询。", true);
 
-            // As in Query, a repeated serial in main_sql makes ToDictionary throw.
+            // As in Query, main_sql takes only the latest IV row of each module.
             var sets = main_table.ToDictionary(x => x["serial_nbr"] as string);
             Append(sets, cost_sql, "cost_serial"); ticker.Tick("材料", true);
             Append(sets, trace_sql, "trace_serial"); ticker.Tick("过站", true);
