@@ -51,9 +51,11 @@ namespace One.MesReport.Table
                 sql_WorkShop = "and w.area_code = '" + WorkShop.Escape() + "'";
             }
             string sql_station = "";
+            string sql_nextStation = "";
             if (station.NotEmpty())
             {
                 sql_station = "and w.process_code = '" + station.Escape() + "'";
+                sql_nextStation = "and isnull(x.pc1, x.pc2) = '" + station.Escape() + "'";
             }
             string sql_saleorder = "";
             if (saleorder.NotEmpty())
@@ -76,8 +78,8 @@ namespace One.MesReport.Table
                 sql_workclass = "and u.shift_code = '" + workclass.Escape() + "'";
             }
 
-            // The same filter fragments go into both subqueries, so the visit count and the
-            // in-progress count use identical conditions. Every alias the fragments use (v, w,
+            // The same filter fragments go into both subqueries, except that the in-progress count
+            // applies the station filter to the next process. Every alias the fragments use (v, w,
             // asm, wo, u) must exist in both. The first part keeps each serial's latest visit per
             // process (max aiid), then counts those visits by process, area and shift.
             var sql = @"
@@ -142,13 +144,13 @@ left join (
             " + sql_StartDateTime + @"
             " + sql_EndDateTime + @"
             " + sql_WorkShop + @"
-            " + sql_station + @"
             " + sql_workorder + @"
             " + sql_saleorder + @"
             " + sql_worktime + @"
             " + sql_workclass + @"
         ) x
-        where x.pc1 is not null or x.pc2 is not null
+        where (x.pc1 is not null or x.pc2 is not null)
+        " + sql_nextStation + @"
     ) x
     group by x.area_code, x.process_code
 ) y on x.area_code = y.area_code and x.process_code = y.process_code
