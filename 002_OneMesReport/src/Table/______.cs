@@ -97,7 +97,7 @@ from (
         a.serial_nbr, b.aiid
     from (
         -- 传入查询条件，确定条码
-        select
+        select distinct
             a.serial_nbr
         from mes_level2_iface.dbo.iv iv
         left join mes_main.dbo.assembly_status a on a.serial_nbr = iv.serial_nbr
