@@ -242,12 +242,6 @@ namespace One.MesGroup.Business
                     throw new SqlException(query);
                 }
                 var contracts = query.Fill<OADeliveryOrdDetail>();
-                // Any order with more than one detail line throws, so only zero or one line ever
-                // comes back as a list.
-                if (contracts.Length > 1)
-                {
-                    throw new Exception($"数据库中存在重复的 发货通知单号 =【{ordNo}】，请检查。");
-                }
 
                 return contracts.ToList();
             }
