@@ -56,10 +56,11 @@ namespace One.MesGroup.Business
                 parameters.Add("@contractNo", contractNo);
             }
             // Skips (currentPage - 1) * pageSize rows: page 3 of 20 starts at row 40. currentPage
-            // must be at least 1, because a negative offset is an error. Only rows with enabled =
-            // 0 are returned, and _flag is not checked.
+            // must be at least 1, because a negative offset is an error. Only rows whose enabled
+            // matches the given value and whose _flag is 1 are returned.
+            parameters.Add("@enabled", enabled);
             string sql = $@"select * from biz_contract
-                        where enabled = 0 {con}
+                        where enabled = @enabled and _flag = 1 {con}
                         ORDER BY sync_stamp
                         offset {(currentPage - 1) * pageSize} row FETCH next {pageSize} row ONLY";
             return Query<Contract>(sql, parameters).ToList();
