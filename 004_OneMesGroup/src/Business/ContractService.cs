@@ -110,9 +110,9 @@ namespace One.MesGroup.Business
         {
             using (var la = new ContractAccessor())
             {
-                // If no contract matches, null is passed on, and handleContractResponse then
-                // throws when it reads contract.Type.
+                // If no contract matches, null is returned.
                 var contract = la.GetContractSingle(contractNo);
+                if (contract == null) { return null; }
                 var options = Dao.Query<Option.OptionSource>(1).ToDictionary(a => a.Code);
                 return handleContractResponse(contract, options);
             }
