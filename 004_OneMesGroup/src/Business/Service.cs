@@ -62,12 +62,12 @@ namespace One.MesGroup.Business
         {
             var list = new List<Supplier>();
             var supplier = Dao.GetWmsSupplierByCode(code);
-            // A supplier is returned only when withCompany is true; with false the result is
-            // always empty.
-            if (supplier && withCompany)
+            // A found supplier is always returned; withCompany only controls attaching its
+            // company.
+            if (supplier)
             {
-                var company = Dao.Get<Company>(supplier.CompanyKey);
-                supplier.Company = company;
+                if (withCompany)
+                    supplier.Company = Dao.Get<Company>(supplier.CompanyKey);
                 list.Add(supplier);              
             } 
             return list.ToArray();
@@ -85,7 +85,7 @@ namespace One.MesGroup.Business
         {
             var supplier = Dao.Get<Supplier>(key);
             if (supplier && withCompany)
-                supplier.Company = Dao.Get<Company>(supplier.Key);
+                supplier.Company = Dao.Get<Company>(supplier.CompanyKey);
             return supplier;
         }
 
