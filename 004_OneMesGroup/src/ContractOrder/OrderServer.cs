@@ -149,7 +149,7 @@ namespace One.MesGroup.ContractOrder
             if (string.IsNullOrEmpty(saleOrder.key))
             {
                 // On insert, the order number must be unique among live rows only. The update
-                // check below compares against every row, deleted ones included.
+                // check below also compares against live rows only.
                 string existsBillno = "select _key from biz_sale_order where sale_nbr=@sale_nbr and _flag =1";
                 IQuery iQuery = Query(existsBillno, new Dictionary<string, object> { { "@sale_nbr", SqlValue(saleOrder.sale_nbr) } });
                 // A failed check query is reported with the same duplicate-number message.
@@ -179,7 +179,7 @@ namespace One.MesGroup.ContractOrder
             }
             else
             {
-                string existsBillno = "select _key from biz_sale_order where sale_nbr=@sale_nbr and _key!=@key ";
+                string existsBillno = "select _key from biz_sale_order where sale_nbr=@sale_nbr and _key!=@key and _flag =1";
                 IQuery iQuery = Query(existsBillno, new Dictionary<string, object> { { "@sale_nbr", SqlValue(saleOrder.sale_nbr) }, { "@key", SqlValue(saleOrder.key) } });
                 if (!iQuery.Success || iQuery.Rows > 0)
                 {
