@@ -732,8 +732,8 @@ namespace One.MesGroup
                                 vfirstrowno = "",
                                 csourcebillhid = model.Csourcebillhid,
                                 csourcebillbid = model.Csourcebillbid,
-                                cfirstbillhid = model.Csourcebillhid,
-                                cfirstbillbid = model.Csourcebillbid,
+                                cfirstbillhid = model.Cfirstbillhid,
+                                cfirstbillbid = model.Cfirstbillbid,
                                 nnum = model.Nnum,
                                 vfirstbillcode = "",// 源头单据号
                                 vsourcebillcode = "",// 下游单据号
