@@ -70,7 +70,7 @@ namespace One.MesGroup
 
         static string Text(byte[] bytes)
         {
-            return TextUtility.FromBytes(bytes, Encoding.ASCII) ?? "";
+            return TextUtility.FromBytes(bytes, Encoding.UTF8) ?? "";
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace One.MesGroup
             // The prefix check is case-insensitive, but the boundary is taken from the original
             // string with its case kept.
             if (!contentType.Lower().StartsWith(Prefix)) return new Multipart[0];
-            var boundary = contentType.Substring(Prefix.Length);
+            var boundary = contentType.Substring(Prefix.Length).Trim('"');
             if (boundary.IsEmpty()) return new Multipart[0];
 
             var offset = 0;
