@@ -91,6 +91,8 @@ namespace One.SoldeVel.Menu
             // The layout always comes from the group with IsEdit false, whatever groups the user's
             // roles belong to.
             var menuGroup = Dao.Query<MenuGroup>().ToList().FirstOrDefault(t => !t.IsEdit);
+            if (menuGroup == null)
+                return responseList;
             List<MenuGroupRelationship> relationList = new List<MenuGroupRelationship>();
             using(var def = new MenuAccessor())
             {
@@ -165,7 +167,8 @@ namespace One.SoldeVel.Menu
                        Component = response.Component ?? "",
                        Name = response.Name ?? "",
                        Icon = response.Icon ?? "",
-                       Redirect = response.Redirect ?? ""
+                       Redirect = response.Redirect ?? "",
+                       Path = response.Path ?? ""
                    };
                    treeR.Children = HandleMenuAuthTree(treeR.Children, responses, treeR.Id);
                    treeResponses.Add(treeR);
@@ -564,6 +567,8 @@ namespace One.SoldeVel.Menu
             // Otherwise the default layout is returned with IsShow false, and an editable group's
             // visibility is applied on top when a group id is given.
             MenuGroup menuGroup = groupList.FirstOrDefault(t => !t.IsEdit);
+            if (menuGroup == null)
+                return responses;
             List<MenuGroupRelationship> relationList = new List<MenuGroupRelationship>();  
             using (var def = new MenuAccessor())
             {
@@ -703,9 +708,9 @@ namespace One.SoldeVel.Menu
                     firstMenu = allMenuRelationship.FirstOrDefault(t => t.CustomTitle == "报表" && t.MenuType == 2);
                     break;
             }
-            // The new id follows the existing children, e.g. parent 3 with four children gives
-            // 305. Settings menus (Type 0) are stored as not editable.
-            int relationCount = allMenuRelationship.Count(t => t.ParentId == firstMenu.Id);
+            // The new id follows the highest existing child id, e.g. parent 3 whose last child is
+            // 304 gives 305. Settings menus (Type 0) are stored as not editable.
+            int relationCount = allMenuRelationship.Where(t => t.ParentId == firstMenu.Id).Select(t => t.Id - firstMenu.Id * 100).DefaultIfEmpty(0).Max();
             var record = new MenuGroupRelationship
             {
                 Id = firstMenu.Id * 100 + relationCount + 1,
