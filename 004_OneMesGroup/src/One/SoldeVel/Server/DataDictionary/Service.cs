@@ -48,7 +48,7 @@ namespace One.SoldeVel.Server.DataDictionary
                     var storeLower = structure.Table.Store.Lower();
                     // The lower-cased store name of the model is compared against the requested
                     // names, and tables belonging to other stores are ignored.
-                    if (!CollectionUtility.In(storeLower, stores)) continue;
+                    if (!CollectionUtility.In(storeLower, stores.Select(x => x.Lower()).ToArray())) continue;
                     var store = CollectionUtility.Find(dictionary.Stores, x => x.StoreName == storeLower);
                     if (store == null) continue;
                     var newTable = new Table(structure);
