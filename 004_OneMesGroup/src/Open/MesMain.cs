@@ -417,7 +417,7 @@ namespace One.MesGroup.Open
                     IExecute updateOriginResult = this.MesDB.Execute(sqlMainUpdate);
                     if (updateOriginResult.Success == false) { throw new Exception("更新母批失败" + updateOriginResult.Message); }
                     //子批次信息更新
-                    string sqlSubUpdate = string.Format("update mes_main.dbo.pack_material_lot set lot_qty +={0} where lot_nbr='{1}' and workorder= '{2}'", batch.Count, batch.SubBatchNumber, batch.WorkOrder);
+                    string sqlSubUpdate = string.Format("update mes_main.dbo.pack_material_lot set lot_qty +={0},lot_qty_remaining +={0} where lot_nbr='{1}' and workorder= '{2}'", batch.Count, batch.SubBatchNumber, batch.WorkOrder);
                     IExecute packNbrUpdateResult = this.MesDB.Execute(sqlSubUpdate);
                     if (packNbrUpdateResult.Success == false) { throw new Exception("更新子批次失败" + packNbrUpdateResult.Message); }
                 }
@@ -509,9 +509,9 @@ where workorder = '" + workorder + "' and orig_batch_nbr = '" + batchNumber + "'
         /// <param name="subBatch"></param>
         private void HandleDeleteBatch(MaterialBatchBase batchBase,pack_material_lot subBatch)
         {
-            //母批剩余数量
-            string sqlMainUpdate = string.Format(@"UPDATE [mes_main].[dbo].[batches_OriginBatches]  set surplus_qty = surplus_qty + {0}
-                         where orig_batch_nbr  = '{1}' and workorder = '{2}'", subBatch.lot_qty_remaining, subBatch.orig_batch_nbr, subBatch.workorder);
+            //母批发料总量
+            string sqlMainUpdate = string.Format(@"UPDATE [mes_main].[dbo].[batches_OriginBatches]  set originIssue_qty = originIssue_qty - {0}
+                         where orig_batch_nbr  = '{1}' and workorder = '{2}'", subBatch.lot_qty, subBatch.orig_batch_nbr, subBatch.workorder);
 
             //删除子批次  
             string sqlPackMDelete = @"delete from mes_main.dbo.pack_material_lot 
@@ -1751,10 +1751,10 @@ where SaleOrder = '{9}'
         public Models.ConfigBomMod.ListResponse ListConfigBom(Models.ConfigBomMod.ListRequest request)
         {
             MesMain.AntiInject(request.search, "搜索内容");
-            string sql = "select * from [mes_level4_iface].[dbo].[master_part]";
+            string sql = "select * from [mes_level4_iface].[dbo].[master_part] where part_type = 'BOMID'";
             if (request.search.NotEmpty())
             {
-                sql += " where part_type = 'BOMID' and (bom_part_nbr like '%" + request.search + "%' or descriptions like '%" + request.search + "%') ";
+                sql += " and (bom_part_nbr like '%" + request.search + "%' or descriptions like '%" + request.search + "%') ";
             }
             var records = this.Level4.Query<master_part>(sql);
             return new Models.ConfigBomMod.ListResponse()

@@ -69,7 +69,7 @@ namespace One.MesGroup.Wellalin
         {
             // Adds count to the existing quantity instead of overwriting it, so importing the same
             // sub-batch twice doubles its quantity.
-            string sql = "update mes_main.dbo.pack_material_lot set lot_qty +=@count where lot_nbr=@subBatchNumber and orig_batch_nbr= @batchNumber";
+            string sql = "update mes_main.dbo.pack_material_lot set lot_qty +=@count,lot_qty_remaining +=@count where lot_nbr=@subBatchNumber and orig_batch_nbr= @batchNumber";
             var parameters = new Dictionary<string, object> { { "@count", count }, { "@subBatchNumber", subBatchNumber ?? "" }, { "@batchNumber", batchNumber ?? "" } };
 
             var exe = Source.Execute(sql, parameters);
