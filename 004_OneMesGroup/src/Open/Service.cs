@@ -854,7 +854,7 @@ namespace One.MesGroup.Open {
                     }
                     // info keeps only the message from the most recent line that set it. It is
                     // reported only when every error list is empty.
-                    if (!Extensions.IsNull(buyerInfo) && buyerInfo.department.Equals(item.BuyerDepartmentCode)) {
+                    if (!Extensions.IsNull(buyerInfo) && Extensions.NotEmpty(item.BuyerDepartmentCode) && !object.Equals(buyerInfo.department, item.BuyerDepartmentCode)) {
                         info = "采购员："+item.BuyerCode+",不属于当前部门";
                     }
 
