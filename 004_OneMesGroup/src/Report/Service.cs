@@ -502,37 +502,44 @@ namespace One.MesGroup.Report
             }
 
             // Any exception inside, including a blank Profile, rolls back the whole list.
-            Dao.InTransaction(
+            return Dao.InTransaction(
                 () => {
                     foreach (var item in data) {
                         if (item.Profile.IsEmpty()) {
                             throw new Exception("厂区不能为空");
                         }
 
-                        // Matches rows by the item's own Date, while inserts below prefer the date
-                        // argument.
-                        var updateCount = "select count(*) from melteza_daily_factory_plan where _flag = 1 and _date ='" + EscapeSql(item.Date) + "' and profile ='" + EscapeSql(item.Profile) + "'";
-                        // Zero matches inserts a new row. Otherwise the row is loaded by item.Key
-                        // and its quantity and unit are updated.
+                        // Matches rows by the same date that inserts below use: the date argument,
+                        // else the item's own Date.
+                        var planDate = date ?? item.Date;
+                        var updateCount = "select count(*) from melteza_daily_factory_plan where _flag = 1 and _date ='" + EscapeSql(planDate) + "' and profile ='" + EscapeSql(item.Profile) + "'";
+                        // Zero matches inserts a new row. Otherwise the row is loaded by date and
+                        // profile and its quantity and unit are updated.
                         if (Dao.Cell(updateCount).Int32() == 0) {
                             var record = new DailyFactoryPlan() {
                                 ProfileKey = item.ProfileKey,
                                 Profile = item.Profile,
                                 Alias = item.Alias,
-                                Date = (date ?? item.Date),
+                                Date = planDate,
                                 PlanQty = item.PlanQty,
                                 Unit = item.Unit
                             };
                             record.Flag = 1;
-                            Dao.Insert(record, true);
+                            var inserted = Dao.Insert(record, true);
+                            if (inserted.NotEmpty()) {
+                                return inserted;
+                            }
                         }
                         else {
-                            var record = Dao.Get<DailyFactoryPlan>(item.Key, 1L);
+                            var record = Dao.GetDailyFactoryPlans(planDate).FirstOrDefault(x => x.Profile == item.Profile);
                             if (record.NotNull()) {
                                 record.PlanQty = item.PlanQty;
                                 record.Unit = item.Unit;
+                                var updated = Dao.Update(record);
+                                if (updated.NotEmpty()) {
+                                    return updated;
+                                }
                             }
-                            Dao.Update(record);
                         }
 
                     }
@@ -540,8 +547,6 @@ namespace One.MesGroup.Report
                     return null;
                 }
             );
-
-            return null;
         }
 
         public Factory GetFactoryByProfile(string profile)
