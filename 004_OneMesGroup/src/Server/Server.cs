@@ -266,7 +266,7 @@ namespace One.MesGroup.Server
         public Json ToJson()
         {
             var json = new Json();
-            json.SetProperty("key");
+            json.SetProperty("key", Key);
             json.SetProperty("created", Created);
             json.SetProperty("length", Length);
             return json;
