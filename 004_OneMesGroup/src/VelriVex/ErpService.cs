@@ -129,6 +129,7 @@ namespace One.MesGroup.VelriVex
             // The caller keeps ownership of poly and whDB, but Dispose still disposes Poly.
             Poly = poly;
             Factory = factory;
+            MesDB = Poly.MesDB(Factory.Profile);
             WhDB = whDB;
             initParams();
         }
@@ -283,7 +284,7 @@ namespace One.MesGroup.VelriVex
             if (SourceUtility.Escape(backNum.ToTrim(), 0) != backNum) throw new Exception("退料单号【" + backNum + "】中含有无效字符。");
 
             //1.查询智造单据系统生产工单信息
-            Biz_WorkOrder woBiz = Poly.QueryBizWorkOrder(woCode, this.Factory.Profile);
+            Biz_WorkOrder woBiz = this.QueryBizWo(woCode);
             // A missing work order throws before any MES data is read.
             if (woBiz.IsNull())
             {
@@ -423,8 +424,8 @@ namespace One.MesGroup.VelriVex
             request.Number = woCode;
             string formId = (new PrdMo()).FormId;
             GalaxyClient galaxyClient = new GalaxyClient();
-            // The View call identifies the work order by passing woCode as Id.
-            var res = galaxyClient.View(formId, new { Id = woCode });
+            // The View call identifies the work order by passing woCode as Number.
+            var res = galaxyClient.View(formId, request);
             var resObj = res.Object<MoViewResponse>();
             return resObj.Result;
         }
@@ -2060,8 +2061,8 @@ where c.container_key = '{EscapeText(containerKey)}' and c._flag = 1";
         {
             Models.MReceiptOrd.MaterialReceiptOrd mReceiptOrd = new Models.MReceiptOrd.MaterialReceiptOrd();
             GalaxyClient galaxyClient = new GalaxyClient();
-            // The receipt is viewed by passing the bill number as Id.
-            var res = galaxyClient.View(mReceiptOrd.FormId, new { Id = number });
+            // The receipt is viewed by passing the bill number as Number.
+            var res = galaxyClient.View(mReceiptOrd.FormId, new { Number = number });
 
             Models.MReceiptOrd.MReceiptViewResponse mReceiptView = res.Object<Models.MReceiptOrd.MReceiptViewResponse>();
 
@@ -2618,8 +2619,8 @@ where c.container_key = '{EscapeText(containerKey)}' and c._flag = 1";
                 entity.FOWNERID = model.FStockOrgId;
                 entity.FSRCBillNo = (string)receiveInfos[1];
                 // The (long) casts throw if the deserialized entry values are not of type long.
-                entity.FSUBREQBILLSEQ = (long)receiveInfos[20];
-                entity.FSUBREQENTRYID = (long)receiveInfos[21];
+                entity.FSUBREQBILLSEQ = (long)receiveInfos[21];
+                entity.FSUBREQENTRYID = (long)receiveInfos[22];
                 // Every return line is sent with a tax rate of 0, whatever the FEntryTaxRate in
                 // index 23 holds.
                 entity.FTaxDetailSubEntity = new List<FTaxDetailSubEntityReq> { new FTaxDetailSubEntityReq { FTaxRate = 0 } };
