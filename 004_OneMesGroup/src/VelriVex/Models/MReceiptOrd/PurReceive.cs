@@ -293,13 +293,13 @@ namespace One.MesGroup.VelriVex.Models.MReceiptOrd
         /// <summary>
         /// 优惠金额
         /// </summary>
-        public long PriceDiscount { get; set; } = 0; //优惠价格
+        public double PriceDiscount { get; set; } = 0; //优惠价格
 
 
         /// <summary>
         /// 折扣额
         /// </summary>
-        public long RejectsDiscountAmount { get; set; } = 0;
+        public double RejectsDiscountAmount { get; set; } = 0;
 
 
         /// <summary>
