@@ -208,7 +208,7 @@ namespace One.MesGroup.VelriVex.Models
         /// <summary>
         /// The rule id keeps its preset text; it is sent to the ERP exactly as written.
         /// </summary>
-        public string FPURMRBENTRY_Link_FRuleId { get; set; } = "PUR_MRAPP-PUR-MRB";
+        public string FPURMRBENTRY_Link_FRuleId { get; set; } = "PUR_MRAPP-PUR_MRB";
         public string FPURMRBENTRY_Link_FSTableName { get; set; } = "T_PUR_MRAPPENTRY";
     }
 
