@@ -2,7 +2,7 @@ using System;
 
 namespace One.MesGroup.VelriVex.Models {
     class StkStockConvert {
-        public readonly string FormId = "SAL_OUTSTOCK";
+        public readonly string FormId = "STK_StockConvert";
     }
 
     [Serializable]
