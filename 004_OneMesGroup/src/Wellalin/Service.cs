@@ -147,10 +147,8 @@ namespace One.MesGroup.Wellalin
                     {
                         continue;
                     }
-                    // The cache key is orig_batch_nbr as stored in the database, while the lookup
-                    // uses the incoming BatchNumber; they only match when both are spelled the
-                    // same.
-                    temp.Add(batch.orig_batch_nbr, batch);
+                    // The cache key is the incoming BatchNumber, the same value the lookup uses.
+                    temp[subBatch.BatchNumber] = batch;
                 }
 
                 // An existing lot is topped up by Count and a new one is inserted, so each
