@@ -114,7 +114,7 @@ namespace One.MesGroup.Wms
                     var messages = InitStore(factory, store, models);
                     // Default options are written only after every model initialized without a
                     // message.
-                    if (messages.IsEmpty()) InitRmOptionsType(store);
+                    if (messages.IsEmpty() && sourceKey == factory.RmDB) InitRmOptionsType(store);
                     return messages;
                 }
             }
