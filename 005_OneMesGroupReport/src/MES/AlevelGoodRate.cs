@@ -34,7 +34,7 @@ namespace One.MesGroup.Report.MES
                     a.end.Add(new DateTime(a.year, i, DateTime.DaysInMonth(a.year, i)).AddDays(1).AddMilliseconds(-1));
                     // The four weeks are taken from the current month, or from the last month of
                     // the range when the current month lies beyond it.
-                    if (a.month == i || i == endMonth)//计算周次
+                    if (a.month == i || (i == endMonth && a.month > endMonth))//计算周次
                     {
                         DateTime last = a.start.Last();
                         int week = (int)last.DayOfWeek;

@@ -28,7 +28,7 @@ namespace One.MesGroup.Report.MES
                 {
                     a.start.Add(new DateTime(a.year, i, 1));  //二十四点
                     a.end.Add(new DateTime(a.year, i, DateTime.DaysInMonth(a.year, i)).AddDays(1).AddMilliseconds(-1));
-                    if (a.month == i || i == endMonth)//计算周次
+                    if (a.month == i || (i == endMonth && a.month > endMonth))//计算周次
                     {
                         DateTime last = a.start.Last();
                         int week = (int)last.DayOfWeek;

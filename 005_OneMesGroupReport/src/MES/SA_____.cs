@@ -41,7 +41,7 @@ namespace One.MesGroup.Report.MES
 
                 // The weekly ranges are added once, after the current month or after the last
                 // month of the span, starting from the most recent month start.
-                if (a.month == i || i == endMonth)
+                if (a.month == i || (i == endMonth && a.month > endMonth))
                 {
                     /*第一个月，从开始时间到月结束天数不足7-8天的，属于上一周                    选取查询的第一个时间节点，也就是开始时间,判断当前开始时间是否从周一开始                    以天推算周数中的第一个时间节点            */
                     var first_day = a.start.Last();

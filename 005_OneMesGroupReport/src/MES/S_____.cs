@@ -28,7 +28,7 @@ namespace One.MesGroup.Report.MES
         /// <summary>
         /// Adds one whole-month range per month from startMonth to endMonth, then the last seven
         /// days. When range.month is before startMonth, nothing at all is added. After the range
-        /// for range.month, or for endMonth, four week ranges follow.
+        /// for range.month, or for endMonth when range.month is past it, four week ranges follow.
         /// </summary>
         private static void AddMonthRanges(int startMonth, int endMonth, ref TimeRange range)
         {
@@ -42,7 +42,7 @@ namespace One.MesGroup.Report.MES
                 // Each month ends 1 ms before the next month starts, e.g. the 31st at
                 // 23:59:59.999.
                 range.end.Add(new DateTime(range.year, month, DateTime.DaysInMonth(range.year, month)).AddDays(1).AddMilliseconds(-1));
-                if (range.month == month || month == endMonth)
+                if (range.month == month || (month == endMonth && range.month > endMonth))
                 {
                     var last = range.start.Last(default(DateTime));
                     var dayOfWeek = (int)last.DayOfWeek;
