@@ -235,8 +235,8 @@ from (
     group by m.workorder, m.power_grade, m.current_grade, m.final_grade
 ) x
 left join wo_mfg wo on wo.workorder = x.workorder
-left join NormalGear c on c.[Type] = 'NormalPowerGear' and c.WorkOrder = x.workorder
-left join NormalGear d on d.[Type] = 'NormalCurrentGear' and d.workorder = x.workorder and d.ManagerData = c.Gear
+left join NormalGear c on c.[Type] = 'NormalPowerGear' and c.WorkOrder = x.workorder and c.Gear = x.power_grade
+left join NormalGear d on d.[Type] = 'NormalCurrentGear' and d.workorder = x.workorder and d.ManagerData = c.Gear and d.Gear = x.current_grade
 left join df_order_type e on e.order_type = wo.Order_Type
 left join df_areas f on wo.area_code = f.area_code
 group by
