@@ -199,6 +199,7 @@ where 1=1 " + whereSql + @" ";
             public string 焊接数量 { get; set; }
             public string 叠层数量 { get; set; }
             public string 前EL数量 { get; set; }
+            public string 层压后检数量 { get; set; }
             public string 装框数量 { get; set; }
             public string 改片数量 { get; set; }
         }
