@@ -138,7 +138,7 @@ namespace One.MesGroup.Report
                         sql1 += "and(b.process_code = 'N60' or b.process_code = 'P100') and C.serial_status != 'S'  ";
                         break;
                     case "bz":
-                        sql += "and (b.pallet_nbr IS not null or b.process_code = 'P100') and b.serial_status != 'S' and  e.palletno IS null  ";
+                        sql += "and (isnull(b.pallet_nbr, '') <> '' or b.process_code = 'P100') and b.serial_status != 'S' and  e.palletno IS null  ";
                         break;
                 }
             }

@@ -93,7 +93,7 @@ FROM (
 		  when d.process_code ='N60' and a.serial_status != 'S' and (a.pallet_nbr IS NULL OR a.pallet_nbr='') then 1
 		end) as qj
 		,count(case
-		 when ((a.pallet_nbr IS not null or a.process_code = 'P100') and a.serial_status != 'S' and  e.palletno IS null) then 1
+		 when (((a.pallet_nbr IS not null and a.pallet_nbr != '') or a.process_code = 'P100') and a.serial_status != 'S' and  e.palletno IS null) then 1
 		end) as bz
 		,CAST(CAST(COUNT(case
 		  when ((e.palletno IS not null OR e.palletno!='') and e.status >2 )  then 1

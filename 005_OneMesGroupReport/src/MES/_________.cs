@@ -45,7 +45,7 @@ namespace One.MesGroup.Report.MES
                 sqlStr = @"SELECT b.sale_order,b.workorder,a.serial_nbr,'包装' as descriptions,a.final_grade
                           FROM [mes_main].[dbo].[assembly_status] a
                           inner join mes_main.dbo.wo_mfg b on a.workorder = b.workorder
-                          where a.pallet_nbr is not null and a.serial_status <> 'S' ";
+                          where isnull(a.pallet_nbr, '') <> '' and a.serial_status <> 'S' ";
                 if (!string.IsNullOrEmpty(condition.WorkOrders))
                 {
                     sqlStr += " and a.workorder = '" + SqlText(condition.WorkOrders) + "'  ";

@@ -18,7 +18,7 @@ namespace SelvaNor.DAL
   count(case when d.process_code = 'N30' and a.serial_status != 'S' and isnull(a.pallet_nbr, '') = '' then 1 end) as cy,
   count(case when d.process_code = 'M45' and a.serial_status != 'S' and isnull(a.pallet_nbr, '') = '' then 1 end) as zk,
   count(case when d.process_code = 'N50' and a.serial_status != 'S' and isnull(a.pallet_nbr, '') = '' then 1 end) as qx,
-  count(case when (a.pallet_nbr is not null or a.process_code = 'P100') and a.serial_status != 'S' and e.palletno is null then 1 end) as bz,
+  count(case when (isnull(a.pallet_nbr, '') <> '' or a.process_code = 'P100') and a.serial_status != 'S' and e.palletno is null then 1 end) as bz,
   concat(cast(count(case when e.palletno is not null and e.status > 2 then 1 end) * 1.0 * 100 / count(a.serial_nbr) as decimal(10,2)), '%') as rkl,
   CONVERT(varchar(100), MIN(e.createtime), 120) as minT, CONVERT(varchar(100), b.finish_time, 120) as finish_time, CONVERT(varchar(100), MAX(e.createtime), 120) as maxT
 FROM mes_main.dbo.assembly_status a
