@@ -119,6 +119,7 @@ FROM (
         final_grade,
         defect_name,
         defect_position,
+        remark,
         operator,
         pmax,
         wks_visit_date,
