@@ -106,11 +106,14 @@ namespace One.MesGroup.Report.MES
             List<Row> list = new List<Row>();
             // 循环查询条件有包含的站点
 
+            var seenCodes = new List<string>();
             foreach (var processCode in processCodes)
             {
                 // A row matches when either its workstation's process code or the defect's own
-                // code equals this one.
-                var query_sql = sql + $@"  and ( c.process_code = '{processCode}' OR a.process_code='{processCode}' ) 
+                // code equals this one, and neither code was taken by an earlier pass.
+                var seenSql = seenCodes.Count == 0 ? "" : $" and isnull(c.process_code,'') not in ('{string.Join("','", seenCodes)}') and isnull(a.process_code,'') not in ('{string.Join("','", seenCodes)}')";
+                seenCodes.Add(processCode);
+                var query_sql = sql + $@"  and ( c.process_code = '{processCode}' OR a.process_code='{processCode}' ) {seenSql}
     order by a.create_date desc";
                 using var query = mesMain.Query(query_sql);
                 if (!query.Success) { throw new SqlException(query); }
