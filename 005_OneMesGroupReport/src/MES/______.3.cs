@@ -113,7 +113,7 @@ max(k.LaminatePhase) N30Pos,
 '' N302Time,
 max(case when isNull(b1.serial_nbr, '') = '' then '无'
 else cast(DATEDIFF(HH, e.wks_visit_date, b1.wks_visit_date) as nvarchar) end) ghTime,
-max(substring(n.return_value,1,charindex('|',n.return_value)-1)) pos
+max(substring(n.return_value,1,charindex('|',n.return_value + '|')-1)) pos
 from mes_main.dbo.defects a 
 left join mes_main.dbo.assembly_status g on a.serial_nbr = g.serial_nbr
 left join mes_main.dbo.config_workstation f on a.wks_id = f.wks_id
