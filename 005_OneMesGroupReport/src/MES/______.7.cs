@@ -132,7 +132,7 @@ namespace One.MesGroup.Report.MES
                 condits2.Add($" pp.check_nbr in ('{Escape(inspections).Join("', '")}') ");
             string[] crystypes = condition.CrysTypes.SplitValues();
             if (crystypes.NotEmpty())
-                condits2.Add($" c.attr_value in ('{Escape(crystypes).Join("', '")}') ");
+                condits2.Add($" pro.attr_value in ('{Escape(crystypes).Join("', '")}') ");
             string w0 = condits.IsEmpty() ? "" : ("where " + condits.Join(" and "));
             string w1 = condits2.IsEmpty() ? "" : ("where " + condits2.Join(" and "));
             #region SQL语句
@@ -281,7 +281,7 @@ order by iv.wks_visit_date desc
                 condits2.Add($" pp.check_nbr in ('{Escape(inspections).Join("', '")}') ");
             string[] crystypes = condition.CrysTypes.SplitValues();
             if (crystypes.NotEmpty())
-                condits2.Add($" c.attr_value in ('{Escape(crystypes).Join("', '")}') ");
+                condits2.Add($" pro.attr_value in ('{Escape(crystypes).Join("', '")}') ");
             string w0 = condits.IsEmpty() ? "" : ("where " + condits.Join(" and "));
             string w1 = condits2.IsEmpty() ? "" : ("where " + condits2.Join(" and "));
             #region SQL语句
