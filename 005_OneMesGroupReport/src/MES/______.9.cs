@@ -138,12 +138,13 @@ namespace One.MesGroup.Report.MES
             {
                 pack = GetPackReportDetail(mesMain, condition, factoryAlias);
                 string processCode = condition.ProcessCode;
-                // Packing is queried twice, once as requested and once with the process code
-                // forced to "P101", so both packing stations land in the trace. The caller's
+                // For "P100", packing is queried twice, once as requested and once with the process
+                // code forced to "P101", so both packing stations land in the trace. An empty code
+                // already returns both stations in the first query. The caller's
                 // condition object is shared by later factories in the loop, so the original code
                 // must be restored right after the second query.
                 condition.ProcessCode = "P101";
-                pack1 = GetPackReportDetail(mesMain, condition, factoryAlias);
+                pack1 = Extensions.IsEmpty(processCode) ? new List<Row>() : GetPackReportDetail(mesMain, condition, factoryAlias);
                 condition.ProcessCode = processCode;
                 if (pack.Any())
                 {
@@ -296,7 +297,7 @@ namespace One.MesGroup.Report.MES
                 // restored on the next line. The same condition object is passed to every factory,
                 // so leaving it switched would filter the next factory by "P101".
                 condition.ProcessCode = "P101";
-                pack1 = GetPackReportDetail(mesMain, condition, factoryAlias);
+                pack1 = Extensions.IsEmpty(processCode) ? new List<Row>() : GetPackReportDetail(mesMain, condition, factoryAlias);
                 condition.ProcessCode = processCode;
                 if (pack.Any())
                 {
@@ -814,9 +815,9 @@ order by visit.wks_visit_date asc";
                 string SelectSerial = "('" + string.Join("', '", serialNbrList.Select(a => a.Replace("'", "''"))) + "')";
                 string getdatasql = @"select b.LotNumber,b.Position,c.wks_desc,b.PhaseTime from mes_level2_iface.dbo.laminate b
                                 LEFT JOIN mes_main.dbo.config_workstation c ON b.EquipmentCode = c.wks_id where b.LotNumber in " + SelectSerial;
-                // The lookup is keyed by LotNumber. ToDictionary throws if the lamination table
-                // holds two rows for one lot number, and that would fail the whole report.
-                var dataist = mesMain.Dynamic(getdatasql).ToDictionary(x => x.LotNumber as string);
+                // The lookup is keyed by LotNumber. When the lamination table holds several rows
+                // for one lot number, the first one is kept.
+                var dataist = mesMain.Dynamic(getdatasql).GroupBy(x => x.LotNumber as string).ToDictionary(g => g.Key, g => g.First());
                 //只创建一个字典，不用每行都创建一个
                 foreach (Row row in returnlist)
                 {
@@ -966,7 +967,8 @@ left join (SELECT a.serial_nbr,a.exterior_grade
   on a.wks_id = b.wks_id
   where a.visit_type = 'RL' AND B.process_code = 'N60') qc on asData.serial_nbr = qc.serial_nbr
   left join mes_level2_iface.dbo.el hel
-  on asData.serial_nbr = hel.serial_nbr and hel.process_code = 'HEL' and hel.wks_visit_date <= visit.wks_visit_date
+  on asData.serial_nbr = hel.serial_nbr and hel.process_code = 'HEL' and hel.wks_visit_date = (select max(h.wks_visit_date) from mes_level2_iface.dbo.el h
+  where h.serial_nbr = asData.serial_nbr and h.process_code = 'HEL' and h.wks_visit_date <= visit.wks_visit_date)
   LEFT JOIN dbo.config_finalgrade qcfinal
   on qcfinal.customer = wo.customer and qcfinal.exterior_grade = isnull(qc.exterior_grade,'Q1') and qcfinal.el_grade = hel.el_grade
 where 1=1 " + strWhere100 + @"   order by visit.wks_visit_date asc 

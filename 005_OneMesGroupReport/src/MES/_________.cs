@@ -324,9 +324,9 @@ namespace One.MesGroup.Report.MES
                 // P100 and P101 share one pack query, so the process code is swapped to P101 for
                 // the second call and restored on the next line. The condition object is shared by
                 // every plant in the loop, so skipping the restore would make later plants run
-                // with P101.
+                // with P101. An empty code already returns both stations in the first call.
                 condition.ProcessCode = "P101";
-                var tempReportTs2 = CSGetPackReportDetail(mesMain, condition, factoryAlias);
+                var tempReportTs2 = processCode.IsEmpty() ? new List<CSRow>() : CSGetPackReportDetail(mesMain, condition, factoryAlias);
                 condition.ProcessCode = processCode;
                 if (tempReportTs1.Any())
                 {
