@@ -96,7 +96,7 @@ left join mes_auth.dbo.df_user hUser on qc.operator = hUser.username
                     result.Add(new Row
                     {
                         FactoryAlias = factoryAlias,
-                        ShiftType = query.Text(i, "hTime"),
+                        ShiftType = GetClassShift(query.Text(i, "hTime")),
                         SaleOrder = query.Text(i, "sale_order"),
                         WorkOrder = query.Text(i, "workorder"),
                         OexGrade = query.Text(i, "oexGrade"),
