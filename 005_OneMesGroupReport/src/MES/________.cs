@@ -103,7 +103,7 @@ namespace One.MesGroup.Report.MES
     ,el_list.serial_status as grade
 	,el_list.workorder --工单号
 	, '' as powerGrade --功率
-    ,'' as grade --等级
+    ,'' as grade_blank --等级
 	,supplier.descriptions as cell_supplier --电池片厂家
 	,cmc.attr_value as cell_uop --单片功率 
 	,count(el_list.serial_nbr) as all_count --过站总数
@@ -164,7 +164,7 @@ order by wks_id,workorder,cell_supplier	";
             }
             // The opening parenthesis of the derived table is closed in the text appended below;
             // both parts must stay in step.
-            string cmdtext = $@"   select count(elh.serial_nbr) as num,elh.wks_id from
+            string cmdtext = $@"   select count(distinct elh.serial_nbr) as num,elh.wks_id from
         (select elh.serial_nbr, elh.wks_id
    from mes_main.dbo.assembly_status ass --生码表
   left join
@@ -173,8 +173,8 @@ order by wks_id,workorder,cell_supplier	";
      on ass.serial_nbr=elh.serial_nbr
   where elh.process_code='QEL'   {queryConditional} ";
 
-            // This is an inner join to defects, so a serial with several defect rows is counted
-            // once per row, and a workstation with no defects returns no row instead of a zero.
+            // This is an inner join to defects; a serial with several defect rows is counted
+            // once, and a workstation with no defects returns no row instead of a zero.
             cmdtext += $"\t) elh\r\n             join mes_main.dbo.defects defects\r\n\r\n                on elh.serial_nbr=defects.serial_nbr\r\n                    GROUP BY elh.wks_id";
             using (IQuery query = mesMain.Query(cmdtext))
             {
