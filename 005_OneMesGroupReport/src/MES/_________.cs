@@ -375,8 +375,8 @@ namespace One.MesGroup.Report.MES
                             // visit at each station. For example, a serial that passed welding and
                             // then stacking adds 1 to Count for both stations, but adds 1 to
                             // MadeIn only for stacking.
-                            header.MadeIn = validTraceGroups.Count() > 0 ? validTraceGroups.Count() : 0;
-                            header.ZJDetail = validTraceGroups.Count() > 0 ? validTraceGroups.ToArray() : null;
+                            header.MadeIn = validTraceGroups?.Count() > 0 ? validTraceGroups.Count() : 0;
+                            header.ZJDetail = validTraceGroups?.Count() > 0 ? validTraceGroups.ToArray() : null;
                             headers.Add(header);
                         }
                     }
