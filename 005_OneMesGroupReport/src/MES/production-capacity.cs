@@ -57,7 +57,7 @@ namespace One.MesGroup.Report.MES
         private List<Row> Standard(IDbClient mesMain, Condition condition, string factoryAlias)
         {
             string conditionStr = string.Empty;
-            string areas = string.Empty;
+            string areas = "(wm.area_code)";
 
             if (condition.LineIds.NotEmpty())
             {
