@@ -48,7 +48,7 @@ namespace One.MesGroup.Report.MES
             }
 
 
-            var resultSql = $@"select stl.serial_nbr,stl.new_ex_wo,stl.original_ex_wo,ass.pallet_nbr,ass.power_grade,ass.final_grade,ass.current_grade,wo.product_code as newproduct,wo2.product_code as oldproduct_code,stl.username
+            var resultSql = $@"select stl.serial_nbr,stl.new_ex_wo,stl.original_ex_wo,ass.pallet_nbr,ass.power_grade,ass.final_grade,ass.current_grade,wo.product_code as newproduct,wo2.product_code as oldproduct_code,stl.username,stl.create_date
               from mes_main.dbo.serial_transwo_log stl
               left join assembly_status ass on stl.serial_nbr = ass.serial_nbr
               left join wo_mfg wo on stl.new_ex_wo = wo.workorder
