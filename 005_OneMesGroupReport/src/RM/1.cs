@@ -609,6 +609,7 @@ namespace One.MesGroup.Report.RM
             foreach (var profile in input.Factories)
             {
                 var f = this.Poly.GetFactory(profile);
+                if (f == null) continue;
                 head += "【" + f.Alias;
                 head += "】";
             }

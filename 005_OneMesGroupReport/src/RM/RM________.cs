@@ -377,6 +377,7 @@ left join rm_options op1 on op1._key = m.castunitid
             foreach (var profile in form.Factories)
             {
                 var factory = Poly.GetFactory(profile);
+                if (factory == null) continue;
                 name += $"【{factory.Alias}";
                 name += $"】";
             }

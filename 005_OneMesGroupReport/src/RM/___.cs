@@ -97,6 +97,7 @@ left join rm_options o1 on o1._key = m.unit
             foreach (var p in input.Factories)
             {
                 var f = Poly.GetFactory(p);
+                if (f == null) continue;
                 name = name + "【" + f.Alias;
                 name += "】";
             }

@@ -614,6 +614,7 @@ namespace One.MesGroup.Report.RM
             foreach (var item in read.Factories)
             {
                 var factory = Poly.GetFactory(item);
+                if (factory == null) continue;
                 xlsxName += "【" + factory.Alias;
                 xlsxName += "】";
             }

@@ -202,6 +202,7 @@ left join rm_options op1 on op1._key = m.castunitid
             foreach (var profile in input.Factories)
             {
                 var factory = Poly.GetFactory(profile);
+                if (factory == null) continue;
                 fileName += "【" + factory.Alias;
                 fileName += "】";
             }

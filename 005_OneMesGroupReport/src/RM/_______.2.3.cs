@@ -139,6 +139,7 @@ where sr._flag =1 and sr.status = 2 and ISNULL(sr.NworkOrder, '') = '' {where}";
             foreach (var profile in input.Factories)
             {
                 var factory = Poly.GetFactory(profile);
+                if (factory == null) continue;
                 suffix += "【" + factory.Alias;
                 suffix += "】";
             }

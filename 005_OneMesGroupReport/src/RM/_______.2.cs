@@ -309,6 +309,7 @@ namespace One.MesGroup.Report.RM
             foreach (var id in input.Factories)
             {
                 var fac = Poly.GetFactory(id);
+                if (fac == null) continue;
                 fileName += $"【{fac.Alias}";
                 if (!input.StockId.IsNull() && input.StockId.Length > 0)
                 {

@@ -125,6 +125,7 @@ select
             foreach (var profile in input.Factories)
             {
                 var factory = Poly.GetFactory(profile);
+                if (factory == null) continue;
                 fileName += "【" + factory.Alias;
                 fileName += "】";
             }

@@ -95,6 +95,7 @@ namespace One.MesGroup.Report.RM
             foreach (var profile in input.Factories)
             {
                 var factory = Poly.GetFactory(profile);
+                if (factory == null) continue;
                 suffix += "【" + factory.Alias;
                 suffix += "】";
             }

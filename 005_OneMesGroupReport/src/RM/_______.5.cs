@@ -113,6 +113,7 @@ left join rm_stock_location location on batch.LocationId = location._key
             foreach (var p in input.Factories)
             {
                 var f = Poly.GetFactory(p);
+                if (f == null) continue;
                 name = name + "【" + f.Alias;
                 name += "】";
             }

@@ -105,6 +105,7 @@ where tr._flag = 1 {inAreaFlag} ";
                 // GetFactory is not null-checked here, so a profile that was skipped in the query
                 // loop would throw at this point.
                 var factorys = Poly.GetFactory(i);
+                if (factorys == null) continue;
                 ff += "【" + factorys.Alias;
                 ff += "】";
             }

@@ -213,6 +213,7 @@ namespace One.MesGroup.Report.RM
             foreach (var i in input.FactoryId)
             {
                 var f = Poly.GetFactoryByProfile(i);
+                if (f == null) continue;
                 stockname += "【" + f?.Alias;
                 if (input.Stocks?.Length > 0)
                 {

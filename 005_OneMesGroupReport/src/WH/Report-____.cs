@@ -92,6 +92,7 @@ namespace One.MesGroup.Report.WH
             foreach(var key in input.Factories)
             {
                 var factory = Poly.GetFactory(key);
+                if (factory == null) continue;
                 name += "【" + factory.Alias;
                 name += "】";
             }

@@ -198,6 +198,7 @@ public class 发货数据报表 : TemplateBase
         foreach (string k in input.Factories)
         {
             Factory factory = Poly.GetFactory(k);
+            if (factory == null) continue;
             file_name += "【" + factory.Alias;
             file_name += "】";
         }

@@ -148,6 +148,7 @@ namespace One.MesGroup.Report.WH
             foreach (var item in input.Factories)
             {
                 Factory factory = Poly.GetFactory(item);
+                if (factory == null) continue;
                 keyDesc += "【" + factory.Alias;
                 keyDesc += "】";
             }

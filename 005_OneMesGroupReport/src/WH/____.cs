@@ -103,6 +103,7 @@ GROUP BY t.notice_stamp,do.customer,con.Code,con.module_spec,con.power_grade,con
 		foreach (string k in input.Factories)
 		{
 			Factory factory = this.Poly.GetFactory(k);
+			if (factory == null) continue;
 			str = str + "【" + factory.Alias;
 			str += "】";
 		}

@@ -200,6 +200,7 @@ namespace One.MesGroup.Report.WH
             foreach (var profileName in inputValue.Factories)
             {
                 var factoryInfo = base.Poly.GetFactory(profileName);
+                if (factoryInfo == null) continue;
                 date += $"【{factoryInfo.Alias}";
                 date += "】";
             }
