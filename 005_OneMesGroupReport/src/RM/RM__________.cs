@@ -225,7 +225,7 @@ namespace One.MesGroup.Report.RM
                     a.vchangerate,
                     a.supplier,
                     CASE a.quality_keep_unit
-	                    WHEN 'year' THEN + '年'
+	                    WHEN 'year' THEN CONVERT(VARCHAR,a.quality_keep_number)   + '年'
 	                    WHEN 'month' THEN CONVERT(VARCHAR,a.quality_keep_number)   + '月'
 	                    WHEN 'day' THEN CONVERT(VARCHAR,a.quality_keep_number)   + '天'
 	                    WHEN 'hour' THEN CONVERT(VARCHAR,a.quality_keep_number)   + '小时'
