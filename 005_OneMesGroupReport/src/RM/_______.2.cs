@@ -111,7 +111,7 @@ namespace One.MesGroup.Report.RM
         {
             var input = Json.From(base.Task.Condition).Object<Input>(true, null, false);
             if (input == null) return "系统错误：查询条件无效。";
-            // At least one plant is required. A null MaterialType array would fail at Any() below.
+            // At least one plant is required. A null MaterialType array adds no type filter.
             if (input.Factories.IsEmpty()) return $"没有指定厂区。";
 
             var output = new Output();
@@ -135,7 +135,7 @@ namespace One.MesGroup.Report.RM
                             where += $" and c.StockId = '{Escape(input.StockId)}'";
 
                         //物料类型
-                        if (input.MaterialType.Any())
+                        if (input.MaterialType != null && input.MaterialType.Any())
                         {
                             // Each type is escaped and then joined into a quoted list, so
                             // ["A","B"] becomes in ('A','B').
@@ -286,21 +286,20 @@ namespace One.MesGroup.Report.RM
 
             foreach (var item in output.gather)
             {
-                // First() throws when no supplier has this key, so every SupplierId in the batch
-                // rows has to be present in ListSupplier. The ?. guards only cover a supplier with
-                // no company.
-                item.SupplierName = admins.FindAll(x => x.Key == item.SupplierId).First()?.Company?.Name;
+                // When no supplier has this key, or the supplier has no company, the name is left
+                // null.
+                item.SupplierName = admins.FindAll(x => x.Key == item.SupplierId).FirstOrDefault()?.Company?.Name;
                 // The same applies to the agent supplier key, including batches where
                 // AgentSupplierId is empty.
-                item.AgentSupplierName = admins.FindAll(x => x.Key == item.AgentSupplierId).First()?.Company?.Name;
+                item.AgentSupplierName = admins.FindAll(x => x.Key == item.AgentSupplierId).FirstOrDefault()?.Company?.Name;
                 // The auxiliary quantity is only filled for summary rows. Detail rows carry no
                 // CastStockNum.
                 item.CastStockNum = calcCastQty(item.StockNum, item.vchangerate);
             }
             foreach (var item in output.details)
             {
-                item.SupplierName = admins.FindAll(x => x.Key == item.SupplierId).First()?.Company?.Name;
-                item.AgentSupplierName = admins.FindAll(x => x.Key == item.AgentSupplierId).First()?.Company?.Name;
+                item.SupplierName = admins.FindAll(x => x.Key == item.SupplierId).FirstOrDefault()?.Company?.Name;
+                item.AgentSupplierName = admins.FindAll(x => x.Key == item.AgentSupplierId).FirstOrDefault()?.Company?.Name;
                 
             }
             // The file name is built from the run time, then one bracketed block per plant, then
@@ -314,9 +313,9 @@ namespace One.MesGroup.Report.RM
                 if (!input.StockId.IsNull() && input.StockId.Length > 0)
                 {
                     fileName = fileName + "-";
-                    // If the plant has no PolyDB, continue skips the closing "】", so the next
+                    // If the plant has no WhDB, continue skips the closing "】", so the next
                     // plant block opens without this one being closed.
-                    if (fac.PolyDB.IsEmpty()) continue;
+                    if (fac.WhDB.IsEmpty()) continue;
                     var wh = Poly.GetSource(fac.WhDB);
                     using (var db = wh.Connect())
                     {

@@ -259,9 +259,9 @@ namespace One.MesGroup.Report.WH
                     if (condition.Stocks.Length > 0)
                     {
                         value += $"-";
-                        // A plant without PolyDB skips its stock names. Its opening bracket has
+                        // A plant without WhDB skips its stock names. Its opening bracket has
                         // already been added, so it is never closed.
-                        if (factory.PolyDB.IsEmpty())
+                        if (factory.WhDB.IsEmpty())
                             continue;
 
                         using (var db = Poly.GetSource(factory.WhDB).Connect())
