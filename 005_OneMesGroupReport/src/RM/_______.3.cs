@@ -105,7 +105,7 @@ select
                     item.assist_num = Math.Round(item.assist_num, 4);
                 }
 
-                if (item.mat_name.Contains("电池片"))
+                if (item.mat_name != null && item.mat_name.Contains("电池片"))
                 {
                     if (item.conversion_rate.NotEmpty())
                     {
