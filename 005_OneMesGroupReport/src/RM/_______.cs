@@ -182,6 +182,8 @@ namespace One.MesGroup.Report.RM
             foreach (var i in input.Factories)
             {
                 var factory = base.Poly.GetFactory(i);
+                if (factory == null)
+                    continue;
                 ff += "【" + factory.Alias;
                 if (input.workshops?.Length > 0)
                 {
@@ -190,7 +192,10 @@ namespace One.MesGroup.Report.RM
                     // bracket, so this plant's bracket is left open.
                     if (factory.PolyDB.IsEmpty())
                         continue;
-                    using (var client = base.Poly.GetSource(factory.PolyDB).Connect())
+                    var areaSource = base.Poly.GetSource(factory.PolyDB);
+                    if (areaSource == null)
+                        continue;
+                    using (var client = areaSource.Connect())
                     {
                         // Workshop codes are mapped to descriptions and joined with "&".
                         var f = client.List<One.MesFactory.Area>().Where(x => input.workshops.IndexOf(x.area_code) > -1).Select(x => x.area_desc).ToList().Join("&");
