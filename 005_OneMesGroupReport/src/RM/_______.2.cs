@@ -313,9 +313,9 @@ namespace One.MesGroup.Report.RM
                 if (!input.StockId.IsNull() && input.StockId.Length > 0)
                 {
                     fileName = fileName + "-";
-                    // If the plant has no WhDB, continue skips the closing "】", so the next
-                    // plant block opens without this one being closed.
-                    if (fac.WhDB.IsEmpty()) continue;
+                    // A plant with no WhDB skips its stock names; its "】" is closed before
+                    // continue.
+                    if (fac.WhDB.IsEmpty()) { fileName += "】"; continue; }
                     var wh = Poly.GetSource(fac.WhDB);
                     using (var db = wh.Connect())
                     {

@@ -48,8 +48,8 @@ namespace One.MesGroup.Report.RM
             public string area { get; set; }
             public string work_order { get; set; }
             public string line_area { get; set; }
-            public double batch_no { get; set; }
-            public double material_code { get; set; }
+            public string batch_no { get; set; }
+            public string material_code { get; set; }
             public string material_type_name { get; set; }
             public string specification { get; set; }
             public string supplier { get; set; }
@@ -218,8 +218,9 @@ namespace One.MesGroup.Report.RM
                 if (input.Stocks?.Length > 0)
                 {
                     stockname += "-";
-                    if (f.PolyDB.IsEmpty()) { continue; }
+                    if (f.WhDB.IsEmpty()) { stockname += "】"; continue; }
                     var source = Poly.GetSource(f.WhDB);
+                    if (!source) { stockname += "】"; continue; }
 
                     using (var client = source.Connect())
                     {

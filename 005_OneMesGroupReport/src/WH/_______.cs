@@ -259,10 +259,13 @@ namespace One.MesGroup.Report.WH
                     if (condition.Stocks.Length > 0)
                     {
                         value += $"-";
-                        // A plant without WhDB skips its stock names. Its opening bracket has
-                        // already been added, so it is never closed.
+                        // A plant without WhDB skips its stock names; its bracket is closed
+                        // before continue.
                         if (factory.WhDB.IsEmpty())
+                        {
+                            value += $"】";
                             continue;
+                        }
 
                         using (var db = Poly.GetSource(factory.WhDB).Connect())
                         {

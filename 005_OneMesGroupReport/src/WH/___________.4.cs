@@ -358,9 +358,9 @@ where s.pallet_nbr in ('{SqlList(pallets)}') {wos}
                     if (condition.Stocks != null && condition.Stocks.Length > 0)
                     {
                         withdrawal += "-";
-                        // For a factory with no WhDB, continue skips the closing bracket, so its
-                        // part stays open in the name.
-                        if (factory.WhDB.IsEmpty()) continue;
+                        // A factory with no WhDB skips its stock names; its bracket is closed
+                        // before continue.
+                        if (factory.WhDB.IsEmpty()) { withdrawal += "】"; continue; }
                         using (var c = Poly.GetSource(factory.WhDB).Connect())
                             withdrawal += c.List<RStock>().Where(x => condition.Stocks.Contains(x.Key)).Select(x => x.Name).ToList().Join("&");
                     }
