@@ -51,7 +51,7 @@ public class 拼柜信息查询:TemplateBase {
                     if (deliveryBatchList.IsNull()) {
                         return "无数据";
                     }
-                    list = deliveryBatchList.ToList().OrderBy(s => s.batch_no).OrderBy(s => s.seq).ToList();
+                    list.AddRange(deliveryBatchList.ToList().OrderBy(s => s.batch_no).OrderBy(s => s.seq));
                 }
             }
         }
