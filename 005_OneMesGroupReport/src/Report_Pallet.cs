@@ -41,13 +41,13 @@ public class 托盘退库报表 : TemplateBase {
             
             if (!f.WhDB.IsEmpty()) {
                 using (var source = Poly.GetSource(f.WhDB).Connect()) {
-                    logs = source.Query<PackBackLog>(sql).ToList().OrderByDescending(s => s.back_stamp).ToList();
-
-                    if (logs.Count == 0)
-                        return Lang.First(300035, "没有数据");
+                    logs.AddRange(source.Query<PackBackLog>(sql).ToList().OrderByDescending(s => s.back_stamp));
                 }
             }
         }
+
+        if (logs.Count == 0)
+            return Lang.First(300035, "没有数据");
 
         var name = "【" + Apewer.ClockUtility.DateTime(request.begintime).Lucid(true, false, false, false)+"-" + Apewer.ClockUtility.DateTime(request.endtime).Lucid(true, false, false, false) + "】";
         foreach (var f in factorys)
