@@ -289,7 +289,7 @@ namespace One.MesGroup.Report
 
             // 排序数据
             durations.Sort(
-                    (a, b) => a.AreaCode.IsEmpty() == true ? 1 : a.AreaCode.CompareTo(b.AreaCode)
+                    (a, b) => a.AreaCode.IsEmpty() == true ? (b.AreaCode.IsEmpty() == true ? 0 : 1) : (b.AreaCode.IsEmpty() == true ? -1 : a.AreaCode.CompareTo(b.AreaCode))
                 );
 
             // 不同基地数据库特殊处理
