@@ -133,6 +133,7 @@ namespace One.MesGroup.Report.WH
                             group by c.workorder,c.materialCode
                             ) a
                             left join rm_material b on a.materialCode = b.code
+                            where b.vchangerate is not null
                             -- 组件
                             union
                             -- 材料
