@@ -45,12 +45,11 @@ namespace One.MesGroup.Report.WH
                     // unfiltered by pallet.
                     var pallets = input.Pallets.SplitLines();
                     var records = this.QueryBackLog(wms, input.Begin, input.End, pallets);
-                    // An empty result for any one site ends the whole report with "no data", even
-                    // if other sites would return rows.
+                    // A site with no rows is skipped; the report ends with "no data" only when no
+                    // site returns rows.
                     if (records.IsEmpty())
                     {
-                        var lno = 300035;
-                        return Lang.First(lno, "没有数据。");
+                        continue;
                     }
 
                     using (var poly = Poly.PolyDB(key))
@@ -91,6 +90,11 @@ namespace One.MesGroup.Report.WH
                     }
                     list.AddRange(records);
                 }
+            }
+            if (list.Count == 0)
+            {
+                var lno = 300035;
+                return Lang.First(lno, "没有数据。");
             }
             // 文件名。
             var name = $"【{Apewer.ClockUtility.DateTime(input.Begin).Lucid(true, false, false, false)}-{Apewer.ClockUtility.DateTime(input.End).Lucid(true, false, false, false)}】";
