@@ -60,10 +60,11 @@ namespace One.MesGroup.Report.WH
             {
                 // 厂地列表中选择对应的Profile与数据库中一致的厂地信息，为了获得Alias
                 var item = factories.Find(x => x.Profile == factoryKey);
+                if (item is null) continue;
                 var factory = Poly.GetFactoryByKey(item.Key);
                 // type is an instance field and is never reset, so once a factory with this alias
                 // appears, every later factory and the workbook use the ZR layout.
-                if (factory.Alias == "瞩日") type = "ZR";
+                if (!!factory && factory.Alias == "瞩日") type = "ZR";
                 if (!!factory && !factory.WhDB.IsEmpty())
                 {
                     // 仓库数据
@@ -142,6 +143,7 @@ namespace One.MesGroup.Report.WH
             foreach (var item in input.Factories)
             {
                 Factory factory = Poly.GetFactory(item);
+                if (factory is null) continue;
                 keyDesc += "【" + factory.Alias;
                 keyDesc += "】";
             }
