@@ -86,9 +86,9 @@ namespace One.MesGroup.Report.WH
                 using (var qry = poly.Query(sql))
                 {
                     if (!qry.Success) { throw new SqlException(qry); }
-                    // When a factory returns no input rows, the loop moves to the next factory and
-                    // its warehouse queries are not run.
-                    if (qry.Rows < 1) { continue; }
+                    // When a factory returns no input rows, no input figures are merged and its
+                    // warehouse queries still run.
+                    if (qry.Rows > 0)
                     foreach (var item in qry.Fill<OriginData>())
                     {
                         item.factory_alias = allFactories.Where(x => x.Profile == item.profile).FirstOrDefault()?.Alias;
