@@ -111,8 +111,8 @@ namespace One.MesGroup.Report.WH
                 var parameters = new List<IDataParameter>();
                 string filter = "";
                 // Stock keys are bound as numbered parameters (@stock0, @stock1, ...) in one IN
-                // list. Stocks must not be null here, because only its Length is checked.
-                if (condition.Stocks.Length > 0)
+                // list. A null Stocks list adds no stock filter.
+                if (condition.Stocks != null && condition.Stocks.Length > 0)
                 {
                     var stockNames = new List<string>();
                     for (int i = 0; i < condition.Stocks.Length; i++)
@@ -256,7 +256,7 @@ namespace One.MesGroup.Report.WH
                 if (!factory.ParentKey.NotEmpty())
                 {
                     value += $"【{factory.Alias}";
-                    if (condition.Stocks.Length > 0)
+                    if (condition.Stocks != null && condition.Stocks.Length > 0)
                     {
                         value += $"-";
                         // A plant without WhDB skips its stock names; its bracket is closed
