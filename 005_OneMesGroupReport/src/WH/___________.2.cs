@@ -79,7 +79,7 @@ namespace One.MesGroup.Report.WH
             {
                 return "查询条件无效。";
             }
-            if (cfg.单据号.Length == 0)
+            if (string.IsNullOrEmpty(cfg.单据号))
             {
                 return "单据号信息不能为空。";
             }
