@@ -256,6 +256,15 @@ namespace One.MesGroup.Report
         }
 
         /// <summary>
+        /// 换算率（主/辅）由两个数组成，且主不为 0。
+        /// </summary>
+        public static bool IsRate(this string rate)
+        {
+            var parts = rate == null ? new string[0] : rate.Split('/');
+            return parts.Length > 1 && double.TryParse(parts[0], out var main) && main != 0 && double.TryParse(parts[1], out _);
+        }
+
+        /// <summary>
         /// 对一个记录集内所有记录的小数值字段进行有效位数取舍。
         /// </summary>
         /// <typeparam name="T">记录类型。</typeparam>

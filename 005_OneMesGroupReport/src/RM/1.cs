@@ -577,11 +577,11 @@ namespace One.MesGroup.Report.RM
                     // The rate is read as "a/b", and quantity = main quantity × b / a. For
                     // example, "1/12" with a main quantity of 5 gives 5 × 12 / 1 = 60.
                     var conv = item.conversion_rate.Split('/');
-                    // This loop runs once so that break can skip the conversion. A rate without a
-                    // slash leaves the converted quantities at their default of 0.
+                    // This loop runs once so that break can skip the conversion. A rate that is not
+                    // two numbers leaves the converted quantities at their default of 0.
                     for (int i = 0; i < 1; i++)
                     {
-                        if (conv.Length < 2)
+                        if (!item.conversion_rate.IsRate())
                             break;
                         var α1 = (double)double.Parse(conv[0]);
                         var α2 = (double)double.Parse(conv[1]);

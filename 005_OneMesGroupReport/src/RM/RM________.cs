@@ -357,7 +357,7 @@ left join rm_options op1 on op1._key = m.castunitid
 
                 // conversion_rate is expected as main/assist, e.g. 2/5; a main quantity of 4 then
                 // gives 4 * 5 / 2 = 10 assist units.
-                if (item.conversion_rate.NotEmpty())
+                if (item.conversion_rate.IsRate())
                 {
                     var zhuFuArray = item.conversion_rate.Split('/');
                     var zhu = double.Parse(zhuFuArray[0]);

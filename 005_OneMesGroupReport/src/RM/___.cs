@@ -80,7 +80,7 @@ left join rm_options o1 on o1._key = m.unit
             {
                 item.supplier_name = suppliers.FindAll(x => x.Key == item.supplier_id).First()?.Company?.Name;
                 item.agentsupplier_name = suppliers.FindAll(x => x.Key == item.agentsupplier_id).First()?.Company?.Name;
-                if (item.conversion_rate.NotEmpty())
+                if (item.conversion_rate.IsRate())
                 {
                     var arr = item.conversion_rate.Split('/');
                     var a = double.Parse(arr[0]);

@@ -593,7 +593,7 @@ namespace One.MesGroup.Report.RM
                     string[] texts = item.conversion_rate.Split('/');
                     foreach (var i in new int[1])
                     {
-                        if (texts.Length < 2)
+                        if (!item.conversion_rate.IsRate())
                         {
                             break;
                         }

@@ -187,7 +187,7 @@ left join rm_options op1 on op1._key = m.castunitid
                 item.supplier_name = supplierList.FindAll(x => x.Key == item.supplier_id).FirstOrDefault()?.Company?.Name;
                 item.agentsupplier_name = supplierList.FindAll(x => x.Key == item.agentsupplier_id).FirstOrDefault()?.Company?.Name;
                 item.receiver_name = users.FindAll(x => x.Key == item.receive_userid).FirstOrDefault()?.Name;
-                if (item.conversion_rate.NotEmpty())
+                if (item.conversion_rate.IsRate())
                 {
                     var strArr = item.conversion_rate.Split('/');
                     var numerator = double.Parse(strArr[0]);

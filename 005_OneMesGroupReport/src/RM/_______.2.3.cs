@@ -107,12 +107,11 @@ where sr._flag =1 and sr.status = 2 and ISNULL(sr.NworkOrder, '') = '' {where}";
 
                             // VChangeRate is read as "x/y", and CastNum = Num * y / x rounded to 2
                             // places. For "1000/1" and Num 2500 that is 2500 * 1 / 1000 = 2.5.
-                            if (item.VChangeRate.NotEmpty() && item.VChangeRate.Contains("/"))
+                            if (item.VChangeRate.IsRate())
                             {
                                 var vchangeRate = item.VChangeRate.Split('/');
-                                // Equal halves or a blank half leave CastNum equal to Num. Only
-                                // the first two parts of the split are used, and double.Parse
-                                // throws on a half that is not a number.
+                                // Equal halves leave CastNum equal to Num. Only the first two
+                                // parts of the split are used.
                                 if (vchangeRate[0].Equals(vchangeRate[1]) || vchangeRate[0].IsEmpty() || vchangeRate[1].IsEmpty())
                                     item.CastNum = item.Num;
                                 else
@@ -120,7 +119,7 @@ where sr._flag =1 and sr.status = 2 and ISNULL(sr.NworkOrder, '') = '' {where}";
                             }
                             else
                             {
-                                // With no rate, or a rate without "/", CastNum equals Num.
+                                // With no rate, or a rate that is not two numbers, CastNum equals Num.
                                 item.CastNum = item.Num;
                             }
                         }

@@ -356,7 +356,7 @@ namespace One.MesGroup.Report.RM
 
             var vchangetmp = vchangerate.Split("/");
 
-            if (vchangetmp.Length<2)
+            if (!vchangerate.IsRate())
                 return qty;
 
             return qty * Convert.ToDouble(vchangetmp[1]) /

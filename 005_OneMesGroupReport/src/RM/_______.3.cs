@@ -95,7 +95,7 @@ select
             {
                 item.supplier_name = supplierList.FindAll(x => x.Key == item.supplier_id).FirstOrDefault()?.Company?.Name;
                 item.agentsupplier_name = supplierList.FindAll(x => x.Key == item.agentsupplier_id).FirstOrDefault()?.Company?.Name;
-                if (item.conversion_rate.NotEmpty())
+                if (item.conversion_rate.IsRate())
                 {
                     var strArr = item.conversion_rate.Split('/');
                     var numerator = double.Parse(strArr[0]);
@@ -107,7 +107,7 @@ select
 
                 if (item.mat_name != null && item.mat_name.Contains("电池片"))
                 {
-                    if (item.conversion_rate.NotEmpty())
+                    if (item.conversion_rate.IsRate())
                     {
                         var strArr = item.conversion_rate.Split('/');
                         var numerator = double.Parse(strArr[0]);

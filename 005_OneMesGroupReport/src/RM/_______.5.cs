@@ -98,7 +98,7 @@ left join rm_stock_location location on batch.LocationId = location._key
             {
                 item.supplier_name = suppliers.FindAll(x => x.Key == item.supplier_id).First()?.Company?.Name;
                 item.agentsupplier_name = suppliers.FindAll(x => x.Key == item.secondsuppliername).First()?.Company?.Name;
-                if (item.conversion_rate.NotEmpty())
+                if (item.conversion_rate.IsRate())
                 {
                     var arr = item.conversion_rate.Split('/');
                     var a = double.Parse(arr[0]);

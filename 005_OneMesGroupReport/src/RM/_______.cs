@@ -148,11 +148,11 @@ namespace One.MesGroup.Report.RM
                             // unknown key becomes null rather than "".
                             if (item.SecondSupplier != null)
                                 item.SecondSupplier = item.SecondSupplier.IsEmpty() ? "" : suppliers.ContainsKey(item.SecondSupplier) ? suppliers[item.SecondSupplier].Company?.Name : null;
-                            if (item.conversion_rate.NotEmpty())
+                            if (item.conversion_rate.IsRate())
                             {
                                 // conversion_rate is read as "main/secondary", so the secondary
                                 // quantity is qty * second / first, e.g. "2/5" with qty 10 gives
-                                // 25. A value without a slash or with a non-number throws.
+                                // 25. A value without a slash or with a non-number converts nothing.
                                 var beifen = item.conversion_rate.Split('/');
                                 var StockOutNow = double.Parse(beifen[0]);
                                 var Stockoutlater = double.Parse(beifen[1]);

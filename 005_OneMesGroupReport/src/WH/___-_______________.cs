@@ -163,8 +163,8 @@ namespace One.MesGroup.Report.WH
                         {
                             // vchangerate is read as "a/b". The main quantity times b/a gives the
                             // auxiliary quantity, so with "2/5" and qty 10 the result is 25. A
-                            // rate without "/" or with a zero first part throws.
-                            var ygil = item.vchangerate.Split("/");
+                            // rate that is not two numbers, or has a zero first part, counts as 1/1.
+                            var ygil = item.vchangerate.IsRate() ? item.vchangerate.Split("/") : new[] { "1", "1" };
                             if (item.MaterialTypeIdName == "组件")
                             {
                                 item.ProductStorageMain = item.qty;

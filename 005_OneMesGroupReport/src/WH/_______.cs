@@ -306,9 +306,9 @@ namespace One.MesGroup.Report.WH
 
             // The rate is read as "a/b" and the cast quantity is qty * b / a. For example, 120
             // pieces with rate "1/0.5" give 120 * 0.5 / 1 = 60. A value with no slash falls back
-            // to the plain count.
+            // to the plain count, as does a value that is not two numbers.
             var rates = vchangerate.Split("/");
-            if (rates.Length < 2)
+            if (!vchangerate.IsRate())
                 return qty;
             else
                 return qty * ToDouble(rates[1]) / ToDouble(rates[0]);

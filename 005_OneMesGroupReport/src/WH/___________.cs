@@ -137,9 +137,9 @@ namespace One.MesGroup.Report.WH
                 row.location = factoryAlias;
                 // vchangerate is read as "a/b", and the converted quantity is stockQty * b / a.
                 // With "1000/1" and stockQty 2500, castStockQty is 2.5. A value with no '/',
-                // non-numeric parts or a zero first part will throw or give Infinity here. An
-                // empty rate leaves castStockQty at 0.
-                if (row.vchangerate.NotEmpty())
+                // non-numeric parts or a zero first part, like an empty rate, leaves castStockQty
+                // at 0.
+                if (row.vchangerate.IsRate())
                 {
                     var changeList = row.vchangerate.Split('/');
                     var num = double.Parse(changeList[0]);
