@@ -118,9 +118,10 @@ namespace One.MesGroup.Report.WH
             List<Serials> sers = new List<Serials>();
             var list = new List<Output>();
             var polyFactorys = Poly.ListFactory();
+            type = factories.Any(x => x.Alias == "瞩日") ? "ZR" : "";
             foreach (var factory in factories)
             {
-                // Once a factory named 瞩日 is seen, type stays "ZR" for every later factory in the
+                // When any requested factory is named 瞩日, type is "ZR" for every factory in the
                 // loop and also decides the column layout in GenXlsx.
                 if (factory.Alias == "瞩日") { type = "ZR"; }
 
