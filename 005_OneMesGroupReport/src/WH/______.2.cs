@@ -78,7 +78,7 @@ namespace One.MesGroup.Report.WH
             {
                 return Lang.First(300040L, "查询条件无效。");
             }
-            if (cfg.FactoryId.Length == 0)
+            if (cfg.FactoryId == null || cfg.FactoryId.Length == 0)
             {
                 return Lang.First(300041L, "未指定生产基地。");
             }

@@ -17,9 +17,8 @@ namespace One.MesGroup.Report.WH
 		{
 			var i = Extensions.Object<Input>(Json.From(this.Task.Condition), true);
 			if (i == null) return "查询条件无效。";
-			// FactoryId is dereferenced here, so a condition without FactoryId throws instead of
-			// returning a message.
-			if (i.FactoryId.Length == 0) return "成产基地不能为空。";
+			// A condition without FactoryId, or with an empty FactoryId, returns a message.
+			if (i.FactoryId == null || i.FactoryId.Length == 0) return "成产基地不能为空。";
 			var allFactory = this.Poly.ListFactory();
 			if (i.FactoryId.NotEmpty()) {
 	          var input = TextUtility.Distinct(i.FactoryId);
