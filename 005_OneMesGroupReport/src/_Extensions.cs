@@ -153,7 +153,7 @@ namespace One.MesGroup.Report
             var getters = new System.Reflection.MethodInfo[width];
             // Each column takes the first public instance property whose lowered name equals its
             // lowered field.
-            for (var i = 0; i < width; i++) getters[i] = properties.Find(p => p.Name.Lower() == fields[i]).GetGetMethod();
+            for (var i = 0; i < width; i++) getters[i] = properties.Find(p => p.Name.Lower() == fields[i])?.GetGetMethod();
             // 获取数据。
             var body = new System.Collections.Generic.List<object[]>(height);
             var time0 = Apewer.RuntimeUtility.Evaluate(() =>
@@ -277,7 +277,7 @@ namespace One.MesGroup.Report
             // 获取全部属性。
             var properties = typeof(T).GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.SetProperty);
             // 筛选属性。
-            properties = properties.FindAll((System.Reflection.PropertyInfo p) => p.PropertyType.Equals(typeof(double)));
+            properties = properties.FindAll((System.Reflection.PropertyInfo p) => p.PropertyType.Equals(typeof(double)) && p.GetGetMethod() != null && p.GetSetMethod() != null);
             // 没有属性的情况什么都不做。
             if (properties.Length < 1) return;
             // 获取取值器和赋值器。
