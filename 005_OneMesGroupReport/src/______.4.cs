@@ -84,7 +84,7 @@ namespace One.MesGroup.Report
                     {
                         using var query = client.Query(casewhen, null);
                         var p =  query.Fill<PowerGrades>().ToList();
-                        grades.AddRange(p);
+                        grades.AddRange(p.Where(g => !grades.Any(x => x.serial_power == g.serial_power)).ToList());
                     }
                 }
             }
@@ -97,8 +97,9 @@ namespace One.MesGroup.Report
                 {
                     grades[j].serial_power = $@"<{grades[j + 1].serial_power}";
                 }
-                case1 += $" isnull(sum(case when (convert(int, AA.iv_pmax) - (convert(int, AA.iv_pmax) % 5) = '{grades[j].serial_power}') then 1 else 0 end ),0) as 'qty{grades[j].serial_power}',";
-                case2 += $"(isnull(CONVERT(FLOAT,AAA.qty{grades[j].serial_power}),0) * 100 /CONVERT(FLOAT,AAA.qty)) as '{grades[j].serial_power}_pct',";
+                var compare = grades[j].serial_power.StartsWith("<") ? $"< '{grades[j].serial_power.Substring(1)}'" : $"= '{grades[j].serial_power}'";
+                case1 += $" isnull(sum(case when (convert(int, AA.iv_pmax) - (convert(int, AA.iv_pmax) % 5) {compare}) then 1 else 0 end ),0) as 'qty{grades[j].serial_power}',";
+                case2 += $"(isnull(CONVERT(FLOAT,AAA.[qty{grades[j].serial_power}]),0) * 100 /CONVERT(FLOAT,AAA.qty)) as '{grades[j].serial_power}_pct',";
             }
 
             //数据分析sql1
@@ -504,7 +505,7 @@ GROUP BY
                 if (!factory.ParentKey.NotEmpty())
                 {
                     name1 += "【" + factory.Alias;
-                    if (condition.areacode.Length > 0)
+                    if (!string.IsNullOrEmpty(condition.areacode))
                     {
                         name1 += "-";
                         if (factory.PolyDB.IsEmpty())
@@ -517,7 +518,7 @@ GROUP BY
                             name1 += where1;
                         }
                     }
-                    if (condition.linecode.Length > 0)
+                    if (!string.IsNullOrEmpty(condition.linecode))
                     {
                         name1 += "-";
                         if (factory.PolyDB.IsEmpty())
