@@ -179,12 +179,11 @@ namespace One.MesGroup.Report
             int ixh = 0;//序号
             foreach (var row in list)
             {
-                // The ZR value array has 20 entries against 21 headers. It shows family_code and
-                // product_desc but has no entry for mod_color, so the cells from 客户 onward sit one
-                // column to the left of their headers.
+                // The ZR value array has 21 entries, one per header, showing family_code,
+                // product_desc and mod_color.
                 if (type == "ZR")
                 {
-                    sheet1.AddCells(new object[] { ++ixh,row.profile,row.pallet_nbr, row.mod_spec_value,row.family_code,row.product_desc
+                    sheet1.AddCells(new object[] { ++ixh,row.profile,row.pallet_nbr, row.mod_spec_value,row.family_code,row.product_desc,row.mod_color
                     ,row.customerdesc,row.power_grade,row.pallet_qty,row.current_grade
                     ,row.containerCode,row.ord_code,row.workorder,row.final_grade
                     ,row.pack_date,row.instock_time,row.warehouse_name,row.location_name,row.statusdes,row.applyId }, cellStyle);
