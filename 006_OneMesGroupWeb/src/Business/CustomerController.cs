@@ -37,7 +37,7 @@ namespace One.MesGroup.Web.Business {
 
             Customer customerList = service.GetCustomerByNccPk(code);
 
-            Customer[] data = new Customer[1];
+            Customer[] data = new Customer[customerList.NotNull() ? 1 : 0];
 
             if (customerList.NotNull())
             {
