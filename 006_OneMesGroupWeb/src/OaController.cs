@@ -444,8 +444,8 @@ namespace One.MesGroup.Web
             // this endpoint.
             add.SyncStamp = DateTime.Now.Stamp();
             add.Source = 1;   
-            // remark must not be null, because Trim is called on it directly.
-            add.Remark = remark.Trim();
+            // A null remark is stored as null.
+            add.Remark = remark?.Trim();
             
             // 插入记录。
             var error = Service.Business.Insert(add);
@@ -468,8 +468,8 @@ namespace One.MesGroup.Web
             update.Enabled=enable;
             update.CreatorId=creatorId;
             update.Creator=creator;
-            // remark must not be null here either.
-            update.Remark = remark.Trim();
+            // A null remark is stored as null here too.
+            update.Remark = remark?.Trim();
 
             // 保存更新后的记录。
             var error = Service.Business.Update(update);
@@ -1036,9 +1036,11 @@ namespace One.MesGroup.Web
             update.workorder_num = model.workorder_num;
             update.product_factory_oa = model.product_factory_oa;
             update.delivery_factory_oa = model.delivery_factory_oa;
-            // FirstOrDefault returns null when no factory has this oa_id, and reading Profile then
-            // throws. Both factory fields take the product factory's Profile.
-            update.product_factory = Service.Business.ListFactory().FirstOrDefault(x => x.oa_id == model.product_factory_oa).Profile;
+            // A product factory oa_id that matches no factory is rejected. Both factory fields take
+            // the product factory's Profile.
+            var productFactory = Service.Business.ListFactory().FirstOrDefault(x => x.oa_id == model.product_factory_oa);
+            if (productFactory == null) return "当前提供的订单生产基地在WMS中不存在";
+            update.product_factory = productFactory.Profile;
             update.delivery_factory = Service.Business.ListFactory().FirstOrDefault(x => x.oa_id == model.product_factory_oa).Profile;
             update.product_endtime = model.product_endtime;
             update.data_status = model.data_status;
