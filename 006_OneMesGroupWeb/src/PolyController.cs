@@ -61,6 +61,8 @@ namespace One.MesGroup.Web
         [Caption("添加厂区")]
         public string AddFactory()
         {
+            return Require(Permission.FactoryConfig, own =>
+            {
             var profile = Request.Parameter("profile");
             if (profile.IsEmpty()) return "未指定有效的配置文件名称。";
             var alias = Request.Parameter("alias");
@@ -90,6 +92,7 @@ namespace One.MesGroup.Web
                 if (error.NotEmpty()) return error;
                 return Response.Set(factory);
             }
+            });
         }
 
         [Caption("设置厂区别名")]
@@ -144,7 +147,8 @@ namespace One.MesGroup.Web
         [Caption("添加代工厂（参照添加厂区）")]
         public string AddFoundry()
         {
-
+            return Require(Permission.FactoryConfig, own =>
+            {
             var abbr = Request.Parameter("abbr");
             var alias = Request.Parameter("alias");
             var sql_parent = Request.Parameter("parent");//签约主体
@@ -203,6 +207,7 @@ namespace One.MesGroup.Web
                 if (error.NotEmpty()) return error;
                 return Response.Set(factoryNew);
             }
+            });
         }
         [Caption("列出同步工具的配置")]
         public string ListSync()
@@ -390,8 +395,11 @@ namespace One.MesGroup.Web
         [Caption("获取所有数据源配置")]
         public string GetSourceList()
         {
-            var list = poly.ListSource();
-            return Response.Set(list);
+            return Require(Permission.FactoryConfig, user =>
+            {
+                var list = poly.ListSource();
+                return Response.Set(list);
+            });
         }
         [Caption("获取厂区对应的组件等级设置")]
         public string GetGradeByFactorykey()
