@@ -45,13 +45,18 @@ namespace One.MesReport.Cron.Device
 
                                 // 从履历获取数据。
                                 ComposeHistory[] records = Fetch(scada, latest, limit);
-                                // An empty batch also means every row was filtered. Moving latest
-                                // is skipped, so the same rows are read again next run.
+                                // An empty batch whose rows were all filtered moves latest past the
+                                // scanned rows and reads the next batch.
                                 if (records is null) return;
 
                                 // 读取结果数量。
                                 int count = records.Length;
-                                if (count < 1) return;
+                                if (count < 1)
+                                {
+                                    if (_lastScanned <= latest) return;
+                                    latest = _lastScanned;
+                                    continue;
+                                }
 
                                 // 保存组件唯一记录。
                                 SaveUnique(level2, records, count);
@@ -90,7 +95,12 @@ namespace One.MesReport.Cron.Device
 
                                 // 读取结果数量。
                                 int count = records.Length;
-                                if (count < 1) return;
+                                if (count < 1)
+                                {
+                                    if (_lastScanned <= latest) return;
+                                    latest = _lastScanned;
+                                    continue;
+                                }
 
                                 // 保存组件唯一记录。
                                 DaLiSaveUnique(level2, records, count);
@@ -106,6 +116,8 @@ namespace One.MesReport.Cron.Device
                 }
             }
         }
+
+        private long _lastScanned;
 
         private static string Escape(string text) => text == null ? null : text.Replace("'", "''");
 
@@ -128,6 +140,7 @@ namespace One.MesReport.Cron.Device
                     throw new SqlException(query);
                 }
                 int count = query.Rows;
+                _lastScanned = count > 0 ? query.Int64(count - 1, "id") : latest;
 
                 // 结果列表。
                 List<ComposeHistory> list = new List<ComposeHistory>(count);
@@ -208,6 +221,7 @@ namespace One.MesReport.Cron.Device
                     throw new SqlException(query);
                 }
                 int count = query.Rows;
+                _lastScanned = count > 0 ? query.Int64(count - 1, "id") : latest;
 
                 // 结果列表。
                 List<ComposeHistory> list = new List<ComposeHistory>(count);
@@ -255,20 +269,19 @@ namespace One.MesReport.Cron.Device
                                 else if (One.OneProgram.ProfileName == "alralor")
 
                                 {
-                                    // Reading index 5 needs at least six characters. Only a length
-                                    // above 1 is checked, so a shorter value throws
-                                    // IndexOutOfRangeException and stops the whole batch.
-                                    clusterIds[i] = clusterId[5].ToString();
+                                    // Reading index 5 needs at least six characters. A shorter
+                                    // value is kept whole, as in the default rule.
+                                    clusterIds[i] = clusterId.Length > 5 ? clusterId[5].ToString() : clusterId;
 
                                 }
                                 else if (One.OneProgram.ProfileName == "selvetia" )
                                 {
                                     // Keeps the first two characters, or the first three when the
                                     // third is A or B, e.g. "12A9" gives "12A" and "1299" gives
-                                    // "12". Index 2 needs at least three characters, so a
-                                    // two-character value throws here.
+                                    // "12". Index 2 is read only when there are at least three
+                                    // characters.
                                     clusterIds[i] = clusterId[0].ToString() + clusterId[1].ToString();
-                                    if (clusterId[2].ToString() == "A" || clusterId[2].ToString() == "B")
+                                    if (clusterId.Length > 2 && (clusterId[2].ToString() == "A" || clusterId[2].ToString() == "B"))
                                     {
                                         clusterIds[i] = clusterId[0].ToString() + clusterId[1].ToString() + clusterId[2].ToString();
                                     }
@@ -314,9 +327,8 @@ namespace One.MesReport.Cron.Device
 
                     }
 
-                    // Rows with no device code or no time are skipped, but the caller still
-                    // advances latest past them only when a later kept row exists. A batch made
-                    // only of such rows returns empty and ends the run.
+                    // Rows with no device code or no time are skipped. A batch made only of such
+                    // rows returns empty, and the caller moves latest past the scanned rows.
                     if (id >= 1 && id > latest && code.NotEmpty() && timedate != null)
                     {
                         ComposeHistory comp = new ComposeHistory
