@@ -172,7 +172,7 @@ namespace One.MesReport.Cron.Device
         {
             List<OverlapHourlyYield> overlapHourlyYields = new List<OverlapHourlyYield>();
            
-            // Takes the newest stored row per machine from the hour before beginTime; its
+            // Takes the newest stored row per machine from before beginTime; its
             // latest_ok_qty is the starting counter for the first sample of this hour.
             var reportDataSql = $@"WITH RankedData AS (
                             SELECT
@@ -185,7 +185,7 @@ namespace One.MesReport.Cron.Device
                                         latest_create_time DESC
                                 ) AS rn
                             FROM {targetTable}
-                            WHERE latest_create_time >= '{beginTime.AddHours(-1)}' AND latest_create_time < '{beginTime}'
+                            WHERE latest_create_time < '{beginTime}'
                         )
                         SELECT
                             equipment_code,
@@ -197,8 +197,8 @@ namespace One.MesReport.Cron.Device
             using (IQuery row = report.Query(reportDataSql, null))
             {
                 var reportData = row.Fill<OverlapHourlyYield>();
-                // Holds previous-hour rows only; the matching below is by EquipmentCode, so a
-                // machine absent from the previous hour gets no baseline.
+                // Holds earlier stored rows only; the matching below is by EquipmentCode, so a
+                // machine with no earlier stored row gets no baseline.
                 overlapHourlyYields.Add(reportData);
             }
 
@@ -247,7 +247,7 @@ namespace One.MesReport.Cron.Device
                         var report1 = overlapHourlyYields.Find(x=>x.EquipmentCode == stations[j]);
                         if (report1.NotNull())
                         {
-                            // Links this hour to the last stored row of the previous hour, so the
+                            // Links this hour to the last stored row before it, so the
                             // rise across the hour boundary is counted once. Example: stored 90
                             // and oldest sample 100 add 10; a lower value is treated as a reset
                             // and added in full.
@@ -262,7 +262,7 @@ namespace One.MesReport.Cron.Device
                         }
                         else
                         {
-                            // With no stored row in the previous hour, the oldest sample's whole
+                            // With no earlier stored row, the oldest sample's whole
                             // counter value is counted as this hour's output.
                             yieldOk += data.LastOrDefault().ProductionRate;
                         }

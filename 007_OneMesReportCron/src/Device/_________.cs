@@ -219,7 +219,7 @@ namespace One.MesReport.Cron.Device
                                         latest_create_time DESC
                                 ) AS rn
                             FROM {targetTable}
-                            WHERE latest_create_time >= '{beginTime.AddHours(-1)}' AND latest_create_time < '{beginTime}'
+                            WHERE latest_create_time < '{beginTime}'
                         )
                         SELECT
                             equipment_code,
@@ -275,7 +275,7 @@ namespace One.MesReport.Cron.Device
 
                     // 累加上一小时跟下一小时的差值
                     var lastWelding = weldingHourlyYields.Find(x => x.EquipmentCode == stations[i]);
-                    // The baseline is the last row stored for the previous hour. For example, a
+                    // The baseline is the last row stored before this hour. For example, a
                     // previous latest of 500 and an earliest snapshot this hour of 530 adds 30.
                     if (lastWelding.NotNull())
                     {
@@ -292,7 +292,7 @@ namespace One.MesReport.Cron.Device
                     }
                     else
                     {
-                        // With no previous-hour row for this station, the earliest snapshot's full
+                        // With no earlier stored row for this station, the earliest snapshot's full
                         // counter is counted as output for this hour.
                         yieldOk += goods.LastOrDefault().OkQty;
                         yieldNg += goods.LastOrDefault().NgQty;
