@@ -373,10 +373,10 @@ left join (
                             device.Fault = fault;
                             device.Running = running;
                             device.Idle = idle;
-                            device.Preparing = cPreparing + cPreparing2 + cPreparing3 + cPreparing4;
-                            device.Fault = cFault + cFault2;
-                            device.Running = cRunning + cRunning2;
-                            device.Idle = cIdle + cIdle2;
+                            device.PreparingAccum = cPreparing + cPreparing2 + cPreparing3 + cPreparing4;
+                            device.FaultAccum = cFault + cFault2;
+                            device.RunningAccum = cRunning + cRunning2;
+                            device.IdleAccum = cIdle + cIdle2;
                             fetches.Add(device);
                         }
                     }
