@@ -41,9 +41,9 @@ namespace One.MesReport.Cron.Device
         }
 
         /// <summary>
-        /// Returns true only when 24 hours after the start hour all had data. Example: start 08:00
-        /// and hours 09:00 through 08:00 next day all hold rows means sync reaches 24 and the loop
-        /// runs again.
+        /// Returns true only when 24 hours with data after the start hour were synced; empty hours
+        /// are skipped. Example: start 08:00 and hours 09:00 through 08:00 next day all hold rows
+        /// means sync reaches 24 and the loop runs again.
         /// </summary>
         private bool Sync()
         {
@@ -64,7 +64,7 @@ namespace One.MesReport.Cron.Device
             // hour is current.
             Logger.Write(this, $"已同步当前小时的 {inc} 行记录。", hour.Lucid(true, true, false, true));
 
-            //  继续同步之后的小时，最多 24 小时，直到某个小时没有数据。
+            //  继续同步之后的小时，最多 24 小时，跳过没有数据的小时。
             var next = hour;
             int sync = 0;
             while (true)
@@ -76,8 +76,12 @@ namespace One.MesReport.Cron.Device
                 var add = Sync(srcTable, dstTable, next);
                 if (add < 1)
                 {
-                    //  有一个小时的数据不存在，终止检查。
-                    break;
+                    //  有一个小时的数据不存在，跳到之后有数据的小时，没有则终止检查。
+                    if (Program.CronBreaking) break;
+                    var later = GetNextHour(srcTable, next.AddHours(1));
+                    if (later == null) break;
+                    next = later.Value.AddHours(-1);
+                    continue;
                 }
                 else
                 {
@@ -285,6 +289,21 @@ left join FMM_Equipment c on c.Code = a.EquipmentCode
                     var hour = new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
                     return hour;
                 }
+            }
+        }
+
+        private DateTime? GetNextHour(string srcTable, DateTime from)
+        {
+            var cmd = $"select min(ReadTime) from {srcTable} where ReadTime >= '{from.Lucid(true, true, true, true)}'";
+            using (var q = ScadaDB.Query(cmd))
+            {
+                if (!q.Success)
+                    throw new SqlException(q);
+
+                var value = q.DateTime(0, 0);
+                if (value == null) return null;
+                var time = value.Value;
+                return new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
             }
         }
 
