@@ -36,7 +36,7 @@ namespace One.MesReport.Cron.Device
             int sj = Sync(scada, report, s_table, d_table, hour);
             Logger.Write(this, string.Format("已同步当前小时的 {0} 行记录。", sj), hour.Lucid(true, true, false, true));
 
-            // 同步后面所有小时，直到没有记录为止。
+            // 同步后面所有小时，跳过没有记录的小时，直到源表没有更多记录为止。
             var end = hour;
             int sync_later_hours = 0;
             // Works forward at most 24 hours per call; if all 24 held data, Sync returns true so
@@ -45,7 +45,13 @@ namespace One.MesReport.Cron.Device
             {
                 end = end.AddHours(1);
                 int s = Sync(scada, report, s_table, d_table, end);  // 已同步行数。
-                if (s < 1) break;
+                if (s < 1)
+                {
+                    var next = Program.CronBreaking ? default(DateTime) : NextHour(scada, s_table, end.AddHours(1));
+                    if (next == default(DateTime)) break;
+                    end = next.AddHours(-1);
+                    continue;
+                }
                 sync_later_hours++;
                 Logger.Write(this, string.Format("已同步后一小时的 {0} 行记录。", s), end.Lucid(true, true, false, true));
             }
@@ -105,14 +111,13 @@ left join FMM_Equipment c on c.Code = a.EquipmentCode
                 for (int row = 0; row < rows; row++)
                 {
                     var code = query.Text(row, "EquipmentCode").ToTrim();
-                    if (code.IsEmpty()) continue;
+                    if (code.IsEmpty() || codes.Contains(code)) continue;
                     codes.Add(code);
                 }
 
                 // 加载一批已有记录。
                 items = Load(report, dstTable, begin, codes.ToArray());
-                // ToDictionary throws on duplicate keys, so a code appearing twice in the report
-                // hour, or returned twice by Load, fails the whole hour.
+                // Each code is listed once above, so Load returns one row per code.
                 var dictionary = items.ToDictionary(x => x.Code);
 
                 // 遍历查询到的结果，并更新对应的记录。
@@ -224,6 +229,18 @@ left join FMM_Equipment c on c.Code = a.EquipmentCode
                 if (!query.Success) throw new SqlException(query);
                 var min = query.DateTime(0, 0);
                 if (!min) throw new Exception("表 GalvevexSCADA." + srcTable + " 中无数据。");
+                var value = min.Value;
+                return new DateTime(value.Year, value.Month, value.Day, value.Hour, 0, 0, 0);
+            }
+        }
+
+        DateTime NextHour(IDbClient scada, string srcTable, DateTime after)
+        {
+            using (IQuery query = scada.Query("select min(ReadTime) from " + srcTable + " where ReadTime >= '" + after.Lucid() + "'"))
+            {
+                if (!query.Success) throw new SqlException(query);
+                var min = query.DateTime(0, 0);
+                if (!min) return default(DateTime);
                 var value = min.Value;
                 return new DateTime(value.Year, value.Month, value.Day, value.Hour, 0, 0, 0);
             }

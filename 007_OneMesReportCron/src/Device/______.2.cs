@@ -53,8 +53,8 @@ namespace One.MesReport.Cron.Device
 
             var nextHours = 0;
             var current = srcHour;
-            // Walks forward at most 24 hours past the starting hour and stops at the first hour
-            // with no source rows; a gap in the source data therefore also ends this pass.
+            // Tries at most 24 hours after the starting hour; an hour with no source rows skips
+            // to the next hour that has some, and the pass ends when none is left.
             for (var nextHour = 0; nextHour <= 23; nextHour++)
             {
                 current = current.AddHours(1);
@@ -62,7 +62,10 @@ namespace One.MesReport.Cron.Device
                 var nextCount = Sync(srcTable, dstTable, current);
                 if (nextCount < 1)
                 {
-                    break;
+                    var later = Program.CronBreaking ? default(DateTime) : NextHour(srcTable, current.AddHours(1));
+                    if (later == default(DateTime)) break;
+                    current = later.AddHours(-1);
+                    continue;
                 }
 
                 nextHours += 1;
@@ -90,6 +93,17 @@ namespace One.MesReport.Cron.Device
                 Logger.Write(this, $"已同步前一小时的 {lastCount} 行记录。", lastHour.Lucid(true, true, false, true));
             }
             return false;
+        }
+
+        private DateTime NextHour(string srcTable, DateTime after)
+        {
+            using (var query = (ScadaDB as IDbAdo).Query($"select min(ReadTime) from {srcTable} where ReadTime >= '{after.Lucid(true, true, true, true)}'"))
+            {
+                if (!query.Success) throw new SqlException(query);
+                var min = query.DateTime(0, 0);
+                if (!min) return default(DateTime);
+                return new DateTime(min.Value.Year, min.Value.Month, min.Value.Day, min.Value.Hour, 0, 0);
+            }
         }
 
         private int Sync(string srcTable, string dstTable, DateTime begin)
