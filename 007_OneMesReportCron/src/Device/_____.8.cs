@@ -223,8 +223,8 @@ left join DeviceStateDetail d on b.MachineState = d.StateCode
                     }
                 }
             }
-            // Rows from the second query have non-zero OkQty and can duplicate codes from the
-            // first query. A duplicate code makes ToDictionary in Merge throw.
+            // Rows from the second query have non-zero OkQty and replace the first query's row
+            // for the same code, so each code appears once.
             String sql2 = @"
 select c.Caption as EquipmentName, d.StateCode as StatusCode, d.MesCodeDesp as StatusName, b.*
 from (
@@ -245,6 +245,7 @@ left join DeviceStateDetail d on b.MachineState = d.StateCode
                 {
                     foreach (var srcDeviceData in eapq.Fill<LineWelderRDData>())
                     {
+                        list.RemoveAll(x => x != null && srcDeviceData != null && x.EquipmentCode == srcDeviceData.EquipmentCode);
                         list.Add(srcDeviceData);
                     }
                 }
