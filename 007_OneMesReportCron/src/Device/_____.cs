@@ -63,13 +63,19 @@ namespace One.MesReport.Cron.Device
             //
             var synced = 0;
             var after = now;
-            // At most 24 following hours are tried; the loop stops at the first hour with no
-            // readings, so a gap of an empty hour halts progress for this pass.
+            // At most 24 following hours are tried; an hour with no readings skips to the next
+            // hour that has some, so later hours are still synced.
             for (var i = 0; i <= 23; i++)
             {
                 after = after.AddHours(1);
                 var aranges = Sync(after);
-                if (aranges < 1) break;
+                if (aranges < 1)
+                {
+                    var later = Program.CronBreaking ? default(DateTime) : NextHour(after.AddHours(1));
+                    if (later == default(DateTime)) break;
+                    after = later.AddHours(-1);
+                    continue;
+                }
                 synced += 1;
                 Logger.Write(this, $"已同步后一小时的 {aranges} 行记录。", Extensions.Lucid(after, true, true, false, true));
             }
@@ -135,6 +141,18 @@ namespace One.MesReport.Cron.Device
                 var min = minR.Value;
                 var res = new DateTime(min.Year, min.Month, min.Day, min.Hour, 0, 0, 0);
                 return res;
+            }
+        }
+
+        private DateTime NextHour(DateTime after)
+        {
+            using (var query = ScadaDB.Query("select min(ReadTime) from " + SrcTable + " where ReadTime >= '" + Extensions.Lucid(after, true, true, true, true) + "'"))
+            {
+                if (!query.Success) throw new SqlException(query);
+                var minR = query.DateTime(0, 0);
+                if (!minR) return default(DateTime);
+                var min = minR.Value;
+                return new DateTime(min.Year, min.Month, min.Day, min.Hour, 0, 0, 0);
             }
         }
 
