@@ -153,7 +153,7 @@ left join FMM_Equipment c on c.Code = a.EquipmentCode
                 for (var r = 0; r < rows; r++)
                 {
                     var code = query.Text(r, "EquipmentCode").ToTrim();
-                    if (!code.IsEmpty())
+                    if (!code.IsEmpty() && !codes.Contains(code))
                     {
                         codes.Add(code);
                     }
