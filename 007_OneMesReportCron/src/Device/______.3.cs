@@ -15,6 +15,9 @@ namespace One.MesReport.Cron.Device
     [Cron(10)]
     public class 装框机扫码枪
     {
+        //  最近一次读取到的源记录最大 ID（包括被过滤的记录）。
+        private long _lastFetched;
+
         public 装框机扫码枪()
         {
             if (!OneSources.ContainsLevel2)
@@ -39,7 +42,7 @@ namespace One.MesReport.Cron.Device
                     //  分次从装框机中获取扫码枪记录。
                     const int limit = 200;
                     // Pages through the source in id order, 200 rows at a time, until a page is
-                    // empty, saves nothing new or the service asks to stop.
+                    // empty or the service asks to stop.
                     while (true)
                     {
                         //  程序要求中止。
@@ -57,15 +60,14 @@ namespace One.MesReport.Cron.Device
                         var count = records.Length;
                         // A page can be empty even when the source has rows, since rows without an
                         // equipment code or time are dropped in daliFetch.
-                        if (count < 1)
+                        if (count < 1 && _lastFetched <= latest)
                             return;
 
                         //  保存到 Level2。
-                        if (SaveUnique(level2, records, count) < 1)
-                            return;
+                        SaveUnique(level2, records, count);
 
                         //  更新最新的 Id。
-                        latest = records[records.Length - 1].Id;
+                        latest = _lastFetched;
                     }
                 }
             }
@@ -96,12 +98,14 @@ namespace One.MesReport.Cron.Device
 
                 //  创建记录列表。
                 var records = new List<DataBarCode>(rows);
+                _lastFetched = latest;
 
                 //  提取满足要求的记录。
                 for (int n = 0; n < rows; n++)
                 {
                     //  读取记录中指定的列。
                     var id = q.Int64(n, "id");
+                    if (id > _lastFetched) _lastFetched = id;
                     // Barcode text may be null; it is later stored as "-" so the columns always
                     // hold a value.
                     var barcode1 = q.Text(n, "Barcode1");
@@ -170,8 +174,7 @@ namespace One.MesReport.Cron.Device
 
         /// <summary>
         /// Keeps one row per Barcode1, the last one in the page winning, then updates existing rows
-        /// or inserts new ones. Returns only the insert count, so a page made only of updates ends
-        /// the outer loop.
+        /// or inserts new ones. Returns only the insert count.
         /// </summary>
         private int SaveUnique(IDbClient level2, DataBarCode[] records, int count)
         {

@@ -17,6 +17,7 @@ namespace One.MesReport.Cron.Device
         private IDbClient Level2DB;
         private IDbClient eapDB;
         private int limit = 500;
+        private long scanned;
 
         /// <summary> 工装电阻记录。  </summary>
         public 工装电阻数据记录()
@@ -27,7 +28,7 @@ namespace One.MesReport.Cron.Device
             {
                 Level2DB = level2;
                 eapDB = eap;
-                // The loop repeats while a batch inserted rows and no break is requested.
+                // The loop repeats while a batch read new rows and no break is requested.
                 do
                 {
                     if (Program.CronBreaking)
@@ -43,12 +44,12 @@ namespace One.MesReport.Cron.Device
             string dstTable = TableAttribute.Parse<One.MesLevel2.Resistance>(true).Name;
             // Progress comes from the destination's max id, so each reading keeps its source ID to
             // move the cursor forward.
-            long maxid = MaxID(Level2DB, dstTable);
+            long maxid = Math.Max(MaxID(Level2DB, dstTable), scanned);
             int sync = Sync(srcTable, limit, maxid);
             Logger.Write(this, string.Format("从最大Id:{0}已同步 {1} 行记录。", maxid, sync), DateTime.Now.Lucid(true, true, true, false));
-            // A batch in which every row was skipped returns 0 and ends the run. The same rows
-            // come back on the next schedule.
-            if (sync == 0)
+            // A batch in which every row was skipped returns 0; the next batch starts after its
+            // rows, and the run ends only when nothing new was read.
+            if (sync == 0 && scanned <= maxid)
                 return false;
             return true;
         }
@@ -64,6 +65,7 @@ namespace One.MesReport.Cron.Device
             {
                 if (!eapq.Success) throw new SqlException(eapq);
                 int c = eapq.Rows;
+                for (int n = 0; n < c; n++) scanned = Math.Max(scanned, eapq.Int64(n, "ID"));
                 if (c < 1)
                 {
                     return 0;
