@@ -37,6 +37,7 @@ namespace One.MesReport.Cron.Device
 
         private bool Sync()
         {
+            if (Program.CronBreaking) return false;
             string srcTable = "OverWelder";
             string dstTable = Apewer.Source.TableAttribute.Parse<ATWDHJ>().Name;
             // 整点进程向库中存入报表。从实时库查询最早的一个小时，作为即将统计的小时。
@@ -121,7 +122,7 @@ left join DeviceStateDetail d on b.MachineState = d.StateCode
                 for (int i = 0; i < rows; i++)
                 {
                     string code = query.Text(i, "EquipmentCode").ToTrim();
-                    if (code.NotEmpty()) codes.Add(code);
+                    if (code.NotEmpty() && !codes.Contains(code)) codes.Add(code);
                 }
 
                 // 装载待存入的报表行。
@@ -189,6 +190,10 @@ left join DeviceStateDetail d on b.MachineState = d.StateCode
                 pdend = pdend.AddHours(-1D);
                 pdlists = searchpredata(srcTable, pdbegin, pdend);
                 a++;
+            }
+            for (int i = 0; i < rs.Length; i++)
+            {
+                rs[i].Yield = rs[i].ProductionRate;
             }
             if (pdlists.Count != 0)
             {
@@ -283,8 +288,8 @@ left join DeviceStateDetail d on b.MachineState = d.StateCode
             using (var query = ReportDB.Query(sql))
             {
                 if (!query.Success) throw new SqlException(query);
-                // ToDictionary throws if the hour already holds two rows with the same Code.
-                var dictionary = SourceUtility.Fill<ATWDHJ>(query).ToDictionary(x => x.Code);
+                // If the hour already holds two rows with the same Code, the first one is used.
+                var dictionary = SourceUtility.Fill<ATWDHJ>(query).GroupBy(x => x.Code).ToDictionary(g => g.Key, g => g.First());
                 for (int i = 0; i < codes.Length; i++)
                 {
                     string id = codes[i];
