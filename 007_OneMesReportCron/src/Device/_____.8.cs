@@ -117,15 +117,15 @@ namespace One.MesReport.Cron.Device
                 return 0;
             // W1L1 equipment reports cumulative counts, so its hourly output needs the last
             // non-zero reading from an earlier hour. The search steps back up to 25 hours and
-            // stops at the first hour that has rows.
+            // stops once every W1L1 code has one.
             if (srcs.Find(x => x.EquipmentCode.Contains("W1L1")) != null)
             {
                 int i = 0;
                 presrcs = PreFetch(preBegin);
-                while (presrcs.Count == 0 && i <= 23)
+                while (srcs.Any(s => s.EquipmentCode.Contains("W1L1") && !presrcs.Exists(p => p.EquipmentCode == s.EquipmentCode)) && i <= 23)
                 {
                     preBegin = preBegin.AddHours(-1);
-                    presrcs = PreFetch(preBegin);
+                    presrcs.AddRange(PreFetch(preBegin).FindAll(p => !presrcs.Exists(q => q.EquipmentCode == p.EquipmentCode)));
                     i++;
                 }
             }

@@ -117,13 +117,13 @@ namespace One.MesReport.Cron.Device
             {
                 int number = 0;
                 presrcs = PreFetch(beginPrevHour);
-                // Steps back one hour at a time, at most 25 hours in all, until a W1L1 reading
-                // with nonzero OkQty is found. If none is found, presrcs stays empty and Merge
-                // uses the raw counters.
-                while (presrcs.Count == 0 && number <= 23)
+                // Steps back one hour at a time, at most 25 hours in all, until every W1L1 code
+                // has a reading with nonzero OkQty. Codes without one keep the raw counters in
+                // Merge.
+                while (srcs.Any(s => s.EquipmentCode.Contains("W1L1") && !presrcs.Exists(p => p.EquipmentCode == s.EquipmentCode)) && number <= 23)
                 {
                     beginPrevHour = beginPrevHour.AddHours(-1);
-                    presrcs = PreFetch(beginPrevHour);
+                    presrcs.AddRange(PreFetch(beginPrevHour).FindAll(p => !presrcs.Exists(q => q.EquipmentCode == p.EquipmentCode)));
                     number++;
                 }
             }
