@@ -260,9 +260,8 @@ namespace One.MesReport.Cron.EapSync
                     // current status stays open.
                     if (eq.Item6 < topBegin)
                     {
-                        // The end written here is the row's own begin (Item6), not the later begin
-                        // held in topBegin.
-                        var end = eq.Item6;
+                        // The end written here is the device's next begin after this row's own begin.
+                        var end = QueryNextBegin(report, eq.Item2, eq.Item3, eq.Item4, eq.Item5, eq.Item6);
                         var current = SetEnd(report, eq.Item1, end);
                         if (current.IsEmpty()) updated++;
                         else Logger.Write(this, "自行闭合", "保存 End 失败。", eq.Item1, current);
@@ -332,8 +331,8 @@ order by _factory, _area, _code, _side, _begin
 
 
         /// <summary>
-        /// Takes the newest begin per device for at most Limit devices in field order; devices
-        /// beyond that are not self-closed in this run.
+        /// Takes the newest begin per device for at most Limit devices in field order that still
+        /// hold an open row older than their newest begin; the rest follow in later batches.
         /// </summary>
         Tuple<string, string, string, string, long>[] QueryLatestBegin(IDbClient report)
         {
@@ -344,6 +343,7 @@ select top {Limit}
 from device_status
 where _flag = 1 and _store = '{Store}'
 group by _factory, _area, _code, _side
+having min(case when _end = 0 and _begin > 0 then _begin end) < max(_begin)
 order by _factory, _area, _code, _side
 ";
             using (var query = report.Query(sql))
@@ -377,7 +377,7 @@ order by _factory, _area, _code, _side
         long QueryNextBegin(IDbClient report, string factory, string area, string code, string side, long begin)
         {
             var sql = $@"
-select top 1 _begin from device_status where _factory = @factory and _area = @area and _code = @code and _side = @side and _begin > {begin} order by _begin
+select top 1 _begin from device_status where _flag = 1 and _store = '{Store}' and _factory = @factory and isnull(_area, '') = isnull(@area, '') and _code = @code and isnull(_side, '') = isnull(@side, '') and _begin > {begin} order by _begin
 ";
             var par = new { factory, area, code, side };
             using (var query = report.Query(sql, par))
