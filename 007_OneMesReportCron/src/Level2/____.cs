@@ -77,7 +77,7 @@ namespace One.MesReport.Cron.Level2 {
                 // When every fetched record fails Check, the stored row whose ID equals begin is
                 // moved to maxId, so the next run starts past this window instead of fetching the
                 // same junk again.
-                string resetSql = $"update laminate set ID = {maxId} where ID = {begin}";
+                string resetSql = $"update laminate set ID = {maxId} where ID = {begin} and areano = {areaNo}";
                 dst.Execute(resetSql);
                 Logger.Write(this, $"从id{begin}-{maxId}查不到数据，已将id{begin}在数据库中更新为id{maxId}");
                 return false;
@@ -173,7 +173,7 @@ order by x.id
             // If nothing is within 30 days, the last record alone is kept so the caller still sees
             // a non-empty set and can advance past the old IDs.
             var daysagoNotList = records.FindAll(x=>x.PhaseTime.HasValue && x.PhaseTime.Value >= dt);
-            if (daysagoNotList.IsEmpty()) {
+            if (daysagoNotList.IsEmpty() && records.Count() > 0) {
                 var record = records.Last();
                 records = new Laminator.LaminatorData[] { record };
             }
