@@ -68,7 +68,10 @@ namespace One.MesReport.Cron.Level2
             }
 
             // 保存。
-            Save(dst, records, areaNo, true);
+            if (!Save(dst, records, areaNo, true))
+            {
+                return false;
+            }
 
             // 删除目标数据源中的旧记录。
 
