@@ -223,7 +223,7 @@ left join (
 						if (list.Count < 1)
 						{
 								// Flag 3 marks a period with no data. It still moves GetBegin
-								// forward but is never matched for update in Save.
+								// forward and is matched for update in Save.
 								list.Add(new OnceARateRecord
 								{
 										Flag = 3,
@@ -241,10 +241,10 @@ left join (
 				{
 						// 缓存表中有效记录的ID、AreaCode、日期、时间，共4个字段
 						var keys = new List<Tuple<string, string, string, string>>();
-						// Existing flag-1 rows are loaded once before the transaction. Keys
+						// Existing flag-1 and flag-3 rows are loaded once before the transaction. Keys
 						// inserted in this batch are not in the list, so duplicate area codes in
 						// the records would each be inserted.
-						using (var query = report.Query("select _key, _areacode, _date, _time from once_arate_record where _flag = 1"))
+						using (var query = report.Query("select _key, _areacode, _date, _time from once_arate_record where _flag in (1, 3)"))
 						{
 								if (!query.Success)
 								{
@@ -273,6 +273,15 @@ left join (
 										// match is updated, and any other duplicates are left as
 										// they are.
 										var rs = keys.FindAll(x => x.Item2 == r.AreaCode && x.Item3 == r.Date && x.Item4 == r.Time);
+										if (rs.Count < 1)
+										{
+												// An empty placeholder of the same period is reused once.
+												rs = keys.FindAll(x => string.IsNullOrEmpty(x.Item2) && x.Item3 == r.Date && x.Item4 == r.Time);
+												if (rs.Count > 0)
+												{
+														keys.Remove(rs[0]);
+												}
+										}
 										if (rs.IsEmpty())
 										{
 												var txt = report.Insert(r);
