@@ -274,11 +274,11 @@ namespace One.MesReport.Cron
                     // matches: it runs from D-1 19:45 to D 08:00.
                     if (_now >= earlyGainTime && _now < loseTime)
                     {
-                        // The date stored comes from today's start time, not from the day before,
-                        // even when the window started yesterday.
-                        _year = gainTime.Year;
-                        _month = gainTime.Month;
-                        _day = gainTime.Day;
+                        // The date stored comes from the day the shift started, which is the day
+                        // before when the window started yesterday.
+                        _year = earlyGainTime.Year;
+                        _month = earlyGainTime.Month;
+                        _day = earlyGainTime.Day;
                         _begin = earlyGainTime;
                         _end = loseTime;
                         _shift = shift.ShiftValue;
