@@ -183,12 +183,14 @@ namespace One.MesReport.Cron
                     var insertNumber = 0;
                     foreach (var record in dataArray)
                     {
-                        // An existing row is matched on date, defect type description and process
-                        // code only. Defect group and area are not part of the match.
-                        var se = "select * from mes_report.dbo.daily_defects_record where _date=@date and _defect_type_desc =@defect_type_desc and _process_code=@process_code";
+                        // An existing row is matched on date, area, defect group, defect type
+                        // description and process code.
+                        var se = "select * from mes_report.dbo.daily_defects_record where _date=@date and _areacode=@area_code and _defect_group_desc=@defect_group_desc and _defect_type_desc =@defect_type_desc and _process_code=@process_code";
                         var parameters = new IDataParameter[]
                         {
                             new SqlParameter("@date", record.Date ?? ""),
+                            new SqlParameter("@area_code", record.AreaCode ?? ""),
+                            new SqlParameter("@defect_group_desc", record.DefectGroupDesc ?? ""),
                             new SqlParameter("@defect_type_desc", record.DefectTypeDesc ?? ""),
                             new SqlParameter("@process_code", record.ProcessCode ?? ""),
                         };
@@ -242,7 +244,7 @@ namespace One.MesReport.Cron
         }
         /// <summary>
         /// Counts the current shift only, as given by Period.Shift(), and upserts one row per date,
-        /// shift, defect type and process.
+        /// shift, area, defect group, defect type and process.
         /// </summary>
         private void StatisticalDataEVLATRO(IDbClient main, IDbClient report)
         {
@@ -359,11 +361,13 @@ namespace One.MesReport.Cron
                     {
                         // Unlike the daily lookup, shift_type is part of the match, so each shift
                         // of a day keeps its own row.
-                        var se = "select * from mes_report.dbo.daily_defects_record where _date=@date and _shift_type=@shift_type and _defect_type_desc =@defect_type_desc and _process_code=@process_code";
+                        var se = "select * from mes_report.dbo.daily_defects_record where _date=@date and _shift_type=@shift_type and _areacode=@area_code and _defect_group_desc=@defect_group_desc and _defect_type_desc =@defect_type_desc and _process_code=@process_code";
                         var parameters = new IDataParameter[]
                         {
                             new SqlParameter("@date", record.Date ?? ""),
                             new SqlParameter("@shift_type", record.shift_type ?? ""),
+                            new SqlParameter("@area_code", record.AreaCode ?? ""),
+                            new SqlParameter("@defect_group_desc", record.DefectGroupDesc ?? ""),
                             new SqlParameter("@defect_type_desc", record.DefectTypeDesc ?? ""),
                             new SqlParameter("@process_code", record.ProcessCode ?? ""),
                         };
