@@ -283,7 +283,7 @@ MAX(CASE  WHEN y.process_code ='inhouseNum' THEN y.qty ELSE 0 END) as inhouseNum
 from 
 (
 
-select case when mfg.sale_order = '' then mfg.workorder end sale_order, x.process_code,lines.line_id, lines.descriptions, x.qty 
+select case when mfg.sale_order = '' then mfg.workorder else mfg.sale_order end sale_order, x.process_code,lines.line_id, lines.descriptions, x.qty 
 from (
 
   select asm.workorder, wks.process_code, wks.line_id, count(*) as qty
@@ -346,7 +346,7 @@ MAX(CASE  WHEN y.process_code ='P100' THEN y.qty ELSE 0 END) as P100,
 MAX(CASE  WHEN y.process_code ='inhouseNum' THEN y.qty ELSE 0 END) as inhouseNum
 from 
 (
-select x.process_code,case when mfg.sale_order = '' then mfg.workorder end sale_order,lines.line_id, lines.descriptions, count(*) as qty
+select x.process_code,case when mfg.sale_order = '' then mfg.workorder else mfg.sale_order end sale_order,lines.line_id, lines.descriptions, count(*) as qty
 from(
 
   select distinct visit.serial_nbr, wks.process_code, asm.workorder, wks.line_id
