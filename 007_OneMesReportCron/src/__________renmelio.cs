@@ -170,9 +170,9 @@ namespace One.MesReport.Cron
                     var insertNumber = 0;
                     foreach (var record in dataArray)
                     {
-                        // Uses the daily job's match key (date, defect type, process), so the
-                        // backfill overwrites rows that job wrote, and the reverse.
-                        var se = "select * from mes_report.dbo.daily_defects_record where _date='" + QuoteText(record.Date) + "' and _defect_type_desc ='" + QuoteText(record.DefectTypeDesc) + "' and _process_code='" + QuoteText(record.ProcessCode) + "'";
+                        // Matches on date, defect type, process, area code and defect group, so
+                        // the backfill overwrites the existing row for that combination.
+                        var se = "select * from mes_report.dbo.daily_defects_record where _date='" + QuoteText(record.Date) + "' and _defect_type_desc ='" + QuoteText(record.DefectTypeDesc) + "' and _process_code='" + QuoteText(record.ProcessCode) + "' and _areacode='" + QuoteText(record.AreaCode) + "' and _defect_group_desc='" + QuoteText(record.DefectGroupDesc) + "'";
                         var sttt = _mesReport.Query<DailyDefectsRecord>(se);
                         if (sttt.Length > 0)
                         {
