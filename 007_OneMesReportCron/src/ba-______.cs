@@ -44,9 +44,9 @@ namespace One.MesReport.Cron
                         string sql = "update  mes_main.dbo.defects set UniqueId='" + guid + "'   where (UniqueId is null or UniqueId=''  ) and serial_nbr=@serial_nbr  ";
                         main.Execute(sql, SerialParameters(serial_nbrItem.serial_nbr), false);
 
-                        // This only matches null, not '', unlike the selects. An empty-string
-                        // visit is counted above but never updated.
-                        string sql2 = " update mes_main.dbo.qc_visit set   UniqueId='" + guid + "'   where UniqueId is null and serial_nbr=@serial_nbr";
+                        // This matches null and '', like the selects, so every visit counted
+                        // above is updated.
+                        string sql2 = " update mes_main.dbo.qc_visit set   UniqueId='" + guid + "'   where (UniqueId is null or UniqueId=''  ) and serial_nbr=@serial_nbr";
                         main.Execute(sql2, SerialParameters(serial_nbrItem.serial_nbr), false);
 
                     }
