@@ -41,10 +41,10 @@ namespace One.MesReport.Cron
 
                 if (!defect_position.IsNull())
                 {
-                    // The replacements run in order, so "10x" becomes "1" + "A" before the "10x"
-                    // replacement is reached. The same happens for 11x through 14x.
+                    // The replacements run in order, so the two-digit codes 10x through 14x are
+                    // replaced before the single-digit codes.
                     string defect_positionNew = defect_position
-                        .Replace("1x", "A").Replace("2x", "B").Replace("3x", "C").Replace("4x", "D").Replace("5x", "E").Replace("6x", "F").Replace("7x", "G").Replace("8x", "H").Replace("9x", "I").Replace("10x", "J").Replace("11x", "K").Replace("12x", "L").Replace("13x", "M").Replace("14x", "N");
+                        .Replace("10x", "J").Replace("11x", "K").Replace("12x", "L").Replace("13x", "M").Replace("14x", "N").Replace("1x", "A").Replace("2x", "B").Replace("3x", "C").Replace("4x", "D").Replace("5x", "E").Replace("6x", "F").Replace("7x", "G").Replace("8x", "H").Replace("9x", "I");
 
                     string sql = " update mes_main.dbo.defects set defect_position=@defect_position where  aiid =@aiid";
                     var parameters = new IDataParameter[]
