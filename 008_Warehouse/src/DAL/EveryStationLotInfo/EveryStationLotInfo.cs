@@ -16,6 +16,15 @@ namespace Warehouse.DAL.EveryStationLotInfo
         }
 
         /// <summary>
+        /// True when no filter this query applies is given: neither date flag is "Y" and the
+        /// workshop, module, work order, shift and station are empty.
+        /// </summary>
+        private static bool checkEmpty(dynamic para)
+        {
+            return (string)para.StartDTFlg != "Y" && (string)para.EndDTFlg != "Y" && string.IsNullOrEmpty((string)para.WorkShop) && string.IsNullOrEmpty((string)para.ModuleID) && string.IsNullOrEmpty((string)para.WorkOrder) && string.IsNullOrEmpty((string)para.Banci) && string.IsNullOrEmpty((string)para.Station);
+        }
+
+        /// <summary>
         /// Returns the passed serial numbers for one station picked by para.Station, or for every
         /// station plus the IV and EL tests when Station is empty. Each block starts with a '+'
         /// header row that carries the station name, followed by the detail rows.
@@ -35,17 +44,17 @@ namespace Warehouse.DAL.EveryStationLotInfo
                 string sqlString_second = string.Empty;
                 string sqlString_unionTest = string.Empty;
 
-                // With no filters given, every fragment becomes a MySQL-style limit clause so the
-                // query fetches almost nothing instead of the whole history.
-                if (para.checkEmpty())
+                // With no filters given, every fragment becomes a condition that is never true so
+                // the query fetches only the header rows instead of the whole history.
+                if (checkEmpty(para))
                 {
-                    sqlString = sqlString + "  limit 0,1 ";
+                    sqlString = sqlString + "  and 1=2 ";
 
-                    sqlString_unionTest = sqlString_unionTest + "  limit 0,1 ";
+                    sqlString_unionTest = sqlString_unionTest + "  where 1=2 ";
 
-                    sqlString_second = sqlString_second + "  limit 0,1 ";
+                    sqlString_second = sqlString_second + "  where 1=2 ";
 
-                    sqlString_pack = sqlString_pack + "  limit 0,1 ";
+                    sqlString_pack = sqlString_pack + "  and 1=2 ";
                 }
                 else
                 {
@@ -134,7 +143,7 @@ namespace Warehouse.DAL.EveryStationLotInfo
 
                         sqlString_second = sqlString_second + " and 1=2   ";
 
-                        sqlString_pack = sqlString_pack + " and and 1=2 = '" + SqlText(para.Banci) + "'    ";
+                        sqlString_pack = sqlString_pack + " and h.descriptions = '" + SqlText(para.Banci) + "'    ";
 
                     }
 
@@ -284,13 +293,13 @@ namespace Warehouse.DAL.EveryStationLotInfo
                                     left join mes_main.dbo.df_shift_type h
 
                                     on b.shift_type = h.shift_type
-                                   where b.pallet_status > '0'
+                                   where b.pallet_status > '0'" + sqlString_pack + @"
                                    group by b.wks_id,c.area_code ,a.serial_nbr,a.pallet_nbr,a.workorder,a.product_code,a.pack_date,h.descriptions
-                                   " + sqlString_pack;
+                                   ";
 
                 // Station codes map to their query blocks; an unknown code falls back to the
                 // welding block rather than failing.
-                if (!string.IsNullOrEmpty(para.Station))
+                if (!string.IsNullOrEmpty((string)para.Station))
                 {
                     if ((string)para.Station == "M10")
                     {
