@@ -209,7 +209,8 @@ FROM #hjnum a
     LEFT JOIN mes_main.dbo.config_defect_group d
         ON c.defect_group_id = d.defect_group_id
            AND d.defect_group_desc IN ( '叠层返修','叠返修' )
-WHERE d.defect_group_desc IS NULL;
+GROUP BY a.serial_nbr
+HAVING COUNT(d.defect_group_desc) = 0;
 
 SELECT CASE
            WHEN
