@@ -42,11 +42,14 @@ namespace Warehouse.DAL.InspectionShipment
                 {
                     sstockId += item.ToString() + ",";
                 }
-                sstockId = sstockId.Remove(sstockId.Length - 1, 1);
+                if (sstockId.Length > 0)
+                {
+                    sstockId = sstockId.Remove(sstockId.Length - 1, 1);
 
-                var sql = "update wh.dbo.tstockinlog set status =4 where id in(" + sstockId + ")";
+                    var sql = "update wh.dbo.tstockinlog set status =4 where id in(" + sstockId + ")";
 
-                whEntities.ExecuteSqlCommand(sql);
+                    whEntities.ExecuteSqlCommand(sql);
+                }
 
                 whEntities.SaveChanges();
 
