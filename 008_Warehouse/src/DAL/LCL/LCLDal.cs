@@ -77,10 +77,10 @@ namespace Warehouse.DAL.LCL
         {
             using (whModel whEntities = new whModel())
             {
-                whEntities.tcontainers.Where(a => a.ContainerNo == container).FirstOrDefault().State = "complete";
+                whEntities.tcontainers.Where(a => a.ContainerNo == container).FirstOrDefault().State = status;
                 foreach (var item in whEntities.tcontainerpallets.Where(a => a.ContainerNo == container))
                 {
-                    item.status = "complete";
+                    item.status = status;
                 }
                 if (whEntities.SaveChanges() > 0)
                 {

@@ -265,10 +265,10 @@ order by a.palletno";
         {
             using (whMSModel whEntities = new whMSModel())
             {
-                whEntities.tcontainers.Where(a => a.containerno == container).FirstOrDefault().state = "complete";
+                whEntities.tcontainers.Where(a => a.containerno == container).FirstOrDefault().state = status;
                 foreach (var item in whEntities.tcontainerpallets.Where(a => a.containerno == container))
                 {
-                    item.status = "complete";
+                    item.status = status;
                 }
                 if (whEntities.SaveChanges() > 0)
                 {
