@@ -148,7 +148,9 @@ SELECT case              when DATEPART(HH, a.wks_visit_date) >= '0' and DATEPART
 
             when DATEPART(HH, a.wks_visit_date) >= '21' and DATEPART(HH, a.wks_visit_date) < '22'  then '22'
 
-            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '0'  then '00'
+            when DATEPART(HH, a.wks_visit_date) >= '22' and DATEPART(HH, a.wks_visit_date) < '23'  then '23'
+
+            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '24'  then '00'
 
             end times,
             COUNT(CASE WHEN b.process_code = 'M10' THEN 1 END) AS 焊接,
@@ -208,7 +210,9 @@ SELECT case              when DATEPART(HH, a.wks_visit_date) >= '0' and DATEPART
 
             when DATEPART(HH, a.wks_visit_date) >= '21' and DATEPART(HH, a.wks_visit_date) < '22'  then '22'
 
-            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '0'  then '00'
+            when DATEPART(HH, a.wks_visit_date) >= '22' and DATEPART(HH, a.wks_visit_date) < '23'  then '23'
+
+            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '24'  then '00'
 end,b.area_code)GZ
 on dateTimes.times = GZ.times and dateTimes.area_code = GZ.area_code
 left join(SELECT count(serial_nbr) as iv,case              when DATEPART(HH, a.wks_visit_date) >= '0' and DATEPART(HH, a.wks_visit_date) < '1'  then '01'
@@ -255,7 +259,9 @@ left join(SELECT count(serial_nbr) as iv,case              when DATEPART(HH, a.w
 
             when DATEPART(HH, a.wks_visit_date) >= '21' and DATEPART(HH, a.wks_visit_date) < '22'  then '22'
 
-            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '0'  then '00'
+            when DATEPART(HH, a.wks_visit_date) >= '22' and DATEPART(HH, a.wks_visit_date) < '23'  then '23'
+
+            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '24'  then '00'
 
             end times,
             ZD.area_code
@@ -308,7 +314,9 @@ left join(SELECT count(serial_nbr) as iv,case              when DATEPART(HH, a.w
 
             when DATEPART(HH, a.wks_visit_date) >= '21' and DATEPART(HH, a.wks_visit_date) < '22'  then '22'
 
-            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '0'  then '00'
+            when DATEPART(HH, a.wks_visit_date) >= '22' and DATEPART(HH, a.wks_visit_date) < '23'  then '23'
+
+            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '24'  then '00'
 end,ZD.area_code)IV
 on dateTimes.times = IV.times and dateTimes.area_code = IV.area_code
 left join(SELECT count(serial_nbr) as el,case  
@@ -356,7 +364,9 @@ left join(SELECT count(serial_nbr) as el,case
 
             when DATEPART(HH, a.wks_visit_date) >= '21' and DATEPART(HH, a.wks_visit_date) < '22'  then '22'
 
-            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '0'  then '00'
+            when DATEPART(HH, a.wks_visit_date) >= '22' and DATEPART(HH, a.wks_visit_date) < '23'  then '23'
+
+            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '24'  then '00'
             end times,
             ZD.area_code
             FROM[mes_level2_iface].[dbo].[el] a
@@ -410,7 +420,9 @@ left join(SELECT count(serial_nbr) as el,case
 
             when DATEPART(HH, a.wks_visit_date) >= '21' and DATEPART(HH, a.wks_visit_date) < '22'  then '22'
 
-            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '0'  then '00'
+            when DATEPART(HH, a.wks_visit_date) >= '22' and DATEPART(HH, a.wks_visit_date) < '23'  then '23'
+
+            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '24'  then '00'
 end,ZD.area_code)EL
 on dateTimes.times = EL.times and dateTimes.area_code = EL.area_code
 left join(SELECT count(serial_nbr) as el,case  
@@ -458,7 +470,9 @@ left join(SELECT count(serial_nbr) as el,case
 
             when DATEPART(HH, a.wks_visit_date) >= '21' and DATEPART(HH, a.wks_visit_date) < '22'  then '22'
 
-            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '0'  then '00'
+            when DATEPART(HH, a.wks_visit_date) >= '22' and DATEPART(HH, a.wks_visit_date) < '23'  then '23'
+
+            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '24'  then '00'
             end times,
             ZD.area_code
             FROM[mes_level2_iface].[dbo].[el] a
@@ -512,7 +526,9 @@ left join(SELECT count(serial_nbr) as el,case
 
             when DATEPART(HH, a.wks_visit_date) >= '21' and DATEPART(HH, a.wks_visit_date) < '22'  then '22'
 
-            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '0'  then '00'
+            when DATEPART(HH, a.wks_visit_date) >= '22' and DATEPART(HH, a.wks_visit_date) < '23'  then '23'
+
+            when DATEPART(HH, a.wks_visit_date) >= '23' and DATEPART(HH, a.wks_visit_date) < '24'  then '00'
 end,ZD.area_code) QEL
 on dateTimes.times = QEL.times and dateTimes.area_code = QEL.area_code
 left join(SELECT count(serial_nbr) as bz,case  
@@ -560,7 +576,9 @@ left join(SELECT count(serial_nbr) as bz,case
 
             when DATEPART(HH, a.pack_date) >= '21' and DATEPART(HH, a.pack_date) < '22'  then '22'
 
-            when DATEPART(HH, a.pack_date) >= '23' and DATEPART(HH, a.pack_date) < '0'  then '00'
+            when DATEPART(HH, a.pack_date) >= '22' and DATEPART(HH, a.pack_date) < '23'  then '23'
+
+            when DATEPART(HH, a.pack_date) >= '23' and DATEPART(HH, a.pack_date) < '24'  then '00'
 
             end times,
             b.area_code
@@ -614,7 +632,9 @@ left join(SELECT count(serial_nbr) as bz,case
 
             when DATEPART(HH, a.pack_date) >= '21' and DATEPART(HH, a.pack_date) < '22'  then '22'
 
-            when DATEPART(HH, a.pack_date) >= '23' and DATEPART(HH, a.pack_date) < '0'  then '00'
+            when DATEPART(HH, a.pack_date) >= '22' and DATEPART(HH, a.pack_date) < '23'  then '23'
+
+            when DATEPART(HH, a.pack_date) >= '23' and DATEPART(HH, a.pack_date) < '24'  then '00'
 end,b.area_code) BZ
 on dateTimes.times = BZ.times and dateTimes.area_code = BZ.area_code
 order by dateTimes.area_code,dateTimes.times asc
