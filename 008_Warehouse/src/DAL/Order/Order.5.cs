@@ -13,6 +13,7 @@ namespace Warehouse.DAL.Order
     {
         public List<object> TwohoursHJLN(string workshop)
         {
+            workshop = (workshop ?? "").Replace("'", "''");
             using (mesModel db = new mesModel())
             {
                 string sql = @"select IV.area_code,IV.times,GZ.焊接,GZ.叠层,GZ.层压,GZ.层压后检验,GZ.装框,GZ.清洗, isnull(IV.iv, 0) as iv,isnull(EL.el, 0) as el,GZ.全检
