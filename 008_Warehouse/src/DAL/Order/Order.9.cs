@@ -20,13 +20,13 @@ namespace Warehouse.DAL.Order
 
         /// <summary>
         /// Parses with the invariant culture, so only '.' is a decimal point. Thousands separators
-        /// are not allowed, so "1,500" fails. "1e3" becomes "1000". Unparsable text becomes the SQL
-        /// literal NULL, which makes the divided ratio NULL.
+        /// are not allowed, so "1,500" fails. "1e3" becomes "1000". Unparsable text and any zero,
+        /// such as "0.0" or "00", become the SQL literal NULL, which makes the divided ratio NULL.
         /// </summary>
         private static string ToSqlNumber(string value)
         {
             decimal number;
-            if (decimal.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+            if (decimal.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number) && number != 0)
                 return number.ToString(CultureInfo.InvariantCulture);
             return "NULL";
         }
