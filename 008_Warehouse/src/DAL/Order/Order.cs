@@ -16,9 +16,9 @@ namespace Warehouse.DAL.Order
                 string workareaCondition = string.Empty;
                 if(!string.IsNullOrEmpty(workshop))
                 {
-                    workCondition = $@"and a.area_code = '{workshop}' ";
-                    wsCondition = $@"and wo.area_code = '{workshop}' ";
-                    workareaCondition = $@"and b.area_code = '{workshop}' ";
+                    workCondition = "and a.area_code = @workshop ";
+                    wsCondition = "and wo.area_code = @workshop ";
+                    workareaCondition = "and b.area_code = @workshop ";
                 }
 
 
@@ -43,22 +43,22 @@ from
           SELECT a.workorder,SUM(plan_qty) as planqty
           FROM [mes_main].[dbo].[wo_mfg] a
           where 1=1
-          and a.area_code = '1' 
+          {workCondition}
           group by a.workorder 
         ) c
         on b.workorder = c.workorder and b.workorder != ''
         where b.workorder in 
           (select wo.workorder from mes_main.dbo.wo_mfg wo 
-          where wo.wo_status = 'O'and wo.workorder != '' and wo.area_code = '1' 
+          where wo.wo_status = 'O'and wo.workorder != '' {wsCondition}
           )
-        and b.area_code = '1' 
+        {workareaCondition}
         group by b.workorder,b.OEMcustomer,c.planqty
 ) final
 where final.pallqty != 0
 
 ";
 
-                var result = model.DynamicListFromSql(sql);
+                var result = model.DynamicListFromSql(sql, new Dictionary<string, object> { { "@workshop", workshop ?? "" } });
                 if (result != null)
                 {
                     return result.ToList();
