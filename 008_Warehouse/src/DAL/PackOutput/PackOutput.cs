@@ -48,7 +48,7 @@ namespace Warehouse.DAL.PackOutput
       ,cast(iv.[env_temp] as numeric(18,2)) env_temp
       ,cast(iv.[surf_temp] as numeric(18,2)) surf_temp
       ,cast(iv.[temp] as numeric(18,2)) temp
-      ,cast(iv.[ivfile_path] as numeric(18,2)) ivfile_path
+      ,iv.[ivfile_path] ivfile_path
      ,ast.[pack_seq]
      ,ppk.[check_nbr]
      ,ms.[descriptions] as cell_supplier/*电池片供应商*/
@@ -114,7 +114,7 @@ left join[mes_main].[dbo].[config_mat_eva]
 on ab.[eva_part_nbr]=cmeva.[part_nbr]
 left join[mes_main].[dbo].[config_mat_bks]
         cmbks
-on ab.[cell_part_nbr]=cmbks.[part_nbr]
+on ab.[bks_part_nbr]=cmbks.[part_nbr]
 left join[mes_main].[dbo].[config_mat_glass]
         cmglass
 on ab.glass_part_nbr=cmglass.part_nbr
