@@ -318,7 +318,7 @@ FROM timeData
         ,sum(b.全检) as 'sum全检'
 		into #sumchanliang
        from   #chanliang as a, #chanliang as b
-       where  a.RowID>=b.RowID
+       where  a.RowID>=b.RowID and (a.area_code = b.area_code or a.area_code = '' or b.area_code = '')
        group by a.RowID
 
 	   if object_id('tempdb..#result') is not null  
@@ -1077,7 +1077,7 @@ FROM timeData
         ,sum(b.全检) as 'sum全检'
 		into #sumchanliang
        from   #chanliang as a, #chanliang as b
-       where  a.RowID>=b.RowID
+       where  a.RowID>=b.RowID and (a.area_code = b.area_code or a.area_code = '' or b.area_code = '')
        group by a.RowID
        order by a.RowID asc
 
@@ -1818,7 +1818,7 @@ FROM timeData
         ,sum(b.全检) as 'sum全检'
 		into #sumchanliang
        from   #chanliang as a, #chanliang as b
-       where  a.RowID>=b.RowID
+       where  a.RowID>=b.RowID and (a.area_code = b.area_code or a.area_code = '' or b.area_code = '')
        group by a.RowID
        order by a.RowID asc
 
