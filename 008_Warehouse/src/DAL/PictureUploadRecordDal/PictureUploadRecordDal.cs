@@ -15,7 +15,7 @@ namespace Warehouse.DAL.PictureUploadRecordDal
             {
                 string sqlDate = "";
                 // Both visit-date bounds are added only when bt is non-empty.
-                if (!string.IsNullOrEmpty(bt.ToString()))
+                if (!string.IsNullOrEmpty(bt))
                 {
                     sqlDate += "and el.wks_visit_date >= '" + Quote(Convert.ToString(bt)) + "'";
                     sqlDate += "and el.wks_visit_date <= '" + Quote(Convert.ToString(et)) + "'";

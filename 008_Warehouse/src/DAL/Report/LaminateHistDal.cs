@@ -20,9 +20,7 @@ namespace Warehouse.DAL.Report
             using (var db = new mesModel())
             {
                 string sqlwhere = "";
-                // startTime must not be null, since ToString is called on it before the emptiness
-                // check.
-                if (!string.IsNullOrEmpty(startTime.ToString()))
+                if (!string.IsNullOrEmpty(startTime))
                 {
                     // Each appended fragment starts with "and", so it follows the "where 1=1" that
                     // ends the query. A quote inside a value is doubled, so O'Neil becomes

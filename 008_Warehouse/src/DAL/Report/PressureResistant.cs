@@ -21,9 +21,8 @@ namespace Warehouse.DAL.Report
             using (var mdb = new mesModel())
             {
                 string where = "";
-                // bt.ToString() throws when bt is null, so callers must pass a string. The date
-                // range is used only when bt is non-empty, and both bounds are inclusive.
-                if (!string.IsNullOrEmpty(bt.ToString()))
+                // The date range is used only when bt is non-empty, and both bounds are inclusive.
+                if (!string.IsNullOrEmpty(bt))
                 {
                     where += "and [LastTime] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
                     where += "and [LastTime] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";

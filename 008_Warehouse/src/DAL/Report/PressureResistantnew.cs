@@ -19,9 +19,9 @@ namespace Warehouse.DAL.Report
             using (var mdb = new mesModel())
             {
                 string where = "";
-                // Both bounds are inclusive. A null bt throws, and an empty bt drops the whole
-                // date filter even when et is set.
-                if (!string.IsNullOrEmpty(bt.ToString()))
+                // Both bounds are inclusive. A null or empty bt drops the whole date filter even
+                // when et is set.
+                if (!string.IsNullOrEmpty(bt))
                 {
                     where += "and [finish] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
                     where += "and [finish] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
@@ -71,7 +71,7 @@ where 1=1  " + where;
                 if (OneProgram.ProfileName == "sytatia")
                 {
                     where = "";
-                    if (!string.IsNullOrEmpty(bt.ToString()))
+                    if (!string.IsNullOrEmpty(bt))
                     {
                         where += "and [create_time] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
                         where += "and [create_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
@@ -133,8 +133,8 @@ where 1=1  " + where;
             using (var mdb = new mesModel())
             {
                 string where = "";
-                // The date range is used only when bt is non-empty; a null bt throws here.
-                if (!string.IsNullOrEmpty(bt.ToString()))
+                // The date range is used only when bt is non-empty.
+                if (!string.IsNullOrEmpty(bt))
                 {
                     where += "and a.[modify_time] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
                     where += "and a.[modify_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
@@ -210,7 +210,7 @@ where 1=1 and barcode !='' " + where;
         {
             // Unlike the other queries, the SQL is built before the context is opened.
             string where = "";
-            if (!string.IsNullOrEmpty(bt.ToString()))
+            if (!string.IsNullOrEmpty(bt))
             {
                 where += "and a.[modify_time] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
                 where += "and a.[modify_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
@@ -256,8 +256,8 @@ where 1=1 and barcode !='' " + where;
             using (var mdb = new mesModel())
             {
                 string where = "";
-                // Both bounds are inclusive, and a null bt throws.
-                if (!string.IsNullOrEmpty(bt.ToString()))
+                // Both bounds are inclusive.
+                if (!string.IsNullOrEmpty(bt))
                 {
                     where += "and a."+(OneProgram.ProfileName == "ixvodor"?"modify_time": "create_time") +" >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
                     where += "and a."+ (OneProgram.ProfileName == "ixvodor" ? "modify_time" : "create_time") + " <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";

@@ -8,7 +8,7 @@ namespace Warehouse.DAL.SecurityCodeNew
     {
         /// <summary>
         /// The date filter applies only when TestBeginTime is non-empty, and then TestEndTime is
-        /// used as the upper bound. Null Lot, woList or TestBeginTime throws before any query runs.
+        /// used as the upper bound. Null Lot or woList throws before any query runs.
         /// </summary>
         public List<dynamic> SecurityCodeNew( string Lot, List<string> woList, string TestBeginTime, string TestEndTime)
         {
@@ -16,7 +16,7 @@ namespace Warehouse.DAL.SecurityCodeNew
             {
                 string wheres = string.Empty;
                 string wheres1 = string.Empty;
-                if (!string.IsNullOrEmpty(TestBeginTime.ToString()))
+                if (!string.IsNullOrEmpty(TestBeginTime))
                 {
                     wheres = wheres + "and a.create_date >= '" + (Convert.ToString(TestBeginTime) ?? "").Replace("'", "''") + "'";
                     wheres = wheres + "and a.create_date <= '" + (Convert.ToString(TestEndTime) ?? "").Replace("'", "''") + "'";

@@ -21,11 +21,10 @@ namespace Warehouse.DAL.TestDataDetail
                 // Every fragment begins with "and", so it can be appended after "where 1 = 1".
                 string strWhere = "";
                 //测试时间段
-                if (!string.IsNullOrEmpty(bt.ToString()))
+                if (!string.IsNullOrEmpty(bt))
                 {
                     // The time filter is applied only when bt is set, and then et is always used
-                    // as the upper bound too. bt must not be null, because ToString is called on
-                    // it.
+                    // as the upper bound too.
                     strWhere += "and iv.wks_visit_date >= '" + SqlText(Convert.ToString(bt)) + "'";
                     strWhere += "and iv.wks_visit_date <= '" + SqlText(Convert.ToString(et)) + "'";
                 }

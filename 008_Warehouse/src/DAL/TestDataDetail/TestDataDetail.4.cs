@@ -21,7 +21,7 @@ namespace Warehouse.DAL.TestDataDetail
                 string sqlWhere = "";
                 // The lower and upper date bounds are added only when bt is set. et is then used
                 // as given, and both are compared as text literals against wks_visit_date.
-                if (!string.IsNullOrEmpty(bt.ToString()))
+                if (!string.IsNullOrEmpty(bt))
                 {
                     // This fragment has no leading space and relies on the space left after "where
                     // 1=1" in the query.

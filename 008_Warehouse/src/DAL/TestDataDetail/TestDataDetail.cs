@@ -24,7 +24,7 @@ namespace Warehouse.DAL.TestDataDetail
                 List<SqlParameter> parameter = new List<SqlParameter>();
                 // The begin and end bounds are added as a pair and depend only on bt. Both bounds
                 // are inclusive on the test visit time.
-                if (!String.IsNullOrEmpty(bt.ToString()))
+                if (!String.IsNullOrEmpty(bt))
                 {
                     left_sql += " and iv.wks_visit_date >= @bt";
                     left_sql += " and iv.wks_visit_date <= @et";
