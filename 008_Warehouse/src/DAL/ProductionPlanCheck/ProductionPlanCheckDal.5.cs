@@ -18,7 +18,7 @@ namespace Warehouse.DAL.ProductionPlanCheck
             string SqlMonthPlan = string.Empty;
 
             SqlMonthPlan = $"select s.*\r\n" +
-                           $"from (select v.*,row_number() over(partition by v.class order by v.createtime desc) rw\r\n" +
+                           $"from (select v.*,row_number() over(partition by v.class, v.workshop, v.year, v.month order by v.createtime desc) rw\r\n" +
                            $"from [wh].[dbo].[ProductionPlan] v) s\r\n" +
                            $"where s.rw = '1' and s.class = 'day' and s.year = '{Dayyear?.Replace("'", "''")}' and s.month = '{Daymonth?.Replace("'", "''")}' and s.workshop = '{DayWorkshop?.Replace("'", "''")}'";
 
@@ -34,7 +34,7 @@ namespace Warehouse.DAL.ProductionPlanCheck
             string SqlMonthPlan = string.Empty;
 
             SqlMonthPlan = $"select s.*\r\n" +
-                           $"from (select v.*,row_number() over(partition by v.class order by v.createtime desc) rw\r\n" +
+                           $"from (select v.*,row_number() over(partition by v.class, v.workshop, v.year, v.month order by v.createtime desc) rw\r\n" +
                            $"from [wh].[dbo].[ProductionPlan] v) s\r\n" +
                            $"where s.rw = '1' and s.class = 'night' and s.year = '{Nightyear?.Replace("'", "''")}' and s.month = '{Nightmonth?.Replace("'", "''")}' and s.workshop = '{NightWorkshop?.Replace("'", "''")}'";
 

@@ -43,7 +43,7 @@ substring(s.month25,6,len(month25)-charindex('_',month25)) month25,substring(s.m
 substring(s.month27,6,len(month27)-charindex('_',month27)) month27,substring(s.month28,6,len(month28)-charindex('_',month28)) month28,
 substring(s.month29,6,len(month29)-charindex('_',month29)) month29,substring(s.month30,6,len(month30)-charindex('_',month30)) month30,
 substring(s.month31,6,len(month31)-charindex('_',month31)) month31
-from (select v.*,row_number() over(partition by v.class order by v.createtime desc) rw
+from (select v.*,row_number() over(partition by v.class, v.workshop, v.year, v.month order by v.createtime desc) rw
 from [wh].[dbo].[ProductionPlan] v) s
 where s.rw = '1' and s.class = 'day' and s.year = '" + SqlText(MonthYear) + "' and s.month = '"
  + SqlText(MonthMonth) + "' and s.workshop = '" + SqlText(WorkShop) + "'";
