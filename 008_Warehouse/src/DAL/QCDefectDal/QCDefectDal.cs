@@ -26,7 +26,7 @@ namespace Warehouse.DAL.QCDefectDal
 
                     where += String.IsNullOrEmpty(line_id) ? "" : " and d.line_id = " + "'" + Escape(line_id) + "'";
                     where += String.IsNullOrEmpty(dateTime) ? "" : " and CONVERT(varchar(7) ,a.create_date, 120) = " + "'" + Escape(dateTime) + "'";
-                    where += String.IsNullOrEmpty(defectType) ? "" : " and wh.containerno =  " + "'" + Escape(defectType) + "'";
+                    where += String.IsNullOrEmpty(defectType) ? "" : " and e.defect_type_desc =  " + "'" + Escape(defectType) + "'";
 
 
 
