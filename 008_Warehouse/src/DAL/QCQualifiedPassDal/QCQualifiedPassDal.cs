@@ -158,7 +158,7 @@ namespace Warehouse.DAL.QCQualifiedPassDal
                 var eTime = "";
                 if(year == DateTime.Now.Year.ToString())
                 {
-                    eTime = "convert(varchar(8), getdate(), 23) + '01'";
+                    eTime = "DATEADD(M,1,convert(varchar(8), getdate(), 23) + '01')";
                 }
                 else
                 {
@@ -542,22 +542,22 @@ group by case
 					when CONVERT(varchar,a.create_date, 8) >= '22:30' and CONVERT(varchar,a.create_date, 8) < '23:30'  then '22:30'
 
 
-					when CONVERT(varchar,a.create_date, 8) >= '23:30' and CONVERT(varchar,a.create_date, 8) < '00:30'  then '23:30'
+					when CONVERT(varchar,a.create_date, 8) >= '23:30' and CONVERT(varchar,a.create_date, 8) < '24:00'  then '23:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '00:30' and CONVERT(varchar,a.create_date, 8) < '01:30'  then '00:30'
+					when CONVERT(varchar,a.create_date, 8) >= '00:30' and CONVERT(varchar,a.create_date, 8) < '01:30'  then '0:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '01:30' and CONVERT(varchar,a.create_date, 8) < '02:30'  then '01:30'
+					when CONVERT(varchar,a.create_date, 8) >= '01:30' and CONVERT(varchar,a.create_date, 8) < '02:30'  then '1:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '02:30' and CONVERT(varchar,a.create_date, 8) < '03:30'  then '02:30'
+					when CONVERT(varchar,a.create_date, 8) >= '02:30' and CONVERT(varchar,a.create_date, 8) < '03:30'  then '2:30'
 
 
-					when CONVERT(varchar,a.create_date, 8) >= '03:30' and CONVERT(varchar,a.create_date, 8) < '04:30'  then '03:30'
+					when CONVERT(varchar,a.create_date, 8) >= '03:30' and CONVERT(varchar,a.create_date, 8) < '04:30'  then '3:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '04:30' and CONVERT(varchar,a.create_date, 8) < '05:30'  then '04:30'
+					when CONVERT(varchar,a.create_date, 8) >= '04:30' and CONVERT(varchar,a.create_date, 8) < '05:30'  then '4:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '05:30' and CONVERT(varchar,a.create_date, 8) < '06:30'  then '05:30'
+					when CONVERT(varchar,a.create_date, 8) >= '05:30' and CONVERT(varchar,a.create_date, 8) < '06:30'  then '5:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '06:30' and CONVERT(varchar,a.create_date, 8) < '07:30'  then '06:30'";
+					when CONVERT(varchar,a.create_date, 8) >= '06:30' and CONVERT(varchar,a.create_date, 8) < '07:30'  then '6:30'";
 
                         time22 += @"when  CONVERT(varchar,a.wks_visit_date, 8) >= '19:30' and CONVERT(varchar,a.wks_visit_date, 8) < '20:30'  then '19:30'
 
@@ -568,22 +568,22 @@ group by case
 					when CONVERT(varchar,a.wks_visit_date, 8) >= '22:30' and CONVERT(varchar,a.wks_visit_date, 8) < '23:30'  then '22:30'
 
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '23:30' and CONVERT(varchar,a.wks_visit_date, 8) < '00:30'  then '23:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '23:30' and CONVERT(varchar,a.wks_visit_date, 8) < '24:00'  then '23:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '00:30' and CONVERT(varchar,a.wks_visit_date, 8) < '01:30'  then '00:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '00:30' and CONVERT(varchar,a.wks_visit_date, 8) < '01:30'  then '0:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '01:30' and CONVERT(varchar,a.wks_visit_date, 8) < '02:30'  then '01:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '01:30' and CONVERT(varchar,a.wks_visit_date, 8) < '02:30'  then '1:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '02:30' and CONVERT(varchar,a.wks_visit_date, 8) < '03:30'  then '02:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '02:30' and CONVERT(varchar,a.wks_visit_date, 8) < '03:30'  then '2:30'
 
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '03:30' and CONVERT(varchar,a.wks_visit_date, 8) < '04:30'  then '03:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '03:30' and CONVERT(varchar,a.wks_visit_date, 8) < '04:30'  then '3:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '04:30' and CONVERT(varchar,a.wks_visit_date, 8) < '05:30'  then '04:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '04:30' and CONVERT(varchar,a.wks_visit_date, 8) < '05:30'  then '4:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '05:30' and CONVERT(varchar,a.wks_visit_date, 8) < '06:30'  then '05:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '05:30' and CONVERT(varchar,a.wks_visit_date, 8) < '06:30'  then '5:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '06:30' and CONVERT(varchar,a.wks_visit_date, 8) < '7:30'  then '06:30'";
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '06:30' and CONVERT(varchar,a.wks_visit_date, 8) < '7:30'  then '6:30'";
                     }
 
                     var sql = @"	-- 定义时间表
@@ -968,22 +968,22 @@ group by case
 					when CONVERT(varchar,a.create_date, 8) >= '22:30' and CONVERT(varchar,a.create_date, 8) < '23:30'  then '22:30'
 
 
-					when CONVERT(varchar,a.create_date, 8) >= '23:30' and CONVERT(varchar,a.create_date, 8) < '00:30'  then '23:30'
+					when CONVERT(varchar,a.create_date, 8) >= '23:30' and CONVERT(varchar,a.create_date, 8) < '24:00'  then '23:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '00:30' and CONVERT(varchar,a.create_date, 8) < '01:30'  then '00:30'
+					when CONVERT(varchar,a.create_date, 8) >= '00:30' and CONVERT(varchar,a.create_date, 8) < '01:30'  then '0:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '01:30' and CONVERT(varchar,a.create_date, 8) < '02:30'  then '01:30'
+					when CONVERT(varchar,a.create_date, 8) >= '01:30' and CONVERT(varchar,a.create_date, 8) < '02:30'  then '1:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '02:30' and CONVERT(varchar,a.create_date, 8) < '03:30'  then '02:30'
+					when CONVERT(varchar,a.create_date, 8) >= '02:30' and CONVERT(varchar,a.create_date, 8) < '03:30'  then '2:30'
 
 
-					when CONVERT(varchar,a.create_date, 8) >= '03:30' and CONVERT(varchar,a.create_date, 8) < '04:30'  then '03:30'
+					when CONVERT(varchar,a.create_date, 8) >= '03:30' and CONVERT(varchar,a.create_date, 8) < '04:30'  then '3:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '04:30' and CONVERT(varchar,a.create_date, 8) < '05:30'  then '04:30'
+					when CONVERT(varchar,a.create_date, 8) >= '04:30' and CONVERT(varchar,a.create_date, 8) < '05:30'  then '4:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '05:30' and CONVERT(varchar,a.create_date, 8) < '06:30'  then '05:30'
+					when CONVERT(varchar,a.create_date, 8) >= '05:30' and CONVERT(varchar,a.create_date, 8) < '06:30'  then '5:30'
 
-					when CONVERT(varchar,a.create_date, 8) >= '06:30' and CONVERT(varchar,a.create_date, 8) < '07:30'  then '06:30'";
+					when CONVERT(varchar,a.create_date, 8) >= '06:30' and CONVERT(varchar,a.create_date, 8) < '07:30'  then '6:30'";
 
                         time22 += @"when  CONVERT(varchar,a.wks_visit_date, 8) >= '19:30' and CONVERT(varchar,a.wks_visit_date, 8) < '20:30'  then '19:30'
 
@@ -994,22 +994,22 @@ group by case
 					when CONVERT(varchar,a.wks_visit_date, 8) >= '22:30' and CONVERT(varchar,a.wks_visit_date, 8) < '23:30'  then '22:30'
 
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '23:30' and CONVERT(varchar,a.wks_visit_date, 8) < '00:30'  then '23:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '23:30' and CONVERT(varchar,a.wks_visit_date, 8) < '24:00'  then '23:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '00:30' and CONVERT(varchar,a.wks_visit_date, 8) < '01:30'  then '00:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '00:30' and CONVERT(varchar,a.wks_visit_date, 8) < '01:30'  then '0:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '01:30' and CONVERT(varchar,a.wks_visit_date, 8) < '02:30'  then '01:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '01:30' and CONVERT(varchar,a.wks_visit_date, 8) < '02:30'  then '1:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '02:30' and CONVERT(varchar,a.wks_visit_date, 8) < '03:30'  then '02:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '02:30' and CONVERT(varchar,a.wks_visit_date, 8) < '03:30'  then '2:30'
 
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '03:30' and CONVERT(varchar,a.wks_visit_date, 8) < '04:30'  then '03:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '03:30' and CONVERT(varchar,a.wks_visit_date, 8) < '04:30'  then '3:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '04:30' and CONVERT(varchar,a.wks_visit_date, 8) < '05:30'  then '04:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '04:30' and CONVERT(varchar,a.wks_visit_date, 8) < '05:30'  then '4:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '05:30' and CONVERT(varchar,a.wks_visit_date, 8) < '06:30'  then '05:30'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '05:30' and CONVERT(varchar,a.wks_visit_date, 8) < '06:30'  then '5:30'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '06:30' and CONVERT(varchar,a.wks_visit_date, 8) < '7:30'  then '06:30'";
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '06:30' and CONVERT(varchar,a.wks_visit_date, 8) < '7:30'  then '6:30'";
                     }
 
                     var sql = @"	-- 定义时间表
@@ -1181,25 +1181,25 @@ group by case
 
 					when CONVERT(varchar,a.create_date, 8) >= '22:00' and CONVERT(varchar,a.create_date, 8) < '23:00'  then '22:00'
 
-					when CONVERT(varchar,a.create_date, 8) >= '23:00' and CONVERT(varchar,a.create_date, 8) < '00:00'  then '23:00'
+					when CONVERT(varchar,a.create_date, 8) >= '23:00' and CONVERT(varchar,a.create_date, 8) < '24:00'  then '23:00'
 
 
-					when CONVERT(varchar,a.create_date, 8) >= '00:00' and CONVERT(varchar,a.create_date, 8) < '01:00'  then '00:00'
+					when CONVERT(varchar,a.create_date, 8) >= '00:00' and CONVERT(varchar,a.create_date, 8) < '01:00'  then '0:00'
 
-					when CONVERT(varchar,a.create_date, 8) >= '01:00' and CONVERT(varchar,a.create_date, 8) < '02:00'  then '01:00'
+					when CONVERT(varchar,a.create_date, 8) >= '01:00' and CONVERT(varchar,a.create_date, 8) < '02:00'  then '1:00'
 
-					when CONVERT(varchar,a.create_date, 8) >= '02:00' and CONVERT(varchar,a.create_date, 8) < '03:00'  then '02:00'
+					when CONVERT(varchar,a.create_date, 8) >= '02:00' and CONVERT(varchar,a.create_date, 8) < '03:00'  then '2:00'
 
-					when CONVERT(varchar,a.create_date, 8) >= '03:00' and CONVERT(varchar,a.create_date, 8) < '04:00'  then '03:00'
+					when CONVERT(varchar,a.create_date, 8) >= '03:00' and CONVERT(varchar,a.create_date, 8) < '04:00'  then '3:00'
 
 
-					when CONVERT(varchar,a.create_date, 8) >= '04:00' and CONVERT(varchar,a.create_date, 8) < '05:00'  then '04:00'
+					when CONVERT(varchar,a.create_date, 8) >= '04:00' and CONVERT(varchar,a.create_date, 8) < '05:00'  then '4:00'
 
-					when CONVERT(varchar,a.create_date, 8) >= '05:00' and CONVERT(varchar,a.create_date, 8) < '06:00'  then '05:00'
+					when CONVERT(varchar,a.create_date, 8) >= '05:00' and CONVERT(varchar,a.create_date, 8) < '06:00'  then '5:00'
 
-					when CONVERT(varchar,a.create_date, 8) >= '06:00' and CONVERT(varchar,a.create_date, 8) < '07:00'  then '06:00'
+					when CONVERT(varchar,a.create_date, 8) >= '06:00' and CONVERT(varchar,a.create_date, 8) < '07:00'  then '6:00'
 
-					when CONVERT(varchar,a.create_date, 8) >= '07:00' and CONVERT(varchar,a.create_date, 8) < '08:00'  then '07:00'";
+					when CONVERT(varchar,a.create_date, 8) >= '07:00' and CONVERT(varchar,a.create_date, 8) < '08:00'  then '7:00'";
 
                         time22 += @"when  CONVERT(varchar,a.wks_visit_date, 8) >= '20:00' and CONVERT(varchar,a.wks_visit_date, 8) < '21:00'  then '20:00'
 
@@ -1207,25 +1207,25 @@ group by case
 
 					when CONVERT(varchar,a.wks_visit_date, 8) >= '22:00' and CONVERT(varchar,a.wks_visit_date, 8) < '23:00'  then '22:00'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '23:00' and CONVERT(varchar,a.wks_visit_date, 8) < '00:00'  then '23:00'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '23:00' and CONVERT(varchar,a.wks_visit_date, 8) < '24:00'  then '23:00'
 
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '00:00' and CONVERT(varchar,a.wks_visit_date, 8) < '01:00'  then '00:00'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '00:00' and CONVERT(varchar,a.wks_visit_date, 8) < '01:00'  then '0:00'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '01:00' and CONVERT(varchar,a.wks_visit_date, 8) < '02:00'  then '01:00'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '01:00' and CONVERT(varchar,a.wks_visit_date, 8) < '02:00'  then '1:00'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '02:00' and CONVERT(varchar,a.wks_visit_date, 8) < '03:00'  then '02:00'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '02:00' and CONVERT(varchar,a.wks_visit_date, 8) < '03:00'  then '2:00'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '03:00' and CONVERT(varchar,a.wks_visit_date, 8) < '04:00'  then '03:00'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '03:00' and CONVERT(varchar,a.wks_visit_date, 8) < '04:00'  then '3:00'
 
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '04:00' and CONVERT(varchar,a.wks_visit_date, 8) < '05:00'  then '04:00'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '04:00' and CONVERT(varchar,a.wks_visit_date, 8) < '05:00'  then '4:00'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '05:00' and CONVERT(varchar,a.wks_visit_date, 8) < '06:00'  then '05:00'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '05:00' and CONVERT(varchar,a.wks_visit_date, 8) < '06:00'  then '5:00'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '06:00' and CONVERT(varchar,a.wks_visit_date, 8) < '07:00'  then '06:00'
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '06:00' and CONVERT(varchar,a.wks_visit_date, 8) < '07:00'  then '6:00'
 
-					when CONVERT(varchar,a.wks_visit_date, 8) >= '07:00' and CONVERT(varchar,a.wks_visit_date, 8) < '08:00'  then '07:00'";
+					when CONVERT(varchar,a.wks_visit_date, 8) >= '07:00' and CONVERT(varchar,a.wks_visit_date, 8) < '08:00'  then '7:00'";
                     }
 
                     var sql = @"	-- 定义时间表
