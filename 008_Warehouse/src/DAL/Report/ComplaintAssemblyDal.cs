@@ -23,7 +23,7 @@ namespace Warehouse.DAL.Report
                 
                 #region 查询条件
 
-                if (!string.IsNullOrEmpty(Lot.ToString()))
+                if (!string.IsNullOrEmpty(Lot))
                 {
                     strWhere += $" and A.serial_nbr in ({QuoteSerials(Convert.ToString(Lot))})";
                 }
@@ -39,7 +39,7 @@ namespace Warehouse.DAL.Report
                     on A.serial_nbr = C.serial_nbr left join wh.dbo.tcontainerpallet D
                     on A.pallet_nbr = D.palletno left join wh.dbo.tcontainer E
                     on D.containerno = E.containerno left join (
-                    select serial_nbr, part_nbr, lot_nbr,
+                    select serial_nbr, max(part_nbr) as part_nbr, max(lot_nbr) as lot_nbr,
                     max(case when part_type = 'CELL' then part_nbr else null end) as cellPart,
                     max(case when part_type = 'CELL' then descriptions else null end) as cellSuppler,
                     max(case when part_type = 'CELL' then lot_nbr else null end) as cellLot,
@@ -55,7 +55,7 @@ namespace Warehouse.DAL.Report
                     max(case when part_type = 'JBOX' then descriptions else null end) as jboxSuppler
                     from (select a.serial_nbr, a.part_type, a.part_nbr, a.lot_nbr, b.descriptions from mes_main.dbo.trace_componnet_lot a 
 						left join mes_level4_iface.dbo.master_supplier b on a.supplier_code = b.supplier_code) X
-                    group by serial_nbr, part_nbr, lot_nbr) F on A.serial_nbr = F.serial_nbr left join (
+                    group by serial_nbr) F on A.serial_nbr = F.serial_nbr left join (
                     select part_nbr,
 				        max(case attr_code when 'cell_uop' then attr_value end) as cell_uop, -- 单片功率
 				        max(case attr_code when 'cell_eff' then attr_value end) as cell_eff -- 电池效率
