@@ -18,7 +18,7 @@ namespace Warehouse.DAL.Report.ComponentStopDetailsDal
                 {
                     sql = $@"SELECT top 1 b.serial_nbr,a.wks_id,a.wks_visit_date,a.el_grade,a.process_code,a.el_path,b.pallet_nbr,'' container_nbr
                                FROM dbo.oem_assemblies b 
-                               left join mes_level2_iface.dbo.el a on a.serial_nbr=b.serial_nbr
+                               left join mes_level2_iface.dbo.el a on a.serial_nbr=b.serial_nbr and a.process_code='{model.elType?.Replace("'", "''")}'
                                where b.serial_nbr='{model.serial_nbr?.Replace("'", "''")}' order by a.wks_visit_date desc";
                 }
                 else if (model.elSource.ToLower() == "el" && model.elType != "BZHEL")
