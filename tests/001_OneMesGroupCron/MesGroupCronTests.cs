@@ -221,6 +221,38 @@ namespace Tests
         }
 
         [Fact]
+        public void QueryConditionsAreGatheredWhenACellEfficiencyHasNoValue()
+        {
+            AddFactory("cron_f1", mes: "mes_main");
+            using (var mes = Store("mes_main"))
+            {
+                var schema = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "mes_main.sql"));
+                foreach (var sql in schema.Split(";\n").Where(x => x.Contains("`config_mat_attr`"))) Assert.True(mes.Execute(sql).Success, sql);
+                mes.Execute("delete from config_mat_attr where part_nbr like 'CRON-%'");
+                mes.Execute("insert into config_mat_attr (part_nbr, attr_code, attr_value) values ('CRON-C1', 'cell_eff', null), ('CRON-C2', 'cell_eff', '22.5')");
+            }
+            new 生成查询条件_公共();
+            Assert.Contains("\"value\":\"22.5%\"", One.MesGroup.Report.Config.CommonConditions);
+        }
+
+        [Fact]
+        public void ExecutiveKanbanCountsTheWeeksFromTheMondayOfTheFirst()
+        {
+            // The Sunday that ends the week holding the 1st of this month is still in week 1.
+            var first = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            var sunday = first.AddDays((7 - (int)first.DayOfWeek) % 7).AddHours(12);
+            AddFactory("cron_f1", poly: "cron_poly");
+            using (var poly = Store("cron_poly"))
+            {
+                poly.Execute("delete from pallet");
+                poly.Insert(new One.MesFactory.Pallet { Profile = "cron_f1", pallet_nbr = "P1", qty = 30, power_grade = "400", end_stamp = sunday.Stamp() });
+            }
+            new One.MesGroup.Cron.View.高管看板();
+            var file = Column("select file_path from view_result where template = '高管看板'").Single();
+            Assert.Contains("\"week\":[\"1\"]", System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), "\\s", ""));
+        }
+
+        [Fact]
         public void ProductionKanbanSumsPalletsPerDay()
         {
             AddFactory("cron_f1", poly: "cron_poly");
