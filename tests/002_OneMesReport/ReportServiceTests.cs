@@ -65,5 +65,27 @@ namespace Tests
             var rate = Assert.Single(new One.MesReport.Home.Service().FirstPassYield(new DateTime(2031, 7, 2, 8, 0, 0), new DateTime(2031, 7, 2, 9, 0, 0), 0, 0));
             Assert.Equal((1.0, 2.0), (rate.Numerator, rate.Denominator));
         }
+
+        [Fact]
+        public void WorkInProgressAtAStationCountsTheModulesWaitingForIt()
+        {
+            Run("mes_main", "delete from config_workstation where wks_id in ('RT-M10', 'RT-M15')");
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'RT-W%'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'RT-W%'");
+            Run("mes_main", "delete from New_WorkOrder_info where workorder = 'RT-WO'");
+            Run("mes_main", "delete from config_process where process_group_id = 9801");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code, area_code) values ('RT-M10', 'M10', 'RT1'), ('RT-M15', 'M15', 'RT1')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('RT-W1', 'RT-M10', '2031-07-04 09:00'), ('RT-W2', 'RT-M15', '2031-07-04 09:10')");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder, process_idx) values ('RT-W1', 'RT-WO', 1), ('RT-W2', 'RT-WO', 2)");
+            Run("mes_main", "insert into New_WorkOrder_info (workorder, ProcessGroupId) values ('RT-WO', 9801)");
+            Run("mes_main", "insert into config_process (process_group_id, process_code, process_idx) values (9801, 'M10', 1), (9801, 'M15', 2), (9801, 'M45', 3)");
+
+            // RT-W2 passed M15, and RT-W1, past M10, waits for it.
+            using (var report = new 生产在制报表())
+            {
+                var row = (System.Collections.Generic.IDictionary<string, object>)Assert.Single(report.Count("2031-07-04", "2031-07-05", "RT1", null, "M15", null, null, null));
+                Assert.Equal((1L, 1L), (Convert.ToInt64(row["station_nbr"]), Convert.ToInt64(row["going_nbr"])));
+            }
+        }
     }
 }
