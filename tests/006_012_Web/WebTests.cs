@@ -604,6 +604,59 @@ namespace Tests
             finally { await agv.StopAsync(); }
         }
 
+        /// <summary>Creates the tables of db/mes_main.sql that are named.</summary>
+        static void LoadMesTables(params string[] tables)
+        {
+            using (var mes = new Apewer.Source.MySql("127.0.0.1", "mes_main", "one", "one"))
+                foreach (var statement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "mes_main.sql")).Split(";\n").Where(x => tables.Any(t => x.Contains("`" + t + "`")))) Assert.True(mes.Execute(statement).Success, statement);
+        }
+
+        [Fact]
+        public void OpenImportsTheSubBatchesOfAParentSpelledInLowerCase()
+        {
+            AddFactoryWithMes("泉为");
+            LoadMesTables("batches_OriginBatches", "pack_material_lot", "config_workstation", "config_bom_mfg");
+            using (var mes = new Apewer.Source.MySql("127.0.0.1", "mes_main", "one", "one"))
+                Assert.True(mes.Execute("insert into batches_OriginBatches (workorder, part_nbr, orig_batch_nbr, uom) values (@wo, 'M1', @batch, 'PCS')", new { wo = "WA" + P.Id, batch = "PA" + P.Id }).Success);
+            var subBatches = "[{\"BatchNumber\":\"pa" + P.Id + "\",\"SubBatchNumber\":\"SA1" + P.Id + "\",\"Count\":2},{\"BatchNumber\":\"pa" + P.Id + "\",\"SubBatchNumber\":\"SA2" + P.Id + "\",\"Count\":3}]";
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/ImportSubBatch?profile=sylerex", Encoding.UTF8.GetBytes(subBatches), token: WebPrograms.AppToken));
+            using (var mes = new Apewer.Source.MySql("127.0.0.1", "mes_main", "one", "one"))
+                Assert.Equal(new[] { "2", "3" }, mes.Column("select cast(lot_qty as signed) from pack_material_lot where orig_batch_nbr = 'PA" + P.Id + "' order by lot_nbr"));
+        }
+
+        [Fact]
+        public void OpenDeletesASubBatchIssuedTwice()
+        {
+            var profile = "sub" + P.Id;
+            AddFactoryWithMes(profile);
+            LoadMesTables("New_WorkOrder_info", "batches_OriginBatches", "pack_material_lot", "config_workstation", "config_bom");
+            using (var mes = new Apewer.Source.MySql("127.0.0.1", "mes_main", "one", "one"))
+            {
+                Assert.True(mes.Execute("create table if not exists wks_component (workorder varchar(191), lot_nbr varchar(191))").Success);
+                Assert.True(mes.Execute("insert into New_WorkOrder_info (workorder) values (@wo)", new { wo = "WO" + P.Id }).Success);
+            }
+            using (var level4 = new Apewer.Source.MySql("127.0.0.1", "mes_level4_iface", "one", "one"))
+            {
+                foreach (var statement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "mes_level4_iface.sql")).Split(";\n").Where(x => x.Contains("`master_part`"))) Assert.True(level4.Execute(statement).Success, statement);
+                Assert.True(level4.Execute("insert into master_part (bom_part_nbr, part_type, active_flag) values (@code, 'EVA', 1)", new { code = "M" + P.Id }).Success);
+            }
+            var batch = new { WorkOrder = "WO" + P.Id, BatchNumber = "PB" + P.Id, SubBatchNumber = "SB" + P.Id, MaterialCode = "M" + P.Id, Uom = "PCS", Count = 2 };
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddMaterialBatch?profile=" + profile, new { data = batch }, token: WebPrograms.AppToken));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddMaterialBatch?profile=" + profile, new { data = batch }, token: WebPrograms.AppToken));
+            // Unused, it is deleted, and its parent's issued total goes back.
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/DeleteMaterialBatch?profile=" + profile, new { data = batch }, token: WebPrograms.AppToken));
+            using (var mes = new Apewer.Source.MySql("127.0.0.1", "mes_main", "one", "one"))
+                Assert.Equal("0", mes.Cell("select cast(originIssue_qty as signed) from batches_OriginBatches where orig_batch_nbr = 'PB" + P.Id + "'"));
+        }
+
+        [Fact]
+        public void ContractAnswersNoContractForAnUnknownNumber()
+        {
+            var answer = Web.Call(WebPrograms.MesGroup, "Contract/GetContractByNo?contractNo=NO" + P.Id, ticket: P.Ticket);
+            Assert.Equal("ok", (string)answer["status"]);
+            Assert.False(answer["data"]?.HasValues ?? false);
+        }
+
         [Fact]
         public async System.Threading.Tasks.Task TestCallsTheJalvirioErpWithItsSignature()
         {
