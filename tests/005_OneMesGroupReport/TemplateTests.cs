@@ -480,6 +480,114 @@ namespace Tests
         }
 
         [Fact]
+        public void PackCapacityCountsEachModuleUnderItsOwnPowerAndCurrentGear()
+        {
+            Schema("mes_main", "assembly_status", "wo_mfg", "NormalGear", "df_order_type", "df_areas");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from assembly_status where workorder = 'T005-WO8'");
+                db.Execute("delete from wo_mfg where workorder = 'T005-WO8'");
+                db.Execute("delete from NormalGear where WorkOrder = 'T005-WO8'");
+                Assert.True(db.Execute("insert into wo_mfg (workorder, area_code) values ('T005-WO8', 'T005')").Success);
+                Assert.True(db.Execute("insert into NormalGear (WorkOrder, Type, Gear, ManagerData) values ('T005-WO8', 'NormalPowerGear', '545', null), ('T005-WO8', 'NormalPowerGear', '550', null), ('T005-WO8', 'NormalCurrentGear', 'I1', '550'), ('T005-WO8', 'NormalCurrentGear', 'I2', '550')").Success);
+                Assert.True(db.Execute("insert into assembly_status (serial_nbr, workorder, pallet_nbr, power_grade, current_grade, final_grade) values ('T005-K1', 'T005-WO8', 'T005-KP', '550', 'I1', 'A'), ('T005-K2', 'T005-WO8', 'T005-KP', '550', 'I1', 'A'), ('T005-K3', 'T005-WO8', 'T005-KP', '550', 'I2', 'A')").Success);
+            }
+
+            var sheet = Run("包装产能统计", "{\"Profile\":\"" + AddFactory() + "\",\"WorkOrders\":\"T005-WO8\"}");
+
+            var packed = Enumerable.Range(1, sheet.LastRowNum).Select(r => (Cell(sheet, r, "powerGroup"), Cell(sheet, r, "currentGroup"), Cell(sheet, r, "pack_qty")));
+            Assert.Equal(new[] { ("550", "I1", "2"), ("550", "I2", "1") }, packed.OrderBy(x => x.Item2));
+        }
+
+        [Fact]
+        public void FinalPowerTestFiltersByTheCrystalTypeOfTheCells()
+        {
+            Schema("mes_main", "assembly_status", "wo_mfg", "config_products", "trace_componnet_lot", "config_mat_cell_attr", "pack_pallets");
+            Schema("mes_level2_iface", "iv");
+            Schema("mes_level4_iface", "master_supplier");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from assembly_status where serial_nbr like 'T005-X%'");
+                db.Execute("delete from trace_componnet_lot where serial_nbr like 'T005-X%'");
+                db.Execute("delete from config_mat_cell_attr where lot_nbr like 'T005-X%'");
+                db.Execute("delete from mes_level2_iface.iv where serial_nbr like 'T005-X%'");
+                Assert.True(db.Execute("insert into assembly_status (serial_nbr) values ('T005-X1'), ('T005-X2')").Success);
+                Assert.True(db.Execute("insert into mes_level2_iface.iv (serial_nbr, wks_visit_date, pmax) values ('T005-X1', '2031-05-02 09:00:00', 550), ('T005-X2', '2031-05-02 09:10:00', 551)").Success);
+                Assert.True(db.Execute("insert into trace_componnet_lot (serial_nbr, part_type, part_nbr, lot_nbr) values ('T005-X1', 'CELL', 'T005-XN', 'T005-XL1'), ('T005-X2', 'CELL', 'T005-XN', 'T005-XL2')").Success);
+                Assert.True(db.Execute("insert into config_mat_cell_attr (part_nbr, lot_nbr, attr_code, attr_value) values ('T005-XN', 'T005-XL1', 'crys_type', 'N'), ('T005-XN', 'T005-XL2', 'crys_type', 'P')").Success);
+            }
+
+            var sheet = Run("最终功率测试", "{\"Profile\":\"" + AddFactory() + "\",\"Serials\":\"T005-X1,T005-X2\",\"CrysTypes\":\"N\"}");
+
+            Assert.Equal(1, sheet.LastRowNum);
+            Assert.Equal("T005-X1", Cell(sheet, 1, "serial_nbr"));
+        }
+
+        [Fact]
+        public void ProductionCapacityWithoutAreasCountsTheVisitsOfEachStation()
+        {
+            Schema("mes_main", "trace_workstation_visit", "config_workstation", "df_processes", "df_lines", "assembly_status", "wo_mfg", "pack_pallets");
+            Schema("mes_level2_iface", "el", "iv");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from trace_workstation_visit where serial_nbr like 'T005-Y%'");
+                db.Execute("delete from assembly_status where serial_nbr like 'T005-Y%'");
+                db.Execute("delete from wo_mfg where workorder = 'T005-WO6'");
+                db.Execute("delete from config_workstation where wks_id = 'T005-W5'");
+                db.Execute("delete from df_processes where process_code = 'T5PC'");
+                db.Execute("delete from df_lines where line_id = 'T005-L5'");
+                Assert.True(db.Execute("insert into df_processes (process_code, descriptions, active_flag) values ('T5PC', 'T005工序', 1)").Success);
+                Assert.True(db.Execute("insert into df_lines (line_id, descriptions, active_flag, TargetCapacity) values ('T005-L5', 'T005五线', 1, 5)").Success);
+                Assert.True(db.Execute("insert into config_workstation (wks_id, process_code, line_id, active_flag) values ('T005-W5', 'T5PC', 'T005-L5', 1)").Success);
+                Assert.True(db.Execute("insert into wo_mfg (workorder, area_code) values ('T005-WO6', 'T005')").Success);
+                Assert.True(db.Execute("insert into assembly_status (serial_nbr, workorder) values ('T005-Y1', 'T005-WO6'), ('T005-Y2', 'T005-WO6')").Success);
+                Assert.True(db.Execute("insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('T005-Y1', 'T005-W5', '2031-08-01 09:00:00'), ('T005-Y2', 'T005-W5', '2031-08-01 10:00:00')").Success);
+            }
+
+            var sheet = Run("生产产能报表", "{\"Profile\":\"" + AddFactory() + "\",\"BeginTime\":\"2031-08-01\",\"EndTime\":\"2031-08-02\"}");
+
+            var row = Enumerable.Range(1, sheet.LastRowNum).Single(r => Cell(sheet, r, "ProcessName") == "T005工序");
+            Assert.Equal(("T005五线", "2", "5"), (Cell(sheet, row, "Line"), Cell(sheet, row, "TotalNum"), Cell(sheet, row, "TargetNum")));
+        }
+
+        [Fact]
+        public void MakingProductListsAModulePackedAtTheFixedPalletStationOnce()
+        {
+            Schema("mes_auth", "df_user");
+            Schema("mes_main", "assembly_status", "trace_workstation_visit", "config_workstation", "df_areas", "df_processes", "df_shift_type", "ClassesTime", "wo_mfg", "df_serial_status", "qc_visit", "config_finalgrade", "pack_pallets");
+            Schema("mes_level2_iface", "el", "iv", "laminate");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from assembly_status where serial_nbr = 'T005-Z1'");
+                db.Execute("delete from pack_pallets where pallet_nbr = 'T005-ZP'");
+                db.Execute("delete from config_workstation where wks_id = 'T005-P101'");
+                Assert.True(db.Execute("insert into config_workstation (wks_id, process_code, active_flag) values ('T005-P101', 'P101', 1)").Success);
+                Assert.True(db.Execute("insert into pack_pallets (pallet_nbr, wks_id) values ('T005-ZP', 'T005-P101')").Success);
+                Assert.True(db.Execute("insert into assembly_status (serial_nbr, pallet_nbr, pack_date) values ('T005-Z1', 'T005-ZP', '2031-07-01 09:00:00')").Success);
+            }
+
+            var sheet = Run("生产在制报表", "{\"Profile\":\"" + AddFactory() + "\",\"BeginTime\":\"2031-07-01\",\"EndTime\":\"2031-07-02\"}");
+
+            Assert.Single(Enumerable.Range(1, sheet.LastRowNum), r => Cell(sheet, r, "组件序列号") == "T005-Z1");
+        }
+
+        [Fact]
+        public void WorkOrderTransferShowsTheDateOfTheTransfer()
+        {
+            Schema("mes_main", "serial_transwo_log", "assembly_status", "wo_mfg");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from serial_transwo_log where serial_nbr = 'T005-V1'");
+                Assert.True(db.Execute("insert into serial_transwo_log (serial_nbr, original_ex_wo, new_ex_wo, create_date, username) values ('T005-V1', 'T005-WOA', 'T005-WOB', '2031-09-01 10:30:00', 'tester')").Success);
+            }
+
+            var sheet = Run("转工单记录", "{\"Profile\":\"" + AddFactory() + "\",\"Serials\":\"T005-V1\"}");
+
+            Assert.Equal(1, sheet.LastRowNum);
+            Assert.StartsWith("2031-09-01 10:30:00", Cell(sheet, 1, "create_date"));
+        }
+
+        [Fact]
         public void DeliveryNoticeUnderYingliAnswersThatNoValidFactoryIsPicked()
         {
             var json = Path.Combine(Path.GetTempPath(), "t005-yingli.json");
