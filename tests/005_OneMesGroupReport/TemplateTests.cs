@@ -600,5 +600,62 @@ namespace Tests
                 Assert.Equal("没有指定有效的生产基地。", Runner.Instance.Execute(task));
             }
         }
+
+        [Fact]
+        public void PalletReturnListsTheReturnsOfEachFactory()
+        {
+            foreach (var store in new[] { "t005_wms", "t005_wh" })
+                using (var wms = new SqlClient("127.0.0.1", store, "one", "one"))
+                {
+                    foreach (var type in new[] { typeof(WhBackLog), typeof(WhPackPallets) }) Assert.True(string.IsNullOrEmpty(wms.Initialize(type)));
+                    wms.Execute("delete from wh_back_log");
+                }
+            using (var wms = new SqlClient("127.0.0.1", "t005_wms", "one", "one")) Assert.Null(wms.Insert(new WhBackLog { PalletNo = "T005-PL1", BackStamp = Apewer.ClockUtility.Stamp(new DateTime(2031, 7, 1, 9, 0, 0)) }));
+
+            // The second factory has no returns.
+            var sheet = Run("托盘退库报表", "{\"factorykey\":\"" + AddFactory("t005_wms") + "','" + AddFactory("t005_wh") + "\"}");
+
+            Assert.Equal(1, sheet.LastRowNum);
+            Assert.Equal("T005-PL1", Cell(sheet, 1, "托盘号"));
+        }
+
+        [Fact]
+        public void PowerTestCountsTheModulesWithoutAGradeBelowTheLowestGrade()
+        {
+            using (var poly = new SqlClient("127.0.0.1", "t005_poly", "one", "one"))
+            {
+                OneSources.InitMesFactory("t005_poly", poly);
+                foreach (var table in new[] { "iv_hist", "serial", "product" }) poly.Execute("delete from " + table);
+                var stamp = Apewer.ClockUtility.Stamp(new DateTime(2031, 5, 1, 10, 0, 0));
+                Assert.Null(poly.Insert(new One.MesFactory.IvHist { aiid = 1, serial_nbr = "T005-S1", iv_stamp = stamp, iv_create_type = "normal", iv_pmax = 551.2, pmax5 = 550, product_code = "P550" }));
+                Assert.Null(poly.Insert(new One.MesFactory.IvHist { aiid = 2, serial_nbr = "T005-S2", iv_stamp = stamp, iv_create_type = "normal", iv_pmax = 541.3, product_code = "P550" }));
+                // S2 has no power grade.
+                Assert.True(poly.Execute("update iv_hist set pmax5 = null where aiid = 2").Success);
+                foreach (var serial in new[] { "T005-S1", "T005-S2" }) Assert.Null(poly.Insert(new One.MesFactory.Serial { serial_nbr = serial, prd_code = "P550", cell_uop = "10.5W" }));
+                Assert.Null(poly.Insert(new One.MesFactory.Product { prd_code = "P550", prd_desc = "550W", prd_cells = 144, prd_split = 2 }));
+            }
+            var condition = "{\"factorykey\":\"" + AddFactory(poly: "t005_poly") + "\",\"areacode\":\"\",\"linecode\":\"\",\"productcode\":\"P550\",\"begintime\":\"2031-05-01\",\"endtime\":\"2031-05-02\",\"powerrange\":\"5\"}";
+
+            var sheet = Run("功率测试报表", condition);
+
+            Assert.Equal(("2", "1", "1"), (Cell(sheet, 1, "qty"), Cell(sheet, 1, "qty<550"), Cell(sheet, 1, "qty550")));
+        }
+
+        [Fact]
+        public void RawMaterialOtherStockOutShowsTheBatchAndMaterialCodes()
+        {
+            using (var wms = new SqlClient("127.0.0.1", "t005_wms", "one", "one"))
+            {
+                foreach (var type in new[] { typeof(ROtherStockOut), typeof(ROtherStockOutEntry), typeof(ROptions), typeof(RMaterialBatch) }) Assert.True(string.IsNullOrEmpty(wms.Initialize(type)));
+                foreach (var table in new[] { "rm_other_stockout", "rm_other_stockout_entry" }) wms.Execute("delete from " + table);
+                var bill = new ROtherStockOut { bill_no = "T005-OUT1", status = "1" };
+                Assert.Null(wms.Insert(bill));
+                Assert.Null(wms.Insert(new ROtherStockOutEntry { parent_key = bill.Key, batch_no = "T005-B7", material_code = "0107" }));
+            }
+
+            var sheet = Run("原材料其他出库报表", "{\"FactoryId\":[\"" + AddFactory("t005_wms") + "\"]}");
+
+            Assert.Equal(("T005-OUT1", "T005-B7", "0107"), (Cell(sheet, 1, "单据号"), Cell(sheet, 1, "批次号"), Cell(sheet, 1, "物料编码")));
+        }
     }
 }
