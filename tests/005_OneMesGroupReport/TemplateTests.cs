@@ -657,5 +657,29 @@ namespace Tests
 
             Assert.Equal(("T005-OUT1", "T005-B7", "0107"), (Cell(sheet, 1, "单据号"), Cell(sheet, 1, "批次号"), Cell(sheet, 1, "物料编码")));
         }
+
+        [Fact]
+        public void StockInListOfZhuriPutsEachValueUnderItsTitle()
+        {
+            using (var wms = new SqlClient("127.0.0.1", "t005_wms", "one", "one"))
+            {
+                foreach (var type in new[] { typeof(WhApply), typeof(WhPackPallets), typeof(assembly_status), typeof(WhCombine), typeof(WhContainer) }) Assert.True(string.IsNullOrEmpty(wms.Initialize(type)));
+                foreach (var table in new[] { "wh_apply", "wh_pack_pallets", "wh_assembly_status" }) wms.Execute("delete from " + table);
+                var apply = new WhApply { applyId = "T005-AP1" };
+                Assert.Null(wms.Insert(apply));
+                Assert.Null(wms.Insert(new WhPackPallets { pallet_nbr = "T005-P1", applyKey = apply.Key, applyId = "T005-AP1", customerdesc = "客户甲", mod_color = "蓝" }));
+                Assert.Null(wms.Insert(new assembly_status { serial_nbr = "T005-S1", pallet_nbr = "T005-P1", applyId = "T005-AP1" }));
+            }
+            var profile = AddFactory("t005_wms");
+            var poly = new One.MesGroup.Poly.Service();
+            var key = poly.GetFactory(profile).Key;
+            Assert.Null(poly.SetFactoryAlias(key, "瞩日"));
+            try
+            {
+                var sheet = Run("入库清单报表", "{\"factorykey\":\"" + profile + "\"}");
+                Assert.Equal(("蓝", "客户甲"), (Cell(sheet, 1, "电池片颜色"), Cell(sheet, 1, "客户")));
+            }
+            finally { poly.SetFactoryAlias(key, "T005"); }
+        }
     }
 }
