@@ -164,6 +164,7 @@ namespace Tests
             using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one")) Assert.Contains("wh_pack_pallets", wh.TableNames());
             // Changing a factory needs a login.
             Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Poly/SetFactoryAlias?profile=" + P.Profile + "&alias=x")["message"]);
+            Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Poly/GetSourceList")["message"]);
         }
 
         [Fact]
@@ -468,6 +469,7 @@ namespace Tests
             Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/AddOrEditCustomerByCode?code=" + code + "&name=一&country=CN", ticket: P.Ticket));
             Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/AddOrEditCustomerByCode?code=" + code + "&name=二&country=CN", ticket: P.Ticket));
             Assert.Equal("二", (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/GetCustomerByCode?code=" + code, ticket: P.Ticket)).Single()["Name"]);
+            Assert.Empty(Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/GetCustomerByCode?code=N" + code, ticket: P.Ticket)));
         }
 
         [Fact]
@@ -738,6 +740,8 @@ namespace Tests
             Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/AddSupplier?" + Token + "&code=OS" + P.Id + "&name=供应商&status=1"));
             Assert.Equal("供应商", (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/GetSupplier?" + Token + "&code=OS" + P.Id))["supplierName"]);
             Assert.Equal("指定的 Code 已经存在，无法再次添加。", (string)Web.Call(WebPrograms.MesGroup, "oa/AddSupplier?" + Token + "&code=OS" + P.Id + "&name=x")["message"]);
+            // A contract without a remark.
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/AddContract?" + Token + "&contractNo=HT" + P.Id + "&customer=客户"));
 
             // A delivery order's lines go to the factory whose OA code is the contract party and the branch.
             using (var db = OneProgram.GetSource("mes_group")) db.Execute("update _poly_fectory set oa_code = @code where _profile = @profile", new { code = "12_" + P.Id, profile = P.Profile });

@@ -369,5 +369,55 @@ namespace Tests
             var record = Read<LBHLH>("mes_report", "select * from lbhlh where _code = 'LP-01'").Single();
             Assert.Equal(("叠焊机 01", "自动", 55), (record.Name, record.StatusName, record.Yield));
         }
+
+        [Fact]
+        public void StackWelderSyncWalksPastAnEmptyHour()
+        {
+            Use("test");
+            var hour = new DateTime(2031, 1, 1, 10, 0, 0);
+            Run("GalvevexSCADA", "delete from Scada2_LBHLH_Data");
+            Run("mes_report", "delete from lbhlh");
+            // Nothing is read at 11:00.
+            Run("GalvevexSCADA", "insert into Scada2_LBHLH_Data (EquipmentCode, ReadTime, D19300, D26100, D26120) values ('LP-02', @p0, 1, 40, 0), ('LP-02', @p1, 1, 40, 25)", hour.AddMinutes(5), hour.AddMinutes(125));
+
+            new 联鹏叠焊机();
+
+            Assert.Equal(new[] { (10, 40), (12, 25) }, Read<LBHLH>("mes_report", "select * from lbhlh").Select(x => (x.Hour, x.Yield)).OrderBy(x => x).ToArray());
+        }
+
+        [Fact]
+        public void OverlapHourTakesTheLastStoredReadingBeforeAnIdleHour()
+        {
+            Use("telvofen");
+            var hour = Now.Date.AddHours(Now.Hour - 3);
+            Run("eap", "delete from OverWelder");
+            Run("mes_report", "delete from overlap_hourly_yield");
+            // The machine stands still the hour after the first.
+            Run("eap", "insert into OverWelder (Id, EquipmentCode, CreateTime, ProductionRate) values (1, 'OW-01', @p0, 100), (2, 'OW-01', @p1, 130), (3, 'OW-01', @p2, 150), (4, 'OW-01', @p3, 170)", hour.AddMinutes(10), hour.AddMinutes(40), hour.AddMinutes(130), hour.AddMinutes(160));
+
+            new 晶旭叠焊机();
+
+            Assert.Equal(new[] { 130L, 40L }, Read<OverlapHourlyYield>("mes_report", "select * from overlap_hourly_yield order by latest_create_time").Select(x => x.YieldOk).ToArray());
+        }
+
+        [Fact]
+        public void StringerHourTakesTheRunningTimeOfThatHour()
+        {
+            Use("valbenex");
+            var hour = Now.Date.AddHours(Now.Hour - 1);
+            Run("GalvevexSCADA", "delete from FMM_Equipment where Code = 'XD-01'");
+            Run("GalvevexSCADA", "delete from FMM_EquipmentType where Id = 61");
+            Run("GalvevexSCADA", "delete from Scada2_CommonHistoryData where EquipmentCode = 'XD-01'");
+            Run("GalvevexSCADA", "insert into FMM_EquipmentType (Id, Code, Name) values (61, 'XDStringer', '串焊机')");
+            Run("GalvevexSCADA", "insert into FMM_Equipment (Id, Code, Name, EquipmentTypeId) values (62, 'XD-01', '串焊机 01', 61)");
+            // The running time counts on through the shift: 1000 s an hour before, 2800 s now.
+            Run("GalvevexSCADA", "insert into Scada2_CommonHistoryData (EquipmentCode, ReadTime, Address, Data) values ('XD-01', @p0, 'D6068', '1000'), ('XD-01', @p1, 'D6068', '2800')", hour.AddMinutes(-30), hour.AddMinutes(30));
+            Run("mes_report", "delete from device_hourly_info where device_code = 'XD-01'");
+
+            new 每小时信息();
+
+            var info = Read<DeviceHourlyInfo>("mes_report", "select * from device_hourly_info where device_code = 'XD-01'").Single(x => x.Begin == Apewer.ClockUtility.Stamp(hour));
+            Assert.Equal((1800d, 2800d), (info.Running, info.RunningAccum));
+        }
     }
 }
