@@ -419,5 +419,20 @@ namespace Tests
             var info = Read<DeviceHourlyInfo>("mes_report", "select * from device_hourly_info where device_code = 'XD-01'").Single(x => x.Begin == Apewer.ClockUtility.Stamp(hour));
             Assert.Equal((1800d, 2800d), (info.Running, info.RunningAccum));
         }
+
+        [Fact]
+        public void ScannerSyncReadsPastAPageWithoutEquipment()
+        {
+            Use("test");
+            Run("eap", "delete from DataBarcode");
+            Run("mes_level2_iface", "delete from data_barcode");
+            // A whole page (200 rows) without an equipment code, then one scan.
+            Run("eap", "insert into DataBarcode (Id, Barcode1, EquipmentCode, CreateTime) select seq, 'B0', '', @p0 from seq_1_to_200", Now);
+            Run("eap", "insert into DataBarcode (Id, Barcode1, EquipmentCode, CreateTime) values (201, 'KJ-SN1', 'KJ01', @p0)", Now);
+
+            new 装框机扫码枪();
+
+            Assert.Equal("KJ-SN1", Read<DataBarCode>("mes_level2_iface", "select * from data_barcode").Single().Barcode1);
+        }
     }
 }
