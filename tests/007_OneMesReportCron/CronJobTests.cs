@@ -434,5 +434,59 @@ namespace Tests
 
             Assert.Equal("KJ-SN1", Read<DataBarCode>("mes_level2_iface", "select * from data_barcode").Single().Barcode1);
         }
+
+        [Fact]
+        public void DailyDefectsKeepEachArea()
+        {
+            Use("test");
+            var day = Now.AddDays(-1).Date;
+            Run("mes_main", "delete from defects where serial_nbr like 'DA-%'");
+            Run("mes_main", "delete from config_workstation where wks_id like 'DA-%'");
+            Run("mes_main", "delete from config_defect_type where defect_type_id = 9902");
+            Run("mes_main", "delete from config_defect_group where defect_group_id = 9902");
+            Run("mes_main", "delete from df_processes where process_code = 'N60'");
+            Run("mes_main", "insert into config_workstation (wks_id, wks_desc, process_code, area_code, line_id) values ('DA-1', 'N60 一车间', 'N60', '1', '101'), ('DA-2', 'N60 二车间', 'N60', '2', '201')");
+            Run("mes_main", "insert into config_defect_group (defect_group_id, defect_group_desc, active_flag) values (9902, '外观', 1)");
+            Run("mes_main", "insert into config_defect_type (defect_type_id, defect_type_desc, defect_group_id) values (9902, '气泡', 9902)");
+            Run("mes_main", "insert into df_processes (process_code, descriptions) values ('N60', '全检')");
+            Run("mes_main", "insert into defects (serial_nbr, wks_id, defect_type_id, create_date) values ('DA-1', 'DA-1', 9902, @p0), ('DA-2', 'DA-1', 9902, @p0), ('DA-3', 'DA-2', 9902, @p0)", day.AddHours(10));
+            Run("mes_report", "delete from daily_defects_record where _defect_type_desc = '气泡'");
+
+            new 每日各不良数量统计();
+            new 每日各不良数量统计();
+
+            var records = Read<DailyDefectsRecord>("mes_report", "select * from daily_defects_record where _defect_type_desc = '气泡'");
+            Assert.Equal(new[] { ("1", 2L), ("2", 1L) }, records.Select(x => (x.AreaCode, x.Qty)).OrderBy(x => x).ToArray());
+        }
+
+        [Fact]
+        public void EapStatusIsClosedAtTheNextBegin()
+        {
+            Use("test");
+            var begin = Apewer.ClockUtility.Stamp(Now.AddHours(-3));
+            Run("mes_report", "delete from device_status where _store = 'EAP'");
+            // As EapDeviceStatus stores them: no area and no side. Id 0 leaves them to the self-close.
+            Run("mes_report", "insert into device_status (_key, _flag, _store, _factory, _code, _id, _status, _begin, _end) values ('ES-1', 1, 'EAP', 'test', 'ES-01', 0, '1', @p0, 0), ('ES-2', 1, 'EAP', 'test', 'ES-01', 0, '2', @p1, 0)", begin, begin + 600000);
+
+            new EapDeviceStatusClose();
+
+            var statuses = Read<DeviceStatus>("mes_report", "select * from device_status where _store = 'EAP' order by _begin");
+            Assert.Equal(new[] { begin + 600000, 0L }, statuses.Select(x => x.End).ToArray());
+        }
+
+        [Fact]
+        public void OnceARateKeepsOnePlaceholderForAnEmptyPeriod()
+        {
+            Use("test");
+            Run("mes_report", "delete from once_arate_record");
+            Run("mes_level2_iface", "delete from el");
+            Run("mes_level2_iface", "alter table el_hist add column if not exists el_grade varchar(191)");
+            Run("mes_level2_iface", "insert into el (serial_nbr, wks_visit_date) values ('OR-1', @p0)", Now);
+
+            new RunOnceARateAllyear();
+            new RunOnceARateAllyear();
+
+            Assert.Single(Read<OnceARateRecord>("mes_report", "select * from once_arate_record"));
+        }
     }
 }
