@@ -561,6 +561,91 @@ namespace Tests
         }
 
         [Fact]
+        public void StationLotInfoFiltersThePackingStationByShift()
+        {
+            AddWorkOrder();
+            Run("mes_main", "delete from df_shift_type where shift_type in (1, 2)");
+            Run("mes_main", "insert into df_shift_type (shift_type, descriptions) values (1, '白班'), (2, '夜班')");
+            Run("mes_main", "update config_workstation set area_code = 'WT-KA' where wks_id = 'WT-K1'");
+            Run("mes_main", "update pack_pallets set wks_id = 'WT-K1', shift_type = '1' where pallet_nbr = 'WT-P1'");
+
+            var rows = Body(new EveryStationLotInfoController().Station_capacity(JObject.Parse("{ Station: 'P100', WorkShop: 'WT-KA', Banci: '白班', StartDTFlg: 'N', EndDTFlg: 'N' }")));
+            var none = Body(new EveryStationLotInfoController().Station_capacity(JObject.Parse("{ Station: 'P100', WorkShop: 'WT-KA', Banci: '夜班', StartDTFlg: 'N', EndDTFlg: 'N' }")));
+
+            Assert.Equal(new[] { "", "WT-S1", "WT-S2" }, rows.Select(x => (string)x["序列号"]).OrderBy(x => x).ToArray());
+            Assert.Equal("+", (string)Assert.Single(none)["EX"]);
+        }
+
+        [Fact]
+        public void TwoHourCapacityCountsTheVisitsOfTheLastTwoHoursOfTheDay()
+        {
+            Run("mes_main", "delete from config_workstation where wks_id = 'WT-H1'");
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'WT-H%'");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code, area_code) values ('WT-H1', 'M10', 'WT-H')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('WT-H1', 'WT-H1', concat(curdate(), ' 22:10')), ('WT-H2', 'WT-H1', concat(curdate(), ' 23:50'))");
+
+            var rows = new Order().TwohoursHJYLOld("WT-H").Cast<dynamic>().Where(x => Convert.ToInt32(x.焊接) > 0);
+
+            Assert.Equal(new[] { "00", "23" }, rows.Select(x => (string)x.times).OrderBy(x => x).ToArray());
+        }
+
+        [Fact]
+        public void OpenWorkOrdersAreThoseOfTheWorkshopAsked()
+        {
+            AddWorkOrder();
+            Run("mes_main", "update wo_mfg set wo_status = 'O' where workorder = 'WT-WO1'");
+
+            Assert.Equal("WT-WO1", (string)Assert.Single(new Order().QueryOrderInfoByArea("WT1").Cast<dynamic>()).workorder);
+        }
+
+        [Fact]
+        public void ComplaintAssemblyGivesOneRowAModuleWithTheLotsOfItsMaterials()
+        {
+            AddWorkOrder();
+            Run("mes_main", "delete from trace_componnet_lot where serial_nbr like 'WT-S%'");
+            Run("mes_main", "insert into trace_componnet_lot (serial_nbr, part_type, part_nbr, lot_nbr) values ('WT-S1', 'EVA', 'E-1', 'EL-1'), ('WT-S1', 'GLASS', 'G-1', 'GL-1')");
+
+            dynamic row = Assert.Single(new ComplaintAssemblyDal().ComplaintAssembly("WT-S1"));
+
+            Assert.Equal(("EL-1", "GL-1"), ((string)row.evaLot, (string)row.galssLot));
+        }
+
+        [Fact]
+        public void OnceFormingRateFailsAWeldedModuleWithAReworkDefectBesideAnother()
+        {
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'WT-O%'");
+            Run("mes_main", "delete from defects where serial_nbr like 'WT-O%'");
+            Run("mes_main", "delete from wo_mfg where workorder = 'WT-OWO'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'WT-O1'");
+            Run("mes_main", "delete from config_defect_type where defect_type_id in (9701, 9702)");
+            Run("mes_main", "delete from config_defect_group where defect_group_id in (9701, 9702)");
+            Run("mes_main", "insert into wo_mfg (workorder, area_code) values ('WT-OWO', '97')");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code) values ('WT-O1', 'M10')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, schedule_nbr, wks_id, wks_visit_date) values ('WT-O1', 'WT-OWO', 'WT-O1', '2031-07-01 09:00'), ('WT-O2', 'WT-OWO', 'WT-O1', '2031-07-01 10:00')");
+            Run("mes_main", "insert into config_defect_group (defect_group_id, defect_group_desc) values (9701, '叠层返修'), (9702, '外观')");
+            Run("mes_main", "insert into config_defect_type (defect_type_id, defect_group_id) values (9701, 9701), (9702, 9702)");
+            Run("mes_main", "insert into defects (serial_nbr, defect_type_id) values ('WT-O1', 9701), ('WT-O1', 9702)");
+
+            Assert.Equal(50.0, Convert.ToDouble(new Warehouse.DAL.HomeBoard.HomeBoardDal().GetOnceRate("2031-07-01", 97).result));
+        }
+
+        [Fact]
+        public void PeriodCapacityRunningTotalsKeepToTheirWorkshop()
+        {
+            Run("mes_main", "delete from rule_setcapacity");
+            Run("mes_main", "insert into rule_setcapacity (type, value) values ('目标产能', 100), ('焊接', 10), ('其他', 10)");
+            Run("mes_main", "delete from config_workstation where wks_id like 'WT-Q%'");
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'WT-Q%'");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code, area_code) values ('WT-Q1', 'M10', 'WT-QA'), ('WT-Q2', 'M10', 'WT-QB')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('WT-Q1', 'WT-Q1', '2031-03-13 07:00'), ('WT-Q2', 'WT-Q1', '2031-03-13 07:10'), ('WT-Q3', 'WT-Q1', '2031-03-13 09:10'), ('WT-Q4', 'WT-Q2', '2031-03-13 07:20')");
+            var dal = new Warehouse.DAL.PeriodCapacityAnalysisDal.PeriodCapacityAnalysisDal();
+            Func<string, string, double> remaining = (workshop, times) => Convert.ToDouble(dal.QueryInfoLineYL(workshop, null, "M10", "2031-03-13 06:30", "2031-03-13 19:30").Single(x => x.times == times).剩余产量);
+
+            // All workshops: WT-QA's 3rd module leaves 97 of its own 100; a slot without scans still carries WT-QA's 98.
+            Assert.Equal((97.0, 98.0), (remaining("", "8:30~9:30"), remaining("WT-QA", "7:30~8:30")));
+        }
+
+        [Fact]
         public void YieldPer2HAnswersTheRangesAsTheyMakeTheirJson()
         {
             var range = Body(new YieldPer2H().Query("WT1", "WT12", "M10"))["data"]["ranges"][0];
