@@ -64,5 +64,21 @@ namespace One.MesReport.Cron
         {
             return ClockUtility.Lucid(value, date, time, second, millisecond);
         }
+
+        /// <summary>
+        /// The hour of the first reading of a SCADA table at or after the given time, or null when
+        /// there is none.
+        /// </summary>
+        internal static System.DateTime? NextReadingHour(this IDbClient scada, string table, System.DateTime from)
+        {
+            using (var query = scada.Query("select min(ReadTime) from " + table + " where ReadTime >= '" + Lucid(from, true, true, true, true) + "'"))
+            {
+                if (!query.Success) throw new SqlException(query);
+                var min = query.DateTime(0, 0);
+                if (!min) return null;
+                var value = min.Value;
+                return new System.DateTime(value.Year, value.Month, value.Day, value.Hour, 0, 0);
+            }
+        }
     }
 }

@@ -190,13 +190,12 @@ WHERE
                             {
                                 //换算
                                 var cacs = record.ConversionRate.Split('/');
-                                double c1, c2;
                                 // ConversionRate is read as "c1/c2", and the auxiliary quantity is
                                 // main * c2 / c1. Example: "1000/1" with 500 main gives 0.5. A
                                 // value with no '/', a non-numeric part or a zero first part
                                 // leaves the auxiliary quantity equal to the main quantity.
-                                if (cacs.Length > 1 && double.TryParse(cacs[0], out c1) && double.TryParse(cacs[1], out c2) && c1 != 0)
-                                    record.AuxiliaryInventoryNum = record.MainInventoryNum * c2 / c1;
+                                if (record.ConversionRate.IsRate())
+                                    record.AuxiliaryInventoryNum = record.MainInventoryNum * double.Parse(cacs[1]) / double.Parse(cacs[0]);
                                 else
                                     record.AuxiliaryInventoryNum = record.MainInventoryNum;
                             }

@@ -78,7 +78,7 @@ namespace One.MesReport.Cron.Device
                 {
                     //  有一个小时的数据不存在，跳到之后有数据的小时，没有则终止检查。
                     if (Program.CronBreaking) break;
-                    var later = GetNextHour(srcTable, next.AddHours(1));
+                    var later = ScadaDB.NextReadingHour(srcTable, next.AddHours(1));
                     if (later == null) break;
                     next = later.Value.AddHours(-1);
                     continue;
@@ -289,21 +289,6 @@ left join FMM_Equipment c on c.Code = a.EquipmentCode
                     var hour = new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
                     return hour;
                 }
-            }
-        }
-
-        private DateTime? GetNextHour(string srcTable, DateTime from)
-        {
-            var cmd = $"select min(ReadTime) from {srcTable} where ReadTime >= '{from.Lucid(true, true, true, true)}'";
-            using (var q = ScadaDB.Query(cmd))
-            {
-                if (!q.Success)
-                    throw new SqlException(q);
-
-                var value = q.DateTime(0, 0);
-                if (value == null) return null;
-                var time = value.Value;
-                return new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
             }
         }
 

@@ -47,9 +47,9 @@ namespace One.MesReport.Cron.Device
                 int s = Sync(scada, report, s_table, d_table, end);  // 已同步行数。
                 if (s < 1)
                 {
-                    var next = Program.CronBreaking ? default(DateTime) : NextHour(scada, s_table, end.AddHours(1));
-                    if (next == default(DateTime)) break;
-                    end = next.AddHours(-1);
+                    var next = Program.CronBreaking ? null : scada.NextReadingHour(s_table, end.AddHours(1));
+                    if (next == null) break;
+                    end = next.Value.AddHours(-1);
                     continue;
                 }
                 sync_later_hours++;
@@ -229,18 +229,6 @@ left join FMM_Equipment c on c.Code = a.EquipmentCode
                 if (!query.Success) throw new SqlException(query);
                 var min = query.DateTime(0, 0);
                 if (!min) throw new Exception("表 GalvevexSCADA." + srcTable + " 中无数据。");
-                var value = min.Value;
-                return new DateTime(value.Year, value.Month, value.Day, value.Hour, 0, 0, 0);
-            }
-        }
-
-        DateTime NextHour(IDbClient scada, string srcTable, DateTime after)
-        {
-            using (IQuery query = scada.Query("select min(ReadTime) from " + srcTable + " where ReadTime >= '" + after.Lucid() + "'"))
-            {
-                if (!query.Success) throw new SqlException(query);
-                var min = query.DateTime(0, 0);
-                if (!min) return default(DateTime);
                 var value = min.Value;
                 return new DateTime(value.Year, value.Month, value.Day, value.Hour, 0, 0, 0);
             }

@@ -71,9 +71,9 @@ namespace One.MesReport.Cron.Device
                 var aranges = Sync(after);
                 if (aranges < 1)
                 {
-                    var later = Program.CronBreaking ? default(DateTime) : NextHour(after.AddHours(1));
-                    if (later == default(DateTime)) break;
-                    after = later.AddHours(-1);
+                    var later = Program.CronBreaking ? null : ScadaDB.NextReadingHour(SrcTable, after.AddHours(1));
+                    if (later == null) break;
+                    after = later.Value.AddHours(-1);
                     continue;
                 }
                 synced += 1;
@@ -141,18 +141,6 @@ namespace One.MesReport.Cron.Device
                 var min = minR.Value;
                 var res = new DateTime(min.Year, min.Month, min.Day, min.Hour, 0, 0, 0);
                 return res;
-            }
-        }
-
-        private DateTime NextHour(DateTime after)
-        {
-            using (var query = ScadaDB.Query("select min(ReadTime) from " + SrcTable + " where ReadTime >= '" + Extensions.Lucid(after, true, true, true, true) + "'"))
-            {
-                if (!query.Success) throw new SqlException(query);
-                var minR = query.DateTime(0, 0);
-                if (!minR) return default(DateTime);
-                var min = minR.Value;
-                return new DateTime(min.Year, min.Month, min.Day, min.Hour, 0, 0, 0);
             }
         }
 

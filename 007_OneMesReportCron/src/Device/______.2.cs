@@ -62,9 +62,9 @@ namespace One.MesReport.Cron.Device
                 var nextCount = Sync(srcTable, dstTable, current);
                 if (nextCount < 1)
                 {
-                    var later = Program.CronBreaking ? default(DateTime) : NextHour(srcTable, current.AddHours(1));
-                    if (later == default(DateTime)) break;
-                    current = later.AddHours(-1);
+                    var later = Program.CronBreaking ? null : ScadaDB.NextReadingHour(srcTable, current.AddHours(1));
+                    if (later == null) break;
+                    current = later.Value.AddHours(-1);
                     continue;
                 }
 
@@ -93,17 +93,6 @@ namespace One.MesReport.Cron.Device
                 Logger.Write(this, $"已同步前一小时的 {lastCount} 行记录。", lastHour.Lucid(true, true, false, true));
             }
             return false;
-        }
-
-        private DateTime NextHour(string srcTable, DateTime after)
-        {
-            using (var query = (ScadaDB as IDbAdo).Query($"select min(ReadTime) from {srcTable} where ReadTime >= '{after.Lucid(true, true, true, true)}'"))
-            {
-                if (!query.Success) throw new SqlException(query);
-                var min = query.DateTime(0, 0);
-                if (!min) return default(DateTime);
-                return new DateTime(min.Value.Year, min.Value.Month, min.Value.Day, min.Value.Hour, 0, 0);
-            }
         }
 
         private int Sync(string srcTable, string dstTable, DateTime begin)
