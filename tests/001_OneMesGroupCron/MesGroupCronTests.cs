@@ -224,10 +224,9 @@ namespace Tests
         public void QueryConditionsAreGatheredWhenACellEfficiencyHasNoValue()
         {
             AddFactory("cron_f1", mes: "mes_main");
+            TemplateTests.Schema("mes_main", "config_mat_attr");
             using (var mes = Store("mes_main"))
             {
-                var schema = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "mes_main.sql"));
-                foreach (var sql in schema.Split(";\n").Where(x => x.Contains("`config_mat_attr`"))) Assert.True(mes.Execute(sql).Success, sql);
                 mes.Execute("delete from config_mat_attr where part_nbr like 'CRON-%'");
                 mes.Execute("insert into config_mat_attr (part_nbr, attr_code, attr_value) values ('CRON-C1', 'cell_eff', null), ('CRON-C2', 'cell_eff', '22.5')");
             }

@@ -55,7 +55,7 @@ namespace Tests
         }
 
         /// <summary>Creates the tables of a db/ schema file in the store.</summary>
-        static void Schema(string store, params string[] tables)
+        internal static void Schema(string store, params string[] tables)
         {
             var schema = System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", store + ".sql"));
             using (var db = new SqlClient("127.0.0.1", store, "one", "one"))

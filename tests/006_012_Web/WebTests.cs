@@ -606,18 +606,11 @@ namespace Tests
             finally { await agv.StopAsync(); }
         }
 
-        /// <summary>Creates the tables of db/mes_main.sql that are named.</summary>
-        static void LoadMesTables(params string[] tables)
-        {
-            using (var mes = new Apewer.Source.MySql("127.0.0.1", "mes_main", "one", "one"))
-                foreach (var statement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "mes_main.sql")).Split(";\n").Where(x => tables.Any(t => x.Contains("`" + t + "`")))) Assert.True(mes.Execute(statement).Success, statement);
-        }
-
         [Fact]
         public void OpenImportsTheSubBatchesOfAParentSpelledInLowerCase()
         {
             AddFactoryWithMes("泉为");
-            LoadMesTables("batches_OriginBatches", "pack_material_lot", "config_workstation", "config_bom_mfg");
+            TemplateTests.Schema("mes_main", "batches_OriginBatches", "pack_material_lot", "config_workstation", "config_bom_mfg");
             using (var mes = new Apewer.Source.MySql("127.0.0.1", "mes_main", "one", "one"))
                 Assert.True(mes.Execute("insert into batches_OriginBatches (workorder, part_nbr, orig_batch_nbr, uom) values (@wo, 'M1', @batch, 'PCS')", new { wo = "WA" + P.Id, batch = "PA" + P.Id }).Success);
             var subBatches = "[{\"BatchNumber\":\"pa" + P.Id + "\",\"SubBatchNumber\":\"SA1" + P.Id + "\",\"Count\":2},{\"BatchNumber\":\"pa" + P.Id + "\",\"SubBatchNumber\":\"SA2" + P.Id + "\",\"Count\":3}]";
@@ -631,7 +624,8 @@ namespace Tests
         {
             var profile = "sub" + P.Id;
             AddFactoryWithMes(profile);
-            LoadMesTables("New_WorkOrder_info", "batches_OriginBatches", "pack_material_lot", "config_workstation", "config_bom");
+            TemplateTests.Schema("mes_main", "New_WorkOrder_info", "batches_OriginBatches", "pack_material_lot", "config_workstation", "config_bom");
+            TemplateTests.Schema("mes_level4_iface", "master_part");
             using (var mes = new Apewer.Source.MySql("127.0.0.1", "mes_main", "one", "one"))
             {
                 Assert.True(mes.Execute("create table if not exists wks_component (workorder varchar(191), lot_nbr varchar(191))").Success);
@@ -639,7 +633,6 @@ namespace Tests
             }
             using (var level4 = new Apewer.Source.MySql("127.0.0.1", "mes_level4_iface", "one", "one"))
             {
-                foreach (var statement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "mes_level4_iface.sql")).Split(";\n").Where(x => x.Contains("`master_part`"))) Assert.True(level4.Execute(statement).Success, statement);
                 Assert.True(level4.Execute("insert into master_part (bom_part_nbr, part_type, active_flag) values (@code, 'EVA', 1)", new { code = "M" + P.Id }).Success);
             }
             var batch = new { WorkOrder = "WO" + P.Id, BatchNumber = "PB" + P.Id, SubBatchNumber = "SB" + P.Id, MaterialCode = "M" + P.Id, Uom = "PCS", Count = 2 };
