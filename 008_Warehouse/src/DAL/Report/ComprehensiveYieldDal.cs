@@ -70,7 +70,7 @@ namespace Warehouse.DAL.Report
 	
 	select m.area_code,m.process_code,m.hour as hour,
 	--m.qty as fm,n.qty as fz,
-	cast(Convert(decimal(18,2),(n.qty*100)/(m.qty*1)) as varchar) as propor 
+	cast(Convert(decimal(18,2),(n.qty*100.0)/(m.qty*1)) as varchar) as propor 
 	from (
 		SELECT ab.area_code,count(ab.serial_nbr) as qty,ab.hour,ab.process_code from (SELECT  bc.area_code, ba.serial_nbr,
             case
@@ -188,7 +188,7 @@ namespace Warehouse.DAL.Report
 	
 	select m.area_code,m.process_code,m.hour as hour,
 	--m.qty as fm,n.qty as fz,
-	cast(Convert(decimal(18,2),(n.qty*100)/(m.qty*1)) as varchar) as propor 
+	cast(Convert(decimal(18,2),(n.qty*100.0)/(m.qty*1)) as varchar) as propor 
 	from (
 		SELECT ab.area_code,count(ab.serial_nbr) as qty,ab.hour,ab.process_code from (SELECT  bc.area_code, ba.serial_nbr,
             case
