@@ -31,7 +31,7 @@ namespace Warehouse.DAL.Report
                     conString += " and area_code =  '" + area_code.Replace("'", "''") + "'  ";
                 }
 
-                string sqlCount = @"SELECT [wks_id] [wks_desc]
+                string sqlCount = @"SELECT [wks_id], [wks_desc]
                               FROM mes_main.dbo.config_workstation
                               where 1=1 " + conString;
                 return dao.DynamicListFromSql(sqlCount).ToList();
