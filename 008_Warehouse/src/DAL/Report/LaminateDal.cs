@@ -14,16 +14,17 @@ namespace Warehouse.DAL.Report
                 if (!string.IsNullOrEmpty(startTime))
                 {
                     sqlWhere += "and [PhaseTime] >= '" + Convert.ToString(startTime).Replace("'", "''") + "'";
-                    sqlWhere += "and [PhaseTime] <= '" + Convert.ToString(endTime)?.Replace("'", "''") + "'";
+                    if (!string.IsNullOrEmpty(endTime))
+                        sqlWhere += "and [PhaseTime] <= '" + Convert.ToString(endTime)?.Replace("'", "''") + "'";
                 }
                 if (lotNumber != null && lotNumber != "")
                 {
-                    string cells = string.Join("','", lotNumber.Replace("'", "''"));
+                    string cells = string.Join("','", lotNumber.Replace("'", "''").Split(','));
                     sqlWhere += " AND [LotNumber] IN ('" + cells + "')";
                 }
                 if (equipmentCode != null && equipmentCode != "")
                 {
-                    string cells = string.Join("','", equipmentCode.Replace("'", "''"));
+                    string cells = string.Join("','", equipmentCode.Replace("'", "''").Split(','));
                     sqlWhere += " AND [EquipmentCode] IN ('" + cells + "')"; ;
                 }
                 string sql = $@"
