@@ -26,7 +26,8 @@ namespace Warehouse.DAL.Report
                     // ends the query. A quote inside a value is doubled, so O'Neil becomes
                     // O''Neil.
                     sqlwhere = sqlwhere + "and [PhaseTime] >= '" + SqlText(Convert.ToString(startTime)) + "'";
-                    sqlwhere = sqlwhere + "and [PhaseTime] <= '" + SqlText(Convert.ToString(endTime)) + "'";
+                    if (!string.IsNullOrEmpty(endTime))
+                        sqlwhere = sqlwhere + "and [PhaseTime] <= '" + SqlText(Convert.ToString(endTime)) + "'";
                 }
                 if (lotNumber != null && lotNumber != "")
                 {
