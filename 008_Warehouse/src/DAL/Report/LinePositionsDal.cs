@@ -80,9 +80,10 @@ where isnull(a.defect_position, '') <> ''" + where;
                 }
                 var defPos = db.DynamicListFromSql(sql);
                 int count = 0;
-                // MAX over no matching rows still returns one row, holding NULL. In that case the
-                // dynamic assignment to int fails, and the 144 default is not used for it.
-                if (defPos.Count() > 0)
+                // MAX over no matching rows still returns one row, holding NULL. That row also
+                // falls back to the 144 default.
+                object qty = defPos.Count() > 0 ? (object)((dynamic)defPos[0]).cell_qty : null;
+                if (qty != null && !(qty is DBNull))
                 {
                     count = ((dynamic)defPos[0]).cell_qty;
                 }
