@@ -101,9 +101,9 @@ namespace Warehouse.DAL.Report
 
                 string sqlStr = 
 sqlEE +
-"DECLARE @sql_str VARCHAR(8000)\r\n" +
-"DECLARE @sql_col VARCHAR(8000)\r\n" +
-"DECLARE @EE VARCHAR(8000)\r\n" +
+"DECLARE @sql_str VARCHAR(MAX)\r\n" +
+"DECLARE @sql_col VARCHAR(MAX)\r\n" +
+"DECLARE @EE VARCHAR(MAX)\r\n" +
 "SET @EE='';\r\n" +
 "select @EE = @EE+'ISNULL(MAX(CASE wks_visit_date WHEN '''+ wks_visit_date+'''THEN Wks_Nbr END ),0) as ['+wks_visit_date+'过站数],'\r\n " +
 " +'ISNULL(MAX(CASE wks_visit_date WHEN '''+ wks_visit_date+'''THEN Wks_Nbr-Wks_Bad_Nbr END ),0) as ['+wks_visit_date+'良品数],'\r\n " +
