@@ -104,7 +104,7 @@ namespace Warehouse.DAL.Report
 		                select row_number() over(partition by a.serial_nbr order by a.aiid) as number, 
 		                a.serial_nbr,b.defect_type_name from mes_main.dbo.defects a 
 		                inner join mes_main.dbo.config_defect_type b on b.defect_type_id= a.defect_type_id 
-		                inner JOIN mes_main.dbo.config_defect_group c on c.defect_group_id= c.defect_group_id 
+		                inner JOIN mes_main.dbo.config_defect_group c on c.defect_group_id= b.defect_group_id 
 		                where c.defect_group_name='外观不良' and a.serial_nbr in ('"+ result + @"')
 	                ) as h where h.number = 1";
                 var bgsqllost = mesModel.DynamicListFromSql(wgsql);
@@ -112,7 +112,7 @@ namespace Warehouse.DAL.Report
 		                    select row_number() over(partition by a.serial_nbr order by a.aiid) as number, 
 		                    a.serial_nbr,b.defect_type_name from mes_main.dbo.defects a 
 		                    inner join mes_main.dbo.config_defect_type b on b.defect_type_id= a.defect_type_id 
-		                    inner JOIN mes_main.dbo.config_defect_group c on c.defect_group_id= c.defect_group_id
+		                    inner JOIN mes_main.dbo.config_defect_group c on c.defect_group_id= b.defect_group_id
 		                    where c.defect_group_name='EL不良' and a.process_code_desc='HEL' 
 		                    and a.serial_nbr in ('" + result + @"')
 	                    ) as h where h.number = 1";
