@@ -49,7 +49,7 @@ namespace Warehouse.DAL.Report
 						  group by a.area_code,a.power_grade,a.line_id
 						) a
 						left join (
-							select e.area_code,e.line_id,count(a.serial_nbr) totalqty
+							select e.area_code,e.line_id,count(distinct a.serial_nbr) totalqty
 						  from [mes_main].[dbo].[assembly_status] a
 						  left join [mes_level2_iface].[dbo].[iv] b on a.serial_nbr = b.serial_nbr
 						  left join mes_main.dbo.config_workstation e on b.wks_id = e.wks_id
