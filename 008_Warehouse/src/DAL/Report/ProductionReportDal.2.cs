@@ -34,7 +34,7 @@ namespace Warehouse.DAL.Report
             string sql = $@"
 declare @begin DateTime set @begin = '{EscapeLiteral(model.BeginTime)}'
 declare @end DateTime set @end = '{EscapeLiteral(model.EndTime)}'
-declare @areaCode Varchar set @areaCode = '{EscapeLiteral(model.AreaCode)}'
+declare @areaCode Varchar(max) set @areaCode = '{EscapeLiteral(model.AreaCode)}'
 
 select lineName,
        dateStr,
@@ -290,7 +290,7 @@ where 1=1
                               left join mes_main.dbo.assembly_status b
                               on a.workorder = b.workorder
                               left join (select serial_nbr,MAX(a.wks_visit_date) as wksdate from mes_main.dbo.trace_workstation_visit a 
-                              left join mes_main.dbo.config_workstation b
+                              inner join mes_main.dbo.config_workstation b
                               on a.wks_id = b.wks_id and b.process_code = 'M15' where a.wks_visit_date >= '{EscapeLiteral(model.BeginTime)}'and a.wks_visit_date <= '{EscapeLiteral(model.EndTime)}' group by serial_nbr ) c
                               on c.serial_nbr = b.serial_nbr
                               left join [mes_main].[dbo].[df_areas] area
@@ -330,7 +330,7 @@ where 1=1
             string sql = $@"
 declare @begin DateTime set @begin = '{EscapeLiteral(model.BeginTime)}'
 declare @end DateTime set @end = '{EscapeLiteral(model.EndTime)}'
-declare @areaCode Varchar set @areaCode = '{EscapeLiteral(model.AreaCode)}'
+declare @areaCode Varchar(max) set @areaCode = '{EscapeLiteral(model.AreaCode)}'
 
 select lineName,
        dateStr,
