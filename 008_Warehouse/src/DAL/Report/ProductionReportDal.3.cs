@@ -109,6 +109,7 @@ namespace Warehouse.DAL.Report
                         foreach (var line in linedatalist)
                         {
                             var gy = new ZRShiftDailyProductInfo();
+                            fpy = 0;
                             gy.Date = datestr;
                             gy.Line = line.LineName;
                             gy.Shift = shift;
@@ -166,9 +167,8 @@ namespace Warehouse.DAL.Report
                                     process.NGQty = wastqty.Count <= 0 ? 0 : wastqty[0].qty;
                                     process.NGRate = Math.Round(Convert.ToDouble(process.NGQty) * 100 / process.ProQty, 2) + "%";
                                     // The M10 output is kept as the denominator for the FPY below.
-                                    // fpy is set once per work order and is not reset for each
-                                    // line, so a later line whose M10 is 0 reuses the value from
-                                    // an earlier line.
+                                    // fpy is reset for each line, so a line whose M10 is 0 leaves
+                                    // the FPY blank.
                                     fpy = process.ProQty;
                                 }
                                 else if (item == "MEL" && process.ProQty != 0)
@@ -295,7 +295,8 @@ namespace Warehouse.DAL.Report
                             //入挺钢板数量//入栈
                             var ruTinGang_BanSql = @"SELECT count(distinct a.serial_nbr) as qty from mes_main.dbo.assembly_status a
                             inner join mes_main.dbo.trace_workstation_visit b on b.serial_nbr = a.serial_nbr
-                            where workorder='10817426' ";
+                            left join mes_main.dbo.config_workstation d on d.wks_id = b.wks_id
+                            where a.workorder='" + sqlWorkOrder + "' and b.wks_visit_date >='" + datestr + " " + starttime + "' and  b.wks_visit_date <'" + nextdate + " " + endtime + "' " + wksstr;
                             var ruTinGang_BanSqty = context.DynamicListFromSql(ruTinGang_BanSql).ToList();
                             gy.CXZZQty = ruTinGang_BanSqty.Count <= 0 ? 0 : ruTinGang_BanSqty[0].qty;
                             //站综合数
