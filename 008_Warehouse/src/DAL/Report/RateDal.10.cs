@@ -52,7 +52,7 @@ namespace Warehouse.DAL.Report
                     colunms.Add(datatime.ToString("MM-dd"));
                     string startday = datatime.ToString("yyyy-MM-dd");
                     string endday= firstDayOfWeek.AddDays(i+1).ToString("yyyy-MM-dd");   
-                    string sql = @"select aa.area_code,aa.qty as useqty,bb.qty as packqty from( SELECT area_code,count(distinct g.[serial_nbr]) as qty from ( 
+                    string sql = @"select aa.area_code,aa.qty as useqty,isnull(bb.qty,0) as packqty from( SELECT area_code,count(distinct g.[serial_nbr]) as qty from ( 
 					select DISTINCT c.area_code,a.[serial_nbr] 
 					FROM [mes_main].[dbo].[trace_workstation_visit] a
 					--left join mes_main.dbo.wo_mfg b on a.schedule_nbr = b.workorder
