@@ -129,7 +129,7 @@ namespace Warehouse.DAL.Report
                             LEFT JOIN mes_level4_iface.dbo.master_part g on g.bom_part_nbr = f.product_code and g.part_type ='MODULE'
                             where 1=1 " + strWhere;
                 List<dynamic> dt = dao.DynamicListFromSql(sql, null);
-                if (dt != null || dt.Count > 0)
+                if (dt != null && dt.Count > 0)
                 {
                     string strSql = @"SELECT a.serial_nbr,
                             CELL.cell_part_nbr,           	--电池片料号
@@ -241,7 +241,7 @@ namespace Warehouse.DAL.Report
 	                            inner join  mes_main.dbo.assembly_status ass on a.serial_nbr= ass.serial_nbr " + strWhereSub + @"
 	                            LEFT JOIN mes_main.dbo.pack_material_lot b ON a.part_nbr=b.part_nbr AND a.lot_nbr=b.lot_nbr
 	                            LEFT JOIN mes_main.dbo.config_mat_attr c ON  b.part_nbr=c.part_nbr AND c.attr_code='bks_length'
-	                            LEFT JOIN mes_main.dbo.config_mat_attr f ON  b.part_nbr=c.part_nbr AND c.attr_code='bks_thickness'
+	                            LEFT JOIN mes_main.dbo.config_mat_attr f ON  b.part_nbr=f.part_nbr AND f.attr_code='bks_thickness'
 	                            LEFT JOIN mes_level4_iface.dbo.master_supplier s on a.supplier_code = s.supplier_code
 	                            WHERE a.part_type='BKSHEET'
                             ) BK ON A.serial_nbr=BK.serial_nbr
@@ -262,7 +262,7 @@ namespace Warehouse.DAL.Report
 	                            inner join  mes_main.dbo.assembly_status ass on a.serial_nbr= ass.serial_nbr " + strWhereSub + @"
 	                            LEFT JOIN mes_main.dbo.pack_material_lot b ON a.part_nbr=b.part_nbr AND a.lot_nbr=b.lot_nbr
 	                            LEFT JOIN mes_main.dbo.config_mat_attr c ON  b.part_nbr=c.part_nbr AND c.attr_code='glass_size'
-	                            LEFT JOIN mes_main.dbo.config_mat_attr f ON  b.part_nbr=c.part_nbr AND c.attr_code='glass_thickness'
+	                            LEFT JOIN mes_main.dbo.config_mat_attr f ON  b.part_nbr=f.part_nbr AND f.attr_code='glass_thickness'
 	                            LEFT JOIN mes_level4_iface.dbo.master_supplier s on a.supplier_code = s.supplier_code
 	                            WHERE a.part_type='GLASS2'
                             ) GL2 ON A.serial_nbr=GL2.serial_nbr
