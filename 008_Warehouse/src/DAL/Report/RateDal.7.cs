@@ -70,7 +70,7 @@ namespace Warehouse.DAL.Report
                 select A.workorder, A.area_code, G.descriptions, A.create_date, A.finish_time, C.galssSuppler, D.glassSize, C.bksSuppler, D.bkssSize,
 	            C.hulianSuppler, D.hulianSize, C.eva2Suppler, D.eva2Size, C.evaSuppler, D.evaSize, C.cellSuppler, E.cell_size, E.cell_eff,
 	            E.cell_uop, H.source_desc + A.cell_qty featureName, I.pmax, CONVERT(decimal(18,2), E.cell_uop) * (F.cell_qty_desc / 2) theoryPower,
-	            J.pallet_qty, K.*, I.pmax / CONVERT(decimal(18,2), E.cell_uop) * (F.cell_qty_desc / 2) ctm, A.mark
+	            J.pallet_qty, K.*, I.pmax / (CONVERT(decimal(18,2), E.cell_uop) * (F.cell_qty_desc / 2)) ctm, A.mark
 	            from mes_main.dbo.wo_mfg A left join mes_main.dbo.assembly_status B
 	            on A.workorder = B.workorder and A.product_code = B.product_code
 	            left join mes_main.dbo.df_lines G on G.area_code = A.area_code
