@@ -86,8 +86,8 @@ namespace Warehouse.DAL.Report
                             heltotal += item._helqualify;
                         }
                     }
-                    ((IDictionary<string, object>)_temp).Add(endtime.ToString() + "年", (rate / ratenumber).ToString("#0.00") + "%");
-                    ((IDictionary<string, object>)_temp2).Add(endtime.ToString() + "年", Convert.ToDouble((rate / ratenumber).ToString("#0.00")));
+                    ((IDictionary<string, object>)_temp).Add(endtime.ToString() + "年", (ratenumber == 0 ? 0 : rate / ratenumber).ToString("#0.00") + "%");
+                    ((IDictionary<string, object>)_temp2).Add(endtime.ToString() + "年", Convert.ToDouble((ratenumber == 0 ? 0 : rate / ratenumber).ToString("#0.00")));
                     ((IDictionary<string, object>)_temp3).Add(endtime.ToString() + "年", (pass / endtime2).ToString("#.##"));
                     ((IDictionary<string, object>)_temp4).Add(endtime.ToString() + "年", ((pass - heltotal) / endtime2).ToString("#.##"));
                 }
@@ -130,8 +130,8 @@ namespace Warehouse.DAL.Report
                                 rate2++;
                             }
                         }
-                        ((IDictionary<string, object>)_temp).Add(myear.ToString() + "月", (rate / rate2).ToString("#0.00") + "%");
-                        ((IDictionary<string, object>)_temp2).Add(myear.ToString() + "月", Convert.ToDouble((rate / rate2).ToString("#0.00")));
+                        ((IDictionary<string, object>)_temp).Add(myear.ToString() + "月", (rate2 == 0 ? 0 : rate / rate2).ToString("#0.00") + "%");
+                        ((IDictionary<string, object>)_temp2).Add(myear.ToString() + "月", Convert.ToDouble((rate2 == 0 ? 0 : rate / rate2).ToString("#0.00")));
                         ((IDictionary<string, object>)_temp3).Add(myear.ToString() + "月", count);
                         ((IDictionary<string, object>)_temp4).Add(myear.ToString() + "月", count - count2);
                     }
@@ -180,8 +180,8 @@ namespace Warehouse.DAL.Report
                                     ratenumber++;
                                 }
                             }
-                            ((IDictionary<string, object>)_temp).Add(myear.Month.ToString() + "月", (monthrate / ratenumber).ToString("#0.00") + "%");
-                            ((IDictionary<string, object>)_temp2).Add(myear.Month.ToString() + "月", Convert.ToDouble((monthrate / ratenumber).ToString("#0.00")));
+                            ((IDictionary<string, object>)_temp).Add(myear.Month.ToString() + "月", (ratenumber == 0 ? 0 : monthrate / ratenumber).ToString("#0.00") + "%");
+                            ((IDictionary<string, object>)_temp2).Add(myear.Month.ToString() + "月", Convert.ToDouble((ratenumber == 0 ? 0 : monthrate / ratenumber).ToString("#0.00")));
                             ((IDictionary<string, object>)_temp3).Add(myear.Month.ToString() + "月", pass);
                             ((IDictionary<string, object>)_temp4).Add(myear.Month.ToString() + "月", pass - heltotal);
 
