@@ -343,7 +343,7 @@ select pq.shiftCode,
 	   isnull(ai.allInspection, 0) Inspection,
 	   case when (isnull(allData.allNum, 0) = 0 or isnull(helData.helNum, 0) = 0) 
 	        then 0 
-	        else ROUND(CAST((1 - FullInspection * 1.0 / allNum) * (1 - HELBad * 1.0 / HELNum) as float), 4)
+	        else ROUND(CAST((1 - isnull(fi.fullInspection, 0) * 1.0 / allNum) * (1 - isnull(hel.HELBad, 0) * 1.0 / HELNum) as float), 4)
 			end Rate
 from
 (
