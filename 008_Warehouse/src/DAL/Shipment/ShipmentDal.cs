@@ -51,6 +51,8 @@ namespace Warehouse.DAL.Shipment
 
                 Context.ExecuteSqlCommand(str);
 
+                Context.SaveChanges();
+
                 return true;
 
             }
