@@ -164,7 +164,7 @@ select ISNULL(cp.mod_spec_desc, '') modDesc,
        ISNULL(cp.busbar_type_desc, '') busBar,
 	   ISNULL(mp.descriptions, '') jxh,
 	   ISNULL(cma.attr_value, '') leng,
-	   ISNULL(mp.descriptions, '') glass,
+	   ISNULL(mp2.descriptions, '') glass,
 	   asData.workorder,
 	   asData.final_grade
 from mes_main.dbo.assembly_status asData
