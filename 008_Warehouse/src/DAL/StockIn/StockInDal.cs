@@ -98,7 +98,7 @@ namespace Warehouse.DAL.StockIn
             {
                 return mesdb.pack_pallets.Where(a => a.pallet_nbr == Pallet).Update(x => new pack_pallets()
                 {
-                    pallet_status = 3
+                    pallet_status = (byte)Status
                 });
             }
         }
