@@ -22,7 +22,7 @@ namespace Warehouse.DAL.TestDataDetail
                 if (!string.IsNullOrEmpty(bt))
                 {
                     dtsql = dtsql + "and iv.wks_visit_date >= '" + SqlText(Convert.ToString(bt)) + "'";
-                    dtsql = dtsql + "and iv.wks_visit_date <= '" + SqlText(Convert.ToString(et)) + "'";
+                    dtsql = dtsql + (string.IsNullOrEmpty(et) ? "" : "and iv.wks_visit_date <= '" + SqlText(Convert.ToString(et)) + "'");
                 }
                 // Every filter is optional and skipped on null or empty input. These conditions
                 // sit in the outer WHERE after the left joins, so filtering on a joined column
