@@ -28,13 +28,13 @@ namespace Warehouse.DAL.TestDataDetail
                 // with AND.
                 var where0 = "";
                 // The end date is applied only when a start date is given. A start date with an
-                // empty end date compares against an empty string literal.
+                // empty end date leaves the range open at the end.
                 if (!string.IsNullOrEmpty(bt))
                 {
                     // Values are spliced into the SQL text as quoted literals. Quotes are doubled
                     // by EscapeSqlText before the text is added.
                     where0 += "and iv.wks_visit_date >= '" + EscapeSqlText(Convert.ToString(bt)) + "'";
-                    where0 += "and iv.wks_visit_date <= '" + EscapeSqlText(Convert.ToString(et)) + "'";
+                    where0 += string.IsNullOrEmpty(et) ? "" : "and iv.wks_visit_date <= '" + EscapeSqlText(Convert.ToString(et)) + "'";
                 }
 
                 //车间
@@ -156,7 +156,7 @@ left join (
 	,case when grade.attr_code = 'cell_grade' then grade.attr_value end cell_grade/*电池片等级*/
 	,case when type.attr_code = 'cell_type' then type.attr_value end cell_type/*电池片类型*/
 	,case when eff.attr_code = 'cell_eff' then eff.attr_value end cell_eff/*电池片效率档*/
-	,case when lotsize.attr_code = 'cell_size' then cmc.attr_value end cell_size/*片源规格*/
+	,case when lotsize.attr_code = 'cell_size' then lotsize.attr_value end cell_size/*片源规格*/
 	--,case when iv.pmax <>0 AND csize.attr_valuecode IS NOT NULL AND eff.attr_valuecode IS NOT NULL THEN
 	 --  CONVERT(varchar(100),round((1-(iv.pmax/(cast(csize.attr_valuecode as float)*cast(eff.attr_valuecode as float)*prod.cell_qty/2*10)))*100,3))+'%'
      --  else
@@ -170,7 +170,7 @@ left join (
    --    cast(loteff.attr_valuecode as float)*prod.cell_qty/2*10 END as blost
 		 , CASE WHEN loteff.attr_value IS NOT NULL AND ISNUMERIC(loteff.attr_value) = 1
 		   THEN
-                case when charindex('半片',prod.process_type_desc) >1
+                case when charindex('半片',prod.process_type_desc) >0
 			then cast(CONVERT(numeric(18,2),ROUND(CONVERT(numeric(18,2),ISNULL(wm.cell_qty, 0)/2)* cast(
 		  case when right(loteff.attr_value,1)='W' THEN left(loteff.attr_value,LEN(loteff.attr_value)-1) 
 		  else loteff.attr_value
@@ -201,7 +201,7 @@ left join (
   --      END fff /*投入产出比*/
 		  ,CASE WHEN loteff.attr_value IS NOT NULL AND ISNUMERIC(loteff.attr_value) = 1
 		   THEN
-                case when charindex('半片',prod.process_type_desc) >1
+                case when charindex('半片',prod.process_type_desc) >0
 		then isnull(cast(iv.[pmax]/NULLIF(cast(CONVERT(numeric(18,2),cast(ISNULL(wm.cell_qty, 0)/2 as float))* cast(
 			case when right(loteff.attr_value,1)='W' THEN left(loteff.attr_value,LEN(loteff.attr_value)-1) 
 		  else loteff.attr_value
@@ -217,7 +217,7 @@ left join (
         END fff /*投入产出比*/
 	   ,CASE WHEN loteff.attr_value IS NOT NULL AND ISNUMERIC(loteff.attr_value) = 1
 		   THEN
-                case when charindex('半片',prod.process_type_desc) >1
+                case when charindex('半片',prod.process_type_desc) >0
 		then isnull(cast(cast(1- cast(iv.[pmax]/NULLIF(cast(CONVERT(numeric(18,2),cast(ISNULL(wm.cell_qty, 0)/2 as float))* cast(
 			case when right(loteff.attr_value,1)='W' THEN left(loteff.attr_value,LEN(loteff.attr_value)-1)
 		  else loteff.attr_value
@@ -233,7 +233,7 @@ left join (
         END  lost /*封装损失*/
 		,CASE WHEN loteff.attr_value IS NOT NULL AND ISNUMERIC(loteff.attr_value) = 1
 		   THEN
-                case when charindex('半片',prod.process_type_desc) >1
+                case when charindex('半片',prod.process_type_desc) >0
 		then isnull(cast(cast(NULLIF(cast(CONVERT(numeric(18,2),cast(ISNULL(wm.cell_qty, 0)/2 as float))* cast(
 			case when right(loteff.attr_value,1)='W' THEN left(loteff.attr_value,LEN(loteff.attr_value)-1) 
 		  else loteff.attr_value
