@@ -268,7 +268,7 @@ namespace Warehouse.DAL.WOFinsihStatus
                              ") e on e.workorder = a.workorder\r\n" +
                              "-- 追加入库数量\r\n" +
                              "left join ( select SUM(a.pallet_qty) as packqty,a.workorder from mes_main.dbo.pack_pallets a\r\n" +
-                             "left join(select b.palletno from (select MAX(id) as id from wh.dbo.tstockinlog where status in('2', '3', '4') group by id) ids left join wh.dbo.tstockinlog b on b.id = ids.id  ) pallets\r\n" +
+                             "inner join(select b.palletno from (select MAX(id) as id from wh.dbo.tstockinlog where status in('2', '3', '4') group by palletno) ids left join wh.dbo.tstockinlog b on b.id = ids.id  ) pallets\r\n" +
                              " on a.pallet_nbr = pallets.palletno\r\n" +
                              "where 1=1 " + conditionForWo + "\r\n" +
                              "group by a.workorder) f on f.workorder = a.workorder";
@@ -753,7 +753,7 @@ left join mes_main.dbo.assembly_status b on a.pallet_nbr = b.pallet_nbr
 left join mes_main.dbo.df_pallet_status c on a.pallet_status = c.pallet_status
 left join mes_main.dbo.config_workstation d on a.wks_id = d.wks_id
 left join mes_level2_iface.dbo.iv e on b.serial_nbr = e.serial_nbr
-left join (select TOP 1  * from  trace_componnet_lot where part_type='CELL' ORDER BY wks_visit_date DESC) f on b.serial_nbr = f.serial_nbr
+left join trace_componnet_lot f on f.aiid = (select TOP 1 t.aiid from trace_componnet_lot t where t.part_type='CELL' and t.serial_nbr = b.serial_nbr ORDER BY t.wks_visit_date DESC)
 left join (select * from mes_main.dbo.config_mat_attr where attr_code='cell_eff') g on f.part_nbr = g.part_nbr--母批属性表
 left join (select * from mes_main.dbo.config_mat_cell_attr where attr_code='cell_eff') h on f.lot_nbr = h.lot_nbr
 where 1=1
