@@ -28,7 +28,7 @@ namespace Warehouse.DAL.WOprocess
 								select a.workorder as wo,c.descriptions as areas,'P100' as process_code, '包装' as site, a.count as module, 1000 as process_idx
                 from (
                     select workorder, count(*) as count from mes_main.dbo.assembly_status
-                    where  (pallet_nbr is not null or pallet_nbr != '') and workorder IN ('" + wolist + @"')
+                    where  (pallet_nbr is not null and pallet_nbr != '') and workorder IN ('" + wolist + @"')
                     group by workorder
                 ) a
                 left join mes_main.dbo.wo_mfg b on b.workorder = a.workorder
