@@ -88,7 +88,7 @@ SELECT kw.locationname,ck.name,ck.type,lot.pallet,LCL.containerno,LCL.createuser
   left join [wh].[dbo].[treturnstocklog] lot
   on kw.id =lot.storagelocationid
   left join [wh].[dbo].[tcontainerpallet] LCL
-  on lot.id =LCL.id
+  on lot.pallet =LCL.palletno
   WHERE 1=1" + whereStr;
                 return base_hbk.DynamicListFromSql(sqlStr).ToList();
             }
