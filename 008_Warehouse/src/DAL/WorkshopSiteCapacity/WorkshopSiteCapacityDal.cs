@@ -368,7 +368,7 @@ namespace Warehouse.DAL.WorkshopSiteCapacity
                 timearr mt = new timearr { timestr = ks + "-" + js, startime = Convert.ToInt32(ks), endtime = Convert.ToInt32(js) > Convert.ToInt32(ks) ? Convert.ToInt32(js) : Convert.ToInt32(js) + 24 };
                 timelist.Add(mt);
             }
-            while (EndTime != StartTime);
+            while (StartTime < EndTime);
 
             List<Dictionary<string, object>> dicarr = new List<Dictionary<string, object>> { };
             if (res.Count != 0)
@@ -640,7 +640,8 @@ namespace Warehouse.DAL.WorkshopSiteCapacity
                     GROUP BY area.area_code,line_id,groupid, lineName,area.descriptions
                     order by area.area_code,line_id,groupid, lineName,area.descriptions";
 
-                sql = string.Format(sqllist, sqlWhere, beginTime, (para.TestTimeBegin.ToString()), interval, sqlWhere, beginTime, (para.TestTimeBegin.ToString()), interval, sqlWhere, beginTime, (para.TestTimeBegin.ToString()), interval, sqlDate, sqlArea, SqlText(working));
+                string commentBegin = Convert.ToString(para.TestTimeBegin.ToString()).Replace("\r", " ").Replace("\n", " ");
+                sql = string.Format(sqllist, sqlWhere, beginTime, commentBegin, interval, sqlWhere, beginTime, commentBegin, interval, sqlWhere, beginTime, commentBegin, interval, sqlDate, sqlArea, SqlText(working));
 
                 var r = db.DynamicListFromSql(sql);
                 return r.ToList();
