@@ -102,7 +102,18 @@ namespace Warehouse.WebApi
         [HttpGet]
         [Route("api/account/addAppMenuBlocked")]
         public IHttpActionResult AddAppMenuBlocked(string path) {
+            var jwt = CurrentJwt();
+            if (!jwt) {
+                return Fail("401", "未登录");
+            }
             using (var service = new Service()) {
+                var mesUser = service.GetMesUser(jwt.User);
+                if (mesUser == null) {
+                    return Fail("401", "当前账号无效。");
+                }
+                if (jwt.User != "mesadmin") {
+                    return Fail("403", "拒绝访问。");
+                }
                 service.AddAppMenuBlocked(path);
                 return ListAppMenuBlocked();
             }
@@ -120,7 +131,18 @@ namespace Warehouse.WebApi
         [HttpGet]
         [Route("api/account/deleteAppMenuBlocked")]
         public IHttpActionResult DeleteAppMenuBlock(string path) {
+            var jwt = CurrentJwt();
+            if (!jwt) {
+                return Fail("401", "未登录");
+            }
             using (var service = new Service()) {
+                var mesUser = service.GetMesUser(jwt.User);
+                if (mesUser == null) {
+                    return Fail("401", "当前账号无效。");
+                }
+                if (jwt.User != "mesadmin") {
+                    return Fail("403", "拒绝访问。");
+                }
                 service.DeleteAppMenuBlocked(path);
                 return ListAppMenuBlocked();
             }
