@@ -26,12 +26,12 @@ namespace Warehouse.WebApi
                     {
                         var obj = new
                         {
-                            serial_nbr = x.serial_nbr.ToString() ?? "-",
-                            workorder = x.workorder.ToString() ?? "-",
-                            create_date = x.create_date.ToString() ?? "-",
-                            op_id = x.op_id.ToString() ?? "-",
-                            pc_id = x.pc_id.ToString() ?? "-",
-                            Reason = x.Reason.ToString() ?? "-"
+                            serial_nbr = x.serial_nbr?.ToString() ?? "-",
+                            workorder = x.workorder?.ToString() ?? "-",
+                            create_date = x.create_date?.ToString() ?? "-",
+                            op_id = x.op_id?.ToString() ?? "-",
+                            pc_id = x.pc_id?.ToString() ?? "-",
+                            Reason = x.Reason?.ToString() ?? "-"
                         };
                         l.Add(obj);
                     });
