@@ -53,9 +53,8 @@ namespace Warehouse.WebApi
             {
                 // rkbf is the stocked share: the rkNumber/totalNumber ratio is rounded to four
                 // decimals before scaling, so the string keeps at most two decimals, e.g. 37/120 =
-                // 0.30833… rounds to 0.3083 and becomes "30.83%". A zero totalNumber makes the
-                // decimal division throw DivideByZeroException, which fails the whole request
-                // rather than the single row.
+                // 0.30833… rounds to 0.3083 and becomes "30.83%". A zero totalNumber gives
+                // "0%" for that row without dividing.
                 newlist.Add(new
                 {
                     areaName = item.areaName,
@@ -65,7 +64,7 @@ namespace Warehouse.WebApi
                     plan_qty = item.plan_qty,
                     totalNumber = item.totalNumber,
                     rkNumber = item.rkNumber,
-                    rkbf = Math.Round(Apewer.NumberUtility.Decimal(item.rkNumber)/Apewer.NumberUtility.Decimal(item.totalNumber),4)*100+"%",
+                    rkbf = Apewer.NumberUtility.Decimal(item.totalNumber) == 0 ? "0%" : Math.Round(Apewer.NumberUtility.Decimal(item.rkNumber)/Apewer.NumberUtility.Decimal(item.totalNumber),4)*100+"%",
                     tmbfNumber = item.tmbfNumber,
                     zjbfNumber = item.zjbfNumber,
                     smNumber = item.smNumber,
