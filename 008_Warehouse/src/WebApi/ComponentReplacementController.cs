@@ -152,8 +152,9 @@ namespace Warehouse.WebApi
             }
             catch (Exception ex)
             {
+                Apewer.Logger.Write(GetType().Name, ex.ToString());
+                return new HttpResponseMessage(HttpStatusCode.InternalServerError);
             }
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
         }
     }
 }
