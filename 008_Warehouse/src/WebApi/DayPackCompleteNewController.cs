@@ -29,16 +29,15 @@ namespace Warehouse.WebApi
                 List<object> C = new List<object>();
                 // Each row is read dynamically by column name (descriptions, workorder,
                 // sale_order, number, pack, prop); a missing column throws at runtime and is
-                // returned through Failure. The ?? "-" only applies if ToString itself returns
-                // null; a null column value throws before that.
+                // returned through Failure. A null column value falls back to "-".
                 A.ForEach((dynamic r) => C.Add(new
                 {
-                    workshop = r.descriptions.ToString() ?? "-",
-                    workorder = r.workorder.ToString() ?? "-",
-                    sales = r.sale_order.ToString() ?? "-",
-                    number = r.number.ToString() ?? "-",
-                    pack = r.pack.ToString() ?? "-",
-                    prop = r.prop.ToString() ?? "-"
+                    workshop = r.descriptions?.ToString() ?? "-",
+                    workorder = r.workorder?.ToString() ?? "-",
+                    sales = r.sale_order?.ToString() ?? "-",
+                    number = r.number?.ToString() ?? "-",
+                    pack = r.pack?.ToString() ?? "-",
+                    prop = r.prop?.ToString() ?? "-"
                 }));
                 return Success(new
                 {
@@ -118,19 +117,19 @@ namespace Warehouse.WebApi
                     int number2 = sheet1.LastRowNum + 1;
                     row1 = sheet1.CreateRow(number2);
 
-                    row1.CreateCell(0).SetCellValue(f.descriptions.ToString());
+                    row1.CreateCell(0).SetCellValue(f.descriptions?.ToString() ?? "-");
                     row1.GetCell(0).CellStyle = style4;
-                    row1.CreateCell(1).SetCellValue(f.workorder.ToString());
+                    row1.CreateCell(1).SetCellValue(f.workorder?.ToString() ?? "-");
                     row1.GetCell(1).CellStyle = style4;
-                    row1.CreateCell(2).SetCellValue(f.sale_order.ToString());
+                    row1.CreateCell(2).SetCellValue(f.sale_order?.ToString() ?? "-");
                     row1.GetCell(2).CellStyle = style4;
                     // Quantities and the rate are written as text, not numbers, so Excel will not
                     // sum or sort them numerically.
-                    row1.CreateCell(3).SetCellValue(f.number.ToString());
+                    row1.CreateCell(3).SetCellValue(f.number?.ToString() ?? "-");
                     row1.GetCell(3).CellStyle = style4;
-                    row1.CreateCell(4).SetCellValue(f.pack.ToString());
+                    row1.CreateCell(4).SetCellValue(f.pack?.ToString() ?? "-");
                     row1.GetCell(4).CellStyle = style4;
-                    row1.CreateCell(5).SetCellValue(f.prop.ToString());
+                    row1.CreateCell(5).SetCellValue(f.prop?.ToString() ?? "-");
                     row1.GetCell(5).CellStyle = style4;
                 }
                 MemoryStream ms = new MemoryStream();
