@@ -100,10 +100,10 @@ namespace Warehouse.WebApi.DeviceReport
                 d.ClassifiedWarnings,
                 d.ClassifiedFaults,
                 d.ClassifiedStops,
-                ShareWarning = d.ShareWarnings / warningSum,
-                ShareFault = d.ShareFaults / faultSum,
-                ShareStop = d.ShareStops / stopSum,
-                ShareTotal = (d.ShareWarnings + d.ShareFaults + d.ShareStops) / totalSum,
+                ShareWarning = warningSum == 0 ? 0 : d.ShareWarnings / warningSum,
+                ShareFault = faultSum == 0 ? 0 : d.ShareFaults / faultSum,
+                ShareStop = stopSum == 0 ? 0 : d.ShareStops / stopSum,
+                ShareTotal = totalSum == 0 ? 0 : (d.ShareWarnings + d.ShareFaults + d.ShareStops) / totalSum,
             });
             return ActionResult.AddResult(result);
         }
