@@ -28,7 +28,7 @@ namespace Warehouse.WebApi.DeviceReport
                 var faultRate = _laminatorDal.GetLaminatorReport(model);
                 var wksList = model.WksIdList.ToList();
                 var data = _laminatorDal.GetLaminatorWKsReport(model);
-                string[] Wks = new string[10];
+                string[] Wks = new string[data.Count];
                 for (int i = 0; i < data.Count; i++)
                 {
                     Wks[i] = data[i].scanner_id;
