@@ -117,6 +117,14 @@ namespace Warehouse.WebApi
             string content = Convert.ToString(para.container);
             //根据柜号查询对应的托盘号
             List<Object> userList = LCLMSDalobj.QueryPalletinfoAndStockInfo(content);
+            if (userList == null)
+            {
+                return Json(new
+                {
+                    msg = "fail",
+                    ds = "柜号不正确",
+                });
+            }
             List<int> stockid = new List<int>();
             foreach (dynamic item in userList)
             {
