@@ -81,9 +81,12 @@ namespace Warehouse.WebApi
                         continue;
                     }
                     // Strips '-', '*' and lowercase 'x'. For example, " A-12* " becomes "A12",
-                    // giving row "A" and column 12. An empty result makes Substring throw, and the
-                    // message is returned in ErrorInfo.
+                    // giving row "A" and column 12. An empty result is skipped.
                     string val = s.Trim().Replace("-", "").Trim().Replace("*", "").Trim().Replace("x", "");
+                    if (string.IsNullOrWhiteSpace(val))
+                    {
+                        continue;
+                    }
                     string h = val.Substring(0, 1);
 
                     int p = 0;
@@ -195,6 +198,10 @@ namespace Warehouse.WebApi
                     string val = s.Trim().Replace("-", "");
                     val = val.Trim().Replace("*", "");
                     val = val.Trim().Replace("x", "");
+                    if (string.IsNullOrWhiteSpace(val))
+                    {
+                        continue;
+                    }
                     string h = val.Substring(0, 1);
 
                     int p = 0;
