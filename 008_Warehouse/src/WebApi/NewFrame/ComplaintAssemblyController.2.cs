@@ -166,6 +166,7 @@ namespace Warehouse.WebApi.NewFrame
             }
             catch (System.Exception)
             {
+                return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
             }
             return new HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
         }
