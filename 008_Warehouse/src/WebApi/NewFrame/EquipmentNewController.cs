@@ -36,13 +36,13 @@ namespace Warehouse.WebApi.NewFrame
                     x => link.Add(
                     new
                     {
-                        pno = x.EquipmentCode.ToString() ?? "-",
-                        pnn = x.wks_desc.ToString() ?? "-",
-                        pnp = x.AlarmCode.ToString() ?? "-",
-                        pnm = x.Name.ToString() ?? "-",
-                        pnr = x.AlarmTime.ToString() ?? "-",
-                        pnq = x.HandleTime.ToString() ?? "-",
-                        pns = x.Handled.ToString() ?? "-"
+                        pno = x.EquipmentCode?.ToString() ?? "-",
+                        pnn = x.wks_desc?.ToString() ?? "-",
+                        pnp = x.AlarmCode?.ToString() ?? "-",
+                        pnm = x.Name?.ToString() ?? "-",
+                        pnr = x.AlarmTime?.ToString() ?? "-",
+                        pnq = x.HandleTime?.ToString() ?? "-",
+                        pns = x.Handled?.ToString() ?? "-"
                     }
                     ));
                 }
@@ -53,13 +53,13 @@ namespace Warehouse.WebApi.NewFrame
                     x => link.Add(
                     new
                     {
-                        pno = x.Code.ToString() ?? "-",
-                        pnn = x.EquipmentName.ToString() ?? "-",
-                        pnp = x.AlarmCode.ToString() ?? "-",
-                        pnm = x.AlarmName.ToString() ?? "-",
-                        pnr = x.AlarmTime.ToString() ?? "-",
-                        pnq = x.HandleTime.ToString() ?? "-",
-                        pns = x.Handle.ToString() ?? "-"
+                        pno = x.Code?.ToString() ?? "-",
+                        pnn = x.EquipmentName?.ToString() ?? "-",
+                        pnp = x.AlarmCode?.ToString() ?? "-",
+                        pnm = x.AlarmName?.ToString() ?? "-",
+                        pnr = x.AlarmTime?.ToString() ?? "-",
+                        pnq = x.HandleTime?.ToString() ?? "-",
+                        pns = x.Handle?.ToString() ?? "-"
                     }
                     ));
                 }
