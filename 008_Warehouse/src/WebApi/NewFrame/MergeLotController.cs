@@ -111,7 +111,7 @@ namespace Warehouse.WebApi.NewFrame
 
                 var res = DT.Mergelot(model.MainBatch, model.PassiveBatch, model.TestTimeBegin, model.TestTimeEnd, model.WorkOrder, model.MaterialType);
                 // The whole result is materialised before rows are written, and each field is read
-                // dynamically, so a missing or null column fails at ToString and ends in the 204
+                // dynamically, so a missing or null column fails at ToString and ends in the 500
                 // response.
                 List<dynamic> list = res.ToList();
                 //遍历匹配的结果
@@ -163,13 +163,14 @@ namespace Warehouse.WebApi.NewFrame
                 };
                 return result;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Logger.Write(GetType().Name, ex.ToString());
+                return new HttpResponseMessage(HttpStatusCode.InternalServerError);
             }
 
-            // Any failure while building the workbook ends here and yields 204 with no body rather
-            // than an error, so callers cannot tell a failure from an empty result.
+            // Failures while building the workbook are logged and answered with 500 above; this
+            // 204 with no body is only a fallback.
             return new HttpResponseMessage(HttpStatusCode.NoContent); ;
         }
 
