@@ -33,7 +33,7 @@ namespace Warehouse.WebApi.NewFrame
             string SerialNums = string.Empty;
 
 
-            if (SerialNum == "")
+            if (string.IsNullOrEmpty(SerialNum))
             {
                 SerialNums = "";
             }
@@ -77,7 +77,7 @@ namespace Warehouse.WebApi.NewFrame
             string SerialNums = string.Empty;
             string lineno = model.AreaCode;
 
-            if (SerialNum == "")
+            if (string.IsNullOrEmpty(SerialNum))
             {
                 SerialNums = "";
             }
@@ -125,7 +125,7 @@ namespace Warehouse.WebApi.NewFrame
             string SerialNums = string.Empty;
 
 
-            if (SerialNum == "")
+            if (string.IsNullOrEmpty(SerialNum))
             {
                 SerialNums = "";
             }
@@ -169,7 +169,7 @@ namespace Warehouse.WebApi.NewFrame
             string SerialNums = string.Empty;
 
 
-            if (SerialNum == "")
+            if (string.IsNullOrEmpty(SerialNum))
             {
                 SerialNums = "";
             }
@@ -218,7 +218,7 @@ namespace Warehouse.WebApi.NewFrame
             string SerialNums = string.Empty;
 
 
-            if (SerialNum == "")
+            if (string.IsNullOrEmpty(SerialNum))
             {
                 SerialNums = "";
             }
@@ -262,7 +262,7 @@ namespace Warehouse.WebApi.NewFrame
             string SerialNums = string.Empty;
 
 
-            if (SerialNum == "")
+            if (string.IsNullOrEmpty(SerialNum))
             {
                 SerialNums = "";
             }
@@ -308,7 +308,7 @@ namespace Warehouse.WebApi.NewFrame
                 string SerialNums = string.Empty;
 
 
-                if (SerialNum == "")
+                if (string.IsNullOrEmpty(SerialNum))
                 {
                     SerialNums = "";
                 }
