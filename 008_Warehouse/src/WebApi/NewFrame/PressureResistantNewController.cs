@@ -31,7 +31,7 @@ namespace Warehouse.WebApi.NewFrame
             string time_begin = model.TestTimeBegin;
             string time_end = model.TestTimeEnd;
             var temSerialNum = string.Empty;
-            if (serialNum == "")
+            if (string.IsNullOrEmpty(serialNum))
             {
                 temSerialNum = "";
             }
@@ -67,7 +67,7 @@ namespace Warehouse.WebApi.NewFrame
                 string time_end = model.TestTimeEnd;
 
                 var temSerialNum = string.Empty;
-                if (serialNum == "")
+                if (string.IsNullOrEmpty(serialNum))
                 {
                     temSerialNum = "";
                 }
@@ -168,7 +168,7 @@ namespace Warehouse.WebApi.NewFrame
                 return result;
             }
             catch (Exception)
-            { }
+            { return new HttpResponseMessage(HttpStatusCode.InternalServerError); }
             return new HttpResponseMessage(HttpStatusCode.NoContent); ;
         }
         #endregion
