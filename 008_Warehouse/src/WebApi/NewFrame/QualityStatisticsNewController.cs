@@ -178,6 +178,7 @@ namespace Warehouse.WebApi.NewFrame
             }
             catch (Exception e)
             {
+                return new HttpResponseMessage(HttpStatusCode.InternalServerError);
             }
 
 
@@ -310,17 +311,17 @@ namespace Warehouse.WebApi.NewFrame
                     int IRowCount = sheet.LastRowNum + 1;//索引从0开始
 
                     head = sheet.CreateRow(IRowCount);
-                    head.CreateCell(0).SetCellValue(item.serial_nbr.ToString());
+                    head.CreateCell(0).SetCellValue(item.serial_nbr?.ToString() ?? "-");
 
                     head.GetCell(0).CellStyle = cellDataStyle;
 
-                    head.CreateCell(1).SetCellValue(item.workorder.ToString());
+                    head.CreateCell(1).SetCellValue(item.workorder?.ToString() ?? "-");
                     head.GetCell(1).CellStyle = cellDataStyle;
-                    head.CreateCell(2).SetCellValue(item.defecttype.ToString());
+                    head.CreateCell(2).SetCellValue(item.defecttype?.ToString() ?? "-");
                     head.GetCell(2).CellStyle = cellDataStyle;
-                    head.CreateCell(3).SetCellValue(item.create_date.ToString());
+                    head.CreateCell(3).SetCellValue(item.create_date?.ToString() ?? "_");
                     head.GetCell(3).CellStyle = cellDataStyle;
-                    head.CreateCell(4).SetCellValue(item.defect_position.ToString());
+                    head.CreateCell(4).SetCellValue(item.defect_position?.ToString() ?? "_");
                     head.GetCell(4).CellStyle = cellDataStyle;
                 }
 
@@ -338,6 +339,7 @@ namespace Warehouse.WebApi.NewFrame
             }
             catch (Exception e)
             {
+                return new HttpResponseMessage(HttpStatusCode.InternalServerError);
             }
 
 
