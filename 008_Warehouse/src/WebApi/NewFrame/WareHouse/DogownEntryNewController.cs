@@ -28,9 +28,9 @@ namespace Warehouse.WebApi.NewFrame.WareHouse
             string StorageLocation = model.StorageLocation;
             string FinalGrade = model.FinalGrade;
             string PowerGrade = model.PowerGrade;
-            string ContainernoStr = Regex.Replace(model.Containerno, @"\s", " ");
+            string ContainernoStr = Regex.Replace(model.Containerno ?? "", @"\s", " ");
             string Containerno = "'" + ContainernoStr.Replace("'", "''").Replace(" ", "','") + "'";
-            string PalletnoStr = Regex.Replace(model.Palletno, @"\s", " ");
+            string PalletnoStr = Regex.Replace(model.Palletno ?? "", @"\s", " ");
             string Palletno = "'" + PalletnoStr.Replace("'", "''").Replace(" ", "','") + "'";
             string WorkOrder = model.WorkOrder;
             string SaleOrder = model.SaleOrder;
@@ -62,9 +62,9 @@ namespace Warehouse.WebApi.NewFrame.WareHouse
                 string StorageLocation = model.StorageLocation;
                 string FinalGrade = model.FinalGrade;
                 string PowerGrade = model.PowerGrade;
-                string ContainernoStr = Regex.Replace(model.Containerno, @"\s", " ");
+                string ContainernoStr = Regex.Replace(model.Containerno ?? "", @"\s", " ");
                 string Containerno = "'" + ContainernoStr.Replace("'", "''").Replace(" ", "','") + "'";
-                string PalletnoStr = Regex.Replace(model.Palletno, @"\s", " ");
+                string PalletnoStr = Regex.Replace(model.Palletno ?? "", @"\s", " ");
                 string Palletno = "'" + PalletnoStr.Replace("'", "''").Replace(" ", "','") + "'";
                 string WorkOrder = model.WorkOrder;
                 string SaleOrder = model.SaleOrder;
