@@ -49,13 +49,17 @@ namespace Warehouse.WebApi.NewFrame
 
             try
             {
-                // The old configuration is deleted before the new list is parsed, so invalid JSON
-                // leaves nothing saved.
-                WorkshopSiteCapacityDal.delPcConfig();//先清空 之前的数据
-
-                // A null or empty list yields a null table here, which is passed on to
-                // SavePcConfig.
+                // The new list is parsed before the old configuration is deleted, so invalid JSON
+                // leaves the stored configuration in place.
+                // A null or empty list yields a null or empty table here, which is rejected before
+                // anything is deleted.
                 DataTable model = (DataTable)JsonConvert.DeserializeObject(list, typeof(DataTable));
+                if (model == null || model.Rows.Count == 0)
+                {
+                    throw new ArgumentException("配置数据为空", "list");
+                }
+
+                WorkshopSiteCapacityDal.delPcConfig();//先清空 之前的数据
 
 
                 WorkshopSiteCapacityDal.SavePcConfig(model);
