@@ -13,9 +13,9 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
         [HttpPost]
         public IHttpActionResult ComprehensiveYieldFinalYieldWithTime(dynamic para)
         {
-            string workShop = "''" + para.workshop + "''";
-            string beginTime = "''" + para.beginTime + "''";
-            string endTime = "''" + para.endTime + "''";
+            string workShop = "''" + ("" + para.workshop).Replace("'", "") + "''";
+            string beginTime = "''" + ("" + para.beginTime).Replace("'", "") + "''";
+            string endTime = "''" + ("" + para.endTime).Replace("'", "") + "''";
 
             var val = this.DT.ComprehensiveYieldFinalYieldWithTime(workShop, beginTime, endTime);
 
@@ -26,7 +26,7 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
         [HttpPost]
         public IHttpActionResult ComprehensiveYieldFinalYield(dynamic para)
         {
-            string workShop = "''" + para.workshop + "''";
+            string workShop = "''" + ("" + para.workshop).Replace("'", "") + "''";
 
             var val = this.DT.ComprehensiveYieldFinalYieldNew(workShop);
 
