@@ -59,8 +59,8 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
 
             int v = 0;
             // Only the first area found in the data is returned. If no rows come back, ds is empty
-            // and ds[0] throws, so a result always needs at least one row.
-            while(v < ds[0].data.Count)
+            // and the QEL list is returned empty.
+            while(ds.Count > 0 && v < ds[0].data.Count)
             {
                 // dd3 refers to the same list as dd2, so each entry lands in dd2.
                 List<object> dd3 = dd2;
@@ -69,7 +69,7 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
                 v++;
             }
             dd.Add(new classify<string, List<object>>("QEL", dd2));
-            return Json(new stengine<object, List<object>>(ds[0].workshop, dd));  
+            return Json(new stengine<object, List<object>>(ds.Count > 0 ? ds[0].workshop : workshop, dd));  
         }
         #endregion
     }
