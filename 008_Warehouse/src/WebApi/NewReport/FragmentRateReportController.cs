@@ -158,6 +158,11 @@ namespace Warehouse.WebApi.NewReport
                         insterrow[col] = doublevalue;
 
                     }
+                    //如果已经是最后一行了，直接将新一周的数据新增到表格中去
+                    if (row == dt_original.Rows.Count - 1)
+                    {
+                        dt_weeklist.Rows.InsertAt(insterrow, row + j + 1);
+                    }
 
                 }
 
