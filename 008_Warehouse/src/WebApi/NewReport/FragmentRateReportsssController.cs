@@ -106,7 +106,7 @@ namespace Warehouse.WebApi.NewReport
                     dtNew.Rows.InsertAt(dr, i - 1 + insertCount);
                     dr = dtNew.NewRow();
                     weekCount = tempWeek;
-                    for (int j = 1; j < 10; j++)
+                    for (int j = 1; j < 14; j++)
                     {
                         double wVlue = 0;
                         dr[0] = "第" + tempWeek + "周";
@@ -115,7 +115,27 @@ namespace Warehouse.WebApi.NewReport
                             wVlue = Convert.ToDouble(dr[j]);
                         }
 
-                        wVlue = wVlue + Convert.ToDouble(DT.Rows[i][j]);
+                        if (j == 4 || j == 6) { wVlue = Convert.ToDouble(DT.Rows[i][j]); }
+                        else if (j == 5)
+                        {
+                            wVlue = Convert.ToDouble(dr[2]) / Convert.ToDouble(dr[1]) * 1000;
+                        }
+                        else if (j == 7)
+                        {
+                            wVlue = Convert.ToDouble(dr[3]) / Convert.ToDouble(dr[1]) * 1000;
+                        }
+                        else if (j == 12)
+                        {
+                            wVlue = Convert.ToDouble(dr[8]) == 0 ? 0 : Convert.ToDouble(dr[9]) / Convert.ToDouble(dr[8]) * 1000;
+                        }
+                        else if (j == 13)
+                        {
+                            wVlue = Convert.ToDouble(dr[10]) == 0 ? 0 : Convert.ToDouble(dr[11]) / Convert.ToDouble(dr[10]) * 1000;
+                        }
+                        else
+                        {
+                            wVlue = wVlue + Convert.ToDouble(DT.Rows[i][j]);
+                        }
                         dr[j] = wVlue;
                     }
                     if (i == DT.Rows.Count - 1)
