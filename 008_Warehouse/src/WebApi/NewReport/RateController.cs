@@ -108,7 +108,7 @@ namespace Warehouse.WebApi.NewReport
                     row = sheet1.CreateRow(rowindex);//创建新的一行
                     // The members are bound at run time. If a record lacks a member, a
                     // RuntimeBinderException is thrown. If a value is null, ToString throws
-                    // NullReferenceException. Either one ends in the catch and the 204 response,
+                    // NullReferenceException. Either one ends in the catch and the 500 response,
                     // so one bad record loses the whole file.
                     row.CreateCell(0).SetCellValue(batch_id.cell_power.ToString());
                     row.GetCell(0).CellStyle = cellStyle;
@@ -221,10 +221,11 @@ namespace Warehouse.WebApi.NewReport
             }
             catch (Exception e)
             {
+                Logger.Write(GetType().Name, e.ToString());
             }
-            // This line is reached only when the try block throws. The caller then gets 204 with
-            // no body instead of an error status.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            // This line is reached only when the try block throws. The caller then gets an error
+            // status with no body.
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
     }
 }
