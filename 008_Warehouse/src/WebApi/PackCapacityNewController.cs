@@ -173,39 +173,37 @@ namespace Warehouse.WebApi
                     // the current last row; on the first pass that is row 1.
                     int curIndex = sheet.LastRowNum + 1;
                     row1 = sheet.CreateRow(curIndex);//声明主表行
-                    // Unlike the JSON endpoint, no "-" substitution happens here; a null field
-                    // throws on ToString, the catch below swallows it, and the caller gets 204
-                    // instead of a file.
-                    row1.CreateCell(0).SetCellValue(itemFXWorkOrderNews.descriptions.ToString());
+                    // As in the JSON endpoint, each null field is written as "-".
+                    row1.CreateCell(0).SetCellValue((itemFXWorkOrderNews.descriptions ?? "-").ToString());
                     row1.GetCell(0).CellStyle = styleContent;
 
-                    row1.CreateCell(1).SetCellValue(itemFXWorkOrderNews.workorder.ToString());
+                    row1.CreateCell(1).SetCellValue((itemFXWorkOrderNews.workorder ?? "-").ToString());
                     row1.GetCell(1).CellStyle = styleContent;
-                    row1.CreateCell(2).SetCellValue(itemFXWorkOrderNews.sale_order.ToString());
+                    row1.CreateCell(2).SetCellValue((itemFXWorkOrderNews.sale_order ?? "-").ToString());
                     row1.GetCell(2).CellStyle = styleContent;
 
-                    row1.CreateCell(3).SetCellValue(itemFXWorkOrderNews.plan_qty.ToString());
+                    row1.CreateCell(3).SetCellValue((itemFXWorkOrderNews.plan_qty ?? "-").ToString());
                     row1.GetCell(3).CellStyle = styleContent;
 
-                    row1.CreateCell(4).SetCellValue(itemFXWorkOrderNews.pack_qty.ToString());
+                    row1.CreateCell(4).SetCellValue((itemFXWorkOrderNews.pack_qty ?? "-").ToString());
                     row1.GetCell(4).CellStyle = styleContent;
 
-                    row1.CreateCell(5).SetCellValue(itemFXWorkOrderNews.powerGroup.ToString());
+                    row1.CreateCell(5).SetCellValue((itemFXWorkOrderNews.powerGroup ?? "-").ToString());
                     row1.GetCell(5).CellStyle = styleContent;
 
-                    row1.CreateCell(6).SetCellValue(itemFXWorkOrderNews.currentGroup.ToString());
+                    row1.CreateCell(6).SetCellValue((itemFXWorkOrderNews.currentGroup ?? "-").ToString());
                     row1.GetCell(6).CellStyle = styleContent;
 
-                    row1.CreateCell(7).SetCellValue(itemFXWorkOrderNews.grade.ToString());
+                    row1.CreateCell(7).SetCellValue((itemFXWorkOrderNews.grade ?? "-").ToString());
                     row1.GetCell(7).CellStyle = styleContent;
 
-                    row1.CreateCell(8).SetCellValue(itemFXWorkOrderNews.lowPower.ToString());
+                    row1.CreateCell(8).SetCellValue((itemFXWorkOrderNews.lowPower ?? "-").ToString());
                     row1.GetCell(8).CellStyle = styleContent;
 
-                    row1.CreateCell(9).SetCellValue(itemFXWorkOrderNews.upPower.ToString());
+                    row1.CreateCell(9).SetCellValue((itemFXWorkOrderNews.upPower ?? "-").ToString());
                     row1.GetCell(9).CellStyle = styleContent;
 
-                    row1.CreateCell(10).SetCellValue(itemFXWorkOrderNews.workType.ToString());
+                    row1.CreateCell(10).SetCellValue((itemFXWorkOrderNews.workType ?? "-").ToString());
                     row1.GetCell(10).CellStyle = styleContent;
 
                 }
