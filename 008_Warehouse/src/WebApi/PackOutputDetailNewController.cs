@@ -137,8 +137,9 @@ namespace Warehouse.WebApi
                     palletNum = string.Join("','", snList);
                     palletNum = "'" + palletNum + "'";
                 }
+                var palletLikes = model.PalletLike.SplitLines();
 
-                foreach (dynamic item in Pot.QueryDetailInfo(model.WorkShop, model.TestTimeBegin, model.TestTimeEnd, serialNum, containerNum, palletNum, model.Checkno, model.WorkOrder, null).ToList())
+                foreach (dynamic item in Pot.QueryDetailInfo(model.WorkShop, model.TestTimeBegin, model.TestTimeEnd, serialNum, containerNum, palletNum, model.Checkno, model.WorkOrder, palletLikes).ToList())
                 {
                     var rowNum = sheet.LastRowNum + 1;
                     row1 = sheet.CreateRow(rowNum);
@@ -201,6 +202,10 @@ namespace Warehouse.WebApi
             }
             catch (Exception ex)
             {
+                var errorResponse = new Apewer.AspNetBridge.HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
+                errorResponse.Content = new Apewer.AspNetBridge.StreamContent((Stream)new MemoryStream(System.Text.Encoding.UTF8.GetBytes(ex.Message)));
+                errorResponse.Content.Headers.ContentType = new Apewer.AspNetBridge.MediaTypeHeaderValue("text/plain");
+                return errorResponse;
             }
             return new Apewer.AspNetBridge.HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
         }
