@@ -187,7 +187,7 @@ namespace Warehouse.WebApi
             catch (Exception)
             {
             }
-            return new Apewer.AspNetBridge.HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
+            return new Apewer.AspNetBridge.HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
         }
 
 
