@@ -42,26 +42,26 @@ namespace Warehouse.WebApi
                 var wrq = new List<object>();
                 list.ForEach((x) => {
                     wrq.Add(new {
-                        serial_nbr = x.serial_nbr.ToString() ?? "-",
-                        voc = x.voc.ToString() ?? "-",
-                        isc = x.isc.ToString() ?? "_",
-                        pmax = x.pmax.ToString() ?? "_",
-                        vpm = x.vpm.ToString() ?? "-",
-                        ipm = x.ipm.ToString() ?? "-",
-                        ff = x.ff.ToString() ?? "-",
-                        wks_visit_date = x.wks_visit_date.ToString() ?? "-",
-                        return_value = x.return_value.ToString() ?? "-",
-                        error_msg = x.error_msg.ToString() ?? "_",
-                        exterior_grade = x.exterior_grade.ToString() ?? "-",
-                        el_grade = x.el_grade.ToString() ?? "-",
-                        final_grade = x.final_grade.ToString() ?? "-",
-                        serial_status = x.serial_status.ToString() ?? "-",
-                        process_code_desc = x.process_code_desc.ToString() ?? "-",
-                        defect_position = x.defect_position.ToString() ?? "-",
-                        defect_type_desc = x.defect_type_desc.ToString() ?? "-",
-                        remark = x.remark.ToString() ?? "-",
-                        nickname = x.nickname.ToString() ?? "-",
-                        create_date = x.create_date.ToString() ?? "-"
+                        serial_nbr = ((object)x.serial_nbr)?.ToString() ?? "-",
+                        voc = ((object)x.voc)?.ToString() ?? "-",
+                        isc = ((object)x.isc)?.ToString() ?? "_",
+                        pmax = ((object)x.pmax)?.ToString() ?? "_",
+                        vpm = ((object)x.vpm)?.ToString() ?? "-",
+                        ipm = ((object)x.ipm)?.ToString() ?? "-",
+                        ff = ((object)x.ff)?.ToString() ?? "-",
+                        wks_visit_date = ((object)x.wks_visit_date)?.ToString() ?? "-",
+                        return_value = ((object)x.return_value)?.ToString() ?? "-",
+                        error_msg = ((object)x.error_msg)?.ToString() ?? "_",
+                        exterior_grade = ((object)x.exterior_grade)?.ToString() ?? "-",
+                        el_grade = ((object)x.el_grade)?.ToString() ?? "-",
+                        final_grade = ((object)x.final_grade)?.ToString() ?? "-",
+                        serial_status = ((object)x.serial_status)?.ToString() ?? "-",
+                        process_code_desc = ((object)x.process_code_desc)?.ToString() ?? "-",
+                        defect_position = ((object)x.defect_position)?.ToString() ?? "-",
+                        defect_type_desc = ((object)x.defect_type_desc)?.ToString() ?? "-",
+                        remark = ((object)x.remark)?.ToString() ?? "-",
+                        nickname = ((object)x.nickname)?.ToString() ?? "-",
+                        create_date = ((object)x.create_date)?.ToString() ?? "-"
                     });
                 });
                 return Success(new { items = wrq});
@@ -155,45 +155,45 @@ namespace Warehouse.WebApi
                 {
                     int i = sheet.LastRowNum + 1;
                     dataRow = sheet.CreateRow(i);
-                    dataRow.CreateCell(0).SetCellValue(item.serial_nbr.ToString());
+                    dataRow.CreateCell(0).SetCellValue(Convert.ToString((object)item.serial_nbr));
                     dataRow.GetCell(0).CellStyle = cellStyle;
-                    dataRow.CreateCell(1).SetCellValue(item.voc.ToString());
+                    dataRow.CreateCell(1).SetCellValue(Convert.ToString((object)item.voc));
                     dataRow.GetCell(1).CellStyle = cellStyle;
-                    dataRow.CreateCell(2).SetCellValue(item.isc.ToString());
+                    dataRow.CreateCell(2).SetCellValue(Convert.ToString((object)item.isc));
                     dataRow.GetCell(2).CellStyle = cellStyle;
-                    dataRow.CreateCell(3).SetCellValue(item.pmax.ToString());
+                    dataRow.CreateCell(3).SetCellValue(Convert.ToString((object)item.pmax));
                     dataRow.GetCell(3).CellStyle = cellStyle;
-                    dataRow.CreateCell(4).SetCellValue(item.vpm.ToString());
+                    dataRow.CreateCell(4).SetCellValue(Convert.ToString((object)item.vpm));
                     dataRow.GetCell(4).CellStyle = cellStyle;
-                    dataRow.CreateCell(5).SetCellValue(item.ipm.ToString());
+                    dataRow.CreateCell(5).SetCellValue(Convert.ToString((object)item.ipm));
                     dataRow.GetCell(5).CellStyle = cellStyle;
-                    dataRow.CreateCell(6).SetCellValue(item.ff.ToString());
+                    dataRow.CreateCell(6).SetCellValue(Convert.ToString((object)item.ff));
                     dataRow.GetCell(6).CellStyle = cellStyle;
-                    dataRow.CreateCell(7).SetCellValue(item.wks_visit_date.ToString());
+                    dataRow.CreateCell(7).SetCellValue(Convert.ToString((object)item.wks_visit_date));
                     dataRow.GetCell(7).CellStyle = cellStyle;
-                    dataRow.CreateCell(8).SetCellValue(item.return_value.ToString());
+                    dataRow.CreateCell(8).SetCellValue(Convert.ToString((object)item.return_value));
                     dataRow.GetCell(8).CellStyle = cellStyle;
-                    dataRow.CreateCell(9).SetCellValue(item.error_msg.ToString());
+                    dataRow.CreateCell(9).SetCellValue(Convert.ToString((object)item.error_msg));
                     dataRow.GetCell(9).CellStyle = cellStyle;
-                    dataRow.CreateCell(10).SetCellValue(item.exterior_grade.ToString());
+                    dataRow.CreateCell(10).SetCellValue(Convert.ToString((object)item.exterior_grade));
                     dataRow.GetCell(10).CellStyle = cellStyle;
-                    dataRow.CreateCell(11).SetCellValue(item.el_grade.ToString());
+                    dataRow.CreateCell(11).SetCellValue(Convert.ToString((object)item.el_grade));
                     dataRow.GetCell(11).CellStyle = cellStyle;
-                    dataRow.CreateCell(12).SetCellValue(item.final_grade.ToString());
+                    dataRow.CreateCell(12).SetCellValue(Convert.ToString((object)item.final_grade));
                     dataRow.GetCell(12).CellStyle = cellStyle;
-                    dataRow.CreateCell(13).SetCellValue(item.serial_status.ToString());
+                    dataRow.CreateCell(13).SetCellValue(Convert.ToString((object)item.serial_status));
                     dataRow.GetCell(13).CellStyle = cellStyle;
-                    dataRow.CreateCell(14).SetCellValue(item.process_code_desc.ToString());
+                    dataRow.CreateCell(14).SetCellValue(Convert.ToString((object)item.process_code_desc));
                     dataRow.GetCell(14).CellStyle = cellStyle;
-                    dataRow.CreateCell(15).SetCellValue(item.defect_position.ToString());
+                    dataRow.CreateCell(15).SetCellValue(Convert.ToString((object)item.defect_position));
                     dataRow.GetCell(15).CellStyle = cellStyle;
-                    dataRow.CreateCell(16).SetCellValue(item.defect_type_desc.ToString());
+                    dataRow.CreateCell(16).SetCellValue(Convert.ToString((object)item.defect_type_desc));
                     dataRow.GetCell(16).CellStyle = cellStyle;
-                    dataRow.CreateCell(17).SetCellValue(item.remark.ToString());
+                    dataRow.CreateCell(17).SetCellValue(Convert.ToString((object)item.remark));
                     dataRow.GetCell(17).CellStyle = cellStyle;
-                    dataRow.CreateCell(18).SetCellValue(item.nickname.ToString());
+                    dataRow.CreateCell(18).SetCellValue(Convert.ToString((object)item.nickname));
                     dataRow.GetCell(18).CellStyle = cellStyle;
-                    dataRow.CreateCell(19).SetCellValue(item.create_date.ToString());
+                    dataRow.CreateCell(19).SetCellValue(Convert.ToString((object)item.create_date));
                     dataRow.GetCell(19).CellStyle = cellStyle;
                 }
                 //向response写入excel  
