@@ -60,13 +60,13 @@ namespace Warehouse.WebApi
         public HttpResponseMessage ProduincNewGet(global::Warehouse.WebApi.Model.StationNbrAndGoingWKSNew model)
         {
            
-            // Any exception while building the sheet or reading rows is swallowed, and the request
-            // then falls through to the 204 No Content return below instead of an error status.
+            // Any exception while building the sheet or reading rows is caught, and the request
+            // then falls through to the 500 Internal Server Error return below.
             try
             {//创建excel
                 // HSSF writes the legacy binary .xls format, which is why the download name ends
                 // in .xls; a sheet is capped at 65536 rows, so a larger query result throws and
-                // ends as 204.
+                // ends as 500.
                 NPOI.HSSF.UserModel.HSSFWorkbook hssfworkbook = new NPOI.HSSF.UserModel.HSSFWorkbook();
                 NPOI.SS.UserModel.ISheet sheet1 = hssfworkbook.CreateSheet("站点过站报表");
 
@@ -124,7 +124,7 @@ namespace Warehouse.WebApi
                 List<object> LIst = DT.Produincnew(model.WorkShop, model.WorkOrder, model.Sales, model.Station, model.TestTimeBegin, model.TestTimeEnd, model.field, model.WorkTime, model.WorkClass).ToList();
                 // Rows are read through dynamic, so each record must expose every property named
                 // below; a missing property or a null value makes ToString fail at run time, and
-                // the whole export returns 204.
+                // the whole export returns 500.
                 foreach (dynamic obj in LIst)
                 {
                     // After the header exists LastRowNum points at the last written row, so each
@@ -193,7 +193,7 @@ namespace Warehouse.WebApi
             }
             // Reached only when the try block threw, since every successful path returns inside
             // it.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
 
 
@@ -266,7 +266,7 @@ namespace Warehouse.WebApi
                 // included.
                 List<object> LIst = DT.Produinc2new(model.WorkShop, model.WorkOrder, model.Sales, model.Station, model.Machine, model.TestTimeBegin, model.TestTimeEnd, model.field, model.WorkTime, model.WorkClass).ToList();
                 // Each record must expose the six properties read below; a missing property or a
-                // null value ends the export as 204.
+                // null value ends the export as 500.
                 foreach (dynamic obj in LIst)
                 {
                     int lastrow = isheet.LastRowNum + 1;
@@ -314,7 +314,7 @@ namespace Warehouse.WebApi
 
             }
             // Reached only after an exception inside the try block.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
 
 
