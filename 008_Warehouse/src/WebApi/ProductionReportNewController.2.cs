@@ -43,9 +43,9 @@ namespace Warehouse.WebApi
                     {
                         rData = DT.GetMakingProductReportDetail(model);
                     }
-                    // An empty pass-station result fails the whole request, even when the IV, EL
-                    // or pack sources would have returned rows.
-                    if (!rData.Any())
+                    // An empty pass-station result fails the request only when a single process
+                    // code was asked for; an empty code still gathers the IV, EL and pack rows.
+                    if (!rData.Any() && model.ProcessCode != "")
                     {
                         return Failure("过站数据获取失败");
                     }
