@@ -257,12 +257,10 @@ namespace Warehouse.WebApi
                     return Failure("电池片消耗数不能小于0");
                 }
                 model.FragmentRate = decimal.Zero;
-                if (model.LaminatedCapacity != 0)
+                if (model.InputQuantity != 0)
                 {
-                    // The divisor here is InputQuantity, not the LaminatedCapacity tested above,
-                    // and ArtificialLoss is included. In float arithmetic a zero InputQuantity
-                    // gives Infinity or NaN. decimal.Parse then throws on that text, and the catch
-                    // turns it into a failure.
+                    // The divisor here is InputQuantity, the field tested above, and
+                    // ArtificialLoss is included. A zero InputQuantity leaves the rate at 0.
                     model.FragmentRate = decimal.Parse(Math.Round((model.MachineLoss + model.StringLoss + model.FoldLoss + model.ArtificialLoss) * 1.0f / model.InputQuantity, 4).ToString());
                 }
                 model.TargetRate = model.TargetRate / 100;
