@@ -141,12 +141,15 @@ namespace Warehouse.WebApi
                 #endregion
                 return result;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                var error = new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
+                error.Content = new StreamContent(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(ex.Message)));
+                error.Content.Headers.ContentType = new MediaTypeHeaderValue("text/plain");
+                return error;
             }
-            // Any exception while building or writing the workbook ends up here, so the caller
-            // sees an empty 204 response instead of an error message.
+            // Any exception while building or writing the workbook is answered above with a 500
+            // response that carries the error message.
             return new HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
         }
         #endregion
