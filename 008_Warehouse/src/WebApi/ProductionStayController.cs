@@ -112,29 +112,29 @@ namespace Warehouse.WebApi
                 {
                     int rowNumber = sheet.LastRowNum + 1;
                     row = sheet.CreateRow(rowNumber);
-                    row.CreateCell(0).SetCellValue(lstDataDetail[m].area_desc.ToString());
+                    row.CreateCell(0).SetCellValue(Convert.ToString((object)lstDataDetail[m].area_desc));
                     row.GetCell(0).CellStyle = alignRightStyle;
 
-                    row.CreateCell(1).SetCellValue(lstDataDetail[m].workorder.ToString());
+                    row.CreateCell(1).SetCellValue(Convert.ToString((object)lstDataDetail[m].workorder));
                     row.GetCell(1).CellStyle = alignRightStyle;
 
-                    row.CreateCell(2).SetCellValue(lstDataDetail[m].serial_nbr.ToString());
+                    row.CreateCell(2).SetCellValue(Convert.ToString((object)lstDataDetail[m].serial_nbr));
                     row.GetCell(2).CellStyle = alignRightStyle;
 
-                    row.CreateCell(3).SetCellValue(lstDataDetail[m].descriptions.ToString());
+                    row.CreateCell(3).SetCellValue(Convert.ToString((object)lstDataDetail[m].descriptions));
                     row.GetCell(3).CellStyle = alignRightStyle;
 
-                    row.CreateCell(4).SetCellValue(lstDataDetail[m].wks_visit_date.ToString());
+                    row.CreateCell(4).SetCellValue(Convert.ToString((object)lstDataDetail[m].wks_visit_date));
                     row.GetCell(4).CellStyle = alignRightStyle;
 
 
-                    row.CreateCell(5).SetCellValue(lstDataDetail[m].station_desc.ToString());
+                    row.CreateCell(5).SetCellValue(Convert.ToString((object)lstDataDetail[m].station_desc));
                     row.GetCell(5).CellStyle = alignRightStyle;
 
-                    row.CreateCell(6).SetCellValue(lstDataDetail[m].wks_desc.ToString());
+                    row.CreateCell(6).SetCellValue(Convert.ToString((object)lstDataDetail[m].wks_desc));
                     row.GetCell(6).CellStyle = alignRightStyle;
 
-                    row.CreateCell(7).SetCellValue(lstDataDetail[m].Serial_Stay_Time.ToString());
+                    row.CreateCell(7).SetCellValue(Convert.ToString((object)lstDataDetail[m].Serial_Stay_Time));
                     row.GetCell(7).CellStyle = alignRightStyle;
                 }
 
