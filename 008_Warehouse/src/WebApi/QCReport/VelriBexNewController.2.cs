@@ -132,37 +132,37 @@ namespace Warehouse.WebApi.QCReport
                     headerRow.CreateCell(12).SetCellValue(item.surf_temp.ToString());
                     headerRow.GetCell(12).CellStyle = style3;
 
-                    headerRow.CreateCell(13).SetCellValue(string.IsNullOrEmpty(item.attr_value.ToString()) ? "" : item.pmax.ToString("0"));
+                    headerRow.CreateCell(13).SetCellValue(Convert.ToString((object)item.attr_value));
                     headerRow.GetCell(13).CellStyle = style3;
 
-                    headerRow.CreateCell(14).SetCellValue(string.IsNullOrEmpty(item.ctm.ToString()) ? "" : item.isc.ToString("0"));
+                    headerRow.CreateCell(14).SetCellValue(Convert.ToString((object)item.ctm));
                     headerRow.GetCell(14).CellStyle = style3;
 
-                    headerRow.CreateCell(15).SetCellValue(string.IsNullOrEmpty(item.rs.ToString()) ? "" : item.voc.ToString("0"));
+                    headerRow.CreateCell(15).SetCellValue(Convert.ToString((object)item.rs));
                     headerRow.GetCell(15).CellStyle = style3;
 
-                    headerRow.CreateCell(16).SetCellValue(string.IsNullOrEmpty(item.rsh.ToString()) ? "" : item.ipm.ToString("0"));
+                    headerRow.CreateCell(16).SetCellValue(Convert.ToString((object)item.rsh));
                     headerRow.GetCell(16).CellStyle = style3;
 
-                    headerRow.CreateCell(17).SetCellValue(string.IsNullOrEmpty(item.cell_supplier_code.ToString()) ? "" : item.vpm.ToString("0"));
+                    headerRow.CreateCell(17).SetCellValue(Convert.ToString((object)item.cell_supplier_code));
                     headerRow.GetCell(17).CellStyle = style3;
 
-                    headerRow.CreateCell(18).SetCellValue(string.IsNullOrEmpty(item.serial_status.ToString()) ? "" : item.ff.ToString("0"));
+                    headerRow.CreateCell(18).SetCellValue(Convert.ToString((object)item.serial_status));
                     headerRow.GetCell(18).CellStyle = style3;
 
-                    headerRow.CreateCell(19).SetCellValue(string.IsNullOrEmpty(item.elwks_id.ToString()) ? "" : item.rs.ToString("0"));
+                    headerRow.CreateCell(19).SetCellValue(Convert.ToString((object)item.elwks_id));
                     headerRow.GetCell(19).CellStyle = style3;
 
-                    headerRow.CreateCell(20).SetCellValue(string.IsNullOrEmpty(item.ivfile_path.ToString()) ? "" : item.rsh.ToString("0"));
+                    headerRow.CreateCell(20).SetCellValue(Convert.ToString((object)item.ivfile_path));
                     headerRow.GetCell(20).CellStyle = style3;
 
-                    headerRow.CreateCell(21).SetCellValue(string.IsNullOrEmpty(item.pallet_nbr.ToString()) ? "" : item.eff.ToString("0"));
+                    headerRow.CreateCell(21).SetCellValue(Convert.ToString((object)item.pallet_nbr));
                     headerRow.GetCell(21).CellStyle = style3;
 
-                    headerRow.CreateCell(22).SetCellValue(string.IsNullOrEmpty(item.final_grade.ToString()) ? "" : item.env_temp.ToString("0"));
+                    headerRow.CreateCell(22).SetCellValue(Convert.ToString((object)item.final_grade));
                     headerRow.GetCell(22).CellStyle = style3;
 
-                    headerRow.CreateCell(23).SetCellValue(string.IsNullOrEmpty(item.cir_no.ToString()) ? "" : item.tmod.ToString("0"));
+                    headerRow.CreateCell(23).SetCellValue(Convert.ToString((object)item.cir_no));
                     headerRow.GetCell(23).CellStyle = style3;
 
                     headerRow.CreateCell(24).SetCellValue(item.sale_order_no.ToString());
