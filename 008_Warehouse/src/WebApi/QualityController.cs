@@ -31,7 +31,7 @@ namespace Warehouse.WebApi
             string powerMin = Extensions.GetText(input.powerMin);
             string powerMax = Extensions.GetText(input.powerMax);
             string areaCode = Extensions.GetText(input.areaCode);
-            JArray it = (JArray)Newtonsoft.Json.JsonConvert.DeserializeObject(wlist);
+            JArray it = (string.IsNullOrWhiteSpace(wlist) ? null : (JArray)Newtonsoft.Json.JsonConvert.DeserializeObject(wlist)) ?? new JArray();
             string names2 = "";
             for (int l = 0; l < it.Count; l++)
             {
