@@ -34,28 +34,27 @@ namespace Warehouse.WebApi
                 List<object> talent = new List<object>();
                 date.ForEach(x =>
                 {
-                    // Every field is sent as text. A null field throws on ToString, and the catch
-                    // below turns that into a failure result.
+                    // Every field is sent as text. A null field is sent as "-".
                     talent.Add(new
                     {
-                        WorkShop = x.workshop.ToString() ?? "-",
-                        oemcustomer = x.OEMcustomer.ToString() ?? "-",
-                        workorder = x.workorder.ToString() ?? "-",
-                        part_nbr = x.part_nbr.ToString() ?? "-",
-                        part_type = x.part_type.ToString() ?? "-",
-                        descriptions = x.descriptions.ToString() ?? "-",
-                        is_primary = x.is_primary.ToString() ?? "-",
-                        primary_part = x.primary_part.ToString() ?? "-",
-                        serial_requirement = x.serial_requirement.ToString() ?? "-",
-                        uom = x.uom.ToString() ?? "-",
-                        orig_batch_nbr = x.orig_batch_nbr.ToString() ?? "-",
-                        SQJC = x.SQJC.ToString() ?? "-",
-                        real_nbr = x.real_nbr.ToString() ?? "-",
-                        consume = x.consume.ToString() ?? "-",
-                        LLBL = x.LLBL.ToString() ?? "-",
-                        ZCBL = x.ZCBL.ToString() ?? "-",
-                        BF = x.BF.ToString() ?? "-",
-                        JY = x.JY.ToString() ?? "-"
+                        WorkShop = x.workshop?.ToString() ?? "-",
+                        oemcustomer = x.OEMcustomer?.ToString() ?? "-",
+                        workorder = x.workorder?.ToString() ?? "-",
+                        part_nbr = x.part_nbr?.ToString() ?? "-",
+                        part_type = x.part_type?.ToString() ?? "-",
+                        descriptions = x.descriptions?.ToString() ?? "-",
+                        is_primary = x.is_primary?.ToString() ?? "-",
+                        primary_part = x.primary_part?.ToString() ?? "-",
+                        serial_requirement = x.serial_requirement?.ToString() ?? "-",
+                        uom = x.uom?.ToString() ?? "-",
+                        orig_batch_nbr = x.orig_batch_nbr?.ToString() ?? "-",
+                        SQJC = x.SQJC?.ToString() ?? "-",
+                        real_nbr = x.real_nbr?.ToString() ?? "-",
+                        consume = x.consume?.ToString() ?? "-",
+                        LLBL = x.LLBL?.ToString() ?? "-",
+                        ZCBL = x.ZCBL?.ToString() ?? "-",
+                        BF = x.BF?.ToString() ?? "-",
+                        JY = x.JY?.ToString() ?? "-"
                     });
                 });
                 // The rows are wrapped under "list", which is the shape the client reads.
@@ -165,58 +164,58 @@ namespace Warehouse.WebApi
                     int lastRows = sheet.LastRowNum + 1;
                     row = sheet.CreateRow(lastRows);
                     //设置单元格格式
-                    row.CreateCell(0).SetCellValue(item.workshop.ToString());
+                    row.CreateCell(0).SetCellValue(Convert.ToString((object)item.workshop));
                     row.GetCell(0).CellStyle = border_body_white;
 
-                    row.CreateCell(1).SetCellValue(item.OEMcustomer.ToString());
+                    row.CreateCell(1).SetCellValue(Convert.ToString((object)item.OEMcustomer));
                     row.GetCell(1).CellStyle = border_body_white;
 
-                    row.CreateCell(2).SetCellValue(item.workorder.ToString());
+                    row.CreateCell(2).SetCellValue(Convert.ToString((object)item.workorder));
                     row.GetCell(2).CellStyle = border_body_white;
 
-                    row.CreateCell(3).SetCellValue(item.part_nbr.ToString());
+                    row.CreateCell(3).SetCellValue(Convert.ToString((object)item.part_nbr));
                     row.GetCell(3).CellStyle = border_body_white;
 
-                    row.CreateCell(4).SetCellValue(item.part_type.ToString());
+                    row.CreateCell(4).SetCellValue(Convert.ToString((object)item.part_type));
                     row.GetCell(4).CellStyle = border_body_white;
 
-                    row.CreateCell(5).SetCellValue(item.descriptions.ToString());
+                    row.CreateCell(5).SetCellValue(Convert.ToString((object)item.descriptions));
                     row.GetCell(5).CellStyle = border_body_white;
 
-                    row.CreateCell(6).SetCellValue(item.is_primary.ToString());
+                    row.CreateCell(6).SetCellValue(Convert.ToString((object)item.is_primary));
                     row.GetCell(6).CellStyle = border_body_white;
 
-                    row.CreateCell(7).SetCellValue(item.primary_part.ToString());
+                    row.CreateCell(7).SetCellValue(Convert.ToString((object)item.primary_part));
                     row.GetCell(7).CellStyle = border_body_white;
 
-                    row.CreateCell(8).SetCellValue(item.serial_requirement.ToString());
+                    row.CreateCell(8).SetCellValue(Convert.ToString((object)item.serial_requirement));
                     row.GetCell(8).CellStyle = border_body_white;
 
-                    row.CreateCell(9).SetCellValue(item.uom.ToString());
+                    row.CreateCell(9).SetCellValue(Convert.ToString((object)item.uom));
                     row.GetCell(9).CellStyle = border_body_white;
 
-                    row.CreateCell(10).SetCellValue(item.orig_batch_nbr.ToString());
+                    row.CreateCell(10).SetCellValue(Convert.ToString((object)item.orig_batch_nbr));
                     row.GetCell(10).CellStyle = border_body_white;
 
-                    row.CreateCell(11).SetCellValue(item.SQJC.ToString());
+                    row.CreateCell(11).SetCellValue(Convert.ToString((object)item.SQJC));
                     row.GetCell(11).CellStyle = border_body_white;
 
-                    row.CreateCell(12).SetCellValue(item.real_nbr.ToString());
+                    row.CreateCell(12).SetCellValue(Convert.ToString((object)item.real_nbr));
                     row.GetCell(12).CellStyle = border_body_white;
 
-                    row.CreateCell(13).SetCellValue(item.consume.ToString());
+                    row.CreateCell(13).SetCellValue(Convert.ToString((object)item.consume));
                     row.GetCell(13).CellStyle = border_body_white;
 
-                    row.CreateCell(14).SetCellValue(item.LLBL.ToString());
+                    row.CreateCell(14).SetCellValue(Convert.ToString((object)item.LLBL));
                     row.GetCell(14).CellStyle = border_body_white;
 
-                    row.CreateCell(15).SetCellValue(item.ZCBL.ToString());
+                    row.CreateCell(15).SetCellValue(Convert.ToString((object)item.ZCBL));
                     row.GetCell(15).CellStyle = border_body_white;
 
-                    row.CreateCell(16).SetCellValue(item.BF.ToString());
+                    row.CreateCell(16).SetCellValue(Convert.ToString((object)item.BF));
                     row.GetCell(16).CellStyle = border_body_white;
 
-                    row.CreateCell(17).SetCellValue(item.JY.ToString());
+                    row.CreateCell(17).SetCellValue(Convert.ToString((object)item.JY));
                     row.GetCell(17).CellStyle = border_body_white;
 
                 }
