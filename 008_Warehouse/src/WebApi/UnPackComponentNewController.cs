@@ -38,7 +38,7 @@ namespace Warehouse.WebApi
                     // REMARK_NAME (workshop), workorder becomes WIP_ENTITY_NAME, sale_order
                     // becomes SEGMENT1, serial_nbr becomes ATTRIBUTE5 and create_date becomes
                     // CREATION_DATE. The values are turned into text.
-                    list.Add(new { REMARK_NAME = x.descriptions.ToString()==null?"-":x.descriptions.ToString(), WIP_ENTITY_NAME = x.workorder.ToString() == null ? "-" : x.workorder.ToString(), SEGMENT1 = x.sale_order.ToString() == null ? "-" : x.sale_order.ToString(), PROCESS_CODE = x.process_code.ToString() == null ? "-" : x.process_code.ToString(), ATTRIBUTE5 = x.serial_nbr.ToString() == null ? "-" : x.serial_nbr.ToString(), CREATION_DATE = x.create_date.ToString() == null ? "-" : x.create_date.ToString(), dull = x.dull.ToString()==null?"-":x.dull.ToString() });
+                    list.Add(new { REMARK_NAME = x.descriptions?.ToString()==null?"-":x.descriptions.ToString(), WIP_ENTITY_NAME = x.workorder?.ToString() == null ? "-" : x.workorder.ToString(), SEGMENT1 = x.sale_order?.ToString() == null ? "-" : x.sale_order.ToString(), PROCESS_CODE = x.process_code?.ToString() == null ? "-" : x.process_code.ToString(), ATTRIBUTE5 = x.serial_nbr?.ToString() == null ? "-" : x.serial_nbr.ToString(), CREATION_DATE = x.create_date?.ToString() == null ? "-" : x.create_date.ToString(), dull = x.dull?.ToString()==null?"-":x.dull.ToString() });
 
                 });
 
@@ -123,19 +123,19 @@ namespace Warehouse.WebApi
                     newRow = mergeSheet.CreateRow(rowIndex_w);
                     // Columns in header order: workshop, work order, sales order, station, serial,
                     // creation time, hours waited.
-                    newRow.CreateCell(0).SetCellValue(item.descriptions.ToString());
+                    newRow.CreateCell(0).SetCellValue(Convert.ToString((object)item.descriptions));
                     newRow.GetCell(0).CellStyle = contentStyle;
-                    newRow.CreateCell(1).SetCellValue(item.workorder.ToString());
+                    newRow.CreateCell(1).SetCellValue(Convert.ToString((object)item.workorder));
                     newRow.GetCell(1).CellStyle = contentStyle;
-                    newRow.CreateCell(2).SetCellValue(item.sale_order.ToString());
+                    newRow.CreateCell(2).SetCellValue(Convert.ToString((object)item.sale_order));
                     newRow.GetCell(2).CellStyle = contentStyle;
-                    newRow.CreateCell(3).SetCellValue(item.process_code.ToString());
+                    newRow.CreateCell(3).SetCellValue(Convert.ToString((object)item.process_code));
                     newRow.GetCell(3).CellStyle = contentStyle;
-                    newRow.CreateCell(4).SetCellValue(item.serial_nbr.ToString());
+                    newRow.CreateCell(4).SetCellValue(Convert.ToString((object)item.serial_nbr));
                     newRow.GetCell(4).CellStyle = contentStyle;
-                    newRow.CreateCell(5).SetCellValue(item.create_date.ToString());
+                    newRow.CreateCell(5).SetCellValue(Convert.ToString((object)item.create_date));
                     newRow.GetCell(5).CellStyle = contentStyle;
-                    newRow.CreateCell(6).SetCellValue(item.dull.ToString());
+                    newRow.CreateCell(6).SetCellValue(Convert.ToString((object)item.dull));
                     newRow.GetCell(6).CellStyle = contentStyle;
 
                 }
