@@ -59,6 +59,7 @@ namespace Warehouse.WebApi
                 switch (chr)
                 {
                     case QUOTE:
+                        if (concating && i + 1 < text.Length && text[i + 1] == QUOTE) { valueBuilder += chr; i++; continue; }
                         if (concating == false) valueBuilder = "";
                         concating = !concating;
                         continue;
