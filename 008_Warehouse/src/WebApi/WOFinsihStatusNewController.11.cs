@@ -76,10 +76,10 @@ namespace Warehouse.WebApi
                 var jsonData = new HttpClient().GetString($"http://203.0.113.10:9000/ReportYieldData/getShipOutputDetailNew?planStart=2000018544&planEnd=2000018544");
                 var dub = JsonConvert.DeserializeObject<QueryResoonse<BadDto>>(jsonData);
                 var result = dub.result;
-                // ForEach does not await an async lambda, so the method can return before the
-                // inserts and lookups finish, and exceptions thrown inside them are not caught
-                // below.
-                result.ForEach(async (item) =>
+                // Each item is processed in turn and its inserts finish before the next one
+                // starts, so the method returns only after all of them, and exceptions thrown
+                // inside them are caught below.
+                foreach (var item in result)
                 {
                     var outputAccept = new OUTPUT_ACCEPT();
                     outputAccept.line = item.line_name;
@@ -90,7 +90,7 @@ namespace Warehouse.WebApi
                     outputAccept.unit_name = item.unit_name;
                     outputAccept.wo = "2000018544";
                     outputAccept.plan_start_date = item.plan_start_date;
-                    await dbHelper.insertOrUdateAsync<OUTPUT_ACCEPT>(outputAccept);
+                    dbHelper.insertOrUdateAsync<OUTPUT_ACCEPT>(outputAccept).GetAwaiter().GetResult();
                     var outputCheck = db.from<OUTPUT_CHECK>().where(ot => ot.serial_nbr == item.serial_nbr).firstResult<OUTPUT_CHECK>();
                     var outputKanban = db.from<R_KANBAN_WIFI>().where(ot => ot.serial_nbr == item.serial_nbr).firstResult<R_KANBAN_WIFI>();
                     // A matching check record takes precedence; the kanban record is used only
@@ -99,7 +99,7 @@ namespace Warehouse.WebApi
                     {
                         var c = JsonConvert.SerializeObject(outputCheck);
                         var b = JsonConvert.DeserializeObject<OUTPUT_ACCEPT>(c);
-                        await dbHelper.insertOrUdateAsync<OUTPUT_ACCEPT>(b);
+                        dbHelper.insertOrUdateAsync<OUTPUT_ACCEPT>(b).GetAwaiter().GetResult();
                     }
                     else if (outputKanban != null)
                     {
@@ -113,7 +113,7 @@ namespace Warehouse.WebApi
                             var worksMessage = db.sql($"select line_name,plan_start_date,unit_name,product_level from [203.0.113.32\\mes,1718].QCMESDB.dbo.r_wo_base where wo = '" + woValue + "'").firstResult.asDictionary();
                         }
                     }
-                });
+                }
                 return null;
             }
             catch (Exception e)
