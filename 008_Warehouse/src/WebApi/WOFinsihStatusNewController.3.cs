@@ -52,7 +52,7 @@ namespace Warehouse.WebApi
                 ISheet sheet1 = null;
                 sheet1 = workbook.GetSheetAt(0);
                 IRow row1 = null;
-                List<string> titleList = new List<string>() { "工单日期", "客户", "订单号", "工单号", "生产批次", "组件功率", "工单数量", "叠层数量", "装框数量", "清洗数量", "电池片厂家", "电池片档位", "测试功率", "组件等级分布" };
+                List<string> titleList = new List<string>() { "工单日期", "客户", "订单号", "工单号", "生产批次", "组件功率", "工单数量", "叠层数量", "装框数量", "清洗数量", "电池片厂家", "电池片档位", "测试功率", "组件等级分布", "产品型号" };
                 // Column width is measured in 1/256 of a character, so 20 * 256 gives about 20
                 // characters; 5000 gives about 19.5.
                 sheet1.SetColumnWidth(0, 20 * 256);
@@ -99,60 +99,60 @@ namespace Warehouse.WebApi
                     row1.GetCell(0).CellStyle = borderStyle;
                     #endregion
                     #region 生产批次  
-                    row1.CreateCell(1).SetCellValue(item.firstlottime.ToString());
-                    row1.GetCell(1).CellStyle = borderStyle;
+                    row1.CreateCell(4).SetCellValue(item.firstlottime.ToString());
+                    row1.GetCell(4).CellStyle = borderStyle;
                     #endregion
                     #region 客户
-                    row1.CreateCell(2).SetCellValue(item.customer.ToString());
-                    row1.GetCell(2).CellStyle = borderStyle;
+                    row1.CreateCell(1).SetCellValue(item.customer.ToString());
+                    row1.GetCell(1).CellStyle = borderStyle;
                     #endregion
                     #region 订单号
-                    row1.CreateCell(3).SetCellValue(item.sale_order.ToString());
-                    row1.GetCell(3).CellStyle = borderStyle;
+                    row1.CreateCell(2).SetCellValue(item.sale_order.ToString());
+                    row1.GetCell(2).CellStyle = borderStyle;
                     #endregion
                     #region 工单号
-                    row1.CreateCell(4).SetCellValue(item.workorder.ToString());
-                    row1.GetCell(4).CellStyle = borderStyle;
+                    row1.CreateCell(3).SetCellValue(item.workorder.ToString());
+                    row1.GetCell(3).CellStyle = borderStyle;
                     #endregion
                     #region 功率
                     row1.CreateCell(5).SetCellValue(item.firstlot.ToString());
                     row1.GetCell(5).CellStyle = borderStyle;
                     #endregion
                     #region 产品型号
-                    row1.CreateCell(6).SetCellValue(item.product_code.ToString());
-                    row1.GetCell(6).CellStyle = borderStyle;
+                    row1.CreateCell(14).SetCellValue(item.product_code.ToString());
+                    row1.GetCell(14).CellStyle = borderStyle;
                     #endregion
                     #region 工单数量
-                    row1.CreateCell(7).SetCellValue(item.plan_qty.ToString());
-                    row1.GetCell(7).CellStyle = borderStyle;
+                    row1.CreateCell(6).SetCellValue(item.plan_qty.ToString());
+                    row1.GetCell(6).CellStyle = borderStyle;
                     #endregion
                     #region 叠层数量
-                    row1.CreateCell(8).SetCellValue(item.laminationqty.ToString());
-                    row1.GetCell(8).CellStyle = borderStyle;
+                    row1.CreateCell(7).SetCellValue(item.laminationqty.ToString());
+                    row1.GetCell(7).CellStyle = borderStyle;
                     #endregion
                     #region 装框数量
-                    row1.CreateCell(9).SetCellValue(item.ZKT.ToString());
-                    row1.GetCell(9).CellStyle = borderStyle;
+                    row1.CreateCell(8).SetCellValue(item.ZKT.ToString());
+                    row1.GetCell(8).CellStyle = borderStyle;
                     #endregion
                     #region 清洗数量
-                    row1.CreateCell(10).SetCellValue(item.QXT.ToString());
-                    row1.GetCell(10).CellStyle = borderStyle;
+                    row1.CreateCell(9).SetCellValue(item.QXT.ToString());
+                    row1.GetCell(9).CellStyle = borderStyle;
                     #endregion
                     #region 电池片厂家
-                    row1.CreateCell(11).SetCellValue(item.cell_supplier_desc.ToString());
-                    row1.GetCell(11).CellStyle = borderStyle;
+                    row1.CreateCell(10).SetCellValue(item.cell_supplier_desc.ToString());
+                    row1.GetCell(10).CellStyle = borderStyle;
                     #endregion
                     #region 电池片级别
-                    row1.CreateCell(12).SetCellValue(item.cell_uop.ToString());
-                    row1.GetCell(12).CellStyle = borderStyle;
+                    row1.CreateCell(11).SetCellValue(item.cell_uop.ToString());
+                    row1.GetCell(11).CellStyle = borderStyle;
                     #endregion
                     #region 组件等级分布
                     row1.CreateCell(13).SetCellValue(item.gradeqty.ToString());
                     row1.GetCell(13).CellStyle = borderStyle;
                     #endregion
                     #region 测试功率
-                    row1.CreateCell(14).SetCellValue(item.testpower.ToString());
-                    row1.GetCell(14).CellStyle = borderStyle;
+                    row1.CreateCell(12).SetCellValue(item.testpower.ToString());
+                    row1.GetCell(12).CellStyle = borderStyle;
                     #endregion
                 }
                 MemoryStream ms = new MemoryStream();
