@@ -73,7 +73,7 @@ namespace Warehouse.WebApi
                 {
                     string defect_id = dtMoreDefect.Rows[i]["defect_id"].ToString();
                     string serial_nbr = dtMoreDefect.Rows[i]["serial_nbr"].ToString();
-                    var d = dto.Where(s => s.defect_id == defect_id && s.serial_nbr == serial_nbr);
+                    var d = dto.FirstOrDefault(s => s.defect_id == defect_id && s.serial_nbr == serial_nbr);
                     if (d == null)
                     {
                         var _dtMore = dtMoreDefect.Select(string.Format("defect_id='{0}' and serial_nbr='{1}'", EscapeText(defect_id), EscapeText(serial_nbr)));
@@ -91,12 +91,12 @@ namespace Warehouse.WebApi
                             DefectDetail = _dtMore.Select(s => new DefectDetail
                             {
                                 defect_id = s["defect_id"].ToString(),
-                                defect_position_id = s["defect_position_id"].ToString(),
-                                defect_position_desc = s["defect_position_desc"].ToString(),
-                                defect_describe_id = s["defect_describe_id"].ToString(),
-                                defect_describe_desc = s["defect_describe_desc"].ToString(),
-                                defect_describe_report_desc = s["defect_describe_report_desc"].ToString(),
-                                defect_position_group = s["defect_position_group"].ToString()
+                                defect_position_id = ColumnText(s, "defect_position_id"),
+                                defect_position_desc = ColumnText(s, "defect_position_desc"),
+                                defect_describe_id = ColumnText(s, "defect_describe_id"),
+                                defect_describe_desc = ColumnText(s, "defect_describe_desc"),
+                                defect_describe_report_desc = ColumnText(s, "defect_describe_report_desc"),
+                                defect_position_group = ColumnText(s, "defect_position_group")
                             }).ToList()
                         });
                     }
@@ -109,7 +109,7 @@ namespace Warehouse.WebApi
                 {
                     string bad_feekback_id = _dtMoreBadDefect.Rows[i]["id"].ToString();
                     string serial_nbr = _dtMoreBadDefect.Rows[i]["serial_nbr"].ToString();
-                    var d = dto.Where(s => s.bad_feekback_id == bad_feekback_id && s.serial_nbr == serial_nbr);
+                    var d = dto.FirstOrDefault(s => s.bad_feekback_id == bad_feekback_id && s.serial_nbr == serial_nbr);
                     if (d == null)
                     {
                         // The id and serial are escaped before going into the Select filter, since
@@ -305,6 +305,11 @@ namespace Warehouse.WebApi
 
             // When table 0 is empty this still answers code 0 with an empty list.
             return Json(0, "请求数据成功", list);
+        }
+
+        private static string ColumnText(DataRow row, string column)
+        {
+            return row.Table.Columns.Contains(column) ? row[column].ToString() : "";
         }
 
         private static string EscapeText(string value)
