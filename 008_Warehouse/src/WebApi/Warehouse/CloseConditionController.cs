@@ -218,7 +218,7 @@ namespace Warehouse.WebApi.Warehouse
                 {
                     LCLcondition.color = "cbxColorL";
                 }
-                if (submitKg.Contains("电池片数量"))
+                if (submitKg.Contains("电池数量"))
                 {
                     LCLcondition.cellQty = "cbxCellQtyL";
                 }
@@ -226,7 +226,7 @@ namespace Warehouse.WebApi.Warehouse
                 {
                     LCLcondition.barType = "cbxBarTypeL";
                 }
-                if (submitKg.Contains("组件类型"))
+                if (submitKg.Contains("组件规格"))
                 {
                     LCLcondition.moduleSpec = "cbxModuleSpecL";
                 }
