@@ -51,7 +51,7 @@ namespace Warehouse.WebApi.Warehouse.ProductionPlan
             string Dayyear = dayInfo.year;
             string Daymonth = dayInfo.month;
 
-            dynamic nightInfo = para.dayInfo;
+            dynamic nightInfo = para.nightInfo ?? para.dayInfo;
 
             string Nightdev = nightInfo.workshop;
             string Nightyear = nightInfo.year;
