@@ -34,17 +34,21 @@ namespace Warehouse.WebApi.Warehouse.ProductionPlan
             Dictionary<string, object> dict = new Dictionary<string, object>();
             List<object> rlist = DT.DayMonthFormInfo(workshop_, year, month);
             int sumCount_day = 0;
-            // Only the first element of rlist is summed, so an empty result throws before any
-            // response is built. Each entry's Value must parse as an int, or a null or non-numeric
+            // Only the first element of rlist is summed; an empty result gives a total of zero.
+            // Each entry's Value must parse as an int, or a null or non-numeric
             // value throws, and a large total can overflow silently.
-            foreach (var item in (dynamic)rlist[0])
+            if (rlist != null && rlist.Count > 0)
             {
-                int temp = int.Parse(item.Value);
-                sumCount_day += temp;
+                foreach (var item in (dynamic)rlist[0])
+                {
+                    int temp = int.Parse(item.Value);
+                    sumCount_day += temp;
+                }
             }
-            // Only the workshop label goes into the response. For workshop "4" the label is
-            // "组件4部", and sumCount_day is not returned.
+            // The workshop label and the total go into the response. For workshop "4" the label is
+            // "组件4部".
             dict.Add("workshop", "组件" + workshop_ + "部");
+            dict.Add("sumCount_day", sumCount_day);
             list.Add(dict);
             var dd = new { status = "success", data = list };
 
