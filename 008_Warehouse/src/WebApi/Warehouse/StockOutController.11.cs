@@ -94,7 +94,7 @@ namespace Warehouse.WebApi.Warehouse
                     row.GetCell(i).CellStyle = headStyle;
                 }
                 // Every field below is read dynamically and converted with ToString, so a record
-                // with a null column throws and the whole request falls through to the 204
+                // with a null column throws and the whole request falls through to the error
                 // response.
                 List<dynamic> list = DT.GetWarehouseIn(model.workorder, model.source_desc, model.palletno, model.inboundDate, model.outboundDate).ToList();
                 foreach (var item in list)
@@ -146,14 +146,14 @@ namespace Warehouse.WebApi.Warehouse
                 return result;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                System.Diagnostics.Trace.TraceError(ex.ToString());
 
             }
             // Reached only when the try block throws: any failure while building the workbook or
-            // querying the records is answered with 204 and no body rather than an error status.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            // querying the records is traced and answered with an error status.
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
 
         }
     }
