@@ -121,13 +121,19 @@ namespace Warehouse.WebApi.Warehouse
                 // Merges the title row across columns 0 to 25, the full width of the 26 detail
                 // columns.
                 sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(0, 0, 0, 25));
-                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(2, 0, 1, 4));
-                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(3, 0, 1, 4));
+                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(2, 2, 1, 4));
+                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(3, 3, 1, 4));
                 header.SetCellValue("出库明细报表");
                 // The short date format follows the server's current culture.
                 header1.SetCellValue("生成日期：" + DateTime.Now.ToShortDateString());
             }
-            wb.Workbook.RemoveSheetAt(0);
+            int rowIndex = sheet.LastRowNum + 1;
+            foreach (DataRow row in 工单详情.Rows)
+            {
+                IRow dataRow = sheet.CreateRow(rowIndex++);
+                for (int i = 0; i < 工单详情.Columns.Count; i++)
+                    dataRow.CreateCell(i).SetCellValue(Convert.ToString(row[i]));
+            }
             ICellStyle style = wb.CreateCellStyle();
             
 
