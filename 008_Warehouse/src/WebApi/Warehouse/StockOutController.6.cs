@@ -78,9 +78,8 @@ namespace Warehouse.WebApi.Warehouse
                         // catch turns that into a failure response.
                         l = decimal.Parse(GetText(item.effvalue)) * 330.15M / decimal.Parse(chang) / 2 / 1000;
                         dr[12] = l.ToString("0.00");
-                        // Division binds before subtraction, so this is l - (pmax / l), not (l -
-                        // pmax) / l.
-                        dr[13] = (l - decimal.Parse(GetText(item.pmax)) / l).ToString("0.00");
+                        // The loss is (l - pmax) / l.
+                        dr[13] = ((l - decimal.Parse(GetText(item.pmax))) / l).ToString("0.00");
                     }
                     else
                     {
@@ -112,10 +111,9 @@ namespace Warehouse.WebApi.Warehouse
                                 {
                                     dr[k] = item1.GearCount + "/" + item.GearCountAll;
                                     dr[newTable.Columns.Count - 1] = item.supplier_code;
-                                    // The same DataRow may reach Rows.Add more than once here;
-                                    // DataTable throws when a row already belongs to it, which
-                                    // ends in the catch.
-                                    newTable.Rows.Add(dr);
+                                    // The row is added only if it is not already in the table.
+                                    if (dr.RowState == DataRowState.Detached)
+                                        newTable.Rows.Add(dr);
                                 }
 
                             }
