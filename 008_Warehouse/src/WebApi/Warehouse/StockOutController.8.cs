@@ -26,13 +26,12 @@ namespace Warehouse.WebApi.Warehouse
         public HttpResponseMessage DownloadBatchReportGet(InReportModel model)
         {
             // Any exception in the block, such as a null field hit by ToString or a workbook
-            // error, ends in 204 No Content rather than a partial file, so a client cannot tell an
-            // empty result from a failure.
+            // error, is traced and ends in 500 Internal Server Error rather than a partial file.
             try
             {
                 // HSSF writes the legacy binary .xls format, which holds at most 65536 rows per
                 // sheet. With the header taking one row, more than 65535 records makes CreateRow
-                // throw and the request returns No Content.
+                // throw and the request returns an error status.
                 NPOI.HSSF.UserModel.HSSFWorkbook book = new NPOI.HSSF.UserModel.HSSFWorkbook();//创建book  
                 book.CreateSheet("入库报表");//为ExcleWork创建新工作表  
                 // cs is the plain bordered, centered style used for data cells. cs2 adds the bold
@@ -273,12 +272,13 @@ namespace Warehouse.WebApi.Warehouse
                 return result;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Diagnostics.Trace.TraceError(ex.ToString());
             }
             // This is reached only through the catch above, because the success path always
             // returns earlier.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
 
 
