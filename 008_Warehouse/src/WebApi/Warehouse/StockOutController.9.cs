@@ -60,7 +60,7 @@ namespace Warehouse.WebApi.Warehouse
                     "序号",
                     "托盘号",
                     "退库时间",
-                    "退库人",
+                    "退库原因",
                     "机台号"
                 };
                 // Width is in 1/256 of a character, so 5000 is about 19 characters for each of the
