@@ -149,9 +149,8 @@ namespace Warehouse.WebApi
             catch (Exception)
             {
             }
-            // Any failure while building the sheet is swallowed and the caller only receives 204
-            // with no body.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            // Any failure while building the sheet is reported to the caller as 500 with no body.
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
     }
 }
