@@ -130,12 +130,13 @@ ORDER BY iv.aiid";
                 }
             }
 
-            // A save error is only logged and the batch still counts as read; the next pass
-            // re-reads the service's maximum aiid.
+            // A save error is logged and ends this run; the next run re-reads the service's
+            // maximum aiid.
             var msg = Api.Poly.SaveIvData(list.ToArray());
             if (!string.IsNullOrEmpty(msg))
             {
                 Log.Write(this, msg);
+                return 0;
             }
             return rows;
         }
