@@ -144,6 +144,7 @@ namespace One.MesSync
                     }
                 }
             }
+            var skipped = new HashSet<string>();
 
             foreach (var x in addList)
             {
@@ -177,10 +178,9 @@ namespace One.MesSync
                                 // Found by code among attributes loaded above; cellattrbute was
                                 // filtered to those same codes, so a match exists.
                                 var parm = attrbute.Find(x => x.attr_code == attr.attr_code);
-                                // The filter part_nbr = 'CELL' compares the part number, not the
-                                // type, with a literal; write the condition as it stands when
-                                // changing it.
-                                var upsql = @"update mes_main.dbo.config_mat_cell_attr set attr_value = '" + Escape(parm.attr_value) + "',attr_valuecode = '" + Escape(parm.attr_valuecode) + "' where attr_code = '" + Escape(attr.attr_code) + "' and lot_nbr = '" + Escape(x.subbatchnum) + "'and part_nbr = 'CELL'";
+                                // The row is matched by attribute code, lot and the batch's part
+                                // number.
+                                var upsql = @"update mes_main.dbo.config_mat_cell_attr set attr_value = '" + Escape(parm.attr_value) + "',attr_valuecode = '" + Escape(parm.attr_valuecode) + "' where attr_code = '" + Escape(attr.attr_code) + "' and lot_nbr = '" + Escape(x.subbatchnum) + "'and part_nbr = '" + Escape(x.materialcode) + "'";
                                 var pack1 = MesDB.Execute(upsql);
                                 if (!pack1.Success)
                                 {
@@ -253,8 +253,12 @@ namespace One.MesSync
                                 }
                             }
                         }
-                        // Set per sub-batch, so for a multi-item record the flag goes to 1 after
-                        // the first item succeeds even if a later item fails.
+                        // Set only after the record's last sub-batch, and only if none of its
+                        // sub-batches was skipped.
+                        if (skipped.Contains(x.apikey) || addList.Last(b => b.apikey == x.apikey) != x)
+                        {
+                            continue;
+                        }
                         var apisql = @"update mes_group.dbo.common_api_server set existattr = '1' where _key = '" + Escape(x.apikey) + "'";
                         var piReuslt = MesDB.Execute(apisql);
                         if (!piReuslt.Success)
@@ -267,11 +271,13 @@ namespace One.MesSync
                     }
                     else
                     {
+                        skipped.Add(x.apikey);
                         Logger.Write(this, $"记录{x.apikey}未在mes中查询到物料{x.materialcode}的物料属性数据");
                     }
                 }
                 else
                 {
+                    skipped.Add(x.apikey);
                     Logger.Write(this, $"记录{x.apikey}未在mes中查询到子批{x.subbatchnum}的数据");
                 }
             }
