@@ -31,8 +31,7 @@ namespace One.MesSync {
             // above it are read, so rows must be inserted in aiid order for this to stay correct.
             var exist = PolyDB.Cell($"select max(aiid) from defect where _profile = '{Profile}'").Int64();
             // Rows whose order has no factory profile are kept as well as the matched profiles.
-            // The MEND join can match more than one qc_visit row, giving one defect several rows
-            // with the same aiid.
+            // Only the latest MEND qc_visit row is taken per defect, so each aiid appears once.
             var SQL = $@"
 select top {Limit}
     def.aiid, def.serial_nbr, def.wks_id, def.create_date, def.defect_type_id, def.remark, def.defect_position, def.operator, 
@@ -50,7 +49,7 @@ left join df_areas a on wks.area_code = a.area_code
 left join df_lines l on wks.line_id = l.line_id
 left join mes_auth.dbo.df_user u on def.operator = u.username
 left join df_shift_type s on s.shift_type = u.shift_code
-left join qc_visit qc on def.UniqueId = qc.UniqueId and def.serial_nbr = qc.serial_nbr and qc.wks_id = 'MEND'
+left join qc_visit qc on qc.aiid = (select max(q.aiid) from qc_visit q where def.UniqueId = q.UniqueId and def.serial_nbr = q.serial_nbr and q.wks_id = 'MEND')
 left join mes_auth.dbo.df_user u2 on qc.operator = u2.username
 left join df_shift_type s2 on s2.shift_type = u2.shift_code
 left join assembly_status asm on asm.serial_nbr = def.serial_nbr
@@ -223,7 +222,7 @@ where process_code = 'MENDED' and def.aiid in ({aiid})";
             var a = SourceUtility.Escape(username) ?? "";
             var b = SourceUtility.Escape(nickname) ?? "";
             var c = SourceUtility.Escape(shiftdesc) ?? "";
-            string sql = $"update defect set def_mend_username = '{a}', def_mend_nickname = '{b}', def_mend_shift_desc = '{c}' where aiid = {aiid}";
+            string sql = $"update defect set def_process_code = 'MENDED', def_mend_username = '{a}', def_mend_nickname = '{b}', def_mend_shift_desc = '{c}' where aiid = {aiid}";
             var e = PolyDB.Execute(sql);
             // Failures are only logged, so one bad row does not stop the rest of the chunk.
             if (!e.Success) Logger.Write($"更新 {aiid} 错误。", e.Message);
