@@ -28,8 +28,8 @@ namespace One.MesSync {
                         Logger.Write(this, $"已找到 {pallets.Length} 个新包装托盘。");
                         var balls = this.Fetch(pallets);
                         Api.Poly.SavePackPallet(new PalletSync { Pallets = balls });
-                        // Keeps the last pallet of this batch; if the next query starts with the
-                        // same pallet, the time has not advanced and the loop moves on to stock
+                        // Keeps the last pallet of this batch; if the next query ends with the
+                        // same pallet, nothing newer exists and the loop moves on to stock
                         // moves.
                         LastPallet = pallets.Last();
 
@@ -63,7 +63,7 @@ namespace One.MesSync {
             if (pallets.Length < 1) return false;
             // The end_time filter is >=, so the boundary pallet comes back again; this stops the
             // same batch from being resent forever.
-            if (pallets[0] == LastPallet) return false;
+            if (pallets[pallets.Length - 1] == LastPallet) return false;
             return true;
 
         }
@@ -202,7 +202,7 @@ order by del_time
             // 查询并保存
 
             Pallet[] pallets = this.Fetch(palletList.ToArray());
-            if (pallets.IsEmpty()) { Logger.Write(this, "未能获取任何托盘。"); return 0; }
+            if (pallets.IsEmpty()) { Logger.Write(this, "未能获取任何托盘。"); pallets = new Pallet[0]; }
 
             var transfer = new PalletSync();
             transfer.Pallets = pallets;
@@ -221,7 +221,7 @@ order by del_time
         private Pallet[] Fetch(string[] pallets) {
 
             string sql = $@"
-select top {Limit}
+select top {Math.Max(Limit, pallets.Length)}
   p.pallet_nbr, p.workorder, p.product_code,
   p.wks_id, wks.wks_desc, wks.area_code, areas.descriptions as area_desc, wks.line_id, lines.descriptions as line_desc,
   p.pallet_qty, p.final_grade, p.power_grade, p.current_grade, p.cell_color, p.pallet_status, p.mod_color, p.pack_date, p.end_time,
@@ -236,8 +236,8 @@ left join OrderData ord on ord.SaleOrder = wo.sale_order
 where p.pallet_nbr in ('{string.Join("','", pallets.Select(x => SourceUtility.Escape(x)))}') and (ord.factoryProfile in ('{MatchedProfiles.Join("', '")}') or ord.factoryProfile is null)
 order by p.end_time
 ";
-            // Capacity matches the top Limit in the query; the input can hold up to twice as many
-            // pallets, so pallets past the first Limit by end_time are left out of this call.
+            // The top in the query covers every input pallet, which can be up to twice Limit;
+            // the list grows as needed.
             var list = new List<Pallet>(Limit);
             using (var rs = MesDB.Query(sql)) {
 
