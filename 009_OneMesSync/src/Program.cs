@@ -86,7 +86,7 @@ namespace One.MesSync
 
         /// <summary>
         /// Reads the current highest aiid of HEL rows in el_hist and of all rows in iv_hist, and
-        /// stores both as variables in the reporting database. Any failed query throws, which ends
+        /// returns both to the caller. Any failed query throws, which ends
         /// the whole pass.
         /// </summary>
         void SaveELIV(out long elMax, out long ivMax)
@@ -105,17 +105,12 @@ namespace One.MesSync
                 ivMax = q.Int64();
             }
 
-            // 保存至数据库
-            var MesService = new Service(PolyDB);
-            MesService.SetVariable("el_max", elMax.ToString());
-            MesService.SetVariable("iv_max", ivMax.ToString());
-
         }
 
         /// <summary>
         /// Returns true when some serials were found in el_hist or iv_hist above the recorded marks
         /// and were written, and false when there was nothing new. Reading stops at Limit rows per
-        /// table, and nothing here moves the recorded marks.
+        /// table, and after a write the recorded marks move to the current maxima.
         /// </summary>
         bool SyncELIV(long cur_el_max, long cur_iv_max)
         {
@@ -198,6 +193,10 @@ namespace One.MesSync
 
             // 保存
             Execute(sns, ids);
+
+            // 保存至数据库
+            MesService.SetVariable("el_max", cur_el_max.ToString());
+            MesService.SetVariable("iv_max", cur_iv_max.ToString());
 
             // 返回。
             return true;
