@@ -66,10 +66,14 @@ namespace One.MesSync
         {
             if (pallets == null) return false;
             if (pallets.Length < 1) return false;
-            // One row equal to the cursor means only the already-saved pallet matched. For
-            // example, ["P1"] with LastPallet "P1" counts as no new pallets, while ["P1","P2"]
-            // still counts as new.
-            if (pallets.Length == 1 && pallets[0] == LastPallet) return false;
+            // When every returned pallet is already stored locally, only already-saved pallets
+            // matched, so nothing new came back.
+            var ps = new Dictionary<string, object>();
+            for (var i = 0; i < pallets.Length; i++) ps.Add("@p" + i, pallets[i]);
+            using (var query = PolyDB.Query($"select count(1) from pallet where pallet_nbr in ({string.Join(", ", ps.Keys)})", ps))
+            {
+                if (query.Int64() >= pallets.Length) return false;
+            }
             return true;
         }
 
@@ -255,6 +259,7 @@ order by id
                 return 0;
             }
             Save(records);
+            if (Program.Breaking) return 0;
 
             // 提交出入库日志的处理进度。
             if (inRows > 0 && lastInId > inLastId) _vars.SyncPalletStockInLastID = lastInId;
@@ -272,7 +277,7 @@ order by id
         {
             string sql =
                 $@"
-select top {Limit}
+select top {pallets.Length}
   p.pallet_nbr, p.workorder, p.product_code,
   p.wks_id, wks.wks_desc, wks.area_code, areas.descriptions as area_desc, wks.line_id, lines.descriptions as line_desc,
   p.pallet_qty, p.final_grade, p.power_grade, p.current_grade, p.cell_color, p.pallet_status, p.mod_color, p.pack_date, p.end_time,
