@@ -133,9 +133,11 @@ namespace One.MesSync
             od.Customer = order.customer;
             od.FactoryProfile = Profile;
             od.FactoryAlias = Alias;
+            MesDB.Begin();
             var newError = MesDB.Insert(od);
             if (newError.NotEmpty())
             {
+                MesDB.Rollback();
                 Logger.Write(this, "新增订单 " + order.sale_nbr + " 失败。", newError);
                 this.Api.Business.CancelDistOrder(order._key, newError);
                 return false;
@@ -152,11 +154,19 @@ namespace One.MesSync
                     detail.sales_area = item.sales_area;
                     detail.product_num = item.product_num;
                     detail.CreateTime = now;
-                    // Insert results for detail rows are not checked, so a failed detail does not
-                    // stop the order from being marked finished.
+                    // A failed detail row takes back the order row and stops the order from being
+                    // marked finished, so the next run adds the order again.
                     var result = MesDB.Insert(detail);
+                    if (result.NotEmpty())
+                    {
+                        MesDB.Rollback();
+                        Logger.Write(this, "新增订单明细 " + order.sale_nbr + " 失败。", result);
+                        this.Api.Business.CancelDistOrder(order._key, result);
+                        return false;
+                    }
                 }
             }
+            MesDB.Commit();
 
             // 标记完成
             var markError = this.Api.Business.FinishDistOrder(order._key);
