@@ -43,9 +43,9 @@ namespace One.MesSync
                     long max = Max();
                     SecurityCode[] datas = Fetch(max);
 
-                    // Fetch returns null when the MES query yields no rows, so this Count() call
-                    // gets a null array at the end of the backlog.
-                    if (datas.Count() < 1) break;
+                    // Fetch returns null when the MES query yields no rows, so this check
+                    // treats a null array as the end of the backlog.
+                    if (datas == null || datas.Count() < 1) break;
                     Logger.Write(this, $"已找到 {datas.Length} 条新数据。");
                     Save(datas);
                 }
@@ -116,7 +116,7 @@ namespace One.MesSync
             foreach (var item in mesData)
             {
                 // Trim before the empty check, so an all-blank serial number is skipped too.
-                item.serial_nbr = item.serial_nbr.Trim();
+                item.serial_nbr = item.serial_nbr?.Trim();
                 if (string.IsNullOrEmpty(item.serial_nbr)) continue;
                 if (string.IsNullOrEmpty(item.qrCode) && string.IsNullOrEmpty(item.SecurityCode)) continue;
 
