@@ -15,7 +15,7 @@ namespace One.MesSync
 
         #region 不强制覆盖旧数据的工单
 
-        private string[] searchWorkorder;
+        private string[] searchWorkorder = new string[0];
 
         #endregion
 
