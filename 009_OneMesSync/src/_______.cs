@@ -73,9 +73,9 @@ namespace One.MesSync
         {
             if (pallets is null) return false;
             if (pallets.Length < 1) return false;
-            // The time query is inclusive (>=), so when nothing newer exists, the batch starts
-            // again with the last number saved. A repeated first number means no progress.
-            if (pallets[0] == LastPallet) return false;
+            // The time query is inclusive (>=), so when nothing newer exists, the batch ends
+            // again with the last number saved. A repeated last number means no progress.
+            if (pallets[pallets.Length - 1] == LastPallet) return false;
             return true;
         }
 
