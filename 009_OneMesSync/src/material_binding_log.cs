@@ -37,8 +37,8 @@ namespace One.MesSync
             // The resume point is the largest Created already stored for this profile. It should
             // be 0 when nothing is stored yet.
             var maxCreated = MaxCreated();
-            // The strict greater-than means rows sharing the last stored Created value with a
-            // later-saved row are skipped. Work orders with no order data are accepted for every
+            // A full batch holds back its last Created group, so the strict greater-than resumes
+            // at that group. Work orders with no order data are accepted for every
             // profile.
             var sql = $@"
 SELECT top {Limit} mbl.Id,mbl.Created,mbl.Updated,wo.workorder,prd.product_code,prd.process_type,prd.process_type_value
@@ -60,8 +60,15 @@ order by mbl.Created
             {
                 if (!q.Success) throw new Exception(q.Message);
                 var rows = q.Rows;
+                var stop = rows;
+                if (rows == Limit)
+                {
+                    var last = q.Int64(rows - 1, "Created");
+                    while (stop > 0 && q.Int64(stop - 1, "Created") == last) stop--;
+                    if (stop == 0) stop = rows;
+                }
                 // 查询车间工序信息
-                for (var r = 0; r < rows; r++)
+                for (var r = 0; r < stop; r++)
                 {
                     var m = new MatBindLog();
                     m.Profile = this.Profile;
