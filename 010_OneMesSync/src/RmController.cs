@@ -207,8 +207,8 @@ select
     m.code as part_nbr,
     mt.code as part_type,
     mta.code as attr_code,
-    ma.attrvaluecode as attr_value,
-    ma.attrvalue as attr_valuecode
+    ma.attrvalue as attr_value,
+    ma.attrvaluecode as attr_valuecode
 from rm_material_attribute ma
 left join rm_material m on m._key = ma.materialid
 left join rm_material_type mt on mt._key = m.materialtypeid
