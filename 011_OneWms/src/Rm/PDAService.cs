@@ -203,6 +203,7 @@ namespace One.Wms.Rm
         /// Returns null on success or a message string on failure.
         /// </summary>
         public string PDAdoPalletStack(string profile,string pallet1,string pallet2,string area_code, User user) {
+            string txError = null;
             using (var ac = new RmMaterialBatchAccessor(profile, Lang))
             {
                 if (pallet1.IsEmpty() || pallet2.IsEmpty())
@@ -264,7 +265,7 @@ namespace One.Wms.Rm
 
                 // The record insert and both pallet updates run in one transaction; a non-empty
                 // string returned from the lambda stands for an error.
-                ac.InTransaction(() => {
+                txError = ac.InTransaction(() => {
 
                     StackPalletRecord newRecord = new StackPalletRecord
                     {
@@ -309,9 +310,9 @@ namespace One.Wms.Rm
 
             }
 
-            // Success and failure inside the transaction both end here with null, so the caller
-            // receives no transaction error text.
-            return null;
+            // Success ends here with null; a failure inside the transaction returns its error
+            // text to the caller.
+            return txError;
         }
 
         /// <summary>
