@@ -18,6 +18,11 @@ namespace One.Wms.Rm
         {
         }
         public RmMaterialAccessor(string profile, IDbClient source, OneLanguage lang) : base(profile, source, lang) { }
+
+        private static string SqlText(object value)
+        {
+            return value == null ? "" : value.ToString().Replace("'", "''");
+        }
         public PageItem<RMaterialPageModel> GetList(string materialType, string key, int page, string status, int size)
         {
             PageItem<RMaterialPageModel> result = new PageItem<RMaterialPageModel>();
@@ -38,11 +43,11 @@ namespace One.Wms.Rm
             }
             if (!string.IsNullOrEmpty(key))
             {
-                sql += " and (m.Code like '%" + key + "%' or m.Description like '%" + key + "%')";
+                sql += " and (m.Code like '%" + SqlText(key) + "%' or m.Description like '%" + SqlText(key) + "%')";
             }
             if (!string.IsNullOrEmpty(status))
             {
-                sql += " and m.Status = " + status + "";
+                sql += " and m.Status = '" + SqlText(status) + "'";
             }
             using (IQuery q = Query(sql))
             {
@@ -141,10 +146,10 @@ namespace One.Wms.Rm
 
         public string SaveRMaterialData(EditRMaterialModel model, string userId, string UserName)
         {
-            string sql = @"select 1 from rm_material where ( Status = 1 or Status = 0 ) and Code = '" + model.Code + "'   and _flag = 1 ";
+            string sql = @"select 1 from rm_material where ( Status = 1 or Status = 0 ) and Code = '" + SqlText(model.Code) + "'   and _flag = 1 ";
             if (!string.IsNullOrEmpty(model.Id))
             {
-                sql += @" and _key <> '" + model.Id + "'";
+                sql += @" and _key <> '" + SqlText(model.Id) + "'";
             }
 
             using (IQuery q = Query(sql))
@@ -157,9 +162,9 @@ namespace One.Wms.Rm
             if (!string.IsNullOrEmpty(model.Id))
             {
                 string up = string.Format(@"UPDATE [rm_material] SET  [_flag] = 1,  [Code] = N'{0}', [Description] = N'{1}', [MaterialTypeId] = N'{2}', [Status] = {3},  [Remark] = N'{4}', [Unit] = '{5}', [Specification] = N'{6}', [RetailPrice] = {7}, [TradePrice] = {8}, [MinRetailPrice] = {9}, [BuyPrice] = {10}, [Picture] = N'{11}', [FormerStock] = N'{12}', [FormerStockNum] = {13}, [FormerCostPrice] = {14}, [FormerTotal] = {15}, [FormerRemark] = N'{16}', [MinStockNum] = {17}, [MaxStockNum] = {18},  [_updated] = {19}  WHERE [_key] = N'{20}'",
-                    model.Code, model.Description, model.MaterialTypeId, model.Status, model.Remark, model.Unit,
-                    model.Specification, model.RetailPrice, model.TradePrice, model.MinRetailPrice, model.BuyPrice, model.Picture,
-                    model.FormerStock, model.FormerStockNum, model.FormerCostPrice, model.FormerTotal, model.FormerRemark, model.MinStockNum, model.MaxStockNum, DateTime.Now.Stamp(), model.Id);
+                    SqlText(model.Code), SqlText(model.Description), SqlText(model.MaterialTypeId), model.Status, SqlText(model.Remark), SqlText(model.Unit),
+                    SqlText(model.Specification), model.RetailPrice, model.TradePrice, model.MinRetailPrice, model.BuyPrice, SqlText(model.Picture),
+                    SqlText(model.FormerStock), model.FormerStockNum, model.FormerCostPrice, model.FormerTotal, SqlText(model.FormerRemark), model.MinStockNum, model.MaxStockNum, DateTime.Now.Stamp(), SqlText(model.Id));
 
                 string delete = string.Empty;
                 StringBuilder sqlBuilder = new StringBuilder();
@@ -183,7 +188,7 @@ namespace One.Wms.Rm
                         if (item.key.IsEmpty())
                         {
                             sqlBuilder.Append(string.Format(@" INSERT INTO [rm_stock_initial_data]([_key], [_flag], [BatchNO], [OriginalItemNo], [FormerStock], [FormerStockNum], [FormerCostPrice], [FormerTotal], [FormerRemark], [CreateKey], [CreateName], [ItemKey], [ItemNo], [_created], [_updated], [rm_profile]) VALUES (
-                                                   '{0}', 1,  '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}', '{11}', '{12}', null, '{13}');", Apewer.TextUtility.Key(), item.batchNO, item.originalItemNo, item.formerStock, item.formerStockNum, item.formerCostPrice, item.formerTotal, item.formerRemark, userId, UserName, model.Id, model.Description, DateTime.Now.Stamp(), RmProfile));
+                                                   '{0}', 1,  '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}', '{11}', '{12}', null, '{13}');", Apewer.TextUtility.Key(), item.batchNO, item.originalItemNo, item.formerStock, item.formerStockNum, item.formerCostPrice, item.formerTotal, SqlText(item.formerRemark), userId, UserName, model.Id, SqlText(model.Description), DateTime.Now.Stamp(), RmProfile));
                             batches.Add(new RMaterialBatch
                             {
                                 Number = item.batchNO, MaterialTypeId = model.MaterialTypeId, MaterialCode = model.Code,
@@ -244,8 +249,8 @@ namespace One.Wms.Rm
                 string Key = Apewer.TextUtility.Key();
 
                 string insert = string.Format(@"  INSERT INTO [dbo].[rm_material]([_key], [_flag], [MaterialTypeId], [MaterialTypeIdName], [Code], [Description], [Status], [CreateTime], [CreateUserId], [Remark], [Unit], [Specification], [RetailPrice], [TradePrice], [MinRetailPrice], [BuyPrice], [Picture], [FormerStock], [FormerStockNum], [FormerCostPrice], [FormerTotal], [FormerRemark], [MinStockNum], [MaxStockNum], [_created], [_updated], [rm_profile], [CreateUserName]) VALUES 
-                                    (N'{0}', 1, N'{1}', N'{2}', N'{3}', N'{4}', {5}, '{6}', '{7}', N'{8}', '{9}', N'{10}', {11}, {12}, {13}, {14}, N'{15}', N'{16}', {17}, {18}, {19}, N'{20}', {21}, {22}, {23}, NULL, N'{24}', '{25}');", Key, model.MaterialTypeId, model.MaterialTypeName, model.Code, model.Description, model.Status, DateTime.Now.Lucid(true, true, true, true), userId, model.Remark, model.Unit,
-                     model.Specification, model.RetailPrice, model.TradePrice, model.MinRetailPrice, model.BuyPrice, model.Picture, model.FormerStock, model.FormerStockNum, model.FormerCostPrice, model.FormerTotal, model.FormerRemark, model.MinRetailPrice, model.MaxStockNum, DateTime.Now.Stamp(), RmProfile, UserName);
+                                    (N'{0}', 1, N'{1}', N'{2}', N'{3}', N'{4}', {5}, '{6}', '{7}', N'{8}', '{9}', N'{10}', {11}, {12}, {13}, {14}, N'{15}', N'{16}', {17}, {18}, {19}, N'{20}', {21}, {22}, {23}, NULL, N'{24}', '{25}');", Key, SqlText(model.MaterialTypeId), SqlText(model.MaterialTypeName), SqlText(model.Code), SqlText(model.Description), model.Status, DateTime.Now.Lucid(true, true, true, true), userId, SqlText(model.Remark), SqlText(model.Unit),
+                     SqlText(model.Specification), model.RetailPrice, model.TradePrice, model.MinRetailPrice, model.BuyPrice, SqlText(model.Picture), SqlText(model.FormerStock), model.FormerStockNum, model.FormerCostPrice, model.FormerTotal, SqlText(model.FormerRemark), model.MinStockNum, model.MaxStockNum, DateTime.Now.Stamp(), RmProfile, UserName);
                 StringBuilder sqlBuilder = new StringBuilder();
                 List<RMaterialBatch> batches = new List<RMaterialBatch>();
                 if (model.Attributes?.Count() > 0)
@@ -265,7 +270,7 @@ namespace One.Wms.Rm
                     foreach (var item in model.OpeningData)
                     {
                         sqlBuilder.Append(string.Format(@" INSERT INTO [rm_stock_initial_data]([_key], [_flag], [BatchNO], [OriginalItemNo], [FormerStock], [FormerStockNum], [FormerCostPrice], [FormerTotal], [FormerRemark], [CreateKey], [CreateName], [ItemKey], [ItemNo], [_created], [_updated], [rm_profile]) VALUES (
-                                                   '{0}', 1,  '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}', '{11}', '{12}', null, '{13}');", Apewer.TextUtility.Key(), item.batchNO, item.originalItemNo, item.formerStock, item.formerStockNum, item.formerCostPrice, item.formerTotal, item.formerRemark, userId, UserName, Key, model.Description, DateTime.Now.Stamp(), RmProfile));
+                                                   '{0}', 1,  '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}', '{11}', '{12}', null, '{13}');", Apewer.TextUtility.Key(), item.batchNO, item.originalItemNo, item.formerStock, item.formerStockNum, item.formerCostPrice, item.formerTotal, SqlText(item.formerRemark), userId, UserName, Key, SqlText(model.Description), DateTime.Now.Stamp(), RmProfile));
 
                         batches.Add(new RMaterialBatch
                         {
@@ -338,7 +343,7 @@ namespace One.Wms.Rm
         public bool UpdateMaterial(EditRMaterialModel model)
         {
 
-            string sql = "select * from rm_material where _key = " + model.Id + " and _flag = 1 and rm_profile='" + RmProfile + "'";
+            string sql = "select * from rm_material where _key = '" + SqlText(model.Id) + "' and _flag = 1 and rm_profile='" + RmProfile + "'";
             RMaterial entry = Query<RMaterial>(sql).FirstOrDefault();
             if (entry == null)
             {
@@ -399,7 +404,7 @@ where m.code is not null and t._flag = 1 and t.code in ('GLASS', 'GLASS2')
         }
         public string DeleteMaterial(string ids)
         {
-            string sql = "update rm_material set Status = 9,_flag=2 where _key ='" + ids + "'";
+            string sql = "update rm_material set Status = 9,_flag=2 where _key ='" + SqlText(ids) + "'";
             IExecute delete = Execute(sql);
             if (!delete.Success)
             {
@@ -734,11 +739,11 @@ where m.code is not null and t._flag = 1 and t.code in ('GLASS', 'GLASS2')
             string sql = "";
             if (!status.IsEmpty())
             {
-                sql += "and b.Status in (" + status + ")";
+                sql += "and b.Status in ('" + string.Join("','", status.Split(',').Select(x => SqlText(x.Trim()))) + "')";
             }
             if (!seach.IsEmpty())
             {
-                sql += "and b.Number like '%" + seach + "%'  ";
+                sql += "and b.Number like '%" + SqlText(seach) + "%'  ";
             }
             string s = @"select distinct b.*,c._key MaterialId,
                                 c.Description AS MaterialDesc,
@@ -768,7 +773,7 @@ where m.code is not null and t._flag = 1 and t.code in ('GLASS', 'GLASS2')
 
         public string materialBackToCheck(string batchId)
         {
-            string sql1 = @"select * from rm_material_sub_batch  where  BatchId = " + batchId;
+            string sql1 = @"select * from rm_material_sub_batch  where  BatchId = '" + SqlText(batchId) + "'";
             List<RMaterialSubBatchList> sublist = Query<RMaterialSubBatchList>(sql1).ToList();
             return InTransaction(() =>
             {
@@ -776,7 +781,7 @@ where m.code is not null and t._flag = 1 and t.code in ('GLASS', 'GLASS2')
                 update rm_material_batch 
                 set Status = 2
                 , IsValid = null
-                where _key = " + batchId;
+                where _key = '" + SqlText(batchId) + "'";
                 IExecute changestatus = Execute(sql);
                 if (!changestatus.Success)
                 {
@@ -785,7 +790,7 @@ where m.code is not null and t._flag = 1 and t.code in ('GLASS', 'GLASS2')
                 string sql2 = @"
                 update rm_material_sub_batch 
                 set IsValid = null
-                where  BatchId = " + batchId;
+                where  BatchId = '" + SqlText(batchId) + "'";
                 IExecute changestatus2 = Execute(sql2);
                 if (!changestatus2.Success)
                 {
@@ -793,7 +798,7 @@ where m.code is not null and t._flag = 1 and t.code in ('GLASS', 'GLASS2')
                 }
                 foreach (var item in sublist)
                 {
-                    string sql3 = @"delete from rm_material_sub_batch_check where SubNumber = " + item.SubNumber;
+                    string sql3 = @"delete from rm_material_sub_batch_check where SubBatchId = '" + SqlText(batchId) + "' and SubNumber = '" + SqlText(item.SubNumber) + "'";
                     IExecute changestatus3 = Execute(sql3);
                     if (!changestatus3.Success)
                     {
@@ -848,7 +853,7 @@ where m.code is not null and t._flag = 1 and t.code in ('GLASS', 'GLASS2')
             string where = "";
             if (!string.IsNullOrEmpty(billtype))
             {
-                where += " and a.bill_type = " + billtype;
+                where += " and a.bill_type = '" + SqlText(billtype) + "'";
             }
             string sql = @"SELECT  a._key,a.bill_no,a.bill_type,
                             CASE a.bill_type
@@ -1134,7 +1139,7 @@ where m.code is not null and t._flag = 1 and t.code in ('GLASS', 'GLASS2')
             string where = "";
             if (!string.IsNullOrEmpty(billtype))
             {
-                where += " and a.bill_type = " + billtype;
+                where += " and a.bill_type = '" + SqlText(billtype) + "'";
             }
             string sql = @"SELECT distinct a._key,a.bill_no,a.bill_type,
                             CASE a.bill_type
@@ -1485,7 +1490,7 @@ where m.code is not null and t._flag = 1 and t.code in ('GLASS', 'GLASS2')
             string where = "";
             if (!string.IsNullOrEmpty(billtype))
             {
-                where += " and  a.bill_type = " + billtype;
+                where += " and  a.bill_type = '" + SqlText(billtype) + "'";
             }
             string sql = @"SELECT a.*,c.Description as return_material_desc,d.Name as return_material_type
                                     from rm_return_bill a
@@ -1570,15 +1575,15 @@ WHERE
             if (!preNbr.IsEmpty())
             {
                 var items = preNbr.Split('\n');
-                sql += " and pallet_nbr in ('" + string.Join("','", items) + "')";
+                sql += " and pallet_nbr in ('" + string.Join("','", items.Select(x => SqlText(x))) + "')";
             }
             else if (!blurNbr.IsEmpty())
             {
-                sql += " and pallet_nbr like '%" + blurNbr + "%'";
+                sql += " and pallet_nbr like '%" + SqlText(blurNbr) + "%'";
             }
             if (!stockId.IsEmpty())
             {
-                sql += " and warehouse_key = '" + stockId + "'";
+                sql += " and warehouse_key = '" + SqlText(stockId) + "'";
             }
             var strSql = string.Format(@"select * from wh_pack_pallets where _flag = 1 and status = {0} {1}", status, sql);
 
@@ -1663,7 +1668,7 @@ WHERE
             string where = "";
             if (!string.IsNullOrEmpty(billtype))
             {
-                where += " and a.bill_type = " + billtype;
+                where += " and a.bill_type = '" + SqlText(billtype) + "'";
             }
             string sql = @"SELECT  a._key,a.bill_no,a.bill_type,
                             CASE a.bill_type
@@ -1685,8 +1690,8 @@ WHERE
                             LEFT JOIN rm_options op3 on op3._key = a.receive_dept
                             LEFT JOIN rm_options op4 on op4._key = a.purchase_dept
                             LEFT JOIN rm_options op5 on op5._key = a.business_type
-                            LEFT JOIN rm_other_stockin_return_log log on log.bill_no = a.bill_no and log.action ='confirm'
-                            WHERE a._flag = 1 and log._flag = 1  " + where + @"
+                            LEFT JOIN rm_other_stockin_return_log log on log.bill_no = a.bill_no and log.action ='confirm' and log._flag = 1
+                            WHERE a._flag = 1  " + where + @"
                             order by a._created desc";
 
             using (IQuery q = Query(sql))
