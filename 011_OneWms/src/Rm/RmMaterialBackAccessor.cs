@@ -414,7 +414,7 @@ namespace One.Wms.Rm
 					{
 						pk_billtype = "001",// 单据类型
 						pk_group = factory.oa_companycode,// 公司
-						pk_org = rStockRes.Code, // 库存组织
+						pk_org = rStockRes?.Code ?? "", // 库存组织
 						pk_org_v = "",// 库存组织
 						cwarehouseid = "4D-Cxx-01",// 仓库
 						dbilldate = backTime,// 单据日期
@@ -654,7 +654,12 @@ namespace One.Wms.Rm
 
 				if (department == "")
 				{ //如果部门没有从OA拿到，则以退料人的部门
-					department = new MesGroup.Business.Service().GetDepartment().Find(x => x.id == applydata.department).departmentcode;
+					if (applydata.IsNull())
+						return "申请人不存在。";
+					var applyDepartment = new MesGroup.Business.Service().GetDepartment().Find(x => x.id == applydata.department);
+					if (applyDepartment == null)
+						return "申请人部门不存在。";
+					department = applyDepartment.departmentcode;
 				}
 
 				var userdata = new MesGroup.Account.Service().GetUser(userId, false);
@@ -707,7 +712,7 @@ namespace One.Wms.Rm
 						{
 							pk_billtype = "001",// 单据类型
 							pk_group = factory.oa_companycode ?? "",// 公司
-							pk_org = rStockRes.Code,//库存组织
+							pk_org = rStockRes?.Code ?? "",//库存组织
 							pk_org_v = "",// 库存组织
 							cwarehouseid = "4D-Cxx-01",// 仓库
 							dbilldate = backTime ?? "",// 单据日期
@@ -886,8 +891,8 @@ namespace One.Wms.Rm
 					StockId = li.stockKey,
 					StockName = li.stockName,
 					AreaCode = srt.Workshop,
-					LineStockName = li.LocationId,
-					LineStockId = li.LocationName,
+					LineStockName = li.LocationName,
+					LineStockId = li.LocationId,
 					ReceiptDocNo = item.ReceiptDocNo,
 					SecondSupplier = li.SecondSupplierCode,
 					OutTime =backTime
@@ -907,8 +912,8 @@ namespace One.Wms.Rm
 					StockId = li.stockKey,
 					StockName = li.stockName,
 					AreaCode = srt.Workshop,
-					LineStockName = li.LocationId,
-					LineStockId = li.LocationName,
+					LineStockName = li.LocationName,
+					LineStockId = li.LocationId,
 					ReceiptDocNo = item.ReceiptDocNo,
 					SecondSupplier = li.SecondSupplierCode,
 					OutTime = backTime
@@ -958,6 +963,10 @@ namespace One.Wms.Rm
 				List<BomInfo> bomlist = new List<BomInfo>();
 				using (var poly = new PolyAccessor(profile))
 				{
+					//重工目的工单的信息
+					wo = poly.GetWorkOrderBaseInfo(srt.NworkOrder);
+					if (wo == null)
+						return "工单【" + srt.NworkOrder + "】不存在。";
 					//重工目的工单的BOM信息
 					bomlist = poly.GetWoEBom(wo.product_code, newWorkorder);
 					// The target work order must have a BOM with at least one line. Otherwise
@@ -966,11 +975,7 @@ namespace One.Wms.Rm
 					{
 						return "该工单bom未维护";
 					}
-					//重工目的工单的信息
-					wo = poly.GetWorkOrderBaseInfo(srt.NworkOrder);
 				}
-				if (wo == null)
-					return "工单【" + srt.NworkOrder + "】不存在。";
 
 
 				//重工来源工单的信息
@@ -1199,8 +1204,8 @@ namespace One.Wms.Rm
 							item.SecondSupplierName = secondSpplier?.Name;//供应商
 							item.SecondSupplierCode = secondSpplier?.Code;//供应商代码
 
-							item.SupplierName = suppliers.Name;//供应商
-							item.SupplierCode = suppliers.Code;//供应商代码
+							item.SupplierName = suppliers?.Name;//供应商
+							item.SupplierCode = suppliers?.Code;//供应商代码
 							AddSubBatch.Add(item);
 
 						}
