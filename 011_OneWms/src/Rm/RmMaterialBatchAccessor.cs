@@ -555,7 +555,7 @@ string sql = $@"select location_key,sum(numb) numb
             if (stockrole != "false")
             {
                 //有物料权限
-                query = query.FindAll(s => stockrole.Contains(s.StockId));
+                query = query.FindAll(s => s.StockId != null && stockrole.Contains(s.StockId));
             }
             // total counts every row that passes the filters, before the page is cut.
             total = query.Length;
@@ -599,12 +599,12 @@ string sql = $@"select location_key,sum(numb) numb
         public List<MaterialSubBatchModel> GetMaterialSubBatchPage(string sub, string no, int page, ref int total)
         {
             var sql = new StringBuilder();
-            sql.Append("select B.Id, B.BatchId, B.SubNumber, B.Num ");
+            sql.Append("select B._key as Id, B.BatchId, B.SubNumber, B.Num ");
             sql.Append("from rm_material_batch A ");
             sql.Append("left join rm_material_sub_batch B ");
-            sql.Append("on A.Id = B.BatchId ");
+            sql.Append("on A._key = B.BatchId ");
             sql.Append("where A.Number = '" + Escape(sub) + "' ");
-            sql.Append("and B.SubNumber like '%" + Escape(no) + "%' and A.flag = 1 ");
+            sql.Append("and B.SubNumber like '%" + Escape(no) + "%' and A._flag = 1 ");
             using (var q = Query(sql.ToString()))
             {
                 total = q.Rows;
@@ -840,7 +840,6 @@ string sql = $@"select location_key,sum(numb) numb
                     {
                         var subBath = new RMaterialSubBatch();
                         subBath.BatchId = batch.Key;
-                        subBath.BatchId = sub.ParentBatchNo;
                         subBath.SubNumber = sub.SubNumber;
                         subBath.Num = Convert.ToDouble(sub.Num);
                         subBath.CreateTime = DateTime.Now.Lucid();
@@ -1042,13 +1041,6 @@ string sql = $@"select location_key,sum(numb) numb
                 return "该批次出库记录不存在";
             if (stockoutlog.Status == 1)
                 return "该批次已经出库";
-            //出库记录作废
-            stockoutlog.Status = 0;
-            stockoutlog.Flag = 2;
-            if (Update(stockoutlog).NotEmpty())
-            {
-                return "删除失败";
-            }
             //找到母批
             var batch = Get<RMaterialBatch>(stockoutlog.BatchId,1);
             if (batch == null)
@@ -1056,10 +1048,19 @@ string sql = $@"select location_key,sum(numb) numb
             // The quantity is returned only to a parent batch that is still in Status 5.
             if (batch.Status != 5)
                 return "该子批号的母批已经出库";
+            var subStock = stockoutlog.SubBatchId.NotEmpty() ? Get<RMaterialSubBatch>(stockoutlog.SubBatchId, 1) : null;
+            if (stockoutlog.SubBatchId.NotEmpty() && subStock == null)
+                return "该子批不存在";
+            //出库记录作废
+            stockoutlog.Status = 0;
+            stockoutlog.Flag = 2;
+            if (Update(stockoutlog).NotEmpty())
+            {
+                return "删除失败";
+            }
             if (stockoutlog.SubBatchId.NotEmpty())
             {
                 //清除子批
-                var subStock = Get<RMaterialSubBatch>(stockoutlog.SubBatchId, 1);
                 subStock.StockOutStatus = 0;
                 // The sub-batch stock is set to the logged quantity, not added to it.
                 subStock.StockNum = stockoutlog.StockOutQty;
@@ -1160,12 +1161,12 @@ string sql = $@"select location_key,sum(numb) numb
         }
         public RStockOutLog GetOutLogRecord(string batchId, string subBatchId)
         {
-            var sql = $@"SELECT * from rm_stock_out_log where BatchId = '{Escape(batchId)}' and ISNULL(SubBatchId, '{Escape(subBatchId)}') = '' and Status = 2 and _flag =1";
+            var sql = $@"SELECT * from rm_stock_out_log where BatchId = '{Escape(batchId)}' and ISNULL(SubBatchId, '') = '{Escape(subBatchId)}' and Status = 2 and _flag =1";
             return Query<RStockOutLog>(sql).FirstOrDefault();
         }
         public User GetUser(string key)
         {
-            var sql = $@"SELECT * from [_account_user] where key = '{Escape(key)}' and _flag =1";
+            var sql = $@"SELECT * from [_account_user] where _key = '{Escape(key)}' and _flag =1";
             return Query<User>(sql).FirstOrDefault();
         }
         /// <summary>
