@@ -20,7 +20,8 @@ namespace One.Wms.Rm
         /// <returns></returns>
         public string DeleteOtherStockin(string profile, string key)
         {
-            var acc = new RmMaterialAccessor(profile, Lang);
+            using (var acc = new RmMaterialAccessor(profile, Lang))
+            {
             var res = acc.Get<ROtherStockin>(key);
             //获取入库子表
             var innerList = acc.Query<ROtherStockInEntry>("select * from rm_other_stockin_entry where _flag = 1 and parent_key = @parent_key", new Dictionary<string, object> { { "@parent_key", res.Key ?? "" } }).ToList();
@@ -112,9 +113,9 @@ namespace One.Wms.Rm
                             // The newest confirm log holds the ERP header key (NccCgeneralhid)
                             // that was stored when the slip was pushed.
                             var infoLogs = acc.Query<ROtherStockInLog>("select * from rm_other_stockin_log where _flag = 1 and action = 'confirm' and bill_no = @bill_no order by _created desc", new Dictionary<string, object> { { "@bill_no", res.bill_no ?? "" } }).ToList();
-                            if (infoLogs.FirstOrDefault().NccCgeneralhid.IsNull() || infoLogs.FirstOrDefault().NccCgeneralhid.IsEmpty())
+                            if (infoLogs.Count == 0 || infoLogs.FirstOrDefault().NccCgeneralhid.IsNull() || infoLogs.FirstOrDefault().NccCgeneralhid.IsEmpty())
                             {
-                                return "单据" + infoLogs.FirstOrDefault().bill_no + "其他入库时时未存储NCC其他入库单主键，不支持删除NCC" + infoLogs.FirstOrDefault().NccReturnNO + "其他入库单。";
+                                return "单据" + res.bill_no + "其他入库时时未存储NCC其他入库单主键，不支持删除NCC" + infoLogs.FirstOrDefault()?.NccReturnNO + "其他入库单。";
                             }
                             //删除NCC其他入库
                             var reqinfo = new u<string[]>(new string[] { infoLogs.FirstOrDefault().NccCgeneralhid });
@@ -174,6 +175,7 @@ namespace One.Wms.Rm
             }
 
             return null;
+            }
         }
 
         /// <summary>
@@ -184,9 +186,10 @@ namespace One.Wms.Rm
         /// <returns></returns>
         public string ReturnOtherStockin(string profile, string key)
         {
-            var acc = new RmMaterialAccessor(profile, Lang);
-            // This method returns null whatever the transaction body returns.
-            acc.InTransaction(() =>
+            using (var acc = new RmMaterialAccessor(profile, Lang))
+            {
+            // This method returns what the transaction body returns.
+            var result = acc.InTransaction(() =>
              {
                  var res = acc.Get<ROtherStockin>(key);
                  // Status 0 sends the slip back to the not-yet-audited state.
@@ -242,9 +245,9 @@ namespace One.Wms.Rm
                      {
                          return "删除其他入库单" + res.bill_no + "未获取到单据类型";
                      }
-                     if (records.FirstOrDefault().NccCgeneralhid.IsNull() || records.FirstOrDefault().NccCgeneralhid.IsEmpty())
+                     if (records.Count == 0 || records.FirstOrDefault().NccCgeneralhid.IsNull() || records.FirstOrDefault().NccCgeneralhid.IsEmpty())
                      {
-                         return "单据" + records.FirstOrDefault().bill_no + "其他入库时时未存储NCC其他入库单主键，不支持删除NCC" + records.FirstOrDefault().NccReturnNO + "其他入库单。";
+                         return "单据" + res.bill_no + "其他入库时时未存储NCC其他入库单主键，不支持删除NCC" + records.FirstOrDefault()?.NccReturnNO + "其他入库单。";
                      }
                      //删除NCC其他入库
                      var reqinfo = new u<string[]>(new string[] { records.FirstOrDefault().NccCgeneralhid });
@@ -280,7 +283,8 @@ namespace One.Wms.Rm
                  }
                  return null;
              });
-            return null;
+            return result;
+            }
         }
 
         /// <summary>
