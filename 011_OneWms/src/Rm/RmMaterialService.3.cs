@@ -23,7 +23,7 @@ namespace One.Wms.Rm
         /// <returns></returns>
         public string confirmStockOut(string profile, string billKey,string business_type_desc,string nccCode,string constructInProcess,string researchProject)
         {
-            RmMaterialAccessor accessor = new RmMaterialAccessor(profile, Lang);
+            using RmMaterialAccessor accessor = new RmMaterialAccessor(profile, Lang);
             int total = 0;
             ROtherStockOut info = accessor.Get<ROtherStockOut>(billKey);
             // A bill that is already confirmed is rejected before anything is read or written, so
@@ -59,7 +59,8 @@ namespace One.Wms.Rm
             {
                 // A batch number that cannot be resolved adds nothing to batchList. The ERP branch
                 // below then finds no batch for that entry.
-                RMaterialBatch rMaterialBatch = new RmMaterialBatchAccessor(profile, Lang).GetBatchInfoByNumber(item.batch_no, "", "false").Item1;
+                using var batchAccessor = new RmMaterialBatchAccessor(profile, Lang);
+                RMaterialBatch rMaterialBatch = batchAccessor.GetBatchInfoByNumber(item.batch_no, "", "false").Item1;
                 if (rMaterialBatch != null)
                 {
                     batchList.Add(rMaterialBatch);
@@ -79,7 +80,7 @@ namespace One.Wms.Rm
                     var batch = batchList.Find(x => x.Number == item.batch_no);
                     // The supplier code is empty when the batch's agent supplier is not among the
                     // listed suppliers.
-                    var SpCode = suppliersArr.Find(x => x.Id == batch.AgentSupplierId)?.Code??"";
+                    var SpCode = suppliersArr.Find(x => x.Id == batch?.AgentSupplierId)?.Code??"";
                     // Each ERP business type needs a different row shape. Both shapes fill their
                     // quantity fields with the same stock-out quantity.
                     switch (nccCode)
@@ -110,7 +111,7 @@ namespace One.Wms.Rm
                             var VO2 = new
                             {
                                 cprojectphaseid = "",
-                                cinventoryid = batch.MaterialCode ?? "",
+                                cinventoryid = batch?.MaterialCode ?? item.material_code ?? "",
                                 cunitid = rmMaterialInfo.cunitid ?? "",
                                 castunitid = rmMaterialInfo.castunitid ?? "",
                                 vchangerate = rmMaterialInfo.vchangerate ?? "",
@@ -413,7 +414,7 @@ namespace One.Wms.Rm
                                 throw new Exception("退回数量不能超过发料数量");
                             }
                         }
-                        double newstocknum = batchInfo.StockNum - pre_stock_num;
+                        double newstocknum = pre_stock_num;
                         if (entryInfo.IsNull())
                         {
                             if (newstocknum > entry.stockout_qty || newstocknum == entry.stockout_qty)
