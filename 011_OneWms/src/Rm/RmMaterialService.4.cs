@@ -300,9 +300,9 @@ namespace One.Wms.Rm
         /// <returns></returns>
         public string confirmRmReturnBill(string profile, string billKey, User Owner)
         {
+            using (var accessor = new RmMaterialAccessor(profile, this.Lang))
+            using (var Icaccessor = new RmMaterialSubBatchAccessor(profile, this.Lang))
             {
-                var accessor = new RmMaterialAccessor(profile, this.Lang);
-                var Icaccessor = new RmMaterialSubBatchAccessor(profile, this.Lang);
                 string cbizid = "";
                 string cdptid = "";
                 RmReturnBill info = accessor.Get<RmReturnBill>(billKey, 1L);
@@ -754,10 +754,9 @@ namespace One.Wms.Rm
                             if (!suberr.IsEmpty()) return suberr;
                             var batchinfo = accessor.GetStockInBatch(item.batch_no).ToList();
                             if (batchinfo.Count == 0) return "找不到批次信息";
-                            // The returned quantity is added to the first stock row only, and the
-                            // batch total is set to that value. For a batch with several rows,
-                            // this ignores the stock of the other rows.
-                            var source = accessor.SetStockBatch(item.batch_no, batchinfo[0].StockNum + item.return_qty);
+                            // The returned quantity is added to the sum of all stock rows of the
+                            // batch, and the batch total is set to that value.
+                            var source = accessor.SetStockBatch(item.batch_no, batchinfo.Sum(a => a.StockNum) + item.return_qty);
                             if (!source.Success) return source.Message;
 
                         }
@@ -798,8 +797,8 @@ namespace One.Wms.Rm
                     var batchinfo = accessor.GetStockInBatch(outInfo.batch_no).ToList();
                     if (batchinfo.Count == 0) return "找不到批次信息";
                     // Deleting a single entry returns its quantity to the batch in the same way as
-                    // deleting the whole bill, using the first stock row.
-                    var source = accessor.SetStockBatch(outInfo.batch_no, batchinfo[0].StockNum + outInfo.return_qty);
+                    // deleting the whole bill, using the sum of all stock rows.
+                    var source = accessor.SetStockBatch(outInfo.batch_no, batchinfo.Sum(a => a.StockNum) + outInfo.return_qty);
                     if (!source.Success) return source.Message;
 
 
