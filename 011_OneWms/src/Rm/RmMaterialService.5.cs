@@ -69,7 +69,7 @@ namespace One.Wms.Rm
 
             var batchNos = string.Join("','", result.Select(s => s.materialCode?.Replace("'", "''")).ToList());
             bool isReturn = false;
-            if (result.First().number < 0)
+            if (result.Count > 0 && result.First().number < 0)
             {
                 isReturn = true;
             }
@@ -157,7 +157,7 @@ namespace One.Wms.Rm
                         cdeptid = orgcode,
                         cdeptvid = orgcode,
                         cbiztype = "4C-Cxx-01",
-                        dbilldate = owner.workcode,
+                        dbilldate = data.nccSaleTime,
                         cbilltypecode = "2",
                         dbookdate = data.nccSaleTime,
                         dmakedate = data.nccSaleTime,
@@ -233,7 +233,7 @@ namespace One.Wms.Rm
                         {
                             _status = "",
                             cmaterialvid = "",
-                            cunitid = saleDetail.csourcetype,
+                            cunitid = item.cunitid,
                             csourcebillbid = saleDetail.csourcebillbid,
                             nassistnum = item.checkNumber.Round(6).ToString(),
                             csourcebillhid = saleDetail.csourcebillhid,
