@@ -245,6 +245,7 @@ namespace One.Wms.Rm
 					 {
 						 RWyStockOutEntryAuthorizedState entryinfo = accessor.Get<RWyStockOutEntryAuthorizedState>(item.Key, 1);
 						 RMaterialBatch batchinfo = accessor.GetStockInBatch(item.batch_no).FirstOrDefault();
+						 if (batchinfo == null) { return "批次【" + item.batch_no + "】库存不足"; }
 						 double stock_out = accessor.GetStockOutByStockInBatch(item.batch_no).Sum(a => a.stockout_qty);
 						 // Available quantity is batch stock minus the quantities already recorded
 						 // as issued from that batch, e.g. 100 in stock and 30 issued leaves 70
@@ -322,6 +323,7 @@ namespace One.Wms.Rm
 				};
 				string message = accessor.InTransaction(() =>
 				{
+					info.status = "1";
 					string message2 = accessor.Update<RWyStockOut>(info);
 					if (!message2.IsEmpty())
 					{
@@ -597,8 +599,8 @@ namespace One.Wms.Rm
 		}
 		/// <summary>
 		/// Soft-deletes a slip with Flag 2, writes a delete log, restores batch stock for every
-		/// entry, and when the ERP link is on, deletes the ERP issue document in the same
-		/// transaction.
+		/// entry, and when the ERP link is on and the slip is neither pending nor refused, deletes
+		/// the ERP issue document in the same transaction.
 		/// </summary>
 		public string DelWyStockOut(string profile, string key)
 		{
@@ -648,7 +650,7 @@ namespace One.Wms.Rm
 					}
 
 					Logger.Write("开始对接委外材料发料删除--WMS删除");
-					if (MeltezaNccClient.Required)
+					if (MeltezaNccClient.Required && info.status != "0" && info.status != "2")
 					{
 						if (info.NccCgeneralhid.IsNull() || info.NccCgeneralhid.IsEmpty())
 						{
@@ -845,6 +847,7 @@ namespace One.Wms.Rm
 				// Only the header update and the confirm log are written in this transaction.
 				string message = accessor.InTransaction(() =>
 				{
+					info.status = "1";
 					string message2 = accessor.Update<RWyStockOut>(info);
 					if (!message2.IsEmpty())
 					{
