@@ -36,7 +36,7 @@ namespace One.Wms.Rm
                         throw new Exception(Lang.First(320755, "退货通知单查询失败。"));
                     }
                     //获取所有托盘
-                    List<WhPackPallets> palletInfo = accessor.GetPallatByKey(string.Join("','", request.pallets));
+                    List<WhPackPallets> palletInfo = accessor.GetPallatByKey(string.Join("','", (request.pallets ?? "").Split("','").Select(x => x.Replace("'", "''"))));
                     if (palletInfo.Count <= 0)
                     {
                         throw new Exception(Lang.First(320756, "托盘信息未找到。"));
@@ -48,7 +48,7 @@ namespace One.Wms.Rm
                     }
                     int number = palletInfo.Sum(x => x.pallet_qty);
                     //托盘和物料编码的对比
-                    List<assembly_status> assemblyInfo = accessor.GetPalletAssemblyByPalletKeys(string.Join("','", request.pallets));
+                    List<assembly_status> assemblyInfo = accessor.GetPalletAssemblyByPalletKeys(string.Join("','", (request.pallets ?? "").Split("','").Select(x => x.Replace("'", "''"))));
                     var newData = assemblyInfo.GroupBy(j => new
                     {
                         pallet_nbr = j.pallet_nbr,
@@ -66,7 +66,7 @@ namespace One.Wms.Rm
                     }
                     //获取所有物料的供应商key集合，用于判断
                     List<RmSuppliers> suppliers = GetSuppliersList();
-                    List<CGReturnFinishedSupplier> supplierInfo = accessor.GetPalletSupplierByPalletKeys(string.Join("','", request.pallets));
+                    List<CGReturnFinishedSupplier> supplierInfo = accessor.GetPalletSupplierByPalletKeys(string.Join("','", (request.pallets ?? "").Split("','").Select(x => x.Replace("'", "''"))));
                     List<string> supplierKeys = supplierInfo.GroupBy(j => new
                     {
                         keys = j.keys,
@@ -266,7 +266,7 @@ namespace One.Wms.Rm
                         if (accessor.Update(detail).NotEmpty())
                             return Lang.First(320768, "退货数量扣减失败。");
 
-                        if (MeltezaOaClient.Required)
+                        if (MeltezaNccClient.Required)
                         {
                             #region erp系统
                             Logger.Write(new object[]
