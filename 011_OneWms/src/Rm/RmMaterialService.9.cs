@@ -74,7 +74,7 @@ namespace One.Wms.Rm
                                 // rejected when the result would fall below zero. For example,
                                 // stock 10 with quantity -12 gives -2 and is refused, while -10
                                 // leaves exactly 0 and is allowed.
-                                if (batchInfo.StockNum + item.stockin_qty < 0)
+                                if (batchInfo.StockNum + entries.Take(i + 1).Where(x => x.batch_no == item.batch_no).Sum(x => x.stockin_qty) < 0)
                                 {
                                     return string.Format("第 {0} 行，批次库存数小于退回数量，不允许操作。", i + 1);
                                 }
@@ -218,6 +218,10 @@ namespace One.Wms.Rm
         {
             RmMaterialAccessor accessor = new RmMaterialAccessor(profile, Lang);
             var res = accessor.Get<ROtherStockinReturn>(key, 1);
+            if (res.status == 2)
+            {
+                return "单据已删除，不允许重复删除。";
+            }
             // Only log rows with action 'confirm' are read. The first of them supplies the NCC
             // document key used further down.
             var rotherStockInLogReturnList = accessor.Query<ROtherStockInReturnLog>(
@@ -245,7 +249,7 @@ namespace One.Wms.Rm
                 batches = accessor.Query<RMaterialBatch>("select * from rm_material_batch where _flag = 1 and Number in (" + string.Join(",", batchNames) + ")", batchParameters).ToList();
             }
 
-            accessor.InTransaction(() =>
+            string result = accessor.InTransaction(() =>
             {
                 // The header is kept and marked with status 2 rather than being removed. A log row
                 // with action "delete" records the change.
@@ -286,10 +290,10 @@ namespace One.Wms.Rm
                     var entry = rotherStockInEntryReturn.FirstOrDefault(x => x.batch_no == batch.Number);
                     if (entry != null)
                     {
-                        // This reverses the stock added when the return was saved: the entry
-                        // quantity is subtracted and the batch takes status 5.
+                        // This reverses the stock added when the return was saved: the quantities
+                        // of all entries for the batch are subtracted and the batch takes status 5.
                         batch.Status = 5;
-                        batch.StockNum = batch.StockNum - entry.stockin_qty;
+                        batch.StockNum = batch.StockNum - rotherStockInEntryReturn.Where(x => x.batch_no == batch.Number).Sum(x => x.stockin_qty);
                         err = accessor.Update(batch);
                         if (err.NotEmpty())
                         {
@@ -352,7 +356,7 @@ namespace One.Wms.Rm
 
                 return null;
             });
-            return null;
+            return result;
         }
     }
 }
