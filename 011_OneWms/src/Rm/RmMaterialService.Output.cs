@@ -35,6 +35,7 @@ namespace One.Wms.Rm
             string ncclog = "";
 
             One.MesGroup.Account.User cbizid = new One.MesGroup.Account.Service().GetUser(info.operator_code); //生产操作人
+            if (userdata == null) userdata = cbizid;
             // 批次集合
             List<RMaterialBatch> batchList = new List<RMaterialBatch>();
             // 仓库id
