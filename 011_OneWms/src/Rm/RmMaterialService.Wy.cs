@@ -48,16 +48,17 @@ namespace One.Wms.Rm
 				if (MeltezaNccClient.Required)
 				{
 					// A batch missing from this warehouse and work order makes Find return null,
-					// and reading its fields throws.
+					// and the confirmation stops with a message.
 					RMaterialBatch batch = batchList.Find(x => x.Number == item.batch_no);
+					if (batch == null) return "未找到批次：" + item.batch_no;
 					string AgentSupplierCode = supplierList.Find(x => x.Id == batch.AgentSupplierId)?.Code ?? "";
 					var entryData = new
 					{
 						vrowcode = "",
 						cmaterialoid_code = batch.MaterialCode,
-						vchangerate = batch.cunitid,
+						cunitid = batch.cunitid,
 						castunitid = batch.castunitid,
-						hsl = batch.vchangerate,
+						vchangerate = batch.vchangerate,
 						noutnum = item.stockout_qty,
 						nastnum = item.stockout_qty,
 						nnum = item.stockout_qty,
