@@ -272,7 +272,7 @@ namespace One.Wms.Rm
                 list.Add(entity);
                 //日志
                 var ssqll = string.Format("INSERT INTO  [rm_stock_in_log]([_key], [_flag], [BatchId], [BatchNumber], [Status], [CreateTime], [_created], [_updated], [rm_profile], [MaterialType], [SaleOrder], [number],[ReceiptDocNo]) VALUES \r\n    (N'{0}', 1,'{1}','{2}', {3}, '{4}', {5}, null, '{6}', '{7}', '{8}', '{9}','{10}');",
-                            key, Quote(id), Quote(batch.Number), 0, DateTime.Now.Lucid(), DateTime.Now.Stamp(), Quote(profile), Quote(batch.MaterialTypeId), Quote(batch.OaSaleOrder), batch.FormerReceiveNum, Quote(ReceiptDocNo));
+                            TextUtility.Key(), Quote(id), Quote(batch.Number), 0, DateTime.Now.Lucid(), DateTime.Now.Stamp(), Quote(profile), Quote(batch.MaterialTypeId), Quote(batch.OaSaleOrder), batch.FormerReceiveNum, Quote(ReceiptDocNo));
                 // The INSERT statements are only collected here. All of them run together in a
                 // single Execute inside the transaction below.
                 sbd.Append(ssqll);
