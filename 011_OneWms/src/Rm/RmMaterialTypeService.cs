@@ -125,8 +125,8 @@ namespace One.Wms.Rm
                 // 新增项目
                 if (addList.Any())
                 {
-                    // Receives the whole Detail list rather than only addList.
-                    string addmassage = accessor.AddRules(model.Id, model.Detail, model.profile);
+                    // Receives only the new items in addList.
+                    string addmassage = accessor.AddRules(model.Id, addList, model.profile);
                     if (!string.IsNullOrEmpty(addmassage))
                     {
                         return addmassage;
@@ -136,8 +136,8 @@ namespace One.Wms.Rm
                 // 修改项目
                 if (updateList.Any())
                 {
-                    // Receives the whole Detail list rather than only updateList.
-                    string updatemassage = accessor.UpdateRules(model.Detail);
+                    // Receives only the stored items in updateList.
+                    string updatemassage = accessor.UpdateRules(updateList);
                     if (!string.IsNullOrEmpty(updatemassage))
                     {
                         return updatemassage;
