@@ -197,6 +197,10 @@ namespace One.Wms.Rm
         {
             using var accessor = new RmOptionsAccessor(profile, Lang);
             var model = accessor.GetById(id);
+            if (model == null)
+            {
+                return Lang.First(320512, "原料仓下拉数据删除失败");
+            }
             // Enabled options (Status 1) cannot be deleted and have to be disabled first.
             if(model.Status == 1)
             {
