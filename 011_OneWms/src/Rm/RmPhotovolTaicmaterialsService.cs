@@ -596,6 +596,7 @@ namespace One.Wms.Rm
                         {
                             Apewer.Logger.Write("确认发料", "开始", stocklog.Key);
                             stock = stockList.Find(s => s.Id == stocklog.Key);
+                            bodyData.Clear();
                             var logvalue = stocklog.Value;
                             Apewer.Logger.Write("确认发料", "logvalue值", logvalue.Count());
                             var check = new Dictionary<string, string>();
@@ -802,7 +803,7 @@ namespace One.Wms.Rm
                                         {
                                                 pk_group="001",
                                                 pk_org=valueFactoryid,
-                                                cwarehouseid=outStockCode,
+                                                cwarehouseid=stock?.Code,
                                                 vnote="",
                                                 vbilltypecode="4D-Cxx-01",
                                                 dbilldate=model.OutTime,
@@ -1160,6 +1161,21 @@ namespace One.Wms.Rm
                         else
                         {
                             RStockOutCrossFactoryEntry rStockOutCrossFactoryEntry = accessor.Get<RStockOutCrossFactoryEntry>(item.EntryId);
+                            if (rStockOutCrossFactoryEntry.BatchId != item.BatchId)
+                            {
+                                RMaterialBatch oldBatch = accessor.Get<RMaterialBatch>(rStockOutCrossFactoryEntry.BatchId);
+                                oldBatch.Status = 5;
+                                if (accessor.Update<RMaterialBatch>(oldBatch).NotEmpty())
+                                {
+                                    return "反写批次状态失败";
+                                }
+                                RMaterialBatch newBatch = accessor.Get<RMaterialBatch>(item.BatchId);
+                                newBatch.Status = 8;//跨区域出库锁定
+                                if (accessor.Update<RMaterialBatch>(newBatch).NotEmpty())
+                                {
+                                    return "反写批次状态失败";
+                                }
+                            }
                             rStockOutCrossFactoryEntry.BatchId = item.BatchId;
                             rStockOutCrossFactoryEntry.BatchNumber = item.BatchNumber;
                             rStockOutCrossFactoryEntry.StockOutQty = item.StockOutQty;
@@ -1500,7 +1516,8 @@ namespace One.Wms.Rm
 
                 
 
-                var conn=new RmOutSourceAccessor(profile, Lang);
+                using (var conn=new RmOutSourceAccessor(profile, Lang))
+                {
                 var order=conn.GetOutSourceOrderByOrderId(model.OrdId);
                 if (!order) return "订单不存在或已删除";
                 //source物料清单
@@ -1780,6 +1797,7 @@ namespace One.Wms.Rm
                     }
                 }
                 return "批次信息查找失败";
+                }
             }
 
         }
@@ -1824,7 +1842,7 @@ namespace One.Wms.Rm
                     var ReturnDetailKey=groupItem.Select(x => x.Key).ToList();
                     //退料数量
                     double sumReturnNum = model.Detail.Where(x => ReturnDetailKey.Contains(x.Key)).Select(x=>x.Count).Sum();
-                    updSendList.AddRange(GetNeedUpdateOutSourceDetail(orderBomDetail, groupItem.Key, sumReturnNum));
+                    updSendList.AddRange(GetNeedReturnOutSourceDetail(orderBomDetail, groupItem.Key, sumReturnNum));
                 }
 
                 var document=new RmWyOrderMaterialOutReturn() { bill_no = ReceiptDocNo ,
@@ -1950,6 +1968,23 @@ namespace One.Wms.Rm
             return res;
         }
         
+        private List<ROutsourceMaterialsDetail> GetNeedReturnOutSourceDetail(List<ROutsourceMaterialsDetail> boms, string materialCode, double qty)
+        {
+            List<ROutsourceMaterialsDetail> res = new List<ROutsourceMaterialsDetail>();
+            foreach (var bom in boms)
+            {
+                if (qty <= 0) break;
+                if (bom.material_code == materialCode && bom.issued_quantity > 0)
+                {
+                    double curNum = Math.Min(bom.issued_quantity, qty);
+                    bom.issued_quantity -= curNum;
+                    qty -= curNum;
+                    res.Add(bom);
+                }
+            }
+            return res;
+        }
+
         public List<RmWyOrderMaterialOutDetails> GetNeedUpdateWySendDetail(string key,string profile)
         {
             using (var accessor=new RmOutSourceAccessor(profile, Lang))
