@@ -177,7 +177,7 @@ namespace One.Wms.Rm
                 Profile = this.RmProfile,
                 Number = po,                               //订单Id
                 MaterialTypeId = materialTypeId,           //物料类型
-                MaterialCode = mode.AllocationNo,               //物料编号
+                MaterialCode = mode.MaterialNo,               //物料编号
                 ReceiveNum = double.Parse(mode.Num),       //批次数量
                 FormerReceiveNum = double.Parse(mode.Num), //期初数量
                 SupplierBatchNumber = mode.SupplierBatchNumber, //供应商批次
