@@ -118,6 +118,7 @@ namespace One.Wms.Rm
                         }
                         else
                         {
+                            WaterCode = 0;
                             BatchNo = material[0].Code + dt + this.Uneven(WaterCode + 1);
                         }
                         //添加主批次表数据
