@@ -35,7 +35,8 @@ namespace One.Wms.Rm
                             --left join [rm_material_process_log] mpl on  A.Number = mpl.Number and mpl.Status = 0
                             --left join(select DISTINCT Number, CreateTime from [rm_material_process_log] where Status = 0) mpl on A.Number = mpl.Number
                             where A.Status = 5 
-                            and A.StockNum=A.FormerReceiveNum  --批次数量完整";
+                            and A.StockNum=A.FormerReceiveNum  --批次数量完整
+                            ";
             if (!string.IsNullOrEmpty(whName) && !whName.Equals("undefined"))
             {
                 sql += "and A.StockId = '" + Escape(whName) + "'";
@@ -52,7 +53,7 @@ namespace One.Wms.Rm
             {
                 sql += "and A.Number like '%" + Escape(po) + "%' ";
             }
-            sql += "order by mpl.CreateTime desc ";
+            sql += "--order by mpl.CreateTime desc ";
             var results = new PageItem<RReturnWareHouseModel>();
             using (var q = Query(sql.ToString()))
             {
