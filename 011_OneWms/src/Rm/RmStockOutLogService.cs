@@ -140,6 +140,7 @@ namespace One.Wms.Rm
                                 Tuple<RMaterialBatch, RMaterialSubBatch> batchInfo = accessor.GetBatchInfoByNumber(log.BatchNumber, log.SubBatchNumber);
                                 batch = batchInfo.Item1;
                                 bomInfo = bomList.FirstOrDefault(x => x.bom_part_nbr == batch.MaterialCode);
+                                if (bomInfo == null) continue;
                                 RMaterialSubBatch subBatch = batchInfo.Item2;
                                 MESBatchAddModel model = new MESBatchAddModel
                                 {
@@ -289,6 +290,7 @@ namespace One.Wms.Rm
                                 Tuple<RMaterialBatch, RMaterialSubBatch> batchInfo = accessor.GetBatchInfoByNumber(log.BatchNumber, log.SubBatchNumber);
                                 batch = batchInfo.Item1;
                                 bomInfo = bomList.FirstOrDefault(x => x.bom_part_nbr == batch.MaterialCode);
+                                if (bomInfo == null) continue;
                                 RMaterialSubBatch subBatch = batchInfo.Item2;
                                 MESBatchAddModel model = new MESBatchAddModel
                                 {
