@@ -52,9 +52,8 @@ namespace One.Wms.Rm
             if (model is null) throw new ArgumentNullException(nameof(model));
 
             // A supplier is a duplicate when another one of the same type has a company with the
-            // same code; this check also runs on edit, so saving an existing supplier without
-            // changing its code and type returns this message.
-            if (Biz.ListSupplier().Where(x => x.Type == model.Type && x.Company != null && x.Company.Code == model.Code).ToArray().NotEmpty())
+            // same code; on edit the supplier being saved is not compared with itself.
+            if (Biz.ListSupplier().Where(x => x.Key != model.Id && x.Type == model.Type && x.Company != null && x.Company.Code == model.Code).ToArray().NotEmpty())
             {
                 return Biz.Lang.First(320598, "供应商【{0}】已经存在同类型信息", model.Name);
             }
