@@ -523,7 +523,8 @@ namespace One.Wms.Rm
         /// </summary>
         public string DelmaterialChange(string key, User user, string profile)
         {
-            RmTransferAccessor materialAccessor = new RmTransferAccessor(profile, Lang);
+            using (RmTransferAccessor materialAccessor = new RmTransferAccessor(profile, Lang))
+            {
             RmMaterialChangeDetailLog materialDetailModel = materialAccessor.Get<RmMaterialChangeDetailLog>(key, 1L);
             RmMaterialChangeLog materialChangeLog = materialAccessor.Get<RmMaterialChangeLog>(materialDetailModel.parent_key, 1L);
             materialAccessor.InTransaction(() =>
@@ -619,6 +620,7 @@ namespace One.Wms.Rm
             // Failures thrown inside the transaction are not turned into a message here, so they
             // surface to the caller as exceptions.
             return null;
+            }
         }
 
         /// <summary>
