@@ -1186,7 +1186,7 @@ where b.outorder_key = '" + orderKey + @"' and b._flag = 1
             if (crKeys.IsEmpty()) return new List<WhPackPallets>();
 
             var keysStr = string.Join("','", crKeys.Select(k => k.Escape()));
-            var strSql = "select * from wh_pack_pallets where _flag=1 and CrKey in ('" + keysStr + "')";
+            var strSql = "select * from wh_pack_pallets where _flag=1 and cr_key in ('" + keysStr + "')";
 
             return Query<WhPackPallets>(strSql).ToList();
         }

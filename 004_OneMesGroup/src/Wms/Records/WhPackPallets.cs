@@ -50,7 +50,7 @@ namespace One.Wms
         [Column("cr_key", ColumnType.NVarChar, 191)]
         public string CrKey { get; set; }
 
-        /// <summary>cr_key 的另一列，与 CrKey 相同：GetWhPackPalletsByCrKeys 按 CrKey 读取托盘，其余按 cr_key。</summary>
+        /// <summary>cr_key 的另一列，与 CrKey 相同；托盘都按 cr_key 读取。</summary>
         [Column("CrKey", ColumnType.NVarChar, 191)]
         public string CrossRegionKey { get { return CrKey; } set { if (value != null) CrKey = value; } }
 
