@@ -105,19 +105,31 @@ namespace One.Wms.Wh
                     });
                 }
                 rkeys = records.Select(x => x.Key).ToList();
-                accessor.InTransaction(() =>
+                string tranErr = accessor.InTransaction(() =>
                 {
                     var dstDao = accessor;
-                    dstDao.Execute(sql);
+                    var upRecord = dstDao.Execute(sql);
+                    if (!upRecord.Success)
+                    {
+                        return Lang.First(320064, "托盘状态回写错误，") + upRecord.Message;
+                    }
 
                     // ---- inser record ----
                     foreach (var item in records)
                     {
                         string recID = dstDao.Insert<WhWarehousingRecord>(item);
+                        if (!recID.IsEmpty())
+                        {
+                            return Lang.First(320064, "托盘状态回写错误，") + recID;
+                        }
                     }
 
                     return null;
                 });
+                if (!tranErr.IsEmpty())
+                {
+                    return tranErr;
+                }
 
                 if (!ncclog.IsEmpty())
                 {
@@ -205,7 +217,7 @@ namespace One.Wms.Wh
                 }
 
                 // 目标库位
-                var location = dstDao.Get<RStockLocation>(pallets.location_key);
+                var location = dstDao.Get<RStockLocation>(record.from_location_key);
                 if (location == null)
                 {
                     return Lang.First(320135, "库位查询失败。");
@@ -214,7 +226,7 @@ namespace One.Wms.Wh
                 //目标库位仓库
                 var warehouse = dstDao.Get<RStock>(location.StockId);
 
-                var invTuple = dstDao.GetLocatoinInventory(pallets.location_key);
+                var invTuple = dstDao.GetLocatoinInventory(record.from_location_key);
                 if (!string.IsNullOrWhiteSpace(invTuple.Item2))
                 {
                     return invTuple.Item2;
@@ -325,7 +337,7 @@ namespace One.Wms.Wh
                 {
                     throw new Exception("无发货单信息");
                 }
-                dstDao.InTransaction(() =>
+                string tranErr = dstDao.InTransaction(() =>
                 {
                     if (res.Count > 0)
                     {
@@ -558,6 +570,10 @@ namespace One.Wms.Wh
                     }
                     return null;
                 });
+                if (!tranErr.IsEmpty())
+                {
+                    throw new Exception(tranErr);
+                }
             }
             catch (Exception ex)
             {
@@ -727,7 +743,7 @@ namespace One.Wms.Wh
             }
             //获得移库申请单
             var moveOrders = dstDao.getMoveOrderList(orderlist, profile);
-            if (moveOrders.Count != orderlist.Length && moveOrders.Count > 0)
+            if (moveOrders.Count != orderlist.Length)
             {
                 throw new Exception("移库单不存在");
 
@@ -758,8 +774,6 @@ namespace One.Wms.Wh
                 senders[s.Key] = s;
             }
 
-            dstDao.UpdateCRMovePalletLogStatus(palletkeys, 1);
-            dstDao.SetMoveOrderArrivalKey(orderlist, arrival_key);
             RStock stockinfo = dstDao.Get<RStock>(stockkey);
             RStockLocation stolocinfo = dstDao.Get<RStockLocation>(stolockey);
 
@@ -773,6 +787,8 @@ namespace One.Wms.Wh
                 // 更新移库单状态到“已接收”
                 // --------------------------------
                 dstDao.SetMoveOrderStatus(orderlist, 1);
+                dstDao.UpdateCRMovePalletLogStatus(palletkeys, 1);
+                dstDao.SetMoveOrderArrivalKey(orderlist, arrival_key);
 
                 // ---- insert pallet ----
                 var insertpalletList = new List<WhPackPallets>();
@@ -1161,7 +1177,7 @@ namespace One.Wms.Wh
 
 
                                         string updateMoveOut = $@"update wh_move_order set NccResult=2,nccStorageOutCode= ISNULL(nccStorageOutCode, '') +'{SqlText(code)}' where  _flag=1 and _key = '{SqlText(moveOrder.OutOrderKey)}';";
-                                        Execute(updateMoveOut);
+                                        dstDao2.Execute(updateMoveOut);
                                     }
                                     Logger.Write("移库接收", moveOrder, "调用 NCC 销售出结束。");
                                 }
@@ -1273,7 +1289,7 @@ namespace One.Wms.Wh
                                 Apewer.Json ic_bodySet = Apewer.Json.From(dataObj["ic.PurchaseInBodyVO"]).GetItems().First(null);
                                 if (!ic_bodySet)
                                     throw new Exception("调用 NCC 入库时，NCC 响应中的 ic.PurchaseInBodyVO 无效。");
-                                string iccgeneralbid = ic_bodySet["cgeneralhid"];
+                                string iccgeneralbid = ic_bodySet["cgeneralbid"];
                                 string crowno = ic_bodySet["crowno"];
 
                                 //回写移库订单 入库号
@@ -1407,7 +1423,7 @@ namespace One.Wms.Wh
                 }
                 //获得移库申请单
                 var moveOrders = dstDao.getMoveOrderList(orderlist, profile);
-                if (moveOrders.Count != orderlist.Length && moveOrders.Count > 0)
+                if (moveOrders.Count != orderlist.Length)
                 {
                     throw new Exception("移库单不存在");
                 }
@@ -2022,7 +2038,7 @@ namespace One.Wms.Wh
                         // --------------------------------
                         // 更新移出厂区的托盘与移库单状态
                         // --------------------------------
-                        fromDao.UpdateCRMovePalletLogStatus(palletkeys, 1);
+                        palletkeyPick.ForEach(y => fromDao.UpdateCRMovePalletLogStatus2(y, 1));
                         fromDao.UpdateMoveoutorder(orderlist, 1);
                         palletkeyPick.ForEach(y =>
                         {
@@ -2173,6 +2189,8 @@ namespace One.Wms.Wh
                             }
                         }
 
+                        string srcErr = srcDao.InTransaction(() =>
+                        {
                         // === 5. 恢复发出厂区的 CrossRegionMovePalletLog ===
                         var outCrPalletLogs = srcDao.GetCRMovePalletLogByCrmoveorderKey(outMoveOrders.First(null).Key);
                         if (outCrPalletLogs.Count > 0)
@@ -2204,6 +2222,13 @@ namespace One.Wms.Wh
                             srcDao.DecrementOADeliverNum(moveOrder.batch_key, totalQty);
                             Log("pallet", "跨区域移入退回待处理", moveOrder.batch_key, moveOrder.Key, 0,
                                 $"反写出货单数量 -{totalQty}", operator_code);
+                        }
+
+                        return null;
+                        });
+                        if (!srcErr.IsEmpty())
+                        {
+                            throw new Exception(srcErr);
                         }
 
                         return null;
@@ -2343,6 +2368,8 @@ namespace One.Wms.Wh
                             }
                         }
 
+                        string srcErr = srcDao.InTransaction(() =>
+                        {
                         // === 6. 标记发出厂区的 CrossRegionMovePalletLog 为已删除 ===
                         if (outCrPalletLogs.Count > 0)
                         {
@@ -2373,6 +2400,13 @@ namespace One.Wms.Wh
                             srcDao.DecrementOADeliverNum(moveOrder.batch_key, totalQty);
                             Log("pallet", "跨区域移入退回待处理", moveOrder.batch_key, moveOrder.Key, 0,
                                 $"反写出货单数量 -{totalQty}", operator_code);
+                        }
+
+                        return null;
+                        });
+                        if (!srcErr.IsEmpty())
+                        {
+                            throw new Exception(srcErr);
                         }
 
                         return null;
