@@ -230,12 +230,12 @@ namespace One.Wms
         public string SetColumn<T>(string column, string key, string value) where T : WhRecord => SetColumn<T>(key, column, value, true);
 
         /// <summary>
-        /// Numbers use ToString with the current culture, so a double can come out with a comma
-        /// separator where that culture uses one.
+        /// Numbers are written with ToString; a double uses the invariant culture, so its decimal
+        /// separator is always a dot.
         /// </summary>
         public string SetColumn<T>(string column, string key, long value) where T : WhRecord => SetColumn<T>(key, column, value.ToString(), false);
 
-        public string SetColumn<T>(string column, string key, double value) where T : WhRecord => SetColumn<T>(key, column, value.ToString(), false);
+        public string SetColumn<T>(string column, string key, double value) where T : WhRecord => SetColumn<T>(key, column, value.ToString(System.Globalization.CultureInfo.InvariantCulture), false);
 
         protected string SetFlag(string table, string key, long flag)
         {
