@@ -1519,7 +1519,7 @@ $@"select c._key,a.final_grade
             }
             if (search.NotEmpty())
             {
-                condition = " and ( bill_no like '%" + SourceUtility.Escape(search) + "%'  )";
+                condition += " and ( bill_no like '%" + SourceUtility.Escape(search) + "%'  )";
             }
             var sql = $"select * from wh_other_stockout where _flag=1 " + condition + " order by _updated desc";
             return this.Query<WhOtherStockOut>(sql).ToList();
@@ -1761,7 +1761,7 @@ where x.pallet_qty <> x.records
             }
             if (search.NotEmpty())
             {
-                condition = " and ( bill_no like '%" + SourceUtility.Escape(search) + "%'  )";
+                condition += " and ( bill_no like '%" + SourceUtility.Escape(search) + "%'  )";
             }
             var sql = $"select * from wh_other_stockout_return where _flag=1 " + condition + " order by _updated desc";
             return this.Query<WhOtherStockOutReturn>(sql).ToList();
