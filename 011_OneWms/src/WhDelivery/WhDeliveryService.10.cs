@@ -74,7 +74,7 @@ namespace One.Wms.WhDelivery
             var materialNewIdList = accessor.Find<RMaterial>(string.Format("delete is null and id in ({0})", Apewer.TextUtility.ConvertTo(materialNewId).In()));
             var materialcodes = materialNewIdList.Select(x => x.Code).Distinct().ToList();
             applymodel.MaterialCode = Apewer.TextUtility.ConvertTo(materialcodes);
-            if (whOtherStockInEntryList.Count > 1)
+            if (materialNewId.Count > 1)
             {
                 return "物料明细中不允许多个物料";
             }
