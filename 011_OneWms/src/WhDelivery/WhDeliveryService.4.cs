@@ -237,8 +237,7 @@ namespace One.Wms.WhDelivery
                 return null;
             });
             // The production system is told of the new container with Status 4. This task is
-            // queued whatever the transaction returned, so it is added even when ret carries an
-            // error.
+            // queued only when the transaction succeeded.
             PalletContainInfo info = new PalletContainInfo()
             {
                 PalletNbr = pallet.pallet_nbr,
@@ -246,6 +245,7 @@ namespace One.Wms.WhDelivery
                 HandleTime = now.Stamp(),
                 Status = 4
             };
+            if (ret.IsEmpty())
             WhTask.Add(Profile, "PalletContainerUpdate", Apewer.Json.SerializeObject(info), true);
             return ret;
         }
@@ -329,10 +329,9 @@ namespace One.Wms.WhDelivery
             {
                 return "托盘处于【" + palletStatusEnum.Desc() + "】状态。";
             }
-            // Only the first active combine found for the pallet is removed. It is looked up by
-            // pallet alone, not checked against this container's key.
+            // Only the first active combine found for the pallet in this container is removed.
             WhCombine[] combines = Dao.QueryCombine(pallet.Key);
-            WhCombine combine = combines.FirstOrDefault();
+            WhCombine combine = combines.FirstOrDefault(x => x.ContainerKey == container.Key);
             if (!combine)
             {
                 return "托盘未在此柜中。";
@@ -372,7 +371,7 @@ namespace One.Wms.WhDelivery
                 return null;
             });
             // Status 3 with an empty ContainerNo tells the production system the pallet left its
-            // container. Like Combine, this is queued even if the transaction failed.
+            // container. Like Combine, this is queued only when the transaction succeeded.
             PalletContainInfo info = new PalletContainInfo()
             {
                 PalletNbr = pallet.pallet_nbr,
@@ -380,6 +379,7 @@ namespace One.Wms.WhDelivery
                 HandleTime = DateTime.Now.Stamp(),
                 Status = 3
             };
+            if (ret.IsEmpty())
             WhTask.Add(Profile, "PalletContainerUpdate", Apewer.Json.SerializeObject(info), true);
             return ret;
         }
@@ -420,7 +420,7 @@ namespace One.Wms.WhDelivery
                     return $"托盘【{pallet.pallet_nbr}】处于【{palletStatusEnum.Desc()}】状态，无法删除。";
                 }
                 WhCombine[] combines = Dao.QueryCombine(pallet.Key);
-                WhCombine combine = combines.FirstOrDefault();
+                WhCombine combine = combines.FirstOrDefault(x => x.ContainerKey == container.Key);
                 if (!combine)
                 {
                     return $"托盘【{pallet.pallet_nbr}】未在此柜中。";
@@ -463,7 +463,7 @@ namespace One.Wms.WhDelivery
                 }
                 return null;
             });
-            // Unlike UnCombine, the production system is notified only when the whole transaction
+            // As in UnCombine, the production system is notified only when the whole transaction
             // succeeded. It gets one task per pallet.
             if (ret.IsEmpty())
             {
