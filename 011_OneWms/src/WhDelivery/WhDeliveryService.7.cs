@@ -410,7 +410,7 @@ namespace One.Wms.WhDelivery
 
                 };
                 var ncclog = "";
-                accessor.InTransaction(() =>
+                var result = accessor.InTransaction(() =>
                 {
                     var detailLogs = new List<WhMaterialChangeDetailLog>();
                     //循环托盘 创建从表
@@ -481,6 +481,8 @@ namespace One.Wms.WhDelivery
                                     stock_key = model.stockId,
                                     stock_code = log.stock_code,
                                     stock_name = log.stock_name,
+                                    parent_key = log.Key,
+                                    Flag = 1,
 
                                 };
 
@@ -514,6 +516,19 @@ namespace One.Wms.WhDelivery
                     {
                         throw new WmsException(actionResulttwo);
                     }
+                    var logResult = accessor.Insert(log);
+                    if (logResult.NotEmpty())
+                    {
+                        throw new WmsException(logResult);
+                    }
+                    foreach (var detailLog in detailLogs)
+                    {
+                        var detailResult = accessor.Insert(detailLog);
+                        if (detailResult.NotEmpty())
+                        {
+                            throw new WmsException(detailResult);
+                        }
+                    }
                     return null;
                 });
 
@@ -530,7 +545,7 @@ namespace One.Wms.WhDelivery
                 }
 
 
-                return null;
+                return result;
             }
 
 
