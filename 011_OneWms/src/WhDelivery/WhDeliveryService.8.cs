@@ -83,7 +83,8 @@ ORDER BY t.Seq desc;";
             var accessor = new WhDeliveryAccessor(Source, Lang);
             // A bill whose status is 2 has been confirmed for outbound and can no longer be
             // edited. Saving is refused before any write.
-            if (model.status == 2)
+            var stored = model.Key.IsEmpty() ? null : accessor.Get<WhOtherStockOutReturn>(model.Key);
+            if (model.status == 2 || (stored != null && stored.status == 2))
             {
                 return "该单据已确认出库，无法修改";
             }
@@ -203,7 +204,7 @@ ORDER BY t.Seq desc;";
                 }
                 // Every old detail row is deleted before the new ones are inserted, so the saved
                 // details always match the submitted entry list exactly.
-                var oldDetail = accessor.Query<WhOtherStockOutReturnEntry>(model.Key).ToList();
+                var oldDetail = accessor.getWhOtherStockOutReturnEntrys(model.Key).ToList();
                 foreach (var item in oldDetail)
                 {
                     accessor.Delete<WhOtherStockOutReturnEntry>(item.Key);
@@ -218,11 +219,10 @@ ORDER BY t.Seq desc;";
                         explain_ = "托盘【" + pallets.pallet_nbr + "】当前已经在仓库，不能重复导入";
                         return explain_;
                     }
-                    var materialDetail = new WhOtherStockOutReturnEntry()
-                    {
-                        Flag = 1,
-                        parent_key = original.Key,
-                    };
+                    item.Flag = 1;
+                    item.parent_key = original.Key;
+                    item.materialCode = item.product_code;
+                    var materialDetail = item;
 
 
                     var err3 = accessor.Insert(materialDetail);
