@@ -307,7 +307,7 @@ namespace One.Wms.WhDelivery
             var accessor = new WhDeliveryAccessor(Source, Lang);
             if (accessor.CheckOrderStatus(batch.ord_key))
                 return "该发货通知单已经出货，无法操作";
-            accessor.InTransaction(() =>
+            var result = accessor.InTransaction(() =>
             {
                 batch.status = 2;
                 var msg = this.Update(batch, true);
@@ -329,9 +329,9 @@ namespace One.Wms.WhDelivery
 
                 return null;
             });
-            // Always returns null, even if the batch update or the ERP call failed inside the
-            // transaction, so callers cannot detect a failure from this return value.
-            return null;
+            // Returns the message produced inside the transaction, so callers can detect a failed
+            // batch update.
+            return result;
         }
 
         // 批次上删除托盘
@@ -346,7 +346,7 @@ namespace One.Wms.WhDelivery
             var pallet = accessor.GetPalletInfoByKey(detail.pallet_key);
             if (pallet.status!=3)
                 return Lang.First(320227, "托盘状态为{0},删除失败", ((PalletStatus)pallet.status).Desc());
-            accessor.InTransaction(() =>
+            var result = accessor.InTransaction(() =>
             {
                 if (this.Delete<WhDeliveryBatchDetail>(detail.Key).NotEmpty())
                     return Lang.First(320226, "托盘删除失败");
@@ -366,9 +366,9 @@ namespace One.Wms.WhDelivery
                     this.Log("pallet", "托盘解绑发货批次", pallet.pallet_nbr, pallet.Key, 0, nameof(this.RemovePalletFromBatch), creatorid);
                 return msg;
             });
-            // Returns null whatever message the transaction produced, so a failed pallet update is
-            // not visible to the caller.
-            return null;
+            // Returns the message the transaction produced, so a failed pallet update is visible
+            // to the caller.
+            return result;
         }
 
         /// <summary>
@@ -642,10 +642,11 @@ namespace One.Wms.WhDelivery
             Msg += this.Update(order, true);
             if (Msg.IsEmpty())
                 this.Log("delivery_ord", "发货执行", order.ord_no, order.Key, 0, nameof(this.ExecumentDelivery), creatorId);
-            // Stock-out records are written even when the order update failed, and the method
-            // returns null in both cases, so the result of either write is not reported.
-            this.LogPalletStockOut(details.Select(a => a.pallet_key).ToArray(), creatorId, creator, detailAccessor);
-            return null;
+            if (Msg.NotEmpty())
+                return Msg;
+            // Stock-out records are written only after the order update succeeded, and the result
+            // of that write is returned.
+            return this.LogPalletStockOut(details.Select(a => a.pallet_key).ToArray(), creatorId, creator, detailAccessor);
         }
 
         public string LogPalletStockOut(string[] palletKeys, string creatorId, string creator, WhDeliveryAccessor accessor = null)
