@@ -31,14 +31,13 @@ namespace Warehouse.DAL.Report
                 }
                 if (lotNumber != null && lotNumber != "")
                 {
-                    // Joining a one-element array yields just that value, so the IN clause holds a
-                    // single quoted item.
-                    string sn = string.Join("','", new[] { SqlText(lotNumber) });
+                    // Comma-separated values become separate quoted items of the IN clause.
+                    string sn = string.Join("','", SqlText(lotNumber).Split(','));
                     sqlwhere = sqlwhere + " AND [LotNumber] IN ('" + sn + "')";
                 }
                 if (equipmentCode != null && equipmentCode != "")
                 {
-                    string sn = string.Join("','", new[] { SqlText(equipmentCode) });
+                    string sn = string.Join("','", SqlText(equipmentCode).Split(','));
                     sqlwhere = sqlwhere + " AND [EquipmentCode] IN ('" + sn + "')";
                 }
                 // AverageTemperature goes through float to DECIMAL(10,2), so a stored value of
