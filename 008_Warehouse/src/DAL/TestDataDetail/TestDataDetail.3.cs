@@ -23,10 +23,10 @@ namespace Warehouse.DAL.TestDataDetail
                 //测试时间段
                 if (!string.IsNullOrEmpty(bt))
                 {
-                    // The time filter is applied only when bt is set, and then et is always used
-                    // as the upper bound too.
+                    // The time filter is applied only when bt is set, and et is used as the upper
+                    // bound only when it is set too.
                     strWhere += "and iv.wks_visit_date >= '" + SqlText(Convert.ToString(bt)) + "'";
-                    strWhere += "and iv.wks_visit_date <= '" + SqlText(Convert.ToString(et)) + "'";
+                    strWhere += string.IsNullOrEmpty(et) ? "" : "and iv.wks_visit_date <= '" + SqlText(Convert.ToString(et)) + "'";
                 }
 
                 //车间
