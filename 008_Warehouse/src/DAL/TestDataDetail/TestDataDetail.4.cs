@@ -19,14 +19,15 @@ namespace Warehouse.DAL.TestDataDetail
                 // Every fragment appended here must start with AND, because the whole string is
                 // placed right after "where 1=1 " in the query text.
                 string sqlWhere = "";
-                // The lower and upper date bounds are added only when bt is set. et is then used
-                // as given, and both are compared as text literals against wks_visit_date.
+                // The lower and upper date bounds are added only when bt is set; the upper bound
+                // also needs et set, and both are compared as text literals against wks_visit_date.
                 if (!string.IsNullOrEmpty(bt))
                 {
                     // This fragment has no leading space and relies on the space left after "where
                     // 1=1" in the query.
                     sqlWhere = sqlWhere + "and iv.wks_visit_date >= '" + EscapeSqlLiteral(Convert.ToString(bt)) + "'";
-                    sqlWhere = sqlWhere + "and iv.wks_visit_date <= '" + EscapeSqlLiteral(Convert.ToString(et)) + "'";
+                    if (!string.IsNullOrEmpty(et))
+                        sqlWhere = sqlWhere + "and iv.wks_visit_date <= '" + EscapeSqlLiteral(Convert.ToString(et)) + "'";
                 }
                 sqlWhere += string.IsNullOrEmpty(wo) ? "" : " AND wm.workorder = '" + EscapeSqlLiteral(Convert.ToString(wo)) + "'";
                 sqlWhere += string.IsNullOrEmpty(lot) ? "" : " AND iv.serial_nbr = '" + EscapeSqlLiteral(Convert.ToString(lot)) + "'";
