@@ -22,16 +22,18 @@ namespace Warehouse.DAL.TestDataDetail
                 // Keep that prefix on any new filter.
                 string left_sql = "";
                 List<SqlParameter> parameter = new List<SqlParameter>();
-                // The begin and end bounds are added as a pair and depend only on bt. Both bounds
+                // The end bound is only added together with the begin bound, when et is given. Both bounds
                 // are inclusive on the test visit time.
                 if (!String.IsNullOrEmpty(bt))
                 {
                     left_sql += " and iv.wks_visit_date >= @bt";
-                    left_sql += " and iv.wks_visit_date <= @et";
                     parameter.Add(new SqlParameter("@bt", Convert.ToString(bt)));
-                    // A null end time is sent as an empty string, not as DBNull, so the parameter
-                    // always carries a value.
-                    parameter.Add(new SqlParameter("@et", Convert.ToString(et) ?? ""));
+                    // A null or empty end time adds no upper bound.
+                    if (!String.IsNullOrEmpty(et))
+                    {
+                        left_sql += " and iv.wks_visit_date <= @et";
+                        parameter.Add(new SqlParameter("@et", Convert.ToString(et)));
+                    }
                 }
                 if (!String.IsNullOrEmpty(workshop))
                 {
