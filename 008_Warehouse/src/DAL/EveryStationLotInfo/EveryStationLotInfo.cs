@@ -50,9 +50,9 @@ namespace Warehouse.DAL.EveryStationLotInfo
                 {
                     sqlString = sqlString + "  and 1=2 ";
 
-                    sqlString_unionTest = sqlString_unionTest + "  where 1=2 ";
+                    sqlString_unionTest = sqlString_unionTest + "  and 1=2 ";
 
-                    sqlString_second = sqlString_second + "  where 1=2 ";
+                    sqlString_second = sqlString_second + "  and 1=2 ";
 
                     sqlString_pack = sqlString_pack + "  and 1=2 ";
                 }
@@ -69,8 +69,8 @@ namespace Warehouse.DAL.EveryStationLotInfo
                         //pack
                         sqlString_pack = sqlString_pack + " and a.pack_date >= '" + SqlText(para.StartDateTime) + "'  ";
 
-                        // The IV and EL queries have no where clause of their own, so a fragment
-                        // that starts with " and" directly follows the joins.
+                        // The IV and EL queries open their where clause with "1=1" for these
+                        // fragments.
                         sqlString_unionTest = sqlString_unionTest + " and a.wks_visit_date >= '" + SqlText(para.StartDateTime) + "'  ";
 
                         sqlString_second = sqlString_second + " and a.wks_visit_date >= '" + SqlText(para.StartDateTime) + "'  ";
@@ -239,8 +239,7 @@ namespace Warehouse.DAL.EveryStationLotInfo
 
 
                 // IV test block read from mes_level2_iface.dbo.iv. It has no operator or shift
-                // join, so those columns are empty strings, and its filters are appended after the
-                // joins.
+                // join, so those columns are empty strings, and its filters follow "where 1=1".
                 string defaut = @" select '+' EX ,'IV' 站点,'' 序列号,'' 操作人员,'' 车间,'' 班次,'' 设备,'' 过站时间,'false' IsEx,0 'RowCount' 
                       union all
                       SELECT '' as 序号,'IV' 站点, a.serial_nbr, '' as 操作人员 ,g.area_code,'' as banci,a.wks_id ,a.wks_visit_date,'',''
@@ -249,7 +248,7 @@ namespace Warehouse.DAL.EveryStationLotInfo
                       on a.serial_nbr = b.serial_nbr
                      left join mes_main.dbo.config_workstation g
                      on a.wks_id = g.wks_id
-                       " + sqlString_unionTest;
+                       where 1=1 " + sqlString_unionTest;
 
                 // EL test block read from mes_level2_iface.dbo.el, filtered by sqlString_second.
                 string defaut2 = @" select '+' EX ,'EL' 站点,'' 序列号,'' 操作人员,'' 车间,'' 班次,'' 设备,'' 过站时间,'false' IsEx,0 'RowCount' 
@@ -260,7 +259,7 @@ namespace Warehouse.DAL.EveryStationLotInfo
                       on a.serial_nbr = b.serial_nbr
                      left join mes_main.dbo.config_workstation g
                      on a.wks_id = g.wks_id
-                      " + sqlString_second;
+                      where 1=1 " + sqlString_second;
 
 
                 // Final inspection block, process code N60.
