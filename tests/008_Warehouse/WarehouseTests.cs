@@ -653,5 +653,65 @@ namespace Tests
             Assert.Equal(new[] { "begin", "end", "sites" }, ((JObject)range).Properties().Select(x => x.Name));
             Assert.Equal(new[] { "code", "process", "trace" }, ((JObject)range["sites"][0]).Properties().Select(x => x.Name));
         }
+
+        [Fact]
+        public void TestDataWithABeginDateAndNoEndKeepsTheModulesTestedSince()
+        {
+            AddWorkOrder();
+            var t = new Warehouse.DAL.TestDataDetail.TestDataDetail();
+
+            Assert.Equal(new[] { 2, 2, 2 }, new[] { t.QueryDataDH(null, "WT-WO1", "2031-05-01", "", null, null, null, null, null, null).Count,
+                t.QueryDataLXYL(null, "WT-WO1", "2031-05-01", "", null, null, null, null, null, null).Count, t.QueryDataNXYL(null, "WT-WO1", "2031-05-01", "", null, null, null, null, null, null).Count });
+        }
+
+        [Fact]
+        public void PackOutputGivesEachModuleTheCellEfficiencyOfItsOwnLot()
+        {
+            AddWorkOrder();
+            Run("mes_main", "delete from trace_componnet_lot where serial_nbr like 'WT-S%'");
+            Run("mes_main", "delete from config_mat_cell_attr where lot_nbr like 'WT-CL%'");
+            Run("mes_main", "insert into trace_componnet_lot (aiid, serial_nbr, part_type, part_nbr, lot_nbr, wks_visit_date) values (980201, 'WT-S1', 'CELL', 'C-1', 'WT-CL1', '2031-05-01 07:00'), (980202, 'WT-S2', 'CELL', 'C-1', 'WT-CL2', '2031-05-01 07:10')");
+            Run("mes_main", "insert into config_mat_cell_attr (part_nbr, lot_nbr, attr_code, attr_value) values ('C-1', 'WT-CL1', 'cell_eff', '23.1'), ('C-1', 'WT-CL2', 'cell_eff', '23.5')");
+
+            var rows = new Warehouse.DAL.WOFinsihStatus.WOFinsihStatus().GetPackOutput(null, null, new List<string>(), "", null, null, null, "WT-P1", null);
+
+            Assert.Equal(new[] { ("WT-S1", "23.1"), ("WT-S2", "23.5") }, rows.Select(x => ((string)x.serial_nbr, (string)x.cell_eff)).OrderBy(x => x.Item1).ToArray());
+        }
+
+        [Fact]
+        public void OutputOfAllStationsCountsOnlyTheTestsBetweenTheDates()
+        {
+            AddWorkOrder();
+            Run("mes_level2_iface", "update iv set wks_id = 'WT-IVB' where serial_nbr like 'WT-S%'");
+            var para = "{ StartDTFlg: 'Y', StartDateTime: '2031-05-01 11:01', EndDTFlg: 'Y', EndDateTime: '2031-05-01 12:00' }";
+
+            Assert.Equal(1, (int)Body(new YieldByStationAndEqpController().Station_capacity(JObject.Parse(para))).Single(x => (string)x["设备"] == "WT-IVB")["产量"]);
+            var lots = Body(new EveryStationLotInfoController().Station_capacity(JObject.Parse(para)));
+            Assert.Equal(new[] { "WT-S2" }, lots.Where(x => (string)x["站点"] == "IV" && ((string)x["序列号"]).StartsWith("WT-S")).Select(x => (string)x["序列号"]));
+        }
+
+        [Fact]
+        public void WorkOrderProcessCountsOnlyModulesOnAPalletAsPacked()
+        {
+            AddWorkOrder();
+            Run("mes_main", "update assembly_status set pallet_nbr = '' where serial_nbr = 'WT-S3'");
+
+            var packed = new Warehouse.DAL.WOprocess.WOprocess().QueryInfo(new List<string> { "WT-WO1" }).Single(x => (string)x.process_code == "P100");
+
+            Assert.Equal(2, Convert.ToInt32(packed.module));
+        }
+
+        [Fact]
+        public void PendingStorageShowsTheContainerOfTheReturnedPallet()
+        {
+            Run("wh", "delete from tstoragelocation where id = 9803");
+            Run("wh", "delete from treturnstocklog where id = 9803");
+            Run("wh", "delete from tcontainerpallet where palletno = 'WT-RP1'");
+            Run("wh", "insert into tstoragelocation (id, locationname) values (9803, 'WT-R1')");
+            Run("wh", "insert into treturnstocklog (id, pallet, storagelocationid) values (9803, 'WT-RP1', 9803)");
+            Run("wh", "insert into tcontainerpallet (palletno, containerno) values ('WT-RP1', 'WT-C3')");
+
+            Assert.Equal("WT-C3", (string)new LCLreportDal().Tobeputinstorage(null, null, "WT-R1", null, null, null, null).Single().containerno);
+        }
     }
 }
