@@ -248,6 +248,27 @@ namespace Tests
         }
 
         [Fact]
+        public void FinalizeListRatesAWorkOrderWithoutModulesAtZero()
+        {
+            Run("mes_main", "delete from wo_mfg where workorder = 'WT-WO0'");
+            Run("mes_main", "insert into wo_mfg (workorder, sale_order, plan_qty, create_date, area_code) values ('WT-WO0', 'WT-SO', 3, '2031-05-01', 'WT1')");
+
+            var row = Assert.Single(Body(new BatchRateNewController().ShowData(new BatchRateModel { WorkOrder = "WT-WO0" }))["data"]["list"]);
+            Assert.Equal(("0", "0%"), ((string)row["totalNumber"], (string)row["rkbf"]));
+        }
+
+        [Fact]
+        public void PcConfigIsKeptWhenTheNewListIsEmpty()
+        {
+            Run("mes_report", "create table if not exists pc_config (id int auto_increment primary key, _key varchar(191), WorkShop varchar(191), Line varchar(191), Working varchar(191), value int)");
+            Run("mes_report", "delete from pc_config where WorkShop = 'WT1'");
+            Run("mes_report", "insert into pc_config (WorkShop, Line, Working, value) values ('WT1', 'L1', '白班', 100)");
+
+            Assert.Equal(0, (int)Body(new WorkshopSiteCapacityNewController().SavePcConfiguration("[]"))["state"]);
+            using (var db = OneProgram.GetSource("mes_report")) Assert.Equal("100", db.Cell("select value from pc_config where WorkShop = 'WT1'"));
+        }
+
+        [Fact]
         public void UpshiftRateSharesTheTestedModulesByPowerGrade()
         {
             AddWorkOrder();
@@ -372,10 +393,16 @@ namespace Tests
             Assert.Equal(("401", "fail"), ((string)refused["code"], (string)refused["status"]));
             Assert.Null(refused["jwt"]);
 
-            // A blocked menu leaves the menus of the roles until it is unblocked (the forms the board posts).
-            Assert.Contains("/wh/stock", Body(new AccountController().AddAppMenuBlock(JObject.Parse("{ path: '/wh/stock' }")))["data"]["paths"].ToObject<string[]>());
+            // A blocked menu leaves the menus of the roles until it is unblocked (the forms the board posts, as the admin; none without login).
+            Run("mes_auth", "delete from df_user where username = 'mesadmin'");
+            Run("mes_auth", "insert into df_user (username, nickname, pwd, IsActive) values ('mesadmin', '管理员', '', 1)");
+            Serve();
+            var admin = Jwt.Create("mesadmin");
+            Assert.Equal("401", (string)Post("api/account/addAppMenuBlocked", "{ \"path\": \"/wh/stock\" }")["code"]);
+            Assert.Contains("/wh/stock", Post("api/account/addAppMenuBlocked", "{ \"path\": \"/wh/stock\" }", admin)["data"]["paths"].ToObject<string[]>());
             Assert.Empty(Body(new AccountController().Login(JObject.Parse("{ username: 'wh-t', password: 's3cret' }")))["menuPaths"]);
-            Assert.DoesNotContain("/wh/stock", Body(new AccountController().DeleteAppMenuBlock(JObject.Parse("{ path: '/wh/stock' }")))["data"]["paths"].ToObject<string[]>());
+            Assert.Equal("401", (string)Post("api/account/deleteAppMenuBlocked", "{ \"path\": \"/wh/stock\" }")["code"]);
+            Assert.DoesNotContain("/wh/stock", Post("api/account/deleteAppMenuBlocked", "{ \"path\": \"/wh/stock\" }", admin)["data"]["paths"].ToObject<string[]>());
         }
 
         [Fact]
