@@ -21,8 +21,8 @@ namespace Warehouse.WebApi.Warehouse
         [Apewer.AspNetBridge.HttpPost]
         public HttpResponseMessage DownloadOutStockGetGet(OutReportModel model)
         {
-            // Any failure, including a null model or a null field hit by ToString, falls through
-            // to 204 No Content with no error detail.
+            // Any failure, including a null model or a null field hit by ToString, is traced and
+            // falls through to 500 Internal Server Error.
             try
             {
 
@@ -119,9 +119,9 @@ namespace Warehouse.WebApi.Warehouse
                 return response;
                 #endregion
             }
-            catch (Exception)
-            { }
-            return new HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
+            catch (Exception ex)
+            { System.Diagnostics.Trace.TraceError(ex.ToString()); }
+            return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
         }
     }
 }
