@@ -142,12 +142,13 @@ namespace Warehouse.WebApi.Warehouse
                 return result;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Diagnostics.Trace.TraceError(ex.ToString());
             }
-            // Any failure during building or writing the workbook lands here, so the client gets
-            // 204 with no body and no error detail, never a partial file.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            // Any failure during building or writing the workbook is traced here, and the client
+            // gets 500 with no body, never a partial file.
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
 
 
         }
