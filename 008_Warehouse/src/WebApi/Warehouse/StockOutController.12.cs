@@ -17,8 +17,8 @@ namespace Warehouse.WebApi.Warehouse
         [Route("api/StockOut/WarehouseOutGet"), HttpPost]
         public HttpResponseMessage DownloadWarehouseOutGet(WarehouseOutModel model)
         {
-            // Any failure while building or writing the workbook is caught below and turned into
-            // the empty 204 reply.
+            // Any failure while building or writing the workbook is caught below, traced and
+            // turned into the empty 500 reply.
             try
             {
                 //创建新的.xls文件
@@ -81,7 +81,7 @@ namespace Warehouse.WebApi.Warehouse
                 }
 
                 // Every field is read through dynamic and converted with ToString(), so a null
-                // column value throws here and the catch turns the whole export into an empty 204
+                // column value throws here and the catch turns the whole export into an empty 500
                 // reply.
                 List<dynamic> returnModel = DT.GetWarehouseOut(model.palletno,model.inboundDate,model.outboundDate).ToList();
                 foreach (var item in returnModel)
@@ -137,13 +137,13 @@ namespace Warehouse.WebApi.Warehouse
                 };
                 return response;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                System.Diagnostics.Trace.TraceError(ex.ToString());
             }
-            // Reached only when an exception was caught; the client then gets 204 No Content with
-            // no file and no error text.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            // Reached only when an exception was caught; the client then gets 500 Internal Server
+            // Error with no file and no error text.
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
 
     }
