@@ -574,6 +574,50 @@ namespace Tests
         }
 
         [Fact]
+        public void FragmentJxRateIsTheLossesOverTheInputQuantity()
+        {
+            AddNightShift();
+            Run("mes_main", "delete from FragmentRecord where AreaCode = 'WT-FJ'");
+
+            Body(new ProductionReportNewController().AddFragmentDataJX(new One.MesReport.Web.AddFragmentModel { StatisticsDate = "2031-05-02", AreaCode = "WT-FJ", LineId = "WT12", ShiftType = 2, InputQuantity = 100, MachineLoss = 4, StringLoss = 1 }));
+
+            using (var db = OneProgram.GetSource("mes_main")) Assert.Equal(0.05m, decimal.Parse(db.Cell("select FragmentRate from FragmentRecord where AreaCode = 'WT-FJ'")));
+        }
+
+        [Fact]
+        public void MakingProductOfAllProcessesListsTheIvTestsOfADayWithoutPasses()
+        {
+            Run("mes_level2_iface", "delete from iv where serial_nbr = 'WT-MP1'");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, pmax, wks_visit_date) values ('WT-MP1', 551, '2034-01-01 10:00')");
+
+            var data = Body(new ProductionReportNewController().GetMakingProduct(new MakingProductModel { ProcessCode = "", BeginTime = "2034-01-01", EndTime = "2034-01-02" }))["data"];
+
+            Assert.Equal("IV", (string)Assert.Single(data["DetailList"])["ProcessName"]);
+        }
+
+        [Fact]
+        public void PackQuestionShowsADashForTheFieldsAModuleLacks()
+        {
+            Run("mes_main", "delete from assembly_status where serial_nbr = 'WT-PQ1'");
+            Run("mes_main", "insert into assembly_status (serial_nbr, final_grade) values ('WT-PQ1', 'B')");
+
+            var item = Assert.Single(Body(new PackQuestionController().QueryPQInfoNew(new PQModel { SerialNum = "WT-PQ1" }))["data"]["items"]);
+
+            Assert.Equal(("B", "-", "-"), ((string)item["final_grade"], (string)item["remark"], (string)item["create_date"]));
+        }
+
+        [Fact]
+        public void CsvToXlsxKeepsTheTextAroundADoubledQuote()
+        {
+            Serve();
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                var bytes = client.PostAsync("http://127.0.0.1:" + Port + "/api/utility/GenXlsxByCsv", new System.Net.Http.StringContent("\"say \"\"hi\"\" now\",x")).Result.Content.ReadAsByteArrayAsync().Result;
+                Assert.Equal("say \"hi\" now", new NPOI.XSSF.UserModel.XSSFWorkbook(new MemoryStream(bytes)).GetSheetAt(0).GetRow(0).GetCell(0).StringCellValue);
+            }
+        }
+
+        [Fact]
         public void YieldIndexNightShiftCountsTheVisitsBeforeAndAfterMidnight()
         {
             AddNightShift();
