@@ -607,6 +607,21 @@ namespace Tests
         }
 
         [Fact]
+        public void VelriBexExportPutsEachFieldUnderItsOwnHeader()
+        {
+            Run("mes_main", "delete from assembly_status where serial_nbr = 'WT-VB1'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr = 'WT-VB1'");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder, pallet_nbr, final_grade) values ('WT-VB1', 'WT-WO1', 'WT-VBP', 'A')");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, wks_id, pmax, voc, isc, ff, eff, ipm, vpm, env_temp, sun_ref, surf_temp, rs, rsh, wks_visit_date) values ('WT-VB1', 'IV1', 551, 49, 13, 0.8, 21, 12, 41, 25, 1000, 25, 0.2, 300, '2035-01-01 10:00')");
+
+            var content = new Warehouse.WebApi.QCReport.VelriBexNewController().DownloadFinalPowerTestReportGet(new VelriBexModel { PalletNum = "WT-VBP" }).Content;
+            var bytes = (byte[])typeof(HttpContent).GetMethod("ReadBytes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(content, null);
+            var row = new NPOI.HSSF.UserModel.HSSFWorkbook(new MemoryStream(bytes)).GetSheetAt(0).GetRow(1);
+
+            Assert.Equal(("WT-VBP", "A"), (row.GetCell(21).StringCellValue, row.GetCell(22).StringCellValue));
+        }
+
+        [Fact]
         public void CsvToXlsxKeepsTheTextAroundADoubledQuote()
         {
             Serve();
