@@ -622,6 +622,21 @@ namespace Tests
         }
 
         [Fact]
+        public void IvTestSummaryGivesTheShareOfTheGearOfALastGroup()
+        {
+            Run("mes_main", "delete from NormalGear where WorkOrder = 'WT-WOS'");
+            Run("mes_main", "delete from assembly_status where serial_nbr = 'WT-SM1'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr = 'WT-SM1'");
+            Run("mes_main", "insert into NormalGear (WorkOrder, Type, Gear, Min, Max) values ('WT-WOS', 'NormalPowerGear', '550', 550, 555)");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-SM1', 'WT-WOS')");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, wks_id, pmax, wks_visit_date) values ('WT-SM1', 'WT-SUM', 551, '2036-01-01 10:00')");
+
+            var row = Assert.Single(Body(new Warehouse.WebApi.Warehouse.StockOutController().GetIvTestSummary(new IvTestSummaryModel { wks_id = "WT-SUM" })));
+
+            Assert.Equal("1/1", (string)row["550占比"]);
+        }
+
+        [Fact]
         public void CsvToXlsxKeepsTheTextAroundADoubledQuote()
         {
             Serve();
