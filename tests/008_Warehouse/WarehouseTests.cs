@@ -611,7 +611,7 @@ namespace Tests
         {
             Run("mes_main", "delete from assembly_status where serial_nbr = 'WT-VB1'");
             Run("mes_level2_iface", "delete from iv where serial_nbr = 'WT-VB1'");
-            Run("mes_main", "insert into assembly_status (serial_nbr, workorder, pallet_nbr, final_grade) values ('WT-VB1', 'WT-WO1', 'WT-VBP', 'A')");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder, pallet_nbr, final_grade) values ('WT-VB1', 'WT-VBW', 'WT-VBP', 'A')");
             Run("mes_level2_iface", "insert into iv (serial_nbr, wks_id, pmax, voc, isc, ff, eff, ipm, vpm, env_temp, sun_ref, surf_temp, rs, rsh, wks_visit_date) values ('WT-VB1', 'IV1', 551, 49, 13, 0.8, 21, 12, 41, 25, 1000, 25, 0.2, 300, '2035-01-01 10:00')");
 
             var content = new Warehouse.WebApi.QCReport.VelriBexNewController().DownloadFinalPowerTestReportGet(new VelriBexModel { PalletNum = "WT-VBP" }).Content;
@@ -624,12 +624,12 @@ namespace Tests
         [Fact]
         public void IvTestSummaryGivesTheShareOfTheGearOfALastGroup()
         {
-            Run("mes_main", "delete from NormalGear where WorkOrder = 'WT-WOS'");
-            Run("mes_main", "delete from assembly_status where serial_nbr = 'WT-SM1'");
-            Run("mes_level2_iface", "delete from iv where serial_nbr = 'WT-SM1'");
-            Run("mes_main", "insert into NormalGear (WorkOrder, Type, Gear, Min, Max) values ('WT-WOS', 'NormalPowerGear', '550', 550, 555)");
-            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-SM1', 'WT-WOS')");
-            Run("mes_level2_iface", "insert into iv (serial_nbr, wks_id, pmax, wks_visit_date) values ('WT-SM1', 'WT-SUM', 551, '2036-01-01 10:00')");
+            Run("mes_main", "delete from NormalGear where WorkOrder = 'WT-GSW'");
+            Run("mes_main", "delete from assembly_status where serial_nbr = 'WT-GS1'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr = 'WT-GS1'");
+            Run("mes_main", "insert into NormalGear (WorkOrder, Type, Gear, Min, Max) values ('WT-GSW', 'NormalPowerGear', '550', 550, 555)");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-GS1', 'WT-GSW')");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, wks_id, pmax, wks_visit_date) values ('WT-GS1', 'WT-SUM', 551, '2036-01-01 10:00')");
 
             var row = Assert.Single(Body(new Warehouse.WebApi.Warehouse.StockOutController().GetIvTestSummary(new IvTestSummaryModel { wks_id = "WT-SUM" })));
 
