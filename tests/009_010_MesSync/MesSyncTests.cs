@@ -243,6 +243,52 @@ namespace Tests
             Assert.Single(Read<One.MesFactory.PalletCheck>("mes_factory", "select * from pallet_check where check_nbr = 'MS-CK1'"));
         }
 
+        // 45: two packed pallets with the same newest end time are saved, and the job then ends.
+        [Fact]
+        public void PalletsSharingTheNewestEndTimeEndTheJob()
+        {
+            Run("mes_main", "delete from pack_pallets where pallet_nbr in ('MS-P3', 'MS-P4')");
+            Run("mes_main", "insert into pack_pallets (pallet_nbr, workorder, pallet_status, end_time) values ('MS-P3', 'MS-WO1', 1, @p0), ('MS-P4', 'MS-WO1', 1, @p0)", DateTime.Now);
+            Run("mes_factory", "delete from pallet where pallet_nbr in ('MS-P3', 'MS-P4')");
+
+            Assert.True(System.Threading.Tasks.Task.Run(() => new 托盘()).Wait(TimeSpan.FromSeconds(60)));
+            Assert.Equal("2", Cell("mes_factory", "select count(*) from pallet where pallet_nbr in ('MS-P3', 'MS-P4')"));
+        }
+
+        // 45: a module's new IV test reaches its serial in the poly DB.
+        [Fact]
+        public void NewIvTestReachesTheSerial()
+        {
+            // A stored serial past every visit, so the job reads no visits.
+            Run("mes_factory", "delete from serial where serial_nbr like 'MS-SN%'");
+            Run("mes_factory", "insert into serial (_key, _flag, _profile, serial_nbr, serial_trace) values ('ms-sn2', 1, @p0, 'MS-SN2', 900000000)", Profile);
+            new 组件();
+            Run("mes_level2_iface", "insert into iv_hist (aiid, serial_nbr) select coalesce(max(aiid), 0) + 1, 'MS-SN3' from iv_hist");
+
+            new 组件();
+
+            Assert.Single(Read<One.MesFactory.Serial>("mes_factory", "select * from serial where serial_nbr = 'MS-SN3'"));
+        }
+
+        // 46: a defect with two mend visits reaches the poly DB once, and becomes MENDED there when the MES mends it.
+        [Fact]
+        public void DefectReachesThePolyDBAndFollowsItsMend()
+        {
+            Run("mes_main", "delete from defects where serial_nbr = 'MS-D1'");
+            Run("mes_main", "delete from qc_visit where serial_nbr = 'MS-D1'");
+            Run("mes_factory", "delete from defect where serial_nbr = 'MS-D1'");
+            var aiid = Cell("mes_factory", "select coalesce(max(aiid), 0) + 1 from defect");
+            Run("mes_main", $"insert into defects (aiid, serial_nbr, uniqueid, process_code, create_date) values ({aiid}, 'MS-D1', 'U1', 'MENDING', @p0)", DateTime.Now);
+            Run("mes_main", "insert into qc_visit (aiid, serial_nbr, uniqueid, wks_id, operator) values (900001, 'MS-D1', 'U1', 'MEND', 'op1'), (900002, 'MS-D1', 'U1', 'MEND', 'op2')");
+
+            new 不良项();
+            Assert.Equal("1|MENDING", Cell("mes_factory", "select concat(count(*), '|', max(def_process_code)) from defect where serial_nbr = 'MS-D1'"));
+
+            Run("mes_main", "update defects set process_code = 'MENDED' where serial_nbr = 'MS-D1'");
+            new 不良项更新();
+            Assert.Equal("MENDED|op2", Cell("mes_factory", "select concat(def_process_code, '|', def_mend_username) from defect where serial_nbr = 'MS-D1'"));
+        }
+
         // 46: the mother batches of a work order go through Poly/SaveBatch to the poly DB.
         [Fact]
         public void MotherBatchesReachThePolyDB()
@@ -256,6 +302,43 @@ namespace Tests
 
             var batch = Read<One.MesFactory.Batch>("mes_factory", $"select * from batch where _profile = '{Profile}' and workorder = 'MS-WO3'").Single();
             Assert.Equal(("MS-MB1", "CELL-1", "CELL"), (batch.Code, batch.MatCode, batch.MatType));
+        }
+
+        // 48: the cell attributes of a material batch update the lot's stored attributes, and a record with a sub-batch not yet in the MES stays unflagged.
+        [Fact]
+        public void BatchAttributesReachTheLots()
+        {
+            Run("mes_group", "delete from common_api_server where _key = 'ms-api-1'");
+            Run("mes_level4_iface", "delete from master_part where bom_part_nbr = 'MS-CELL1'");
+            Run("mes_level4_iface", "insert into master_part (bom_part_nbr, part_type) values ('MS-CELL1', 'CELL')");
+            Run("mes_main", "delete from config_mat_attr where part_nbr = 'MS-CELL1'");
+            Run("mes_main", "insert into config_mat_attr (part_nbr, part_type, attr_code, attr_value, attr_valuecode) values ('MS-CELL1', 'CELL', 'cell_eff', '22.5', 'E1')");
+            Run("mes_main", "delete from pack_material_lot where lot_nbr = 'MS-L1'");
+            Run("mes_main", "insert into pack_material_lot (lot_nbr, orig_batch_nbr, part_nbr, workorder) values ('MS-L1', 'MS-B1', 'MS-CELL1', 'MS-WO5')");
+            Run("mes_main", "delete from config_mat_cell_attr where lot_nbr = 'MS-L1'");
+            Run("mes_main", "insert into config_mat_cell_attr (part_nbr, lot_nbr, attr_code, attr_value, attr_valuecode) values ('MS-CELL1', 'MS-L1', 'cell_eff', '20', 'E0')");
+            var items = new[] { "MS-L1", "MS-L2" }.Select(x => new { materialCode = "MS-CELL1", batchNumber = "MS-B1", subBatchNumber = x, workOrder = "MS-WO5" });
+            Run("mes_group", "insert into common_api_server (_key, func, request) values ('ms-api-1', 'addMaterialBatches', @p0)", Json.From(new { data = items }).ToString());
+
+            new 原材料批次属性同步();
+
+            Assert.Equal("22.5|E1", Cell("mes_main", "select concat(attr_value, '|', attr_valuecode) from config_mat_cell_attr where lot_nbr = 'MS-L1'"));
+            Assert.Equal("0", Cell("mes_group", "select coalesce(existattr, 0) from common_api_server where _key = 'ms-api-1'"));
+        }
+
+        // 43: Rm/GenConfigMatAttr gives a material attribute's value as attr_value.
+        [Fact]
+        public void MaterialAttributeKeepsItsValue()
+        {
+            foreach (var table in new[] { "rm_material", "rm_material_type", "rm_material_type_attribute", "rm_material_attribute" }) Run("wh", $"delete from {table} where _key = 'ms-{table}'");
+            Run("wh", "insert into rm_material (_key, _flag, code, materialtypeid) values ('ms-rm_material', 1, 'MS-CELL2', 'ms-rm_material_type')");
+            Run("wh", "insert into rm_material_type (_key, _flag, code) values ('ms-rm_material_type', 1, 'CELL')");
+            Run("wh", "insert into rm_material_type_attribute (_key, _flag, code) values ('ms-rm_material_type_attribute', 1, 'cell_eff')");
+            Run("wh", "insert into rm_material_attribute (_key, _flag, materialid, attributeid, attrvalue, attrvaluecode) values ('ms-rm_material_attribute', 1, 'ms-rm_material', 'ms-rm_material_type_attribute', '22.5', 'E1')");
+
+            var attributes = Call("Rm", "GenConfigMatAttr", null).Data.Array<One.MesMain.config_mat_attr>();
+
+            Assert.Equal("22.5", attributes.Single(x => x.part_nbr == "MS-CELL2").attr_value);
         }
 
         // 47: an order distributed by the group goes through Business/ListDistOrder into the MES, and is marked distributed.
