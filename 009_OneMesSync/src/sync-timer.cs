@@ -227,9 +227,9 @@ order by p.end_time
 
             // 派发
             var info = Api.Poly.SaveSerial(new SerialSync() { serials = serials, LastPalletEndTime = timestap });
-            // An error text returned by the service is only logged, not thrown, so the sync loop
-            // keeps running.
-            if (!info.IsEmpty()) Logger.Write(this, "组件更新出错，原因：" + info);
+            // An error text returned by the service ends this run; the next run resumes from the
+            // service's largest serial_trace.
+            if (!info.IsEmpty()) throw new Exception("组件更新出错，原因：" + info);
         }
 
         /// <summary>
