@@ -49,8 +49,8 @@ namespace One.MesSync
             // Single quotes are doubled so each workstation id stays one SQL string literal. If
             // the list is empty this becomes "in ('')", which matches no real id.
             syncWksId = " and ws.wks_id in ('" + string.Join("','", syncWksIdList.Select(x => x == null ? null : x.Replace("'", "''"))) + "')";
-            // Rows are ordered by Created with strict greater-than, so rows that share the last
-            // stored Created value and fall beyond a batch edge are skipped on the next pass.
+            // Rows are ordered by Created with strict greater-than; a full batch holds back its
+            // last Created group, so the next pass resumes at that group.
             string syncSQL = string.Format(
 @"SELECT top {0} fi._key,fi.Id,fi.Created,fi.Updated,ws.wks_id,ws.wks_desc
 ,fi.AreaCode,area.descriptions as areaDesc,fi.linecode,li.descriptions as lineDesc,fi.ShiftType,shift.descriptions as shiftDesc,fi.ShiftDate
@@ -72,7 +72,14 @@ order by fi.Created
                 if (!table.Success) throw new Exception(table.Message);
 
                 int rowcount = table.Rows;
-                for (int r = 0; r < rowcount; r++)
+                var stop = rowcount;
+                if (rowcount == Limit)
+                {
+                    var last = table.Int64(rowcount - 1, "created");
+                    while (stop > 0 && table.Int64(stop - 1, "created") == last) stop--;
+                    if (stop == 0) stop = rowcount;
+                }
+                for (int r = 0; r < stop; r++)
                 {
                     var item = new MesFactory.FragmentImport();
                     item.Profile = Profile;
