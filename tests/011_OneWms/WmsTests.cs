@@ -265,5 +265,96 @@ namespace Tests
                 finally { await erp.StopAsync(); }
             }
         }
+
+        static T[] RmRows<T>(string sql, object args) where T : class, new()
+        {
+            using (var poly = new Service()) using (var rm = poly.RmDB(Profile)) return rm.Query<T>(sql, args).ToArray();
+        }
+
+        static void RmInsert(params Apewer.Source.Record[] records)
+        {
+            using (var poly = new Service()) using (var rm = poly.RmDB(Profile)) foreach (var r in records) Ok(rm.Insert(r));
+        }
+
+        [Fact]
+        public void ReturnWarehousePageKeepsOnlyTheBatchAskedFor()
+        {
+            RMaterialBatch Batch() => new RMaterialBatch { Number = NewCode("B"), MaterialCode = "R-1", Status = 5, StockNum = 3, FormerReceiveNum = 3, SupplierId = "", AgentSupplierId = "", Profile = Profile };
+            var batch = Batch();
+            RmInsert(batch, Batch());
+            using (var service = new RmReturnWareHouseService())
+                Assert.Equal(batch.Key, Assert.Single(service.GetReturnWareHouse(Profile, null, null, null, batch.Number, 1, 1000).DataList).Id);
+        }
+
+        [Fact]
+        public void SupplierIsEditedKeepingItsCode()
+        {
+            var model = new EditSupplierModel { Code = NewCode("V"), Name = "供应商", Type = "1", Status = 1 };
+            using (var service = new RmSupplierService())
+            {
+                Ok(service.SaveAbleSupplier(model, "u1", "tester"));
+                model.Id = service.GetPage(Profile).Single(x => x.Code == model.Code).Id;
+                model.Telephone = "0512-1234";
+                Ok(service.SaveAbleSupplier(model, "u1", "tester"));
+            }
+        }
+
+        [Fact]
+        public void BatchesBookedTogetherGetALogRowEach()
+        {
+            RMaterialBatch Batch() => new RMaterialBatch { Number = NewCode("B"), MaterialTypeId = "T1", FormerReceiveNum = 2, Profile = Profile };
+            var (a, b) = (Batch(), Batch());
+            RmInsert(a, b);
+            using (var account = new One.MesGroup.Account.Service())
+            using (var service = new RmMaterialService())
+                Ok(service.BatchInHousing(Profile, account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null), a.Key + "," + b.Key, "", ""));
+            // One log row per batch, each with a key of its own.
+            Assert.Equal(2, RmRows<RStockInLog>("select * from rm_stock_in_log where BatchId in (@a, @b)", new { a = a.Key, b = b.Key }).Select(x => x.Key).Distinct().Count());
+        }
+
+        [Fact]
+        public void NewMaterialKeepsItsMinimumStock()
+        {
+            var model = new EditRMaterialModel { profile = Profile, Code = NewCode("R"), Description = "玻璃", MaterialTypeId = "T1", Status = 1, MinRetailPrice = 2, MinStockNum = 50, MaxStockNum = 500 };
+            using (var service = new RmMaterialService()) Ok(service.SaveMaterial(model, "u1", "tester"));
+            Assert.Equal(50, RmRows<RMaterial>("select * from rm_material where Code = @code", new { code = model.Code }).Single().MinStockNum);
+        }
+
+        [Fact]
+        public void UnconfirmedStockInReturnIsListed()
+        {
+            var bill = new ROtherStockinReturn { bill_no = NewCode("TH"), bill_type = "0", Profile = Profile };
+            // The returns' confirm log, whose table no record of the build makes.
+            using (var poly = new Service()) using (var rm = poly.RmDB(Profile))
+                Ok(rm.Execute("create table if not exists rm_other_stockin_return_log (_key varchar(191), _flag int, bill_no varchar(191), action varchar(191), NccReturnNO varchar(191))").Message);
+            RmInsert(bill);
+            using (var service = new RmMaterialService())
+                Assert.Contains(service.GetROtherStockInListReturn(Profile, null), x => x.bill_no == bill.bill_no);
+        }
+
+        [Fact]
+        public void CheckRulesAreStoredOnceEach()
+        {
+            var model = new UpdateMaterialCheckRuleModel { profile = Profile, Id = NewCode("T"), Detail = new List<UpdateMaterialCheckRuleDetailModel> { new UpdateMaterialCheckRuleDetailModel { RuleName = "长度", RuleType = "1" } } };
+            using (var service = new RmMaterialTypeService())
+            {
+                Ok(service.UpdateCheckRule(model));
+                model.Detail[0].Id = RmRows<RCheckRules>("select * from rm_check_rules where MaterialTypeId = @id", new { id = model.Id }).Single().Key;
+                model.Detail.Add(new UpdateMaterialCheckRuleDetailModel { RuleName = "宽度", RuleType = "1" });
+                Ok(service.UpdateCheckRule(model));
+            }
+            Assert.Equal(2, RmRows<RCheckRules>("select * from rm_check_rules where MaterialTypeId = @id", new { id = model.Id }).Length);
+        }
+
+        [Fact]
+        public void StockOutOfAnIssuedBatchIsNotVoided()
+        {
+            var batch = new RMaterialBatch { Number = NewCode("B"), Status = 6, Profile = Profile };
+            var log = new RStockOutLog { BatchId = batch.Key, BatchNumber = batch.Number, Status = 2, StockOutQty = 4, Profile = Profile };
+            RmInsert(batch, log);
+            using (var service = new RmPhotovolTaicmaterialsService())
+                Assert.Equal("该子批号的母批已经出库", service.DeleteWOStockOut(Profile, log.Key));
+            Assert.Equal(2, RmRows<RStockOutLog>("select * from rm_stock_out_log where _key = @key and _flag = 1", new { key = log.Key }).Single().Status);
+        }
     }
 }
