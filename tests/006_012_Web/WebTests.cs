@@ -316,6 +316,35 @@ namespace Tests
         }
 
         [Fact]
+        public void WhWarehouseUndoesALocationChange()
+        {
+            // A pallet of one module was moved from location F, where another pallet stays, to T; deleting that change moves it back to F.
+            var v = new { pallet = "M" + P.Id, other = "O" + P.Id, from = "F" + P.Id, to = "T" + P.Id, record = "H" + P.Id };
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one"))
+                Assert.True(wh.Execute("insert into rm_stock_location (_key, _flag, StockId, LocationName, FullNumber) values (@from, 1, 'S01', 'F-01', 100), (@to, 1, 'S01', 'T-01', 100); insert into wh_pack_pallets (_key, _flag, pallet_nbr, status, pallet_qty, warehouse_key, location_key) values (@pallet, 1, @pallet, 2, 1, 'S01', @to), (@other, 1, @other, 2, 1, 'S01', @from); insert into wh_assembly_status (_key, _flag, pallet_key, serial_nbr) values (@pallet, 1, @pallet, @pallet), (@other, 1, @other, @other); insert into wh_warehousing_record (_key, _flag, pack_pallet_key, from_warehouse_key, from_location_key, warehouse_key, location_key, change_type) values (@record, 1, @pallet, 'S01', @from, 'S01', @to, 1)", v).Success);
+            Web.Ok(Web.Call(WebPrograms.Wms, "WhWarehouse/DeleteChangeWareHouse?profile=" + P.Profile + "&key=" + v.record, ticket: P.Ticket));
+            Assert.Equal(v.from, Cell("select location_key from wh_pack_pallets where _key = @value", v.pallet));
+        }
+
+        [Fact]
+        public void WhDeliveryKeepsAPalletInItsContainerWhenAnotherIsNamed()
+        {
+            var pallet = StockIn();
+            var key = Cell("select _key from wh_pack_pallets where pallet_nbr = @value", pallet);
+            var order = "D" + pallet;
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/Add?profile=" + P.Profile, new { data = new { OrderNo = order, Customer = "C1", NeedNumber = 2, DeliveryType = 1, DeliveryTime = "2024-05-01 08:00:00" } }, P.Ticket));
+            var orderKey = Cell("select _key from wh_delivery_ord where ord_no = @value", order);
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/CreateBatchWithPallet?profile=" + P.Profile, new { data = new { OrderKey = orderKey, OrderNo = order, BatchNo = "B" + pallet, Pallets = new[] { new { PalletKey = key, PalletNo = pallet, Number = 2 } } } }, P.Ticket));
+            var batchKey = Cell("select _key from wh_delivery_batch where ord_key = @value", orderKey);
+            Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/Combine?profile=" + P.Profile + "&batchkey=" + batchKey + "&palletKey=" + key + "&code=C" + pallet, ticket: P.Ticket));
+            // Another container, open, holds none of it.
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one"))
+                Assert.True(wh.Execute("insert into wh_container (_key, _flag, code, status) values (@pallet, 1, @pallet, 1)", new { pallet }).Success);
+            Assert.Equal("托盘未在此柜中。", (string)Web.Call(WebPrograms.Wms, "whDelivery/UnCombine?profile=" + P.Profile + "&containerkey=" + pallet + "&palletKey=" + key, ticket: P.Ticket)["message"]);
+            Assert.Equal("1", Cell("select count(*) from wh_combine where _flag = 1 and pallet_key = @value", key));
+        }
+
+        [Fact]
         public void WhDeliveryConfirmsAnOtherStockOut()
         {
             var pallet = StockIn();
@@ -324,6 +353,9 @@ namespace Tests
             var key = (string)Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/WhOtherStockOutSave?profile=" + P.Profile, bill, P.Ticket))["key"];
             Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/setWhOtherStockOutEntryStatus?profile=" + P.Profile, new { data = new { Key = key, bill_type = "T1", bill_date = "2024-05-03", remark = "确认" } }, P.Ticket));
             Assert.Equal("2|2024-05-03|确认", Cell("select concat(status, '|', bill_date, '|', remark) from wh_other_stockout where _key = @value", key));
+            // Searched by its number under another type, it is not listed.
+            var number = Cell("select bill_no from wh_other_stockout where _key = @value", key);
+            Assert.Empty(Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/getWhOtherStockOutList?profile=" + P.Profile + "&type=T2&search=" + number, ticket: P.Ticket)));
         }
 
         [Fact]
@@ -374,7 +406,11 @@ namespace Tests
             using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one")) Assert.True(wh.Execute("insert into rm_stock_location (_key, _flag, LocationName) values (@location, 1, 'R-01')", new { location }).Success);
             var supplier_id = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Supplier/GetSupplierByCode?code=N" + P.Id, ticket: P.Ticket)).Single()["Key"];
             var bill = new { Key = "", bill_type = "T1", stock_id = "S01", location_id = location, supplier_id, bill_date = "2024-05-02", entry = new[] { new { serial_nbr = pallet + "1", pallet_nbr = pallet, product_code = Product, power_grade = 545, final_grade = "A", profile = P.Profile } } };
-            var key = (string)Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/WhOtherStockOutReturnSave?profile=" + P.Profile, new { data = bill }, P.Ticket))["key"];
+            var save = "whDelivery/WhOtherStockOutReturnSave?profile=" + P.Profile;
+            var key = (string)Web.Ok(Web.Call(WebPrograms.Wms, save, new { data = bill }, P.Ticket))["key"];
+            // An edit sends the bill back as it reads it, and keeps its entry whole.
+            var read = Web.Ok(Web.Call(WebPrograms.Wms, "whDelivery/getWhOtherStockOutReturnInfo?profile=" + P.Profile + "&key=" + key, ticket: P.Ticket));
+            Web.Ok(Web.Call(WebPrograms.Wms, save, new { data = read }, P.Ticket));
             // Without a supplier the confirmation is refused, since it needs the supplier's NCC code.
             var confirm = "whDelivery/setWhOtherStockOutReturnEntryStatus?profile=" + P.Profile;
             Assert.Equal("缺少供应商 NCC 编码。", (string)Web.Call(WebPrograms.Wms, confirm, new { data = new { Key = key, bill_type = "T1", stock_id = "S01", location_id = location, bill_date = "2024-05-03" } }, P.Ticket)["message"]);
@@ -386,6 +422,8 @@ namespace Tests
             var listed = Web.Ok(Web.Call(WebPrograms.Wms, "WhApplyPackPallet/getPackListbyApply?profile=" + P.Profile + "&applykey=" + apply, ticket: P.Ticket)).Single();
             Assert.Equal(pallet + "|6", (string)listed["pallet_nbr"] + "|" + (string)listed["status"]);
             Assert.Equal((string)listed["Key"], Cell("select pallet_key from wh_assembly_status where serial_nbr = @value", pallet + "1"));
+            // The confirmed bill is edited no more, though the edit carries the status it was read with.
+            Assert.Equal("该单据已确认出库，无法修改", (string)Web.Call(WebPrograms.Wms, save, new { data = read }, P.Ticket)["message"]);
         }
 
         [Fact]
