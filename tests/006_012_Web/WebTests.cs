@@ -458,6 +458,27 @@ namespace Tests
         }
 
         [Fact]
+        public void WhWarehouseRevertsAReceivedCrossRegionMove()
+        {
+            // A received move: the receiver's pallet names the log it came by in cr_key; the sender's pallet waits at 22.
+            var sender = "v" + P.Id;
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/AddFactory?profile=" + sender + "&whsourcestore=wh_web_v", ticket: P.Ticket));
+            using (var db = OneProgram.GetSource("mes_group"))
+            using (var init = new One.MesGroup.Wms.Initializer(db)) init.InitWms();
+            var v = new { order = "YV" + P.Id, moveIn = "vi" + P.Id, moveOut = "vo" + P.Id, log = "vl" + P.Id, pallet = "vp" + P.Id, received = "vr" + P.Id, batch = "vb" + P.Id, profile = P.Profile, sender };
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one"))
+                Assert.True(wh.Execute("insert into wh_move_order (_key, _flag, moveorder, rm_profile, type, status, out_factory, batch_key) values (@moveIn, 1, @order, @profile, 1, 1, @sender, @batch); insert into wh_cr_movepallet_log (_key, _flag, local_factory, receive_factory, pallet_key, crmoveorder_key, status, pallet_qty) values (@log, 1, @sender, @profile, @pallet, @moveIn, 1, 2); insert into wh_pack_pallets (_key, _flag, pallet_nbr, status, pallet_qty, cr_key) values (@received, 1, @pallet, 2, 2, @log)", v).Success);
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web_v", "one", "one"))
+                Assert.True(wh.Execute("insert into wh_move_order (_key, _flag, moveorder, rm_profile, type, status, batch_key) values (@moveOut, 1, @order, @sender, 0, 1, @batch); insert into wh_cr_movepallet_log (_key, _flag, local_factory, pallet_key, crmoveorder_key, status, pallet_qty) values (@log, 1, @sender, @pallet, @moveOut, 1, 2); insert into wh_pack_pallets (_key, _flag, pallet_nbr, status, pallet_qty) values (@pallet, 1, @pallet, 22, 2)", v).Success);
+            Web.Ok(Web.Call(WebPrograms.Wms, "WhWarehouse/RevertCRMovePalletLogStatus?profile=" + P.Profile + "&orderkey=" + v.moveIn, ticket: P.Ticket));
+            // The receiver drops its pallet and waits again; the sender's pallet is back at 21.
+            Assert.Equal("2", Cell("select _flag from wh_pack_pallets where _key = @value", v.received));
+            Assert.Equal("0", Cell("select status from wh_move_order where _key = @value", v.moveIn));
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web_v", "one", "one"))
+                Assert.Equal("21", wh.Query("select status from wh_pack_pallets where _key = @pallet", v).Text(0, 0));
+        }
+
+        [Fact]
         public void WhWarehouseReceivesACrossRegionMoveThroughOaAndNcc()
         {
             // The sender ships a pallet of two modules; its NCC codes are its OA company and supplier.
