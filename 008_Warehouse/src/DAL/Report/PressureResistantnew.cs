@@ -24,7 +24,7 @@ namespace Warehouse.DAL.Report
                 if (!string.IsNullOrEmpty(bt))
                 {
                     where += "and [finish] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
-                    where += "and [finish] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
+                    where += string.IsNullOrEmpty(et) ? "" : "and [finish] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
 
                 }
                 where += string.IsNullOrEmpty(lot) ? "" : " AND [barcode] in (" + ToInList(lot) + ")";
@@ -74,7 +74,7 @@ where 1=1  " + where;
                     if (!string.IsNullOrEmpty(bt))
                     {
                         where += "and [create_time] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
-                        where += "and [create_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
+                        where += string.IsNullOrEmpty(et) ? "" : "and [create_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
 
                     }
                     where += string.IsNullOrEmpty(lot) ? "" : " AND [barcode] in (" + ToInList(lot) + ")";
@@ -133,11 +133,11 @@ where 1=1  " + where;
             using (var mdb = new mesModel())
             {
                 string where = "";
-                // The date range is used only when bt is non-empty.
+                // The date range is used only when bt is non-empty, its upper bound only when et is too.
                 if (!string.IsNullOrEmpty(bt))
                 {
                     where += "and a.[modify_time] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
-                    where += "and a.[modify_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
+                    where += string.IsNullOrEmpty(et) ? "" : "and a.[modify_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
                 }
                 where += string.IsNullOrEmpty(lot) ? "" : " AND [barcode] in (" + ToInList(lot) + ")";
                 string sql = @"
@@ -213,7 +213,7 @@ where 1=1 and barcode !='' " + where;
             if (!string.IsNullOrEmpty(bt))
             {
                 where += "and a.[modify_time] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
-                where += "and a.[modify_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
+                where += string.IsNullOrEmpty(et) ? "" : "and a.[modify_time] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
             }
 
             //工单
@@ -260,7 +260,7 @@ where 1=1 and barcode !='' " + where;
                 if (!string.IsNullOrEmpty(bt))
                 {
                     where += "and a."+(OneProgram.ProfileName == "ixvodor"?"modify_time": "create_time") +" >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
-                    where += "and a."+ (OneProgram.ProfileName == "ixvodor" ? "modify_time" : "create_time") + " <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
+                    where += string.IsNullOrEmpty(et) ? "" : "and a."+ (OneProgram.ProfileName == "ixvodor" ? "modify_time" : "create_time") + " <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
                 }
                 where += string.IsNullOrEmpty(lot) ? "" : " AND [barcode] in (" + ToInList(lot) + ")";
                 string sql = @"
