@@ -21,11 +21,11 @@ namespace Warehouse.DAL.Report
             using (var mdb = new mesModel())
             {
                 string where = "";
-                // The date range is used only when bt is non-empty, and both bounds are inclusive.
+                // The date range is used only when bt is non-empty (et only when set too); both bounds are inclusive.
                 if (!string.IsNullOrEmpty(bt))
                 {
                     where += "and [LastTime] >= '" + Convert.ToString(bt)?.Replace("'", "''") + "'";
-                    where += "and [LastTime] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
+                    where += string.IsNullOrEmpty(et) ? "" : "and [LastTime] <= '" + Convert.ToString(et)?.Replace("'", "''") + "'";
 
                 }
                 where += string.IsNullOrEmpty(lot) ? "" : " AND [BarCode] in (" + ToInList(lot) + ")";
