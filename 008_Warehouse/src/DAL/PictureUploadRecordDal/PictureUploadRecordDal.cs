@@ -14,11 +14,11 @@ namespace Warehouse.DAL.PictureUploadRecordDal
             using (var md = new mesModel())
             {
                 string sqlDate = "";
-                // Both visit-date bounds are added only when bt is non-empty.
+                // The visit-date bounds are added only when bt is non-empty, the upper one only when et is too.
                 if (!string.IsNullOrEmpty(bt))
                 {
                     sqlDate += "and el.wks_visit_date >= '" + Quote(Convert.ToString(bt)) + "'";
-                    sqlDate += "and el.wks_visit_date <= '" + Quote(Convert.ToString(et)) + "'";
+                    sqlDate += string.IsNullOrEmpty(et) ? "" : "and el.wks_visit_date <= '" + Quote(Convert.ToString(et)) + "'";
                 }
                 sqlDate += string.IsNullOrEmpty(lot) ? "" : " AND el.serial_nbr in (" + QuoteList(Convert.ToString(lot)) + ")";
                 sqlDate += string.IsNullOrEmpty(pallet_nbr) ? "" : " AND ast.pallet_nbr in (" + QuoteList(Convert.ToString(pallet_nbr)) + ")";
