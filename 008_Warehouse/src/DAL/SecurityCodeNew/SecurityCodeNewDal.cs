@@ -7,8 +7,8 @@ namespace Warehouse.DAL.SecurityCodeNew
     public class SecurityCodeNewDal
     {
         /// <summary>
-        /// The date filter applies only when TestBeginTime is non-empty, and then TestEndTime is
-        /// used as the upper bound. Null Lot or woList throws before any query runs.
+        /// The date filter applies only when TestBeginTime is non-empty, and then TestEndTime, when
+        /// set, is used as the upper bound. Null Lot or woList throws before any query runs.
         /// </summary>
         public List<dynamic> SecurityCodeNew( string Lot, List<string> woList, string TestBeginTime, string TestEndTime)
         {
@@ -19,7 +19,7 @@ namespace Warehouse.DAL.SecurityCodeNew
                 if (!string.IsNullOrEmpty(TestBeginTime))
                 {
                     wheres = wheres + "and a.create_date >= '" + (Convert.ToString(TestBeginTime) ?? "").Replace("'", "''") + "'";
-                    wheres = wheres + "and a.create_date <= '" + (Convert.ToString(TestEndTime) ?? "").Replace("'", "''") + "'";
+                    wheres = wheres + (string.IsNullOrEmpty(TestEndTime) ? "" : "and a.create_date <= '" + (Convert.ToString(TestEndTime) ?? "").Replace("'", "''") + "'");
                 }
                 
                 // The work order filter is applied after the latest code per serial is chosen, so
