@@ -112,6 +112,7 @@ namespace Warehouse.DAL.WorkshopSiteCapacity
                         sb.Append("0),");
                     }
                 }
+                delPcConfig();//先清空 之前的数据: only once every new row is built, so a bad value keeps the old ones
                 db.ExecuteSqlCommand(sb.ToString().Substring(0, sb.ToString().Length - 1));
 
             }

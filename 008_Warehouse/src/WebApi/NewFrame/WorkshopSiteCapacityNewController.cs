@@ -59,7 +59,6 @@ namespace Warehouse.WebApi.NewFrame
                     throw new ArgumentException("配置数据为空", "list");
                 }
 
-                WorkshopSiteCapacityDal.delPcConfig();//先清空 之前的数据
 
 
                 WorkshopSiteCapacityDal.SavePcConfig(model);
