@@ -258,13 +258,14 @@ namespace Tests
         }
 
         [Fact]
-        public void PcConfigIsKeptWhenTheNewListIsEmpty()
+        public void PcConfigIsKeptWhenTheNewListIsEmptyOrARowFails()
         {
             Run("mes_report", "create table if not exists pc_config (id int auto_increment primary key, _key varchar(191), WorkShop varchar(191), Line varchar(191), Working varchar(191), value int)");
             Run("mes_report", "delete from pc_config where WorkShop = 'WT1'");
             Run("mes_report", "insert into pc_config (WorkShop, Line, Working, value) values ('WT1', 'L1', '白班', 100)");
 
             Assert.Equal(0, (int)Body(new WorkshopSiteCapacityNewController().SavePcConfiguration("[]"))["state"]);
+            new WorkshopSiteCapacityNewController().SavePcConfiguration("[{\"a\":\"WT1\",\"b\":\"L1\",\"c\":\"白班\",\"d\":\"abc\"}]");
             using (var db = OneProgram.GetSource("mes_report")) Assert.Equal("100", db.Cell("select value from pc_config where WorkShop = 'WT1'"));
         }
 
@@ -303,6 +304,15 @@ namespace Tests
             var rows = Body(new PressureResistantNew2Controller().QualityZRNew(new PressureModelnew { SerialNum = "", workorder = "WT-WO1", TestTimeBegin = "2031-05-01", TestTimeEnd = "2031-05-02" }));
 
             Assert.Equal(new[] { ("WT-S1", "PASS"), ("WT-S2", "FAIL") }, rows.Select(x => ((string)x["barcode"], (string)x["result1"])).ToArray());
+        }
+
+        [Fact]
+        public void HipotDataWithABeginDateAndNoEndKeepsTheTestsSince()
+        {
+            Run("mes_level2_iface", "delete from PVM_Data where barcode like 'WT-S%'");
+            Run("mes_level2_iface", "insert into PVM_Data (id, barcode, result1, finish) values (980301, 'WT-S1', 'PASS', '2031-05-01 13:00')");
+
+            Assert.Equal("WT-S1", (string)new PressureResistantnew().QueryDatanew("'WT-S1'", "2031-05-01", "").Single().barcode);
         }
 
         [Fact]
