@@ -36,7 +36,8 @@ namespace One.Wms.Rm
                         throw new Exception(Lang.First(320755, "退货通知单查询失败。"));
                     }
                     //获取所有托盘
-                    List<WhPackPallets> palletInfo = accessor.GetPallatByKey(string.Join("','", (request.pallets ?? "").Split("','").Select(x => x.Replace("'", "''"))));
+                    string requestPallets = string.Join("','", (request.pallets ?? "").Split("','").Select(x => x.Replace("'", "''")));
+                    List<WhPackPallets> palletInfo = accessor.GetPallatByKey(requestPallets);
                     if (palletInfo.Count <= 0)
                     {
                         throw new Exception(Lang.First(320756, "托盘信息未找到。"));
@@ -48,7 +49,7 @@ namespace One.Wms.Rm
                     }
                     int number = palletInfo.Sum(x => x.pallet_qty);
                     //托盘和物料编码的对比
-                    List<assembly_status> assemblyInfo = accessor.GetPalletAssemblyByPalletKeys(string.Join("','", (request.pallets ?? "").Split("','").Select(x => x.Replace("'", "''"))));
+                    List<assembly_status> assemblyInfo = accessor.GetPalletAssemblyByPalletKeys(requestPallets);
                     var newData = assemblyInfo.GroupBy(j => new
                     {
                         pallet_nbr = j.pallet_nbr,
@@ -66,7 +67,7 @@ namespace One.Wms.Rm
                     }
                     //获取所有物料的供应商key集合，用于判断
                     List<RmSuppliers> suppliers = GetSuppliersList();
-                    List<CGReturnFinishedSupplier> supplierInfo = accessor.GetPalletSupplierByPalletKeys(string.Join("','", (request.pallets ?? "").Split("','").Select(x => x.Replace("'", "''"))));
+                    List<CGReturnFinishedSupplier> supplierInfo = accessor.GetPalletSupplierByPalletKeys(requestPallets);
                     List<string> supplierKeys = supplierInfo.GroupBy(j => new
                     {
                         keys = j.keys,
