@@ -242,7 +242,7 @@ WHERE
         }
 
 
-        private List<ROutsourceMaterialsDetail> GetNeedReturnOutSourceDetail(List<ROutsourceMaterialsDetail> sendDetailList,string material_code, double out_qty)
+        public List<ROutsourceMaterialsDetail> GetNeedReturnOutSourceDetail(List<ROutsourceMaterialsDetail> sendDetailList,string material_code, double out_qty)
         {      
             List<ROutsourceMaterialsDetail> result = new List<ROutsourceMaterialsDetail>();
             foreach (ROutsourceMaterialsDetail detail in sendDetailList)

@@ -1842,7 +1842,7 @@ namespace One.Wms.Rm
                     var ReturnDetailKey=groupItem.Select(x => x.Key).ToList();
                     //退料数量
                     double sumReturnNum = model.Detail.Where(x => ReturnDetailKey.Contains(x.Key)).Select(x=>x.Count).Sum();
-                    updSendList.AddRange(GetNeedReturnOutSourceDetail(orderBomDetail, groupItem.Key, sumReturnNum));
+                    updSendList.AddRange(accessor.GetNeedReturnOutSourceDetail(orderBomDetail, groupItem.Key, sumReturnNum));
                 }
 
                 var document=new RmWyOrderMaterialOutReturn() { bill_no = ReceiptDocNo ,
@@ -1968,23 +1968,6 @@ namespace One.Wms.Rm
             return res;
         }
         
-        private List<ROutsourceMaterialsDetail> GetNeedReturnOutSourceDetail(List<ROutsourceMaterialsDetail> boms, string materialCode, double qty)
-        {
-            List<ROutsourceMaterialsDetail> res = new List<ROutsourceMaterialsDetail>();
-            foreach (var bom in boms)
-            {
-                if (qty <= 0) break;
-                if (bom.material_code == materialCode && bom.issued_quantity > 0)
-                {
-                    double curNum = Math.Min(bom.issued_quantity, qty);
-                    bom.issued_quantity -= curNum;
-                    qty -= curNum;
-                    res.Add(bom);
-                }
-            }
-            return res;
-        }
-
         public List<RmWyOrderMaterialOutDetails> GetNeedUpdateWySendDetail(string key,string profile)
         {
             using (var accessor=new RmOutSourceAccessor(profile, Lang))
