@@ -736,7 +736,7 @@ namespace One.Wms.Web
             string stock_id_loc_id = Request.Parameter("stock_id_loc_id");
             string supplier_id = Request.Parameter("supplier_id");
             List<WhOtherStockInEntry> item = GetWhOtherStockInExcel(Request.PostData);
-            string[] productCodeArray = item.Select(x => x.product_code).Distinct().ToArray();
+            string[] productCodeArray = item.Select(x => x.product_code).Distinct();
             if (productCodeArray.Count() > 1)
             {
                 return Lang.First(320402, "导入数据存在多个物料编码，不支持导入。");
