@@ -15,7 +15,8 @@ namespace Tests
         {
             new WarehouseTests();
             foreach (var table in new[] { "assembly_status", "trace_workstation_visit", "defects" }) Run("mes_main", $"delete from {table} where serial_nbr like 'WA-%'");
-            foreach (var table in new[] { "laminate", "iv" }) Run("mes_level2_iface", $"delete from {table} where {(table == "iv" ? "serial_nbr" : "LotNumber")} like 'WA-%'");
+            Run("mes_level2_iface", "delete from laminate where LotNumber like 'WA-%'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr like 'WA-%'");
             Run("mes_main", "delete from config_workstation where wks_id like 'WA-%'");
             Run("mes_main", "delete from wo_mfg where workorder = 'WA-WO'");
             Run("mes_main", "delete from NormalGear where WorkOrder = 'WA-WO'");
