@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>010's MesSync.Api served in this process, and one 009 job of each group (JOBS.md 41-48) run against it on rows put into MariaDB.</summary>
+    /// <summary>010's MesSync.Api served in this process, and one 009 job of each group run against it on rows put into MariaDB.</summary>
     [Collection("OneProgram")]
     public class MesSyncTests
     {
@@ -129,7 +129,7 @@ namespace Tests
             Assert.Equal(("error", "同步工具标识和令牌的组合不存在。"), (refused.Status, refused.Message));
         }
 
-        // 41: security codes go from the MES log through the poly DB and Group/SaveSecurityCode to mes_group.
+        // Security codes go from the MES log through the poly DB and Group/SaveSecurityCode to mes_group.
         [Fact]
         public void SecurityCodesReachTheGroup()
         {
@@ -144,7 +144,7 @@ namespace Tests
             Assert.Equal((Profile, "SC-0001", "QR-1", 900001L), (code.Profile, code.security_code, code.qr_code, code.id));
         }
 
-        // 42: the MES shifts go through Poly/SaveShift to the poly DB.
+        // The MES shifts go through Poly/SaveShift to the poly DB.
         [Fact]
         public void ShiftsReachThePolyDB()
         {
@@ -157,7 +157,7 @@ namespace Tests
             Assert.Equal(("夜班", "20:00:00", 1, 1L), (shift.ShiftDesc, shift.StartTime, shift.IsNextDay, shift.Enabled));
         }
 
-        // 42: an EL picture goes through Poly/UploadEl to the FILES server (its stand-in, setting files-api), and the poly DB keeps its path.
+        // An EL picture goes through Poly/UploadEl to the FILES server (its stand-in, setting files-api), and the poly DB keeps its path.
         [Fact]
         public void ElPictureReachesTheFilesServer()
         {
@@ -175,7 +175,7 @@ namespace Tests
             finally { files.StopAsync().Wait(); }
         }
 
-        // 43: a raw-material batch task of the WMS goes through Rm/TaskList into the MES batches, and is marked finished.
+        // A raw-material batch task of the WMS goes through Rm/TaskList into the MES batches, and is marked finished.
         [Fact]
         public void BatchTaskReachesTheMes()
         {
@@ -196,7 +196,7 @@ namespace Tests
             Assert.Equal("17", Cell("mes_main", "select cast(originIssue_qty as signed) from batches_OriginBatches where orig_batch_nbr = 'MS-B1' and workorder = 'MS-WO2'"));
         }
 
-        // 44: the old warehouse's stocks go through WhMigrate/Add into the WMS database.
+        // The old warehouse's stocks go through WhMigrate/Add into the WMS database.
         [Fact]
         public void OldStocksMigrateToTheWms()
         {
@@ -216,7 +216,7 @@ namespace Tests
             Assert.Equal(("成品一库", "ms-option", 7L), (stock.Name, stock.Type, stock.OldID));
         }
 
-        // 45: a packed pallet of the MES reaches the poly DB.
+        // A packed pallet of the MES reaches the poly DB.
         [Fact]
         public void PackedPalletReachesThePolyDB()
         {
@@ -243,7 +243,7 @@ namespace Tests
             Assert.Single(Read<One.MesFactory.PalletCheck>("mes_factory", "select * from pallet_check where check_nbr = 'MS-CK1'"));
         }
 
-        // 45: two packed pallets with the same newest end time are saved, and the job then ends.
+        // Two packed pallets with the same newest end time are saved, and the job then ends.
         [Fact]
         public void PalletsSharingTheNewestEndTimeEndTheJob()
         {
@@ -255,7 +255,7 @@ namespace Tests
             Assert.Equal("2", Cell("mes_factory", "select count(*) from pallet where pallet_nbr in ('MS-P3', 'MS-P4')"));
         }
 
-        // 45: a module's new IV test reaches its serial in the poly DB.
+        // A module's new IV test reaches its serial in the poly DB.
         [Fact]
         public void NewIvTestReachesTheSerial()
         {
@@ -270,7 +270,7 @@ namespace Tests
             Assert.Single(Read<One.MesFactory.Serial>("mes_factory", "select * from serial where serial_nbr = 'MS-SN3'"));
         }
 
-        // 46: a defect with two mend visits reaches the poly DB once, and becomes MENDED there when the MES mends it.
+        // A defect with two mend visits reaches the poly DB once, and becomes MENDED there when the MES mends it.
         [Fact]
         public void DefectReachesThePolyDBAndFollowsItsMend()
         {
@@ -289,7 +289,7 @@ namespace Tests
             Assert.Equal("MENDED|op2", Cell("mes_factory", "select concat(def_process_code, '|', def_mend_username) from defect where serial_nbr = 'MS-D1'"));
         }
 
-        // 46: the mother batches of a work order go through Poly/SaveBatch to the poly DB.
+        // The mother batches of a work order go through Poly/SaveBatch to the poly DB.
         [Fact]
         public void MotherBatchesReachThePolyDB()
         {
@@ -304,7 +304,7 @@ namespace Tests
             Assert.Equal(("MS-MB1", "CELL-1", "CELL"), (batch.Code, batch.MatCode, batch.MatType));
         }
 
-        // 48: the cell attributes of a material batch update the lot's stored attributes, and a record with a sub-batch not yet in the MES stays unflagged.
+        // The cell attributes of a material batch update the lot's stored attributes, and a record with a sub-batch not yet in the MES stays unflagged.
         [Fact]
         public void BatchAttributesReachTheLots()
         {
@@ -326,7 +326,7 @@ namespace Tests
             Assert.Equal("0", Cell("mes_group", "select coalesce(existattr, 0) from common_api_server where _key = 'ms-api-1'"));
         }
 
-        // 43: Rm/GenConfigMatAttr gives a material attribute's value as attr_value.
+        // Rm/GenConfigMatAttr gives a material attribute's value as attr_value.
         [Fact]
         public void MaterialAttributeKeepsItsValue()
         {
@@ -341,7 +341,7 @@ namespace Tests
             Assert.Equal("22.5", attributes.Single(x => x.part_nbr == "MS-CELL2").attr_value);
         }
 
-        // 47: an order distributed by the group goes through Business/ListDistOrder into the MES, and is marked distributed.
+        // An order distributed by the group goes through Business/ListDistOrder into the MES, and is marked distributed.
         [Fact]
         public void DistributedOrderReachesTheMes()
         {
@@ -359,7 +359,7 @@ namespace Tests
             Assert.Equal("3", Cell("mes_group", "select status from biz_sale_order where _key = 'ms-order'"));
         }
 
-        // 48: a stock-in task of the finished-goods WMS goes through Wh/TaskList into the MES pallet, and is marked finished.
+        // A stock-in task of the finished-goods WMS goes through Wh/TaskList into the MES pallet, and is marked finished.
         [Fact]
         public void StockInTaskReachesTheMes()
         {
