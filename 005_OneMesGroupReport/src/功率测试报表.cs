@@ -377,8 +377,7 @@ GROUP BY
                     using (var client = this.Poly.GetSource(factory.PolyDB).Connect())
                     {
                         using var query = client.Query(pm, null);
-                        var p = query.Fill<Pmaxs>().ToList();
-                        pmaxs.AddRange(p);
+                        pmaxs.AddRange(query.Fill<Pmaxs>().ToList());
                     }
                 }
                 //折线图sql
@@ -440,8 +439,7 @@ GROUP BY
                     using (var client = this.Poly.GetSource(factory.PolyDB).Connect())
                     {
                         using var query = client.Query(datetime, null);
-                        var p = query.Fill<Datelist>().ToList();
-                        datelist.AddRange(p);
+                        datelist.AddRange(query.Fill<Datelist>().ToList());
                     }
                 }
             }

@@ -170,9 +170,7 @@ where 1=1 " + whereSql + @" ";
                     throw new SqlException(mesMainQuery);
                 }
 
-                Row[] mesMainArray = mesMainQuery.Fill<Row>();
-
-                return mesMainArray;
+                return mesMainQuery.Fill<Row>();
             }
         }
 
