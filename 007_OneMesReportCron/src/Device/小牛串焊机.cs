@@ -126,7 +126,7 @@ namespace One.MesReport.Cron.Device
             var maxR = ReportDB.Cell("select max(_read) from " + DstTable, true).Int64();
             if (maxR > 0)
             {
-                var dateR = Extensions.DateTime((long)maxR);
+                var dateR = Extensions.DateTime(maxR);
                 // Truncated to the whole hour so Fetch covers [hh:00, hh+1:00).
                 dateR = new DateTime(dateR.Year, dateR.Month, dateR.Day, dateR.Hour, 0, 0, 0);
                 return dateR;
@@ -139,8 +139,7 @@ namespace One.MesReport.Cron.Device
                 var minR = query.DateTime(0, 0);
                 if (!minR) throw new Exception("表 GalvevexSCADA." + SrcTable + " 中无数据。");
                 var min = minR.Value;
-                var res = new DateTime(min.Year, min.Month, min.Day, min.Hour, 0, 0, 0);
-                return res;
+                return new DateTime(min.Year, min.Month, min.Day, min.Hour, 0, 0, 0);
             }
         }
 

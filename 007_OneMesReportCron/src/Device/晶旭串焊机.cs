@@ -414,8 +414,8 @@ left join DeviceStateDetail d on b.MachineState = d.StateCode
                             string propNG = "H" + i.ToString() + "NG";
                             if (targetData.Year == begin.Year && targetData.Month == begin.Month && targetData.Day == begin.Day && targetData.Hour == begin.Hour && targetData.Hour == i)
                             {
-                                targetData.OkQty = ((object)srcData).GetType().GetProperty(propOK).GetValue(srcData, null).Int64();
-                                targetData.NgQty = ((object)srcData).GetType().GetProperty(propNG).GetValue(srcData, null).Int64();
+                                targetData.OkQty = srcData.GetType().GetProperty(propOK).GetValue(srcData, null).Int64();
+                                targetData.NgQty = srcData.GetType().GetProperty(propNG).GetValue(srcData, null).Int64();
                             }
                             if (preTargetData != null)
                             {
@@ -427,16 +427,16 @@ left join DeviceStateDetail d on b.MachineState = d.StateCode
                                 {
                                     if (preTargetData.Year == preDateTime.Year && preTargetData.Month == preDateTime.Month && preTargetData.Day == begin.Day && preTargetData.Hour == preDateTime.Hour && preTargetData.Hour == i)
                                     {
-                                        preTargetData.OkQty = ((object)srcData).GetType().GetProperty(propOK).GetValue(srcData, null).Int64();
-                                        preTargetData.NgQty = ((object)srcData).GetType().GetProperty(propNG).GetValue(srcData, null).Int64();
+                                        preTargetData.OkQty = srcData.GetType().GetProperty(propOK).GetValue(srcData, null).Int64();
+                                        preTargetData.NgQty = srcData.GetType().GetProperty(propNG).GetValue(srcData, null).Int64();
                                         if (ReportDB.Update(preTargetData).IsEmpty())
                                             Logger.Write(this, "已更新前1小时的记录。", begin.Lucid(true,true));
                                     }
                                 }
                                 else
                                 {
-                                    preTargetData.OkQty= ((object)srcData).GetType().GetProperty("H23").GetValue(srcData, null).Int64();
-                                    preTargetData.NgQty = ((object)srcData).GetType().GetProperty("H23NG").GetValue(srcData, null).Int64();
+                                    preTargetData.OkQty= srcData.GetType().GetProperty("H23").GetValue(srcData, null).Int64();
+                                    preTargetData.NgQty = srcData.GetType().GetProperty("H23NG").GetValue(srcData, null).Int64();
                                 }
                             }
                         }
@@ -445,8 +445,8 @@ left join DeviceStateDetail d on b.MachineState = d.StateCode
                     targetData.Name = srcData.EquipmentName;
                     targetData.MachineState = srcData.MachineState;
                     targetData.MachineStateDesc = srcData.StatusName;
-                    targetData.Read = ((DateTime)srcData.CreateTime).Stamp();
-                    targetData.ReadLucid = ((DateTime)srcData.CreateTime).Lucid(true, true, true);
+                    targetData.Read = srcData.CreateTime.Stamp();
+                    targetData.ReadLucid = srcData.CreateTime.Lucid(true, true, true);
                     targetData.ReadDT = srcData.CreateTime;
                     // Copying the source Id marks the row as filled. This keeps it out of Clear,
                     // and GetHour uses it as the resume point.

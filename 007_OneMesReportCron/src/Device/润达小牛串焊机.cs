@@ -160,8 +160,7 @@ namespace One.MesReport.Cron.Device
                     if (!firstTime) throw new Exception("表 eap_app.DataLineWelder 中无数据。");
                     var hourTime = firstTime.Value;
                     // Truncates to the whole hour, e.g. 10:37:12 becomes 10:00:00.
-                    var hourlyTime = new DateTime(hourTime.Year, hourTime.Month, hourTime.Day, hourTime.Hour, 0, 0, 0);
-                    return hourlyTime;
+                    return new DateTime(hourTime.Year, hourTime.Month, hourTime.Day, hourTime.Hour, 0, 0, 0);
                 }
             }
             else
@@ -172,8 +171,7 @@ namespace One.MesReport.Cron.Device
                     var firstTime = query.DateTime();
                     if (!firstTime) throw new Exception("表 eap_app.DataLineWelder 中无数据。");
                     var hourTime = firstTime.Value;
-                    var hourlyTime = new DateTime(hourTime.Year, hourTime.Month, hourTime.Day, hourTime.Hour, 0, 0, 0);
-                    return hourlyTime;
+                    return new DateTime(hourTime.Year, hourTime.Month, hourTime.Day, hourTime.Hour, 0, 0, 0);
                 }
             }
         }

@@ -268,8 +268,7 @@ left join FMM_Equipment c on c.Code = a.EquipmentCode
             {
                 //  有旧数据，获取最近的那个小时。
                 var time = hourmax.DateTime();
-                var hour = new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
-                return hour;
+                return new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
             }
             else
             {
@@ -286,8 +285,7 @@ left join FMM_Equipment c on c.Code = a.EquipmentCode
                         throw new Exception($"表 GalvevexSCADA.{srcTable} 中无数据。");
 
                     var time = crearjudge.Value;
-                    var hour = new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
-                    return hour;
+                    return new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
                 }
             }
         }
