@@ -169,7 +169,7 @@ order by x.id
             }
 
             // 防止无效片子影响程序向后执行，只获取最近30天的数据
-            var dt = DateTime.Now.AddDays(-30).Date;
+            var dt = DateTime.Now.AddDays(-days).Date;
             // If nothing is within 30 days, the last record alone is kept so the caller still sees
             // a non-empty set and can advance past the old IDs.
             var daysagoNotList = records.FindAll(x=>x.PhaseTime.HasValue && x.PhaseTime.Value >= dt);

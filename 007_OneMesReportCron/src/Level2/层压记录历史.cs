@@ -98,7 +98,7 @@ namespace One.MesReport.Cron.Level2 {
             }
 
             // 防止无效片子影响程序向后执行，只获取最近30天的数据
-            var dt = DateTime.Now.AddDays(-30).Date;
+            var dt = DateTime.Now.AddDays(-days).Date;
             var daysagoNotList = records.FindAll(x => x.PhaseTime.HasValue && x.PhaseTime.Value >= dt);
             if (daysagoNotList.IsEmpty()) {
                 var record = records.Last();
