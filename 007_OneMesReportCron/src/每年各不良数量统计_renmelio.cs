@@ -173,12 +173,12 @@ namespace One.MesReport.Cron
                         // Matches on date, defect type, process, area code and defect group, so
                         // the backfill overwrites the existing row for that combination.
                         var se = "select * from mes_report.dbo.daily_defects_record where _date='" + QuoteText(record.Date) + "' and _defect_type_desc ='" + QuoteText(record.DefectTypeDesc) + "' and _process_code='" + QuoteText(record.ProcessCode) + "' and _areacode='" + QuoteText(record.AreaCode) + "' and _defect_group_desc='" + QuoteText(record.DefectGroupDesc) + "'";
-                        var sttt = _mesReport.Query<DailyDefectsRecord>(se);
-                        if (sttt.Length > 0)
+                        var existing = _mesReport.Query<DailyDefectsRecord>(se);
+                        if (existing.Length > 0)
                         {
                             // The stored key turns the write into an overwrite of that row's
                             // count.
-                            record.Key = sttt[0].Key;
+                            record.Key = existing[0].Key;
                             // 更新
                             var result = _mesReport.Update(record);
 

@@ -194,12 +194,12 @@ namespace One.MesReport.Cron
                             new SqlParameter("@defect_type_desc", record.DefectTypeDesc ?? ""),
                             new SqlParameter("@process_code", record.ProcessCode ?? ""),
                         };
-                        var sttt = report.Query<DailyDefectsRecord>(se, parameters);
-                        if (sttt.Length > 0)
+                        var existing = report.Query<DailyDefectsRecord>(se, parameters);
+                        if (existing.Length > 0)
                         {
                             // Reusing the stored key makes Update overwrite that row with this
                             // run's count instead of adding to it.
-                            record.Key = sttt[0].Key;
+                            record.Key = existing[0].Key;
                             // 更新
                             var result = report.Update(record);
                          
@@ -371,10 +371,10 @@ namespace One.MesReport.Cron
                             new SqlParameter("@defect_type_desc", record.DefectTypeDesc ?? ""),
                             new SqlParameter("@process_code", record.ProcessCode ?? ""),
                         };
-                        var sttt = report.Query<DailyDefectsRecord>(se, parameters);
-                        if (sttt.Length > 0)
+                        var existing = report.Query<DailyDefectsRecord>(se, parameters);
+                        if (existing.Length > 0)
                         {
-                            record.Key = sttt[0].Key;
+                            record.Key = existing[0].Key;
                             // 更新
                             var result = report.Update(record);
 

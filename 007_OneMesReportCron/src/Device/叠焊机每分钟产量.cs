@@ -79,10 +79,10 @@ namespace One.MesReport.Cron.Device
             // later rows are picked up on the next run.
             for (int i = 0; i < overlapMinuteYield.Count(); i++)
             {
-                var sneto = report.Insert(overlapMinuteYield[i]);
-                if (sneto.NotEmpty())
+                var error = report.Insert(overlapMinuteYield[i]);
+                if (error.NotEmpty())
                 {
-                    throw new SqlException(sneto);
+                    throw new SqlException(error);
                 }
             }
 
@@ -115,13 +115,13 @@ namespace One.MesReport.Cron.Device
             var reportFindOverlapMinuteYieldsIds = reportFindOverlapMinuteYields.Select(x => x.FirstId).ToList();
             using (IQuery query = eap.Query(sql))
             {
-                var movelders = query.Fill<OvWelder>().ToList();
-                var equipmentCode = movelders.Select(x => x.EquipmentCode).Distinct().ToArray();
+                var ovWelders = query.Fill<OvWelder>().ToList();
+                var equipmentCode = ovWelders.Select(x => x.EquipmentCode).Distinct().ToArray();
                 for (int i = 0; i < equipmentCode.Length; i++)
                 {
                     var _code = equipmentCode[i];
                     // Each code has exactly one row because rn = 1, so Find returns that row.
-                    var ovwelder = movelders.Find(x => x.EquipmentCode == _code);
+                    var ovwelder = ovWelders.Find(x => x.EquipmentCode == _code);
                     //获取是否已经存入报表数据库
                     var find = reportFindOverlapMinuteYieldsIds.FindAll(x => x == ovwelder.Id).Any();
                     if (find) continue;

@@ -280,11 +280,11 @@ left join FMM_Equipment c on c.Code = a.EquipmentCode
                         throw new SqlException(q);
 
                     //  读取最早的时间。
-                    var crearjudge = q.DateTime(0, 0);
-                    if (crearjudge == null)
+                    var earliest = q.DateTime(0, 0);
+                    if (earliest == null)
                         throw new Exception($"表 GalvevexSCADA.{srcTable} 中无数据。");
 
-                    var time = crearjudge.Value;
+                    var time = earliest.Value;
                     return new DateTime(time.Year, time.Month, time.Day, time.Hour, 0, 0);
                 }
             }
@@ -300,10 +300,10 @@ left join FMM_Equipment c on c.Code = a.EquipmentCode
                 return new LBHLH[0];
 
             //  查询 SQL Server 的 Report 数据库。
-            var crlukenow = $"select * from {dstTable} where _year = {begin.Year} and _month = {begin.Month} and _day = {begin.Day} and _hour = {begin.Hour}";
+            var cmd = $"select * from {dstTable} where _year = {begin.Year} and _month = {begin.Month} and _day = {begin.Day} and _hour = {begin.Hour}";
 
             var newrecord = new List<LBHLH>();
-            using (var qreport = ReportDB.Query(crlukenow))
+            using (var qreport = ReportDB.Query(cmd))
             {
                 if (!qreport.Success)
                     throw new SqlException(qreport);
