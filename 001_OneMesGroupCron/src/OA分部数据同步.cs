@@ -77,10 +77,10 @@ namespace One.MesGroup.Cron
 								{
 									oa.Key = map.Key;
 									//更新现有数据。
-									var onterr = service.Dao.Update<SubCompany>(oa);
-									if (!onterr.IsEmpty())
+									var error = service.Dao.Update<SubCompany>(oa);
+									if (!error.IsEmpty())
 									{
-										Logger.Write(this, "保存分部数据失败。", onterr);
+										Logger.Write(this, "保存分部数据失败。", error);
 										continue;
 									}
 									else
@@ -91,10 +91,10 @@ namespace One.MesGroup.Cron
 								else
 								{
 									//新增数据。
-									var onterr = service.Dao.Insert<SubCompany>(oa, true);
-									if (!onterr.IsEmpty())
+									var error = service.Dao.Insert<SubCompany>(oa, true);
+									if (!error.IsEmpty())
 									{
-										Logger.Write(this, "保存分部数据失败。", onterr);
+										Logger.Write(this, "保存分部数据失败。", error);
 										continue;
 									}
 									else

@@ -93,10 +93,10 @@ namespace One.MesGroup.Cron
 
 									user.Key = map.Key;
 									//更新现有数据。
-									var onterr = service.Dao.Update<User>(user);
-									if (!onterr.IsEmpty())
+									var error = service.Dao.Update<User>(user);
+									if (!error.IsEmpty())
 									{
-										Logger.Write(this, "保存用户数据失败。", onterr);
+										Logger.Write(this, "保存用户数据失败。", error);
 										continue;
 									}
 									else
@@ -107,10 +107,10 @@ namespace One.MesGroup.Cron
 								else
 								{
 									//新增数据。
-									var onterr = service.Dao.Insert<User>(user, true);
-									if (!onterr.IsEmpty())
+									var error = service.Dao.Insert<User>(user, true);
+									if (!error.IsEmpty())
 									{
-										Logger.Write(this, "保存用户数据失败。", onterr);
+										Logger.Write(this, "保存用户数据失败。", error);
 										continue;
 									}
 									else

@@ -80,10 +80,10 @@ namespace One.MesGroup.Cron
 								{
 									oa.Key = map.Key;
 									//更新现有数据。
-									var onterr = service.Dao.Update<Department>(oa);
-									if (!onterr.IsEmpty())
+									var error = service.Dao.Update<Department>(oa);
+									if (!error.IsEmpty())
 									{
-										Logger.Write(this, "保存部门数据失败。", onterr);
+										Logger.Write(this, "保存部门数据失败。", error);
 										continue;
 									}
 									else
@@ -94,10 +94,10 @@ namespace One.MesGroup.Cron
 								else
 								{
 									//新增数据。
-									var onterr = service.Dao.Insert<Department>(oa, true);
-									if (!onterr.IsEmpty())
+									var error = service.Dao.Insert<Department>(oa, true);
+									if (!error.IsEmpty())
 									{
-										Logger.Write(this, "保存部门数据失败。", onterr);
+										Logger.Write(this, "保存部门数据失败。", error);
 										continue;
 									}
 									else

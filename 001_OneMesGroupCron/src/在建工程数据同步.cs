@@ -56,10 +56,10 @@ namespace One.MesGroup.Cron
 									recordMes.Key = map.Key;
 
 									//更新现有数据。
-									var onterr3 = service.Dao.Update<OptionSource>(recordMes);
-									if (!onterr3.IsEmpty())
+									var error = service.Dao.Update<OptionSource>(recordMes);
+									if (!error.IsEmpty())
 									{
-										Logger.Write(this, "更新数据失败。", onterr3);
+										Logger.Write(this, "更新数据失败。", error);
 										continue;
 									}
 									else
@@ -69,10 +69,10 @@ namespace One.MesGroup.Cron
 								}
 								else//没有数据则添加
 								{
-									var onterr = service.Dao.Insert<OptionSource>(recordMes, true);
-									if (!onterr.IsEmpty())
+									var error = service.Dao.Insert<OptionSource>(recordMes, true);
+									if (!error.IsEmpty())
 									{
-										Logger.Write(this, "保存数据失败。", onterr);
+										Logger.Write(this, "保存数据失败。", error);
 										continue;
 									}
 									else
