@@ -10,9 +10,9 @@ using One.MesGroup.Business;
 namespace One.MesGroup.Cron
 {
 	[CronAttribute(60)]
-	public class OA分部数据同步
+	public class OA部门数据同步
 	{
-		public OA分部数据同步()
+		public OA部门数据同步()
 		{
 			var profile = OneProgram.ProfileName;
 
@@ -24,7 +24,7 @@ namespace One.MesGroup.Cron
 															//为数据接口创作为body参数。
 
 				//根据当前服务接口IP和端口创建请求。
-				HttpWebRequest request = (HttpWebRequest)WebRequest.Create((OneProgram.Settings("oa-hrm-url") ?? "http://oa.example/api/hrm/resful/") + "getHrmsubcompanyWithPage");
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create((OneProgram.Settings("oa-hrm-url") ?? "http://oa.example/api/hrm/resful/") + "getHrmdepartmentWithPage");
 				request.Method = "POST";
 				request.Headers.Add("key", headers.FirstOrDefault().Value);
 				request.Headers.Add("ts", headers.LastOrDefault().Value);
@@ -48,11 +48,11 @@ namespace One.MesGroup.Cron
 				StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(encoding));
 				string result = reader.ReadToEnd();
 				
-				SubCompany oa = new SubCompany();
+				Department oa = new Department();
 				var jj = Newtonsoft.Json.Linq.JObject.Parse(result);
 				if (jj["code"].ToString() == "1")
 				{
-                    var sum = Newtonsoft.Json.Linq.JArray.Parse(jj["data"]["dataList"].ToString()).Count;//总数据行数
+					var sum = Newtonsoft.Json.Linq.JArray.Parse(jj["data"]["dataList"].ToString()).Count;//总数据行数
 					if (sum != 0)
 					{
 						int sum0 = 0;
@@ -61,26 +61,29 @@ namespace One.MesGroup.Cron
 							var data2 = Newtonsoft.Json.Linq.JArray.Parse(jj["data"]["dataList"].ToString());
 							foreach (var itet in data2)
 							{
-								oa = new SubCompany();
+								oa = new Department();
 								//将同步的数据转换成数据模型。
-								oa.subcompanydesc = Convert.ToString(itet["subcompanydesc"]);
+								oa.departmentmark = Convert.ToString(itet["departmentmark"]);
 								oa.canceled = Convert.ToString(itet["canceled"]);
-								oa.subcompanycode = Convert.ToString(itet["subcompanycode"]);
-								oa.supsubcomid = Convert.ToString(itet["supsubcomid"]);
+								oa.departmentname = Convert.ToString(itet["departmentname"]);
+								oa.departmentcode = Convert.ToString(itet["departmentcode"]);
 								oa.created = Convert.ToString(itet["created"]);
 								oa.modified = Convert.ToString(itet["modified"]);
 								oa.id = Convert.ToString(itet["id"]);
+								oa.subcompanyid1 = Convert.ToString(itet["subcompanyid1"]);
+								oa.supdepid = Convert.ToString(itet["supdepid"]);
+
 								//查询表中是否存在该条数据。
-								string sql = $"select * from oa_subcompany";
-								var map = service.Dao.Query<SubCompany>(sql).ToList().Find(s => s.id == oa.id);
+								string sql = $"select * from oa_department";
+								var map = service.Dao.Query<Department>(sql).ToList().Find(s => s.id == oa.id);
 								if (!map.IsNull())
 								{
 									oa.Key = map.Key;
 									//更新现有数据。
-									var onterr = service.Dao.Update<SubCompany>(oa);
-									if (!onterr.IsEmpty())
+									var error = service.Dao.Update<Department>(oa);
+									if (!error.IsEmpty())
 									{
-										Logger.Write(this, "保存分部数据失败。", onterr);
+										Logger.Write(this, "保存部门数据失败。", error);
 										continue;
 									}
 									else
@@ -91,10 +94,10 @@ namespace One.MesGroup.Cron
 								else
 								{
 									//新增数据。
-									var onterr = service.Dao.Insert<SubCompany>(oa, true);
-									if (!onterr.IsEmpty())
+									var error = service.Dao.Insert<Department>(oa, true);
+									if (!error.IsEmpty())
 									{
-										Logger.Write(this, "保存分部数据失败。", onterr);
+										Logger.Write(this, "保存部门数据失败。", error);
 										continue;
 									}
 									else
