@@ -611,12 +611,12 @@ group by
                 else
                 {
                     // 更新柜状态
-                    msg = Dao.SetContainerStatus(((Record)container).Key, WhContainerStatus.已发货);
+                    msg = Dao.SetContainerStatus(container.Key, WhContainerStatus.已发货);
                     if (msg.NotEmpty())
                     {
                         return Lang.First(320350, "设置柜状态失败：") + msg;
                     }
-                    Log("container", "柜设置状态", container.Code, ((Record)container).Key, (long)WhContainerStatus.已发货, nameof(SetContainerDelivered), creatorid);
+                    Log("container", "柜设置状态", container.Code, container.Key, (long)WhContainerStatus.已发货, nameof(SetContainerDelivered), creatorid);
                 }
 
                 // 优先使用对接返回的托盘集合更新状态
@@ -629,7 +629,7 @@ group by
                 else
                 {
                     // 更新托盘状态
-                    var combineList = Dao.GetPalletByContainerkey(((Record)container).Key);
+                    var combineList = Dao.GetPalletByContainerkey(container.Key);
                     // The guard keeps an empty key list from producing an empty IN clause.
                     if (combineList.Count > 0)
                     {
@@ -653,7 +653,7 @@ group by
                 // NCC 返回的出货单号回写柜的单据号（如果提供）
                 if (setBillCode.NotEmpty())
                 {
-                    msg = Dao.SetContainerBillCode(((Record)container).Key, setBillCode);
+                    msg = Dao.SetContainerBillCode(container.Key, setBillCode);
                     if (msg.NotEmpty())
                     {
                         return msg;
@@ -666,12 +666,12 @@ group by
                     // Bill codes are appended in order with no separator between them, after any
                     // code set from setBillCode.
                     string appendSql = $@"update wh_container set bill_code = ISNULL(bill_code, '') +'{appendBillCode?.Replace("'", "''")}' " +
-                        $" where _key='{((Record)container).Key}'";
+                        $" where _key='{container.Key}'";
                     Execute(appendSql);
                 }
 
                 // 设置柜单据日期
-                msg = Dao.SetContainerBillDate(((Record)container).Key, outTime ?? "");
+                msg = Dao.SetContainerBillDate(container.Key, outTime ?? "");
                 if (msg.NotEmpty())
                 {
                     return Lang.First(320351, "设置单据日期失败：") + msg;

@@ -400,7 +400,7 @@ namespace One.Wms.WhDelivery
                         Profile = info.Profile ,
                         department_code = info.department_code ,
                         pick_user = info.pick_user ,
-                        status = (int)info.status ,
+                        status = info.status ,
                         operator_code = user.Key ,
                         operator_name = user.Name ,
                         action = "insert"
@@ -477,7 +477,7 @@ namespace One.Wms.WhDelivery
                         Profile = mentryinfo.Profile ,
                         department_code = mentryinfo.department_code ,
                         pick_user = mentryinfo.pick_user ,
-                        status = (int)mentryinfo.status ,
+                        status = mentryinfo.status ,
                         operator_code = user.Key ,
                         operator_name = user.Name ,
                         action = "update"
@@ -538,7 +538,7 @@ namespace One.Wms.WhDelivery
                     Profile = info.Profile,
                     department_code = info.department_code,
                     pick_user = info.pick_user,
-                    status = (int)info.status,
+                    status = info.status,
                     operator_code = user.Key,
                     operator_name = user.Name,
                     action = "delete"
@@ -620,7 +620,7 @@ namespace One.Wms.WhDelivery
                     department_code = info.department_code ,
                     pick_user = info.pick_user ,
                     Profile = info.Profile ,
-                    status = (int)info.status ,
+                    status = info.status ,
                     operator_code = owner.Key ,
                     operator_name = owner.Name ,
                     action = "update"
