@@ -485,8 +485,7 @@ namespace One.Wms.Rm
         {
             using (RmMaterialAccessor accessor = new RmMaterialAccessor(profile, Lang))
             {
-                ROtherStockinReturn whRcvStockIns = accessor.GetROtherStockInReturn(key);
-                return whRcvStockIns;
+                return accessor.GetROtherStockInReturn(key);
             }
         }
 

@@ -66,9 +66,7 @@ namespace One.Wms.WhDelivery
         public List<assembly_status> getassemblystatus(string pallet_nbr)
         {
             var wms = new WhWarehouseAccessor(Source, Lang);
-            var data = wms.getPalletassembly(pallet_nbr);
-
-            return data;
+            return wms.getPalletassembly(pallet_nbr);
         }
 
         /// <summary>

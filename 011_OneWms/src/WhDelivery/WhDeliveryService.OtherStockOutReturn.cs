@@ -734,8 +734,7 @@ ORDER BY t.Seq desc;";
             var safeKey = (containkey ?? "").Replace("'", "''");
             // Only records with _flag 1 are returned, so records removed through deletepic are
             // hidden.
-            var dt = accessor.Query<WhInspectUploadLog>("SELECT * FROM wh_inspect_upload_log WHERE container_key = '" + safeKey + "' AND _flag = 1").ToList();
-            return dt;
+            return accessor.Query<WhInspectUploadLog>("SELECT * FROM wh_inspect_upload_log WHERE container_key = '" + safeKey + "' AND _flag = 1").ToList();
         }
         /// <summary>
         /// 删除记录图片
