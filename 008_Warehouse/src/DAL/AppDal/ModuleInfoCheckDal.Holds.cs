@@ -21,8 +21,7 @@ namespace Warehouse.DAL.AppDal
 
         public DataTable HoldsQcDT(dynamic info)
         {
-            DataTable sqldb = dbhelp.ExecuteDataTable(this.HoldsQcSql(info), null);
-            return sqldb;
+            return dbhelp.ExecuteDataTable(this.HoldsQcSql(info), null);
         }
 
         private static string EscapeSql(object value)

@@ -495,8 +495,7 @@ FROM timeData
                 // The ?. operator means a null result from DynamicListFromSql is returned as null
                 // rather than as an empty list. ToList copies the rows into a list before the
                 // model is disposed.
-                var x = _.DynamicListFromSql(sql, null)?.ToList<dynamic>();
-                return x;
+                return _.DynamicListFromSql(sql, null)?.ToList<dynamic>();
             }
         }
     }

@@ -120,8 +120,7 @@ mes_main.dbo.defects p
   left join [mes_auth].[dbo].[df_user] woer
   on qcv.operator=woer.username
   where 1 = 1 " + where;
-                List<Object> ret = db.DynamicListFromSql(sql, null).ToList();
-                return ret;
+                return db.DynamicListFromSql(sql, null).ToList();
             }
         }
     }

@@ -184,8 +184,7 @@ order by dl.line_id,Num asc";
             {
                 // The query has no parameters because every value is already embedded in the SQL
                 // text.
-                var list = model1.DynamicListFromSql(sql, null).ToList<object>();
-                return list;
+                return model1.DynamicListFromSql(sql, null).ToList<object>();
             }
         }
     }

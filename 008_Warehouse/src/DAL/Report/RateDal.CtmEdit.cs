@@ -133,8 +133,7 @@ namespace Warehouse.DAL.Report
             string sql = string.Format("select * from mes_report.dbo.ctm_monthly where _year={0} and _month={1}", _year, _month);
             using (Dao db = Dao.MesReport())
             {
-                var r = db.DynamicListFromSql(sql);
-                return r;
+                return db.DynamicListFromSql(sql);
             }
         }
         //CTM直熔月合并报表明细
@@ -143,8 +142,7 @@ namespace Warehouse.DAL.Report
             string sql = "select * from mes_report.dbo.ctm_monthly_data where ParentKey='" + (key ?? "").Replace("'", "''") + "'";
             using (Dao db = Dao.MesReport())
             {
-                var r = db.DynamicListFromSql(sql);
-                return r;
+                return db.DynamicListFromSql(sql);
             }
         }
     }
