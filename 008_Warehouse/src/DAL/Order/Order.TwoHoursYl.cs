@@ -490,12 +490,12 @@ FROM timeData
 ";
             // The model is created for this one query and disposed when the block ends, so the
             // returned list must not depend on it afterwards.
-            using (var _ = new mesModel())
+            using (var db = new mesModel())
             {
                 // The ?. operator means a null result from DynamicListFromSql is returned as null
                 // rather than as an empty list. ToList copies the rows into a list before the
                 // model is disposed.
-                return _.DynamicListFromSql(sql, null)?.ToList<dynamic>();
+                return db.DynamicListFromSql(sql, null)?.ToList<dynamic>();
             }
         }
     }

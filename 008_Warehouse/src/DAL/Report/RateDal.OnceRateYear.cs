@@ -23,11 +23,11 @@ namespace Warehouse.DAL.Report
             var starttime = DateTime.Now.ToString("yyyy-MM-dd");
             var now = DateTime.Now.DayOfWeek.ToString();
 
-            var kk = new GregorianCalendar();
+            var calendar = new GregorianCalendar();
             // The FirstDay rule with Monday as the first day makes week 1 the week that contains
             // January 1. If January 1 falls on a Wednesday, Jan 1–5 are week 1 and Monday Jan 6
             // starts week 2.
-            var week = kk.GetWeekOfYear(DateTime.Now, CalendarWeekRule.FirstDay, DayOfWeek.Monday);
+            var week = calendar.GetWeekOfYear(DateTime.Now, CalendarWeekRule.FirstDay, DayOfWeek.Monday);
 
             // This is the first day of the current month, keeping today's time of day. For
             // example, the 14th at 10:00 gives the 1st at 10:00.
@@ -49,12 +49,12 @@ namespace Warehouse.DAL.Report
             list.Add(endtime.ToString() + "年");
             using (Dao dao = Dao.MesReport())
             {
-                dynamic _temp = new System.Dynamic.ExpandoObject();
+                dynamic rateTexts = new System.Dynamic.ExpandoObject();
                 //rate
-                dynamic _temp2 = new System.Dynamic.ExpandoObject();
+                dynamic rateNumbers = new System.Dynamic.ExpandoObject();
                 //number
-                dynamic _temp3 = new System.Dynamic.ExpandoObject();
-                dynamic _temp4 = new System.Dynamic.ExpandoObject();
+                dynamic helTotals = new System.Dynamic.ExpandoObject();
+                dynamic helDefects = new System.Dynamic.ExpandoObject();
                 var star = endtime.ToString() + "-"+ "01"+ "-"+ "01";
                 var end = endtime.ToString() + "-" + "12" + "-" + "31 ";
                 var sql = "select * from mes_report.dbo.once_arate_record where  _areacode ='" + areacodeSql + "' and _date<='" + end  + "' and _date>='" + star + "'";
@@ -62,10 +62,10 @@ namespace Warehouse.DAL.Report
                 if (monthWorkData == null || monthWorkData.Count == 0)
                 {
                     var endstr12 = endtime.ToString() + "年";
-                    ((IDictionary<string, object>)_temp).Add(endstr12, "0" + "%");
-                    ((IDictionary<string, object>)_temp2).Add(endstr12, 0);
-                    ((IDictionary<string, object>)_temp3).Add(endstr12, 0);
-                    ((IDictionary<string, object>)_temp4).Add(endstr12, 0);
+                    ((IDictionary<string, object>)rateTexts).Add(endstr12, "0" + "%");
+                    ((IDictionary<string, object>)rateNumbers).Add(endstr12, 0);
+                    ((IDictionary<string, object>)helTotals).Add(endstr12, 0);
+                    ((IDictionary<string, object>)helDefects).Add(endstr12, 0);
                 }
                 else
                 {
@@ -86,10 +86,10 @@ namespace Warehouse.DAL.Report
                             heltotal += item._helqualify;
                         }
                     }
-                    ((IDictionary<string, object>)_temp).Add(endtime.ToString() + "年", (ratenumber == 0 ? 0 : rate / ratenumber).ToString("#0.00") + "%");
-                    ((IDictionary<string, object>)_temp2).Add(endtime.ToString() + "年", Convert.ToDouble((ratenumber == 0 ? 0 : rate / ratenumber).ToString("#0.00")));
-                    ((IDictionary<string, object>)_temp3).Add(endtime.ToString() + "年", (pass / endtime2).ToString("#.##"));
-                    ((IDictionary<string, object>)_temp4).Add(endtime.ToString() + "年", ((pass - heltotal) / endtime2).ToString("#.##"));
+                    ((IDictionary<string, object>)rateTexts).Add(endtime.ToString() + "年", (ratenumber == 0 ? 0 : rate / ratenumber).ToString("#0.00") + "%");
+                    ((IDictionary<string, object>)rateNumbers).Add(endtime.ToString() + "年", Convert.ToDouble((ratenumber == 0 ? 0 : rate / ratenumber).ToString("#0.00")));
+                    ((IDictionary<string, object>)helTotals).Add(endtime.ToString() + "年", (pass / endtime2).ToString("#.##"));
+                    ((IDictionary<string, object>)helDefects).Add(endtime.ToString() + "年", ((pass - heltotal) / endtime2).ToString("#.##"));
                 }
                 // In January only the current month is queried. In any other month the loop below
                 // covers every month from January up to now.
@@ -109,10 +109,10 @@ namespace Warehouse.DAL.Report
                     //[month:12]为查了仅当前月份的数据
                     if (hourWorkData2 == null || hourWorkData2.Count == 0)
                     {
-                        ((IDictionary<string, object>)_temp).Add(myear.ToString() + "月", "0" + "%");
-                        ((IDictionary<string, object>)_temp2).Add(myear.ToString() + "月", 0);
-                        ((IDictionary<string, object>)_temp3).Add(myear.ToString() + "月", 0);
-                        ((IDictionary<string, object>)_temp4).Add(myear.ToString() + "月", 0);
+                        ((IDictionary<string, object>)rateTexts).Add(myear.ToString() + "月", "0" + "%");
+                        ((IDictionary<string, object>)rateNumbers).Add(myear.ToString() + "月", 0);
+                        ((IDictionary<string, object>)helTotals).Add(myear.ToString() + "月", 0);
+                        ((IDictionary<string, object>)helDefects).Add(myear.ToString() + "月", 0);
                     }
                     else
                     {
@@ -130,10 +130,10 @@ namespace Warehouse.DAL.Report
                                 rate2++;
                             }
                         }
-                        ((IDictionary<string, object>)_temp).Add(myear.ToString() + "月", (rate2 == 0 ? 0 : rate / rate2).ToString("#0.00") + "%");
-                        ((IDictionary<string, object>)_temp2).Add(myear.ToString() + "月", Convert.ToDouble((rate2 == 0 ? 0 : rate / rate2).ToString("#0.00")));
-                        ((IDictionary<string, object>)_temp3).Add(myear.ToString() + "月", count);
-                        ((IDictionary<string, object>)_temp4).Add(myear.ToString() + "月", count - count2);
+                        ((IDictionary<string, object>)rateTexts).Add(myear.ToString() + "月", (rate2 == 0 ? 0 : rate / rate2).ToString("#0.00") + "%");
+                        ((IDictionary<string, object>)rateNumbers).Add(myear.ToString() + "月", Convert.ToDouble((rate2 == 0 ? 0 : rate / rate2).ToString("#0.00")));
+                        ((IDictionary<string, object>)helTotals).Add(myear.ToString() + "月", count);
+                        ((IDictionary<string, object>)helDefects).Add(myear.ToString() + "月", count - count2);
                     }
 
                 }
@@ -159,10 +159,10 @@ namespace Warehouse.DAL.Report
                         var monthWorkData1 = dao.DynamicListFromSql(sql3);
                         if (monthWorkData1 == null || monthWorkData1.Count == 0)
                         {
-                            ((IDictionary<string, object>)_temp).Add(myear.Month.ToString() + "月", "0" + "%");
-                            ((IDictionary<string, object>)_temp2).Add(myear.Month.ToString() + "月", 0);
-                            ((IDictionary<string, object>)_temp3).Add(myear.Month.ToString() + "月", 0);
-                            ((IDictionary<string, object>)_temp4).Add(myear.Month.ToString() + "月", 0);
+                            ((IDictionary<string, object>)rateTexts).Add(myear.Month.ToString() + "月", "0" + "%");
+                            ((IDictionary<string, object>)rateNumbers).Add(myear.Month.ToString() + "月", 0);
+                            ((IDictionary<string, object>)helTotals).Add(myear.Month.ToString() + "月", 0);
+                            ((IDictionary<string, object>)helDefects).Add(myear.Month.ToString() + "月", 0);
                         }
                         else
                         {
@@ -180,10 +180,10 @@ namespace Warehouse.DAL.Report
                                     ratenumber++;
                                 }
                             }
-                            ((IDictionary<string, object>)_temp).Add(myear.Month.ToString() + "月", (ratenumber == 0 ? 0 : monthrate / ratenumber).ToString("#0.00") + "%");
-                            ((IDictionary<string, object>)_temp2).Add(myear.Month.ToString() + "月", Convert.ToDouble((ratenumber == 0 ? 0 : monthrate / ratenumber).ToString("#0.00")));
-                            ((IDictionary<string, object>)_temp3).Add(myear.Month.ToString() + "月", pass);
-                            ((IDictionary<string, object>)_temp4).Add(myear.Month.ToString() + "月", pass - heltotal);
+                            ((IDictionary<string, object>)rateTexts).Add(myear.Month.ToString() + "月", (ratenumber == 0 ? 0 : monthrate / ratenumber).ToString("#0.00") + "%");
+                            ((IDictionary<string, object>)rateNumbers).Add(myear.Month.ToString() + "月", Convert.ToDouble((ratenumber == 0 ? 0 : monthrate / ratenumber).ToString("#0.00")));
+                            ((IDictionary<string, object>)helTotals).Add(myear.Month.ToString() + "月", pass);
+                            ((IDictionary<string, object>)helDefects).Add(myear.Month.ToString() + "月", pass - heltotal);
 
                         }
                     }
@@ -191,7 +191,7 @@ namespace Warehouse.DAL.Report
                 }
                 
                 // This is the week number of the month's first day. The weekly columns start here.
-                int firstweek = kk.GetWeekOfYear(thismonth, CalendarWeekRule.FirstDay, DayOfWeek.Monday);
+                int firstweek = calendar.GetWeekOfYear(thismonth, CalendarWeekRule.FirstDay, DayOfWeek.Monday);
                 var nowstr = thismonth.DayOfWeek.ToString();
                int i1;
                 bool _s;
@@ -225,7 +225,7 @@ namespace Warehouse.DAL.Report
                     var onedata = dao.DynamicListFromSql(sql4);
                     if (onedata!=null && onedata.Count>0)
                     {
-                       var dayweek= kk.GetWeekOfYear(DateTime.Now.AddDays(-i), CalendarWeekRule.FirstDay, DayOfWeek.Monday);
+                       var dayweek= calendar.GetWeekOfYear(DateTime.Now.AddDays(-i), CalendarWeekRule.FirstDay, DayOfWeek.Monday);
                         // Only the first row returned for a day is used. The tuple holds the date
                         // as MM-dd, the rate, the inspected count, the qualified count and the
                         // week number.
@@ -234,7 +234,7 @@ namespace Warehouse.DAL.Report
                     }
                     else
                     {
-                        var dayweek = kk.GetWeekOfYear(DateTime.Now.AddDays(-i), CalendarWeekRule.FirstDay, DayOfWeek.Monday);
+                        var dayweek = calendar.GetWeekOfYear(DateTime.Now.AddDays(-i), CalendarWeekRule.FirstDay, DayOfWeek.Monday);
                         // Days with no row still get an entry with zeros, so every day of the
                         // month has a week number.
                         dynamic a2 = new al<string, int, int, int, int>(stime,0,0,0,dayweek);
@@ -270,19 +270,19 @@ namespace Warehouse.DAL.Report
                     // A week with no counted days shows 0.00% instead of an average.
                     if (ratenumber == 0)
                     {
-                        ((IDictionary<string, object>)_temp).Add("WK" + number.ToString(), (ratenumber).ToString("#0.00") + "%");
-                        ((IDictionary<string, object>)_temp2).Add("WK" + number.ToString(), Convert.ToDouble(ratenumber.ToString("#0.00")));
+                        ((IDictionary<string, object>)rateTexts).Add("WK" + number.ToString(), (ratenumber).ToString("#0.00") + "%");
+                        ((IDictionary<string, object>)rateNumbers).Add("WK" + number.ToString(), Convert.ToDouble(ratenumber.ToString("#0.00")));
                     }
                     else
                     {
-                        ((IDictionary<string, object>)_temp).Add("WK" + number.ToString(), (rate / ratenumber).ToString("#0.00") + "%");
-                        ((IDictionary<string, object>)_temp2).Add("WK" + number.ToString(), Convert.ToDouble((rate / ratenumber).ToString("#0.00")));
+                        ((IDictionary<string, object>)rateTexts).Add("WK" + number.ToString(), (rate / ratenumber).ToString("#0.00") + "%");
+                        ((IDictionary<string, object>)rateNumbers).Add("WK" + number.ToString(), Convert.ToDouble((rate / ratenumber).ToString("#0.00")));
                     }
                   
 
 
-                    ((IDictionary<string, object>)_temp3).Add("WK" + number.ToString(), pass);
-                    ((IDictionary<string, object>)_temp4).Add("WK" + number.ToString(), pass - heltotal);
+                    ((IDictionary<string, object>)helTotals).Add("WK" + number.ToString(), pass);
+                    ((IDictionary<string, object>)helDefects).Add("WK" + number.ToString(), pass - heltotal);
                 }
                 if (_s)
                 {
@@ -293,10 +293,10 @@ namespace Warehouse.DAL.Report
                         if (items.week==week)
                         {
                             list.Add(items.date);
-                            ((IDictionary<string, object>)_temp).Add(items.date ,items.rate.ToString("#0.00") + "%");
-                            ((IDictionary<string, object>)_temp2).Add(items.date , Convert.ToDouble(items.rate.ToString("#0.00")));
-                            ((IDictionary<string, object>)_temp3).Add(items.date , items.heltotal);
-                            ((IDictionary<string, object>)_temp4).Add(items.date , items.heltotal- items.helqualify);
+                            ((IDictionary<string, object>)rateTexts).Add(items.date ,items.rate.ToString("#0.00") + "%");
+                            ((IDictionary<string, object>)rateNumbers).Add(items.date , Convert.ToDouble(items.rate.ToString("#0.00")));
+                            ((IDictionary<string, object>)helTotals).Add(items.date , items.heltotal);
+                            ((IDictionary<string, object>)helDefects).Add(items.date , items.heltotal- items.helqualify);
                         }
                         
                     }
@@ -304,10 +304,10 @@ namespace Warehouse.DAL.Report
                 // The columns list is filled in the same order as the keys are added: year,
                 // months, weeks, then days. The chart's column order depends on this.
                 model.columns = list;
-                model.data = _temp;
-                model.number = _temp2;
-                model.heltotal =_temp3;
-                model.heldef =_temp4;
+                model.data = rateTexts;
+                model.number = rateNumbers;
+                model.heltotal =helTotals;
+                model.heldef =helDefects;
             }
             return model;
         }
