@@ -641,7 +641,7 @@ CREATE TABLE IF NOT EXISTS `New_ProductAuthorizedState` (`product_code` varchar(
 -- 008 时段产能分析 (PeriodCapacityAnalysisDal, HomeBoardDal): 基准均产（焊接/其他）与目标产能。
 CREATE TABLE IF NOT EXISTS `rule_setcapacity` (`type` varchar(191), `value` int);
 
--- 008 划片机报表 (DicingInfoDal, Order.8): 划片机导入数据。
+-- 008 划片机报表 (DicingInfoDal, Order.Options): 划片机导入数据。
 CREATE TABLE IF NOT EXISTS `dicing_info_input` (
   `_key` varchar(191),
   `_flag` int,
