@@ -1,6 +1,0 @@
-namespace Warehouse.WebApi.HomeBoard
-{
-    public partial class HomeBoardController : BaseController
-    {
-    }
-}
