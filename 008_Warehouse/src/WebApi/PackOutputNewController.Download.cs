@@ -26,39 +26,39 @@ namespace Warehouse.WebApi
         {
             try
             {
-                var xx = new HSSFWorkbook();
-                var xt = xx.CreateSheet("包装信息查询报表");
+                var workbook = new HSSFWorkbook();
+                var sheet = workbook.CreateSheet("包装信息查询报表");
 
                 // 定义表格样式
-                var jg = xx.CreateCellStyle();
-                var jy = xx.CreateCellStyle();
-                jy.FillForegroundColor = 57;
-                jy.FillPattern = FillPattern.SolidForeground;
-                HSSFFont wz = (HSSFFont)xx.CreateFont();
+                var cellStyle = workbook.CreateCellStyle();
+                var headerStyle = workbook.CreateCellStyle();
+                headerStyle.FillForegroundColor = 57;
+                headerStyle.FillPattern = FillPattern.SolidForeground;
+                HSSFFont font = (HSSFFont)workbook.CreateFont();
                 //字体大小
-                wz.FontHeightInPoints = 11;
+                font.FontHeightInPoints = 11;
                 //字体类型
-                wz.FontName = "Arial";
+                font.FontName = "Arial";
                 //加粗
-                wz.IsBold = true;
+                font.IsBold = true;
                 // 设置表头单元格样式
-                jy.SetFont(wz);
-                jy.BorderTop = BorderStyle.Thin;
-                jy.BorderBottom = BorderStyle.Thin;
-                jy.BorderLeft = BorderStyle.Thin;
-                jy.BorderRight = BorderStyle.Thin;
-                jg.BorderTop = BorderStyle.Thin;
-                jg.BorderBottom = BorderStyle.Thin;
-                jg.BorderLeft = BorderStyle.Thin;
-                jg.BorderRight = BorderStyle.Thin;
-                jg.Alignment = jy.Alignment = HorizontalAlignment.Center;
+                headerStyle.SetFont(font);
+                headerStyle.BorderTop = BorderStyle.Thin;
+                headerStyle.BorderBottom = BorderStyle.Thin;
+                headerStyle.BorderLeft = BorderStyle.Thin;
+                headerStyle.BorderRight = BorderStyle.Thin;
+                cellStyle.BorderTop = BorderStyle.Thin;
+                cellStyle.BorderBottom = BorderStyle.Thin;
+                cellStyle.BorderLeft = BorderStyle.Thin;
+                cellStyle.BorderRight = BorderStyle.Thin;
+                cellStyle.Alignment = headerStyle.Alignment = HorizontalAlignment.Center;
 
                 // 获取第1个sheet
                 var sheet0 = null as ISheet;
-                sheet0 = xx.GetSheetAt(0);
+                sheet0 = workbook.GetSheetAt(0);
 
 
-                var wb = null as IRow;
+                var row = null as IRow;
                 var headerArr = new List<string>() { "组件序列号", "防伪码", "托盘号", "包装顺序", "工单号", "包装时间", "测试日期时间", "测试机台号", "功率档位", "电流档位", "外观等级", "EL等级", "最终等级", "VOC", "ISC", "Pmax", "VPM", "IPM", "FF", "RS", "RSH", "EFF", "Envtmp", "Tmod", "电池片批号", "电池片厂家", "单片功率", "电池片颜色", "电池片等级", "电池片类型", "电池片效率档", "托盘状态", "柜号", "订单号" };
                 sheet0.SetColumnWidth(0, 20 * 256);
                 for (var i = 1; i < headerArr.Count; i++)
@@ -67,11 +67,11 @@ namespace Warehouse.WebApi
                     sheet0.SetColumnWidth(i, 20 * 250);
                 }
                 int rowIndex = sheet0.LastRowNum;
-                wb = sheet0.CreateRow(rowIndex);
+                row = sheet0.CreateRow(rowIndex);
                 for (var i = 0; i < headerArr.Count; i++)
                 {
-                    wb.CreateCell(i).SetCellValue(headerArr[i]);
-                    wb.GetCell(i).CellStyle = jy;
+                    row.CreateCell(i).SetCellValue(headerArr[i]);
+                    row.GetCell(i).CellStyle = headerStyle;
                 }
                 var serial_nbrs = ""; //组件序列号
                 if (!string.IsNullOrEmpty(model.SerialNum))
@@ -101,78 +101,78 @@ namespace Warehouse.WebApi
                 foreach (var packOutputInfo in dataInfo.ToList())
                 {
                     int RowIndex = sheet0.LastRowNum + 1;
-                    wb = sheet0.CreateRow(RowIndex);
-                    wb.CreateCell(0).SetCellValue(packOutputInfo.serial_nbr.ToString());
-                    wb.GetCell(0).CellStyle = jg;
-                    wb.CreateCell(1).SetCellValue(packOutputInfo.SecurityCode.ToString());
-                    wb.GetCell(1).CellStyle = jg;
-                    wb.CreateCell(2).SetCellValue(packOutputInfo.pallet_nbr.ToString());
-                    wb.GetCell(2).CellStyle = jg;
-                    wb.CreateCell(3).SetCellValue(packOutputInfo.pack_seq.ToString());
-                    wb.GetCell(3).CellStyle = jg;
-                    wb.CreateCell(4).SetCellValue(packOutputInfo.workorder.ToString());
-                    wb.GetCell(4).CellStyle = jg;
-                    wb.CreateCell(5).SetCellValue(packOutputInfo.pack_date.ToString());
-                    wb.GetCell(5).CellStyle = jg;
-                    wb.CreateCell(6).SetCellValue(packOutputInfo.wks_visit_date.ToString());
-                    wb.GetCell(6).CellStyle = jg;
-                    wb.CreateCell(7).SetCellValue(packOutputInfo.wks_id.ToString());
-                    wb.GetCell(7).CellStyle = jg;
-                    wb.CreateCell(8).SetCellValue(packOutputInfo.power_grade.ToString());
-                    wb.GetCell(8).CellStyle = jg;
-                    wb.CreateCell(9).SetCellValue(packOutputInfo.current_grade.ToString());
-                    wb.GetCell(9).CellStyle = jg;
-                    wb.CreateCell(10).SetCellValue(packOutputInfo.exterior_grade.ToString());
-                    wb.GetCell(10).CellStyle = jg;
-                    wb.CreateCell(11).SetCellValue(packOutputInfo.el_grade.ToString());
-                    wb.GetCell(11).CellStyle = jg;
-                    wb.CreateCell(12).SetCellValue(packOutputInfo.final_grade.ToString());
-                    wb.GetCell(12).CellStyle = jg;
-                    wb.CreateCell(13).SetCellValue(string.IsNullOrEmpty(packOutputInfo.voc.ToString()) ? 0 : double.Parse(packOutputInfo.voc.ToString()));
-                    wb.GetCell(13).CellStyle = jg;
-                    wb.CreateCell(14).SetCellValue(string.IsNullOrEmpty(packOutputInfo.isc.ToString()) ? 0 : double.Parse(packOutputInfo.isc.ToString()));
-                    wb.GetCell(14).CellStyle = jg;
-                    wb.CreateCell(15).SetCellValue(string.IsNullOrEmpty(packOutputInfo.pmax.ToString()) ? 0 : double.Parse(packOutputInfo.pmax.ToString()));
-                    wb.GetCell(15).CellStyle = jg;
-                    wb.CreateCell(16).SetCellValue(string.IsNullOrEmpty(packOutputInfo.vpm.ToString()) ? 0 : double.Parse(packOutputInfo.vpm.ToString()));
-                    wb.GetCell(16).CellStyle = jg;
-                    wb.CreateCell(17).SetCellValue(string.IsNullOrEmpty(packOutputInfo.ipm.ToString()) ? 0 : double.Parse(packOutputInfo.ipm.ToString()));
-                    wb.GetCell(17).CellStyle = jg;
-                    wb.CreateCell(18).SetCellValue(string.IsNullOrEmpty(packOutputInfo.ff.ToString()) ? 0 : double.Parse(packOutputInfo.ff.ToString()));
-                    wb.GetCell(18).CellStyle = jg;
-                    wb.CreateCell(19).SetCellValue(string.IsNullOrEmpty(packOutputInfo.rs.ToString()) ? 0 : double.Parse(packOutputInfo.rs.ToString()));
-                    wb.GetCell(19).CellStyle = jg;
-                    wb.CreateCell(20).SetCellValue(string.IsNullOrEmpty(packOutputInfo.rsh.ToString()) ? 0 : double.Parse(packOutputInfo.rsh.ToString()));
-                    wb.GetCell(20).CellStyle = jg;
-                    wb.CreateCell(21).SetCellValue(string.IsNullOrEmpty(packOutputInfo.eff.ToString()) ? 0 : double.Parse(packOutputInfo.eff.ToString()));
-                    wb.GetCell(21).CellStyle = jg;
-                    wb.CreateCell(22).SetCellValue(string.IsNullOrEmpty(packOutputInfo.env_temp.ToString()) ? 0 : double.Parse(packOutputInfo.env_temp.ToString()));
-                    wb.GetCell(22).CellStyle = jg;
-                    wb.CreateCell(23).SetCellValue(string.IsNullOrEmpty(packOutputInfo.tmod.ToString()) ? 0 : double.Parse(packOutputInfo.tmod.ToString()));
-                    wb.GetCell(23).CellStyle = jg;
-                    wb.CreateCell(24).SetCellValue(packOutputInfo.cell_lot.ToString());
-                    wb.GetCell(24).CellStyle = jg;
-                    wb.CreateCell(25).SetCellValue(packOutputInfo.cell_supplier.ToString());
-                    wb.GetCell(25).CellStyle = jg;
-                    wb.CreateCell(26).SetCellValue(packOutputInfo.cell_uop.ToString());
-                    wb.GetCell(26).CellStyle = jg;
-                    wb.CreateCell(27).SetCellValue(packOutputInfo.cell_color.ToString());
-                    wb.GetCell(27).CellStyle = jg;
-                    wb.CreateCell(28).SetCellValue(packOutputInfo.cell_grade.ToString());
-                    wb.GetCell(28).CellStyle = jg;
-                    wb.CreateCell(29).SetCellValue(packOutputInfo.cell_type.ToString());
-                    wb.GetCell(29).CellStyle = jg;
-                    wb.CreateCell(30).SetCellValue(packOutputInfo.cell_eff.ToString());
-                    wb.GetCell(30).CellStyle = jg;
-                    wb.CreateCell(31).SetCellValue(packOutputInfo.pallet_status_desc.ToString());
-                    wb.GetCell(31).CellStyle = jg;
-                    wb.CreateCell(32).SetCellValue(packOutputInfo.container_nbr.ToString());
-                    wb.GetCell(32).CellStyle = jg;
-                    wb.CreateCell(33).SetCellValue(packOutputInfo.sale_order.ToString());
-                    wb.GetCell(33).CellStyle = jg;
+                    row = sheet0.CreateRow(RowIndex);
+                    row.CreateCell(0).SetCellValue(packOutputInfo.serial_nbr.ToString());
+                    row.GetCell(0).CellStyle = cellStyle;
+                    row.CreateCell(1).SetCellValue(packOutputInfo.SecurityCode.ToString());
+                    row.GetCell(1).CellStyle = cellStyle;
+                    row.CreateCell(2).SetCellValue(packOutputInfo.pallet_nbr.ToString());
+                    row.GetCell(2).CellStyle = cellStyle;
+                    row.CreateCell(3).SetCellValue(packOutputInfo.pack_seq.ToString());
+                    row.GetCell(3).CellStyle = cellStyle;
+                    row.CreateCell(4).SetCellValue(packOutputInfo.workorder.ToString());
+                    row.GetCell(4).CellStyle = cellStyle;
+                    row.CreateCell(5).SetCellValue(packOutputInfo.pack_date.ToString());
+                    row.GetCell(5).CellStyle = cellStyle;
+                    row.CreateCell(6).SetCellValue(packOutputInfo.wks_visit_date.ToString());
+                    row.GetCell(6).CellStyle = cellStyle;
+                    row.CreateCell(7).SetCellValue(packOutputInfo.wks_id.ToString());
+                    row.GetCell(7).CellStyle = cellStyle;
+                    row.CreateCell(8).SetCellValue(packOutputInfo.power_grade.ToString());
+                    row.GetCell(8).CellStyle = cellStyle;
+                    row.CreateCell(9).SetCellValue(packOutputInfo.current_grade.ToString());
+                    row.GetCell(9).CellStyle = cellStyle;
+                    row.CreateCell(10).SetCellValue(packOutputInfo.exterior_grade.ToString());
+                    row.GetCell(10).CellStyle = cellStyle;
+                    row.CreateCell(11).SetCellValue(packOutputInfo.el_grade.ToString());
+                    row.GetCell(11).CellStyle = cellStyle;
+                    row.CreateCell(12).SetCellValue(packOutputInfo.final_grade.ToString());
+                    row.GetCell(12).CellStyle = cellStyle;
+                    row.CreateCell(13).SetCellValue(string.IsNullOrEmpty(packOutputInfo.voc.ToString()) ? 0 : double.Parse(packOutputInfo.voc.ToString()));
+                    row.GetCell(13).CellStyle = cellStyle;
+                    row.CreateCell(14).SetCellValue(string.IsNullOrEmpty(packOutputInfo.isc.ToString()) ? 0 : double.Parse(packOutputInfo.isc.ToString()));
+                    row.GetCell(14).CellStyle = cellStyle;
+                    row.CreateCell(15).SetCellValue(string.IsNullOrEmpty(packOutputInfo.pmax.ToString()) ? 0 : double.Parse(packOutputInfo.pmax.ToString()));
+                    row.GetCell(15).CellStyle = cellStyle;
+                    row.CreateCell(16).SetCellValue(string.IsNullOrEmpty(packOutputInfo.vpm.ToString()) ? 0 : double.Parse(packOutputInfo.vpm.ToString()));
+                    row.GetCell(16).CellStyle = cellStyle;
+                    row.CreateCell(17).SetCellValue(string.IsNullOrEmpty(packOutputInfo.ipm.ToString()) ? 0 : double.Parse(packOutputInfo.ipm.ToString()));
+                    row.GetCell(17).CellStyle = cellStyle;
+                    row.CreateCell(18).SetCellValue(string.IsNullOrEmpty(packOutputInfo.ff.ToString()) ? 0 : double.Parse(packOutputInfo.ff.ToString()));
+                    row.GetCell(18).CellStyle = cellStyle;
+                    row.CreateCell(19).SetCellValue(string.IsNullOrEmpty(packOutputInfo.rs.ToString()) ? 0 : double.Parse(packOutputInfo.rs.ToString()));
+                    row.GetCell(19).CellStyle = cellStyle;
+                    row.CreateCell(20).SetCellValue(string.IsNullOrEmpty(packOutputInfo.rsh.ToString()) ? 0 : double.Parse(packOutputInfo.rsh.ToString()));
+                    row.GetCell(20).CellStyle = cellStyle;
+                    row.CreateCell(21).SetCellValue(string.IsNullOrEmpty(packOutputInfo.eff.ToString()) ? 0 : double.Parse(packOutputInfo.eff.ToString()));
+                    row.GetCell(21).CellStyle = cellStyle;
+                    row.CreateCell(22).SetCellValue(string.IsNullOrEmpty(packOutputInfo.env_temp.ToString()) ? 0 : double.Parse(packOutputInfo.env_temp.ToString()));
+                    row.GetCell(22).CellStyle = cellStyle;
+                    row.CreateCell(23).SetCellValue(string.IsNullOrEmpty(packOutputInfo.tmod.ToString()) ? 0 : double.Parse(packOutputInfo.tmod.ToString()));
+                    row.GetCell(23).CellStyle = cellStyle;
+                    row.CreateCell(24).SetCellValue(packOutputInfo.cell_lot.ToString());
+                    row.GetCell(24).CellStyle = cellStyle;
+                    row.CreateCell(25).SetCellValue(packOutputInfo.cell_supplier.ToString());
+                    row.GetCell(25).CellStyle = cellStyle;
+                    row.CreateCell(26).SetCellValue(packOutputInfo.cell_uop.ToString());
+                    row.GetCell(26).CellStyle = cellStyle;
+                    row.CreateCell(27).SetCellValue(packOutputInfo.cell_color.ToString());
+                    row.GetCell(27).CellStyle = cellStyle;
+                    row.CreateCell(28).SetCellValue(packOutputInfo.cell_grade.ToString());
+                    row.GetCell(28).CellStyle = cellStyle;
+                    row.CreateCell(29).SetCellValue(packOutputInfo.cell_type.ToString());
+                    row.GetCell(29).CellStyle = cellStyle;
+                    row.CreateCell(30).SetCellValue(packOutputInfo.cell_eff.ToString());
+                    row.GetCell(30).CellStyle = cellStyle;
+                    row.CreateCell(31).SetCellValue(packOutputInfo.pallet_status_desc.ToString());
+                    row.GetCell(31).CellStyle = cellStyle;
+                    row.CreateCell(32).SetCellValue(packOutputInfo.container_nbr.ToString());
+                    row.GetCell(32).CellStyle = cellStyle;
+                    row.CreateCell(33).SetCellValue(packOutputInfo.sale_order.ToString());
+                    row.GetCell(33).CellStyle = cellStyle;
                 }
                 MemoryStream ms = new MemoryStream();
-                xx.Write(ms);
+                workbook.Write(ms);
                 ms.Flush();
                 ms.Position = 0;
                 HttpResponseMessage result = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
