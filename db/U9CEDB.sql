@@ -1,4 +1,4 @@
--- Views of the Peldanor U9 ERP (U9CEDB, SQL Server) that 004's Peldanor.ErpSource reads by raw SQL: only the columns it reads.
+-- Views of the Peldanor U9 ERP (U9CEDB, SQL Server) that OneMesGroup's Peldanor.ErpSource reads by raw SQL: only the columns it reads.
 -- Stand-in for that ERP database: a MariaDB store reached through the setting peldanor-erp-source.
 -- Load: mariadb -h127.0.0.1 -uone -pone -e "create database if not exists U9CEDB" && mariadb -h127.0.0.1 -uone -pone U9CEDB < db/U9CEDB.sql
 
@@ -23,7 +23,7 @@ CREATE TABLE IF NOT EXISTS `cust_bin` (
 ALTER TABLE `cust_bin`
   ADD COLUMN IF NOT EXISTS `bincode` varchar(191);
 
--- Read by 004's Peldanor.ErpService for MesGroup.Api's MES controller: salesmen and stock-in types (ListErpSalesman, ListErpStockInType),
+-- Read by OneMesGroup's Peldanor.ErpService for MesGroup.Api's MES controller: salesmen and stock-in types (ListErpSalesman, ListErpStockInType),
 -- the stock-in of finished pallets (CallErpStockIn) and the return of materials (CallErpReturnMaterial).
 
 CREATE TABLE IF NOT EXISTS `cust_operators` (

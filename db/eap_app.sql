@@ -400,7 +400,7 @@ CREATE TABLE IF NOT EXISTS `LaminatorDataHistory` (
   `CreateTime` datetime
 );
 
--- Read by 007's 小牛排版机 (EAP path): the layup records, one table by profile.
+-- Read by MesReport.Cron's 小牛排版机 (EAP path): the layup records, one table by profile.
 
 CREATE TABLE IF NOT EXISTS `Layup` (
   `Id` bigint,

@@ -1,7 +1,7 @@
 -- Tables of mes_auth that the code reads by raw SQL: only the columns it reads.
 -- Load: mariadb -h127.0.0.1 -uone -pone -e "create database if not exists mes_auth" && mariadb -h127.0.0.1 -uone -pone mes_auth < db/mes_auth.sql
 
--- Read by the sync client (009_OneMesSync); a table that stands above gets the columns it lacks.
+-- Read by the sync client (MesSync.Client); a table that stands above gets the columns it lacks.
 
 CREATE TABLE IF NOT EXISTS `df_user` (`username` varchar(191));
 ALTER TABLE `df_user`
@@ -15,7 +15,7 @@ ALTER TABLE `df_user`
   ADD COLUMN IF NOT EXISTS `wks_id` varchar(191),
   ADD COLUMN IF NOT EXISTS `erp_id` bigint;
 
--- Read by the report web API (008_Warehouse): login and its menus.
+-- Read by the report web API (MesReport.Api): login and its menus.
 
 CREATE TABLE IF NOT EXISTS `config_userrole` (`username` varchar(191));
 ALTER TABLE `config_userrole`

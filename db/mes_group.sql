@@ -1,7 +1,7 @@
 -- Tables of mes_group that the code reads by raw SQL: only the columns it reads.
 -- Load: mariadb -h127.0.0.1 -uone -pone -e "create database if not exists mes_group" && mariadb -h127.0.0.1 -uone -pone mes_group < db/mes_group.sql
 
--- Read by the sync client (009_OneMesSync); a table that stands above gets the columns it lacks.
+-- Read by the sync client (MesSync.Client); a table that stands above gets the columns it lacks.
 
 CREATE TABLE IF NOT EXISTS `common_api_server` (`_key` varchar(191));
 ALTER TABLE `common_api_server`
@@ -16,11 +16,11 @@ ALTER TABLE `common_api_server`
 
 CREATE TABLE IF NOT EXISTS `_account_permission` (`_key` varchar(191), `_flag` int, `_user` varchar(191), `_id` varchar(191));
 
--- Read by MesSync.Api's Option controller (ListOptionDefectGroup): the group's defect groups, with the columns of 004's MesFactory.DefectGroup.
+-- Read by MesSync.Api's Option controller (ListOptionDefectGroup): the group's defect groups, with the columns of OneMesGroup's MesFactory.DefectGroup.
 
 CREATE TABLE IF NOT EXISTS `defect_group` (`_key` varchar(191), `_flag` int, `_created` bigint, `_updated` bigint, `_profile` varchar(191), `enabled` bigint, `group_id` bigint, `group_desc` varchar(191));
 
--- Read by 005's 发货通知单 under an 英利 profile: the OA's delivery notices and their lines.
+-- Read by OneMesGroupReport's 发货通知单 under an 英利 profile: the OA's delivery notices and their lines.
 
 CREATE TABLE IF NOT EXISTS `_oa_delivery_ord` (`_key` varchar(191), `_flag` int, `_created` bigint, `_updated` bigint, `ord_no` varchar(191), `delivery_type` int, `predict_delivery_time` varchar(191), `delivery_time` bigint, `enable` int, `source` varchar(191));
 

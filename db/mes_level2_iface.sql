@@ -46,7 +46,7 @@ ALTER TABLE `iv`
   ADD COLUMN IF NOT EXISTS `std_isc` double,
   ADD COLUMN IF NOT EXISTS `jigname` varchar(191);
 
--- Read by the sync client (009_OneMesSync).
+-- Read by the sync client (MesSync.Client).
 
 CREATE TABLE IF NOT EXISTS `iv_hist` (`aiid` bigint);
 ALTER TABLE `iv_hist`
@@ -103,7 +103,7 @@ ALTER TABLE `laminate`
   ADD COLUMN IF NOT EXISTS `PhaseTime` datetime,
   ADD COLUMN IF NOT EXISTS `EquipmentCode` varchar(191);
 
--- 001 生成查询条件_公共 (MesDB): the separator lines and positions.
+-- MesGroup.Cron 生成查询条件_公共 (MesDB): the separator lines and positions.
 CREATE TABLE IF NOT EXISTS `separator_lines` (`line_id` varchar(191));
 ALTER TABLE `separator_lines`
   ADD COLUMN IF NOT EXISTS `line_id` varchar(191),
@@ -117,7 +117,7 @@ ALTER TABLE `separator_positions`
   ADD COLUMN IF NOT EXISTS `active_flag` int,
   ADD COLUMN IF NOT EXISTS `line_id` varchar(191);
 
--- Read by the report web API (008_Warehouse).
+-- Read by the report web API (MesReport.Api).
 
 CREATE TABLE IF NOT EXISTS `PVM_Data` (`id` bigint);
 ALTER TABLE `PVM_Data`
@@ -222,7 +222,7 @@ ALTER TABLE `separator_request_log`
   ADD COLUMN IF NOT EXISTS `request_time` datetime,
   ADD COLUMN IF NOT EXISTS `aiid` bigint;
 
--- 008 reports: hipot tester readings, and the EL grade of each image folder.
+-- MesReport.Api reports: hipot tester readings, and the EL grade of each image folder.
 CREATE TABLE IF NOT EXISTS `PressureResistant` (
   `BarCode` varchar(191),
   `MemoryId` varchar(191),
@@ -239,7 +239,7 @@ CREATE TABLE IF NOT EXISTS `PressureResistant` (
 );
 CREATE TABLE IF NOT EXISTS `config_elgrade_mapping` (`dir_name` varchar(191), `wks_id` varchar(191), `el_grade` varchar(191));
 
--- 008 reports: columns their queries read (EL history grade, module virtual id, hipot tests 5 and 6, work order of a hipot row).
+-- MesReport.Api reports: columns their queries read (EL history grade, module virtual id, hipot tests 5 and 6, work order of a hipot row).
 CREATE TABLE IF NOT EXISTS `compose_hist` (`virtual_id` varchar(191), `zr21000` varchar(191));
 CREATE TABLE IF NOT EXISTS `laminate_hist` (`LotNumber` varchar(191));
 ALTER TABLE `laminate_hist`
@@ -257,7 +257,7 @@ ALTER TABLE `laminate_hist`
   ADD COLUMN IF NOT EXISTS `TemperatureValue8` varchar(191),
   ADD COLUMN IF NOT EXISTS `TemperatureValue9` varchar(191);
 
--- 005 电池片不良明细报表: the cell defects of each line, day and shift.
+-- OneMesGroupReport 电池片不良明细报表: the cell defects of each line, day and shift.
 CREATE TABLE IF NOT EXISTS `cell_defect_detail` (
   `_flag` int,
   `area_code` varchar(191),

@@ -22,7 +22,7 @@ ALTER TABLE `master_supplier`
   ADD COLUMN IF NOT EXISTS `v_flag_jboxglue` int,
   ADD COLUMN IF NOT EXISTS `v_flag_solder` int;
 
--- Read by the sync client (009_OneMesSync).
+-- Read by the sync client (MesSync.Client).
 
 CREATE TABLE IF NOT EXISTS `master_part` (`bom_part_nbr` varchar(191));
 ALTER TABLE `master_part`
@@ -41,7 +41,7 @@ ALTER TABLE `df_part_attr`
   ADD COLUMN IF NOT EXISTS `attr_name` varchar(191),
   ADD COLUMN IF NOT EXISTS `active_flag` int;
 
--- 008 reports: part types by name.
+-- MesReport.Api reports: part types by name.
 CREATE TABLE IF NOT EXISTS `df_part_type` (`part_type` varchar(191), `descriptions` varchar(191), `active_flag` int);
 
 CREATE TABLE IF NOT EXISTS `customers` (`cust_id` varchar(191), `cust_desc` varchar(191));

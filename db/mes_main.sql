@@ -306,7 +306,7 @@ ALTER TABLE `wo_mfg`
   ADD COLUMN IF NOT EXISTS `erpwork` varchar(191),
   ADD COLUMN IF NOT EXISTS `sn_qty` int;
 
--- Read by the sync client (009_OneMesSync).
+-- Read by the sync client (MesSync.Client).
 
 CREATE TABLE IF NOT EXISTS `assembly_basis` (`serial_nbr` varchar(191));
 ALTER TABLE `assembly_basis`
@@ -569,7 +569,7 @@ ALTER TABLE `defect_fragment_import`
   ADD COLUMN IF NOT EXISTS `WeldAfter` int,
   ADD COLUMN IF NOT EXISTS `TotalDefect` int;
 
--- 005 工单加量记录 (SubDB).
+-- OneMesGroupReport 工单加量记录 (SubDB).
 CREATE TABLE IF NOT EXISTS `wo_dosage_log` (
   `Workorder` varchar(191),
   `bef_plan_num` int,
@@ -582,7 +582,7 @@ CREATE TABLE IF NOT EXISTS `wo_dosage_log` (
   `time` datetime
 );
 
--- 005 条码补打记录表 (SubDB).
+-- OneMesGroupReport 条码补打记录表 (SubDB).
 CREATE TABLE IF NOT EXISTS `assembly_Reprintlog` (
   `serial_nbr` varchar(191),
   `PrintTemplate` varchar(191),
@@ -592,7 +592,7 @@ CREATE TABLE IF NOT EXISTS `assembly_Reprintlog` (
   `Reason` varchar(191)
 );
 
--- Read by the report web API (008_Warehouse).
+-- Read by the report web API (MesReport.Api).
 
 CREATE TABLE IF NOT EXISTS `df_pallet_status` (`pallet_status` int);
 ALTER TABLE `df_pallet_status`
@@ -635,13 +635,13 @@ ALTER TABLE `MergeLot_Log`
 
 CREATE TABLE IF NOT EXISTS `df_serial_status` (`serial_status` varchar(191), `descriptions` varchar(191));
 
--- 005 每日每班产量报表 (SubDB).
+-- OneMesGroupReport 每日每班产量报表 (SubDB).
 CREATE TABLE IF NOT EXISTS `New_ProductAuthorizedState` (`product_code` varchar(191), `authorized_state` int);
 
--- 008 时段产能分析 (PeriodCapacityAnalysisDal, HomeBoardDal): 基准均产（焊接/其他）与目标产能。
+-- MesReport.Api 时段产能分析 (PeriodCapacityAnalysisDal, HomeBoardDal): 基准均产（焊接/其他）与目标产能。
 CREATE TABLE IF NOT EXISTS `rule_setcapacity` (`type` varchar(191), `value` int);
 
--- 008 划片机报表 (DicingInfoDal, Order.Options): 划片机导入数据。
+-- MesReport.Api 划片机报表 (DicingInfoDal, Order.Options): 划片机导入数据。
 CREATE TABLE IF NOT EXISTS `dicing_info_input` (
   `_key` varchar(191),
   `_flag` int,
@@ -653,7 +653,7 @@ CREATE TABLE IF NOT EXISTS `dicing_info_input` (
   `fragment_qty` int
 );
 
--- 008 reports (工序路线, 访问类型, 功率档, 良率指标, 产线目标产能).
+-- MesReport.Api reports (工序路线, 访问类型, 功率档, 良率指标, 产线目标产能).
 CREATE TABLE IF NOT EXISTS `config_process` (`process_group_id` int, `process_code` varchar(191), `process_idx` int);
 CREATE TABLE IF NOT EXISTS `config_process_group` (`process_group_id` int, `descriptions` varchar(191), `process_group_code` varchar(191), `active_flag` int);
 CREATE TABLE IF NOT EXISTS `df_wks_visit_type` (`visit_type` varchar(191), `visit_type_desc` varchar(191));
@@ -678,7 +678,7 @@ CREATE TABLE IF NOT EXISTS `pallets_del_his` (
   `machine_name` varchar(191)
 );
 
--- 综合直通率 (008 ComprehensiveYieldDal, for the sp_report_ComprehensiveYield* and wh.sp_ComprehensiveYield* procedures): per area, process and hour, the modules through the process's stations (qty) and the QC records that send modules back to it (rework_qty), propor = rework_qty * 100 / qty.
+-- 综合直通率 (MesReport.Api ComprehensiveYieldDal, for the sp_report_ComprehensiveYield* and wh.sp_ComprehensiveYield* procedures): per area, process and hour, the modules through the process's stations (qty) and the QC records that send modules back to it (rework_qty), propor = rework_qty * 100 / qty.
 CREATE OR REPLACE VIEW `v_report_yield_hourly` AS
 SELECT m.area_code, m.process_code, m.hour_begin, hour(m.hour_begin) AS hour, m.qty, ifnull(n.qty, 0) AS rework_qty, cast(ifnull(n.qty, 0) * 100.0 / m.qty AS decimal(18, 2)) AS propor
 FROM (SELECT w.area_code, c.process_code, cast(date_format(v.wks_visit_date, '%Y-%m-%d %H:00:00') AS datetime) AS hour_begin, count(DISTINCT v.serial_nbr) AS qty
@@ -736,7 +736,7 @@ FROM v_report_final_yield y JOIN v_report_shift_now t ON y.visit_date >= t.bt AN
 WHERE y.area_code = replace(v_areacode, '''', '') AND y.line_id = replace(v_lineid, '''', '')
 GROUP BY y.area_code, y.line_id;
 
--- 008 reports: tables and columns their queries read (FTP of EL images, stock-in log, laminator scanners, home board, fragment records, daily plan, BOM).
+-- MesReport.Api reports: tables and columns their queries read (FTP of EL images, stock-in log, laminator scanners, home board, fragment records, daily plan, BOM).
 CREATE TABLE IF NOT EXISTS `FTPSetting` (`Sort` varchar(191), `Address` varchar(191), `Port` int, `Account` varchar(191), `Password` varchar(191));
 CREATE TABLE IF NOT EXISTS `tstockinlog` (`palletno` varchar(191), `status` int, `createtime` datetime);
 CREATE TABLE IF NOT EXISTS `df_laminate_config` (`wks_id` varchar(191), `scanner_id` varchar(191));
@@ -766,7 +766,7 @@ CREATE TABLE IF NOT EXISTS `daily_production_qty` (`PlanDate` datetime, `PlanQty
 CREATE TABLE IF NOT EXISTS `config_bom` (`product_code` varchar(191), `bom_part_nbr` varchar(191), `part_type` varchar(191), `serial_requirement` decimal(18,4));
 ALTER TABLE `rule_setcapacity` ADD COLUMN IF NOT EXISTS `id` int;
 
--- 005 reports: tables their queries read (班次, 编码规则, 订单类型, 条码下发, 转工单).
+-- OneMesGroupReport reports: tables their queries read (班次, 编码规则, 订单类型, 条码下发, 转工单).
 CREATE TABLE IF NOT EXISTS `ClassesTime` (`Id` int, `Classes` varchar(191));
 CREATE TABLE IF NOT EXISTS `rule_CodeSectionConfig` (`CodingRule_Code` varchar(191), `CodeSection_Seq` int, `CodeSection_Lenght` int, `CodeSection_Decs` varchar(191), `CodeSection_Code` varchar(191));
 CREATE TABLE IF NOT EXISTS `df_order_type` (`order_type` varchar(191), `descriptions` varchar(191));

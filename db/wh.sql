@@ -1,7 +1,7 @@
 -- Tables of wh that the code reads by raw SQL: only the columns it reads.
 -- Load: mariadb -h127.0.0.1 -uone -pone -e "create database if not exists wh" && mariadb -h127.0.0.1 -uone -pone wh < db/wh.sql
 
--- Read by the sync client (009_OneMesSync).
+-- Read by the sync client (MesSync.Client).
 
 CREATE TABLE IF NOT EXISTS `tstock` (`id` bigint AUTO_INCREMENT PRIMARY KEY);
 ALTER TABLE `tstock`
@@ -112,7 +112,7 @@ ALTER TABLE `tcontainer`
   ADD COLUMN IF NOT EXISTS `shipmenttime` datetime,
   ADD COLUMN IF NOT EXISTS `cellqty` varchar(191);
 
--- Read by the report web API (008_Warehouse).
+-- Read by the report web API (MesReport.Api).
 
 CREATE TABLE IF NOT EXISTS `tclosecondition` (`id` bigint auto_increment primary key);
 ALTER TABLE `tclosecondition`
@@ -143,38 +143,38 @@ ALTER TABLE `tmovestocklog`
   ADD COLUMN IF NOT EXISTS `createtime` datetime,
   ADD COLUMN IF NOT EXISTS `remark` varchar(191);
 
--- 008 reports (拼柜, 出货, 库位条件, 库存申请).
+-- MesReport.Api reports (拼柜, 出货, 库位条件, 库存申请).
 CREATE TABLE IF NOT EXISTS `treturnstocklog` (`id` bigint, `pallet` varchar(191), `storagelocationid` bigint, `createuser` varchar(191), `createtime` datetime);
 
--- 综合直通率-包装 (008 ComprehensiveYieldDal.ComprehensiveYield, api/ComprehensiveYield): hourly propor of N50 in the area for the current shift (mes_main's v_report_yield_hourly, v_report_shift_now).
+-- 综合直通率-包装 (MesReport.Api ComprehensiveYieldDal.ComprehensiveYield, api/ComprehensiveYield): hourly propor of N50 in the area for the current shift (mes_main's v_report_yield_hourly, v_report_shift_now).
 CREATE OR REPLACE PROCEDURE `sp_ComprehensiveYield` (IN v_area_code varchar(50))
 SELECT y.area_code, y.process_code, y.hour, y.propor
 FROM mes_main.v_report_yield_hourly y JOIN mes_main.v_report_shift_now t ON y.hour_begin >= t.bt AND y.hour_begin < t.et
 WHERE y.area_code = v_area_code AND y.process_code = 'N50'
 ORDER BY y.hour_begin;
 
--- 综合直通率-最终产出 (008 ComprehensiveYieldDal.ComprehensiveYieldFinalYield, api/ComprehensiveYieldFinalYield): the area's modules at N50 in the current shift, those without QC or defect, and their share (%).
+-- 综合直通率-最终产出 (MesReport.Api ComprehensiveYieldDal.ComprehensiveYieldFinalYield, api/ComprehensiveYieldFinalYield): the area's modules at N50 in the current shift, those without QC or defect, and their share (%).
 CREATE OR REPLACE PROCEDURE `sp_ComprehensiveYield_finalyield` (IN v_area_code varchar(50))
 SELECT y.area_code, count(*) AS qty, sum(y.ok) AS ok_qty, cast(sum(y.ok) * 100.0 / count(*) AS decimal(18, 2)) AS propor
 FROM mes_main.v_report_final_yield y JOIN mes_main.v_report_shift_now t ON y.visit_date >= t.bt AND y.visit_date < t.et
 WHERE y.area_code = v_area_code
 GROUP BY y.area_code;
 
--- 综合直通率返工 (叠返, 008 ComprehensiveYieldDal.ComprehensiveYieldFoldBack, api/ComprehensiveYieldFoldBack): hourly propor of M15 in the area for the current shift.
+-- 综合直通率返工 (叠返, MesReport.Api ComprehensiveYieldDal.ComprehensiveYieldFoldBack, api/ComprehensiveYieldFoldBack): hourly propor of M15 in the area for the current shift.
 CREATE OR REPLACE PROCEDURE `sp_ComprehensiveYield_Foldback` (IN v_area_code varchar(50))
 SELECT y.area_code, y.process_code, y.hour, y.propor
 FROM mes_main.v_report_yield_hourly y JOIN mes_main.v_report_shift_now t ON y.hour_begin >= t.bt AND y.hour_begin < t.et
 WHERE y.area_code = v_area_code AND y.process_code = 'M15'
 ORDER BY y.hour_begin;
 
--- 综合直通率返修 (串返, 008 ComprehensiveYieldDal.ComprehensiveYieldWeldBack, api/ComprehensiveYieldWeldBack): hourly propor of M10 in the area for the current shift.
+-- 综合直通率返修 (串返, MesReport.Api ComprehensiveYieldDal.ComprehensiveYieldWeldBack, api/ComprehensiveYieldWeldBack): hourly propor of M10 in the area for the current shift.
 CREATE OR REPLACE PROCEDURE `sp_ComprehensiveYield_Weldback` (IN v_area_code varchar(50))
 SELECT y.area_code, y.process_code, y.hour, y.propor
 FROM mes_main.v_report_yield_hourly y JOIN mes_main.v_report_shift_now t ON y.hour_begin >= t.bt AND y.hour_begin < t.et
 WHERE y.area_code = v_area_code AND y.process_code = 'M10'
 ORDER BY y.hour_begin;
 
--- 008 reports: tables and columns their queries read (warehouse details, applying shift, LCL users and their permissions, container deletions).
+-- MesReport.Api reports: tables and columns their queries read (warehouse details, applying shift, LCL users and their permissions, container deletions).
 CREATE TABLE IF NOT EXISTS `tusers` (`UserId` int, `Username` varchar(191), `Password` varchar(191));
 CREATE TABLE IF NOT EXISTS `tuserroles` (`UserId` int, `RoleId` int);
 CREATE TABLE IF NOT EXISTS `trolepermissions` (`RoleId` int, `PermissionId` int);

@@ -1,7 +1,7 @@
 -- Tables of whs_base that the code reads by raw SQL: only the columns it reads.
 -- Load: mariadb -h127.0.0.1 -uone -pone -e "create database if not exists whs_base" && mariadb -h127.0.0.1 -uone -pone whs_base < db/whs_base.sql
 
--- Read by the sync client (009_OneMesSync); a table that stands above gets the columns it lacks.
+-- Read by the sync client (MesSync.Client); a table that stands above gets the columns it lacks.
 
 CREATE TABLE IF NOT EXISTS `users` (`id` varchar(191));
 ALTER TABLE `users`

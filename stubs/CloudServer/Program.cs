@@ -1,6 +1,6 @@
-// Stand-in for the cloud platform's open API, to which the group pushes its organisation: 001's cron
+// Stand-in for the cloud platform's open API, to which the group pushes its organisation: MesGroup.Cron's cron
 // SyncPortalInfoToCloud (setting cloud-api; POST {url}/Open/SyncDepartment|SyncUser|SyncRole, header orgKey)
-// and 004's GalvevexCloud.SyncService run by 001's AccountSync (url, org key and token from mes_group's
+// and OneMesGroup's GalvevexCloud.SyncService run by MesGroup.Cron's AccountSync (url, org key and token from mes_group's
 // _server_config; POST {url}/open/SaveMesGroupRoles|Users|Proofs|RoleMembers, headers org-key and token).
 // Requests are in the Apewer API shape {"application","function","data"}. It keeps the last data of each
 // function per organisation in {data folder}/{org}/{function}.json and answers {"status":"ok","data":{"count":n}},

@@ -1,5 +1,5 @@
 // Stand-in for the Dormevex ERP's handlers (http://203.0.113.50/ and :8008/, PurchService.ashx and ShpOrdService.ashx),
-// which 004's Dormevex.ErpClient calls: 006's MES/ListErpStock, ListErpLocation, ListErpOrder and CallErpStockIn under
+// which OneMesGroup's Dormevex.ErpClient calls: MesGroup.Api's MES/ListErpStock, ListErpLocation, ListErpOrder and CallErpStockIn under
 // the profile norvanix, and Open/DormevexErpPost. Written from that caller alone. The parameters come in the query
 // (GET) or a multipart form (POST): contract, contractKey, procedureName, userId and inAttr (JSON). The account set
 // and key must be those of its JSON file ({"contract","contractKey","locations":[...],"orders":[{ORDER_NO, PART_NO,

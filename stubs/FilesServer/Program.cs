@@ -1,6 +1,6 @@
-// Stand-in for the FILES server (setting files-api), whose client is 003's OneFiles: 010 Poly/UploadEl, 006's
-// OutSource pictures and account icons, 012's delivery attachments, inspection pictures and WhOpen thumbnails,
-// and the report files of 004's Runner. Written from that client alone: POST {url}/upload?ext=... keeps the body
+// Stand-in for the FILES server (setting files-api), whose client is One's OneFiles: MesSync.Api's Poly/UploadEl, MesGroup.Api's
+// OutSource pictures and account icons, Wms.Api's delivery attachments, inspection pictures and WhOpen thumbnails,
+// and the report files of OneMesGroup's Runner. Written from that client alone: POST {url}/upload?ext=... keeps the body
 // in {folder}/{yyyy}/{MM}/{dd}/{key}.{ext} and answers that path as text; GET {url}/{path} answers the stored
 // bytes, and with ?thumbnail=small or ?thumbnail=standard a JPEG made from the stored picture, at most 160 or
 // 1024 pixels on its longer side. An empty upload gets 400, a path it doesn't hold 404, a thumbnail of a file

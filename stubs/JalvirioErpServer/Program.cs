@@ -1,5 +1,5 @@
 // Stand-in for the Jalvirio ERP's script endpoints (POST {site}/app/site/hosting/restlet.nl?script=N&deploy=1),
-// which 004's Jalvirio.ErpClient calls (006 Open/JalvirioErpTest, JalvirioErpInf05; 012 Test/JalvirioErpTest;
+// which OneMesGroup's Jalvirio.ErpClient calls (MesGroup.Api's Open/JalvirioErpTest, JalvirioErpInf05; Wms.Api's Test/JalvirioErpTest;
 // Jalvirio.ErpService under the profiles jalvirio and segtest). Written from those callers alone: it checks the OAuth 1.0
 // HMAC-SHA256 signature in the Authorization header (consumer key and token, signed with both secrets) and answers, each
 // with {"code":200, ...} or an error code and message, from its JSON file ({"inf05":[{itemcode1, itemcode2, power,

@@ -1,5 +1,5 @@
 // Stand-in for the Kingdee Galaxy (金蝶云·星空) ERP behind its API proxy (settings kingdee-galaxy-*, the proxy at
-// 127.0.0.1:8534), which 004's Kingdee.GalaxyClient calls for VelriVex.ErpService: 006's MES/CallErpReturnMaterial
+// 127.0.0.1:8534), which OneMesGroup's Kingdee.GalaxyClient calls for VelriVex.ErpService: MesGroup.Api's MES/CallErpReturnMaterial
 // (profiles alralor, 晶旭测试) and the WMS's pushes under the VelriVex profiles (production stock-in and return,
 // warehouse move, sales stock-out and return). Written from that caller alone. The proxy call is an Apewer API
 // request POST /Galaxy/Common {"data":{service, config, formid, opnumber, data}}; config must carry the account of

@@ -1,10 +1,10 @@
 // Stand-in for the NCC ERP, written from its callers alone:
 // - Its user-defined document lists (http://erp.example:9922/bd_defdoc5/{page}/ and .../bd_defdoc6/{page}/, setting
-//   ncc-defdoc-url), which 001's crons 在建工程数据同步 and 研发项目数据同步 read: GET or POST /{list}/{page}/ answers
+//   ncc-defdoc-url), which MesGroup.Cron's crons 在建工程数据同步 and 研发项目数据同步 read: GET or POST /{list}/{page}/ answers
 //   {"message":"OK","page":<page count>,"data":[...]}, the items of that page ({code, name, org_code, pk_defdoc})
 //   from the lists it holds in a JSON file ({"bd_defdoc5":[...],"bd_defdoc6":[...]}); an unknown list gets another
 //   message.
-// - Its material view (http://.../view_bom_zlcp/, setting ncc-bom-url), which 004's MeltezaNccClient.GetMaterialInfo
+// - Its material view (http://.../view_bom_zlcp/, setting ncc-bom-url), which OneMesGroup's MeltezaNccClient.GetMaterialInfo
 //   reads: POST form MAT=... answers {"data":[...]}, the items of the file's "view_bom_zlcp" list whose MAT is that.
 // - The OpenJDK service beside NCC (setting ncc-openjdk-url) that MeltezaNccClient has encrypt and sign for it: POST /
 //   {Cmd:"Ncc", Func, Args} answers {"data":{"result":...}}: for PubEncrypt, Args.encryptStr encrypted with the RSA

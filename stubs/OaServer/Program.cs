@@ -1,6 +1,6 @@
 // Stand-in for the OA system. Written from its callers alone:
-// - Its HRM REST API (http://oa.example/api/hrm/resful/..., setting oa-hrm-url), which 001's crons OA分部数据同步,
-//   OA部门数据同步 and OA用户数据同步 read, and 004's MeltezaOaClient.HrmPost (setting oa-url). It checks the
+// - Its HRM REST API (http://oa.example/api/hrm/resful/..., setting oa-hrm-url), which MesGroup.Cron's crons OA分部数据同步,
+//   OA部门数据同步 and OA用户数据同步 read, and OneMesGroup's MeltezaOaClient.HrmPost (setting oa-url). It checks the
 //   signature they send (headers key = MD5(key + ts) in upper-case hex, and ts), and answers their POST
 //   {pagesize, updatetime} (HrmPost: {header, params: {...}}) with {"code":"1","data":{"dataList":[...]}} from the
 //   HR data it holds in a JSON file ({"subcompanies":[...],"departments":[...],"users":[...]}): the rows modified

@@ -1,5 +1,5 @@
-// Stand-in for the Peldanor U9 ERP's web API (http://203.0.113.10/u9c/webapi/...), which 004's Peldanor.ErpClient
-// calls under the Peldanor profiles: 006's MES/CallErpStockIn (RcvRptDoc) and MES/CallErpReturnMaterial
+// Stand-in for the Peldanor U9 ERP's web API (http://203.0.113.10/u9c/webapi/...), which OneMesGroup's Peldanor.ErpClient
+// calls under the Peldanor profiles: MesGroup.Api's MES/CallErpStockIn (RcvRptDoc) and MES/CallErpReturnMaterial
 // (MaterialDeliveryDoc). Written from that caller alone. GET OAuth2/AuthLogin checks the client id and secret, and
 // that the user may sign in to the enterprise and organisation, against its JSON file
 // ({"clientid","clientsecret","users":[{code, entCode, orgCodes}]}), and answers a new token in Data.

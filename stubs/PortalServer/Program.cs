@@ -1,8 +1,8 @@
-// Stand-in for the portal's server (setting portal-url). Its licence functions: 001's cron SyncPortalLicense
+// Stand-in for the portal's server (setting portal-url). Its licence functions: MesGroup.Cron's cron SyncPortalLicense
 // asks for the group's licence keys (POST {url}/Group/ListLicenseKey) and each licence (Group/GetLicense),
 // in the Apewer API shape {"status","message","data"}. The licence check stays in force: this stand-in holds
 // no licence and refuses every such request, naming what was asked and for which group-key.
-// Its account list: 004's Account/ListPortalUsers posts {url}/Account/ListMeltezaUsers with data {user}, and
+// Its account list: OneMesGroup's Account/ListPortalUsers posts {url}/Account/ListMeltezaUsers with data {user}, and
 // gets {"status":"ok","data":[...]}: the portal accounts of its JSON file ({"users":[{key, account, name}]})
 // whose account or name holds the given user text (all of them for an empty one).
 // Start: dotnet PortalServer.dll [--url=http://127.0.0.1:8093 | --port=8093] [--data=portal.json]

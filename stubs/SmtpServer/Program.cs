@@ -1,4 +1,4 @@
-// Stand-in for the SMTP server that 007's WIP e-mail push (车间生产在制明细推送_白班 / _夜班) sends its
+// Stand-in for the SMTP server that MesReport.Cron's WIP e-mail push (车间生产在制明细推送_白班 / _夜班) sends its
 // xlsx report to, reached through the mes_report variable email-push-smtp-address ("host:port").
 // Written from that caller alone: it speaks the plain SMTP the sender uses (EHLO/HELO, MAIL FROM,
 // RCPT TO, DATA, RSET, NOOP, QUIT, no AUTH or TLS) and keeps every message it accepts as a .eml file

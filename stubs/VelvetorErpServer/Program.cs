@@ -1,5 +1,5 @@
 // Stand-in for the Velvetor ERP's web API (POST http://192.168.1.234/ERPAPI/{service}/{function}, JSON body), which
-// 004's Velvetor.ErpService calls under the profile telvofen: 006's MES/CallErpReturnMaterial (Issue/CreatRecedeIssueDocSV)
+// OneMesGroup's Velvetor.ErpService calls under the profile telvofen: MesGroup.Api's MES/CallErpReturnMaterial (Issue/CreatRecedeIssueDocSV)
 // and the WMS's stock-in confirmation (CompRpt/CreateCompRptSrv, Misc/CreateMiscRcvSV), stock return
 // (CompRpt/CreateCompRptSrv with IsReturn = 1), warehouse move (TransferIn/CreateTransferInSV), container
 // shipping (Ship/CreateShip) and other stock-out (Misc/CreateMiscShipSV). Written from those callers alone.

@@ -1,5 +1,5 @@
-// Stand-in for the Wellalin AGV system's open API ({AgvHost}/api/OpenApi/{function}, JSON body), which 004's
-// Wellalin.Service calls for 006's MES/SyncBatchInfo, SyncMaterialInfo, SyncSupplierInfo and CallAgv (profile sylerex).
+// Stand-in for the Wellalin AGV system's open API ({AgvHost}/api/OpenApi/{function}, JSON body), which OneMesGroup's
+// Wellalin.Service calls for MesGroup.Api's MES/SyncBatchInfo, SyncMaterialInfo, SyncSupplierInfo and CallAgv (profile sylerex).
 // Written from that caller alone. UpdateMaterialInfo {MatCode, Unit, MatDesc}, UpdateManufactorInfo {SupplierCode,
 // SupplierDesc} and UpdateParentBatchInfo {MatCode, BatchNumber, Count} keep the material, supplier or parent batch
 // (in memory) when its code is given (and, for a batch, a count above zero). MesToCallMaterial {Line, WksId,

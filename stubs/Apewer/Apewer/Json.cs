@@ -449,7 +449,7 @@ namespace Apewer
 
         }
 
-        /// <summary>Reads a JSON object or array into a text member as its JSON text (004's Velvetor.ErpClient reads the ERP's Data so).</summary>
+        /// <summary>Reads a JSON object or array into a text member as its JSON text (OneMesGroup's Velvetor.ErpClient reads the ERP's Data so).</summary>
         class TextConverter : JsonConverter
         {
 

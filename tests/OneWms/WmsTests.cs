@@ -1,0 +1,360 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Apewer.Source;
+using One;
+using One.MesGroup.Poly;
+using One.Wms;
+using One.Wms.Rm;
+using One.Wms.Wh;
+using One.Wms.WhDelivery;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The WMS jobs on a factory whose finished-goods and raw-material stores are the MariaDB databases wh and rm.</summary>
+    [Collection("OneProgram")]
+    public class WmsTests
+    {
+        const string Profile = "wms-test";
+
+        public WmsTests()
+        {
+            OneProgram.Initialize("One/One.json");
+            using (var mesGroup = OneProgram.GetSource("mes_group"))
+            {
+                OneSources.InitMesGroup(mesGroup);
+                using (var poly = new Service(mesGroup))
+                {
+                    if (poly.GetFactoryByProfile(Profile) == null)
+                    {
+                        var wh = new Source { Profile = Profile, Alias = "wh", Type = 1, Address = "127.0.0.1", Store = "wh", User = "one", Pass = "one" };
+                        var rm = new Source { Profile = Profile, Alias = "rm", Type = 1, Address = "127.0.0.1", Store = "rm", User = "one", Pass = "one" };
+                        Ok(poly.AddSource(wh));
+                        Ok(poly.AddSource(rm));
+                        Ok(poly.AddFactory(new Factory { Profile = Profile, Alias = Profile, WhDB = wh.Key, RmDB = rm.Key }));
+                    }
+                }
+                using (var initializer = new One.MesGroup.Wms.Initializer(mesGroup)) initializer.InitWms();
+            }
+        }
+
+        static void Ok(string error) => Assert.True(string.IsNullOrEmpty(error), error);
+
+        static string NewCode(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+
+        /// <summary>Applies one packed pallet of two modules for stock-in, as MES does, and puts it away with the PDA.</summary>
+        static WhPackPallets StockIn(Service poly)
+        {
+            var pallet = new WhPackPallets { pallet_nbr = NewCode("P"), product_code = "M-1", final_grade = "A", pallet_qty = 2, Profile = Profile };
+            pallet.ResetKey();
+            var info = new MESApplyInfo
+            {
+                applyIn = new WhApply { applyId = NewCode("A"), userName = "mes", Profile = Profile },
+                pack_palletList = new List<WhPackPallets> { pallet },
+                assembliesList = new List<assembly_status>
+                {
+                    new assembly_status { serial_nbr = NewCode("S"), pallet_nbr = pallet.pallet_nbr, product_code = "M-1", final_grade = "A", Profile = Profile },
+                    new assembly_status { serial_nbr = NewCode("S"), pallet_nbr = pallet.pallet_nbr, product_code = "M-1", final_grade = "A", Profile = Profile },
+                },
+            };
+            using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+            {
+                Ok(service.GetTypePage(info));
+                // One application number is accepted once.
+                Assert.Contains("已经申请入库", service.GetTypePage(info));
+
+                var found = service.PDAScanInWarehousing(pallet.pallet_nbr, "S01", "成品一库", "L01", "A-01", "tester", "u1", out var error);
+                Ok(error);
+                Assert.NotNull(found);
+                return service.Get<WhPackPallets>(pallet.Key);
+            }
+        }
+
+        [Fact]
+        public void StockInApplicationIsAcceptedAndPutAway()
+        {
+            using (var poly = new Service())
+            {
+                var pallet = StockIn(poly);
+                Assert.Equal(2, pallet.status);
+                Assert.Equal("S01", pallet.warehouse_key);
+                Assert.Equal("L01", pallet.location_key);
+
+                using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+                {
+                    Assert.Equal(1, service.Get<WhApply>(pallet.applyKey).status);
+                    Assert.Equal(2, service.Source.Query("select count(*) from wh_assembly_status where pallet_key = @key", new { key = pallet.Key }).Int64());
+                    Assert.Equal(1, service.Source.Query("select count(*) from wh_warehousing_record where pack_pallet_key = @key", new { key = pallet.Key }).Int64());
+                    // The sync client is told to move the MES pallet into stock.
+                    Assert.Contains(service.WhTask.GetWhTasksByHandler("PalletStockInUpdate"), x => x.Content.Contains(pallet.pallet_nbr));
+                }
+            }
+        }
+
+        [Fact]
+        public void DeliveryOrderBatchIsShippedAndRefusesAPalletTwice()
+        {
+            using (var poly = new Service())
+            {
+                var pallet = StockIn(poly);
+                using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+                {
+                    var orderNo = NewCode("D");
+                    Ok(service.AddWhDeliveryInfo(new WhDeliveryInfoAddReq { OrderNo = orderNo, Customer = "C1", NeedNumber = 2, DeliveryType = 1, DeliveryTime = "2024-05-01 08:00:00", UserKey = "u1" }));
+                    var order = service.Source.Query<WhDeliveryOrder>("select * from wh_delivery_ord where ord_no = @orderNo", new { orderNo }).Single();
+
+                    var request = new WhDeliveryPalletAddReq
+                    {
+                        OrderKey = order.Key,
+                        OrderNo = orderNo,
+                        BatchNo = "B1",
+                        Pallets = new List<PalletBaseInfo> { new PalletBaseInfo { PalletKey = pallet.Key, PalletNo = pallet.pallet_nbr, Number = 2 } },
+                    };
+                    Ok(service.CreateBatchWithPallet(request, "u1"));
+                    Assert.Equal(3, service.Get<WhPackPallets>(pallet.Key).status);
+
+                    // A pallet already bound to the batch is refused.
+                    var batch = service.Source.Query<WhDeliveryBatch>("select * from wh_delivery_batch where ord_key = @key", new { key = order.Key }).Single();
+                    request.BatchKey = batch.Key;
+                    Assert.Contains("已并入其他批次", service.BatchAddPallet(request, "u1"));
+
+                    Assert.Null(service.ExecumentDelivery(order.Key, "u1", "tester"));
+                    Assert.Equal(9, service.Get<WhDeliveryOrder>(order.Key).status);
+                    Assert.Equal(9, service.Get<WhPackPallets>(pallet.Key).status);
+                    Assert.Equal(1, service.Source.Query("select count(*) from wh_stock_out_record where pack_pallet_key = @key", new { key = pallet.Key }).Int64());
+                }
+            }
+        }
+
+        [Fact]
+        public void ArrivalNoticeIsReceivedIntoABatchUpToItsPlan()
+        {
+            var documentNo = NewCode("N");
+            var detail = new RmNoticeOfArrivalDetail { document_no = documentNo, sale_order = "PO-1", material_code = NewCode("R"), planArrivalNumber = 10, Profile = Profile };
+            using (var poly = new Service())
+            using (var rm = poly.RmDB(Profile))
+            {
+                detail.ResetKey();
+                Ok(rm.Insert(detail));
+            }
+
+            addOAInfo Receive(string number) => new addOAInfo
+            {
+                OAData = new RmOAInfo { DocumentNo = documentNo, SaleOrder = "PO-1" },
+                DataList = new List<EditRMaterialBatchDetailModel>
+                {
+                    new EditRMaterialBatchDetailModel { MaterialCode = detail.material_code, MaterialTypeId = "T1", Number = NewCode("B"), ReceiveNum = number, Noticedetailkey = detail.Key, StockId = "RS1" },
+                },
+            };
+
+            using (var service = new RmMaterialBatchService())
+            {
+                Ok(service.AddOABatch(Receive("6"), Profile, "u1"));
+                using (var rm = new Service().RmDB(Profile))
+                {
+                    var batch = rm.Query<RMaterialBatch>("select * from rm_material_batch where Noticedetailkey = @key", new { key = detail.Key }).Single();
+                    Assert.Equal(6, batch.FormerReceiveNum);
+                    Assert.Equal(1, batch.Status);
+                    Assert.Equal(documentNo, batch.AllocationNo);
+                }
+                // 6 received of a plan of 10: 5 more would pass the plan.
+                Assert.Equal("收货数量超出计划收货数量", service.AddOABatch(Receive("5"), Profile, "u1"));
+            }
+        }
+
+        [Fact]
+        public void PendingApplicationIsListedWithItsPallets()
+        {
+            using (var poly = new Service())
+            {
+                var pallet = StockIn(poly);
+                using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+                {
+                    // The list joins rm_options in the warehouse's own store.
+                    Ok(service.Source.Initialize(typeof(ROptions)));
+                    // As MES sends them: the pallet names its application, which has no project yet (nor, out of NCC, a user nick).
+                    var apply = service.Get<WhApply>(pallet.applyKey);
+                    pallet.applyId = apply.applyId;
+                    Ok(service.Source.Update(pallet));
+                    var page = service.GetTypePage("1", 1, 10, apply.applyId);
+                    var row = Assert.Single(page.DataList);
+                    Assert.Equal(apply.applyId, row.applyId);
+                    Assert.Equal(1, page.Total);
+                    Assert.Equal(2, row.palletqty);
+                    Assert.Equal("M-1", row.product_code);
+                }
+            }
+        }
+
+        [Fact]
+        public void OtherStockInIsListedWithItsStockInTime()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+            {
+                // The bill as its import leaves it: an other stock-in type (4A), a warehouse and its location, one module.
+                Ok(service.Source.Initialize(typeof(ROptions)));
+                var type = new ROptions { Code = "4A-01", ncc_code = "4A", Profile = Profile };
+                Ok(service.Source.Insert(type));
+                var stock = new RStock { Code = "S02", Name = "成品二库", Profile = Profile };
+                var location = new RStockLocation { LocationName = "B-01", Profile = Profile };
+                using (var rm = poly.RmDB(Profile)) { Ok(rm.Insert(stock)); Ok(rm.Insert(location)); }
+                var bill = new WhOtherStockIn { bill_no = NewCode("QT"), bill_type = type.Key, stock_id = stock.Key, stock_id_loc_id = location.Key, status = 1, Profile = Profile };
+                Ok(service.Source.Insert(bill));
+                Ok(service.Source.Insert(new WhOtherStockInEntry { bill_key = bill.Key, bill_no = bill.bill_no, serial_nbr = NewCode("S"), pallet_nbr = NewCode("P"), product_code = "M-1", final_grade = "A", Profile = Profile }));
+                using (var account = new One.MesGroup.Account.Service())
+                    Ok(service.WhOtherStockIn(bill.bill_no, "2026-12-14 15:00:00", account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null)));
+                using (var applies = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+                    Assert.Equal("2026-12-14 15:00:00", Assert.Single(applies.GetTypePage("2", 1, 10, bill.bill_no).DataList).stockinTime);
+            }
+        }
+
+        [Theory]
+        [InlineData("jalvirio", "IR")]
+        [InlineData("telvofen", "CR")]
+        [InlineData("alralor", "SCRK")]
+        public async System.Threading.Tasks.Task StockInKeepsItsConfirmationTimeBesideTheErpNumber(string profile, string number)
+        {
+            using (var poly = new Service())
+            {
+                var pallet = StockIn(poly);
+                // Jalvirio takes the application's material, an item it knows, and the serials' test data from the factory's MES;
+                // Velvetor the factory's organisation, a work order of it and an applicant with a work code; VelriVex the work order as the group MES holds it, and an in-stock type, colour and current grade.
+                var factory = poly.GetFactoryByProfile(Profile);
+                var mes = new Source { Profile = Profile, Type = 1, Address = "127.0.0.1", Store = "mes_main", User = "one", Pass = "one" };
+                if (string.IsNullOrEmpty(factory.MesDB)) { Ok(poly.AddSource(mes)); Ok(poly.SetFactoryMesDB(factory.Key, mes.Key)); }
+                using (var rm = poly.RmDB(Profile)) Ok(rm.Insert(new RMaterial { Code = "10.01.545.A", Profile = Profile }));
+                var workorder = profile == "telvofen" ? "MO-LP-0001" : "MO-JX-0001";
+                using (var mesGroup = OneProgram.GetSource("mes_group"))
+                {
+                    Ok(mesGroup.Execute("update _poly_fectory set _code = 'LP01' where _key = @key", new { key = factory.Key }).Message);
+                    Ok(mesGroup.Initialize(typeof(One.MesGroup.Business.Biz_WorkOrder)));
+                    Ok(mesGroup.Insert(new One.MesGroup.Business.Biz_WorkOrder { WoCode = workorder, Profile = Profile, Id = "100001", EntryId = "100101" }));
+                }
+                var applicant = NewCode("a");
+                using (var account = new One.MesGroup.Account.Service()) account.RegisterByUserPass(applicant, "secret-1", 1, null, "Applicant", "E0301", "", null);
+                var json = Path.Combine(Path.GetTempPath(), "t011-" + profile + ".json");
+                File.WriteAllText(json, File.ReadAllText("One/One.json").Replace("\"test\"", "\"" + profile + "\"").Replace("\"settings\": { }", "\"settings\": { " + string.Join(", ",
+                    ("jalvirio-erp-site=http://127.0.0.1:8095 jalvirio-erp-realm=R jalvirio-erp-consumer-key=K jalvirio-erp-consumer-secret=KS jalvirio-erp-access-token=T jalvirio-erp-token-secret=TS "
+                    + "jalvirio-erp-script-inf05=705 jalvirio-erp-script-inf10=717 jalvirio-erp-script-inf11=711 jalvirio-erp-script-inf13=716 jalvirio-erp-script-inf15=722 velvetor-erp-url=http://127.0.0.1:8098/ERPAPI "
+                    + "kingdee-galaxy-proxyurl=http://127.0.0.1:8534/ kingdee-galaxy-serverurl=http://127.0.0.1:8534/k3cloud/ kingdee-galaxy-acctid=galaxy-acct kingdee-galaxy-username=mes kingdee-galaxy-appid=galaxy-app kingdee-galaxy-appsec=galaxy-secret")
+                    .Split(' ').Select(x => "\"" + x.Replace("=", "\": \"") + "\"")) + " }"));
+                OneProgram.Initialize(json);
+                var erp = profile == "jalvirio" ? JalvirioErpServer.Program.Start("http://127.0.0.1:8095", Path.Combine(AppContext.BaseDirectory, "jalvirio.json"), 705, "K", "KS", "T", "TS")
+                    : profile == "telvofen" ? VelvetorErpServer.Program.Start("http://127.0.0.1:8098", Path.Combine(AppContext.BaseDirectory, "velvetor.json"))
+                    : KingdeeGalaxyServer.Program.Start("http://127.0.0.1:8534", Path.Combine(AppContext.BaseDirectory, "kingdee.json"));
+                try
+                {
+                    using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+                    {
+                        var apply = service.Get<WhApply>(pallet.applyKey);
+                        apply.MaterialCode = "10.01.545.A";
+                        apply.userName = applicant;
+                        apply.nccOutType = "1";
+                        Ok(service.Source.Update(apply));
+                        pallet.workorder = workorder; pallet.mod_color = "DB"; pallet.current_grade = "I1";
+                        Ok(service.Source.Update(pallet));
+                        Ok(service.ConfirmWarehousing(apply.Key, "2", "u1", "tester", "2024-05-01 08:00:00", "D01"));
+                        apply = service.Get<WhApply>(apply.Key);
+                        Assert.Equal("2024-05-01 08:00:00", apply.confirmStockInTime);
+                        Assert.StartsWith(number, apply.nccStorageInCode);
+                    }
+                }
+                finally { await erp.StopAsync(); }
+            }
+        }
+
+        static T[] RmRows<T>(string sql, object args) where T : class, new()
+        {
+            using (var poly = new Service()) using (var rm = poly.RmDB(Profile)) return rm.Query<T>(sql, args).ToArray();
+        }
+
+        static void RmInsert(params Apewer.Source.Record[] records)
+        {
+            using (var poly = new Service()) using (var rm = poly.RmDB(Profile)) foreach (var r in records) Ok(rm.Insert(r));
+        }
+
+        [Fact]
+        public void ReturnWarehousePageKeepsOnlyTheBatchAskedFor()
+        {
+            RMaterialBatch Batch() => new RMaterialBatch { Number = NewCode("B"), MaterialCode = "R-1", Status = 5, StockNum = 3, FormerReceiveNum = 3, SupplierId = "", AgentSupplierId = "", Profile = Profile };
+            var batch = Batch();
+            RmInsert(batch, Batch());
+            using (var service = new RmReturnWareHouseService())
+                Assert.Equal(batch.Key, Assert.Single(service.GetReturnWareHouse(Profile, null, null, null, batch.Number, 1, 1000).DataList).Id);
+        }
+
+        [Fact]
+        public void SupplierIsEditedKeepingItsCode()
+        {
+            var model = new EditSupplierModel { Code = NewCode("V"), Name = "供应商", Type = "1", Status = 1 };
+            using (var service = new RmSupplierService())
+            {
+                Ok(service.SaveAbleSupplier(model, "u1", "tester"));
+                model.Id = service.GetPage(Profile).Single(x => x.Code == model.Code).Id;
+                model.Telephone = "0512-1234";
+                Ok(service.SaveAbleSupplier(model, "u1", "tester"));
+            }
+        }
+
+        [Fact]
+        public void BatchesBookedTogetherGetALogRowEach()
+        {
+            RMaterialBatch Batch() => new RMaterialBatch { Number = NewCode("B"), MaterialTypeId = "T1", FormerReceiveNum = 2, Profile = Profile };
+            var (a, b) = (Batch(), Batch());
+            RmInsert(a, b);
+            using (var account = new One.MesGroup.Account.Service())
+            using (var service = new RmMaterialService())
+                Ok(service.BatchInHousing(Profile, account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null), a.Key + "," + b.Key, "", ""));
+            // One log row per batch, each with a key of its own.
+            Assert.Equal(2, RmRows<RStockInLog>("select * from rm_stock_in_log where BatchId in (@a, @b)", new { a = a.Key, b = b.Key }).Select(x => x.Key).Distinct().Count());
+        }
+
+        [Fact]
+        public void NewMaterialKeepsItsMinimumStock()
+        {
+            var model = new EditRMaterialModel { profile = Profile, Code = NewCode("R"), Description = "玻璃", MaterialTypeId = "T1", Status = 1, MinRetailPrice = 2, MinStockNum = 50, MaxStockNum = 500 };
+            using (var service = new RmMaterialService()) Ok(service.SaveMaterial(model, "u1", "tester"));
+            Assert.Equal(50, RmRows<RMaterial>("select * from rm_material where Code = @code", new { code = model.Code }).Single().MinStockNum);
+        }
+
+        [Fact]
+        public void UnconfirmedStockInReturnIsListed()
+        {
+            var bill = new ROtherStockinReturn { bill_no = NewCode("TH"), bill_type = "0", Profile = Profile };
+            // The returns' confirm log, whose table no record of the build makes.
+            using (var poly = new Service()) using (var rm = poly.RmDB(Profile))
+                Ok(rm.Execute("create table if not exists rm_other_stockin_return_log (_key varchar(191), _flag int, bill_no varchar(191), action varchar(191), NccReturnNO varchar(191))").Message);
+            RmInsert(bill);
+            using (var service = new RmMaterialService())
+                Assert.Contains(service.GetROtherStockInListReturn(Profile, null), x => x.bill_no == bill.bill_no);
+        }
+
+        [Fact]
+        public void CheckRulesAreStoredOnceEach()
+        {
+            var model = new UpdateMaterialCheckRuleModel { profile = Profile, Id = NewCode("T"), Detail = new List<UpdateMaterialCheckRuleDetailModel> { new UpdateMaterialCheckRuleDetailModel { RuleName = "长度", RuleType = "1" } } };
+            using (var service = new RmMaterialTypeService())
+            {
+                Ok(service.UpdateCheckRule(model));
+                model.Detail[0].Id = RmRows<RCheckRules>("select * from rm_check_rules where MaterialTypeId = @id", new { id = model.Id }).Single().Key;
+                model.Detail.Add(new UpdateMaterialCheckRuleDetailModel { RuleName = "宽度", RuleType = "1" });
+                Ok(service.UpdateCheckRule(model));
+            }
+            Assert.Equal(2, RmRows<RCheckRules>("select * from rm_check_rules where MaterialTypeId = @id", new { id = model.Id }).Length);
+        }
+
+        [Fact]
+        public void StockOutOfAnIssuedBatchIsNotVoided()
+        {
+            var batch = new RMaterialBatch { Number = NewCode("B"), Status = 6, Profile = Profile };
+            var log = new RStockOutLog { BatchId = batch.Key, BatchNumber = batch.Number, Status = 2, StockOutQty = 4, Profile = Profile };
+            RmInsert(batch, log);
+            using (var service = new RmPhotovolTaicmaterialsService())
+                Assert.Equal("该子批号的母批已经出库", service.DeleteWOStockOut(Profile, log.Key));
+            Assert.Equal(2, RmRows<RStockOutLog>("select * from rm_stock_out_log where _key = @key and _flag = 1", new { key = log.Key }).Single().Status);
+        }
+    }
+}
