@@ -19,13 +19,13 @@ public static class ExtendedMethods {
     public static string Escape(this string text) {
         if (string.IsNullOrEmpty(text)) return text;
         var length = text.Length;
-        var charixs = text.ToCharArray();
+        var chars = text.ToCharArray();
         var buffer = new char[length];
         int listed = 0;
         for (int i = 0; i < length; i++) {
-            var charix = charixs[i];
-            if (charix == '\\' || charix == '\'' || charix == '"' || charix == '\n' || charix == '\r' || charix == '\b' || charix == '\t' || charix == '\f' || charix == '@') continue;
-            buffer[listed] = charix;
+            var c = chars[i];
+            if (c == '\\' || c == '\'' || c == '"' || c == '\n' || c == '\r' || c == '\b' || c == '\t' || c == '\f' || c == '@') continue;
+            buffer[listed] = c;
             listed += 1;
         }
         if (listed < 1) return "";
