@@ -79,8 +79,8 @@ namespace Warehouse.DAL.Report
             {
                 var sql = string.Empty;
                 SelvaNor.DAL.ReportDal dal = new SelvaNor.DAL.ReportDal();
-                string profason = One.OneProgram.ProfileName;
-                switch (profason)
+                string profile = One.OneProgram.ProfileName;
+                switch (profile)
                 {
                     case "瞩日":
                         sql = dal.ProduincSqlnewZR(workorder, station);
