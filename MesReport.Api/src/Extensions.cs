@@ -57,13 +57,11 @@ public static class Extensions {
     /// </summary>
     static decimal DecimalAsFloat(string text) {
         try {
-            var convert = Convert.ToDecimal(text);
-            return convert;
+            return Convert.ToDecimal(text);
         } catch {
         }
         try {
-            var parse = decimal.Parse(text, NumberStyles.Float);
-            return parse;
+            return decimal.Parse(text, NumberStyles.Float);
         } catch {
         }
         return 0;

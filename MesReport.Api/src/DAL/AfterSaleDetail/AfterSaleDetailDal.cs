@@ -13,8 +13,7 @@ namespace Warehouse.DAL.AfterSaleDetail
                 SelvaNor.DAL.ReportDal reportdal = new SelvaNor.DAL.ReportDal();
 
                 var sqlStr = reportdal.AfterSaleDetailSql(SerialNum);
-                var list = db.DynamicListFromSql(sqlStr).ToList();
-                return list;
+                return db.DynamicListFromSql(sqlStr).ToList();
             }
                 
         }

@@ -9,14 +9,12 @@ namespace Warehouse.DAL.AppDal
     {
         public string HoldsSql(string serial, dynamic info)
         {
-            var sstr = @"
+            return @"
                         --生码表更新扣留状态
                         update [mes_main].[dbo].[assembly_status] set serial_status = 'H'
                         where serial_nbr = '"+EscapeSql(serial)+ @"';
                         --qc表插入扣留记录
                         insert into [mes_main].[dbo].[qc_visit] (serial_nbr,schedule_nbr,serial_status,create_date,visit_type,wks_id) values ('" + EscapeSql(info.module) + "','" + EscapeSql(info.workorder) + "','" + EscapeSql(info.serial_status) + "','" + EscapeSql(info.create_time) + "','" + EscapeSql(info.visit_type) + "','" + EscapeSql(info.wks_id) + "')";
-
-            return sstr;
         }
 
         public DataTable HoldsQcDT(dynamic info)

@@ -8,10 +8,9 @@ namespace Warehouse.DAL.AppDal
     {
         static DbUtility dbhelp = new DbUtility(Dao.MesMain());
         public string ReleaseQcSql(dynamic info) {
-            var sql = @"
+            return @"
                     insert into [mes_main].[dbo].[qc_visit] (serial_nbr,schedule_nbr,serial_status,create_date,visit_type,wks_id,exterior_grade) values 
                     ('"+SqlText(info.module)+"','"+SqlText(info.workorder)+"','"+SqlText(info.serial_status)+"','"+SqlText(info.create_time)+"','"+SqlText(info.visit_type)+"','"+SqlText(info.wks_id)+"','"+SqlText(info.exteriorGrade)+"')";
-            return sql;
         }
     }
 }

@@ -19,8 +19,7 @@ namespace Warehouse.DAL.AppDal
                 ModuleInfoCheckDal sql = new ModuleInfoCheckDal();
 
                 var moduleInfo = sql.SeachModuleSql(serial);
-                var list = db.DynamicListFromSql(moduleInfo).ToList();
-                return list;
+                return db.DynamicListFromSql(moduleInfo).ToList();
             }
             
         }
@@ -36,8 +35,7 @@ namespace Warehouse.DAL.AppDal
                 ModuleInfoCheckDal sql = new ModuleInfoCheckDal();
 
                 var moduleInfo = sql.SeachModuleTwoSql(serial);
-                var list = db.DynamicListFromSql(moduleInfo).ToList();
-                return list;
+                return db.DynamicListFromSql(moduleInfo).ToList();
             }
 
         }
@@ -139,8 +137,7 @@ namespace Warehouse.DAL.AppDal
 				                ) QJ ON A.serial_nbr=QJ.serial_nbr
                                 where a.serial_nbr = '{safeSerial}' ";
 
-                var list = db.DynamicListFromSql(sql1).ToList();
-                return list;
+                return db.DynamicListFromSql(sql1).ToList();
             }
         }
 
@@ -157,8 +154,7 @@ namespace Warehouse.DAL.AppDal
             {
 
                 string hld = sql.HoldsSql(serial, info);
-                var list = db.DynamicListFromSql(hld).ToList();
-                return list;
+                return db.DynamicListFromSql(hld).ToList();
             }
         }
         /// <summary>
@@ -172,8 +168,7 @@ namespace Warehouse.DAL.AppDal
                 ModuleInfoCheckDal sql = new ModuleInfoCheckDal();
 
                 var BigBad = sql.searchBigBadSql();
-                var list = db.DynamicListFromSql(BigBad).ToList();
-                return list;
+                return db.DynamicListFromSql(BigBad).ToList();
             }
         }
         /// <summary>
@@ -188,8 +183,7 @@ namespace Warehouse.DAL.AppDal
                 ModuleInfoCheckDal sql = new ModuleInfoCheckDal();
 
                 var SmallBad = sql.searchSmallBadSql(BigBad);
-                var list = db.DynamicListFromSql(SmallBad).ToList();
-                return list;
+                return db.DynamicListFromSql(SmallBad).ToList();
             }
         }
         /// <summary>
@@ -203,8 +197,7 @@ namespace Warehouse.DAL.AppDal
                 ModuleInfoCheckDal sql = new ModuleInfoCheckDal();
 
                 string addBadnesss = sql.addBadnesssSql(defectInfo);
-                var list = db.DynamicListFromSql(addBadnesss).ToList();
-                return list;
+                return db.DynamicListFromSql(addBadnesss).ToList();
             }
         }
 
@@ -219,8 +212,7 @@ namespace Warehouse.DAL.AppDal
                 ModuleInfoCheckDal sql = new ModuleInfoCheckDal();
 
                 var QCrecord = sql.SeachQCrecordSql(serial);
-                var list = db.DynamicListFromSql(QCrecord).ToList();
-                return list;
+                return db.DynamicListFromSql(QCrecord).ToList();
             }
         }
         /// <summary>
@@ -234,8 +226,7 @@ namespace Warehouse.DAL.AppDal
                 ModuleInfoCheckDal sql = new ModuleInfoCheckDal();
 
                 var DefectRecord = sql.SeachDefectRecordSql(serial);
-                var list = db.DynamicListFromSql(DefectRecord).ToList();
-                return list;
+                return db.DynamicListFromSql(DefectRecord).ToList();
             }
         }
 
@@ -251,8 +242,7 @@ namespace Warehouse.DAL.AppDal
                 ModuleInfoCheckDal sql = new ModuleInfoCheckDal();
 
                 var ExteriorGrade = sql.ExteriorGradeSql(serial);
-                var list = db.DynamicListFromSql(ExteriorGrade).ToList();
-                return list;
+                return db.DynamicListFromSql(ExteriorGrade).ToList();
             }
 
         }
@@ -270,8 +260,7 @@ namespace Warehouse.DAL.AppDal
                 ModuleInfoCheckDal sql = new ModuleInfoCheckDal();
 
                 string ReleaseModule = sql.ReleaseSql(serial, info);
-                var list = db.DynamicListFromSql(ReleaseModule).ToList();
-                return list;
+                return db.DynamicListFromSql(ReleaseModule).ToList();
             }
 
         }
@@ -288,8 +277,7 @@ namespace Warehouse.DAL.AppDal
                 ModuleInfoCheckDal sql = new ModuleInfoCheckDal();
 
                 var JudgeFinalGrade = sql.JudgeFinalGradeSql(serial, exteriorGrade);
-                var list = db.DynamicListFromSql(JudgeFinalGrade).ToList();
-                return list;
+                return db.DynamicListFromSql(JudgeFinalGrade).ToList();
             }
         }
 

@@ -19,8 +19,7 @@ order by area.area_code, line.line_id
 ";
             using (var dao = Dao.MesMain())
             {
-                var WO = dao.Query<Warehouse.Models.Dashboard.WorkshopPower.LineModel>(sql);
-                return WO;
+                return dao.Query<Warehouse.Models.Dashboard.WorkshopPower.LineModel>(sql);
             }
         }
 

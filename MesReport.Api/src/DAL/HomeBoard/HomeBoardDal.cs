@@ -82,8 +82,7 @@ namespace Warehouse.DAL.HomeBoard
                                    END result;", Escape(time), workShopId);
             using (var db = new mesModel())
             {
-                var result = db.DynamicListFromSql(sql, null).FirstOrDefault();
-                return result;
+                return db.DynamicListFromSql(sql, null).FirstOrDefault();
             }
         }
         #endregion
@@ -163,8 +162,7 @@ namespace Warehouse.DAL.HomeBoard
                                    END result;", Escape(time), workShopId);
             using (var db = new mesModel())
             {
-                var result = db.DynamicListFromSql(sql, null).FirstOrDefault();
-                return result;
+                return db.DynamicListFromSql(sql, null).FirstOrDefault();
             }
         }
         #endregion
@@ -236,8 +234,7 @@ SELECT CASE
 ", Escape(time), workShopId);
             using (var db = new mesModel())
             {
-                var result = db.DynamicListFromSql(sql, null).FirstOrDefault();
-                return result;
+                return db.DynamicListFromSql(sql, null).FirstOrDefault();
             }
         }
         #endregion
@@ -296,8 +293,7 @@ WHERE a.serial_status = 'G'
           );", Escape(time), workShopId);
             using (var db = new mesModel())
             {
-                var result = db.DynamicListFromSql(sql, null).FirstOrDefault();
-                return result;
+                return db.DynamicListFromSql(sql, null).FirstOrDefault();
             }
         }
         #endregion
@@ -724,8 +720,7 @@ FROM #chanliang a
         ON a.RowID = b.RowID;", areaCode, Escape(time));
             using (var db = new mesModel())
             {
-                var result = db.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return db.DynamicListFromSql(sql, null).ToList();
             }
         }
         #endregion
@@ -771,8 +766,7 @@ GROUP BY a.workorder,
          b.plan_qty;", Escape(time));
             using (var db = new mesModel())
             {
-                var result = db.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return db.DynamicListFromSql(sql, null).ToList();
             }
         }
         #endregion
@@ -904,8 +898,7 @@ ORDER BY workorder;
 ", Escape(time), areaCode);
             using (var db = new mesModel())
             {
-                var result = db.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return db.DynamicListFromSql(sql, null).ToList();
             }
         }
         #endregion
@@ -1002,8 +995,7 @@ ORDER BY a.area_code,
          a.line_id;", Escape(time));
             using (var db = new mesModel())
             {
-                var result = db.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return db.DynamicListFromSql(sql, null).ToList();
             }
         }
         #endregion
@@ -1060,8 +1052,7 @@ ORDER BY a.area_code,
             string sql = string.Format(@"SELECT * FROM mes_main.dbo.HomeBoard WHERE WorkShop = '{0}' AND DATEDIFF(DAY, CreateTime, '{1}') = 0", workShopId, Escape(time));
             using (var db = new mesModel())
             {
-                var result = db.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return db.DynamicListFromSql(sql, null).ToList();
             }
         }
         #endregion
@@ -1077,8 +1068,7 @@ ORDER BY a.area_code,
             string sql = "SELECT value FROM mes_main.dbo.rule_setcapacity WHERE id = 1";
             using (var db = new mesModel())
             {
-                var result = db.DynamicListFromSql(sql, null).FirstOrDefault();
-                return result;
+                return db.DynamicListFromSql(sql, null).FirstOrDefault();
             }
         }
         #endregion

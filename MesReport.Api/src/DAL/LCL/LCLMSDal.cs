@@ -282,7 +282,7 @@ order by a.palletno";
         {
             using (whMSModel whEntities = new whMSModel())
             {
-                var resultContainer = (from a in whEntities.tcontainerpallets
+                return (from a in whEntities.tcontainerpallets
                                        join b in whEntities.tcontainers on a.containerno equals b.containerno
                                        select new
                                        {
@@ -317,7 +317,6 @@ order by a.palletno";
                                  modulespec = g.Key.modulespec,
                                  maxsubid = g.Select(x => x.a.subid).Max()
                              }).FirstOrDefault();
-                return resultContainer;
             }
         }
 

@@ -45,8 +45,7 @@ namespace Warehouse.DAL.LessContainerReport
                 sqlParam += (string.IsNullOrEmpty(pallet) | pallet == "''") ? "" : " and a.palletno in ( " + QuoteList(pallet) + " ) ";
                 sqlParam += (string.IsNullOrEmpty(workorder) | workorder == "''") ? "" : " AND c.workorder = " + "'" + Escape(workorder) + "'";
 
-                var dataList = mesDb.DynamicListFromSql(sqlParam).ToList();
-                return dataList;
+                return mesDb.DynamicListFromSql(sqlParam).ToList();
 
             }
             }

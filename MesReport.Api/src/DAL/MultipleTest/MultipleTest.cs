@@ -90,8 +90,7 @@ namespace Warehouse.DAL.MultipleTest
                 sql += string.IsNullOrEmpty(para.workorder.ToString()) ? "" : " AND wm.workorder = '" + EscapeSql(Convert.ToString(para.workorder)) + "'";
                 sql += string.IsNullOrEmpty(para.serialno.ToString()) ? "" : " AND iv.serial_nbr = '" + EscapeSql(Convert.ToString(para.serialno)) + "'";
 
-                var list = db.DynamicListFromSql(sql, null).ToList();
-                return list;
+                return db.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -189,8 +188,7 @@ on c.workorder = a.workorder
                 }
                 // Newest IV test first; samples without an IV record carry a NULL test time.
                 sql += "order by b.wks_visit_date desc";
-                var list = db.DynamicListFromSql(sql, null).ToList();
-                return list;
+                return db.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -267,8 +265,7 @@ where 1=1
                 // can repeat for one serial number.
                 sql +="    group by a.serial_nbr,mfg.sale_order,mfg.workorder,pro.descriptions,c.wks_visit_date,e.wks_visit_date,b.cun,f.cun,g.cun,d.cun";
                 sql += "   order by e.wks_visit_date desc";
-                var list = db.DynamicListFromSql(sql, null).ToList();
-                return list;
+                return db.DynamicListFromSql(sql, null).ToList();
             }
         }
 

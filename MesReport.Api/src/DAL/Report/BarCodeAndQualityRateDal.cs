@@ -19,8 +19,7 @@ namespace Warehouse.DAL.Report
             {
                 SelvaNor.DAL.ReportDal b = new SelvaNor.DAL.ReportDal();
                 string s = b.BarCodeAndQualityRateSql(sale_order, workorder, station);
-                List<dynamic> dynamics = model.DynamicListFromSql(s).ToList();
-                return dynamics;
+                return model.DynamicListFromSql(s).ToList();
             }
         }
     }

@@ -16,9 +16,8 @@ namespace Warehouse.DAL.Report
             {
                 ReportDal service = new ReportDal();
                 string strSql = service.BeforeCapacitySql();
-                var rlist = db.DynamicListFromSql(strSql, null).ToList();
 
-                return rlist;
+                return db.DynamicListFromSql(strSql, null).ToList();
             }
         }
         /// <summary>
@@ -31,9 +30,8 @@ namespace Warehouse.DAL.Report
             {
                 ReportDal service = new ReportDal();
                 string strSql = service.AfterCapacitySql();
-                var rlist = db.DynamicListFromSql(strSql, null).ToList();
 
-                return rlist;
+                return db.DynamicListFromSql(strSql, null).ToList();
             }
         }
     }

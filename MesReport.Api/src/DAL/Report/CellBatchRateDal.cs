@@ -16,9 +16,8 @@ namespace Warehouse.DAL.Report
             {
                 ReportDal service = new ReportDal();
                 string strSql = service.CellBatchRateSql(sale_order, workorder,area_code);
-                var rlist = db.DynamicListFromSql(strSql, null).ToList();
 
-                return rlist;
+                return db.DynamicListFromSql(strSql, null).ToList();
             }
         }
     }

@@ -66,9 +66,8 @@ namespace Warehouse.DAL.Report
 					left join (select count(serial_nbr) count, pallet_nbr from mes_main.dbo.assembly_status group by pallet_nbr) J
 					on E.plateno = J.pallet_nbr
                     where 1 = 1 {strWhere}";
-                var rlist = db.DynamicListFromSql(strSql, null).ToList();
 
-                return rlist;
+                return db.DynamicListFromSql(strSql, null).ToList();
             }
         }
 

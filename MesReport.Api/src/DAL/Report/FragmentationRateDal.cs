@@ -21,8 +21,7 @@ namespace Warehouse.DAL.Report
             {
                 SelvaNor.DAL.ReportDal bll = new SelvaNor.DAL.ReportDal(); string sqlSrt = bll.FragmentationSql(machine, workshop, bt, et);
 
-                var list = entities.DynamicListFromSql(sqlSrt).ToList();
-                return list;
+                return entities.DynamicListFromSql(sqlSrt).ToList();
 
             }
         }

@@ -34,8 +34,7 @@ namespace Warehouse.DAL.Report
             {
                 SelvaNor.DAL.ReportDal dal = new SelvaNor.DAL.ReportDal();
                 string sql = dal.GetDefectPositions(search);
-                var temp = db.DynamicListFromSql(sql).Select(x => ((dynamic)x).defect_position).OfType<string>().ToList();
-                return temp;
+                return db.DynamicListFromSql(sql).Select(x => ((dynamic)x).defect_position).OfType<string>().ToList();
             }
         }
 

@@ -70,8 +70,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.OutReportSql(palletnbr, inboundDate, outboundDate);
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
 
@@ -81,8 +80,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.InStockSql(palletnbr, inboundDate, outboundDate);
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
 
@@ -92,8 +90,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.ComponentTrackingStockSql(inboundDate, outboundDate, workorder, saleorder);
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
 
@@ -225,8 +222,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
 
             using (mesModel db = new mesModel())
             {
-                var qry = db.DynamicListFromSql(qrySql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(qrySql, null).ToList();
             }
         }
 
@@ -245,8 +241,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.WarehouseInSql(workorder,sourcedesc, palletno, inboundDate, outboundDate);
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
 
@@ -296,8 +291,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
                 Sql += @"
                         GROUP BY C.pallet_nbr,C.workorder,C.power_grade, C.current_grade, C.final_grade
 					    ORDER BY C.pallet_nbr";
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
         /// <summary>
@@ -313,8 +307,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.WarehouseOutSql(palletnbr, inboundDate, outboundDate);
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
 
@@ -331,8 +324,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.WarehouseOutSqlZR(palletnbr, inboundDate, outboundDate);
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
         /// <summary>
@@ -429,8 +421,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.PalletNoToSerialSql(palletno);
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
         /// <summary>
@@ -444,8 +435,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.PalletNoToSerialSqlHP(palletno, finalgrade, powergrade, currentgrade, cellcolor);
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
         /// <summary>
@@ -458,8 +448,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.GearTypeSql();
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
 
@@ -473,8 +462,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.DataSummarySql(model);
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
 
@@ -484,8 +472,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.DataGroupTypeSql(model);
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
 
@@ -502,8 +489,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.PackCapacitySql(workshop, workorder,saleorder );
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
 
@@ -513,8 +499,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
             {
                 ReportDal ReportDal = new ReportDal();
                 var Sql = ReportDal.PackCapacitySql(workshop, workorder, saleorder);
-                var qry = db.DynamicListFromSql(Sql, null).ToList();
-                return qry;
+                return db.DynamicListFromSql(Sql, null).ToList();
             }
         }
     }

@@ -44,8 +44,7 @@ namespace Warehouse.DAL.Report
                     sql = dal.PopoutDataSql(workshop, workorder, field);
                 }
 
-                var dynamiclist = mesModel.DynamicListFromSql(sql).ToList();
-                return dynamiclist;
+                return mesModel.DynamicListFromSql(sql).ToList();
             }
         }
 
@@ -56,8 +55,7 @@ namespace Warehouse.DAL.Report
                 var sql = string.Empty;
                 SelvaNor.DAL.ReportDal dal = new SelvaNor.DAL.ReportDal();
                 sql = dal.ProduincSql(workshop, workorder, saleorder, station, bt, et, field);
-                var dynamiclist = mesModel.DynamicListFromSql(sql).ToList();
-                return dynamiclist;
+                return mesModel.DynamicListFromSql(sql).ToList();
             }
         }
 
@@ -68,8 +66,7 @@ namespace Warehouse.DAL.Report
                 var sql = string.Empty;
                 SelvaNor.DAL.ReportDal dal = new SelvaNor.DAL.ReportDal();
                 sql = dal.ProduincSqlnew(workshop, workorder, saleorder, station, bt, et, field, worktime, workclass);
-                var dynamiclist = mesModel.DynamicListFromSql(sql).ToList();
-                return dynamiclist;
+                return mesModel.DynamicListFromSql(sql).ToList();
             }
         }
 
@@ -153,8 +150,7 @@ namespace Warehouse.DAL.Report
                 var sql = string.Empty;
                 SelvaNor.DAL.ReportDal dal = new SelvaNor.DAL.ReportDal();
                 sql = dal.ProduincSql2(workshop, workorder, saleorder, station, wksid, bt, et, field);
-                var dynamiclist = mesModel.DynamicListFromSql(sql).ToList();
-                return dynamiclist;
+                return mesModel.DynamicListFromSql(sql).ToList();
             }
         }
 
@@ -165,8 +161,7 @@ namespace Warehouse.DAL.Report
                 var sql = string.Empty;
                 SelvaNor.DAL.ReportDal dal = new SelvaNor.DAL.ReportDal();
                 sql = dal.ProduincSql2new(workshop, workorder, saleorder, station, wksid, bt, et, field,worktime,workclass);
-                var dynamiclist = mesModel.DynamicListFromSql(sql).ToList();
-                return dynamiclist;
+                return mesModel.DynamicListFromSql(sql).ToList();
             }
         }
 

@@ -20,8 +20,7 @@ namespace Warehouse.DAL.Report
 
                 SelvaNor.DAL.ReportDal bll = new SelvaNor.DAL.ReportDal(); string sqlSrt = bll.VelriBexSql(bt, et, PalletLot);
 
-                var list = entities.DynamicListFromSql(sqlSrt).ToList();
-                return list;
+                return entities.DynamicListFromSql(sqlSrt).ToList();
             }
         }
         #endregion
@@ -39,8 +38,7 @@ namespace Warehouse.DAL.Report
 
                 sqlSrt += string.IsNullOrEmpty(workshop) ? " ,@p_workshop=N''" : " ,@p_workshop=N'" + SqlEscape(workshop) + "'";
 
-                var list = entities.DynamicListFromSql(sqlSrt).ToList();
-                return list;
+                return entities.DynamicListFromSql(sqlSrt).ToList();
             }
         }
         #endregion

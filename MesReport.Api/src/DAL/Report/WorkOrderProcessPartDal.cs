@@ -85,8 +85,7 @@ namespace Warehouse.DAL.Report
 				    "		--where ZZZD in ('M10','M15','N30','M45','N50')\r\n" +
 				    "		group by area_code,workorder  \r\n" +
 				    "		ORDER BY workorder\r\n";
-                var list = entities.DynamicListFromSql(result, null).ToList();
-                return list;
+                return entities.DynamicListFromSql(result, null).ToList();
             }
         }
         }

@@ -386,8 +386,7 @@ select a.dates,a.shift,a.times,b.suppliers
  on a.dates = g.dates and a.times = g.times
  ", times, strSql, s_time, e_time, times2, dt_time);
 
-                var listdata = db.DynamicListFromSql(sql).ToList<object>();
-                return listdata;
+                return db.DynamicListFromSql(sql).ToList<object>();
             }
         }
     }

@@ -213,9 +213,8 @@ left join tlocationcondition c on c.storagelocationid = a.id and c.status='Y'";
                 // The left join keeps pallets with no check record; checkstatus is then null.
                 var sql = @"select a.pallet_nbr as pallet,a.check_nbr as checknbr,b.check_status as checkstatus from mes_main.dbo.pack_pallets a left join mes_main.dbo.pallets_check b on  a.check_nbr = b.check_nbr where a.pallet_nbr=@pallet and exists(select * from  wh.dbo.tqcisenable a where a.isenable='Y') ";
 
-                var result = Context.DynamicListFromSql(sql, new Dictionary<string,object>() { { "pallet", Pallet } }).FirstOrDefault();
 
-                return result;
+                return Context.DynamicListFromSql(sql, new Dictionary<string,object>() { { "pallet", Pallet } }).FirstOrDefault();
 
             }
         }
@@ -227,9 +226,8 @@ left join tlocationcondition c on c.storagelocationid = a.id and c.status='Y'";
                 var sql = @"select * from [wh].[dbo].[tcontainer] where containerno = @containerno";
 
                 // A null container number is sent as an empty string rather than as null.
-                var result = Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "containerno", Containerno ?? "" } }).ToList<dynamic>();
 
-                return result;
+                return Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "containerno", Containerno ?? "" } }).ToList<dynamic>();
 
             }
         }
@@ -241,9 +239,8 @@ left join tlocationcondition c on c.storagelocationid = a.id and c.status='Y'";
                 // A null oba_spot_check is returned as an empty string.
                 var sql = @"select pallet_nbr,isnull(oba_spot_check,'') oba_spot_check from [mes_main].[dbo].[pack_pallets] where pallet_nbr = @palletno";
 
-                var result = Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "palletno", Palletno ?? "" } }).ToList<dynamic>();
 
-                return result;
+                return Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "palletno", Palletno ?? "" } }).ToList<dynamic>();
 
             }
         }
@@ -255,9 +252,8 @@ left join tlocationcondition c on c.storagelocationid = a.id and c.status='Y'";
             {
                 var sql = @"select serial_nbr,final_grade from [mes_main].[dbo].[assembly_status] where pallet_nbr = @palletno";
 
-                var result = Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "palletno", Palletno ?? "" } }).ToList<dynamic>();
 
-                return result;
+                return Context.DynamicListFromSql(sql, new Dictionary<string, object>() { { "palletno", Palletno ?? "" } }).ToList<dynamic>();
 
             }
         }

@@ -75,8 +75,7 @@ namespace Warehouse.DAL.WOFinsihStatus
                 {
                     sql += " ,@bt=N'',@et=N''";
                 }
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -102,8 +101,7 @@ namespace Warehouse.DAL.WOFinsihStatus
                     sql += " and b.customer = '" + EscapeSql(customer) + "'";
                 }
 
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -130,8 +128,7 @@ namespace Warehouse.DAL.WOFinsihStatus
                     sql += " and b.customer = '" + EscapeSql(customer) + "'";
                 }
 
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -149,8 +146,7 @@ namespace Warehouse.DAL.WOFinsihStatus
                 WHERE wo_status = 'O'
                 ";
 
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -273,8 +269,7 @@ namespace Warehouse.DAL.WOFinsihStatus
                              "where 1=1 " + conditionForWo + "\r\n" +
                              "group by a.workorder) f on f.workorder = a.workorder";
 
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -291,8 +286,7 @@ namespace Warehouse.DAL.WOFinsihStatus
             {
                 string sql = " select final_grade, COUNT(1) gradeCount from mes_main.dbo.assembly_status where workorder = '" + EscapeSql(workOrder) + "' and ISNULL(el_grade, '')  <> ''  ";
                 sql += " Group by final_grade";
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -306,8 +300,7 @@ namespace Warehouse.DAL.WOFinsihStatus
                     sql += " and pack_date >= '" + EscapeSql(bt) + "' and pack_date < '" + EscapeSql(et) + "' ";
                 }
 
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -320,8 +313,7 @@ namespace Warehouse.DAL.WOFinsihStatus
             using (var model = new mesModel())
             {
                 string sql = "select * from mes_main.dbo.df_lines where active_flag = 1";
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -334,8 +326,7 @@ namespace Warehouse.DAL.WOFinsihStatus
             using (var model = new mesModel())
             {
                 string sql = "select * from mes_level2_iface.dbo.separator_lines where active_flag = 1";
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -440,8 +431,7 @@ order by h.create_date desc";
                 {
                     sql += " and a.pallet_nbr in ('" + EscapeSqlList(palletNbr) + "')";
                 }
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -485,8 +475,7 @@ order by h.create_date desc";
                 group by a.workorder, a.part_type, c.descriptions, d.descriptions, a.part_nbr
                 order by a.workorder, a.part_type, c.descriptions, d.descriptions, a.part_nbr";
 
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -530,8 +519,7 @@ order by h.create_date desc";
                     sql += " and orig.part_nbr = '" + EscapeSql(PartNbr) + "'";
                 }
 
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -579,8 +567,7 @@ order by h.create_date desc";
                     sql += " and a.create_date <= '" + EscapeSql(endTime) + "'";
                 }
 
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -597,8 +584,7 @@ order by h.create_date desc";
                 string sql = "\tselect    vi.operator, vi.wks_visit_date visitTime,b.wks_desc visitwks, b.process_code  from  mes_main.dbo.trace_workstation_visit vi \r\n" +
                     "\t\t\t\tinner join mes_main.dbo.config_workstation b \ton vi.wks_id = b.wks_id and (b.process_code = 'M10' or b.process_code = 'M15' or b.process_code = 'N30' or b.process_code = 'M45' or b.process_code = 'N60'  ) where vi.serial_nbr='" + EscapeSql(serialNbr) + @"' ORDER BY vi.wks_visit_date DESC ";
 
-                var result = model.SqlQuery<WksInfoDto>(sql, null).ToList();
-                return result;
+                return model.SqlQuery<WksInfoDto>(sql, null).ToList();
             }
         }
 
@@ -615,8 +601,7 @@ order by h.create_date desc";
                 string sql = "select hjopter.username, hjopter.nickname ,hjshift.descriptions shiftdesc from mes_auth.dbo.df_user hjopter \r\n" +
                     " \t\t\t\tleft join [mes_main].[dbo].[df_shift_type] hjshift on hjshift.shift_type = hjopter.shift_code  ";
 
-                var result = model.SqlQuery<UserInfo>(sql, null).ToList();
-                return result;
+                return model.SqlQuery<UserInfo>(sql, null).ToList();
             }
         }
 
@@ -730,8 +715,7 @@ where 1=1
 
                 sql += "order by a.pallet_nbr, b.pack_date desc";
 
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -804,8 +788,7 @@ where 1=1
 
                 sql += " order by a.pallet_nbr, b.pack_date desc";
 
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
 
@@ -838,8 +821,7 @@ where 1=1
                     sql += " and b.process_code = '" + EscapeSql(station) + "' ";
                 }
 
-                var result = model.DynamicListFromSql(sql, null).ToList();
-                return result;
+                return model.DynamicListFromSql(sql, null).ToList();
             }
         }
     }

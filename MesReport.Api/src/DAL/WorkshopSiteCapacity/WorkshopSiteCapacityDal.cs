@@ -70,8 +70,7 @@ namespace Warehouse.DAL.WorkshopSiteCapacity
                 StringBuilder sb = new StringBuilder();
                 sb.Append("select descriptions from mes_main.dbo.df_lines");
                 var pg = db.DynamicListFromSql(sb.ToString());
-                DataTable dt = (DataTable)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(pg), typeof(DataTable));
-                return dt;
+                return (DataTable)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(pg), typeof(DataTable));
             }
         }
 

@@ -44,7 +44,7 @@ namespace Warehouse.DAL.Config.WorkOrder
         {
             using (var context = new mesModel())
             {
-                var q = context.wo_mfg.Where(a => a.workorder == WO.workorder).Update(a => new wo_mfg
+                return context.wo_mfg.Where(a => a.workorder == WO.workorder).Update(a => new wo_mfg
                 {
                     plan_qty = WO.planQty,
                     target_qty = WO.workorderQty,
@@ -52,7 +52,6 @@ namespace Warehouse.DAL.Config.WorkOrder
                     customer = WO.customer,
                     power_grade_group_id = WO.powerRule
                 });
-                return q;
             }        
         }
 

@@ -103,8 +103,7 @@ namespace Warehouse.DAL.Report.ComponentStopDetailsDal
             {
                 var sql = $@"select * from [dbo].[FTPSetting] ";
 
-                var result = db.DynamicListFromSql(sql).ToList();
-                return result;
+                return db.DynamicListFromSql(sql).ToList();
             }
 
         }

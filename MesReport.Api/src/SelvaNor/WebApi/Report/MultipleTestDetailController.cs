@@ -28,8 +28,7 @@ namespace SelvaNor.WebApi.Report
             // The dynamic body goes straight to the data layer, and its result is serialized
             // unchanged. Unlike QueryDataNew, this endpoint does no row reshaping and no "-"
             // substitution.
-            var result = Json(multipletest.QueryStockInfoByPallet(para));
-            return result;
+            return Json(multipletest.QueryStockInfoByPallet(para));
         }
         /// <summary>
         /// 查询数据
