@@ -57,7 +57,7 @@ where 1=1" + where + " group by s.workorder, s.process_code", ps);
                     foreach (dynamic process in processes)
                     {
                         string code = Convert.ToString(process.process_code);
-                        order[code] = counts.Where(x => (string)Convert.ToString(((dynamic)x).workorder) == (string)Convert.ToString(order["workorder"]) && (string)Convert.ToString(((dynamic)x).process_code) == code).Sum(x => Convert.ToInt64(((dynamic)x).qty));
+                        order[code] = counts.Where(x => (string)Convert.ToString(((dynamic)x).workorder) == Convert.ToString(order["workorder"]) && (string)Convert.ToString(((dynamic)x).process_code) == code).Sum(x => Convert.ToInt64(((dynamic)x).qty));
                     }
                 }
                 return new OrderResponse { colume = colume, data = orders };
