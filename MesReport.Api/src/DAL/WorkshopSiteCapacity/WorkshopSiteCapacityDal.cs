@@ -201,7 +201,7 @@ namespace Warehouse.DAL.WorkshopSiteCapacity
                     sqlDate += "and o.pack_date < '" + SqlText(Convert.ToString(endday)) + "'";
                     strWhere += "and o.create_date >= '" + SqlText(Convert.ToString(beginday)) + "'";
                     strWhere += "and o.create_date < '" + SqlText(Convert.ToString(endday)) + "'";
-                    beginTime = (int)(DateTime.Parse(beginday.ToString()).Hour * 60) + DateTime.Parse(beginday.ToString()).Minute;
+                    beginTime = DateTime.Parse(beginday.ToString()).Hour * 60 + DateTime.Parse(beginday.ToString()).Minute;
                 }
                 if (!string.IsNullOrEmpty(para.Interval.ToString()))
                 {
@@ -536,7 +536,7 @@ namespace Warehouse.DAL.WorkshopSiteCapacity
                     sqlWhere += "and o.wks_visit_date <= '" + SqlText(Convert.ToString(endday)) + "'";
                     sqlDate += "and o.pack_date >= '" + SqlText(Convert.ToString(beginday)) + "'";
                     sqlDate += "and o.pack_date <= '" + SqlText(Convert.ToString(endday)) + "'";
-                    beginTime = (int)(DateTime.Parse(beginday.ToString()).Hour * 60) + DateTime.Parse(beginday.ToString()).Minute;
+                    beginTime = DateTime.Parse(beginday.ToString()).Hour * 60 + DateTime.Parse(beginday.ToString()).Minute;
                 }
                 if (!string.IsNullOrEmpty(para.Interval.ToString()))
                 {
