@@ -470,7 +470,7 @@ namespace One.MesGroup.Web
         [Caption("获取 MES 的系统配置参数", null, null)]
         public void MesSystemVariables()
         {
-            Checked(cr);
+            Checked(DoMesSystemVariables);
         }
 
         public void GetSecurityCode()
@@ -584,13 +584,13 @@ namespace One.MesGroup.Web
         [Caption("列出厂区")]
         public void ListFactory()
         {
-            Checked(cu);
+            Checked(DoListFactory);
         }
 
         [Caption("添加发货计划")]
         public string VelvetorAddDeliveryPlan()
         {
-            return Checked(cv);
+            return Checked(DoVelvetorAddDeliveryPlan);
         }
 
         [Caption("获取发货计划")]
@@ -608,7 +608,7 @@ namespace One.MesGroup.Web
         [Caption("删除发货计划")]
         public string VelvetorDeleteDeliveryPlan()
         {
-            return Checked(cw);
+            return Checked(DoVelvetorDeleteDeliveryPlan);
         }
 
         ////////////////////////////////////////////////////////////////////////
@@ -725,12 +725,12 @@ namespace One.MesGroup.Web
 
         public string AddStockAndLocation()
         {
-            return Checked(cx);
+            return Checked(DoAddStockAndLocation);
         }
 
         public string DeleteStockOrLocation()
         {
-            return Checked(cy);
+            return Checked(DoDeleteStockOrLocation);
         }
 
         ///////////////////////////////////////
@@ -739,31 +739,31 @@ namespace One.MesGroup.Web
         [Caption("获取wms供应商")]
         public string GetWmsSupplierList()
         {
-            return Checked(cz);
+            return Checked(DoGetWmsSupplierList);
         }
 
         [Caption("删除供应商")]
         public string DeleteWmsSupplier()
         {
-            return Checked(da);
+            return Checked(DoDeleteWmsSupplier);
         }
 
         [Caption("获取供应商详情")]
         public string GetWmsSupplierDetail()
         {
-            return Checked(db);
+            return Checked(DoGetWmsSupplierDetail);
         }
 
         [Caption("新增供应商")]
         public string AddWmsSupplier()
         {
-            return Checked(dc);
+            return Checked(DoAddWmsSupplier);
         }
 
         [Caption("修改供应商")]
         public string UpdateWmsSupplier()
         {
-            return Checked(dd);
+            return Checked(DoUpdateWmsSupplier);
         }
 
         ///////////////////////////////////////
@@ -772,31 +772,31 @@ namespace One.MesGroup.Web
         [Caption("获取客户列表")]
         public string GetWmsCustomerList()
         {
-            return Checked(de);
+            return Checked(DoGetWmsCustomerList);
         }
 
         [Caption("新增客户")]
         public string AddWmsCustomer()
         {
-            return Checked(df);
+            return Checked(DoAddWmsCustomer);
         }
 
         [Caption("修改客户")]
         public string UpdateWmsCustomer()
         {
-            return Checked(dg);
+            return Checked(DoUpdateWmsCustomer);
         }
 
         [Caption("获取客户详情")]
         public string GetWmsCustomerDetail()
         {
-            return Checked(dh);
+            return Checked(DoGetWmsCustomerDetail);
         }
 
         [Caption("删除客户")]
         public string DeleteWmsCustomer()
         {
-            return Checked(di);
+            return Checked(DoDeleteWmsCustomer);
         }
 
         ///////////////////////////////////////
@@ -805,31 +805,31 @@ namespace One.MesGroup.Web
         [Caption("员工列表")]
         public string GetWmsUserList()
         {
-            return Checked(dj);
+            return Checked(DoGetWmsUserList);
         }
 
         [Caption("员工详情")]
         public string GetWmsUserDetail()
         {
-            return Checked(dk);
+            return Checked(DoGetWmsUserDetail);
         }
 
         [Caption("新增员工")]
         public string AddWmsUser()
         {
-            return Checked(dl);
+            return Checked(DoAddWmsUser);
         }
 
         [Caption("修改员工")]
         public string UpdateWmsUser()
         {
-            return Checked(dm);
+            return Checked(DoUpdateWmsUser);
         }
 
         [Caption("删除员工")]
         public string DeleteWmsUser()
         {
-            return Checked(dn);
+            return Checked(DoDeleteWmsUser);
         }
 
         ///////////////////////////////////////
@@ -838,37 +838,37 @@ namespace One.MesGroup.Web
         [Caption("查询部门列表")]
         public string GetWmsDepartmentList()
         {
-            return Checked(dp);
+            return Checked(DoGetWmsDepartmentList);
         }
 
         [Caption("获取部门详情")]
         public string GetWmsDepartmentDetail()
         {
-            return Checked(dq);
+            return Checked(DoGetWmsDepartmentDetail);
         }
 
         [Caption("新增部门")]
         public string AddWmsDepartment()
         {
-            return Checked(dr);
+            return Checked(DoAddWmsDepartment);
         }
 
         [Caption("修改部门")]
         public string UpdateWmsDepartment()
         {
-            return Checked(ds);
+            return Checked(DoUpdateWmsDepartment);
         }
 
         [Caption("删除部门")]
         public string DeleteWmsDepartment()
         {
-            return Checked(dt);
+            return Checked(DoDeleteWmsDepartment);
         }
 
         [Caption("获取部门下员工信息")]
         public string GetWmsDepartmentWithUser()
         {
-            return Checked(du);
+            return Checked(DoGetWmsDepartmentWithUser);
         }
 
         ///////////////////////////////////////
@@ -877,19 +877,19 @@ namespace One.MesGroup.Web
         [Caption("保存原料、成品到货通知单，documentNo为唯一数据，已存在不处理")]
         public string AddPurChaseOrder()
         {
-            return Checked(dv);
+            return Checked(DoAddPurChaseOrder);
         }
 
         [Caption("更新原料、成品到货通知单（明细行不存在新增；明细行存在数量增多的更新）")]
         public string UpdatePurChaseOrder()
         {
-            return Checked(dw);
+            return Checked(DoUpdatePurChaseOrder);
         }
 
         [Caption("删除原料、成品到货通知单，documentNo为唯一数据")]
         public string DeletePurChaseOrder()
         {
-            return Checked(dx);
+            return Checked(DoDeletePurChaseOrder);
         }
 
         ///////////////////////////////////////
@@ -898,25 +898,25 @@ namespace One.MesGroup.Web
         [Caption("下发发货通知单")]
         public string AddDeliveryPlan()
         {
-            return Checked(dy);
+            return Checked(DoAddDeliveryPlan);
         }
 
         [Caption("更新发货通知单（明细行不存在新增；明细行存在未操作可更新，关联数据后不可更新）")]
         public string UpdateDeliveryPlan()
         {
-            return Checked(dz);
+            return Checked(DoUpdateDeliveryPlan);
         }
 
         [Caption("删除发货通知单")]
         public string DeleteDeliveryPlan()
         {
-            return Checked(ea);
+            return Checked(DoDeleteDeliveryPlan);
         }
 
         [Caption("更新发货通知单发货状态（ERP_status）")]
         public string UpdateDeliveryPlanErpStatus()
         {
-            return Checked(eb);
+            return Checked(DoUpdateDeliveryPlanErpStatus);
         }
 
         ///////////////////////////////////////
@@ -925,7 +925,7 @@ namespace One.MesGroup.Web
         [Caption("成品返工领用出库")]
         public string AddReworkAccept()
         {
-            return Checked(ec);
+            return Checked(DoAddReworkAccept);
         }
 
         ///////////////////////////////////////
@@ -934,38 +934,38 @@ namespace One.MesGroup.Web
         [Caption("原料仓发货通知单")]
         public string AddMaterialDeliveryPlan()
         {
-            return Checked(ed);
+            return Checked(DoAddMaterialDeliveryPlan);
         }
 
         [Caption("原料仓发货通知单更新")]
         public string UpdateMaterialDeliveryPlan()
         {
-            return Checked(ee);
+            return Checked(DoUpdateMaterialDeliveryPlan);
         }
 
         [Caption("删除原料仓发货通知单")]
         public string DeleteMaterialDeliveryPlan()
         {
-            return Checked(ef);
+            return Checked(DoDeleteMaterialDeliveryPlan);
         }
 
         [Caption("保存委外用料清单数据，委外订单编号为唯一值，已存在不处理")]
         public string AddListOfOutsourcedMaterials()
         {
-            return Checked(eg);
+            return Checked(DoAddListOfOutsourcedMaterials);
         }
 
 
         [Caption("保存分布式调拨申请数据，单据编号为唯一值，已存在不处理")]
         public string AddDistributedAllocation()
         {
-            return Checked(eh);
+            return Checked(DoAddDistributedAllocation);
         }
 
         [Caption("保存分布式调拨申请数据，单据编号为唯一值，已存在不处理")]
         public string SyveLixAddDistributedAllocationCellWms()
         {
-            return Checked(ei);
+            return Checked(DoSyveLixAddDistributedAllocationCellWms);
         }
 
         /*****子批*****/
@@ -1025,13 +1025,13 @@ namespace One.MesGroup.Web
         #region 业务实现
 
         // 获取系统配置参数。
-        private void cr(App app)
+        private void DoMesSystemVariables(App app)
         {
-            Checked(cs);
+            Checked(ReadMesSystemVariables);
         }
 
         // 获取系统配置参数。
-        private void cs(App app)
+        private void ReadMesSystemVariables(App app)
         {
             var factory = poly.GetFactory(profile);
             if (factory == null) throw new Exception($"厂区【{profile}】不存在。");
@@ -1050,7 +1050,7 @@ namespace One.MesGroup.Web
         }
 
         // 获取认证信息。
-        private void ct(App app)
+        private void DoChecked(App app)
         {
             var result = new Json();
             result.SetProperty("clock", DateTime.Now.Lucid());
@@ -1067,7 +1067,7 @@ namespace One.MesGroup.Web
         }
 
         // 获取厂区列表。
-        private void cu(App app)
+        private void DoListFactory(App app)
         {
             // + 获取参数。
             var factories = poly.ListFactory();
@@ -1083,7 +1083,7 @@ namespace One.MesGroup.Web
         }
 
         // 添加发货计划。
-        private string cv(App app)
+        private string DoVelvetorAddDeliveryPlan(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1108,7 +1108,7 @@ namespace One.MesGroup.Web
 
         //******删除发货计划******//
         // 删除发货计划。
-        private string cw(App app)
+        private string DoVelvetorDeleteDeliveryPlan(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1138,35 +1138,35 @@ namespace One.MesGroup.Web
         }
 
         // 添加电池片库存。
-        private string cx(App app)
+        private string DoAddStockAndLocation(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
                 return "未指定有效的厂区。";
-            using (var englishT = new WMS(factory, poly.WhDB(factory.Profile)))
+            using (var wms = new WMS(factory, poly.WhDB(factory.Profile)))
             {
                 var req = Request.Data.Object<StockInfoRequest>();
-                englishT.AddStockAndLocation(req);
+                wms.AddStockAndLocation(req);
                 return null;
             }
         }
 
         // 删除库位和暂存位
-        private string cy(App app)
+        private string DoDeleteStockOrLocation(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
                 return "未指定有效的厂区。";
-            using (var englishT = new WMS(factory, poly.WhDB(factory.Profile)))
+            using (var wms = new WMS(factory, poly.WhDB(factory.Profile)))
             {
                 var req = Request.Data.Object<StockDeleteInfo>();
-                englishT.DeleteStockOrLocation(req);
+                wms.DeleteStockOrLocation(req);
                 return null;
             }
         }
 
         //////////////////////供应商
-        private string cz(App app)
+        private string DoGetWmsSupplierList(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1184,7 +1184,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string da(App app)
+        private string DoDeleteWmsSupplier(App app)
         {
             // 检查请求参数。
 
@@ -1200,7 +1200,7 @@ namespace One.MesGroup.Web
             return open.DeleteWmsSupplier(req);
         }
 
-        private string db(App app)
+        private string DoGetWmsSupplierDetail(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1217,7 +1217,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string dc(App app)
+        private string DoAddWmsSupplier(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1235,7 +1235,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string dd(App app)
+        private string DoUpdateWmsSupplier(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1256,7 +1256,7 @@ namespace One.MesGroup.Web
         ////////            客户         ////////
         ///////////////////////////////////////
 
-        private string de(App app)
+        private string DoGetWmsCustomerList(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1272,7 +1272,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string df(App app)
+        private string DoAddWmsCustomer(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1289,7 +1289,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string dg(App app)
+        private string DoUpdateWmsCustomer(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1306,7 +1306,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string dh(App app)
+        private string DoGetWmsCustomerDetail(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1323,7 +1323,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string di(App app)
+        private string DoDeleteWmsCustomer(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1341,7 +1341,7 @@ namespace One.MesGroup.Web
         ///////////////////////////////////////
         ////////            员工         ////////
         ///////////////////////////////////////
-        private string dj(App app)
+        private string DoGetWmsUserList(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1357,7 +1357,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string dk(App app)
+        private string DoGetWmsUserDetail(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1374,7 +1374,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string dl(App app)
+        private string DoAddWmsUser(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1389,7 +1389,7 @@ namespace One.MesGroup.Web
             return open.AddWmsUser(availableParm, Request.Parameter("profile"));
         }
 
-        private string dm(App app)
+        private string DoUpdateWmsUser(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1404,7 +1404,7 @@ namespace One.MesGroup.Web
             return open.UpdateWmsUser(availableParm, Request.Parameter("profile"));
         }
 
-        private string dn(App app)
+        private string DoDeleteWmsUser(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1422,7 +1422,7 @@ namespace One.MesGroup.Web
         ///////////////////////////////////////
         ////////            部门         ////////
         ///////////////////////////////////////
-        private string dp(App app)
+        private string DoGetWmsDepartmentList(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1438,7 +1438,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string dq(App app)
+        private string DoGetWmsDepartmentDetail(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1455,7 +1455,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string dr(App app)
+        private string DoAddWmsDepartment(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1472,7 +1472,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string ds(App app)
+        private string DoUpdateWmsDepartment(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1489,7 +1489,7 @@ namespace One.MesGroup.Web
             return null;
         }
 
-        private string dt(App app)
+        private string DoDeleteWmsDepartment(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1504,7 +1504,7 @@ namespace One.MesGroup.Web
             return open.DeleteWmsDepartment(availableParm);
         }
 
-        private string du(App app)
+        private string DoGetWmsDepartmentWithUser(App app)
         {
             // 检查请求参数。
             if (Request.Method != Apewer.Network.HttpMethod.POST)
@@ -1525,19 +1525,19 @@ namespace One.MesGroup.Web
         ///////////////////////////////////////
         ////////         收货        ////////
         ///////////////////////////////////////
-        private string dv(App app)
+        private string DoAddPurChaseOrder(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
                 return "未指定有效的厂区。";
-            using (var englishT = new WMS(factory, poly.WhDB(factory.Profile)))
+            using (var wms = new WMS(factory, poly.WhDB(factory.Profile)))
             {
                 var req = Request.Data.Object<AddPurchaseOrderRequest>();
-                return englishT.AddPurChaseOrder(req);
+                return wms.AddPurChaseOrder(req);
             }
         }
 
-        private string dw(App app)
+        private string DoUpdatePurChaseOrder(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
@@ -1550,46 +1550,46 @@ namespace One.MesGroup.Web
             }
         }
 
-        private string dx(App app)
+        private string DoDeletePurChaseOrder(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
                 return "未指定有效的厂区。";
-            using (var englishT = new WMS(factory, poly.WhDB(factory.Profile)))
+            using (var wms = new WMS(factory, poly.WhDB(factory.Profile)))
             {
                 var req = Request.Data.Object<DeletePurchaseOrderRequest>();
-                return englishT.DeletePurChaseOrder(req);
+                return wms.DeletePurChaseOrder(req);
             }
         }
 
         ///////////////////////////////////////
         ////////         新增发货        ////////
         ///////////////////////////////////////
-        private string dy(App app)
+        private string DoAddDeliveryPlan(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
                 return "未指定有效的厂区。";
-            using (var englishT = new WMS(factory, poly.WhDB(factory.Profile)))
+            using (var wms = new WMS(factory, poly.WhDB(factory.Profile)))
             {
                 var req = Request.Data.Object<Open.Models.DeliveryOrder.Request>();
-                return englishT.AddDeliveryPlan(req);
+                return wms.AddDeliveryPlan(req);
             }
         }
 
-        private string dz(App app)
+        private string DoUpdateDeliveryPlan(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
                 return "未指定有效的厂区。";
-            using (var englishT = new WMS(factory, poly.WhDB(factory.Profile)))
+            using (var wms = new WMS(factory, poly.WhDB(factory.Profile)))
             {
                 var req = Request.Data.Object<Open.Models.DeliveryOrder.Request>();
-                return englishT.UpdateDeliveryPlan(req);
+                return wms.UpdateDeliveryPlan(req);
             }
         }
 
-        private string ea(App app)
+        private string DoDeleteDeliveryPlan(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
@@ -1600,13 +1600,13 @@ namespace One.MesGroup.Web
             {
                 return "未传递需要删除的通知单单号数据。";
             }
-            using (var englishT = new WMS(factory, poly.WhDB(factory.Profile)))
+            using (var wms = new WMS(factory, poly.WhDB(factory.Profile)))
             {
-                return englishT.DeleteDeliveryPlan(ordNo);
+                return wms.DeleteDeliveryPlan(ordNo);
             }
         }
 
-        private string eb(App app)
+        private string DoUpdateDeliveryPlanErpStatus(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
@@ -1623,39 +1623,39 @@ namespace One.MesGroup.Web
             {
                 return "未传递状态信息。";
             }
-            using (var englishT = new WMS(factory, poly.WhDB(factory.Profile)))
+            using (var wms = new WMS(factory, poly.WhDB(factory.Profile)))
             {
                 var req = Request.Data.Object<Open.Models.DeliveryOrder.Request>();
-                return englishT.UpdateDeliveryPlanErpStatus(ordNo, status);
+                return wms.UpdateDeliveryPlanErpStatus(ordNo, status);
             }
         }
 
         //***********新增返工***********//
-        private string ec(App app)
+        private string DoAddReworkAccept(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
                 return "未指定有效的厂区。";
-            using (var englishT = new WMS(factory, poly.WhDB(factory.Profile)))
+            using (var wms = new WMS(factory, poly.WhDB(factory.Profile)))
             {
                 var req = Request.Data.Object<Open.Models.ReworkAccept.Request>();
-                return englishT.AddReworkAccept(req);
+                return wms.AddReworkAccept(req);
             }
         }
 
-        private string ed(App app)
+        private string DoAddMaterialDeliveryPlan(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
                 return "未指定有效的厂区。";
-            using (var englishT = new WMS(factory, poly.WhDB(factory.Profile)))
+            using (var wms = new WMS(factory, poly.WhDB(factory.Profile)))
             {
                 var req = Request.Data.Object<AddMaterialDeliveryPlanRequest>();
-                return englishT.AddMaterialDeliveryPlan(req);
+                return wms.AddMaterialDeliveryPlan(req);
             }
         }
 
-        private string ee(App app)
+        private string DoUpdateMaterialDeliveryPlan(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
@@ -1667,7 +1667,7 @@ namespace One.MesGroup.Web
             }
         }
 
-        private string ef(App app)
+        private string DoDeleteMaterialDeliveryPlan(App app)
         {
             var factory = poly.GetFactory(Request.Parameter("profile"));
             if (!factory)
@@ -1684,7 +1684,7 @@ namespace One.MesGroup.Web
         }
 
         // 保存委外用料清单
-        private string eg(App app)
+        private string DoAddListOfOutsourcedMaterials(App app)
         {
             var profile = Request.Parameter("profile");
             if (profile.IsNull() || profile.IsEmpty())
@@ -1704,7 +1704,7 @@ namespace One.MesGroup.Web
             }
         }
 
-        private string eh(App app)
+        private string DoAddDistributedAllocation(App app)
         {
             if (Request.Parameter("profile").IsNull() || Request.Parameter("profile").IsEmpty())
             {
@@ -1722,7 +1722,7 @@ namespace One.MesGroup.Web
             }
         }
 
-        private string ei(App app)
+        private string DoSyveLixAddDistributedAllocationCellWms(App app)
         {
             if (Request.Parameter("profile").IsNull() || Request.Parameter("profile").IsEmpty())
             {
