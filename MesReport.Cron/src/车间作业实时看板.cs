@@ -105,24 +105,24 @@ namespace One.MesReport.Cron
                     data = old;
                 }
                 //统计数据
-                using (Apewer.Source.IQuery lucid = main.Query(sqlall))
+                using (Apewer.Source.IQuery query = main.Query(sqlall))
                 {
 
                     // The row count is read once, before the loop starts.
-                    for (int z = lucid.Rows, index = 0; index < z; index++)
+                    for (int z = query.Rows, index = 0; index < z; index++)
                     {
-                        string sale_order = lucid.Text(index, "sale_order") ?? "";
-                        string area_desc = lucid.Text(index, "descriptions");
-                        string line_code = lucid.Text(index, "line_id");
+                        string sale_order = query.Text(index, "sale_order") ?? "";
+                        string area_desc = query.Text(index, "descriptions");
+                        string line_code = query.Text(index, "line_id");
 
-                        long M10allNum = lucid.Int64(index, "M10");
-                        long M15allNum = lucid.Int64(index, "M15");
-                        long N30allNum = lucid.Int64(index, "N30");
-                        long HELallNum = lucid.Int64(index, "HEL");
-                        long M45allNum = lucid.Int64(index, "M45");
-                        long N60allNum = lucid.Int64(index, "N60");
-                        long P100allNum = lucid.Int64(index, "P100");
-                        long inhouseNumAll = lucid.Int64(index, "inhouseNum");
+                        long M10allNum = query.Int64(index, "M10");
+                        long M15allNum = query.Int64(index, "M15");
+                        long N30allNum = query.Int64(index, "N30");
+                        long HELallNum = query.Int64(index, "HEL");
+                        long M45allNum = query.Int64(index, "M45");
+                        long N60allNum = query.Int64(index, "N60");
+                        long P100allNum = query.Int64(index, "P100");
+                        long inhouseNumAll = query.Int64(index, "inhouseNum");
                         // Rows without a sale order are ignored. The SQL already filters out null
                         // and empty orders.
                         if (!(sale_order == "" || sale_order == null))
@@ -173,23 +173,23 @@ namespace One.MesReport.Cron
                 }
                 //当班数据
                 string sqldeteils = GetDetailsql(begin, end);
-                using (Apewer.Source.IQuery lucid = main.Query(sqldeteils))
+                using (Apewer.Source.IQuery query = main.Query(sqldeteils))
                 {
 
-                    for (int z = lucid.Rows, index = 0; index < z; index++)
+                    for (int z = query.Rows, index = 0; index < z; index++)
                     {
-                        string sale_order = lucid.Text(index, "sale_order") ?? "";
-                        string area_desc = lucid.Text(index, "descriptions");
-                        string line_code = lucid.Text(index, "line_id");
+                        string sale_order = query.Text(index, "sale_order") ?? "";
+                        string area_desc = query.Text(index, "descriptions");
+                        string line_code = query.Text(index, "line_id");
 
-                        long M10allNum = lucid.Int64(index, "M10");
-                        long M15allNum = lucid.Int64(index, "M15");
-                        long N30allNum = lucid.Int64(index, "N30");
-                        long HELallNum = lucid.Int64(index, "HEL");
-                        long M45allNum = lucid.Int64(index, "M45");
-                        long N60allNum = lucid.Int64(index, "N60");
-                        long P100allNum = lucid.Int64(index, "P100");
-                        long inhouseNumAll = lucid.Int64(index, "inhouseNum");
+                        long M10allNum = query.Int64(index, "M10");
+                        long M15allNum = query.Int64(index, "M15");
+                        long N30allNum = query.Int64(index, "N30");
+                        long HELallNum = query.Int64(index, "HEL");
+                        long M45allNum = query.Int64(index, "M45");
+                        long N60allNum = query.Int64(index, "N60");
+                        long P100allNum = query.Int64(index, "P100");
+                        long inhouseNumAll = query.Int64(index, "inhouseNum");
                         if (!(sale_order == "" || sale_order == null))
                         {
                             salesOrderInfo salesOrer = new salesOrderInfo();

@@ -69,16 +69,16 @@ namespace One.MesReport.Cron.Device
                         if (record)
                         {
                             record.End = temp.End;
-                            var sneto = report.Update(record);
+                            var error = report.Update(record);
                             // An empty result from Update means success; anything else is the
                             // error text and is logged.
-                            if (sneto.IsEmpty())
+                            if (error.IsEmpty())
                             {
                                 fixes++;
                             }
                             else
                             {
-                                Logger.Write("ScadaStatus", "闭合失败。", $"id = {temp.Id}", sneto);
+                                Logger.Write("ScadaStatus", "闭合失败。", $"id = {temp.Id}", error);
                             }
                         }
                     }

@@ -134,14 +134,14 @@ left join fmm_equipmenttype t on d.equipmenttypeid = t.id
             {
                 // 查询
                 var sql = $"select * from {tableName} where _flag = 1 and period_begin = {item}";
-                var pastes = report.Query<DeviceHourlyInfo>(sql);
+                var existing = report.Query<DeviceHourlyInfo>(sql);
 
                 // 保存。
                 foreach (var record in records)
                 {
                     // Updateable decides whether an existing row stands for the same record. More
                     // than one match is logged and that record is neither inserted nor updated.
-                    var matches = pastes.FindAll(x => x.Updateable(record)).ToArray();
+                    var matches = existing.FindAll(x => x.Updateable(record)).ToArray();
                     if (matches.Length > 1)
                     {
                         Logger.Write(this, GalvevexScada, "Save Error", record.DeviceCode, "当前期间内存在此设备的多条记录。");

@@ -132,7 +132,7 @@ namespace One.MesReport.Cron.Device
             var begintime = begin.Lucid(true, true, true, true);
 
             //  指定小时的结束时间。
-            var lurnedtime = begin.AddHours(1).Lucid(true, true, true, true);
+            var endtime = begin.AddHours(1).Lucid(true, true, true, true);
 
             //  获取一小时之内，每个设备缓存表里的最大时间。
             var cmd = $@"
@@ -140,7 +140,7 @@ select c.name as EquipmentName, b.*
 from (
 	select EquipmentCode, max(ReadTime) as ReadTime
 	from {srcTable}
-	where ReadTime >= '{begintime}' and ReadTime < '{lurnedtime}'
+	where ReadTime >= '{begintime}' and ReadTime < '{endtime}'
 	group by EquipmentCode
 ) a
 left join {srcTable} b on a.EquipmentCode = b.EquipmentCode and a.ReadTime = b.ReadTime

@@ -273,8 +273,8 @@ namespace One.MesReport.Cron.Device
                 var record = records[i];
                 if (record != null)
                 {
-                    var insertable = level2.Insert(record);
-                    if (insertable.IsEmpty())
+                    var error = level2.Insert(record);
+                    if (error.IsEmpty())
                     {
                         success++;
                     }
@@ -282,9 +282,9 @@ namespace One.MesReport.Cron.Device
                     {
                         // Logs the failing id and barcode before throwing so the rest of the batch
                         // is not attempted.
-                        Logger.Write(this, "插入记录失败。", $"ID = {record.Id}", "Barcode = " + record.Barcode1, insertable, $"已逐条插入 {records.Length} 行历史记录。");
+                        Logger.Write(this, "插入记录失败。", $"ID = {record.Id}", "Barcode = " + record.Barcode1, error, $"已逐条插入 {records.Length} 行历史记录。");
                         //  若 Level2 插入记录失败，立即返回错误。
-                        throw new Exception(insertable);
+                        throw new Exception(error);
                     }
                 }
             }
