@@ -291,8 +291,7 @@ namespace One.MesGroup.Web
             // Resolves the record by key or code first, then deletes by its stored Key.
             var delete = (Service.Business.Get<Customer>(key) ?? Service.Business.GetCustomerByNccPk(code));
             if (!delete) return "不存在将要删除的记录。";
-            var error = Service.Business.Delete<Customer>(delete.Key);
-            return error;
+            return Service.Business.Delete<Customer>(delete.Key);
         }
 
 
@@ -362,8 +361,7 @@ namespace One.MesGroup.Web
             // The id is tried as a record key first, then as a user id.
             var delete = Service.Business.Get<User>(id) ?? Service.Business.GetUserById(id);
             if (!delete) return "不存在将要删除的记录。";
-            var error = Service.Business.Delete<User>(delete.Key);
-            return error;
+            return Service.Business.Delete<User>(delete.Key);
         }
 
         #endregion 人员
@@ -580,8 +578,7 @@ namespace One.MesGroup.Web
         {
             var delete = (Service.Business.Get<OASupplier>(key) ?? Service.Business.GetSupplierByNccPk(code));
             if (!delete) return "不存在将要删除的记录。";
-            var error = Service.Business.Delete<OASupplier>(delete.Key);
-            return error;
+            return Service.Business.Delete<OASupplier>(delete.Key);
         }
 
         #endregion 供应商
@@ -667,8 +664,7 @@ namespace One.MesGroup.Web
         {
             var delete = (Service.Business.Get<OADeliveryOrd>(key) ?? Service.Business.GetDeliveryOrdByOrdNo(ordNo));
             if (!delete) return "不存在将要删除的记录。";
-            var error = Service.Business.Delete<OADeliveryOrd>(delete.Key);
-            return error;
+            return Service.Business.Delete<OADeliveryOrd>(delete.Key);
         }
         #endregion
 
@@ -1069,8 +1065,7 @@ namespace One.MesGroup.Web
             delete.delete_name = username;
             var error1 = Service.Business.Update(delete);
             if (error1.NotEmpty()) return error1;
-            var error = Service.Business.Delete<SaleOrder>(delete.Key);
-            return error;
+            return Service.Business.Delete<SaleOrder>(delete.Key);
         }
 
         #endregion 生产订单
@@ -1142,8 +1137,7 @@ namespace One.MesGroup.Web
         {
             var delete = (Service.Poly.Get<BizMaterial>(key) ?? Service.Poly.GetMaterialByNccPk(nccPk));
             if (!delete) return "不存在将要删除的记录。";
-            var error = Service.Business.Delete<BizMaterial>(delete.Key);
-            return error;
+            return Service.Business.Delete<BizMaterial>(delete.Key);
         }
 
 
@@ -1287,8 +1281,7 @@ namespace One.MesGroup.Web
         {
             var delete = (Service.Business.Get<OAMaterialSale>(key) ?? Service.Business.GetMaterialSaleBySale(ordNo));
             if (!delete) return "不存在将要删除的记录。";
-            var error = Service.Business.Delete<OAMaterialSale>(delete.Key);
-            return error;
+            return Service.Business.Delete<OAMaterialSale>(delete.Key);
         }
         #endregion
 

@@ -445,8 +445,7 @@ namespace One.MesGroup.Web
                      Created = DateTime.Now.Lucid(),
                      Updated = DateTime.Now.Lucid()
                  };
-                 var message = poly.AddGrades(grade);
-                 return message;
+                 return poly.AddGrades(grade);
              }); 
         }
         [Caption("列出所有组件等级")]
@@ -460,8 +459,7 @@ namespace One.MesGroup.Web
         {
             return Require(Permission.FactoryConfig, own =>
             {
-                var message = poly.DeleteGrades(Request.Parameter("key", "value"));
-                return message;
+                return poly.DeleteGrades(Request.Parameter("key", "value"));
             });
         }
         [Caption("列出厂区变量")]

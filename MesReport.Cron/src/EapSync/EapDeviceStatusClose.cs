@@ -288,8 +288,7 @@ namespace One.MesReport.Cron.EapSync
             var text = strings.Join("\n");
             var bytes = text.Bytes();
             var md5b = bytes.MD5();
-            var md5s = md5b.X2();
-            return md5s;
+            return md5b.X2();
         }
 
         /// <summary>
@@ -383,8 +382,7 @@ select top 1 _begin from device_status where _flag = 1 and _store = '{Store}' an
             using (var query = report.Query(sql, par))
             {
                 if (!query.Success) throw new SqlException("查询后续 Begin 失败：" + query.Message);
-                var next = query.Text(0, 0).Int64();
-                return next;
+                return query.Text(0, 0).Int64();
             }
         }
 
