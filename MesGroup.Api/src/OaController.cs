@@ -1150,8 +1150,8 @@ namespace One.MesGroup.Web
            if (containerNo.NotEmpty()) 
            {
                 // A null result means no outbound record has that container number.
-                var five = Service.Business.GetContainer(containerNo); if (five != null)
-                { Response.Data = five; return null; } else {return $"出库单{containerNo}不存在。"; }
+                var container = Service.Business.GetContainer(containerNo); if (container != null)
+                { Response.Data = container; return null; } else {return $"出库单{containerNo}不存在。"; }
            }
            
 
