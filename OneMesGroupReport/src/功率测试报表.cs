@@ -485,7 +485,7 @@ GROUP BY
             List<float> doubles = pmaxs.Select(x => x.iv_pmax).ToList();
             //生成数据
             var list = new List<PowerTestResult>();
-            var uriipower = new PowerTestResult
+            var result = new PowerTestResult
             {
                 list = list1.ToList<object>(),
                 collectList = list2.ToList<object>(),
@@ -493,7 +493,7 @@ GROUP BY
                 pmaxs = doubles,
                 datelist = datelist.OrderBy(l=>l.ivdate).ToList()
             };
-            list.Add(uriipower);
+            list.Add(result);
             //报表文件名
 
 

@@ -54,8 +54,8 @@ namespace One.MesGroup.Report.MES {
                             }
                         }
                         var json = Json.NewObject();
-                        foreach (var pane in i.Origin()) {
-                            json.SetProperty(pane.Key, pane.Value as string ?? "");
+                        foreach (var pair in i.Origin()) {
+                            json.SetProperty(pair.Key, pair.Value as string ?? "");
                         }
                         table.AddItem(json);
                     }

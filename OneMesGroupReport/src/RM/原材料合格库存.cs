@@ -281,25 +281,25 @@ namespace One.MesGroup.Report.RM
             output.gather = gather;
 
             // Suppliers are loaded once and matched by key in memory for every row.
-            var admins = base.Poly.Business.ListSupplier();
+            var suppliers = base.Poly.Business.ListSupplier();
             var users = base.Poly.Account.AllUser();
 
             foreach (var item in output.gather)
             {
                 // When no supplier has this key, or the supplier has no company, the name is left
                 // null.
-                item.SupplierName = admins.FindAll(x => x.Key == item.SupplierId).FirstOrDefault()?.Company?.Name;
+                item.SupplierName = suppliers.FindAll(x => x.Key == item.SupplierId).FirstOrDefault()?.Company?.Name;
                 // The same applies to the agent supplier key, including batches where
                 // AgentSupplierId is empty.
-                item.AgentSupplierName = admins.FindAll(x => x.Key == item.AgentSupplierId).FirstOrDefault()?.Company?.Name;
+                item.AgentSupplierName = suppliers.FindAll(x => x.Key == item.AgentSupplierId).FirstOrDefault()?.Company?.Name;
                 // The auxiliary quantity is only filled for summary rows. Detail rows carry no
                 // CastStockNum.
                 item.CastStockNum = calcCastQty(item.StockNum, item.vchangerate);
             }
             foreach (var item in output.details)
             {
-                item.SupplierName = admins.FindAll(x => x.Key == item.SupplierId).FirstOrDefault()?.Company?.Name;
-                item.AgentSupplierName = admins.FindAll(x => x.Key == item.AgentSupplierId).FirstOrDefault()?.Company?.Name;
+                item.SupplierName = suppliers.FindAll(x => x.Key == item.SupplierId).FirstOrDefault()?.Company?.Name;
+                item.AgentSupplierName = suppliers.FindAll(x => x.Key == item.AgentSupplierId).FirstOrDefault()?.Company?.Name;
                 
             }
             // The file name is built from the run time, then one bracketed block per plant, then

@@ -84,9 +84,9 @@ select
 ";
                 using (var c = source.Connect())
                 {
-                    var queryQuake = c.Query<Output>(sql);
-                    if (queryQuake.IsEmpty()) { continue; }
-                    res.AddRange(queryQuake);
+                    var outputs = c.Query<Output>(sql);
+                    if (outputs.IsEmpty()) { continue; }
+                    res.AddRange(outputs);
                 }
             }
             if (res.Count < 1) { return "无记录。"; }

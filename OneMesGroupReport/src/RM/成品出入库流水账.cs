@@ -583,11 +583,11 @@ namespace One.MesGroup.Report.RM
                     {
                         if (!item.conversion_rate.IsRate())
                             break;
-                        var α1 = double.Parse(conv[0]);
-                        var α2 = double.Parse(conv[1]);
+                        var value1 = double.Parse(conv[0]);
+                        var value2 = double.Parse(conv[1]);
 
-                        item.receipt_quantity = item.receipt_quantity_main * α2 / α1;
-                        item.delivery_quantity = item.delivery_quantity_main * α2 / α1;
+                        item.receipt_quantity = item.receipt_quantity_main * value2 / value1;
+                        item.delivery_quantity = item.delivery_quantity_main * value2 / value1;
                     }
                 }
 

@@ -189,13 +189,13 @@ WHERE
                             if (record.ConversionRate.NotEmpty() && record.MainInventoryNum > 0)
                             {
                                 //换算
-                                var cacs = record.ConversionRate.Split('/');
+                                var parts = record.ConversionRate.Split('/');
                                 // ConversionRate is read as "c1/c2", and the auxiliary quantity is
                                 // main * c2 / c1. Example: "1000/1" with 500 main gives 0.5. A
                                 // value with no '/', a non-numeric part or a zero first part
                                 // leaves the auxiliary quantity equal to the main quantity.
                                 if (record.ConversionRate.IsRate())
-                                    record.AuxiliaryInventoryNum = record.MainInventoryNum * double.Parse(cacs[1]) / double.Parse(cacs[0]);
+                                    record.AuxiliaryInventoryNum = record.MainInventoryNum * double.Parse(parts[1]) / double.Parse(parts[0]);
                                 else
                                     record.AuxiliaryInventoryNum = record.MainInventoryNum;
                             }

@@ -60,7 +60,7 @@ namespace One.MesGroup.Report.WH
                 condition += "and do.customer like '%" + input.Customer.Replace("'", "''") + "%' ";
             }
 
-            var langs = new List<Output>();
+            var list = new List<Output>();
             foreach(var key in input.Factories)
             {
                 var factory = Poly.GetFactoryByKey(key);
@@ -78,12 +78,12 @@ namespace One.MesGroup.Report.WH
                             {
                                 continue;
                             }
-                            langs.AddRange(result);
+                            list.AddRange(result);
                         }
                     }
                 }
             }
-            if(langs.Count < 1)
+            if(list.Count < 1)
             {
                 return "无记录。";
             }
@@ -106,9 +106,9 @@ namespace One.MesGroup.Report.WH
                 name = name.Substring(0, 50);
             }
             
-            var json = Apewer.Json.From(langs);
+            var json = Apewer.Json.From(list);
             // 生成xlsx文件
-            byte[] xlsx = GenXlsx(langs);
+            byte[] xlsx = GenXlsx(list);
             SaveFile("发货统计.json", json.ToString().Bytes(), false);
             SaveFile("发货统计"+name+".xlsx", xlsx, true);
             return null;

@@ -347,38 +347,38 @@ where s.pallet_nbr in ('{SqlList(pallets)}') {wos}
 
             // This text becomes part of the xlsx file name: the current time, then one bracketed
             // part for each top-level factory.
-            string withdrawal = $@"【{DateTime.Now.Lucid()}】";
+            string name = $@"【{DateTime.Now.Lucid()}】";
             foreach (var factory in factories)
             {
                 // Only factories without a ParentKey are named, so child factories do not add to
                 // the file name.
                 if (!factory.ParentKey.NotEmpty())
                 {
-                    withdrawal += $"【{factory.Alias}";
+                    name += $"【{factory.Alias}";
 
                     if (condition.Stocks != null && condition.Stocks.Length > 0)
                     {
-                        withdrawal += "-";
+                        name += "-";
                         // A factory with no WhDB skips its stock names; its bracket is closed
                         // before continue.
-                        if (factory.WhDB.IsEmpty()) { withdrawal += "】"; continue; }
+                        if (factory.WhDB.IsEmpty()) { name += "】"; continue; }
                         using (var c = Poly.GetSource(factory.WhDB).Connect())
-                            withdrawal += c.List<RStock>().Where(x => condition.Stocks.Contains(x.Key)).Select(x => x.Name).ToList().Join("&");
+                            name += c.List<RStock>().Where(x => condition.Stocks.Contains(x.Key)).Select(x => x.Name).ToList().Join("&");
                     }
 
-                    withdrawal += "】";
+                    name += "】";
                 }
             }
             // The name part is cut to 50 characters, which may split a bracket or a stock name.
-            if (withdrawal.Length > 50)
+            if (name.Length > 50)
             {
-                withdrawal = withdrawal.Substring(0, 50);
+                name = name.Substring(0, 50);
             }
 
             // The JSON holds the same grouped list as the spreadsheet, including millian_watts.
             var bytes = Json.From(list, false, -1, false).ToString(false).Bytes();
             SaveFile("table.json", bytes, false);
-            SaveFile($"成品库存明细{withdrawal}.xlsx", GenXlsx(list), true);
+            SaveFile($"成品库存明细{name}.xlsx", GenXlsx(list), true);
             return null;
         }
         /// <summary>

@@ -216,7 +216,7 @@ namespace One.MesGroup.Report.WH
                         row.factoryname = fac.Alias;
                     }
                     var wolist = new List<Workorder>();
-                    var oord  = new List<One.MesFactory.Order>();
+                    var orders  = new List<One.MesFactory.Order>();
                     var poly = Poly.GetSource(fac.PolyDB);
                     // When the factory has its own work-order source, only that source is read;
                     // otherwise work orders and orders are merged from every factory that has a
@@ -225,7 +225,7 @@ namespace One.MesGroup.Report.WH
                     using (var plc = poly.Connect())
                     {
                             wolist = plc.List<Workorder>().ToList();
-                        oord = plc.List<One.MesFactory.Order>().ToList();
+                        orders = plc.List<One.MesFactory.Order>().ToList();
                     }
                     else
                     foreach (var plf in factories.Where(x => x.PolyDB.NotEmpty()))
@@ -234,7 +234,7 @@ namespace One.MesGroup.Report.WH
                             using (var plc = Poly.PolyDB(plf.Key))
                             {
                                 wolist.AddRange(plc.List<Workorder>());
-                                oord.AddRange(plc.List<One.MesFactory.Order>());
+                                orders.AddRange(plc.List<One.MesFactory.Order>());
                             }
                         }
 
@@ -250,7 +250,7 @@ namespace One.MesGroup.Report.WH
                                 item.wo_type = wo.wo_type_desc;
                                 // When no order matches, order and customer stay null while the
                                 // work order type is still set.
-                                var ord = oord.Find(x => x.ord_code == wo.wo_ord_code);
+                                var ord = orders.Find(x => x.ord_code == wo.wo_ord_code);
                                 item.order_code = ord?.ord_code;
                                 item.customer = ord?.ord_customer;
 
@@ -289,9 +289,9 @@ namespace One.MesGroup.Report.WH
                 desc = desc.Substring(0, 50);
             }
 
-            var keyy = Json.From(list);
+            var json = Json.From(list);
             // The JSON table is saved alongside the spreadsheet and holds the same rows.
-            SaveFile("table.json", keyy.ToString(false).Bytes(), false);
+            SaveFile("table.json", json.ToString(false).Bytes(), false);
             SaveFile("成品库龄分析日报表" + desc + ".xlsx", GenXlsx(list), true);
             return null;
         }

@@ -164,18 +164,18 @@ namespace One.MesGroup.Report.WH
                             // vchangerate is read as "a/b". The main quantity times b/a gives the
                             // auxiliary quantity, so with "2/5" and qty 10 the result is 25. A
                             // rate that is not two numbers, or has a zero first part, counts as 1/1.
-                            var ygil = item.vchangerate.IsRate() ? item.vchangerate.Split("/") : new[] { "1", "1" };
+                            var parts = item.vchangerate.IsRate() ? item.vchangerate.Split("/") : new[] { "1", "1" };
                             if (item.MaterialTypeIdName == "组件")
                             {
                                 item.ProductStorageMain = item.qty;
                                 // Module rates are parsed as Int16, so decimal or out-of-range
                                 // parts throw here, while material rates below accept decimals.
-                                item.ProductStorageAuxiliary = Convert.ToInt16(ygil[0]) == 1 ? item.qty * Convert.ToInt16(ygil[1]) : item.qty * Convert.ToInt16(ygil[1]) / Convert.ToInt16(ygil[0]);
+                                item.ProductStorageAuxiliary = Convert.ToInt16(parts[0]) == 1 ? item.qty * Convert.ToInt16(parts[1]) : item.qty * Convert.ToInt16(parts[1]) / Convert.ToInt16(parts[0]);
                             }
                             else
                             {
                                 item.MainMonthTotalConsume = item.qty;
-                                item.AuxiliaryMonthTotalConsume = ygil[0] == "1" ? item.qty * Convert.ToDecimal(ygil[1]) : item.qty * Convert.ToDecimal(ygil[1]) / Convert.ToDecimal(ygil[0]);
+                                item.AuxiliaryMonthTotalConsume = parts[0] == "1" ? item.qty * Convert.ToDecimal(parts[1]) : item.qty * Convert.ToDecimal(parts[1]) / Convert.ToDecimal(parts[0]);
                             }
                         }
                         var woCode = cp.Select(x => x.Workorder).Distinct().ToList();
@@ -212,7 +212,7 @@ namespace One.MesGroup.Report.WH
                         // This query is deferred and is enumerated again for each output row. It
                         // keeps only module groups, which supply the stock-in totals for each work
                         // order.
-                        var childrunDbs = cp.GroupBy(j => new { j.Workorder,j.MaterialTypeIdName})
+                        var moduleGroups = cp.GroupBy(j => new { j.Workorder,j.MaterialTypeIdName})
                                     .OrderByDescending(x => x.Key.Workorder).Where(x=>x.Key.MaterialTypeIdName=="组件");
 
                         // One output row is produced per work order and material type. Module
@@ -231,7 +231,7 @@ namespace One.MesGroup.Report.WH
                             model.AuxiliaryMonthTotalConsume = item.Sum(x => x.AuxiliaryMonthTotalConsume);
                             // Where never returns null, so a work order with no module rows gets 0
                             // from an empty Sum instead of from the null checks.
-                            var ass = childrunDbs.Where(x => x.Key.Workorder == item.Key.Workorder);
+                            var ass = moduleGroups.Where(x => x.Key.Workorder == item.Key.Workorder);
                             model.ProductStorageMain = ass == null ? 0 : ass.Sum(x => x.Sum(a => a.ProductStorageMain));
                             model.ProductStorageAuxiliary = ass==null?0: ass.Sum(x => x.Sum(a => a.ProductStorageAuxiliary));
                             model.BtypeNumber = ass == null ? 0 : ass.Sum(x => x.Sum(a => a.BtypeNumber));
@@ -310,12 +310,12 @@ namespace One.MesGroup.Report.WH
                 titleCell.SetCellValue(titles[i]);
                 titleCell.CellStyle = titleStyle;
             }
-            foreach (var started in list)
+            foreach (var item in list)
             {
                 // The column order must match titles, and decimals and ints are written as numeric
                 // cells by AddCells.
-                sheet.AddCells(new object[] { started.Workorder, started.MaterialTypeIdName, started.Quota, started.MainMonthTotalConsume, started.AuxiliaryMonthTotalConsume,
-                     started.ProductStorageMain, started.ProductStorageAuxiliary,started.BtypeNumber },
+                sheet.AddCells(new object[] { item.Workorder, item.MaterialTypeIdName, item.Quota, item.MainMonthTotalConsume, item.AuxiliaryMonthTotalConsume,
+                     item.ProductStorageMain, item.ProductStorageAuxiliary,item.BtypeNumber },
                     cellStyle);
             }
             return book.ToBytes();
