@@ -79,8 +79,8 @@ namespace One.MesGroup.Report
                                     ORDER BY  serial_power ASC";
                 if (!factory.PolyDB.IsEmpty())
                 {
-                    var task = Poly.GetSource(factory.PolyDB);
-                    using (var client = task.Connect())
+                    var source = Poly.GetSource(factory.PolyDB);
+                    using (var client = source.Connect())
                     {
                         using var query = client.Query(casewhen, null);
                         var p =  query.Fill<PowerGrades>().ToList();
