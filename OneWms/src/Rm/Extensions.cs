@@ -33,17 +33,17 @@ namespace One.Wms.Rm
 
             // The list is pre-sized to one page; a page past the end gives an empty DataList with
             // Total still set.
-            List<T> score = new List<T>(size);
-            int pageSize = 0;
+            List<T> pageItems = new List<T>(size);
+            int total = 0;
             
             foreach (T item in items)
             {
-                pageSize++;
+                total++;
 
                 if (skipped < number) { skipped++; }
                 else if (taken < size)
                 {
-                    score.Add(item);
+                    pageItems.Add(item);
                     taken++;
                 }
               
@@ -52,9 +52,9 @@ namespace One.Wms.Rm
             return new PageItem<T>
             {
                 Page = page,
-                Total = pageSize,
+                Total = total,
                 PageSize = size,
-                DataList = score
+                DataList = pageItems
             };
         }
 

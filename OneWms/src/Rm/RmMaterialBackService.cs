@@ -386,8 +386,8 @@ namespace One.Wms.Rm
                                 if (MeltezaNccClient.Required)
                                  {
                                     Logger.Write("开始对接删除材料退库单", "/nccloud/api/ic/materialoutext/operation/delete", "材料退库单删除对接NCC", "退库单据Key：" + s.Key + "，NCC单据主键：" + s.NccStoReturnCgeneralhid);
-                                    var dregn = new { cgeneralhid = new List<string>() { s.NccStoReturnCgeneralhid }.ToArray() };
-                                    Json json = Json.From(new MeltezaNccClient().PostJson("/nccloud/api/ic/materialoutext/operation/delete", dregn));
+                                    var deleteBody = new { cgeneralhid = new List<string>() { s.NccStoReturnCgeneralhid }.ToArray() };
+                                    Json json = Json.From(new MeltezaNccClient().PostJson("/nccloud/api/ic/materialoutext/operation/delete", deleteBody));
                                     if (!json)
                                     {
                                         throw new Exception("调用 NCC 失败：HTTP 响应为空。");
@@ -400,7 +400,7 @@ namespace One.Wms.Rm
                                         {
                                             data = data.Substring(0, at);
                                         }
-                                        Logger.Write("材料退库单删除失败", "/nccloud/api/ic/materialoutext/operation/delete", "材料退库单删除对接NCC", Json.From(dregn).ToString(), data);
+                                        Logger.Write("材料退库单删除失败", "/nccloud/api/ic/materialoutext/operation/delete", "材料退库单删除对接NCC", Json.From(deleteBody).ToString(), data);
                                         throw new Exception(json["message"].ToString());
                                     }
                                     else
@@ -414,8 +414,8 @@ namespace One.Wms.Rm
                                 if (MeltezaNccClient.Required)
                                 {
                                     Logger.Write("开始对接删除材料转工单发料单", "/nccloud/api/ic/materialoutext/operation/delete", "材料转工单发料单删除对接NCC", "退库单据Key：" + s.Key + "，NCC单据主键：" + s.NccOutReturnCgeneralhid);
-                                    var dregn = new { cgeneralhid = new List<string>() { s.NccOutReturnCgeneralhid }.ToArray() };
-                                    Json json = Json.From(new MeltezaNccClient().PostJson("/nccloud/api/ic/materialoutext/operation/delete", dregn));
+                                    var deleteBody = new { cgeneralhid = new List<string>() { s.NccOutReturnCgeneralhid }.ToArray() };
+                                    Json json = Json.From(new MeltezaNccClient().PostJson("/nccloud/api/ic/materialoutext/operation/delete", deleteBody));
                                     if (!json)
                                     {
                                         throw new Exception("调用 NCC 失败：HTTP 响应为空。");
@@ -428,7 +428,7 @@ namespace One.Wms.Rm
                                         {
                                             data = data.Substring(0, at);
                                         }
-                                        Logger.Write("材料转工单发料单删除失败", "/nccloud/api/ic/materialoutext/operation/delete", "材料转工单发料单删除对接NCC", Json.From(dregn).ToString(), data);
+                                        Logger.Write("材料转工单发料单删除失败", "/nccloud/api/ic/materialoutext/operation/delete", "材料转工单发料单删除对接NCC", Json.From(deleteBody).ToString(), data);
                                         throw new Exception(json["message"].ToString());
                                     }
                                     else

@@ -1291,7 +1291,7 @@ string sql = $@"select location_key,sum(numb) numb
                  return data;
             }
 
-            var dules = Query<RmNoticeOfArrivalDetail>(1);
+            var details = Query<RmNoticeOfArrivalDetail>(1);
             foreach (var item in notices)
             {
                 var suit = new WhNoticeAndDetail();
@@ -1300,7 +1300,7 @@ string sql = $@"select location_key,sum(numb) numb
                 suit.Created = item.Created;
                 // Only detail lines whose material code starts with "M" are kept, ordered by
                 // creation.
-                suit.BatchInfos = dules.FindAll(x => (profile.Contains("_") ? x.Profile : x.Profile.Split("_")[0]) == profile &&
+                suit.BatchInfos = details.FindAll(x => (profile.Contains("_") ? x.Profile : x.Profile.Split("_")[0]) == profile &&
                                     x.document_key == item.Key && x.material_code.Substring(0, 1) == "M" && x.Flag == 1).OrderBy(a => a.Created).ToList();
                 data.Add(suit);
             }

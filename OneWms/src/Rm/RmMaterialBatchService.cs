@@ -289,8 +289,8 @@ namespace One.Wms.Rm
 
         public PrintReturnModel printBatchInfo(string profile, PrintBatchResultModel model)
         {
-            var react = new PrintReturnModel();
-            react.TemplateCode = model.TemplateCode;
+            var result = new PrintReturnModel();
+            result.TemplateCode = model.TemplateCode;
             using (var u = new RmMaterialBatchAccessor(profile, Lang))
             {
                 dynamic info = u.GetPrintInfo(model.BatchNo);
@@ -298,9 +298,9 @@ namespace One.Wms.Rm
 
                 text = text + info.Number + "," + info.MaterialCode + "," + info.MaterialDesc + "," + info.SupplierBatchNumber + "," + info.ReceiveTime + ",";
 
-                react.PrintText = text;
+                result.PrintText = text;
             }
-            return react;
+            return result;
         }
 
         public RMaterialBatchInfo GetRMaterialBatchInfo(string profile, string key)

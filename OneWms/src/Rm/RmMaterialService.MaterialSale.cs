@@ -353,7 +353,7 @@ namespace One.Wms.Rm
 
                                 var detailbody = new List<object>();
                                 var detilLog = accessor.Get<RMMaterialSaleDetail>(item, 1);
-                                foreach (var gaga in nccData.First()?.icMaterialOutBodyVO)
+                                foreach (var body in nccData.First()?.icMaterialOutBodyVO)
                                 {
                                     detailbody.Add(new
                                     {
@@ -363,13 +363,13 @@ namespace One.Wms.Rm
                                             new { fieldName = "khmc", fieldValue = detilLog.customerCode ?? "" },//客户名称归类
                                             new { fieldName = "hwbh", fieldValue = detilLog.materialCode ?? "" },//货物编号   物料编码
                                             new { fieldName = "hwmc", fieldValue = detilLog.materialCode ?? "" },//货物名称   物料名称
-                                            new { fieldName = "slzw", fieldValue = gaga?.nassistnum ?? "0" },
-                                            new { fieldName = "slk", fieldValue = gaga?.ninvoicenum ?? "0" },
+                                            new { fieldName = "slzw", fieldValue = body?.nassistnum ?? "0" },
+                                            new { fieldName = "slk", fieldValue = body?.ninvoicenum ?? "0" },
                                             new { fieldName = "fhtzdh1", fieldValue = detilLog.saleNo ?? "" },
                                             new { fieldName = "hth", fieldValue = detilLog.vfirstbillcode ?? "" },
                                             new { fieldName = "ddzj", fieldValue = detilLog.csourcebillbid },
                                             new { fieldName = "xsckdbtzj", fieldValue = result?.FindText("cgeneralhid") ?? "" },
-                                            new { fieldName = "xsckdbtzj1", fieldValue = gaga?.cgeneralbid ?? "" },
+                                            new { fieldName = "xsckdbtzj1", fieldValue = body?.cgeneralbid ?? "" },
                                             new { fieldName = "xsckdjylx", fieldValue = result?.FindText("vtrantypecode") ?? "" },
                                             new { fieldName = "onlynum", fieldValue = detilLog.onlyNumber },
                                             new { fieldName = "htlx", fieldValue = detilLog.htlx ?? "" },

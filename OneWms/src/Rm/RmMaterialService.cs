@@ -292,12 +292,12 @@ namespace One.Wms.Rm
                 erpjsondata = MaterialReceiptDocLogIn(profile, Owner);
 
                 #region 日志
-                var testChicken = accessor.Execute(sbd.ToString());
-                if (testChicken.Rows < 0)
+                var logResult = accessor.Execute(sbd.ToString());
+                if (logResult.Rows < 0)
                 {
                     // Throwing rather than returning lets the transaction see the failure when
                     // Execute reports a negative count.
-                    throw new Exception("日志表保存异常" + testChicken);
+                    throw new Exception("日志表保存异常" + logResult);
                 }
                 #endregion
 
