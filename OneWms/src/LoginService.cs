@@ -73,8 +73,7 @@ namespace One.Wms
             var mask = MaskPass(pass, trim);
             using (var accessor = new Accessor())
             {
-                var proof = accessor.GetProofByUserPass(trim, mask);
-                return proof;
+                return accessor.GetProofByUserPass(trim, mask);
             }
         }
 

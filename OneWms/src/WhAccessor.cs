@@ -88,8 +88,7 @@ namespace One.Wms
 
         public IQuery Query(string sql, Dictionary<string, object> @params = null)
         {
-            var result = Source.Query(sql, @params);
-            return result;
+            return Source.Query(sql, @params);
         }
 
         /// <summary>
@@ -101,8 +100,7 @@ namespace One.Wms
             {
                 if (!query.Success) throw new Exception(query.Message);
 
-                var list = query.Fill<T>();
-                return list;
+                return query.Fill<T>();
             }
         }
 
@@ -115,8 +113,7 @@ namespace One.Wms
             {
                 if (!query.Success) throw new Exception(query.Message);
 
-                var list = query.Fill<T>();
-                return list;
+                return query.Fill<T>();
             }
         }
 
@@ -148,8 +145,7 @@ namespace One.Wms
             // A fresh key is assigned before inserting unless the caller keeps the existing one; a
             // null record is passed on as it is.
             if (record is object && resetKey) record.ResetKey();
-            var result = Source.Insert(record);
-            return result;
+            return Source.Insert(record);
         }
 
         /// <summary>
@@ -250,9 +246,7 @@ namespace One.Wms
             // when they changed.
             var sql = $"update {tableName} set _flag = {flag}, _updated = {stamp.Stamp()} where _key = '{uniqueKey}'; ";
 
-            var message = Update(sql);
-
-            return message;
+            return Update(sql);
         }
 
         public virtual string SetFlag(Record record, long flag)
@@ -274,8 +268,7 @@ namespace One.Wms
             var structure = TableStructure.Parse(typeof(T));
             if (structure.TableName.IsEmpty()) return "类型无效。";
 
-            var message = SetFlag(structure.TableName, key, flag);
-            return message;
+            return SetFlag(structure.TableName, key, flag);
         }
 
         /// <summary>

@@ -522,8 +522,7 @@ where p._flag = 1 and p._key in ('{OneExtensions.Join(numbers.Select(Escape).ToA
             // The head's bill code is matched against the apply id, and the result is null when no
             // active row matches.
             var sql = $"select * from wh_apply where _flag = 1 and applyId = '{Escape(head.BillCode)}'";
-            var r = Query<WhApply>(sql).FirstOrDefault();
-            return r;
+            return Query<WhApply>(sql).FirstOrDefault();
         }
         public string updatewyapply(string applyId)
         {

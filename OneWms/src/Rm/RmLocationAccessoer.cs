@@ -96,8 +96,7 @@ namespace One.Wms.Rm
             // one page.
             total = models.Length;
             // page is 1-based, e.g. page 3 with pagesize 20 skips 40 rows and takes up to 20.
-            var list = models.Skip((page - 1) * pagesize).Take(pagesize).ToList();
-            return list;
+            return models.Skip((page - 1) * pagesize).Take(pagesize).ToList();
         }
 
         public List<LocationInfo> GetLocation(string type, string strockrole, string source = "")

@@ -729,8 +729,7 @@ where m.code is not null and t._flag = 1 and t.code in ('GLASS', 'GLASS2')
             string list = @"select _key as Id, MaterialTypeId, RuleName, RuleType
                             from rm_check_rules
                             where MaterialTypeId = '" + materialTypeId + @"' ";
-            var data = Query<RCheckRulesList>(list).ToList();
-            return data;
+            return Query<RCheckRulesList>(list).ToList();
         }
 
 

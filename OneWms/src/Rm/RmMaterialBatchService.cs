@@ -336,8 +336,7 @@ namespace One.Wms.Rm
             var suppliers = GetSuppliersList();
             using (var u = new RmMaterialBatchAccessor(profile, Lang))
             {
-                var result = u.GetRMaterialList(batchKeys, suppliers);
-                return result;
+                return u.GetRMaterialList(batchKeys, suppliers);
             }
 
         }

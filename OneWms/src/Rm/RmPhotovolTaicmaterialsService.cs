@@ -935,8 +935,7 @@ namespace One.Wms.Rm
                 (RMaterialBatch batch, _) = accessor.GetBatchInfoByNumber(batchNo, "", stockRole);
                 if (batch == null)
                     return null;
-                var lasMoreDayOut = accessor.SearchOldMaterial(batch.MaterialCode, batch.ReceiveTime, batch.Number, model.stockid);
-                return lasMoreDayOut;
+                return accessor.SearchOldMaterial(batch.MaterialCode, batch.ReceiveTime, batch.Number, model.stockid);
             }
         }
 

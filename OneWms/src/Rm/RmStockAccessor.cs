@@ -306,8 +306,7 @@ namespace One.Wms.Rm
         public APPVersion GetAPPVersionInfo(string name)
         {
             var sql = "select * from rm_app_version where name = @name and _flag=1"; ;
-            var data = Query<APPVersion>(sql, new Dictionary<string, object> { { "@name", name ?? "" } }).FirstOrDefault();
-            return data;
+            return Query<APPVersion>(sql, new Dictionary<string, object> { { "@name", name ?? "" } }).FirstOrDefault();
         }
         #endregion
     }

@@ -26,9 +26,7 @@ namespace One.Wms.Rm
                         where _flag = 1
                         order by CreateTime desc";
 
-            var list = Query<RStockOutLogMain>(json).ToList();
-
-            return list;
+            return Query<RStockOutLogMain>(json).ToList();
         }
 
         public List<object> getStockOutLog(string profile, string mainKey)
@@ -67,9 +65,7 @@ namespace One.Wms.Rm
         {
             var json = @"select * from rm_stock_out_log where _flag = 1 and parent_key = @mainKey";
 
-            var list = Query<RStockOutLog>(json, new Dictionary<string, object> { { "@mainKey", mainKey ?? "" } }).ToList();
-
-            return list;
+            return Query<RStockOutLog>(json, new Dictionary<string, object> { { "@mainKey", mainKey ?? "" } }).ToList();
         }
 
         public Tuple<RMaterialBatch, RMaterialSubBatch> GetBatchInfoByNumber(string batchNumber, string subBatchNumber, string stockrole = "false")

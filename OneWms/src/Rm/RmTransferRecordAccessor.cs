@@ -32,8 +32,7 @@ namespace One.Wms.Rm
             // joined sub-batch rows: 10 with three sub-batches gives 30, and 10 with none gives
             // 10.
             sql += " group by A.TransferNo, A.BatchNo, B.MaterialTypeId, B.FormerReceiveNum, B.SupplierId, B.StockId, B.LocationId, B.AllocationNo, B.OriginalBatchNo";
-            var VALUES = this.Query<MaterialDetailResponse>(sql).ToList();
-            return VALUES;
+            return this.Query<MaterialDetailResponse>(sql).ToList();
         }
         public List<MaterialDetailResponse> GetRegionAllocation(string transferNo)
         {
@@ -46,8 +45,7 @@ namespace One.Wms.Rm
                                                                 from rm_region_allocation A
                                                                 left  join rm_region_allocation_edit B on A.AllocationNo = B.AllocationNo
                                                                 where A.AllocationNo='{EscapeSql(transferNo)}'";
-            var VALUES = this.Query<MaterialDetailResponse>(sql).ToList();
-            return VALUES;
+            return this.Query<MaterialDetailResponse>(sql).ToList();
         }
 
         public string ChangeTransferRecordStatus(string transferNo, int status)
@@ -144,9 +142,7 @@ namespace One.Wms.Rm
 
                 // Pages are 1-based with 20 rows each, so page 3 skips 40 rows and takes the next
                 // 20.
-                var data = query.Fill<MoveRrecordResponse>().Skip((page - 1) * 20).Take(20).ToList();
-
-                return data;
+                return query.Fill<MoveRrecordResponse>().Skip((page - 1) * 20).Take(20).ToList();
             }
         }
 
@@ -163,9 +159,7 @@ namespace One.Wms.Rm
                                 left join rm_stock_location location on Location._key = batch.LocationId and location.Status = 1
                                 where TransferNo='{EscapeSql(transferNo)}'";
 
-            var models = Query<RecordDetailResponse>(sql).ToList();
-
-            return models;
+            return Query<RecordDetailResponse>(sql).ToList();
         }
 
         /// <summary>
