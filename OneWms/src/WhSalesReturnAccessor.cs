@@ -531,7 +531,7 @@ where p._flag = 1 and p._key in ('{OneExtensions.Join(numbers.Select(Escape).ToA
             var wyapplydata = Query<WhApply>(sql).FirstOrDefault();
             // Flag 2 marks the apply row as removed. This throws when no active row has this apply
             // id.
-            wyapplydata.Flag = 2;
+            wyapplydata.Flag = Deleted;
             if (Update(wyapplydata).NotEmpty())
                 str = "委外组件数据更新报错";
             if (str.NotEmpty())

@@ -790,7 +790,7 @@ where b.outorder_key = '" + orderKey + @"' and b._flag = 1
             // The apply must exist, because FirstOrDefault followed by the Flag write throws on a
             // missing record. Flag 2 takes it out of the _flag = 1 queries.
             var entity = Query<WhApply>(sqldata).FirstOrDefault();
-            entity.Flag = 2;
+            entity.Flag = Deleted;
             var rs = Update(entity);
             if (rs.NotEmpty()) { msg = "委外组件数据更新报错"; }
             if (msg.NotEmpty())
