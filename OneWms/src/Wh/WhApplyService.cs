@@ -52,7 +52,7 @@ namespace One.Wms.Wh
                 }
                 using var service = new MesGroup.Jalvirio.ErpService(factory);
                 material_code = service.GetMaterialInfo(info.pack_palletList.First().product_code,
-                    (int)info.pack_palletList.First().power_grade, info.pack_palletList.First().final_grade);
+                    info.pack_palletList.First().power_grade, info.pack_palletList.First().final_grade);
                 if (material_code == "")
                 {
                     return OneLanguageExtensions.First(Lang, 1, "未获取到物料信息！");

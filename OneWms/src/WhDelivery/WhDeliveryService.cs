@@ -162,7 +162,7 @@ namespace One.Wms.WhDelivery
                 res.BatchKey = batch.Key;
                 res.BatchNo = batch.batch_no;
                 res.Number = batch.Number;
-                res.Status = (int)batch.status;
+                res.Status = batch.status;
                 res.FpQty = batch.fpqty;
                 res.Customer = batch.Customer;
                 res.MaterialCode = batch.MaterialCode;
