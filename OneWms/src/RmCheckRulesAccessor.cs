@@ -115,14 +115,14 @@ namespace One.Wms
             var wheresql = " and id in (" + string.Join(",", ids) + ")";
             string sql = "select * from rm_check_rules where 1=1 " + wheresql;
             var dataIds = Query<RCheckRules>(sql, null);
-            string checkid = string.Empty;
+            string errors = string.Empty;
             foreach (var data in dataIds)
             {
-                checkid += this.Delete<RCheckRules>(data.Key);
+                errors += this.Delete<RCheckRules>(data.Key);
             }
             // Each Delete result is appended, so this returns true only when every call returned
             // an empty result; when no rows match, it is also true.
-            return checkid.IsEmpty() ? true : false;
+            return errors.IsEmpty() ? true : false;
         }
         
     }
