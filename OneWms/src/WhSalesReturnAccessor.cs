@@ -522,8 +522,7 @@ where p._flag = 1 and p._key in ('{OneExtensions.Join(numbers.Select(Escape).ToA
             // The head's bill code is matched against the apply id, and the result is null when no
             // active row matches.
             var sql = $"select * from wh_apply where _flag = 1 and applyId = '{Escape(head.BillCode)}'";
-            var r = Query<WhApply>(sql).FirstOrDefault();
-            return r;
+            return Query<WhApply>(sql).FirstOrDefault();
         }
         public string updatewyapply(string applyId)
         {
@@ -532,7 +531,7 @@ where p._flag = 1 and p._key in ('{OneExtensions.Join(numbers.Select(Escape).ToA
             var wyapplydata = Query<WhApply>(sql).FirstOrDefault();
             // Flag 2 marks the apply row as removed. This throws when no active row has this apply
             // id.
-            wyapplydata.Flag = 2;
+            wyapplydata.Flag = Deleted;
             if (Update(wyapplydata).NotEmpty())
                 str = "委外组件数据更新报错";
             if (str.NotEmpty())
