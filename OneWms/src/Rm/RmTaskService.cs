@@ -15,7 +15,7 @@ namespace One.Wms.Rm
         {
             // Only records with flag 1 and stage 2 for this handler are returned; handler and
             // profile are quoted by doubling single quotes.
-            var sql = "select * from rm_task_record where _handler='" + EscapeText(handler) + "' and _flag = 1 and _stage = " + Ready;
+            var sql = "select * from rm_task_record where _handler='" + EscapeText(handler) + "' and _flag = 1 and _stage = 2";
             // An empty profile returns tasks across all profiles.
             if(profile.NotEmpty())
                 sql += " and _profile = '"+ EscapeText(profile) + "'";
