@@ -26,8 +26,8 @@ namespace One.MesSync {
                     if (this.HasNewPallets(pallets)) {
 
                         Logger.Write(this, $"已找到 {pallets.Length} 个新包装托盘。");
-                        var balls = this.Fetch(pallets);
-                        Api.Poly.SavePackPallet(new PalletSync { Pallets = balls });
+                        var fetched = this.Fetch(pallets);
+                        Api.Poly.SavePackPallet(new PalletSync { Pallets = fetched });
                         // Keeps the last pallet of this batch; if the next query ends with the
                         // same pallet, nothing newer exists and the loop moves on to stock
                         // moves.

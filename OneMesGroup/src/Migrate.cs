@@ -21,12 +21,12 @@ namespace One.MesGroup
             var olds = mesGroup.List<Menu.Role>(1);
             foreach (var old in olds)
             {
-                var story = new Account.Role();
-                story.Created = old.Created;
-                story.Key = old.Key;
-                story.Flag = 1;
-                story.Caption = old.RoleName;
-                mesGroup.Insert(story, null, true);
+                var role = new Account.Role();
+                role.Created = old.Created;
+                role.Key = old.Key;
+                role.Flag = 1;
+                role.Caption = old.RoleName;
+                mesGroup.Insert(role, null, true);
             }
         }
 
@@ -54,12 +54,12 @@ where b._flag = 1 and r._flag = 1
                     var _created = q.Text(i, "_created");
                     var userKey = q.Text(i, "user_key");
                     var roleKey = q.Text(i, "role_key");
-                    var story = new Account.RoleMember();
-                    story.Flag = 1;
-                    story.Created = _created;
-                    story.UserKey = userKey;
-                    story.RoleKey = roleKey;
-                    mesGroup.Insert(story, null, true);
+                    var member = new Account.RoleMember();
+                    member.Flag = 1;
+                    member.Created = _created;
+                    member.UserKey = userKey;
+                    member.RoleKey = roleKey;
+                    mesGroup.Insert(member, null, true);
                 }
             }
         }
@@ -77,14 +77,14 @@ where b._flag = 1 and r._flag = 1
             {
                 // PermissionID takes the old row's ID, so the old permission row can be traced
                 // from the new one.
-                var story = new Account.RolePermission
+                var permission = new Account.RolePermission
                 {
                     Key = old.Key,
                     Flag = old.Flag,
                     RoleKey = old.RoleKey,
                     PermissionID = old.ID
                 };
-                mesGroup.Insert(story, null, true);
+                mesGroup.Insert(permission, null, true);
             }
         }
 
@@ -119,10 +119,10 @@ order by role._key
                     // links to nothing.
                     if (!roleKey.IsEmpty() && !menuKey.IsEmpty())
                     {
-                        var story = new Account.RoleMenu();
-                        story.RoleKey = roleKey;
-                        story.Menukey = menuKey;
-                        mesGroup.Insert(story, null, true);
+                        var roleMenu = new Account.RoleMenu();
+                        roleMenu.RoleKey = roleKey;
+                        roleMenu.Menukey = menuKey;
+                        mesGroup.Insert(roleMenu, null, true);
                     }
                 }
             }

@@ -450,13 +450,13 @@ namespace One.MesGroup.Business
         {
             if(containerNo.IsEmpty()) return null;
             using(var polyAccessor = new One.MesGroup.Poly.Service()){
-                var murs = polyAccessor.ListFactory();
+                var factories = polyAccessor.ListFactory();
                 // Each factory's warehouse database is searched in turn, and the first one holding
                 // this container code supplies the whole result. Later factories are not checked
                 // once a match is returned.
-                foreach (var mur in murs.ToList())
+                foreach (var factory in factories.ToList())
                 {
-                    using (var whDb = polyAccessor.GetSource(mur.WhDB).Connect())
+                    using (var whDb = polyAccessor.GetSource(factory.WhDB).Connect())
                     {
                         var sql2 = @$"select a.code as container,g.sender_name,g._created as created,g.auto_plate,g.driver_name,g.driver_phone,a.creator_key
                                       from wh_container a
@@ -521,8 +521,8 @@ namespace One.MesGroup.Business
                         }
                         return Json.From(new
                         {
-                            warehouse = mur.Profile,
-                            factoryCode = mur.oa_id,
+                            warehouse = factory.Profile,
+                            factoryCode = factory.oa_id,
                             WmsHead = list2[0].sender_name,
                             date = list2[0].createdLucid,
                             qty = qtyCount,
@@ -726,9 +726,9 @@ namespace One.MesGroup.Business
                 if(factories.Count > 0){
                     using (var polyAccessor = new One.MesGroup.Poly.Service())
                     {
-                        foreach (var mur in factories)
+                        foreach (var factory in factories)
                         {
-                            using (var rmDb = polyAccessor.GetSource(mur.RmDB).Connect())
+                            using (var rmDb = polyAccessor.GetSource(factory.RmDB).Connect())
                             {
                                 // The code is bound as a parameter, not spliced into the text.
                                 var sql = @$"update rm_material set _flag = 2 where code = @code";

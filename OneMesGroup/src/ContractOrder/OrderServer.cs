@@ -131,8 +131,8 @@ namespace One.MesGroup.ContractOrder
                 // A failed query is thrown here, whereas the write methods return the message
                 // instead.
                 if (!query.Success) throw new Exception(query.Message);
-                var sigT = query.Fill<SaleBillList>();
-                return sigT.ToList();
+                var bills = query.Fill<SaleBillList>();
+                return bills.ToList();
             }
         }
         /// <summary>

@@ -982,7 +982,7 @@ where SaleOrder = '{9}'
             List<MaterialType> list = new List<MaterialType>();
             foreach (var po in query)
             {
-                var figure = new MaterialType()
+                var materialType = new MaterialType()
                 {
                     MaterialTypeCode = po.part_type,
                     MaterialTypeDesc = po.descriptions,
@@ -991,7 +991,7 @@ where SaleOrder = '{9}'
                     Sort = po.Sort,
                     ErpCode = po.erp_code
                 };
-                list.Add(figure);
+                list.Add(materialType);
             }
             return new Models.MaterialMod.ListTypeResponse()
             {
@@ -2587,14 +2587,14 @@ where
             List<DfFamilys> list = new List<DfFamilys>();
             foreach (var po in query)
             {
-                var figure = new DfFamilys()
+                var family = new DfFamilys()
                 {
                     FamilyCode = po.family_code,
                     AliasName = po.alias_name,
                     Descriptions = po.descriptions,
                     CreateTime = po.CreateTime.Lucid(true, true, true, true)
                 };
-                list.Add(figure);
+                list.Add(family);
             }
             return new Models.SelectMod.ListFamilysResponse()
             {

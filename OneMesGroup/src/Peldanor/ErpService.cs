@@ -507,7 +507,7 @@ namespace One.MesGroup.Peldanor
                 #endregion
 
                 #region 子单据
-                BatchMaterialBack[] birdBackBatches = MesDB.Query<BatchMaterialBack>($"select * from BatchMaterialBack where backNum = '{SqlText(backNum)}'");
+                BatchMaterialBack[] batchBacks = MesDB.Query<BatchMaterialBack>($"select * from BatchMaterialBack where backNum = '{SqlText(backNum)}'");
 
                 #region 批次
                 ZPMaterialBack[] childBackBatches = MesDB.Query<ZPMaterialBack>($"select * from ZPMaterialBack where backNum = '{SqlText(backNum)}'");
@@ -516,7 +516,7 @@ namespace One.MesGroup.Peldanor
                 // The original issue documents are found by work order and by the lots returned in
                 // the MES batch rows. Warehouses and bins are then loaded in one query each,
                 // rather than once per line.
-                CUST_MES_MaterialDeliveryDoc[] erpMdds = ErpDB.Query<CUST_MES_MaterialDeliveryDoc>($"select * from CUST_MES_MaterialDeliveryDoc where MODocNo = {mo.MO_ID} and LotNo in ('{string.Join("','", birdBackBatches.Select(x => SqlText(x.origLot)))}')");
+                CUST_MES_MaterialDeliveryDoc[] erpMdds = ErpDB.Query<CUST_MES_MaterialDeliveryDoc>($"select * from CUST_MES_MaterialDeliveryDoc where MODocNo = {mo.MO_ID} and LotNo in ('{string.Join("','", batchBacks.Select(x => SqlText(x.origLot)))}')");
                 ErpModel[] wareouses = ErpDB.Query<ErpModel>("select id, code from cust_warehouse where id in (" + erpMdds.Select(x => x.SupplyWh.ToString()).Distinct().Join(", ") + ")");
                 ErpModel[] locations = ErpDB.Query<ErpModel>("select bin as id, bincode as code from cust_bin where bin in (" + erpMdds.Select(x => x.Bin.ToString()).Distinct().Join(", ") + ")");
                 // Sorted by modification time, oldest first. Where a lot matches several issue
@@ -527,7 +527,7 @@ namespace One.MesGroup.Peldanor
 
                 #region 数据结构
                 List<MaterialDeliveryDocLine> lines = new List<MaterialDeliveryDocLine>();
-                foreach (BatchMaterialBack backBatch in birdBackBatches)
+                foreach (BatchMaterialBack backBatch in batchBacks)
                 {
                     MaterialDeliveryDocLine line = new MaterialDeliveryDocLine();
                     line.SourceDocType = mddType.ID;
@@ -541,12 +541,12 @@ namespace One.MesGroup.Peldanor
 
                     line.MOPickList = new ErpModel(erpDoc.MOPick, "");
 
-                    double birdBackQty = backBatch.backQty;
+                    double batchBackQty = backBatch.backQty;
                     // Returns recorded in the child rows for the same original issue are added to
                     // the batch row's quantity. For example, 2.5 + 1.5 = 4 is checked against the
                     // quantity issued.
                     double childBackQty = childBackBatches.FindAll(x => x.origId == backBatch.origId).Sum(x => x.backQty);
-                    double issueQty = (birdBackQty + childBackQty).Round(6);
+                    double issueQty = (batchBackQty + childBackQty).Round(6);
                     double maxIssueQty = Convert.ToDouble(erpDoc.IssueQty).Round(6);
                     // Both sides are rounded to six places, and 0.0001 of excess is tolerated, so
                     // floating-point noise does not reject an exact full return.

@@ -155,8 +155,8 @@ namespace One.MesGroup.Wms
                 // Indexes are created only for SqlClient stores; other stores get tables only.
                 if (store is SqlClient)
                 {
-                    var orax = store as SqlClient;
-                    foreach (var index in stru.Indexes) orax.Initialize(index);
+                    var sqlClient = store as SqlClient;
+                    foreach (var index in stru.Indexes) sqlClient.Initialize(index);
                 }
                 count++;
             }
