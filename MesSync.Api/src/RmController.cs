@@ -33,8 +33,7 @@ namespace One.MesSync {
         public string TaskBegin() {
             return Rm(service => {
                 var key = Request.Parameter("key");
-                var message = service.RtService.Begin(key, "RmApi");
-                return message;
+                return service.RtService.Begin(key, "RmApi");
             });
         }
 
@@ -42,8 +41,7 @@ namespace One.MesSync {
         public string TaskFinish() {
             return Rm(service => {
                 var key = Request.Parameter("key");
-                var message = service.RtService.Finish(key);
-                return message;
+                return service.RtService.Finish(key);
             });
         }
 
@@ -52,8 +50,7 @@ namespace One.MesSync {
             return Rm(service => {
                 var key = Request.Parameter("key");
                 var msg = Request.Parameter("msg");
-                var message = service.RtService.Cancel(key, msg);
-                return message;
+                return service.RtService.Cancel(key, msg);
             });
         }
 
@@ -62,8 +59,7 @@ namespace One.MesSync {
             return Rm(service => {
                 var key = Request.Parameter("key");
                 var msg = Request.Parameter("msg");
-                var message = service.RtService.Fail(key, msg);
-                return message;
+                return service.RtService.Fail(key, msg);
             });
         }
 

@@ -127,8 +127,7 @@ order by del_time
         private string[] PackPallets(DateTime dt) {
 
             string sql = $"\r\nselect top {Limit} p.pallet_nbr\r\nfrom pack_pallets p\r\nleft join wo_mfg wo on p.workorder = wo.workorder\r\nleft join OrderData ord on ord.SaleOrder = wo.sale_order\r\nwhere pallet_status > 0 and end_time >= '{dt.Lucid(true, true, true, true)}' and (ord.factoryProfile in ('{MatchedProfiles.Join("', '")}') or ord.factoryProfile is null)\r\norder by end_time\r\n";
-            var result = MesDB.Column(sql, true);
-            return result;
+            return MesDB.Column(sql, true);
 
         }
 

@@ -92,8 +92,7 @@ namespace One.MesSync
         long Max()
         {
             var sql = "select max(id) from securitycode";
-            var id = PolyDB.Cell(sql, true).Int64();
-            return id;
+            return PolyDB.Cell(sql, true).Int64();
         }
 
         /// <summary>

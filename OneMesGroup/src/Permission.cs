@@ -145,8 +145,7 @@ namespace One.MesGroup
         {
             // Returns the first permission whose id matches by ordinal comparison, or null if none
             // does. Each call copies the cached array and scans it linearly.
-            var any = Enumerate().Find(i => i.ID == id);
-            return any;
+            return Enumerate().Find(i => i.ID == id);
         }
 
         /// <summary>
@@ -252,8 +251,7 @@ namespace One.MesGroup
                 // Permissions are serialized through the anonymous object, using Json.From's own
                 // handling of the nested Permission array.
                 var any = new { id = ID, caption = Caption, permissions = Permissions };
-                var json = Json.From(any);
-                return json;
+                return Json.From(any);
             }
 
             /// <summary>

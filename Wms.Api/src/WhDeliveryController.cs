@@ -902,8 +902,7 @@ namespace One.Wms.Web
         public string setWhOtherStockOutReturnEntryStatus()
         {
             WhOtherStockOutReturn model = Request.Data.Object<WhOtherStockOutReturn>(true);
-            var data = service.setWhOtherStockOutReturnEntryStatus(model, 2, Owner);
-            return data;
+            return service.setWhOtherStockOutReturnEntryStatus(model, 2, Owner);
         }
         [Caption("成品其他出库单删除")]
         public string DeleteROtherStockOut()

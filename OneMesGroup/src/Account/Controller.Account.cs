@@ -114,9 +114,8 @@ namespace One.MesGroup.Account {
 
                 var param = Request.Data.Object<RoleList>();
                 var ids = warRole.Split(',');
-                var error = Service.EditUserInfo(param.key, param.roleId, param.rolelist, ids);
 
-                return error;
+                return Service.EditUserInfo(param.key, param.roleId, param.rolelist, ids);
             });
         }
 

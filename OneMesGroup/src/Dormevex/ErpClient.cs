@@ -164,8 +164,7 @@ namespace One.MesGroup.Dormevex
         {
             var model = new { record_id = NewRecordID(), sales_deal_no = "ZTTMESMODULE", sales_deal_name = "车间订单接收", batches };
             // Stock receipt goes to the port-80 origin while the queries use port 8008.
-            var json = Request(Origin80, ShpOrdService, "IMPORT_SO_RECEIVE_STD", model);
-            return json;
+            return Request(Origin80, ShpOrdService, "IMPORT_SO_RECEIVE_STD", model);
         }
 
     }

@@ -121,15 +121,13 @@ where p.pallet_nbr in ({pallets.Map(x => $"'{x?.Replace("'", "''")}'").Join(", "
             }
 
             var erp = new ErpClient(userId);
-            var result = erp.IMPORT_SO_RECEIVE_STD(batches);
-            return result;
+            return erp.IMPORT_SO_RECEIVE_STD(batches);
         }
 
         public LocationInfo[] ListLocation(string username)
         {
             var erp = new ErpClient(GetUserID(username));
-            var list = erp.QUERY_LOCATION_INFO_STD();
-            return list;
+            return erp.QUERY_LOCATION_INFO_STD();
         }
 
         /// <summary>
@@ -146,15 +144,13 @@ where p.pallet_nbr in ({pallets.Map(x => $"'{x?.Replace("'", "''")}'").Join(", "
             });
             // Locations sharing a warehouse and group are merged into the first of them.
             var dict = groups.ToDictionary(x => x.WAREHOUSE_ID + "|" + x.LOCATION_GROUP);
-            var groups_ = dict.Values.ToArray();
-            return groups_;
+            return dict.Values.ToArray();
         }
 
         public LocationInfo[] ListLocation(string username, string warehouseId, string locationGroup)
         {
             var erp = new ErpClient(GetUserID(username));
-            var list = erp.QUERY_LOCATION_INFO_STD(warehouseId, locationGroup);
-            return list;
+            return erp.QUERY_LOCATION_INFO_STD(warehouseId, locationGroup);
         }
 
         public Json ListOrder(string username)

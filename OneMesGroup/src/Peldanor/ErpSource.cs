@@ -126,8 +126,7 @@ namespace One.MesGroup.Peldanor
         // 查询模型.
         ErpModel[] QueryModels(string sql)
         {
-            var all = base.Query<ErpModel>(sql);
-            return all;
+            return base.Query<ErpModel>(sql);
         }
 
         // 查询模型.

@@ -145,8 +145,7 @@ namespace One.MesGroup.Poly
         public Factory[] GetFactoryByKeyString(string key)
         {
             string sqlstr = $"select * from _poly_fectory where _profile in ('{EscapeSqlList(key)}') and _flag=1 ";
-            var result = Dao.Query<Factory>(sqlstr);
-            return result;
+            return Dao.Query<Factory>(sqlstr);
         }
 
         public PlantLevel[] GetPlantLevelAll()
@@ -872,8 +871,7 @@ namespace One.MesGroup.Poly
         /// </summary>
         public string DeleteGrades(string key)
         {
-            var delete = Dao.SetFlag<GradeCategory>(key, 2L);
-            return delete;
+            return Dao.SetFlag<GradeCategory>(key, 2L);
         }
         /// <summary>
         /// 新增工厂业务参数

@@ -85,8 +85,7 @@ namespace One.MesGroup.Report
             // Only mode 2 tasks in status 1 are picked, oldest stamp first, so dispatch runs in
             // arrival order.
             var sql = string.Format("select top {0} * from _report_task where _flag = 1 and _mode = 2 and _status = 1 order by _stamp", limit);
-            var tasks = base.Query<Task>(sql, null);
-            return tasks;
+            return base.Query<Task>(sql, null);
         }
 
         public void SetTaskBegin(string key, long value)
@@ -111,8 +110,7 @@ namespace One.MesGroup.Report
             // The subquery finds the highest active batch; only templates of that batch are
             // returned, sorted by name.
             var sql = "select y.* from (select max(_batch) as _batch from _report_template where _flag = 1) x left join _report_template y on x._batch = y._batch where y._flag = 1 order by y._name";
-            var iTemplates = Query<Template>(sql, null);
-            return iTemplates;
+            return Query<Template>(sql, null);
         }
 
         #endregion

@@ -551,8 +551,7 @@ namespace One.MesGroup.Report
 
         public Factory GetFactoryByProfile(string profile)
         {
-            var record = Dao.GetFactory(profile);
-            return record;
+            return Dao.GetFactory(profile);
         }
         #endregion
     }

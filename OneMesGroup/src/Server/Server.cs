@@ -28,8 +28,7 @@ namespace One.MesGroup.Server
             // empty string, never null.
             string cmd = "select * from _server_config where _flag = 1 and _application = '" + app + "' and _field = '" + fld + "' order by _updated desc; ";
             var record = Query<ConfigRecord>(cmd).FirstOrDefault();
-            var value = record?.Value ?? "";
-            return value;
+            return record?.Value ?? "";
         }
 
         /// <summary>

@@ -33,8 +33,7 @@ namespace One.MesGroup.VelriVex
             var stock = new Stock();
             var viewRequest = new StockViewRequest { Number = number, Id = id };
             var client = new GalaxyClient();
-            var res = client.View(stock.FormId, viewRequest).Object<StockViewResponse>();
-            return res;
+            return client.View(stock.FormId, viewRequest).Object<StockViewResponse>();
         }
 
 
