@@ -112,7 +112,7 @@ namespace One.MesGroup.Account
 
         public static bool ClientCanPass(string ip)
         {
-            return ClientCan("pass", ip, 10);
+            return ClientCan("pass", ip, Config.DenyPassThreshold);
         }
 
         public static void ClientDenyPass(string ip)
@@ -122,7 +122,7 @@ namespace One.MesGroup.Account
 
         public static bool ClientCanTicket(string ip)
         {
-            return ClientCan("ticket", ip, 50);
+            return ClientCan("ticket", ip, Config.DenyTicketThreshold);
         }
 
         public static void ClientDenyTicket(string ip)
