@@ -886,7 +886,7 @@ namespace One.MesGroup.Open
                 order.Source = "ERP";
 
                 order.BusinessType = request.BusinessType;
-                ((RmRecord)order).Profile = request.Profile;
+                order.Profile = request.Profile;
                 WmsDB.Insert(order);
 
                 #endregion
@@ -915,7 +915,7 @@ namespace One.MesGroup.Open
                         // UpdateMaterialDeliveryPlan stores it unchanged.
                         batch.vsourcerowno = item.ERPSaleOrder ?? "";
 
-                        ((RmRecord)batch).Profile = request.Profile;
+                        batch.Profile = request.Profile;
                         WmsDB.Insert(batch);
                     }
                 }
@@ -982,7 +982,7 @@ namespace One.MesGroup.Open
                     newbatch.current_grade = item.CurrentGrade;
                     newbatch.vsourcerowno = item.ERPSaleOrder;
 
-                    ((RmRecord)newbatch).Profile = request.Profile;
+                    newbatch.Profile = request.Profile;
                     insertDetailList.Add(newbatch);
                 }
 
