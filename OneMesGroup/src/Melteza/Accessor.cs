@@ -37,8 +37,8 @@ namespace One.MesGroup.Melteza
             var sql = $@"select * from melteza_daily_factory_plan where _flag = 1 and _date >= @begin and _date <= @end ";
             using (var query = Source.Query(sql, new { begin = begin ?? "", end = end ?? "" }))
             {
-                var zlcps = query.Fill<DailyFactoryPlan>();
-                return zlcps.ToList();
+                var plans = query.Fill<DailyFactoryPlan>();
+                return plans.ToList();
             }
         }
     }
