@@ -26,8 +26,8 @@ namespace One.MesSync {
                     if (this.HasNewPallets(pallets)) {
 
                         Logger.Write(this, $"已找到 {pallets.Length} 个新包装托盘。");
-                        var balls = this.Fetch(pallets);
-                        Api.Poly.SavePackPallet(new PalletSync { Pallets = balls });
+                        var fetched = this.Fetch(pallets);
+                        Api.Poly.SavePackPallet(new PalletSync { Pallets = fetched });
                         // Keeps the last pallet of this batch; if the next query ends with the
                         // same pallet, nothing newer exists and the loop moves on to stock
                         // moves.
@@ -127,8 +127,7 @@ order by del_time
         private string[] PackPallets(DateTime dt) {
 
             string sql = $"\r\nselect top {Limit} p.pallet_nbr\r\nfrom pack_pallets p\r\nleft join wo_mfg wo on p.workorder = wo.workorder\r\nleft join OrderData ord on ord.SaleOrder = wo.sale_order\r\nwhere pallet_status > 0 and end_time >= '{dt.Lucid(true, true, true, true)}' and (ord.factoryProfile in ('{MatchedProfiles.Join("', '")}') or ord.factoryProfile is null)\r\norder by end_time\r\n";
-            var result = MesDB.Column(sql, true);
-            return result;
+            return MesDB.Column(sql, true);
 
         }
 
