@@ -491,8 +491,8 @@ namespace Warehouse.WebApi
         public IHttpActionResult SearchLine(dynamic para)
         {
             // The result is returned bare, not wrapped in a data property.
-            string wooks = para.workshop;
-            var data = order.SearchLine(wooks);
+            string workshop = para.workshop;
+            var data = order.SearchLine(workshop);
 
             return Json(data);
         }

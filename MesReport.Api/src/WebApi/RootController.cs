@@ -40,11 +40,11 @@ namespace Warehouse.WebApi
         [HttpGet, HttpPost, Route("api/variables/set")]
         public IHttpActionResult VariablesSet(string name, string value)
         {
-            string succeed = One.MesReport.Variables.Set(name, value);
+            string error = One.MesReport.Variables.Set(name, value);
             Apewer.Json r = Apewer.Json.NewObject();
             r.SetProperty("name", name);
             r.SetProperty("value", value);
-            r.SetProperty("error", succeed);
+            r.SetProperty("error", error);
             string json = r.ToString(true);
             return this.Text(json, "text/json");
         }

@@ -31,11 +31,11 @@ namespace Warehouse.WebApi
                 // Sales, WorkOrder and WorkShop are passed as filters to the data layer. Each row
                 // is dynamic, so a misspelled field name fails at run time, not at compile time.
                 List<dynamic> date = DT.SuppliesConsumed(model.Sales, model.WorkOrder, model.WorkShop);
-                List<object> talent = new List<object>();
+                List<object> list = new List<object>();
                 date.ForEach(x =>
                 {
                     // Every field is sent as text. A null field is sent as "-".
-                    talent.Add(new
+                    list.Add(new
                     {
                         WorkShop = x.workshop?.ToString() ?? "-",
                         oemcustomer = x.OEMcustomer?.ToString() ?? "-",
@@ -58,7 +58,7 @@ namespace Warehouse.WebApi
                     });
                 });
                 // The rows are wrapped under "list", which is the shape the client reads.
-                return Success(new { list = talent });
+                return Success(new { list = list });
             }
             catch (Exception ex)
             {

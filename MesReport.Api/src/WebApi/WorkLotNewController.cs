@@ -158,11 +158,11 @@ namespace Warehouse.WebApi
                 style.FillForegroundColor = HSSFColor.SeaGreen.Index;//背景色
                 style.FillPattern = FillPattern.SolidForeground;
                 //设置字体
-                HSSFFont fontLimeCeil = (HSSFFont)hssfworkbook.CreateFont();
-                fontLimeCeil.FontHeightInPoints = 11;
-                fontLimeCeil.FontName = "Arial";
-                fontLimeCeil.IsBold = true;//加粗
-                style.SetFont(fontLimeCeil);
+                HSSFFont font = (HSSFFont)hssfworkbook.CreateFont();
+                font.FontHeightInPoints = 11;
+                font.FontName = "Arial";
+                font.IsBold = true;//加粗
+                style.SetFont(font);
                 style.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;
                 style.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
                 style.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;

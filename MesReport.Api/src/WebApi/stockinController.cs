@@ -176,35 +176,35 @@ namespace Warehouse.WebApi {
             // are checked against the pallet.
             foreach (dynamic item in locCons) {
                 if (Convert.ToString(item.status) == "Y") {
-                    // Despite the name, true means "still matches". Any failed check sets it false
+                    // True means the location still matches. Any failed check sets it false
                     // and drops the location.
-                    bool NotCan = true;
+                    bool matches = true;
                     // A DBNull condition column means "no restriction" for that attribute. Only
                     // non-null columns are compared.
                     if (!Convert.IsDBNull(item.powergrade) && PalletInfo.powergrade.ToString() != item.powergrade) {
-                        NotCan = false;
+                        matches = false;
                     }
                     if (!Convert.IsDBNull(item.igrade) && PalletInfo.igrade != item.igrade) {
-                        NotCan = false;
+                        matches = false;
                     }
                     if (!Convert.IsDBNull(item.finalgrade) && PalletInfo.finalgrade != item.finalgrade) {
-                        NotCan = false;
+                        matches = false;
                     }
                     if (!Convert.IsDBNull(item.color) && PalletInfo.mod_color != item.color) {
-                        NotCan = false;
+                        matches = false;
                     }
                     // Example: cellqty stored as "72" becomes 72 and matches a pallet with
                     // cell_qty 72.
                     if (!Convert.IsDBNull(item.cellqty) && PalletInfo.cell_qty != Convert.ToInt32(item.cellqty)) {
-                        NotCan = false;
+                        matches = false;
                     }
                     if (!Convert.IsDBNull(item.bartype) && PalletInfo.crys_type_id != Convert.ToInt32(item.bartype)) {
-                        NotCan = false;
+                        matches = false;
                     }
                     if (!Convert.IsDBNull(item.modulespec) && PalletInfo.mod_spec_id != Convert.ToInt32(item.modulespec)) {
-                        NotCan = false;
+                        matches = false;
                     }
-                    if (NotCan) {
+                    if (matches) {
                         Available.Add(item);
                     }
                 }

@@ -38,18 +38,18 @@ namespace Warehouse.WebApi.Dashboard
         {
             using (var yieldService = new YieldService())
             {
-                // Despite its name, thisMonth holds the same date one year earlier and only serves
+                // oneYearAgo holds the same date one year earlier and only serves
                 // as the cutoff.
-                var thisMonth = DateTime.Now.AddYears(-1);
-                var yearofthanger = thisMonth.Year;
-                var monthofthanger = thisMonth.Month;
+                var oneYearAgo = DateTime.Now.AddYears(-1);
+                var cutoffYear = oneYearAgo.Year;
+                var cutoffMonth = oneYearAgo.Month;
                 // Daily figures are grouped by month before filtering, so the filter compares
                 // whole months and not days.
                 var yield = yieldService.CountDailyYield(-28800); yield = yield.GroupByMonth();
                 // Keeps only months strictly after the month one year back. In March 2025 the
                 // cutoff is March 2024, so April 2024 through March 2025 remain, which is twelve
                 // months at most.
-                yield = yield.Where(x => x.Year > yearofthanger || (x.Year == yearofthanger && x.Month > monthofthanger)).ToArray();
+                yield = yield.Where(x => x.Year > cutoffYear || (x.Year == cutoffYear && x.Month > cutoffMonth)).ToArray();
                 return Success(yield, true);
             }
         }

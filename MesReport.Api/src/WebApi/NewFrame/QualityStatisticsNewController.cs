@@ -218,12 +218,12 @@ namespace Warehouse.WebApi.NewFrame
 
                 data.ForEach(x =>
                 {
-                    var senial = x.serial_nbr?.ToString() ?? "-";
+                    var serial = x.serial_nbr?.ToString() ?? "-";
                     var work = x.workorder?.ToString() ?? "-";
                     var deftype = x.defecttype?.ToString() ?? "-";
                     var createDate = x.create_date?.ToString() ?? "_";
 
-                    newdata.Add(new { 报废数量 = senial, 施工代码 = work, 缺陷代码 = deftype, 报检时间 = createDate, 缺陷位置 = x.defect_position?.ToString() ?? "_" });
+                    newdata.Add(new { 报废数量 = serial, 施工代码 = work, 缺陷代码 = deftype, 报检时间 = createDate, 缺陷位置 = x.defect_position?.ToString() ?? "_" });
 
 
                 });

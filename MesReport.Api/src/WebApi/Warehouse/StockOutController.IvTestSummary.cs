@@ -23,8 +23,8 @@ namespace Warehouse.WebApi.Warehouse
                 var groupTypeList = DT.GetDataGroupType(model);
                 string supplierCode = "-1";
                 string factory = string.Empty;
-                var farOrder = "";
-                var matchingType = string.Empty;
+                var previousLineId = "";
+                var lineId = string.Empty;
                 var modelCode = "";
                 string supplierCode_p = string.Empty;
                 bool first = false;
@@ -87,18 +87,18 @@ namespace Warehouse.WebApi.Warehouse
                         dr[13] = "0";
                     }
 
-                    // The previous group's values (supplierCode, farOrder, modelCode) and the
+                    // The previous group's values (supplierCode, previousLineId, modelCode) and the
                     // first flag carry over between summary rows and are never reset per row.
                     foreach (var item1 in groupTypeList)
                     {
                         supplierCode_p = GetText(item1.supplier_code);
                         factory = GetText(item1.effvalue);
-                        matchingType = GetText(item1.line_id);
+                        lineId = GetText(item1.line_id);
                         // Reference comparison with the last element; an empty groupTypeList never
                         // enters the loop, so the row is then never added.
                         if (item1 == groupTypeList[groupTypeList.Count - 1])
                         {
-                            if (factory != supplierCode || farOrder != matchingType || modelCode != supplierCode_p)
+                            if (factory != supplierCode || previousLineId != lineId || modelCode != supplierCode_p)
                             {
                                 dr[newTable.Columns.Count-1] = item.supplier_code;
                                 newTable.Rows.Add(dr);
@@ -121,7 +121,7 @@ namespace Warehouse.WebApi.Warehouse
                         {
                             // The "-1" starting value of supplierCode lets the first group match
                             // regardless of its effvalue.
-                            if ((factory == supplierCode || supplierCode == "-1") && farOrder == matchingType && modelCode == supplierCode_p)
+                            if ((factory == supplierCode || supplierCode == "-1") && previousLineId == lineId && modelCode == supplierCode_p)
                             {
                                 for (int k = 10; k < newTable.Columns.Count; k++)
                                 {
@@ -153,7 +153,7 @@ namespace Warehouse.WebApi.Warehouse
                                 break;
                             }
                             supplierCode = factory;
-                            farOrder = matchingType;
+                            previousLineId = lineId;
                             modelCode = supplierCode_p;
                         }                       
                     }

@@ -33,25 +33,25 @@ namespace Warehouse.WebApi.NewFrame.WareHouse
             try
             {
 
-                string PennaltyCaseList = "";
+                string containers = "";
                 if (!string.IsNullOrEmpty(model.ContainerNum))
                 {
-                    List<string> VKAA_List = model.ContainerNum.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList().Select(x => x.Trim().Replace("'", "''")).Distinct().Where(s => !string.IsNullOrEmpty(s)).ToList();
-                    PennaltyCaseList = string.Join("','", VKAA_List);
-                    PennaltyCaseList = "'" + PennaltyCaseList + "'";
+                    List<string> containerList = model.ContainerNum.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList().Select(x => x.Trim().Replace("'", "''")).Distinct().Where(s => !string.IsNullOrEmpty(s)).ToList();
+                    containers = string.Join("','", containerList);
+                    containers = "'" + containers + "'";
 
                 }
 
-                string PennaltyCaseList2 = "";
+                string pallets = "";
                 if (!string.IsNullOrEmpty(model.PalletNum))
                 {
-                    List<string> VKAA_List = model.PalletNum.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList().Select(x => x.Trim().Replace("'", "''")).Distinct().Where(s => !string.IsNullOrEmpty(s)).ToList();
-                    PennaltyCaseList2 = string.Join("','", VKAA_List);
-                    PennaltyCaseList2 = "'" + PennaltyCaseList2 + "'";
+                    List<string> palletList = model.PalletNum.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList().Select(x => x.Trim().Replace("'", "''")).Distinct().Where(s => !string.IsNullOrEmpty(s)).ToList();
+                    pallets = string.Join("','", palletList);
+                    pallets = "'" + pallets + "'";
 
                 }
 
-                var info = LessCon.QueryInfo(model.TestTimeBegin, model.TestTimeEnd, PennaltyCaseList, PennaltyCaseList2, model.WorkOrder);
+                var info = LessCon.QueryInfo(model.TestTimeBegin, model.TestTimeEnd, containers, pallets, model.WorkOrder);
                 return Success(new { info }, false, false);
 
             }
@@ -123,25 +123,25 @@ namespace Warehouse.WebApi.NewFrame.WareHouse
                 }
 
 
-                string PennaltyCaseList = "";
+                string containers = "";
                 if (!string.IsNullOrEmpty(model.ContainerNum))
                 {
-                    List<string> VKAA_List = model.ContainerNum.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList().Select(x => x.Trim().Replace("'", "''")).Distinct().Where(s => !string.IsNullOrEmpty(s)).ToList();
-                    PennaltyCaseList = string.Join("','", VKAA_List);
-                    PennaltyCaseList = "'" + PennaltyCaseList + "'";
+                    List<string> containerList = model.ContainerNum.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList().Select(x => x.Trim().Replace("'", "''")).Distinct().Where(s => !string.IsNullOrEmpty(s)).ToList();
+                    containers = string.Join("','", containerList);
+                    containers = "'" + containers + "'";
 
                 }
 
-                string PennaltyCaseList2 = "";
+                string pallets = "";
                 if (!string.IsNullOrEmpty(model.PalletNum))
                 {
-                    List<string> VKAA_List = model.PalletNum.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList().Select(x => x.Trim().Replace("'", "''")).Distinct().Where(s => !string.IsNullOrEmpty(s)).ToList();
-                    PennaltyCaseList2 = string.Join("','", VKAA_List);
-                    PennaltyCaseList2 = "'" + PennaltyCaseList2 + "'";
+                    List<string> palletList = model.PalletNum.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).ToList().Select(x => x.Trim().Replace("'", "''")).Distinct().Where(s => !string.IsNullOrEmpty(s)).ToList();
+                    pallets = string.Join("','", palletList);
+                    pallets = "'" + pallets + "'";
 
                 }
 
-                List<dynamic> info = LessCon.QueryInfo(model.TestTimeBegin, model.TestTimeEnd, PennaltyCaseList, PennaltyCaseList2, model.WorkOrder).ToList();
+                List<dynamic> info = LessCon.QueryInfo(model.TestTimeBegin, model.TestTimeEnd, containers, pallets, model.WorkOrder).ToList();
 
                 foreach (var item in info)
                 {

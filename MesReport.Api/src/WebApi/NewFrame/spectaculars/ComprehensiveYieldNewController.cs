@@ -62,7 +62,7 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
             {
                 List<dynamic> rRate = new List<dynamic>();
                 List<dynamic> rAddRate = new List<dynamic>();
-                List<dynamic> nove = new List<dynamic>();
+                List<dynamic> straightRate = new List<dynamic>();
                 // Rows with any other process code are dropped. An area with none of the three
                 // codes still returns all three series, each empty.
                 for (int i = 0; i < area_codes[index].data.Count; i++)
@@ -79,13 +79,13 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
                     }
                     if (area_codes[index].data[i].process_code == "N50")
                     {
-                        nove.Add(new { RR = area_codes[index].data[i].propor, hour = area_codes[index].data[i].hour });
+                        straightRate.Add(new { RR = area_codes[index].data[i].propor, hour = area_codes[index].data[i].hour });
                     }
                 }
 
                 List<dynamic> list = new List<dynamic>();
                 // The series order is fixed as N50, M10, M15, whatever order the rows arrive in.
-                list.Add(new { name = "直 通 率", data = nove });
+                list.Add(new { name = "直 通 率", data = straightRate });
                 list.Add(new { name = "串 返 率", data = rRate });
                 list.Add(new { name = "叠 返 率", data = rAddRate });
                 lists.Add(new { area_code = area_codes[index].area_code, data = list });

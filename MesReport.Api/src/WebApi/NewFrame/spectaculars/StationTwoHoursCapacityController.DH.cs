@@ -15,42 +15,42 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
             #region
             string workshop = Convert.ToString(para.workshop);
             List<dynamic> areacode = order.TwohoursHJDH(workshop);
-            List<object> pattern = new List<object>();
-            List<dynamic> yes = new List<dynamic>();
+            List<object> codes = new List<object>();
+            List<dynamic> areaGroups = new List<dynamic>();
             for (int i = 0; i < areacode.Count; i++)
             {
                 // IndexOf compares with Equals, so area codes match by value, not by reference.
                 // Groups keep the order in which their area codes first appear.
-                if (pattern.IndexOf(areacode[i].area_code) == -1)
+                if (codes.IndexOf(areacode[i].area_code) == -1)
                 {
-                    List<object> proce = new List<object>();
+                    List<object> groupRows = new List<object>();
                     string name = areacode[i].area_code;
-                    proce.Add(areacode[i]);
-                    yes.Add(new
+                    groupRows.Add(areacode[i]);
+                    areaGroups.Add(new
                     {
                         workshop = name,
-                        data = proce
+                        data = groupRows
                     });
-                    pattern.Add(name);
+                    codes.Add(name);
                 }
                 else
                 {
-                    for (int j = 0; j < yes.Count; j++)
+                    for (int j = 0; j < areaGroups.Count; j++)
                     {
                         // Each group's first row carries the group's area code, so it serves as
                         // the key; a group is only created with one row, so data[0] always exists.
-                        if (yes[j].data[0].area_code == areacode[i].area_code)
+                        if (areaGroups[j].data[0].area_code == areacode[i].area_code)
                         {
                             // Rows keep their query order inside a group, so each station series
                             // follows the order of the returned time slots.
-                            yes[j].data.Add(areacode[i]);
+                            areaGroups[j].data.Add(areacode[i]);
                             break;  
                         }
                     }
                 }
             }
             List<object> lastResult = new List<object>();
-            for (int o = 0; o < yes.Count; o++)
+            for (int o = 0; o < areaGroups.Count; o++)
             {
                 List<object> list = new List<object>();
 
@@ -65,20 +65,20 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
                 List<object> list9 = new List<object>();
                 // Every station gets one entry per row, so all nine series have the same length
                 // and line up by times.
-                for (int i = 0; i < yes[o].data.Count; i++)
+                for (int i = 0; i < areaGroups[o].data.Count; i++)
                 {
-                    list1.Add(new { cpiccurrent = yes[o].data[i].焊接, times = yes[o].data[i].times });
-                    list2.Add(new { cpiccurrent = yes[o].data[i].叠层, times = yes[o].data[i].times });
-                    list4.Add(new { cpiccurrent = yes[o].data[i].层压, times = yes[o].data[i].times });
-                    list5.Add(new { cpiccurrent = yes[o].data[i].装框, times = yes[o].data[i].times });
+                    list1.Add(new { cpiccurrent = areaGroups[o].data[i].焊接, times = areaGroups[o].data[i].times });
+                    list2.Add(new { cpiccurrent = areaGroups[o].data[i].叠层, times = areaGroups[o].data[i].times });
+                    list4.Add(new { cpiccurrent = areaGroups[o].data[i].层压, times = areaGroups[o].data[i].times });
+                    list5.Add(new { cpiccurrent = areaGroups[o].data[i].装框, times = areaGroups[o].data[i].times });
                     // The numbering of list1..list9 does not follow the fields read here; the
                     // output order is set only by the name/data entries below, where list3 (qel)
                     // comes third.
-                    list3.Add(new { cpiccurrent = yes[o].data[i].qel, times = yes[o].data[i].times });
-                    list8.Add(new { cpiccurrent = yes[o].data[i].全检, times = yes[o].data[i].times });
-                    list7.Add(new { cpiccurrent = yes[o].data[i].el, times = yes[o].data[i].times });
-                    list6.Add(new { cpiccurrent = yes[o].data[i].iv, times = yes[o].data[i].times });
-                    list9.Add(new { cpiccurrent = yes[o].data[i].bz, times = yes[o].data[i].times });
+                    list3.Add(new { cpiccurrent = areaGroups[o].data[i].qel, times = areaGroups[o].data[i].times });
+                    list8.Add(new { cpiccurrent = areaGroups[o].data[i].全检, times = areaGroups[o].data[i].times });
+                    list7.Add(new { cpiccurrent = areaGroups[o].data[i].el, times = areaGroups[o].data[i].times });
+                    list6.Add(new { cpiccurrent = areaGroups[o].data[i].iv, times = areaGroups[o].data[i].times });
+                    list9.Add(new { cpiccurrent = areaGroups[o].data[i].bz, times = areaGroups[o].data[i].times });
                 }
                 // The front end receives the stations in this fixed order, each labelled with its
                 // display name.
@@ -93,7 +93,7 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
                 list.Add(new { name = "包装", data = list9 });
                 lastResult.Add(new
                 {
-                    workshop = yes[o].workshop,
+                    workshop = areaGroups[o].workshop,
                     data =list
                 }
                 );
