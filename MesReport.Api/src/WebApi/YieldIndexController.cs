@@ -20,8 +20,7 @@ namespace Warehouse.WebApi
         [Route("api/YieldIndex/config"), HttpPost]
         public string GetYieldConfig()
         {
-            var dt = Apewer.Json.From((IList)this.yieldIndex.GetYieldConfig(sqlStrRow()), false, -1, false);
-            return dt.ToString();
+            return Apewer.Json.From((IList)this.yieldIndex.GetYieldConfig(sqlStrRow()), false, -1, false).ToString();
         }
 
         /// <summary>

@@ -154,7 +154,7 @@ namespace Warehouse.WebApi.HomeBoard
 
                     // These property names are the keys the dashboard reads, so renaming one
                     // changes the response shape.
-                    var retData = new
+                    return new
                     {
                         finishProductRate = Fpr0,
                         finishProductRateGrow = Fprg0,
@@ -186,8 +186,6 @@ namespace Warehouse.WebApi.HomeBoard
                         stationWorkData = chartData5,
                         powerTrendData = chartData6
                     };
-
-                    return retData;
 
                 }
             }

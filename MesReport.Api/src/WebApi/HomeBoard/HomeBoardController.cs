@@ -137,7 +137,7 @@ namespace Warehouse.WebApi.HomeBoard
 
             // The property names are the JSON keys the dashboard reads, so renaming one changes
             // the response contract.
-            var commonModel = new
+            return new
             {
                 //平均产能
                 CurrentMonthRate = currentMonthRate,
@@ -174,8 +174,6 @@ namespace Warehouse.WebApi.HomeBoard
                 //实力动向
                 PowerList = powerList
             };
-
-            return commonModel;
         }
     }
 }
