@@ -25,7 +25,7 @@ namespace Warehouse.WebApi
         public IHttpActionResult QueryContainerInfo(dynamic para)
         {
             string content = Convert.ToString(para.container);
-            if (Common.DBType == 0)
+            if (Common.DBType == (int)Common.enumDBType.MSSqlServer)
             {
                 List<Object> userList = LCLMSDalobj.QueryPalletinfoAndStockInfo(content);
                 if (userList == null)

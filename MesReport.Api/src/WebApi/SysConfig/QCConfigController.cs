@@ -20,7 +20,7 @@ namespace Warehouse.WebApi.SysConfig
             string isenableqc = para.setValue;
             // Only DBType 0 is handled here; any other value skips the block and reaches the null
             // return.
-            if (Common.DBType == 0)
+            if (Common.DBType == (int)Common.enumDBType.MSSqlServer)
             {
                 // A result greater than zero counts as success; zero or a negative count gives the
                 // fail reply.
@@ -49,7 +49,7 @@ namespace Warehouse.WebApi.SysConfig
         [HttpPost]
         public IHttpActionResult QueryConfig()
         {
-            if (Common.DBType == 0)
+            if (Common.DBType == (int)Common.enumDBType.MSSqlServer)
             {
                 var modelqcconfig = new QCConfigMSDal().QueryQCConfig();
                 // The model from QueryQCConfig is serialized as returned, with no result or
