@@ -7,7 +7,7 @@ namespace Warehouse.WebApi.AddLocation
 {
     public class AddLocationController : ApiController
     {
-        AddLocationDal OBRARA = new AddLocationDal();
+        AddLocationDal dal = new AddLocationDal();
         /// <summary>
         /// 添加库存
         /// </summary>
@@ -17,11 +17,11 @@ namespace Warehouse.WebApi.AddLocation
         public IHttpActionResult AddStock(dynamic para)
         {
             var stand = para.stand;
-            string result = OBRARA.AddStock(stand);
+            string result = dal.AddStock(stand);
             if(result == "success")
             {
                 string addstorage = "insert into [wh].[dbo].[tstock](name,area,type,person,phone,address,remark) \r\n            values ('" + EscapeSql(stand) + "','','成品仓','','','','')";
-                OBRARA.insert_sql1(addstorage);
+                dal.insert_sql1(addstorage);
             }
             return Json(new bc<string>(result));
         }
@@ -36,12 +36,12 @@ namespace Warehouse.WebApi.AddLocation
             var stand = para.stand;
             var location = para.location;
 
-            string result = OBRARA.AddLocation(stand, location);
+            string result = dal.AddLocation(stand, location);
             if (result == "success")
             {
                 var addstoragelocation = "insert into [wh].[dbo].[tstoragelocation](locationname,stockid,slarea,changeuserid) values ('" + EscapeSql(location[0]) + "',' ";
                 string addstoragelocation2 = addstoragelocation + EscapeSql(stand[0]) + "','','')";
-                OBRARA.insert_sql2(addstoragelocation2);
+                dal.insert_sql2(addstoragelocation2);
             }
             return Json(new bc<string>(result));
         }
