@@ -30,9 +30,9 @@ namespace Warehouse.WebApi
             {
                 // Sales, WorkOrder and WorkShop are passed as filters to the data layer. Each row
                 // is dynamic, so a misspelled field name fails at run time, not at compile time.
-                List<dynamic> date = DT.SuppliesConsumed(model.Sales, model.WorkOrder, model.WorkShop);
+                List<dynamic> data = DT.SuppliesConsumed(model.Sales, model.WorkOrder, model.WorkShop);
                 List<object> list = new List<object>();
-                date.ForEach(x =>
+                data.ForEach(x =>
                 {
                     // Every field is sent as text. A null field is sent as "-".
                     list.Add(new

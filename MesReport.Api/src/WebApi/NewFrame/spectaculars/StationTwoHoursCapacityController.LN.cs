@@ -22,8 +22,8 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
         [HttpPost]
         public IHttpActionResult TwohoursLN(dynamic para)
         {
-            var date = Convert.ToString(para.workshop);
-            List<dynamic> list1 = order.TwohoursHJLN(date); 
+            var workshop = Convert.ToString(para.workshop);
+            List<dynamic> list1 = order.TwohoursHJLN(workshop); 
             List<object> AreaCode = new List<object>();
             List<dynamic> DataList = new List<dynamic>();
             for (int i = 0; i < list1.Count; i++)
