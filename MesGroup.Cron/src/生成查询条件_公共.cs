@@ -437,7 +437,7 @@ namespace One.MesGroup.Cron
             public Process(string code, string desc) { Code = code; Desc = desc; }
             public Json ToJson()
             {
-                return Json.From(new h<string, string>(Code, Desc));
+                return Json.From(new SingleEntry<string, string>(Code, Desc));
             }
         }
         [Serializable]
