@@ -33,7 +33,7 @@ namespace Warehouse.WebApi
 
                 List<object> result = new List<object>();
                 result = CCRD.QueryInfo(model).ToList();
-                return this.Success(new bf<List<object>>(result));
+                return this.Success(new DataContent<List<object>>(result));
             }
             catch (Exception EX)
             {

@@ -45,7 +45,7 @@ namespace Warehouse.WebApi
                 List<dynamic> Details = new List<dynamic>();
                 Details = CRD.QueryInfonew(model).ToList();
 
-                return Success<List<dynamic>>(new bf<List<dynamic>>(Details), false, false);
+                return Success<List<dynamic>>(new DataContent<List<dynamic>>(Details), false, false);
             }
             catch (Exception ex)
             {

@@ -31,7 +31,7 @@ namespace Warehouse.WebApi
                 }
                 List<object> list = new List<object>();
                 list = PDH.QueryInfonew(model).ToList();
-                return Success(new bf<List<object>> (list));
+                return Success(new DataContent<List<object>> (list));
             }
             catch (Exception ex)
             {
@@ -56,7 +56,7 @@ namespace Warehouse.WebApi
                 }
                 List<object> list = new List<object>();
                 list = PDH.QuerytranInfonew(model).ToList();
-                return Success(new bf<List<object>>(list));
+                return Success(new DataContent<List<object>>(list));
             }
             catch (Exception ex)
             {

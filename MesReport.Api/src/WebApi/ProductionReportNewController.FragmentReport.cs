@@ -56,7 +56,7 @@ namespace Warehouse.WebApi
                 // the same date and shift share that key. The three rates go through ToString and
                 // decimal.Parse, then are scaled by 100 and rounded to two places, e.g. 0.98765
                 // becomes "98.77%"; a null rate throws and ends in the catch below.
-                data.ForEach(item => result.Add(new ez<string, object, object, object, object, object, object, object, object, object, object, object, object, object, object, object>($"{item.StatisticsDate}|{item.ShiftType}", item.StatisticsDate, item.ShiftName, item.LineName, item.MaterialLoss, item.MachineLoss, item.StringLoss, item.FoldLoss, item.LaminatedCapacity, item.CellCost, item.PickingQuantity, item.InputQuantity, item.ArtificialLoss, $"{Math.Round(decimal.Parse(item.FragmentRate.ToString()) * 100, 2)}%", $"{Math.Round(decimal.Parse(item.Yield.ToString()) * 100, 2)}%", $"{Math.Round(decimal.Parse(item.TargetRate.ToString()) * 100, 2)}%")));
+                data.ForEach(item => result.Add(new FragmentReportRow<string, object, object, object, object, object, object, object, object, object, object, object, object, object, object, object>($"{item.StatisticsDate}|{item.ShiftType}", item.StatisticsDate, item.ShiftName, item.LineName, item.MaterialLoss, item.MachineLoss, item.StringLoss, item.FoldLoss, item.LaminatedCapacity, item.CellCost, item.PickingQuantity, item.InputQuantity, item.ArtificialLoss, $"{Math.Round(decimal.Parse(item.FragmentRate.ToString()) * 100, 2)}%", $"{Math.Round(decimal.Parse(item.Yield.ToString()) * 100, 2)}%", $"{Math.Round(decimal.Parse(item.TargetRate.ToString()) * 100, 2)}%")));
                 return Success(result);
             }
             catch(Exception ex)

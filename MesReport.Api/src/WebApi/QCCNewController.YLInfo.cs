@@ -152,7 +152,7 @@ namespace Warehouse.WebApi
                 }
                
 
-                return Success(new bf<List<dynamic>>(result));
+                return Success(new DataContent<List<dynamic>>(result));
             }
             catch (Exception e)
             {

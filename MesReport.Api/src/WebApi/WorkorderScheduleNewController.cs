@@ -32,7 +32,7 @@ namespace Warehouse.WebApi
                 // The same four filters drive the Excel export, so both endpoints return the same
                 // rows for the same input.
                 List<dynamic> result = wos.QueryInfo(model.WorkShop, model.WorkOrder, model.SaleOrder, model.TestTimeBegin);
-                return Success(new bf<List<dynamic>>(result));
+                return Success(new DataContent<List<dynamic>>(result));
             }
             catch (Exception ex)
             {

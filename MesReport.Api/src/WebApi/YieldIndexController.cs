@@ -82,7 +82,7 @@ namespace Warehouse.WebApi
                         {
                             if (this.yieldIndex.InsertConfigYield(dt.Columns[b].ColumnName, dt.Rows[a][b].ToString()) == 0)
                             {
-                                return this.Json(new bd<string>("error"));
+                                return this.Json(new DataContent<string>("error"));
                             }
                         }
                     }
@@ -90,9 +90,9 @@ namespace Warehouse.WebApi
             }
             catch (Exception)
             {
-                return this.Json(new bd<string>("error"));
+                return this.Json(new DataContent<string>("error"));
             }
-            return this.Json(new bd<string>("success"));
+            return this.Json(new DataContent<string>("success"));
         }
 
         /// <summary>

@@ -229,7 +229,7 @@ namespace Warehouse.DAL.Report
                         // Only the first row returned for a day is used. The tuple holds the date
                         // as MM-dd, the rate, the inspected count, the qualified count and the
                         // week number.
-                        dynamic a1 = new al<string, object, object, object,int>(stime, onedata[0]._rate, onedata[0]._heltotal, onedata[0]._helqualify, dayweek);
+                        dynamic a1 = new DayRate<string, object, object, object,int>(stime, onedata[0]._rate, onedata[0]._heltotal, onedata[0]._helqualify, dayweek);
                         onedataall.Add(a1);
                     }
                     else
@@ -237,7 +237,7 @@ namespace Warehouse.DAL.Report
                         var dayweek = calendar.GetWeekOfYear(DateTime.Now.AddDays(-i), CalendarWeekRule.FirstDay, DayOfWeek.Monday);
                         // Days with no row still get an entry with zeros, so every day of the
                         // month has a week number.
-                        dynamic a2 = new al<string, int, int, int, int>(stime,0,0,0,dayweek);
+                        dynamic a2 = new DayRate<string, int, int, int, int>(stime,0,0,0,dayweek);
                         onedataall.Add(a2);
                     }
                 }

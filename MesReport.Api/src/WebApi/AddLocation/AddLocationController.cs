@@ -23,7 +23,7 @@ namespace Warehouse.WebApi.AddLocation
                 string addstorage = "insert into [wh].[dbo].[tstock](name,area,type,person,phone,address,remark) \r\n            values ('" + EscapeSql(stand) + "','','成品仓','','','','')";
                 dal.insert_sql1(addstorage);
             }
-            return Json(new bc<string>(result));
+            return Json(new DataContent<string>(result));
         }
         /// <summary>
         /// 添加货位
@@ -43,7 +43,7 @@ namespace Warehouse.WebApi.AddLocation
                 string addstoragelocation2 = addstoragelocation + EscapeSql(stand[0]) + "','','')";
                 dal.insert_sql2(addstoragelocation2);
             }
-            return Json(new bc<string>(result));
+            return Json(new DataContent<string>(result));
         }
 
         private static string EscapeSql(object value)

@@ -40,7 +40,7 @@ namespace Warehouse.WebApi.NewFrame
                     string[] sn = model.SerialNum.SplitLines();
                     string[] wo = model.WorkOrder.ToArray();
                     var list = 防伪码表.Query(model.WorkShop, sn, wo, model.TestTimeBegin, model.TestTimeEnd, model.WithDownloaded);
-                    return Success(new Ap<object[]>(list), false, false);
+                    return Success(new DataContent<object[]>(list), false, false);
                 }
             }
             catch (Exception e)

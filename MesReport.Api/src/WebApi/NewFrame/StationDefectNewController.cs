@@ -22,7 +22,7 @@ namespace Warehouse.WebApi.NewFrame
             try
             {
                 var Query = db.QueryData(model.AreaCode, model.LineId, model.BeginTime, model.EndTime, model.DefectType);
-                return Success(new Ap<List<object>>(Query), false, false);
+                return Success(new DataContent<List<object>>(Query), false, false);
             }
             catch (Exception ex)
             {

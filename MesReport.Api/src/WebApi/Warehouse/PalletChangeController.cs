@@ -32,14 +32,14 @@ namespace Warehouse.WebApi.Warehouse
                 // The data layer signals success only with the exact string "success"; any other
                 // text is passed back to the caller as the error message.
                 if (s == "success")
-                    return Json(new gw<string, string>("success", ""));
+                    return Json(new DataMessage<string, string>("success", ""));
                 else
-                    return Json(new gw<string, string>("fail", s));
+                    return Json(new DataMessage<string, string>("fail", s));
             }
             catch (Exception ex)
             {
                 // The full exception text, stack trace included, goes back in the response body.
-                return Json(new gw<string, string>("fail", ex.ToString()));
+                return Json(new DataMessage<string, string>("fail", ex.ToString()));
             }
         }
 

@@ -29,7 +29,7 @@ namespace Warehouse.WebApi.Warehouse
             List<object> obj = DT.SiteCapacityStandSearch(workshop, line);
             // The rows are wrapped in bd before serialization, so callers receive that wrapper
             // shape rather than a bare array.
-            return Json(new bd<List<object>>(obj));
+            return Json(new DataContent<List<object>>(obj));
         }
     }
 

@@ -25,9 +25,9 @@ namespace Warehouse.WebApi.YL
                 List<object> ret = new List<object>();
                 // Each row becomes a name, count and grade triple, with "-" in place of any null
                 // field, so the client never receives nulls.
-                list.ForEach((dynamic x) => { ret.Add(new ft<object, object, object>(x.name ?? "-", x.num ?? "-", x.grade ?? "-")); });
+                list.ForEach((dynamic x) => { ret.Add(new GradeCount<object, object, object>(x.name ?? "-", x.num ?? "-", x.grade ?? "-")); });
                 // The list is wrapped in bf before Success.
-                return Success(new bf<List<object>>(ret));
+                return Success(new DataContent<List<object>>(ret));
             }
             catch (Exception ex)
             {

@@ -53,7 +53,7 @@ namespace Warehouse.WebApi.appapi
             holdInfo.operators = "";
             holdInfo.wks_id = "QC";
             DT.holds(module, holdInfo);
-            return Json(new bd<string>("success"));
+            return Json(new DataContent<string>("success"));
         }
 
         [Route("api/searchBigBad/searchBigBad"), HttpPost]
@@ -77,7 +77,7 @@ namespace Warehouse.WebApi.appapi
         {
             dynamic defectInfo = para.defectInfo;
             DT.addBadnesss(defectInfo);
-            return Json(new bd<string>("success"));
+            return Json(new DataContent<string>("success"));
         }
 
         [Route("api/QCrecord/QCrecord"), HttpPost]
@@ -128,14 +128,14 @@ namespace Warehouse.WebApi.appapi
             List<dynamic> finalgrade = DT.JudgeFinalGrade(module, grade);   //判断最终等级，为finalGrade赋值
             if (finalgrade.Count == 0)
             {
-                return Json(new be<string, string>("fail", "组件" + module + "未找到最终等级"));
+                return Json(new DataMessage<string, string>("fail", "组件" + module + "未找到最终等级"));
             }
 
             // Only the first row is used; any further rows returned for the module are ignored.
             releaseInfo.finalGrade = finalgrade[0].final_grade;
 
             DT.Release(module, releaseInfo);
-            return Json(new bd<string>("success"));
+            return Json(new DataContent<string>("success"));
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
                     List<object> ls = new List<object>();
                     string areafirst = data[i].area_code;
                     ls.Add(data[i]);
-                    ds.Add(new stengine<string, List<object>>(areafirst, ls));
+                    ds.Add(new WorkshopData<string, List<object>>(areafirst, ls));
                     temp.Add(areafirst);  
                 }
                 else
@@ -65,11 +65,11 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
                 // dd3 refers to the same list as dd2, so each entry lands in dd2.
                 List<object> dd3 = dd2;
                 // Each entry holds output, time slot and defect count, in that order.
-                dd3.Add(new directory<object, object, object>(ds[0].data[v].qel, ds[0].data[v].times, ds[0].data[v].qeldef));
+                dd3.Add(new QelDefects<object, object, object>(ds[0].data[v].qel, ds[0].data[v].times, ds[0].data[v].qeldef));
                 v++;
             }
-            dd.Add(new classify<string, List<object>>("QEL", dd2));
-            return Json(new stengine<object, List<object>>(ds.Count > 0 ? ds[0].workshop : workshop, dd));  
+            dd.Add(new NamedSeries<string, List<object>>("QEL", dd2));
+            return Json(new WorkshopData<object, List<object>>(ds.Count > 0 ? ds[0].workshop : workshop, dd));  
         }
         #endregion
     }

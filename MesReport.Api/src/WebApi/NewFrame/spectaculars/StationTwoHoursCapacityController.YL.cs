@@ -31,7 +31,7 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
                     List<dynamic> la = new List<dynamic>();
                     string areacode = data[i].area_code;
                     la.Add(data[i]);
-                    fh.Add(new fh<string, List<dynamic>>(areacode, la));
+                    fh.Add(new WorkshopData<string, List<dynamic>>(areacode, la));
                     area.Add(areacode);
                 }
                 else
@@ -69,34 +69,34 @@ namespace Warehouse.WebApi.NewFrame.spectaculars
                     // Each stage entry pairs that record's stage value with its times. Every list
                     // gets one entry per record, in the same order, so index k refers to the same
                     // time slot across all stages.
-                    hj.Add(new fn<object, object>(fh[i].data[zw].焊接, fh[i].data[zw].times));
-                    dc.Add(new fn<object, object>(fh[i].data[zw].叠层, fh[i].data[zw].times));
+                    hj.Add(new TimedValue<object, object>(fh[i].data[zw].焊接, fh[i].data[zw].times));
+                    dc.Add(new TimedValue<object, object>(fh[i].data[zw].叠层, fh[i].data[zw].times));
                     // The list names do not match the stations. qel collects the 层压 field, while
                     // lit collects the qel field and is labelled 前EL测试 below.
-                    qel.Add(new fn<object, object>(fh[i].data[zw].层压, fh[i].data[zw].times));
-                    key.Add(new fn<object, object>(fh[i].data[zw].层压后检验, fh[i].data[zw].times));
-                    zhk.Add(new fn<object, object>(fh[i].data[zw].装框, fh[i].data[zw].times));
-                    lit.Add(new fn<object, object>(fh[i].data[zw].qel, fh[i].data[zw].times));
-                    eal.Add(new fn<object, object>(fh[i].data[zw].el, fh[i].data[zw].times));
-                    sj.Add(new fn<object, object>(fh[i].data[zw].iv, fh[i].data[zw].times));
-                    bz.Add(new fn<object, object>(fh[i].data[zw].bz, fh[i].data[zw].times));
+                    qel.Add(new TimedValue<object, object>(fh[i].data[zw].层压, fh[i].data[zw].times));
+                    key.Add(new TimedValue<object, object>(fh[i].data[zw].层压后检验, fh[i].data[zw].times));
+                    zhk.Add(new TimedValue<object, object>(fh[i].data[zw].装框, fh[i].data[zw].times));
+                    lit.Add(new TimedValue<object, object>(fh[i].data[zw].qel, fh[i].data[zw].times));
+                    eal.Add(new TimedValue<object, object>(fh[i].data[zw].el, fh[i].data[zw].times));
+                    sj.Add(new TimedValue<object, object>(fh[i].data[zw].iv, fh[i].data[zw].times));
+                    bz.Add(new TimedValue<object, object>(fh[i].data[zw].bz, fh[i].data[zw].times));
                     zw++;
                 }//End
                 // Stations are added in process order, and the JSON array keeps this order for the
                 // client.
                 List<object> station = new List<object>();
-                station.Add(new cr<string, List<dynamic>>("焊接", hj));
-                station.Add(new cr<string, List<dynamic>>("叠层", dc));
-                station.Add(new cr<string, List<dynamic>>("前EL测试", lit));
-                station.Add(new cr<string, List<dynamic>>("层压", qel));
-                station.Add(new cr<string, List<dynamic>>("层压后检验", key));
-                station.Add(new cr<string, List<dynamic>>("装框", zhk));
-                station.Add(new cr<string, List<dynamic>>("IV测试", sj));
-                station.Add(new cr<string, List<dynamic>>("后EL测试", eal));
-                station.Add(new cr<string, List<dynamic>>("包装", bz));
+                station.Add(new NamedSeries<string, List<dynamic>>("焊接", hj));
+                station.Add(new NamedSeries<string, List<dynamic>>("叠层", dc));
+                station.Add(new NamedSeries<string, List<dynamic>>("前EL测试", lit));
+                station.Add(new NamedSeries<string, List<dynamic>>("层压", qel));
+                station.Add(new NamedSeries<string, List<dynamic>>("层压后检验", key));
+                station.Add(new NamedSeries<string, List<dynamic>>("装框", zhk));
+                station.Add(new NamedSeries<string, List<dynamic>>("IV测试", sj));
+                station.Add(new NamedSeries<string, List<dynamic>>("后EL测试", eal));
+                station.Add(new NamedSeries<string, List<dynamic>>("包装", bz));
                 // Each line's entry is labelled with its group's workshop member and holds its
                 // nine stations.
-                items.Add(new fh<object, List<object>>(fh[i].workshop, station));
+                items.Add(new WorkshopData<object, List<object>>(fh[i].workshop, station));
             }//End
             return Json(items);
         }

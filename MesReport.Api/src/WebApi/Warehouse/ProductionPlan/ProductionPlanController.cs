@@ -25,7 +25,7 @@ namespace Warehouse.WebApi.Warehouse.ProductionPlan
 
             DT.InsertDayProductionPlan(dayMonth);
 
-            return Json(new bd<string>("success"));
+            return Json(new DataContent<string>("success"));
         }
 
 
@@ -39,7 +39,7 @@ namespace Warehouse.WebApi.Warehouse.ProductionPlan
             nightMonth.Add(dat.ToString());
             DT.InsertNightProductionPlan(nightMonth);
 
-            return Json(new bd<string>("success"));
+            return Json(new DataContent<string>("success"));
         }
 
 
@@ -61,7 +61,7 @@ namespace Warehouse.WebApi.Warehouse.ProductionPlan
 
             var nightListMonth = DT.SearchNightMonthPlan(Nightdev, Nightyear, Nightmonth);
 
-            return Json(new hd<List<object>, List<object>>(dayListMonth, nightListMonth));
+            return Json(new DayNight<List<object>, List<object>>(dayListMonth, nightListMonth));
         }
     }
 }
