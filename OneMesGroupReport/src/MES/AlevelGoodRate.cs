@@ -20,7 +20,7 @@ namespace One.MesGroup.Report.MES
         /// <summary>
         /// 计算月份周次
         /// </summary>
-        private static void CalcWeek(int startMonth, int endMonth, ref ss a)
+        private static void CalcWeek(int startMonth, int endMonth, ref WeekRanges a)
         {
             // Months are only added when the current month has reached startMonth, so a quarter
             // not yet begun adds nothing, not even the last seven days.
@@ -55,7 +55,7 @@ namespace One.MesGroup.Report.MES
             }
         }
 
-        private static void CalcWeek(ref ss a)
+        private static void CalcWeek(ref WeekRanges a)
         {
             for (int i = 6; 0 <= i; i--)
             {
@@ -75,7 +75,7 @@ namespace One.MesGroup.Report.MES
             public string AreaCode { get; set; }
         }
 
-        private struct ss
+        private struct WeekRanges
         {
             public int month;
             public List<DateTime> start;
