@@ -21,12 +21,12 @@ namespace Warehouse.WebApi.Warehouse
                 var gearList = DT.GetGearType();
                 var dataList = DT.GetDataSummary(model);
                 var groupTypeList = DT.GetDataGroupType(model);
-                string supplierCode = "-1";
-                string factory = string.Empty;
+                string previousEffValue = "-1";
+                string effValue = string.Empty;
                 var previousLineId = "";
                 var lineId = string.Empty;
-                var modelCode = "";
-                string supplierCode_p = string.Empty;
+                var previousSupplier = "";
+                string supplier = string.Empty;
                 bool first = false;
                 var newTable = new DataTable();
                 // Columns are added in this order so that dr[0]..dr[13] below match them by index;
@@ -87,18 +87,18 @@ namespace Warehouse.WebApi.Warehouse
                         dr[13] = "0";
                     }
 
-                    // The previous group's values (supplierCode, previousLineId, modelCode) and the
+                    // The previous group's values (previousEffValue, previousLineId, previousSupplier) and the
                     // first flag carry over between summary rows and are never reset per row.
                     foreach (var item1 in groupTypeList)
                     {
-                        supplierCode_p = GetText(item1.supplier_code);
-                        factory = GetText(item1.effvalue);
+                        supplier = GetText(item1.supplier_code);
+                        effValue = GetText(item1.effvalue);
                         lineId = GetText(item1.line_id);
                         // Reference comparison with the last element; an empty groupTypeList never
                         // enters the loop, so the row is then never added.
                         if (item1 == groupTypeList[groupTypeList.Count - 1])
                         {
-                            if (factory != supplierCode || previousLineId != lineId || modelCode != supplierCode_p)
+                            if (effValue != previousEffValue || previousLineId != lineId || previousSupplier != supplier)
                             {
                                 dr[newTable.Columns.Count-1] = item.supplier_code;
                                 newTable.Rows.Add(dr);
@@ -119,9 +119,9 @@ namespace Warehouse.WebApi.Warehouse
                             }
                         }else
                         {
-                            // The "-1" starting value of supplierCode lets the first group match
+                            // The "-1" starting value of previousEffValue lets the first group match
                             // regardless of its effvalue.
-                            if ((factory == supplierCode || supplierCode == "-1") && previousLineId == lineId && modelCode == supplierCode_p)
+                            if ((effValue == previousEffValue || previousEffValue == "-1") && previousLineId == lineId && previousSupplier == supplier)
                             {
                                 for (int k = 10; k < newTable.Columns.Count; k++)
                                 {
@@ -152,9 +152,9 @@ namespace Warehouse.WebApi.Warehouse
                                 // state is not updated on this path.
                                 break;
                             }
-                            supplierCode = factory;
+                            previousEffValue = effValue;
                             previousLineId = lineId;
-                            modelCode = supplierCode_p;
+                            previousSupplier = supplier;
                         }                       
                     }
                 }
