@@ -628,9 +628,9 @@ namespace Tests
         {
             AddFactoryWithMes("norvanix");
             // The ERP user is the MES account's name and nickname.
+            TemplateTests.Schema("mes_auth", "df_user");
             using (var auth = new Apewer.Source.MySql("127.0.0.1", "mes_auth", "one", "one"))
             {
-                foreach (var statement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "mes_auth.sql")).Split(";\n").Where(x => x.Contains("CREATE TABLE") || x.Contains("ALTER TABLE"))) Assert.True(auth.Execute(statement).Success, statement);
                 Assert.True(auth.Execute("delete from df_user where username = @u", new { u = P.User }).Success);
                 Assert.True(auth.Execute("insert into df_user (username, nickname) values (@u, 'Web')", new { u = P.User }).Success);
             }
