@@ -681,5 +681,24 @@ namespace Tests
             }
             finally { poly.SetFactoryAlias(key, "T005"); }
         }
+        [Fact]
+        public void HoldHistoryWithOnlyABeginTimeListsTheHoldsSinceThen()
+        {
+            Schema("mes_auth", "df_user");
+            Schema("mes_main", "qc_visit", "wo_mfg", "assembly_status", "config_workstation", "df_processes", "trace_workstation_visit", "df_shift_type", "trace_componnet_lot", "config_mat_attr", "defects", "config_defect_type");
+            Schema("mes_level4_iface", "master_supplier");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from qc_visit where serial_nbr = 'T005-H1'");
+                Assert.True(db.Execute("insert into qc_visit (serial_nbr, wks_id, serial_status, visit_type, create_date) values ('T005-H1', 'QC', 'H', 'H', '2031-10-01 09:00:00')").Success);
+            }
+
+            // No end time: the hold after the begin time is listed.
+            var sheet = Run("扣留历史报表", "{\"Profile\":\"" + AddFactory() + "\",\"BeginTime\":\"2031-10-01\",\"Serials\":\"T005-H1\"}");
+
+            Assert.Equal(1, sheet.LastRowNum);
+            Assert.Equal("T005-H1", Cell(sheet, 1, "SerialNbr"));
+        }
+
     }
 }

@@ -46,13 +46,13 @@ namespace One.MesGroup.Report.MES
             if (condition.BeginTime.NotEmpty())
             {
                 where += " and alls.create_date >= " + "'" + Escape(condition.BeginTime) + "'";
+                sql += " and a.create_date >= " + "'" + Escape(condition.BeginTime) + "'";
             }
-            sql += " and a.create_date >= " + "'" + Escape(condition.BeginTime) + "'";
             if (condition.EndTime.NotEmpty())
             {
                 where += " and alls.create_date <= " + "'" + Escape(condition.EndTime) + "'";
+                sql += " and a.create_date <= " + "'" + Escape(condition.EndTime) + "'";
             }
-            sql += " and a.create_date <= " + "'" + Escape(condition.EndTime) + "'";
             if (condition.Serials.NotEmpty())
             {
                 var serials = TextUtility.Distinct(condition.Serials.SplitValues().Select(a => a.Trim()));
