@@ -700,5 +700,28 @@ namespace Tests
             Assert.Equal("T005-H1", Cell(sheet, 1, "SerialNbr"));
         }
 
+        [Fact]
+        public void RawMaterialStocksShowTheSecondaryUnitOfTheMaterial()
+        {
+            using (var wms = new SqlClient("127.0.0.1", "t005_wms", "one", "one"))
+            {
+                foreach (var type in new[] { typeof(RMaterialBatch), typeof(RMaterial), typeof(RMaterialType), typeof(RStock), typeof(RStockLocation), typeof(ROptions) }) Assert.True(string.IsNullOrEmpty(wms.Initialize(type)));
+                foreach (var table in new[] { "rm_material_batch", "rm_material", "rm_material_type", "rm_stock", "rm_options" }) wms.Execute("delete from " + table);
+                var stock = new RStock { Name = "原料一库" };
+                var piece = new ROptions { Code = "T005-PCS", Remark = "片" };
+                var box = new ROptions { Code = "T005-BOX", Remark = "箱" };
+                foreach (var record in new Apewer.Source.Record[] { stock, piece, box }) Assert.Null(wms.Insert(record));
+                // The main unit is the option's key, the secondary unit (castunitid) the option's code, as the WMS keeps them.
+                Assert.Null(wms.Insert(new RMaterial { Code = "T005-M3", Unit = piece.Key, cunitid = "T005-PCS", castunitid = "T005-BOX", vchangerate = "100/1" }));
+                Assert.Null(wms.Insert(new RMaterialBatch { MaterialCode = "T005-M3", StockId = stock.Key, Number = "T005-B3", Status = 5, StockNum = 200 }));
+            }
+            var profile = AddFactory("t005_wms");
+
+            var onHand = Run("现存量", "{\"Factories\":[\"" + profile + "\"]}");
+            Assert.Equal(("片", "箱"), (Cell(onHand, 1, "主单位"), Cell(onHand, 1, "辅单位")));
+            var stockSheet = Run("原材料库存报表", "{\"Factories\":[\"" + profile + "\"]}");
+            Assert.Equal(("片", "箱"), (Cell(stockSheet, 1, "主计量单位"), Cell(stockSheet, 1, "辅计量单位")));
+        }
+
     }
 }

@@ -73,7 +73,7 @@ select
 	left join  rm_material m on m.code = b.materialCode
     left join rm_stock s on s._key = b.stockid
 	left join  rm_options o on o._key = m.unit
-    left join  rm_options o1 on o1._key = m.unit
+    left join  rm_options o1 on o1.Code = m.castunitid and o1._flag = 1
 	
 	where  b._flag=1  and b.Status=5 and b.StockNum > 0 and b.number !=''
 	

@@ -57,7 +57,7 @@ left join rm_material m on m.code = b.materialcode
 left join rm_stock s on s._key = b.stockid
 left join rm_stock_location l on l._key = b.locationid
 left join rm_options o on o._key = m.unit
-left join rm_options o1 on o1._key = m.unit
+left join rm_options o1 on o1.Code = m.castunitid and o1._flag = 1
 {where}
 ";
                 using (var cli = s.Connect())
