@@ -723,5 +723,25 @@ namespace Tests
             Assert.Equal(("片", "箱"), (Cell(stockSheet, 1, "主计量单位"), Cell(stockSheet, 1, "辅计量单位")));
         }
 
+        [Fact]
+        public void MonthlyWorkOrderConsumptionKeepsToTheWorkOrdersOfTheOrder()
+        {
+            using (var poly = new SqlClient("127.0.0.1", "t005_poly", "one", "one")) OneSources.InitMesFactory("t005_poly", poly);
+            using (var wms = new SqlClient("127.0.0.1", "t005_wms", "one", "one"))
+            {
+                foreach (var type in new[] { typeof(WhApply), typeof(WhPackPallets), typeof(assembly_status), typeof(RMaterial), typeof(RStockOutLog), typeof(StockReturn), typeof(RmPBatch) }) Assert.True(string.IsNullOrEmpty(wms.Initialize(type)));
+                foreach (var table in new[] { "wh_apply", "wh_pack_pallets", "wh_assembly_status", "rm_material", "rm_stock_out_log", "rm_stock_return", "rm_stock_return_pbatch" }) wms.Execute("delete from " + table);
+                Assert.Null(wms.Insert(new RMaterial { Code = "T005-M4", MaterialTypeIdName = "玻璃", vchangerate = "1/1" }));
+                // Work order 900001 is of order T005-O4, 900002 of another order; glass went out to both.
+                Assert.Null(wms.Insert(new WhPackPallets { pallet_nbr = "T005-P4", ord_code = "T005-O4", workorder = "900001" }));
+                Assert.Null(wms.Insert(new WhPackPallets { pallet_nbr = "T005-P5", ord_code = "T005-O5", workorder = "900002" }));
+                foreach (var workorder in new[] { "900001", "900002" }) Assert.Null(wms.Insert(new RStockOutLog { WorkOrder = workorder, MaterialCode = "T005-M4", StockOutQty = 10, OutTime = "2031-05-10 08:00:00" }));
+            }
+
+            var sheet = Run("月度工单实时主材单耗及产品入库", "{\"FactoryId\":[\"" + AddFactory("t005_wms", "t005_poly") + "\"],\"StartTime\":\"2031-05\",\"OrderNum\":\"T005-O4\",\"Workorder\":\"\"}");
+
+            Assert.Equal(1, sheet.LastRowNum);
+            Assert.Equal("900001", Cell(sheet, 1, "月度工单号"));
+        }
     }
 }

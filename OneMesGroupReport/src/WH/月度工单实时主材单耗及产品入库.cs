@@ -82,18 +82,22 @@ namespace One.MesGroup.Report.WH
             // condition; a null value throws on Length.
             var on = "";
             var onkey = "";
+            // An order number keeps to the work orders of the order's pallets (bound as @ord0, @ord1, ...).
+            var parameters = new Dictionary<string, object>();
             if (input.OrderNum.Length > 0)
             {
                 if (input.OrderNum.Contains(","))
                 {
                     var ords=(input.OrderNum).Split(",");
                     on += " and a.ord_code in ('" + string.Join("','", ords.Select(SqlText)) + "')";
-                    onkey += " ";
+                    onkey += " and rs.workorder in (select workorder from wh_pack_pallets where ord_code in (" + string.Join(",", ords.Select((x, i) => "@ord" + i)) + "))";
+                    for (var i = 0; i < ords.Length; i++) parameters.Add("@ord" + i, ords[i]);
                 }
                 else
                 {
                     on += " and a.ord_code ='" + SqlText(input.OrderNum) + "'";
-                    onkey += " ";
+                    onkey += " and rs.workorder in (select workorder from wh_pack_pallets where ord_code = @ord0)";
+                    parameters.Add("@ord0", input.OrderNum);
                 }
             }
             if (input.Workorder.Length > 0)
@@ -152,7 +156,7 @@ namespace One.MesGroup.Report.WH
                 {
                     if (db == null)
                         continue;
-                    using (var result = db.Query(sql))
+                    using (var result = db.Query(sql, parameters))
                     {
                         if (!result.Success)
                             throw new One.SqlException(result);
