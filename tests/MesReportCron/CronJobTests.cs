@@ -320,6 +320,33 @@ namespace Tests
         }
 
         [Fact]
+        public void WipReportIsMailedThroughTheSmtpPortVariable()
+        {
+            Use("selvetia");
+            using (var smtp = SmtpServer.Program.Start(0, Path.Combine(AppContext.BaseDirectory, "mail-" + Guid.NewGuid().ToString("n"))))
+            {
+                try
+                {
+                    Variables.Set("email-push-sender-address", "report@127.0.0.1");
+                    Variables.Set("email-push-smtp-address", "127.0.0.1");
+                    Variables.Set("email-push-smtp-port", smtp.Port.ToString());
+                    Run("mes_report", "delete from email_contact");
+                    using (var report = OneProgram.GetSource("mes_report")) Assert.True(string.IsNullOrEmpty(report.Insert(new EmailContact { Address = "wip@127.0.0.1", Nick = "车间" })));
+                    Run("mes_main", "delete from wo_mfg where workorder = 'WP-WO'");
+                    Run("mes_main", "delete from assembly_status where serial_nbr = 'WP-1'");
+                    Run("mes_main", "insert into wo_mfg (workorder, create_date) values ('WP-WO', @p0)", Now);
+                    Run("mes_main", "insert into assembly_status (serial_nbr, workorder, serial_status, create_date) values ('WP-1', 'WP-WO', 'P', @p0)", Now.AddHours(-30));
+
+                    foreach (var job in new[] { "车间生产在制明细推送_白班", "车间生产在制明细推送_夜班" })
+                        Activator.CreateInstance(typeof(One.MesReport.Cron.Program).Assembly.GetType("One.MesReport.Cron.Push." + job), true);
+
+                    Assert.Equal(2, smtp.Messages.Length);
+                }
+                finally { Variables.Set("email-push-smtp-port", ""); }
+            }
+        }
+
+        [Fact]
         public void LaminatorRecordsAreCopiedToTheHistory()
         {
             Use("test");

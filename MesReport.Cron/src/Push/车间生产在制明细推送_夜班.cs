@@ -34,7 +34,6 @@ namespace One.MesReport.Cron.Push
                     string nick = Variables.Get("email-push-sender-nick");
                     string password = Variables.Get("email-push-sender-password");
                     string smtp = Variables.Get("email-push-smtp-address");
-                    // The port is read but is not passed to Smtp.
                     string port = Variables.Get("email-push-smtp-port");
                     List<获取车间生产在制明细.email_contact> Contact = query.EmailContact();
                     string subject = $"【报表推送】【{time}】车间生产在制数据";
@@ -48,7 +47,7 @@ namespace One.MesReport.Cron.Push
                     try
                     {
                         var From = new One.Foundation.Email.Contact(from, nick);
-                        One.Foundation.Email.Smtp Email = new One.Foundation.Email.Smtp(smtp, from, password);
+                        One.Foundation.Email.Smtp Email = new One.Foundation.Email.Smtp(string.IsNullOrEmpty(port) ? smtp : smtp + ":" + port, from, password);
                         Email.Send(From, To, subject, body, data);
                         Apewer.Logger.Write("Email", this, "邮箱数据推送成功,推送人员" + string.Join(",", Contact.Select(x => x.nick)), "Subject = " + subject);
                     }

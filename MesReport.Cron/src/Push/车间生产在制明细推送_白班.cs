@@ -43,7 +43,7 @@ namespace One.MesReport.Cron.Push
                     try
                     {
                         var From =new One.Foundation.Email.Contact(from,nick);
-                        One.Foundation.Email.Smtp Email = new One.Foundation.Email.Smtp(smtp, from, password);
+                        One.Foundation.Email.Smtp Email = new One.Foundation.Email.Smtp(string.IsNullOrEmpty(port) ? smtp : smtp + ":" + port, from, password);
                         Email.Send(From, To, subject, body, data);
                         Apewer.Logger.Write("Email", this, "邮箱数据推送成功,推送人员" + string.Join(",", Contact.Select(x => x.nick)), "Subject = " + subject);
 
