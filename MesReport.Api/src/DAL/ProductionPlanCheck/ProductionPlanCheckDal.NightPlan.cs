@@ -15,9 +15,9 @@ namespace Warehouse.DAL.ProductionPlanCheck
         /// <returns></returns>
         public DataTable NightProductionPlanDT(dynamic NightProductionPlan)
         {
-            // Because the argument is dynamic, the call to DayProductionPlanSql is bound at
+            // Because the argument is dynamic, the call to NightProductionPlanSql is bound at
             // runtime, so a mismatched argument fails here rather than at compile time.
-            return dbhelp.ExecuteDataTable(DayProductionPlanSql(NightProductionPlan), null);
+            return dbhelp.ExecuteDataTable(NightProductionPlanSql(NightProductionPlan), null);
         }
 
     }
