@@ -157,6 +157,15 @@ namespace Tests
         }
 
         [Fact]
+        public void AccountSetsAUsersWarehousesWithTheRoleRight()
+        {
+            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
+            var path = "Account/SetUserWareRole?userKey=" + key + "&profile=" + P.Profile + "&warRole=S01";
+            Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, path)["message"]);
+            Web.Ok(Web.Call(WebPrograms.MesGroup, path, ticket: P.Ticket));
+        }
+
+        [Fact]
         public void PolyListsTheFactoryWithItsWmsStore()
         {
             var factory = Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/ListFactory", ticket: P.Ticket)).Single(x => (string)x["Profile"] == P.Profile);

@@ -121,11 +121,13 @@ namespace One.MesGroup.Account {
 
         [Caption("设置用户仓库访问权限")]
         public string SetUserWareRole() {
-            var userKey = Request.Parameter("userKey").ToTrim();
-            var profile = Request.Parameter("profile").ToTrim();
-            var warRole = Request.Parameter("warRole");
+            return Require(Permission.AccountRole, (User admin) => {
+                var userKey = Request.Parameter("userKey").ToTrim();
+                var profile = Request.Parameter("profile").ToTrim();
+                var warRole = Request.Parameter("warRole");
 
-            return Service.SetUserWareRole(userKey, profile, warRole);
+                return Service.SetUserWareRole(userKey, profile, warRole);
+            });
         }
 
         static string GetTicket(Apewer.Web.ApiRequest request) {
