@@ -157,6 +157,13 @@ namespace Tests
         }
 
         [Fact]
+        public void AccountListsTheUsersToALoggedInCaller()
+        {
+            Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Account/GetUserList")["message"]);
+            Assert.Contains(Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/GetUserList", ticket: P.Ticket))["list"], x => (string)x["Nick"] == P.User);
+        }
+
+        [Fact]
         public void AccountSetsAUsersWarehousesWithTheRoleRight()
         {
             var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];

@@ -23,9 +23,11 @@ namespace One.MesGroup.Account {
 
         [Caption("获取用户列表")]
         public string GetUserList() {
-            var userList = Service.AllUser(true, true);
-            Response.Data.SetProperty("list", Json.From(userList));
-            return null;
+            return Online((User user) => {
+                var userList = Service.AllUser(true, true);
+                Response.Data.SetProperty("list", Json.From(userList));
+                return null;
+            });
         }
 
         [Caption("新增用户")]
