@@ -164,6 +164,14 @@ namespace Tests
         }
 
         [Fact]
+        public void AccountGivesAUserRecordToALoggedInCaller()
+        {
+            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
+            Assert.Equal("未登录。", (string)Web.Call(WebPrograms.MesGroup, "Account/GetUser?key=" + key)["message"]);
+            Assert.Equal(P.User, (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/GetUser?key=" + key, ticket: P.Ticket))["Nick"]);
+        }
+
+        [Fact]
         public void AccountSetsAUsersWarehousesWithTheRoleRight()
         {
             var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];

@@ -186,6 +186,7 @@ namespace One.MesGroup.Account {
 
         [Caption("获取用户主记录")]
         public string GetUser() {
+            if (!Owner) return NotOnline;
             var key = Request.Parameter("key").SafeKey();
             if (key.IsEmpty()) {
                 return "参数 Key 无效。";
