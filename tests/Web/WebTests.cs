@@ -172,6 +172,14 @@ namespace Tests
         }
 
         [Fact]
+        public void AccountListsAUsersPermissionsToALoggedInCaller()
+        {
+            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
+            Assert.Equal("未登录。", (string)Web.Call(WebPrograms.MesGroup, "Account/ListPermission?force=true&key=" + key)["message"]);
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ListPermission?force=true&key=" + key, ticket: P.Ticket));
+        }
+
+        [Fact]
         public void AccountSetsAUsersWarehousesWithTheRoleRight()
         {
             var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];

@@ -709,6 +709,7 @@ namespace One.MesGroup.Account {
                 return Response.Set(permissions);
             }
             else {
+                if (!Owner) return OneLanguageExtensions.First(Lang, 320138L, NotOnline);
                 var force = Request.Parameter("force").Boolean();
                 if (!force) {
                     if (!Owner || Owner.NotAdmin) return Refused;
