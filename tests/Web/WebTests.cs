@@ -816,6 +816,15 @@ namespace Tests
         }
 
         [Fact]
+        public void OpenDeletesARawMaterialSaleNoticeSoItCanBeAddedAgain()
+        {
+            var plan = new { data = new { SaleNo = "XS" + P.Id, Profile = P.Profile, MaterialDeliveryDetail = new[] { new { LineId = "1", MaterialCode = "M1", Number = 5 } } } };
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddMaterialDeliveryPlan?profile=" + P.Profile, plan, token: WebPrograms.AppToken));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/DeleteMaterialDeliveryPlan?profile=" + P.Profile + "&OrdNo=XS" + P.Id, new { }, token: WebPrograms.AppToken));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddMaterialDeliveryPlan?profile=" + P.Profile, plan, token: WebPrograms.AppToken));
+        }
+
+        [Fact]
         public void OaKeepsUsersSuppliersAndDeliveryOrders()
         {
             const string Token = "token=<OA_API_TOKEN>";

@@ -1042,7 +1042,7 @@ namespace One.MesGroup.Open
             {
                 bool orderres = true;
                 {
-                    orderres = DeleteDeliveryOrder(ord.Key);
+                    orderres = WmsDB.Execute("delete from rm_material_sale where _flag = 1 and _key = @key", new { key = ord.Key }).Success;
                 }
 
                 bool saleres = true;
