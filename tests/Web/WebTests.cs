@@ -183,7 +183,7 @@ namespace Tests
         public void AccountSetsAUsersWarehousesWithTheRoleRight()
         {
             var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
-            var path = "Account/SetUserWareRole?userKey=" + key + "&profile=" + P.Profile + "&warRole=S01";
+            var path = "Account/SetUserWareRole?userKey=" + key + "&profile=ware" + P.Id + "&warRole=S01";
             Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, path)["message"]);
             Web.Ok(Web.Call(WebPrograms.MesGroup, path, ticket: P.Ticket));
         }
