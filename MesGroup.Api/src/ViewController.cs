@@ -28,6 +28,11 @@ namespace One.MesGroup.Web {
             if (requestKey.IsEmpty()) return "未指定同步工具。";
             var requestToken = Request.Parameter("sync-token", "token").SafeKey();
             if (requestToken.IsEmpty()) return "未指定令牌。";
+            using (var poly = new Poly.Service()) {
+                var sync = poly.GetSync(requestKey);
+                if (!sync) return "指定的同步工具不存在。";
+                if (sync.Token.Lower() != requestToken.Lower()) return "验证令牌失败，拒绝访问。";
+            }
             string template = Request.Parameter("template");
             string profile = Request.Parameter("profile");
             string year = Request.Parameter("year");

@@ -550,7 +550,11 @@ namespace Tests
         public void ViewKeepsTheSyncedResult()
         {
             var template = "T" + P.Id;
-            var query = "View/DataSync?sync-key=k1&sync-token=t1&profile=" + P.Profile + "&template=" + template + "&year=2024&month=5&day=1&hour=8";
+            var factory = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/ListFactory", ticket: P.Ticket)).Single(x => (string)x["Profile"] == P.Profile)["Key"];
+            var sync = Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/AddSync?factory=" + factory, ticket: P.Ticket));
+            // The sync tool sends the key and token it was given; a key that names no sync tool is refused.
+            var query = "View/DataSync?sync-key=" + sync["Key"] + "&sync-token=" + sync["Token"] + "&profile=" + P.Profile + "&template=" + template + "&year=2024&month=5&day=1&hour=8";
+            Assert.Equal("指定的同步工具不存在。", (string)Web.Call(WebPrograms.MesGroup, query.Replace("sync-key=", "sync-key=x"), new { rows = 3 })["message"]);
             Web.Ok(Web.Call(WebPrograms.MesGroup, query, new { rows = 3 }, P.Ticket));
             Assert.Equal(3, (int)Web.Ok(Web.Call(WebPrograms.MesGroup, "View/GetResultJson?profile=" + P.Profile + "&template=" + template, ticket: P.Ticket))["rows"]);
             Assert.Equal("时间节点无效。", (string)Web.Call(WebPrograms.MesGroup, query.Replace("month=5", "month=13"), new { rows = 3 }, P.Ticket)["message"]);
