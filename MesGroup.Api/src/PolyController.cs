@@ -549,6 +549,8 @@ namespace One.MesGroup.Web
 
         public string DealPackCheck()
         {
+            return Online(own =>
+            {
             string Profile = Request.Parameter("profile").ToTrim();
             string Key = Request.Parameter("key").ToTrim();
             string Operator = "";
@@ -563,6 +565,7 @@ namespace One.MesGroup.Web
                 return "未获取到厂区信息";
             }
             return poly.DealCheckPallet(Profile, "_polydb", Key, status, serialnbr, Operator);
+            });
         }
 
         [Caption("列出所有供应商")]

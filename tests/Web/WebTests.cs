@@ -165,6 +165,8 @@ namespace Tests
             // Changing a factory needs a login.
             Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Poly/SetFactoryAlias?profile=" + P.Profile + "&alias=x")["message"]);
             Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Poly/GetSourceList")["message"]);
+            // So does auditing a pallet check, whose checker is the user logged in.
+            Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Poly/DealPackCheck?profile=" + P.Profile + "&key=C1&status=OK")["message"]);
         }
 
         [Fact]
