@@ -157,6 +157,38 @@ namespace Tests
         }
 
         [Fact]
+        public void AccountListsTheUsersToALoggedInCaller()
+        {
+            Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Account/GetUserList")["message"]);
+            Assert.Contains(Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/GetUserList", ticket: P.Ticket))["list"], x => (string)x["Nick"] == P.User);
+        }
+
+        [Fact]
+        public void AccountGivesAUserRecordToALoggedInCaller()
+        {
+            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
+            Assert.Equal("未登录。", (string)Web.Call(WebPrograms.MesGroup, "Account/GetUser?key=" + key)["message"]);
+            Assert.Equal(P.User, (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/GetUser?key=" + key, ticket: P.Ticket))["Nick"]);
+        }
+
+        [Fact]
+        public void AccountListsAUsersPermissionsToALoggedInCaller()
+        {
+            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
+            Assert.Equal("未登录。", (string)Web.Call(WebPrograms.MesGroup, "Account/ListPermission?force=true&key=" + key)["message"]);
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ListPermission?force=true&key=" + key, ticket: P.Ticket));
+        }
+
+        [Fact]
+        public void AccountSetsAUsersWarehousesWithTheRoleRight()
+        {
+            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
+            var path = "Account/SetUserWareRole?userKey=" + key + "&profile=ware" + P.Id + "&warRole=S01";
+            Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, path)["message"]);
+            Web.Ok(Web.Call(WebPrograms.MesGroup, path, ticket: P.Ticket));
+        }
+
+        [Fact]
         public void PolyListsTheFactoryWithItsWmsStore()
         {
             var factory = Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/ListFactory", ticket: P.Ticket)).Single(x => (string)x["Profile"] == P.Profile);
@@ -165,6 +197,8 @@ namespace Tests
             // Changing a factory needs a login.
             Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Poly/SetFactoryAlias?profile=" + P.Profile + "&alias=x")["message"]);
             Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Poly/GetSourceList")["message"]);
+            // So does auditing a pallet check, whose checker is the user logged in.
+            Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Poly/DealPackCheck?profile=" + P.Profile + "&key=C1&status=OK")["message"]);
         }
 
         [Fact]
@@ -550,7 +584,11 @@ namespace Tests
         public void ViewKeepsTheSyncedResult()
         {
             var template = "T" + P.Id;
-            var query = "View/DataSync?sync-key=k1&sync-token=t1&profile=" + P.Profile + "&template=" + template + "&year=2024&month=5&day=1&hour=8";
+            var factory = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/ListFactory", ticket: P.Ticket)).Single(x => (string)x["Profile"] == P.Profile)["Key"];
+            var sync = Web.Ok(Web.Call(WebPrograms.MesGroup, "Poly/AddSync?factory=" + factory, ticket: P.Ticket));
+            // The sync tool sends the key and token it was given; a key that names no sync tool is refused.
+            var query = "View/DataSync?sync-key=" + sync["Key"] + "&sync-token=" + sync["Token"] + "&profile=" + P.Profile + "&template=" + template + "&year=2024&month=5&day=1&hour=8";
+            Assert.Equal("指定的同步工具不存在。", (string)Web.Call(WebPrograms.MesGroup, query.Replace("sync-key=", "sync-key=x"), new { rows = 3 })["message"]);
             Web.Ok(Web.Call(WebPrograms.MesGroup, query, new { rows = 3 }, P.Ticket));
             Assert.Equal(3, (int)Web.Ok(Web.Call(WebPrograms.MesGroup, "View/GetResultJson?profile=" + P.Profile + "&template=" + template, ticket: P.Ticket))["rows"]);
             Assert.Equal("时间节点无效。", (string)Web.Call(WebPrograms.MesGroup, query.Replace("month=5", "month=13"), new { rows = 3 }, P.Ticket)["message"]);
@@ -781,6 +819,15 @@ namespace Tests
             var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/VelvetorAddDeliveryPlan?profile=" + P.Profile, plan, token: WebPrograms.AppToken))["key"];
             Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/VelvetorDeleteDeliveryPlan?profile=" + P.Profile + "&key=" + key, new { }, token: WebPrograms.AppToken));
             Assert.Equal("未指定有效的发货计划。", (string)Web.Call(WebPrograms.MesGroup, "Open/VelvetorGetDeliveryPlan?key=" + key, token: WebPrograms.AppToken)["message"]);
+        }
+
+        [Fact]
+        public void OpenDeletesARawMaterialSaleNoticeSoItCanBeAddedAgain()
+        {
+            var plan = new { data = new { SaleNo = "XS" + P.Id, Profile = P.Profile, MaterialDeliveryDetail = new[] { new { LineId = "1", MaterialCode = "M1", Number = 5 } } } };
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddMaterialDeliveryPlan?profile=" + P.Profile, plan, token: WebPrograms.AppToken));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/DeleteMaterialDeliveryPlan?profile=" + P.Profile + "&OrdNo=XS" + P.Id, new { }, token: WebPrograms.AppToken));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddMaterialDeliveryPlan?profile=" + P.Profile, plan, token: WebPrograms.AppToken));
         }
 
         [Fact]

@@ -23,9 +23,11 @@ namespace One.MesGroup.Account {
 
         [Caption("获取用户列表")]
         public string GetUserList() {
-            var userList = Service.AllUser(true, true);
-            Response.Data.SetProperty("list", Json.From(userList));
-            return null;
+            return Online((User user) => {
+                var userList = Service.AllUser(true, true);
+                Response.Data.SetProperty("list", Json.From(userList));
+                return null;
+            });
         }
 
         [Caption("新增用户")]
@@ -121,11 +123,13 @@ namespace One.MesGroup.Account {
 
         [Caption("设置用户仓库访问权限")]
         public string SetUserWareRole() {
-            var userKey = Request.Parameter("userKey").ToTrim();
-            var profile = Request.Parameter("profile").ToTrim();
-            var warRole = Request.Parameter("warRole");
+            return Require(Permission.AccountRole, (User admin) => {
+                var userKey = Request.Parameter("userKey").ToTrim();
+                var profile = Request.Parameter("profile").ToTrim();
+                var warRole = Request.Parameter("warRole");
 
-            return Service.SetUserWareRole(userKey, profile, warRole);
+                return Service.SetUserWareRole(userKey, profile, warRole);
+            });
         }
 
         static string GetTicket(Apewer.Web.ApiRequest request) {
@@ -182,6 +186,7 @@ namespace One.MesGroup.Account {
 
         [Caption("获取用户主记录")]
         public string GetUser() {
+            if (!Owner) return NotOnline;
             var key = Request.Parameter("key").SafeKey();
             if (key.IsEmpty()) {
                 return "参数 Key 无效。";
@@ -704,6 +709,7 @@ namespace One.MesGroup.Account {
                 return Response.Set(permissions);
             }
             else {
+                if (!Owner) return OneLanguageExtensions.First(Lang, 320138L, NotOnline);
                 var force = Request.Parameter("force").Boolean();
                 if (!force) {
                     if (!Owner || Owner.NotAdmin) return Refused;
