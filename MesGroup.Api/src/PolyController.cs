@@ -551,20 +551,20 @@ namespace One.MesGroup.Web
         {
             return Online(own =>
             {
-            string Profile = Request.Parameter("profile").ToTrim();
-            string Key = Request.Parameter("key").ToTrim();
-            string Operator = "";
-            if (Owner != null)
-            {
-                Operator = Owner.Nick;
-            }
-            string status = Request.Parameter("status").ToTrim();
-            string serialnbr = Request.Parameter("serialnbr").ToTrim();
-            if (string.IsNullOrEmpty(Profile))
-            {
-                return "未获取到厂区信息";
-            }
-            return poly.DealCheckPallet(Profile, "_polydb", Key, status, serialnbr, Operator);
+                string Profile = Request.Parameter("profile").ToTrim();
+                string Key = Request.Parameter("key").ToTrim();
+                string Operator = "";
+                if (Owner != null)
+                {
+                    Operator = Owner.Nick;
+                }
+                string status = Request.Parameter("status").ToTrim();
+                string serialnbr = Request.Parameter("serialnbr").ToTrim();
+                if (string.IsNullOrEmpty(Profile))
+                {
+                    return "未获取到厂区信息";
+                }
+                return poly.DealCheckPallet(Profile, "_polydb", Key, status, serialnbr, Operator);
             });
         }
 
