@@ -157,32 +157,15 @@ namespace Tests
         }
 
         [Fact]
-        public void AccountListsTheUsersToALoggedInCaller()
+        public void AccountGivesUsersPermissionsAndWarehouseRightsOnlyToALoggedInCaller()
         {
+            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
             Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, "Account/GetUserList")["message"]);
             Assert.Contains(Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/GetUserList", ticket: P.Ticket))["list"], x => (string)x["Nick"] == P.User);
-        }
-
-        [Fact]
-        public void AccountGivesAUserRecordToALoggedInCaller()
-        {
-            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
             Assert.Equal("未登录。", (string)Web.Call(WebPrograms.MesGroup, "Account/GetUser?key=" + key)["message"]);
             Assert.Equal(P.User, (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/GetUser?key=" + key, ticket: P.Ticket))["Nick"]);
-        }
-
-        [Fact]
-        public void AccountListsAUsersPermissionsToALoggedInCaller()
-        {
-            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
             Assert.Equal("未登录。", (string)Web.Call(WebPrograms.MesGroup, "Account/ListPermission?force=true&key=" + key)["message"]);
             Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ListPermission?force=true&key=" + key, ticket: P.Ticket));
-        }
-
-        [Fact]
-        public void AccountSetsAUsersWarehousesWithTheRoleRight()
-        {
-            var key = (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Account/ParseTicket", ticket: P.Ticket))["Key"];
             var path = "Account/SetUserWareRole?userKey=" + key + "&profile=ware" + P.Id + "&warRole=S01";
             Assert.Equal("需要登录。", (string)Web.Call(WebPrograms.MesGroup, path)["message"]);
             Web.Ok(Web.Call(WebPrograms.MesGroup, path, ticket: P.Ticket));
