@@ -295,6 +295,17 @@ namespace Tests
             Assert.Equal(new[] { ("LS01", "1", "Run"), ("LS01", "1", "Stop") }, statuses.Select(x => (x.Code, x.Side, x.Status)).ToArray());
         }
 
+        // One contact and one module of a work order, in process for 30 hours, for the WIP mail jobs.
+        static void AddWipContactAndModule()
+        {
+            Run("mes_report", "delete from email_contact");
+            using (var report = OneProgram.GetSource("mes_report")) Assert.True(string.IsNullOrEmpty(report.Insert(new EmailContact { Address = "wip@127.0.0.1", Nick = "车间" })));
+            Run("mes_main", "delete from wo_mfg where workorder = 'WP-WO'");
+            Run("mes_main", "delete from assembly_status where serial_nbr = 'WP-1'");
+            Run("mes_main", "insert into wo_mfg (workorder, create_date) values ('WP-WO', @p0)", Now);
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder, serial_status, create_date) values ('WP-1', 'WP-WO', 'P', @p0)", Now.AddHours(-30));
+        }
+
         [Fact]
         public void WipReportIsMailedToTheContacts()
         {
@@ -304,12 +315,7 @@ namespace Tests
                 Assert.Null(Variables.Set("email-push-sender-address", "report@127.0.0.1"));
                 Variables.Set("email-push-sender-nick", "报表");
                 Variables.Set("email-push-smtp-address", "127.0.0.1:" + smtp.Port);
-                Run("mes_report", "delete from email_contact");
-                using (var report = OneProgram.GetSource("mes_report")) Assert.True(string.IsNullOrEmpty(report.Insert(new EmailContact { Address = "wip@127.0.0.1", Nick = "车间" })));
-                Run("mes_main", "delete from wo_mfg where workorder = 'WP-WO'");
-                Run("mes_main", "delete from assembly_status where serial_nbr = 'WP-1'");
-                Run("mes_main", "insert into wo_mfg (workorder, create_date) values ('WP-WO', @p0)", Now);
-                Run("mes_main", "insert into assembly_status (serial_nbr, workorder, serial_status, create_date) values ('WP-1', 'WP-WO', 'P', @p0)", Now.AddHours(-30));
+                AddWipContactAndModule();
 
                 Activator.CreateInstance(typeof(One.MesReport.Cron.Program).Assembly.GetType("One.MesReport.Cron.Push.车间生产在制明细推送_白班"), true);
 
@@ -330,12 +336,7 @@ namespace Tests
                     Variables.Set("email-push-sender-address", "report@127.0.0.1");
                     Variables.Set("email-push-smtp-address", "127.0.0.1");
                     Variables.Set("email-push-smtp-port", smtp.Port.ToString());
-                    Run("mes_report", "delete from email_contact");
-                    using (var report = OneProgram.GetSource("mes_report")) Assert.True(string.IsNullOrEmpty(report.Insert(new EmailContact { Address = "wip@127.0.0.1", Nick = "车间" })));
-                    Run("mes_main", "delete from wo_mfg where workorder = 'WP-WO'");
-                    Run("mes_main", "delete from assembly_status where serial_nbr = 'WP-1'");
-                    Run("mes_main", "insert into wo_mfg (workorder, create_date) values ('WP-WO', @p0)", Now);
-                    Run("mes_main", "insert into assembly_status (serial_nbr, workorder, serial_status, create_date) values ('WP-1', 'WP-WO', 'P', @p0)", Now.AddHours(-30));
+                    AddWipContactAndModule();
 
                     foreach (var job in new[] { "车间生产在制明细推送_白班", "车间生产在制明细推送_夜班" })
                         Activator.CreateInstance(typeof(One.MesReport.Cron.Program).Assembly.GetType("One.MesReport.Cron.Push." + job), true);
