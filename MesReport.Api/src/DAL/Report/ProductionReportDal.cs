@@ -233,6 +233,8 @@ count( case when c.process_code = b.process_code then 1 end) as going_nbr
             ,a.wks_id,b.wks_desc
             ";
                 }
+                // QEL, HEL and IV build no query here, so they give no rows.
+                if (string.IsNullOrEmpty(sql)) return new List<object>();
                 return conn.DynamicListFromSql(sql, null).ToList();
             }
         }
