@@ -43,6 +43,29 @@ namespace Tests
         }
 
         [Fact]
+        public void SaleOrderFullInspectionOfAShiftCountsTheHelReadingsOfThatShift()
+        {
+            foreach (var table in new[] { "defects", "assembly_status" }) Run("mes_main", $"delete from {table} where serial_nbr like 'WT-MV%'");
+            Run("mes_level2_iface", "delete from el_hist where serial_nbr like 'WT-MV%'");
+            Run("mes_main", "delete from wo_mfg where workorder = 'WT-MVW'");
+            Run("mes_main", "delete from config_workstation where wks_id in ('WT-MV60', 'WT-MVEL')");
+            Run("mes_main", "delete from df_lines where line_id = 'WT-MVL'");
+            Run("mes_auth", "delete from df_user where username in ('wt-mv1', 'wt-mv2')");
+            Run("mes_main", "insert into wo_mfg (workorder, sale_order, product_code) values ('WT-MVW', 'WT-MVSO', 'P1')");
+            Run("mes_main", "insert into config_workstation (wks_id, process_code, line_id) values ('WT-MV60', 'N60', 'WT-MVL'), ('WT-MVEL', 'HEL', 'WT-MVL')");
+            Run("mes_main", "insert into df_lines (line_id, descriptions) values ('WT-MVL', 'L1')");
+            Run("mes_auth", "insert into df_user (username, shift_code) values ('wt-mv1', '1'), ('wt-mv2', '2')");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-MV1', 'WT-MVW'), ('WT-MV2', 'WT-MVW'), ('WT-MV3', 'WT-MVW')");
+            Run("mes_level2_iface", "insert into el_hist (serial_nbr, wks_id, wks_visit_date, operator) values ('WT-MV1', 'WT-MVEL', '2032-03-01 10:00', 'wt-mv1'), ('WT-MV2', 'WT-MVEL', '2032-03-01 10:01', 'wt-mv1'), ('WT-MV3', 'WT-MVEL', '2032-03-01 22:00', 'wt-mv2')");
+            Run("mes_main", "insert into defects (serial_nbr, wks_id, create_date) values ('WT-MV1', 'WT-MV60', '2032-03-01 10:05')");
+
+            var rows = new MalDistributionDal().GetFullInspectionBadMITEVAN(new MalDistributionMITEVANModel { BeginTime = "2032-03-01", EndTime = "2032-03-02", ShiftCode = "1" });
+
+            dynamic row = Assert.Single(rows);
+            Assert.Equal((2, 1, 0.5), ((int)row.VisitTotal, (int)row.QcTotal, (double)row.rate));
+        }
+
+        [Fact]
         public void OnceMoldingRateRunsTheDayColumnsItBuiltForEachMachineAndShift()
         {
             foreach (var table in new[] { "trace_workstation_visit", "assembly_status", "qc_visit" }) Run("mes_main", $"delete from {table} where serial_nbr like 'WT-OM%'");

@@ -207,7 +207,7 @@ end";
 		from [mes_level2_iface].[dbo].[el_hist] deh
 		left join assembly_status assem 
 		on deh.serial_nbr = assem.serial_nbr 
-		--left join mes_auth.dbo.df_user du on du.username = deh.operator 
+		left join mes_auth.dbo.df_user du on du.username = deh.operator 
         --left join mes_main.dbo.df_shift_type dft on du.shift_code = dft.shift_type and dft.active_flag = 1
 		left join config_workstation cw 
 		on cw.wks_id = deh.wks_id
@@ -218,6 +218,7 @@ end";
 		where deh.wks_id IN (select wks_id from config_workstation where process_code = 'HEL') 
 		-- and shift_type is not null 
 		and deh.wks_visit_date >= @begin and deh.wks_visit_date <= @end
+		and (@shift = '' or du.shift_code = @shift)
 		group by ISNULL(wm.sale_order, ''),  ISNULL(wm.product_code, ''),dl.line_id
 		-- , dft.shift_type, dft.descriptions
 		
@@ -227,13 +228,6 @@ end";
 	where 1 = 1
 	 
 	";
-
-            // The trace subquery here selects no ShiftType column, so any non-empty shift code
-            // makes the statement fail when SQL Server compiles it.
-            if (!string.IsNullOrEmpty(model.ShiftCode))
-            {
-                sql += $" and trace.ShiftType = '{EscapeSql(model.ShiftCode)}'";
-            }
 
             // Filters on the trace side, so only sale orders that have HEL readings in the window
             // can match.
@@ -253,7 +247,8 @@ end";
 
             using (var mesMode = new mesModel())
             {
-                return mesMode.DynamicListFromSql(sql, null).ToList();
+                // A shift code keeps the HEL readings of the operators of that shift; an empty one keeps all.
+                return mesMode.DynamicListFromSql(sql, new Dictionary<string, object> { { "@shift", model.ShiftCode ?? "" } }).ToList();
             }
         }
 
