@@ -632,6 +632,20 @@ namespace Tests
         }
 
         [Fact]
+        public void CtmExportPutsEachFieldUnderItsOwnHeader()
+        {
+            Run("mes_report", "delete from ctm_count where work_shop = 'WT-CTM'");
+            Run("mes_report", "insert into ctm_count (statistics_time, work_shop, cell_power, cell_efficiency, theoretical_power, test_average_power, quantity, _435_440, _440_445) values ('2032-04-05 00:00:00', 'WT-CTM', '5.5', '22.5', '450', '441', '0', '5', '3')");
+
+            var content = new Warehouse.WebApi.NewReport.RateController().DownloadCTMReport(new Warehouse.Models.ReportModel.CTMRequest { workshop = "WT-CTM", time = new DateTime(2032, 4, 1), floorNum = 435, ceilNum = 445 }).Content;
+            var bytes = (byte[])typeof(HttpContent).GetMethod("ReadBytes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(content, null);
+            var sheet = new NPOI.HSSF.UserModel.HSSFWorkbook(new MemoryStream(bytes)).GetSheetAt(0);
+
+            Assert.Equal(new[] { "5.5", "22.5", "450", "441", "0", "98.00%", "", "", "5", "3" }, Enumerable.Range(0, 10).Select(i => sheet.GetRow(1).GetCell(i)?.StringCellValue ?? ""));
+            Assert.Equal(new[] { "435-440", "440-445" }, new[] { 8, 9 }.Select(i => sheet.GetRow(0).GetCell(i).StringCellValue));
+        }
+
+        [Fact]
         public void IvTestSummaryGivesTheShareOfTheGearOfALastGroup()
         {
             Run("mes_main", "delete from NormalGear where WorkOrder = 'WT-GSW'");
