@@ -13,7 +13,8 @@ namespace Warehouse.WebApi
         /// </summary>
         /// <param name="para"></param>
         /// <returns></returns>
-        [Route("api/FragmentationRate/FragmentationRate"), HttpPost]
+        // Its route, api/FragmentationRate/FragmentationRate, is served by FragmentationRateApiController, which also takes the time range.
+        [HttpPost]
         public IHttpActionResult Fragment(dynamic para)
         {
             string machine = para.machine;
