@@ -270,6 +270,16 @@ namespace Tests
         }
 
         [Fact]
+        public void YieldConfigIsKeptWhenTheNewListIsMalformed()
+        {
+            Run("mes_main", "delete from config_yield");
+            Run("mes_main", "insert into config_yield (LineName, LineValue) values ('WT12', '98')");
+
+            Assert.Equal("error", (string)Body(new YieldIndexController().SaveConfig("{\"WT12\":\"97\""))["data"]);
+            using (var db = OneProgram.GetSource("mes_main")) Assert.Equal("98", db.Cell("select LineValue from config_yield where LineName = 'WT12'"));
+        }
+
+        [Fact]
         public void UpshiftRateSharesTheTestedModulesByPowerGrade()
         {
             AddWorkOrder();

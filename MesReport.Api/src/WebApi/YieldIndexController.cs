@@ -72,8 +72,8 @@ namespace Warehouse.WebApi
         {
             try
             {
-                this.yieldIndex.DelConfigYield();
                 var dt = (DataTable)JsonConvert.DeserializeObject(list, typeof(DataTable));
+                this.yieldIndex.DelConfigYield();
                 if (dt != null)
                 {
                     for (int a = 0; a < dt.Rows.Count; a++)
