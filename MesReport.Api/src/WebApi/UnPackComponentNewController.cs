@@ -157,9 +157,9 @@ namespace Warehouse.WebApi
             catch (Exception)
             {
             }
-            // Reached only when building the workbook throws; the client then gets 204 with no
+            // Reached only when building the workbook throws; the client then gets 500 with no
             // body instead of an error message.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
 
         }
 
