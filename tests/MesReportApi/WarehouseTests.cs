@@ -248,6 +248,13 @@ namespace Tests
         }
 
         [Fact]
+        public void ReportDownloadsThatFailAnswerWithAnErrorStatus()
+        {
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new DayPackCompleteNewController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new UnPackComponentNewController().DownloadBatchReportGet(null).StatusCode);
+        }
+
+        [Fact]
         public void FinalizeListRatesAWorkOrderWithoutModulesAtZero()
         {
             Run("mes_main", "delete from wo_mfg where workorder = 'WT-WO0'");

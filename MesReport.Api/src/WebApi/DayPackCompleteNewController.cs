@@ -153,9 +153,9 @@ namespace Warehouse.WebApi
             {
 
             }
-            // Any failure, in the query or in building the workbook, ends here as 204 with no body
+            // Any failure, in the query or in building the workbook, ends here as 500 with no body
             // and no error detail, unlike the query endpoint which returns Failure(ex).
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
 
         }
     }
