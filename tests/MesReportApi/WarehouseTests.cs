@@ -252,6 +252,27 @@ namespace Tests
         {
             Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new DayPackCompleteNewController().DownloadBatchReportGet(null).StatusCode);
             Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new UnPackComponentNewController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PackDelHistoryNewController().DownloadPackOutReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PackCapacityNewController().PackCapacityNewReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new WorkLotNewController().WorkLotNewReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new WOFinsihStatusNewController().GetShowDownload(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new ProductionStayController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PackQuestionController().DownloadPQReportGetExcel(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new ShiftProductionnewController().ShiftProductionnewGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new ShiftProductionnewController().ShiftProductionnewdetailGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new SuppliesConsumedNewController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new Warehouse.WebApi.NewFrame.WareHouse.DogownEntryNewController().QualityStatisticsNewExcel(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new Warehouse.WebApi.NewFrame.WareHouse.LessContainerReportController().DownloadPackOutReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new StepperComponentsNewController().DownloadStepperComponentsReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new RepairNewController().MaterialTraceabilityNewZXExcel(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new SecurityCodeNewController().DownloadSecurityCodeNew(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PictureuploadRecordController().DownloadFinalPowerTestReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new WorkOrderBatchNewController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new EquipmentNewController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new OperatorQualitController().DownloadOperatorQualitGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PressureResistantNew2Controller().QualityStatisticsNewExcel(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PeriodCapacityAnalysisController().DownloadPackOutReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new Warehouse.WebApi.QCReport.VelriBexNewController().DownloadFinalPowerTestReportGet(null).StatusCode);
         }
 
         [Fact]

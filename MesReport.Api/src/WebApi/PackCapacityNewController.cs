@@ -235,9 +235,9 @@ namespace Warehouse.WebApi
             {
             }
 
-            // Reached only when building the workbook threw; an empty 204 is returned rather than
-            // an error, so the client sees no file and no message.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            // Reached only when building the workbook threw; an empty 500 is returned, so the client
+            // sees an error status but no file and no message.
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
 
     }

@@ -176,7 +176,7 @@ namespace Warehouse.WebApi
             catch (Exception)
             {
             }
-            return new HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
+            return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
         }
     }
 }

@@ -214,7 +214,7 @@ namespace Warehouse.WebApi
             {
                 
             }
-            return new HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
+            return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
         }
         #endregion
     }

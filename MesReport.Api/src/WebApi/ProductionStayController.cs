@@ -155,7 +155,7 @@ namespace Warehouse.WebApi
             catch (Exception)
             {
             }
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
     }
 }

@@ -90,7 +90,7 @@ namespace Warehouse.WebApi
                 } 
                 // Items are read as dynamic, so a property missing from a result row fails only at
                 // run time; that exception, or a null value hitting ToString, ends in the catch
-                // and returns 204 instead of a partial file.
+                // and returns 500 instead of a partial file.
                 foreach (dynamic item in DT.ShiftProduction(model.WorkShop, model.WorkTime, model.TestTimeBegin, model.TestTimeEnd,
                 model.Station, model.WorkOrder, model.type, model.mod, model.WorkClass).ToList())
                 {
@@ -125,9 +125,9 @@ namespace Warehouse.WebApi
             {
 
             }
-            // Reached only after an exception, so a caller gets 204 with no body and no error
+            // Reached only after an exception, so a caller gets 500 with no body and no error
             // detail for any failure during the query or the workbook build.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
 
         [Route("api/ShiftProductionnew/ShiftProductiondetailnewGet"), HttpPost]
@@ -181,7 +181,7 @@ namespace Warehouse.WebApi
                     row.GetCell(i).CellStyle = headStyle;
                 }
                 // Reads the per-serial fields from each dynamic item; a missing property or null
-                // value throws here and the request ends as 204 with no file.
+                // value throws here and the request ends as 500 with no file.
                 foreach (dynamic item in DT.ShiftProduction(model.WorkShop, model.WorkTime, model.TestTimeBegin, model.TestTimeEnd,
                 model.Station, model.WorkOrder, model.type, model.mod, model.WorkClass).ToList())
                 {
@@ -242,9 +242,9 @@ namespace Warehouse.WebApi
             {
 
             }
-            // Reached only after an exception, so a caller gets 204 with no body and no error
+            // Reached only after an exception, so a caller gets 500 with no body and no error
             // detail.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
         #endregion
 

@@ -71,7 +71,7 @@ namespace Warehouse.WebApi
         [Route("api/SuppliesConsumedNew/SuppliesConsumedReportGet")]
         [HttpPost]
         public HttpResponseMessage DownloadBatchReportGet(BatchRateModel model) {
-            // Any exception in this block leads to a 204 No Content response instead of a
+            // Any exception in this block leads to a 500 response with no body instead of a
             // workbook, so the client gets an empty body with no error text.
             try {
                 //工作薄
@@ -250,7 +250,7 @@ namespace Warehouse.WebApi
 
             }
             // This line is reached only when the try block threw.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
 
 

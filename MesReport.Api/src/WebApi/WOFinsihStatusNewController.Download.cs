@@ -78,7 +78,7 @@ namespace Warehouse.WebApi
                     int i = sheet1.LastRowNum + 1;//索引号,总行数
                     #region 组件等级分布
                     // The value must hold at least three '|'-separated parts, or indexing throws
-                    // and the whole export ends in the catch below with 204 No Content; for
+                    // and the whole export ends in the catch below with 500 and no body; for
                     // example "10|2|0" gives A=10, B=2, C=0.
                     string[] gradeqty = item.gradeqty.Split('|');
                     item.A = gradeqty[0];
@@ -177,8 +177,8 @@ namespace Warehouse.WebApi
 
             }
             // Any exception raised while the sheet is being built or written ends up here, so the
-            // caller gets 204 with no body and no error detail.
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            // caller gets 500 with no body and no error detail.
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
         #endregion
     }

@@ -280,9 +280,9 @@ namespace Warehouse.WebApi
                 return res;
             }
             catch (Exception) { }
-            // Any failure while building the workbook is reported only as 204 with an empty body,
+            // Any failure while building the workbook is reported only as 500 with an empty body,
             // and no error detail reaches the client.
-            return new HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
+            return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
 
         }
 

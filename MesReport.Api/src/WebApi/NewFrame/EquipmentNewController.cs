@@ -209,9 +209,9 @@ namespace Warehouse.WebApi.NewFrame
             {
 
             }
-            // Any exception while building the workbook ends up here and returns 204 with no body,
+            // Any exception while building the workbook ends up here and returns 500 with no body,
             // so the client gets no error detail.
-            return new HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
+            return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
         }
     }
 }

@@ -170,7 +170,7 @@ namespace Warehouse.WebApi.NewFrame
             }
             catch (Exception)
             { }
-            return new Apewer.AspNetBridge.HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
+            return new Apewer.AspNetBridge.HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
         }
     }
 }

@@ -237,7 +237,7 @@ namespace Warehouse.WebApi.NewFrame
 
                     // Each slot value is written as text with a "%" suffix, so the spreadsheet
                     // cells hold strings, not numbers; GetValue throws if the row has no such slot
-                    // key and the whole export falls to the 204 path.
+                    // key and the whole export falls to the 500 path.
                     row.CreateCell(1).SetCellValue(item.GetValue("7~8").ToString() + "%");
                     row.GetCell(1).CellStyle = format;
 
@@ -308,9 +308,9 @@ namespace Warehouse.WebApi.NewFrame
             }
 
             // Reached only when building the workbook throws: the catch discards the exception, so
-            // the caller gets an empty 204 instead of an error body, unlike the JSON endpoints
+            // the caller gets an empty 500 without an error body, unlike the JSON endpoints
             // which return Failure(ex).
-            return new HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
+            return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
         }
         #region 线体
         // POST: api/PeriodCapacityAnalysisNew/PeriodCapacityAnalysisNewLine

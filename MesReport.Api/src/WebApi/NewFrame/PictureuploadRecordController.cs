@@ -123,7 +123,7 @@ namespace Warehouse.WebApi.NewFrame
             }
             catch (Exception ex)
             {
-                return new HttpResponseMessage(HttpStatusCode.NoContent);
+                return new HttpResponseMessage(HttpStatusCode.InternalServerError);
             }
         }
     }

@@ -507,7 +507,7 @@ namespace Warehouse.WebApi.NewFrame
             }
             catch (Exception)
             {
-                return new HttpResponseMessage(HttpStatusCode.NoContent);
+                return new HttpResponseMessage(HttpStatusCode.InternalServerError);
             }
 
         }

@@ -237,7 +237,7 @@ namespace Warehouse.WebApi.NewFrame
 
             }
             catch (Exception) { };
-            return new AspNetBridge.HttpResponseMessage(HttpStatusCode.NoContent);
+            return new AspNetBridge.HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
 
     }

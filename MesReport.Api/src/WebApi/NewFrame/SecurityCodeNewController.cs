@@ -136,7 +136,7 @@ namespace Warehouse.WebApi.NewFrame
             }
             catch (Exception)
             {
-                return new HttpResponseMessage(HttpStatusCode.NoContent);
+                return new HttpResponseMessage(HttpStatusCode.InternalServerError);
             }
         }
     }

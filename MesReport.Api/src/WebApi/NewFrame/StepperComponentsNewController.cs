@@ -249,7 +249,7 @@ namespace Warehouse.WebApi.NewFrame
             {
             }
 
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
     }
 }

@@ -192,7 +192,7 @@ namespace Warehouse.WebApi.QCReport
             catch (System.Exception)
             {
             }
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
     }
 }

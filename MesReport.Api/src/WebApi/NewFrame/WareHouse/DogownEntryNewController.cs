@@ -161,7 +161,7 @@ namespace Warehouse.WebApi.NewFrame.WareHouse
             catch (Exception)
             {
             }
-            return new HttpResponseMessage(HttpStatusCode.NoContent);
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
     }
 }

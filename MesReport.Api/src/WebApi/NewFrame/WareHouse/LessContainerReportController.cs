@@ -197,7 +197,7 @@ namespace Warehouse.WebApi.NewFrame.WareHouse
             {
 
             }
-            return new HttpResponseMessage(System.Net.HttpStatusCode.NoContent);
+            return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
         }
 
 
