@@ -88,12 +88,16 @@ namespace One.Wms.Rm
 
             log.WORK_ORDER_NO = info.work_code;
 
+            // The status update, batches, log and entry updates share one transaction, so an ERP
+            // rejection or a missing factory code rolls the status back too.
+            var stockOut = info;
+            return accessor.InTransaction(() =>
             {
                 //  退库状态
-                info.status = "1";
+                stockOut.status = "1";
 
                 //  保存到数据库
-                var result = accessor.Update(info);
+                var result = accessor.Update(stockOut);
                 // A non-empty result is the error text; it is returned before any batch or log is
                 // touched, leaving the record as it was.
                 if (result.AnyContent()) return result;
@@ -103,9 +107,8 @@ namespace One.Wms.Rm
                 //插入批次
                 foreach (var item in batchList)
                 {
-                    // InsertOtherBatch signals failure with non-empty text; throwing here means
-                    // the status update above has already been saved while the log and entry
-                    // updates are never reached.
+                    // InsertOtherBatch signals failure with non-empty text; throwing here rolls
+                    // back the status update above before the log and entry updates are reached.
                     var newbatchno = accessor.InsertOtherBatch(item);
                     if (newbatchno.AnyContent()) throw new Exception(newbatchno);
                 }
@@ -135,8 +138,8 @@ namespace One.Wms.Rm
                             nshouldnum = item.stockout_qty,
                             nassistnum = item.stockout_qty,
                             cvendorid = supplier,
-                            vsaleorder = info.sale_order,
-                            vworkorder = info.work_order,
+                            vsaleorder = stockOut.sale_order,
+                            vworkorder = stockOut.work_order,
                             cstateid = "0104",
                             vbatchcode = "",
                             clocationid = "",
@@ -150,8 +153,8 @@ namespace One.Wms.Rm
                 //NCC对接委外材料出库
                 if (MeltezaNccClient.Required)
                 {
-                    var sign1 = new Service().GetUser(info.operator_code, false);
-                    var sign2 = new Service().GetUser(info.pick_user, false);
+                    var sign1 = new Service().GetUser(stockOut.operator_code, false);
+                    var sign2 = new Service().GetUser(stockOut.pick_user, false);
                     var factorylist = GetFactoriesList();
                     var factory = factorylist.FirstOrDefault(a => a.Profile == profile);
                     var cunit = factory?.oa_companycode;
@@ -160,19 +163,19 @@ namespace One.Wms.Rm
                     // posting.
                     if (cunit.IsNull()) return "未获取到厂区编码";
                     var response = "";
-                    var bill_date = Convert.ToDateTime(info.bill_date).Lucid(true, true, true, false);
+                    var bill_date = Convert.ToDateTime(stockOut.bill_date).Lucid(true, true, true, false);
                     var ncc2 = new[] { new {
                         head = new {
                             pk_group = "001",
                             pk_org = cunit,
                             coperatoridnew = stockList.Code,
-                            vnote = info.remark ?? "",
+                            vnote = stockOut.remark ?? "",
                             vtrantypecode = "4D-Cxx-02",
                             dbilldate = bill_date,
                             cbizid = sign1.workcode,
                             pk_srccustomer = sign2.workcode,
-                            pk_subcontractor = info.department_code,
-                            pk_subcontractororg = info.department_code,
+                            pk_subcontractor = stockOut.department_code,
+                            pk_subcontractororg = stockOut.department_code,
                             bustype = "2",
                             customer_operator = sign1.workcode,
                             pk_operator = sign1.workcode,
@@ -233,7 +236,7 @@ namespace One.Wms.Rm
                 if (!update.Success) throw new Exception(update.Message);
 
                 return null;
-            }
+            });
         }
 
         private bool IsSpecialStore(string warehouse)
