@@ -91,7 +91,7 @@ namespace One.Wms.Rm
             // The status update, batches, log and entry updates share one transaction, so an ERP
             // rejection or a missing factory code rolls the status back too.
             var stockOut = info;
-            return accessor.InTransaction(() =>
+            var message = accessor.InTransaction(() =>
             {
                 //  退库状态
                 stockOut.status = "1";
@@ -207,8 +207,8 @@ namespace One.Wms.Rm
                         var index = msg.IndexOf("\",\"errorStack\":\"");
                         if (index > 0) msg = msg.Substring(0, index);
                         Logger.Write("委外材料对接NCC", "/nccloud/api/ic/materialoutext/savesign", "委外材料退库对接NCC", Apewer.Json.From(ncc2, false, -1, false).ToString(), msg);
-                        // ncclog only collects the statement text; it is built with SqlText
-                        // quoting and is not executed in this method.
+                        // ncclog only collects the statement text, built with SqlText quoting;
+                        // it runs after the transaction.
                         ncclog += "update rm_wy_stockout set NccErrMsg = '" + SqlText(cd["message"].ToString()) + "',NccResult=3 where _key='" + SqlText(key) + "'; ";
                         return cd["message"].ToString();
                     }
@@ -237,6 +237,13 @@ namespace One.Wms.Rm
 
                 return null;
             });
+            // The ERP result is written back outside the transaction, so a rolled-back audit still
+            // keeps it.
+            if (!ncclog.IsEmpty())
+            {
+                try { accessor.Execute(ncclog); } catch (Exception ex) { Logger.Write("NCC保存回写失败", ex.Message); }
+            }
+            return message;
         }
 
         private bool IsSpecialStore(string warehouse)
