@@ -129,6 +129,20 @@ namespace Tests
         }
 
         [Fact]
+        public void BringOutOfAnUnknownPalletLeavesTheListAlone()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+            {
+                // A pallet taken back from the line side (status -1) and a pallet number nobody knows.
+                var pallet = new WhPackPallets { pallet_nbr = NewCode("P"), status = -1, Profile = Profile };
+                Ok(service.Source.Insert(pallet));
+                Assert.False(string.IsNullOrEmpty(service.BringOut(pallet.pallet_nbr + "," + NewCode("P"), "u1", "tester", -2)));
+                Assert.Equal(-1, service.Get<WhPackPallets>(pallet.Key).status);
+            }
+        }
+
+        [Fact]
         public void ArrivalNoticeIsReceivedIntoABatchUpToItsPlan()
         {
             var documentNo = NewCode("N");

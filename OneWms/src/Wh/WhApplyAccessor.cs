@@ -1055,8 +1055,8 @@ where  a._flag = 1 and a.status > -1  and a.pallet_nbr = '" + EscapeText(packpal
             return InTransaction(() =>
             {
                 // The number of comma-separated pallet numbers must equal the rows updated. A
-                // repeated or unknown pallet number makes the counts differ and returns the driver
-                // message.
+                // repeated or unknown pallet number makes the counts differ, which returns a message
+                // and rolls the update back.
                 var row = PalletList.Split(',').Count();
                 // Type -1 also stamps the receiving person on the return records. Both types then
                 // move pallets from -1 to -2.
@@ -1065,14 +1065,14 @@ where  a._flag = 1 and a.status > -1  and a.pallet_nbr = '" + EscapeText(packpal
                     IExecute fOrm = Execute(sql, null);
                     if (fOrm.Rows != row)
                     {
-                        return fOrm.Message;
+                        return "更新退库记录失败。" + fOrm.Message;
                     }
                 }
 
                 IExecute fOrm2 = Execute(sqlp, null);
                 if (fOrm2.Rows != row)
                 {
-                    return fOrm2.Message;
+                    return "更新托盘表数据失败。" + fOrm2.Message;
                 }
                 return null;
             });
