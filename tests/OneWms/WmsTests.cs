@@ -361,6 +361,32 @@ namespace Tests
         }
 
         [Fact]
+        public void ConfirmedOutsourcedIssueCutsItsBatchOnce()
+        {
+            var supplier = new EditSupplierModel { Code = NewCode("V"), Name = "委外商", Type = "1", Status = 1 };
+            using (var suppliers = new RmSupplierService())
+            {
+                Ok(suppliers.SaveAbleSupplier(supplier, "u1", "tester"));
+                supplier.Id = suppliers.GetPage(Profile).Single(x => x.Code == supplier.Code).Id;
+            }
+            var material = new RMaterial { Code = NewCode("R"), Profile = Profile };
+            var batch = new RMaterialBatch { Number = NewCode("B"), MaterialCode = material.Code, Status = 5, StockNum = 100, FormerReceiveNum = 100, Profile = Profile };
+            RmInsert(material, batch);
+            // The slip's entry log, whose table no record of the build makes.
+            using (var poly = new Service()) using (var rm = poly.RmDB(Profile))
+                Ok(rm.Execute("create table if not exists ROtherStockOutEntryLog (action text, batch_no text, material_code text, material_type_name text, operator_code text, operator_name text, parent_key text, remark text, sendInfo_key text, sendInfo_UniqueCode text, specification text, stock_loc_name text, stock_name text, supplier text, unit text, stockout_qty double)").Message);
+            var entry = new RWyStockOutEntryAuthorizedState { batch_no = batch.Number, material_code = material.Code, stockout_qty = 20, supplier_key = supplier.Id, agentSupplier_key = supplier.Id, life_date = "2026-12-01" };
+            using (var service = new RmMaterialService())
+            {
+                // Saving the slip takes its 20 off the batch; confirming it takes nothing more.
+                Ok(service.InsertWyStockOut(Profile, new RWyStockOut { bill_no = NewCode("WW"), bill_date = "2026-12-01", status = "0" }, new[] { entry }, out var key));
+                Assert.Equal(80, RmRows<RMaterialBatch>("select * from rm_material_batch where _key = @key", new { key = batch.Key }).Single().StockNum);
+                Ok(service.passWyStockOut(Profile, key));
+            }
+            Assert.Equal(80, RmRows<RMaterialBatch>("select * from rm_material_batch where _key = @key", new { key = batch.Key }).Single().StockNum);
+        }
+
+        [Fact]
         public void StockOutOfAnIssuedBatchIsNotVoided()
         {
             var batch = new RMaterialBatch { Number = NewCode("B"), Status = 6, Profile = Profile };

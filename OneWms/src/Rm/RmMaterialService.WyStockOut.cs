@@ -209,7 +209,8 @@ namespace One.Wms.Rm
 		}
 		/// <summary>
 		/// Updates the slip header, writes an update log with status "0" and inserts only entries
-		/// whose key is not stored yet; entries that already exist are left as they are.
+		/// whose key is not stored yet, taking each one's quantity off its batch as InsertWyStockOut
+		/// does; entries that already exist are left as they are.
 		/// </summary>
 		public string UpdateWyStockOut(string profile, RWyStockOut info, RWyStockOutEntryAuthorizedState[] list)
 		{
@@ -261,6 +262,8 @@ namespace One.Wms.Rm
 								 item.out_type = "委外";
 								 var entrymessage = accessor.InsertWyStockOutEntryAuthorizedState(item);
 								 if (!entrymessage.IsEmpty()) { return entrymessage; }
+								 IExecute st = accessor.SetStockBatch(item.batch_no, batchinfo.StockNum - item.stockout_qty);
+								 if (!st.Success) { return st.Message; }
 							 }
 							 else
 							 { return "批次【" + batchinfo.OriginalBatchNo + "】库存不足"; }
@@ -384,10 +387,10 @@ namespace One.Wms.Rm
 						else
 						{
 							double stock_out = accessor.GetStockOutByStockInBatch(item2.batch_no).Sum(a => a.stockout_qty);
-							// Remaining stock is batch stock minus earlier issues minus this
-							// entry, e.g. 100 minus 30 minus 20 leaves 50; a negative result
-							// aborts the transaction.
-							double surplus_num = batchinfo.FirstOrDefault().StockNum - stock_out - item2.stockout_qty;
+							// The entry's quantity left the batch when the slip was saved, so the
+							// remaining stock is batch stock minus earlier issues, e.g. 80 minus 30
+							// leaves 50; a negative result aborts the transaction.
+							double surplus_num = batchinfo.FirstOrDefault().StockNum - stock_out;
 							if (surplus_num >= 0)
 							{
 								IExecute cu = accessor.SetStockBatch(item2.batch_no, surplus_num);
