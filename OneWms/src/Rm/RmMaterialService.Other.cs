@@ -170,6 +170,7 @@ namespace One.Wms.Rm
                         // Single quotes are doubled so the message can sit inside a SQL string
                         // literal.
                         ncclog += "update rm_other_stockin_log set NccErrMsg = '" + nccResult["message"].ToString().Replace("'", "''") + "',NccResult=3 where _key='" + log?.Key + "'; ";
+                        try { accessor.Execute(ncclog); } catch (Exception ex) { Apewer.Logger.Write("NCC保存回写失败", ex.Message); }
                         return nccResult["message"];
                     }
                     else
@@ -209,6 +210,10 @@ namespace One.Wms.Rm
                         ncclog += $"update rm_other_stockin_log set  _updated = {DateTime.Now.Stamp()},  NccReturnNO = '" + NccReturnNo.Replace("'", "''") + "',NccCgeneralhid = '" + NccReturnHid.Replace("'", "''") + "',NccResult=2, NccErrMsg = '" + NccReturnErr.Replace("'", "''") + "' where _key='" + log?.Key + "'; ";
                     }
                 }
+            }
+            if (!ncclog.IsEmpty())
+            {
+                try { accessor.Execute(ncclog); } catch (Exception ex) { Apewer.Logger.Write("NCC保存回写失败", ex.Message); }
             }
             // Null means success; callers treat any non-null string as an error message.
             return null;
