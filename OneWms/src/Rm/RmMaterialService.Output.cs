@@ -316,6 +316,7 @@ namespace One.Wms.Rm
                 {
                     string nccMissage = nccResult["message"].ToString();
                     ncclog += "update rm_other_stockout_log set NccErrMsg = '" + nccMissage.Replace("'", "''") + "',NccResult=3 where _key ='" + log1?.Key + "'; ";
+                    try { accessor.Execute(ncclog); } catch (Exception ex) { Apewer.Logger.Write("NCC保存回写失败", ex.Message); }
                     return nccMissage;
                 }
                 else
@@ -352,6 +353,10 @@ namespace One.Wms.Rm
                 }
             }
             #endregion
+            if (!ncclog.IsEmpty())
+            {
+                try { accessor.Execute(ncclog); } catch (Exception ex) { Apewer.Logger.Write("NCC保存回写失败", ex.Message); }
+            }
             return null;
         }
 
