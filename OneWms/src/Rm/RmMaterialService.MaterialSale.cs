@@ -389,8 +389,9 @@ namespace One.Wms.Rm
                                     return "OA参数传递失败";
                                 }
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                return "OA参数传递失败：" + ex.Message;
                             }
                         }
                         listMain.Add(mainLog);
