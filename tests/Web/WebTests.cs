@@ -814,6 +814,24 @@ namespace Tests
         }
 
         [Fact]
+        public void OpenReceivesACellTransferBillOnce()
+        {
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one"))
+            {
+                Assert.True(string.IsNullOrEmpty(wh.Insert(new One.Wms.RMaterial { Code = "CM" + P.Id, Profile = P.Profile })));
+                Assert.True(string.IsNullOrEmpty(wh.Insert(new One.Wms.RStockLocation { StockId = "S01", LocationName = "C-" + P.Id, Profile = P.Profile })));
+            }
+            var line = new { LineId = "1", MaterialCode = "CM" + P.Id, ApplyNumber = "5", CalloutStock = "CK02", CalloutOwnerCode = "O", CalloutInventoryStatus = "1", CallinStock = "CK01", CallinOwnerCode = "O", CallinInventoryStatus = "1",
+                SupplierId = "N" + P.Id, AgentSupplierId = "N" + P.Id, BatchNo = "CB" + P.Id, ProductionTime = "2026-12-01", RDistributeAllocationPackageNo = new[] { new { package_no = "X" + P.Id, number = "5" } } };
+            var bill = new { data = new { BillInCode = "1", AllotType = "A", BillNo = "DC" + P.Id, ApplyDate = "2026-12-17", ApplyOrg = "O", CalloutOwnerType = "T", CallinOwnerType = "T", Type = "1", WmsDistributeAllocationDetail = new[] { line } } };
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/SyveLixAddDistributedAllocationCellWms?profile=" + P.Profile, bill, token: WebPrograms.AppToken));
+            // The same bill again is refused, and its batch is received once.
+            Assert.NotEqual("ok", (string)Web.Call(WebPrograms.MesGroup, "Open/SyveLixAddDistributedAllocationCellWms?profile=" + P.Profile, bill, token: WebPrograms.AppToken)["status"]);
+            using (var wh = new Apewer.Source.SqlClient("127.0.0.1", "wh_web", "one", "one"))
+                Assert.Equal("1", wh.Cell("select count(*) from rm_material_batch where OriginalBatchNo = 'CB" + P.Id + "'"));
+        }
+
+        [Fact]
         public void OaKeepsUsersSuppliersAndDeliveryOrders()
         {
             const string Token = "token=<OA_API_TOKEN>";

@@ -1673,7 +1673,7 @@ namespace One.MesGroup.Open
                 }
             }
 
-            var data = QueryDbDistributeAllocation()?.Where(x => x.bill_no == request.BillNo && x.status == 1 && x.Flag == 1);
+            var data = QueryDbDistributeAllocation()?.Where(x => x.bill_no == request.BillNo && (x.status == 1 || x.status == 2) && x.Flag == 1);
             if (data?.Count() > 0)
             {
                 throw new ArgumentException("分布式调入、调出单据号 " + request.BillNo + " 已经存在，请检查！");
