@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Apewer;
 using One;
 using One.MesGroup.Account;
@@ -41,6 +42,22 @@ namespace Tests
                 Assert.Null(service.GetTicket(ticket.Key));
                 Assert.Throws<Exception>(() => service.Login(name, "secret-1", null, null));
                 Assert.Equal(user.Key, service.Login(name, "secret-2", null, null).User);
+            }
+        }
+
+        [Fact]
+        public void DeliveryDetailsPageOnPastRowsOfTheLastTimestamp()
+        {
+            var branch = "b" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            using (var business = new One.MesGroup.Business.Service())
+            {
+                Assert.True(string.IsNullOrEmpty(business.Source.Initialize(typeof(OADeliveryOrdDetail))));
+                // Three rows of one update time; a page of two ends among them.
+                for (var i = 0; i < 3; i++)
+                    Assert.True(string.IsNullOrEmpty(business.Source.Insert(new OADeliveryOrdDetail { OnlyNumber = "L" + i, contract_party_branch = branch, Flag = 1, Created = "2026-12-17 08:00:00", Updated = "2026-12-17 08:00:00" })));
+                var first = business.GetDeliveryOrdDetailByAddress(branch, ClockUtility.Parse("2026-12-17 07:59:59").Value.Stamp(), 2);
+                var next = business.GetDeliveryOrdDetailByAddress(branch, ClockUtility.Parse(first[1].Updated).Value.Stamp(), 2);
+                Assert.Equal(3, first.Concat(next).Select(x => x.OnlyNumber).Distinct().Count());
             }
         }
     }

@@ -261,9 +261,9 @@ namespace One.MesGroup.Business
             // time in ascending order.
             string time = Extensions.Lucid(temp.DateTime(), true, true, true);
             contract_party_branch = SourceUtility.Escape(contract_party_branch);
-            // number is inlined as an int; zero yields an empty page. Rows that share the boundary
-            // _updated with the previous page are skipped by the strict '>'.
-            string sql = $"select top {number} * from {Table<OADeliveryOrdDetail>()} where _flag = 1 and contract_party_branch = '{contract_party_branch}' and _updated > '{time}' order by _updated";
+            // number is inlined as an int; zero yields an empty page. A page also takes the rows
+            // that share its last _updated (WITH TIES), so the strict '>' skips none of them.
+            string sql = $"select top {number} with ties * from {Table<OADeliveryOrdDetail>()} where _flag = 1 and contract_party_branch = '{contract_party_branch}' and _updated > '{time}' order by _updated";
             using (var query = Source.Query(sql))
             {
                 if (!query.Success)
@@ -284,7 +284,7 @@ namespace One.MesGroup.Business
         {
             string time = Extensions.Lucid(temp.DateTime(), true, true, true);
             contract_party_branch = SourceUtility.Escape(contract_party_branch);
-            string sql = $"select top {number} * from {Table<OAMaterialSaleDetail>()} where _flag = 1 and contract_party_branch = '{contract_party_branch}' and _updated > '{time}' order by _updated";
+            string sql = $"select top {number} with ties * from {Table<OAMaterialSaleDetail>()} where _flag = 1 and contract_party_branch = '{contract_party_branch}' and _updated > '{time}' order by _updated";
             using (var query = Source.Query(sql))
             {
                 if (!query.Success)
@@ -308,7 +308,7 @@ namespace One.MesGroup.Business
             profile = SourceUtility.Escape(profile);
             // No _flag filter, so soft-deleted orders are also returned and can reach sync
             // consumers.
-            string sql = $"select top {number} * from {Table<OADeliveryOrd>()} where branch_id = '{profile}' and _updated > '{time}' order by _updated";
+            string sql = $"select top {number} with ties * from {Table<OADeliveryOrd>()} where branch_id = '{profile}' and _updated > '{time}' order by _updated";
             using (var query = Source.Query(sql))
             {
                 if (!query.Success)
@@ -329,7 +329,7 @@ namespace One.MesGroup.Business
         {
             string time = Extensions.Lucid(temp.DateTime(), true, true, true);
             profile = SourceUtility.Escape(profile);
-            string sql = $"select top {number} * from {Table<NoticeOfArrival>()} where branch_id = '{profile}' and _updated > '{time}' order by _updated";
+            string sql = $"select top {number} with ties * from {Table<NoticeOfArrival>()} where branch_id = '{profile}' and _updated > '{time}' order by _updated";
             using (var query = Source.Query(sql))
             {
                 if (!query.Success)
@@ -373,7 +373,7 @@ namespace One.MesGroup.Business
             string time = Extensions.Lucid(temp.DateTime(), true, true, true);
             contract_party_branch = SourceUtility.Escape(contract_party_branch);
             // Unlike the delivery detail variant, soft-deleted rows are included here.
-            string sql = $"select top {number} * from {Table<NoticeOfArrivalDetail>()} where contract_party_branch = '{contract_party_branch}' and _updated > '{time}' order by _updated";
+            string sql = $"select top {number} with ties * from {Table<NoticeOfArrivalDetail>()} where contract_party_branch = '{contract_party_branch}' and _updated > '{time}' order by _updated";
             using (var query = Source.Query(sql))
             {
                 if (!query.Success)
@@ -396,7 +396,7 @@ namespace One.MesGroup.Business
         {
             string time = Extensions.Lucid(temp.DateTime(), true, true, true);
             key = SourceUtility.Escape(key);
-            string sql = $"select top {number} * from {Table<NoticeOfArrivalDetail>()} where document_key = '{key}' and _updated > '{time}' order by _updated";
+            string sql = $"select top {number} with ties * from {Table<NoticeOfArrivalDetail>()} where document_key = '{key}' and _updated > '{time}' order by _updated";
             using (var query = Source.Query(sql))
             {
                 if (!query.Success)
@@ -418,7 +418,7 @@ namespace One.MesGroup.Business
         {
             string time = Extensions.Lucid(temp.DateTime(), true, true, true);
             contract_party_branch = SourceUtility.Escape(contract_party_branch);
-            string sql = $"select top {number} * from {Table<OAMaterialSaleDetail>()} where contract_party_branch = '{contract_party_branch}' and  _updated > '{time}' order by _updated";
+            string sql = $"select top {number} with ties * from {Table<OAMaterialSaleDetail>()} where contract_party_branch = '{contract_party_branch}' and  _updated > '{time}' order by _updated";
             return Source.Query<OAMaterialSaleDetail>(sql).ToList();
         }
         /// <summary>
@@ -449,7 +449,7 @@ namespace One.MesGroup.Business
         {
             string time = Extensions.Lucid(temp.DateTime(), true, true, true);
             profile = SourceUtility.Escape(profile);
-            string sql = $"select top {number} * from {Table<One.MesGroup.IQC>()} where contract_party_branch = '{profile}' and _updated > '{time}' order by _updated";
+            string sql = $"select top {number} with ties * from {Table<One.MesGroup.IQC>()} where contract_party_branch = '{profile}' and _updated > '{time}' order by _updated";
             using (var query = Source.Query(sql))
             {
                 if (!query.Success)
@@ -683,7 +683,7 @@ namespace One.MesGroup.Business
         {
             string time = Extensions.Lucid(temp.DateTime(), true, true, true);
             profile = SourceUtility.Escape(profile);
-            string sql = $"select top {number} * from {Table<One.MesGroup.BoxIQC>()} where contract_party_branch = '{profile}' and _updated > '{time}' order by _updated";
+            string sql = $"select top {number} with ties * from {Table<One.MesGroup.BoxIQC>()} where contract_party_branch = '{profile}' and _updated > '{time}' order by _updated";
             using (var query = Source.Query(sql))
             {
                 if (!query.Success)

@@ -10,7 +10,7 @@ namespace Apewer.Source
 
     /// <summary>
     /// Rewrites the T-SQL forms that MariaDB (in sql_mode MSSQL) lacks, token by token, outside string literals:
-    /// TOP n, GETDATE(), ISNULL, LEN, CHARINDEX, IIF, ROUND, STUFF, SUBSTRING from below 1, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
+    /// TOP n [WITH TIES], GETDATE(), ISNULL, LEN, CHARINDEX, IIF, ROUND, STUFF, SUBSTRING from below 1, DATEADD/DATEDIFF/DATEPART/DATENAME, CONVERT(type, x[, style]),
     /// CAST(x AS type), WITH(NOLOCK), #temp tables, [WITH ..] SELECT .. INTO #t, IF OBJECT_ID('tempdb..#t') .. DROP TABLE #t,
     /// DECLARE @x, SELECT @x = .., DELETE t, db.dbo.t, EXEC proc, PRINT x, text + text, FOR XML PATH(''), "< =", UNION .. ORDER BY t.x,
     /// ISNUMERIC, the table functions Split/STRING_SPLIT(text, separator), PIVOT over a subquery, MariaDB's reserved words that T-SQL takes as names, SELECT name = x, SELECT x, * (t.*),
@@ -749,9 +749,11 @@ namespace Apewer.Source
                         else { sb.Append(t.Text); continue; }
                         var after = Next(last);
                         if (Is(after, "percent")) { i = after; continue; }
-                        if (Is(after, "with") && Is(Next(after), "ties")) last = Next(after);
+                        var ties = Is(after, "with") && Is(Next(after), "ties");
+                        if (ties) last = Next(after);
                         var end = ScopeEnd(last + 1);
-                        var limit = " limit " + count + " ";
+                        // WITH TIES: FETCH FIRST n ROWS WITH TIES, which also takes the rows equal to the last one in the ORDER BY.
+                        var limit = ties ? " fetch first " + count + " rows with ties " : " limit " + count + " ";
                         // MariaDB takes no LIMIT in an IN/ANY/ALL/SOME subquery: it is wrapped in a derived table.
                         var select = Is(Prev(i), "select") ? Prev(i) : Prev(Prev(i));
                         var wrap = Is(Prev(select), "(") && (Is(Prev(Prev(select)), "in") || Is(Prev(Prev(select)), "any") || Is(Prev(Prev(select)), "all") || Is(Prev(Prev(select)), "some"));
