@@ -351,6 +351,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AllProcessTimeShowsWhenTheModuleWasPacked()
+        {
+            Schema("mes_main", "assembly_status", "trace_workstation_visit", "config_workstation", "qc_visit");
+            Schema("mes_level2_iface", "el", "iv", "PVM_Data", "laminate");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from assembly_status where serial_nbr = 'T005-Q1'");
+                db.Execute("delete from trace_workstation_visit where serial_nbr = 'T005-Q1'");
+                db.Execute("delete from config_workstation where wks_id = 'T005-P100'");
+                Assert.True(db.Execute("insert into config_workstation (wks_id, process_code, wks_desc) values ('T005-P100', 'P100', 'T005包装')").Success);
+                Assert.True(db.Execute("insert into assembly_status (serial_nbr) values ('T005-Q1')").Success);
+                Assert.True(db.Execute("insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('T005-Q1', 'T005-P100', '2031-04-01 09:00:00')").Success);
+            }
+
+            var sheet = Run("全流程流转时间", "{\"Profile\":\"" + AddFactory() + "\",\"SerialNbrs\":\"T005-Q1\"}");
+
+            Assert.StartsWith("2031-04-01 09:00:00", Cell(sheet, 1, "bztime"));
+        }
+
+        [Fact]
         public void PowerDistributionCountsEachModuleByItsLatestTest()
         {
             Schema("mes_main", "assembly_status", "wo_mfg", "NormalGear");

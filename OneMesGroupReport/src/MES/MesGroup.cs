@@ -91,7 +91,7 @@ namespace One.MesGroup.Report.MES
 	max(x.N40_visit_date) as cyhjtime,max(x.cyhel_visit_date) as cyheltime,
 	max(x.M45_visit_date) as zktime, max(x.iv_visit_date) as ivtime,
 	max(x.pvm_visit_date) as nytime,max(x.hel_visit_date) as heltime,
-	max(x.qc_visit_date) as qctime
+	max(x.qc_visit_date) as qctime,max(x.P100_visit_date) as bztime
 from (
 	select
 		x.serial_nbr,
