@@ -351,6 +351,17 @@ namespace Tests
         }
 
         [Fact]
+        public void SiteCapacityWithoutABeginTimeAnswersThatNoTimeRangeIsGiven()
+        {
+            using (var report = new One.MesGroup.Report.Service())
+            {
+                var task = new Task { Template = "各站点产能报表", Mode = 2, Status = 1, Condition = "{\"Profile\":\"" + AddFactory() + "\",\"AreaCodes\":\"T005\",\"EndTime\":\"2031-03-01 10:00:00\"}" };
+                Assert.Null(report.AddTask(task));
+                Assert.Equal("未指定时间范围。", Runner.Instance.Execute(task));
+            }
+        }
+
+        [Fact]
         public void AllProcessTimeShowsWhenTheModuleWasPacked()
         {
             Schema("mes_main", "assembly_status", "trace_workstation_visit", "config_workstation", "qc_visit");

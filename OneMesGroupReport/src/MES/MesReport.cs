@@ -43,6 +43,8 @@ namespace One.MesGroup.Report.MES
             string inClassSql = string.Empty;
             int beginHoursMinutes = 600;
             int intervalMinute = 60;
+            // The periods of the report run from the begin time to the end time, so both are needed.
+            if (condition.BeginTime.IsEmpty() || condition.EndTime.IsEmpty()) throw new ArgumentException(Lang.First(300638, "未指定时间范围。"));
 
             if (condition.BeginTime.NotEmpty())
             {
