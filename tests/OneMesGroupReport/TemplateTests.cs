@@ -773,6 +773,9 @@ namespace Tests
 
             Assert.Equal(1, sheet.LastRowNum);
             Assert.Equal("900001", Cell(sheet, 1, "月度工单号"));
+            // A condition without the work order keeps to the order alike.
+            sheet = Run("月度工单实时主材单耗及产品入库", "{\"FactoryId\":[\"" + AddFactory("t005_wms", "t005_poly") + "\"],\"StartTime\":\"2031-05\",\"OrderNum\":\"T005-O4\"}");
+            Assert.Equal(("900001", 1), (Cell(sheet, 1, "月度工单号"), sheet.LastRowNum));
         }
     }
 }

@@ -78,13 +78,13 @@ namespace One.MesGroup.Report.WH
             var endTime = Convert.ToDateTime(input.StartTime).AddMonths(1).ToString("yyyy-MM");
             var list=new List<ConsumptionPut>();
 
-            // on and onkey start empty so that a blank order number or work order adds no
-            // condition; a null value throws on Length.
+            // on and onkey start empty so that a blank or missing order number or work order adds
+            // no condition.
             var on = "";
             var onkey = "";
             // An order number keeps to the work orders of the order's pallets (bound as @ord0, @ord1, ...).
             var parameters = new Dictionary<string, object>();
-            if (input.OrderNum.Length > 0)
+            if (input.OrderNum.NotEmpty())
             {
                 if (input.OrderNum.Contains(","))
                 {
@@ -100,7 +100,7 @@ namespace One.MesGroup.Report.WH
                     parameters.Add("@ord0", input.OrderNum);
                 }
             }
-            if (input.Workorder.Length > 0)
+            if (input.Workorder.NotEmpty())
             {
                 if (input.Workorder.Contains(","))
                 {
