@@ -651,6 +651,26 @@ namespace Tests
         }
 
         [Fact]
+        public void ReturnHistoryWithoutAnAggregationListsTheReturnedModules()
+        {
+            using (var wms = new SqlClient("127.0.0.1", "t005_wms", "one", "one"))
+            {
+                foreach (var type in new[] { typeof(WhBackLog), typeof(WhPackPallets), typeof(assembly_status) }) Assert.True(string.IsNullOrEmpty(wms.Initialize(type)));
+                foreach (var table in new[] { "wh_back_log", "wh_pack_pallets", "wh_assembly_status" }) wms.Execute("delete from " + table);
+                var pallet = new WhPackPallets { pallet_nbr = "T005-PL3", applyId = "T005-AP3" };
+                Assert.Null(wms.Insert(pallet));
+                Assert.Null(wms.Insert(new assembly_status { serial_nbr = "T005-S3", pallet_nbr = "T005-PL3", applyId = "T005-AP3" }));
+                Assert.Null(wms.Insert(new WhBackLog { PalletNo = "T005-PL3", PalletKey = pallet.Key, BackStamp = Apewer.ClockUtility.Stamp(new DateTime(2031, 7, 1, 9, 0, 0)) }));
+            }
+            // The factory has no aggregation database to read the grades from.
+            var factory = new One.MesGroup.Poly.Service().GetFactory(AddFactory("t005_wms"));
+
+            var sheet = Run("退库历史", "{\"Factories\":[\"" + factory.Key + "\"],\"Begin\":\"2031-07-01\",\"End\":\"2031-07-02\"}");
+
+            Assert.Equal("T005-S3", Cell(sheet, 1, "组件序列号"));
+        }
+
+        [Fact]
         public void PowerTestCountsTheModulesWithoutAGradeBelowTheLowestGrade()
         {
             using (var poly = new SqlClient("127.0.0.1", "t005_poly", "one", "one"))

@@ -218,11 +218,12 @@ order by bl.back_stamp desc, asm.serial_nbr
 
         /// <summary>
         /// Looks up the given serials in the module database and returns them keyed by serial
-        /// number; an empty input returns an empty map without querying.
+        /// number; an empty input, or a factory without a module database, returns an empty map
+        /// without querying.
         /// </summary>
         private Dictionary<string, Serial> QuerySerial(IDbClient poly, string[] serials)
         {
-            if (serials.IsEmpty()) return new Dictionary<string, Serial>();
+            if (poly == null || serials.IsEmpty()) return new Dictionary<string, Serial>();
 
             // Quotes are doubled for the same reason as in the pallet filter.
             var join = serials.Select(x => x == null ? x : x.Replace("'", "''")).ToArray().Join("', '");
