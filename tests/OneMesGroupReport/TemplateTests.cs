@@ -651,13 +651,13 @@ namespace Tests
         }
 
         [Fact]
-        public void ReturnHistoryWithoutAnAggregationListsTheReturnedModules()
+        public void ReturnHistoryWithoutAnAggregationShowsTheSpecOfTheReturnedPallet()
         {
             using (var wms = new SqlClient("127.0.0.1", "t005_wms", "one", "one"))
             {
                 foreach (var type in new[] { typeof(WhBackLog), typeof(WhPackPallets), typeof(assembly_status) }) Assert.True(string.IsNullOrEmpty(wms.Initialize(type)));
                 foreach (var table in new[] { "wh_back_log", "wh_pack_pallets", "wh_assembly_status" }) wms.Execute("delete from " + table);
-                var pallet = new WhPackPallets { pallet_nbr = "T005-PL3", applyId = "T005-AP3" };
+                var pallet = new WhPackPallets { pallet_nbr = "T005-PL3", applyId = "T005-AP3", mod_spec_value = "2278*1134*30" };
                 Assert.Null(wms.Insert(pallet));
                 Assert.Null(wms.Insert(new assembly_status { serial_nbr = "T005-S3", pallet_nbr = "T005-PL3", applyId = "T005-AP3" }));
                 Assert.Null(wms.Insert(new WhBackLog { PalletNo = "T005-PL3", PalletKey = pallet.Key, BackStamp = Apewer.ClockUtility.Stamp(new DateTime(2031, 7, 1, 9, 0, 0)) }));
@@ -667,7 +667,7 @@ namespace Tests
 
             var sheet = Run("退库历史", "{\"Factories\":[\"" + factory.Key + "\"],\"Begin\":\"2031-07-01\",\"End\":\"2031-07-02\"}");
 
-            Assert.Equal("T005-S3", Cell(sheet, 1, "组件序列号"));
+            Assert.Equal(("T005-S3", "2278*1134*30"), (Cell(sheet, 1, "组件序列号"), Cell(sheet, 1, "规格型号")));
         }
 
         [Fact]

@@ -169,6 +169,7 @@ select
     bl.back_stamp,
     bl.remark,
     bl.palletno,
+    p.mod_spec_value as family_code,
     asm.serial_nbr
 from wh_back_log bl
 left join wh_pack_pallets p on p._key = bl.pallet_key and p._flag = 1
