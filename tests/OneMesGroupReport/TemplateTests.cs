@@ -671,6 +671,23 @@ namespace Tests
         }
 
         [Fact]
+        public void StockAgeOfAPastDayLeavesOutThePalletsMadeAfterIt()
+        {
+            using (var wh = new SqlClient("127.0.0.1", "t005_wh", "one", "one"))
+            {
+                foreach (var type in new[] { typeof(WhPackPallets), typeof(CrossRegionMovePalletLog), typeof(WhOtherStockOutEntry), typeof(WhModelLog), typeof(WhCombine), typeof(WhContainer) }) Assert.True(string.IsNullOrEmpty(wh.Initialize(type)));
+                wh.Execute("delete from wh_pack_pallets");
+                // Made 10 days before the day of the report, and 5 days after it.
+                Assert.Null(wh.Insert(new WhPackPallets { pallet_nbr = "T005-A1", workorder = "T005-W8", pallet_qty = 30, Created = Apewer.ClockUtility.Stamp(new DateTime(2031, 5, 31)) }));
+                Assert.Null(wh.Insert(new WhPackPallets { pallet_nbr = "T005-A2", workorder = "T005-W8", pallet_qty = 20, Created = Apewer.ClockUtility.Stamp(new DateTime(2031, 6, 15)) }));
+            }
+
+            var sheet = Run("成品库龄分析日报表", "{\"Factories\":[\"" + AddFactory("t005_wh") + "\"],\"Date\":\"2031-06-10\"}");
+
+            Assert.Equal(("T005-W8", "30", "30"), (Cell(sheet, 1, "工单号"), Cell(sheet, 1, "当前库存"), Cell(sheet, 1, "30天内库存数量")));
+        }
+
+        [Fact]
         public void PowerTestCountsTheModulesWithoutAGradeBelowTheLowestGrade()
         {
             using (var poly = new SqlClient("127.0.0.1", "t005_poly", "one", "one"))

@@ -167,7 +167,8 @@ namespace One.MesGroup.Report.WH
 
                 // Each band's upper bound is inclusive, so stock exactly 30 days old counts in the
                 // first band and stock exactly 180 days old counts in the fifth. A null creation
-                // time is read as 0, which puts such pallets in the over-180 band.
+                // time is read as 0, which puts such pallets in the over-180 band. Pallets made after
+                // the date (@cdt) were not in stock on it and are left out.
                 var sql = $@"SELECT a.product_code as prd_code,
                                 a.product_desc as prd_desc,
                                 a.workorder,
@@ -195,12 +196,12 @@ namespace One.MesGroup.Report.WH
 	                                ) u 
 	                                GROUP BY u.pallet_key 
                                 ) b on b.pallet_key = a._key
-                                where 1 = 1 and a._flag = 1 and a.status > -1 and (b.outtime > {cdt} or b.outtime is null )
+                                where 1 = 1 and a._flag = 1 and a.status > -1 and (b.outtime > {cdt} or b.outtime is null ) and ISNULL(a._created, 0) <= @cdt
                                 GROUP BY a.product_code,a.product_desc,a.workorder";
 
 
                 using (var c = Poly.WhDB(fac.Key))
-                using (var q = c.Query(sql))
+                using (var q = c.Query(sql, new Dictionary<string, object> { { "@cdt", cdt } }))
                 {
 
                     if (!q.Success) { throw new SqlException(q); }
