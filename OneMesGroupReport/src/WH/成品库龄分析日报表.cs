@@ -201,8 +201,10 @@ namespace One.MesGroup.Report.WH
 
 
                 using (var c = Poly.WhDB(fac.Key))
-                using (var q = c.Query(sql, new Dictionary<string, object> { { "@cdt", cdt } }))
+                using (var q = c?.Query(sql, new Dictionary<string, object> { { "@cdt", cdt } }))
                 {
+                    // A factory without a warehouse database has no stock to report.
+                    if (q == null) { continue; }
 
                     if (!q.Success) { throw new SqlException(q); }
                     // A factory with no stock rows is skipped and adds nothing to the result.
