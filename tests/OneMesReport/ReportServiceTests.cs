@@ -52,6 +52,25 @@ namespace Tests
         }
 
         [Fact]
+        public void LaminationListKeepsTheDownVacuumOfEachCavity()
+        {
+            OneSources.InitMesLevel2();
+            Run("mes_main", "delete from config_workstation where wks_id = 'RT-L01'");
+            Run("mes_main", "delete from df_areas where area_code = 'RT-LA'");
+            Run("mes_main", "delete from df_lines where line_id = 'RT-LL'");
+            Run("mes_level2_iface", "delete from laminate where LotNumber = 'RT-LOT1'");
+            Run("mes_level2_iface", "delete from laminate_hist where LotNumber = 'RT-LOT1'");
+            Run("mes_main", "insert into config_workstation (wks_id, area_code, line_id) values ('RT-L01', 'RT-LA', 'RT-LL')");
+            Run("mes_main", "insert into df_areas (area_code, active_flag) values ('RT-LA', 1)");
+            Run("mes_main", "insert into df_lines (line_id, area_code, active_flag) values ('RT-LL', 'RT-LA', 1)");
+            Run("mes_level2_iface", "insert into laminate (_key, LotNumber, EquipmentCode, PhaseTime) values (md5(uuid()), 'RT-LOT1', 'RT-L01', '2031-07-05 08:00')");
+            Run("mes_level2_iface", "insert into laminate_hist (_key, id, LotNumber, EquipmentCode, Cavity, DownVacuumValue) values (md5(uuid()), 980001, 'RT-LOT1', 'RT-L01', '1', '-95'), (md5(uuid()), 980002, 'RT-LOT1', 'RT-L01', '2', '-90')");
+
+            var record = Assert.Single(组件层压.QueryLaminationJX(new One.MesReport.Period(new DateTime(2031, 7, 5), new DateTime(2031, 7, 6)), serials: new[] { "RT-LOT1" }));
+            Assert.Equal(("-95", "-90"), (record.DownVacuumValue, record.DownVacuumValue2));
+        }
+
+        [Fact]
         public void FirstPassYieldCountsAModuleWithADefectButNoHoldAsBad()
         {
             Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'RT-F%'");

@@ -142,6 +142,11 @@ namespace One.MesReport.Table
             public string DownVacuumPSGValue2 { get; set; }
 
             /// <summary>
+            ///二腔下真空。
+            /// </summary>	
+            public string DownVacuumValue2 { get; set; }
+
+            /// <summary>
             ///二腔编辑人员。
             /// </summary>	
             public string Editor2 { get; set; }
@@ -1119,7 +1124,7 @@ namespace One.MesReport.Table
                             record.AverageTemperature2 = lamhists3.AverageTemperature;
                             record.DownPressureValue2 = lamhists3.DownPressureValue;
                             record.DownVacuumPSGValue2 = lamhists3.DownVacuumPSGValue;
-                            record.DownVacuumValue = lamhists3.DownVacuumValue;
+                            record.DownVacuumValue2 = lamhists3.DownVacuumValue;
                             record.Editor2 = lamhists3.Editor;
                             record.EditTime2 = lamhists3.EditTime;
                             record.IsDefault2 = lamhists3.IsDefault;
