@@ -11,6 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 namespace Tests
@@ -359,6 +361,27 @@ namespace Tests
 
             var history = Read<LaminateHistory>("mes_level2_iface", "select * from laminate_hist").Single();
             Assert.Equal(("LH-SN001", 1, "2", "145", 11L), (history.LotNumber, history.AreaNo, history.Cavity, history.TemperatureSettingValue, history.ID));
+        }
+
+        // A bulk copy of 30 lots that the server refuses one of keeps the lots' old rows: the row-by-row pass (ignoreError) updates them and skips the refused one.
+        [Fact]
+        public void LaminatorLotsKeepTheirOldRowWhenTheBulkCopyFails()
+        {
+            Use("test");
+            Run("mes_level2_iface", "alter table laminate drop constraint if exists lb_refused");
+            Run("mes_level2_iface", "delete from laminate where lotnumber like 'LB-%'");
+            Run("mes_level2_iface", "insert into laminate (_key, _flag, id, areano, lotnumber) values ('lb-old', 1, 5, 1, 'LB-00')");
+            var records = Enumerable.Range(0, 30).Select(i => new One.Laminator.LaminatorData { ID = 100 + i, LotNumber = i < 29 ? "LB-" + i.ToString("00") : "LB-BAD" }).ToArray();
+            Run("mes_level2_iface", "alter table laminate add constraint lb_refused check (lotnumber <> 'LB-BAD')");
+            try
+            {
+                using (var level2 = OneProgram.GetSource("mes_level2_iface"))
+                    typeof(LaminatorDataSync<Laminate>).GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(RuntimeHelpers.GetUninitializedObject(typeof(层压记录)), new object[] { level2, records, 1, true, true });
+            }
+            finally { Run("mes_level2_iface", "alter table laminate drop constraint lb_refused"); }
+
+            var rows = Read<Laminate>("mes_level2_iface", "select * from laminate where lotnumber like 'LB-%' order by id");
+            Assert.Equal((29, "lb-old", 100L), (rows.Length, rows[0].Key, rows[0].ID));
         }
 
         [Fact]

@@ -249,6 +249,11 @@ namespace One.MesReport.Cron.Level2
                     var attribute = TableAttribute.Parse<T>(true);
                     var table = attribute.Name;
 
+                    // The delete and the bulk copy share one transaction, so a failed bulk copy
+                    // rolls the delete back and the old rows stay.
+                    var begin = client.Begin(false);
+                    if (begin.NotEmpty()) throw new SqlException(begin);
+
                     // The bulk copy only inserts, so existing rows with the same lot numbers are
                     // deleted first to keep one row per lot number.
                     if (uniqueLotNumber)
@@ -261,6 +266,7 @@ namespace One.MesReport.Cron.Level2
                         var exe = dst.Execute(text, null, false);
                         if (!exe.Success)
                         {
+                            client.Rollback();
                             Logger.Write(this, $"删除旧数据失败。", exe.Message);
                             throw new SqlException(exe);
                         }
@@ -275,7 +281,10 @@ namespace One.MesReport.Cron.Level2
                         Logger.Write(this, $"开始批量插入。", $"AreaNo = {areaNo}", $"共 {len} 条。");
                         using (var dt = SourceUtility.DataTable(ts, table))
                         {
-                            client.BulkCopy(dt, table);
+                            // A failed copy may come back as an error text rather than an exception.
+                            var copy = client.BulkCopy(dt, table);
+                            if (copy.IsEmpty()) copy = client.Commit();
+                            if (copy.NotEmpty()) throw new SqlException(copy);
 
                             Logger.Write(this, $"已批量插入。", $"AreaNo = {areaNo}", $"共 {len} 条。");
                             return true;
@@ -283,12 +292,13 @@ namespace One.MesReport.Cron.Level2
                     }
                     catch (Exception exception)
                     {
+                        client.Rollback();
                         if (!ignoreError)
                         {
                             throw exception;
                         }
-                        // The delete above has already run, so the row-by-row pass below inserts
-                        // these lot numbers again rather than updating them.
+                        // The rollback has kept the old rows, so the row-by-row pass below updates
+                        // these lot numbers in place.
                         Logger.Write(this, $"批量插入失败，尝试逐条插入。", $"AreaNo = {areaNo}", $"共 {len} 条。");
                     }
                 }
