@@ -248,6 +248,34 @@ namespace Tests
         }
 
         [Fact]
+        public void ReportDownloadsThatFailAnswerWithAnErrorStatus()
+        {
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new DayPackCompleteNewController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new UnPackComponentNewController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PackDelHistoryNewController().DownloadPackOutReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PackCapacityNewController().PackCapacityNewReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new WorkLotNewController().WorkLotNewReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new WOFinsihStatusNewController().GetShowDownload(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new ProductionStayController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PackQuestionController().DownloadPQReportGetExcel(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new ShiftProductionnewController().ShiftProductionnewGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new ShiftProductionnewController().ShiftProductionnewdetailGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new SuppliesConsumedNewController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new Warehouse.WebApi.NewFrame.WareHouse.DogownEntryNewController().QualityStatisticsNewExcel(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new Warehouse.WebApi.NewFrame.WareHouse.LessContainerReportController().DownloadPackOutReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new StepperComponentsNewController().DownloadStepperComponentsReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new RepairNewController().MaterialTraceabilityNewZXExcel(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new SecurityCodeNewController().DownloadSecurityCodeNew(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PictureuploadRecordController().DownloadFinalPowerTestReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new WorkOrderBatchNewController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new EquipmentNewController().DownloadBatchReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new OperatorQualitController().DownloadOperatorQualitGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PressureResistantNew2Controller().QualityStatisticsNewExcel(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PeriodCapacityAnalysisController().DownloadPackOutReportGet(null).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new Warehouse.WebApi.QCReport.VelriBexNewController().DownloadFinalPowerTestReportGet(null).StatusCode);
+        }
+
+        [Fact]
         public void FinalizeListRatesAWorkOrderWithoutModulesAtZero()
         {
             Run("mes_main", "delete from wo_mfg where workorder = 'WT-WO0'");
@@ -267,6 +295,16 @@ namespace Tests
             Assert.Equal(0, (int)Body(new WorkshopSiteCapacityNewController().SavePcConfiguration("[]"))["state"]);
             new WorkshopSiteCapacityNewController().SavePcConfiguration("[{\"a\":\"WT1\",\"b\":\"L1\",\"c\":\"白班\",\"d\":\"abc\"}]");
             using (var db = OneProgram.GetSource("mes_report")) Assert.Equal("100", db.Cell("select value from pc_config where WorkShop = 'WT1'"));
+        }
+
+        [Fact]
+        public void YieldConfigIsKeptWhenTheNewListIsMalformed()
+        {
+            Run("mes_main", "delete from config_yield");
+            Run("mes_main", "insert into config_yield (LineName, LineValue) values ('WT12', '98')");
+
+            Assert.Equal("error", (string)Body(new YieldIndexController().SaveConfig("{\"WT12\":\"97\""))["data"]);
+            using (var db = OneProgram.GetSource("mes_main")) Assert.Equal("98", db.Cell("select LineValue from config_yield where LineName = 'WT12'"));
         }
 
         [Fact]

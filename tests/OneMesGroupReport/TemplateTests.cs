@@ -351,6 +351,37 @@ namespace Tests
         }
 
         [Fact]
+        public void SiteCapacityWithoutABeginTimeAnswersThatNoTimeRangeIsGiven()
+        {
+            using (var report = new One.MesGroup.Report.Service())
+            {
+                var task = new Task { Template = "各站点产能报表", Mode = 2, Status = 1, Condition = "{\"Profile\":\"" + AddFactory() + "\",\"AreaCodes\":\"T005\",\"EndTime\":\"2031-03-01 10:00:00\"}" };
+                Assert.Null(report.AddTask(task));
+                Assert.Equal("未指定时间范围。", Runner.Instance.Execute(task));
+            }
+        }
+
+        [Fact]
+        public void AllProcessTimeShowsWhenTheModuleWasPacked()
+        {
+            Schema("mes_main", "assembly_status", "trace_workstation_visit", "config_workstation", "qc_visit");
+            Schema("mes_level2_iface", "el", "iv", "PVM_Data", "laminate");
+            using (var db = new SqlClient("127.0.0.1", "mes_main", "one", "one"))
+            {
+                db.Execute("delete from assembly_status where serial_nbr = 'T005-Q1'");
+                db.Execute("delete from trace_workstation_visit where serial_nbr = 'T005-Q1'");
+                db.Execute("delete from config_workstation where wks_id = 'T005-P100'");
+                Assert.True(db.Execute("insert into config_workstation (wks_id, process_code, wks_desc) values ('T005-P100', 'P100', 'T005包装')").Success);
+                Assert.True(db.Execute("insert into assembly_status (serial_nbr) values ('T005-Q1')").Success);
+                Assert.True(db.Execute("insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('T005-Q1', 'T005-P100', '2031-04-01 09:00:00')").Success);
+            }
+
+            var sheet = Run("全流程流转时间", "{\"Profile\":\"" + AddFactory() + "\",\"SerialNbrs\":\"T005-Q1\"}");
+
+            Assert.StartsWith("2031-04-01 09:00:00", Cell(sheet, 1, "bztime"));
+        }
+
+        [Fact]
         public void PowerDistributionCountsEachModuleByItsLatestTest()
         {
             Schema("mes_main", "assembly_status", "wo_mfg", "NormalGear");
@@ -620,6 +651,43 @@ namespace Tests
         }
 
         [Fact]
+        public void ReturnHistoryWithoutAnAggregationShowsTheSpecOfTheReturnedPallet()
+        {
+            using (var wms = new SqlClient("127.0.0.1", "t005_wms", "one", "one"))
+            {
+                foreach (var type in new[] { typeof(WhBackLog), typeof(WhPackPallets), typeof(assembly_status) }) Assert.True(string.IsNullOrEmpty(wms.Initialize(type)));
+                foreach (var table in new[] { "wh_back_log", "wh_pack_pallets", "wh_assembly_status" }) wms.Execute("delete from " + table);
+                var pallet = new WhPackPallets { pallet_nbr = "T005-PL3", applyId = "T005-AP3", mod_spec_value = "2278*1134*30" };
+                Assert.Null(wms.Insert(pallet));
+                Assert.Null(wms.Insert(new assembly_status { serial_nbr = "T005-S3", pallet_nbr = "T005-PL3", applyId = "T005-AP3" }));
+                Assert.Null(wms.Insert(new WhBackLog { PalletNo = "T005-PL3", PalletKey = pallet.Key, BackStamp = Apewer.ClockUtility.Stamp(new DateTime(2031, 7, 1, 9, 0, 0)) }));
+            }
+            // The factory has no aggregation database to read the grades from.
+            var factory = new One.MesGroup.Poly.Service().GetFactory(AddFactory("t005_wms"));
+
+            var sheet = Run("退库历史", "{\"Factories\":[\"" + factory.Key + "\"],\"Begin\":\"2031-07-01\",\"End\":\"2031-07-02\"}");
+
+            Assert.Equal(("T005-S3", "2278*1134*30"), (Cell(sheet, 1, "组件序列号"), Cell(sheet, 1, "规格型号")));
+        }
+
+        [Fact]
+        public void StockAgeOfAPastDayLeavesOutThePalletsMadeAfterIt()
+        {
+            using (var wh = new SqlClient("127.0.0.1", "t005_wh", "one", "one"))
+            {
+                foreach (var type in new[] { typeof(WhPackPallets), typeof(CrossRegionMovePalletLog), typeof(WhOtherStockOutEntry), typeof(WhModelLog), typeof(WhCombine), typeof(WhContainer) }) Assert.True(string.IsNullOrEmpty(wh.Initialize(type)));
+                wh.Execute("delete from wh_pack_pallets");
+                // Made 10 days before the day of the report, and 5 days after it.
+                Assert.Null(wh.Insert(new WhPackPallets { pallet_nbr = "T005-A1", workorder = "T005-W8", pallet_qty = 30, Created = Apewer.ClockUtility.Stamp(new DateTime(2031, 5, 31)) }));
+                Assert.Null(wh.Insert(new WhPackPallets { pallet_nbr = "T005-A2", workorder = "T005-W8", pallet_qty = 20, Created = Apewer.ClockUtility.Stamp(new DateTime(2031, 6, 15)) }));
+            }
+
+            var sheet = Run("成品库龄分析日报表", "{\"Factories\":[\"" + AddFactory("t005_wh") + "\"],\"Date\":\"2031-06-10\"}");
+
+            Assert.Equal(("T005-W8", "30", "30"), (Cell(sheet, 1, "工单号"), Cell(sheet, 1, "当前库存"), Cell(sheet, 1, "30天内库存数量")));
+        }
+
+        [Fact]
         public void PowerTestCountsTheModulesWithoutAGradeBelowTheLowestGrade()
         {
             using (var poly = new SqlClient("127.0.0.1", "t005_poly", "one", "one"))
@@ -742,6 +810,9 @@ namespace Tests
 
             Assert.Equal(1, sheet.LastRowNum);
             Assert.Equal("900001", Cell(sheet, 1, "月度工单号"));
+            // A condition without the work order keeps to the order alike.
+            sheet = Run("月度工单实时主材单耗及产品入库", "{\"FactoryId\":[\"" + AddFactory("t005_wms", "t005_poly") + "\"],\"StartTime\":\"2031-05\",\"OrderNum\":\"T005-O4\"}");
+            Assert.Equal(("900001", 1), (Cell(sheet, 1, "月度工单号"), sheet.LastRowNum));
         }
     }
 }
