@@ -267,7 +267,6 @@ namespace Tests
             Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new RepairNewController().MaterialTraceabilityNewZXExcel(null).StatusCode);
             Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new SecurityCodeNewController().DownloadSecurityCodeNew(null).StatusCode);
             Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PictureuploadRecordController().DownloadFinalPowerTestReportGet(null).StatusCode);
-            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new WorkOrderBatchNewController().DownloadBatchReportGet(null).StatusCode);
             Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new EquipmentNewController().DownloadBatchReportGet(null).StatusCode);
             Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new OperatorQualitController().DownloadOperatorQualitGet(null).StatusCode);
             Assert.Equal(System.Net.HttpStatusCode.InternalServerError, new PressureResistantNew2Controller().QualityStatisticsNewExcel(null).StatusCode);

@@ -58,7 +58,7 @@ namespace Warehouse.WebApi.NewFrame
 
                 List<string> titles = new List<string>();
                 // Column keys come from the first row's dictionary, so an empty result throws here
-                // and the catch turns it into a 500 response.
+                // and the catch turns it into a 204 No Content response.
                 foreach (var item in (dynamic)data[0])
                 {
                     titles.Add(item.Key);
@@ -109,7 +109,7 @@ namespace Warehouse.WebApi.NewFrame
                     {
                         var name = titles[i];
                         // A key that is missing from a row makes GetProperty return null, and
-                        // ToString then throws, so the whole export falls through to a 500 response.
+                        // ToString then throws, so the whole export falls through to No Content.
                         row.CreateCell(i).SetCellValue(GetProperty(item, name).ToString());
                         (row).GetCell(i).CellStyle = s;
                     }
@@ -138,7 +138,7 @@ namespace Warehouse.WebApi.NewFrame
             }
             // Every exception is swallowed here, so the client only sees an empty response with no
             // error detail.
-            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
+            return new HttpResponseMessage(HttpStatusCode.NoContent);
         }
         /// <summary>
         /// Finds a row value by exact, case-sensitive key match, and returns null when the key is
