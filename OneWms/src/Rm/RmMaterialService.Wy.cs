@@ -181,6 +181,7 @@ namespace One.Wms.Rm
 					// After an ERP failure the function returns before inserting the log row,
 					// while the status change already saved stays in place.
 					ncclog += "update rm_wy_stockout set NccErrMsg = '" + nccResult["message"].ToString().Replace("'", "''") + "',NccResult=3 where _key='" + key + "'; ";
+					try { accessor.Execute(ncclog); } catch (Exception ex) { Apewer.Logger.Write("NCC保存回写失败", ex.Message); }
 					return nccResult["message"].ToString();
 				}
 				else
@@ -193,6 +194,7 @@ namespace One.Wms.Rm
 					string cgeneralhid = sonData["ic.MaterialOutHeadVO"]["cgeneralhid"];
 
 					ncclog += "update rm_wy_stockout set NccResult=2, nccWYStorageOutCode = '" + vbillcode.Replace("'", "''") + "', NccCgeneralhid = '" + cgeneralhid.Replace("'", "''") + "' where _key='" + key + "'; ";
+					try { accessor.Execute(ncclog); } catch (Exception ex) { Apewer.Logger.Write("NCC保存回写失败", ex.Message); }
 
 					// The voucher numbers are also copied onto the log row so the insert below
 					// records the ERP result.
