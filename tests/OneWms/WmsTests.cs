@@ -327,6 +327,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ApprovalStoppedByAnUnknownSupplierLeavesTheAllocationPending()
+        {
+            var allocation = new RRegionAllocations { AllocationNo = NewCode("DB"), Status = 1, Profile = Profile };
+            RmInsert(allocation, new RRegionAllocationEdit { AllocationNo = allocation.AllocationNo, MaterialName = "玻璃", Num = "5", SupplierName = NewCode("无此供应商"), Profile = Profile });
+            using (var service = new RmRegionAllocationService())
+                Assert.StartsWith("请维护供应商", service.GetApproved(Profile, allocation.AllocationNo, "S1", "L1", "u1", 2));
+            Assert.Equal(1, RmRows<RRegionAllocations>("select * from rm_region_allocation where AllocationNo = @no", new { no = allocation.AllocationNo }).Single().Status);
+        }
+
+        [Fact]
         public void NewMaterialKeepsItsMinimumStock()
         {
             var model = new EditRMaterialModel { profile = Profile, Code = NewCode("R"), Description = "玻璃", MaterialTypeId = "T1", Status = 1, MinRetailPrice = 2, MinStockNum = 50, MaxStockNum = 500 };

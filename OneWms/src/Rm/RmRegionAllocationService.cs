@@ -83,6 +83,8 @@ namespace One.Wms.Rm
                 int WaterCode = 0;
                 try
                 {
+                    return accessor.InTransaction(() =>
+                    {
                     //更新调拨表状态
                     if (!accessor.UpdateRegionAllocation(allocationNo, stockId, locationId, userid, type))
                     {
@@ -158,6 +160,7 @@ namespace One.Wms.Rm
 
                     // null means success; any other value is an error text for the caller.
                     return null;
+                    });
                 }
                 catch (Exception e)
                 {
