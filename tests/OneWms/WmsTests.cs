@@ -337,6 +337,20 @@ namespace Tests
         }
 
         [Fact]
+        public void SubBatchesAreAddedAndUpdatedTogether()
+        {
+            var batch = new RMaterialBatch { Number = NewCode("B"), MaterialTypeId = "T1", FormerReceiveNum = 10, Profile = Profile };
+            var sub = new RMaterialSubBatch { BatchId = batch.Key, SubNumber = NewCode("S"), Num = 4, StockNum = 4, IsValid = 1, Profile = Profile };
+            RmInsert(batch, sub);
+            var (added, renamed) = (NewCode("S"), NewCode("S"));
+            var list = new List<RMaterialSubBatchInfo> { new RMaterialSubBatchInfo { SubNumber = added, Num = 2 }, new RMaterialSubBatchInfo { Id = sub.Key, SubNumber = renamed, Num = 4 } };
+            using (var service = new RmMaterialBatchService())
+                Ok(service.AddSubBatch(Profile, new One.MesGroup.Account.User(), new AddSubBatchModel { Id = batch.Key, SubBatchList = list }));
+            Assert.Equal(renamed, RmRows<RMaterialSubBatch>("select * from rm_material_sub_batch where _key = @key", new { key = sub.Key }).Single().SubNumber);
+            Assert.Single(RmRows<RReceivingLog>("select * from rm_receiving_log where SubNumber = @sub", new { sub = added }));
+        }
+
+        [Fact]
         public void NewMaterialKeepsItsMinimumStock()
         {
             var model = new EditRMaterialModel { profile = Profile, Code = NewCode("R"), Description = "玻璃", MaterialTypeId = "T1", Status = 1, MinRetailPrice = 2, MinStockNum = 50, MaxStockNum = 500 };

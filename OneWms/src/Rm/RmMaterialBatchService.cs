@@ -669,7 +669,7 @@ namespace One.Wms.Rm
                     }
                     if (updateList.Any())
                     {
-                        if (u.AddSubBatchLog(addlog).NotEmpty())
+                        if (u.UpdateSubBatch(updateList).NotEmpty())
                         {
                             return "更新子批失败";
                         }
