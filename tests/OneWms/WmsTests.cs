@@ -351,6 +351,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ReturnBillDetailListsOnlyItsOwnPallets()
+        {
+            using (var poly = new Service()) using (var rm = poly.RmDB(Profile))
+                foreach (var type in new[] { typeof(WhPackPallets), typeof(WhReturnBill), typeof(WhReturnBillEntry) }) Ok(rm.Initialize(type));
+            WhPackPallets Pallet() => new WhPackPallets { pallet_nbr = NewCode("P"), status = -2, Profile = Profile };
+            var (bill, other, pallet, otherPallet) = (new WhReturnBill { BillNo = NewCode("CGTH"), Profile = Profile }, new WhReturnBill { BillNo = NewCode("CGTH"), Profile = Profile }, Pallet(), Pallet());
+            RmInsert(bill, other, pallet, otherPallet, new WhReturnBillEntry { ParentKey = bill.Key, PalletKey = pallet.Key, Profile = Profile }, new WhReturnBillEntry { ParentKey = other.Key, PalletKey = otherPallet.Key, Profile = Profile });
+            using (var service = new RmMaterialService())
+                Assert.Equal(pallet.Key, Assert.Single(service.GetCGReturnFinishedRecordDetail(Profile, bill.Key)).Key);
+        }
+
+        [Fact]
         public void NewMaterialKeepsItsMinimumStock()
         {
             var model = new EditRMaterialModel { profile = Profile, Code = NewCode("R"), Description = "玻璃", MaterialTypeId = "T1", Status = 1, MinRetailPrice = 2, MinStockNum = 50, MaxStockNum = 500 };

@@ -445,7 +445,8 @@ namespace One.Wms.Rm
                 {
                     throw new Exception(Lang.First(320771, "退货单查询失败。"));
                 }
-                List<WhPackPallets> pallets = accessor.GetPallets("", "", "", -2);
+                List<string> palletKeys = accessor.Query<WhReturnBillEntry>("select * from wh_return_bill_entry where parent_key = @key and _flag = 1", new { key }).Select(x => x.PalletKey).ToList();
+                List<WhPackPallets> pallets = accessor.GetPallets("", "", "", -2).FindAll(x => palletKeys.Contains(x.Key));
                 list.AddRange(pallets);
             }
             return list;
