@@ -363,6 +363,20 @@ namespace Tests
         }
 
         [Fact]
+        public void CheckRulesLeftOutOfAnUpdateAreDeleted()
+        {
+            UpdateMaterialCheckRuleDetailModel Rule(string name) => new UpdateMaterialCheckRuleDetailModel { RuleName = name, RuleType = "1" };
+            var model = new UpdateMaterialCheckRuleModel { profile = Profile, Id = NewCode("T"), Detail = new List<UpdateMaterialCheckRuleDetailModel> { Rule("长度"), Rule("宽度") } };
+            using (var service = new RmMaterialTypeService())
+            {
+                Ok(service.UpdateCheckRule(model));
+                model.Detail = new List<UpdateMaterialCheckRuleDetailModel> { Rule("厚度") };
+                Ok(service.UpdateCheckRule(model));
+            }
+            Assert.Equal("厚度", Assert.Single(RmRows<RCheckRules>("select * from rm_check_rules where MaterialTypeId = @id", new { id = model.Id })).RuleName);
+        }
+
+        [Fact]
         public void NewMaterialKeepsItsMinimumStock()
         {
             var model = new EditRMaterialModel { profile = Profile, Code = NewCode("R"), Description = "玻璃", MaterialTypeId = "T1", Status = 1, MinRetailPrice = 2, MinStockNum = 50, MaxStockNum = 500 };

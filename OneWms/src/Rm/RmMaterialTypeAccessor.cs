@@ -294,16 +294,21 @@ namespace One.Wms.Rm
         /// <returns></returns>
         public string DeleteRules(string ids)
         {
-            string sqlQuery = "select 1 from rm_material_sub_batch_check where CheckId in ('" + SqlText(ids) + "')";
-            using (var q = Query(sqlQuery, null))
+            // ids holds the keys joined with "','"; each key becomes a parameter of the IN list.
+            string[] keyList = (ids ?? "").Split(new[] { "','" }, StringSplitOptions.None);
+            var parameters = new Dictionary<string, object>();
+            for (int i = 0; i < keyList.Length; i++) parameters.Add("@id" + i, keyList[i]);
+            string names = string.Join(", ", parameters.Keys);
+            string sqlQuery = "select 1 from rm_material_sub_batch_check where CheckId in (" + names + ")";
+            using (var q = Query(sqlQuery, parameters))
             {
                 if (q.Rows > 0)
                 {
                     return "部分规则已经被使用，无法进行删除";
                 }
             }
-            string sql = "delete from rm_check_rules where _key in ('" + SqlText(ids) + "')";
-            IExecute ie = Execute(sql);
+            string sql = "delete from rm_check_rules where _key in (" + names + ")";
+            IExecute ie = Execute(sql, parameters);
             if (!ie.Success)
             {
                 return ie.Message;
