@@ -396,5 +396,24 @@ namespace Tests
                 Assert.Equal("该子批号的母批已经出库", service.DeleteWOStockOut(Profile, log.Key));
             Assert.Equal(2, RmRows<RStockOutLog>("select * from rm_stock_out_log where _key = @key and _flag = 1", new { key = log.Key }).Single().Status);
         }
+
+        [Fact]
+        public void CheckPlanAndItsDetailAreDeletedOnceEach()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+            {
+                var name = NewCode("PL");
+                Ok(service.AddWhCheckPlanInfo(new PlanApply { plan_name = name, plan_begin_time = "2026-12-01", plan_end_time = "2026-12-31", username = "u1" }));
+                var plan = service.Source.Query<WhCheckPlan>("select * from wh_checkplan where plan_name = @name", new { name }).Single();
+                Ok(service.AddPlanMessage(new AddPlanApplyMessage { plan_key = plan.Key, plan_name = name, stockList = new List<AddPlanApplyMessage.StockItem> { new AddPlanApplyMessage.StockItem { stock_key = NewCode("S"), stock_name = "成品一库", location_key = NewCode("L"), location_name = "A-01" } } }));
+                var detail = service.Source.Query<WhCheckPlanMessage>("select * from wh_checkplan_message where plan_key = @key", new { key = plan.Key }).Single();
+                // Each is deleted once; a second delete is told it is gone.
+                Ok(service.PlanMessageDelete(detail.Key));
+                Assert.Equal("该盘点计划不存在盘点明细，无法操作", service.PlanMessageDelete(detail.Key));
+                Ok(service.PlanDelete(plan.Key));
+                Assert.Equal("该盘点计划不存在，无法操作", service.PlanDelete(plan.Key));
+            }
+        }
     }
 }

@@ -644,7 +644,7 @@ WHERE a.plan_messagekey = '" + EscapeText(msgkey) + "'";
         //查询盘点计划
         public List<WhCheckPlan> getPlanListbyKey(string key)
         {
-            var sql = "SELECT  * FROM  [wh_checkplan] WHERE key = '" + EscapeText(key) + "' and  _flag=1 ";
+            var sql = "SELECT  * FROM  [wh_checkplan] WHERE _key = '" + EscapeText(key) + "' and  _flag=1 ";
             using (IQuery planList = Query(sql, null))
             {
                 return planList.Fill<WhCheckPlan>().ToList();
@@ -674,7 +674,7 @@ WHERE a.plan_messagekey = '" + EscapeText(msgkey) + "'";
         //查询盘点LIST具体信息
         public List<WhCheckPlanMessage> getPlanMessageListbykeylist(string planmessagekey)
         {
-            var sql = "SELECT  * FROM  [wh_checkplan_message] WHERE key = '" + EscapeText(planmessagekey) + "' and _flag=1 ";
+            var sql = "SELECT  * FROM  [wh_checkplan_message] WHERE _key = '" + EscapeText(planmessagekey) + "' and _flag=1 ";
             using (IQuery planList = Query(sql, null))
             {
                 return planList.Fill<WhCheckPlanMessage>().ToList();
