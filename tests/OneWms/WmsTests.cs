@@ -415,5 +415,36 @@ namespace Tests
                 Assert.Equal("该盘点计划不存在，无法操作", service.PlanDelete(plan.Key));
             }
         }
+
+        [Fact]
+        public void OtherStockInImportedIntoItsBillIsConfirmedWithIt()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+            {
+                // The import takes the factory's company code, an other stock-in type (4A), a warehouse and its location.
+                using (var mesGroup = OneProgram.GetSource("mes_group"))
+                    Ok(mesGroup.Execute("update _poly_fectory set oa_companycode = 'C01' where _profile = @profile", new { profile = Profile }).Message);
+                Ok(service.Source.Initialize(typeof(ROptions)));
+                var type = new ROptions { Code = "4A-01", ncc_code = "4A", Profile = Profile };
+                Ok(service.Source.Insert(type));
+                var stock = new RStock { Code = "S02", Name = "成品二库", Profile = Profile };
+                var location = new RStockLocation { LocationName = "B-01", Profile = Profile };
+                using (var rm = poly.RmDB(Profile)) { Ok(rm.Insert(stock)); Ok(rm.Insert(location)); }
+                WhOtherStockIn Bill(string billNo) => new WhOtherStockIn { bill_no = billNo, bill_type = type.Key, stock_id = stock.Key, stock_id_loc_id = location.Key, bill_date = "2026-12-14" };
+                List<WhOtherStockInEntry> Entries() => new List<WhOtherStockInEntry> { new WhOtherStockInEntry { serial_nbr = NewCode("S"), pallet_nbr = NewCode("P"), product_code = "M-1", final_grade = "A" } };
+                using (var account = new One.MesGroup.Account.Service())
+                {
+                    var user = account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null);
+                    // A new bill, then a second pallet imported into it; confirming stocks in both.
+                    var bill = Bill("");
+                    Ok(service.WhOtherStockInImport(bill, Entries(), user));
+                    var more = Entries();
+                    Ok(service.WhOtherStockInImport(Bill(bill.bill_no), more, user));
+                    Ok(service.WhOtherStockIn(bill.bill_no, "2026-12-14 15:00:00", user));
+                    Assert.Equal(2, service.Source.Query("select count(*) from wh_pack_pallets where applyId = @no", new { no = bill.bill_no }).Int64());
+                }
+            }
+        }
     }
 }

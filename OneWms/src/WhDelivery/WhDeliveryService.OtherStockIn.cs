@@ -126,6 +126,8 @@ namespace One.Wms.WhDelivery
                     // The bill must already exist with flag 1, or the transaction is aborted by
                     // the exception.
                     if (!m.NotNull()) { throw new Exception(Lang.First(320411, "单据不存在")); }
+                    // The appended entries join the bill by its Key, as the confirmation loads them.
+                    whOtherStockInEntryList.ForEach(item => item.bill_key = m.Key);
                     m.bill_date = whOtherStockInModel.bill_date;
                     m.bill_type = whOtherStockInModel.bill_type;
                     m.pick_user = user.Key;
@@ -170,8 +172,8 @@ namespace One.Wms.WhDelivery
                     {
                         item.bill_no = whOtherStockInModel.bill_no;
                         item.Profile = this.Profile;
-                        // Only new bills set bill_key here. Appended entries keep whatever
-                        // bill_key they arrived with.
+                        // New bills set bill_key here; appended entries take the existing
+                        // bill's Key above.
                         item.bill_key = whOtherStockInModel.Key;
                     }
                     Apewer.Source.Execute re = accessor.Insert<WhOtherStockInEntry>(whOtherStockInEntryList);
