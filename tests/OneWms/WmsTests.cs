@@ -446,5 +446,25 @@ namespace Tests
                 }
             }
         }
+
+        [Fact]
+        public void OtherStockOutDeleteTellsAPalletNotPutBack()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+            using (var account = new One.MesGroup.Account.Service())
+            {
+                var user = account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null);
+                // The line's pallet is not in the warehouse's pallets, so it cannot be put back in stock.
+                var bill = new WhOtherStockOut { bill_no = NewCode("QC"), status = 1, Profile = Profile };
+                var entry = new WhOtherStockOutEntry { parent_key = bill.Key, pallet_key = NewCode("K"), pallet_nbr = NewCode("P"), Profile = Profile };
+                Ok(service.Source.Insert(bill));
+                Ok(service.Source.Insert(entry));
+                Assert.Equal("托盘退回失败", service.WhOtherStockOutEntryDelete(entry.Key, user));
+                Assert.Equal("托盘退回失败", service.WhOtherStockOutDelete(bill.Key, user));
+                Assert.Equal(1, service.Get<WhOtherStockOutEntry>(entry.Key).Flag);
+                Assert.Equal(1, service.Get<WhOtherStockOut>(bill.Key).Flag);
+            }
+        }
     }
 }

@@ -434,7 +434,7 @@ namespace One.Wms.WhDelivery
 
             // Pallets, apply header, serial inserts, status change and log are written together. A
             // failing pallet or apply insert returns a message; a failing log insert throws.
-            Dao.InTransaction(() =>
+            return Dao.InTransaction(() =>
 
             {
                 foreach (var outwarehousepallet in outpallet)
@@ -466,7 +466,6 @@ namespace One.Wms.WhDelivery
                 }
                 return null;
             });
-            return null;
         }
         #endregion
 

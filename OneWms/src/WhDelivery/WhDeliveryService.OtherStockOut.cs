@@ -506,7 +506,7 @@ namespace One.Wms.WhDelivery
             var Loglist = accessor.Query<WhOtherStockOutLog>( $"select * from wh_other_stockout_log where bill_no = '{ info.bill_no }' and action = 'confirm' and _flag = 1 order by _created desc" ).ToList();
             WhOtherStockOutLog realInfo = Loglist.FirstOrDefault();
 
-            Dao.InTransaction( () =>
+            return Dao.InTransaction( () =>
             {
                 // Each line is deleted and its pallet returned to in-stock before the header, so
                 // no pallet stays in the issuing state once its bill is gone.
@@ -578,8 +578,6 @@ namespace One.Wms.WhDelivery
                 }
                 return null;
             } );
-
-            return null;
         }
 
         public string SendBackWhOtherStockOut( string key , User owner )
@@ -682,7 +680,7 @@ namespace One.Wms.WhDelivery
             {
                 return OneLanguageExtensions.First( this.Lang , 320444 , "单据已确认出库，不能删除内容" );
             }
-            Dao.InTransaction( () =>
+            return Dao.InTransaction( () =>
             {
                 var substring = accessor.Delete<WhOtherStockOutEntry>( entrykey );
                 // The pallet goes back to in-stock only after its line was deleted; a delete error
@@ -698,8 +696,6 @@ namespace One.Wms.WhDelivery
                 }
                 return substring;
             } );
-
-            return null;
         }
     }
 
