@@ -441,6 +441,7 @@ namespace Tests
                     Ok(service.WhOtherStockInImport(bill, Entries(), user));
                     var more = Entries();
                     Ok(service.WhOtherStockInImport(Bill(bill.bill_no), more, user));
+                    Assert.Equal(2, service.Get<WhOtherStockIn>(bill.Key).pallet_count);
                     Ok(service.WhOtherStockIn(bill.bill_no, "2026-12-14 15:00:00", user));
                     Assert.Equal(2, service.Source.Query("select count(*) from wh_pack_pallets where applyId = @no", new { no = bill.bill_no }).Int64());
                 }
