@@ -549,6 +549,17 @@ namespace Tests
         }
 
         [Fact]
+        public void OpenUpdatesADeliveryPlanWithANewBatchThatTakesAPallet()
+        {
+            // As in a new plan, the pallet of a batch that the update adds leaves the stock (status 3) and is listed in the batch.
+            var pallet = StockIn();
+            var order = "U" + pallet;
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddDeliveryPlan?profile=" + P.Profile, new { data = new { OrdNo = order, Batches = new[] { new { BatchNo = "B1", Number = 5 } } } }, token: WebPrograms.AppToken));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/UpdateDeliveryPlan?profile=" + P.Profile, new { data = new { OrdNo = order, Batches = new[] { new { BatchNo = "B2", Number = 2, Pallets = new[] { pallet } } } } }, token: WebPrograms.AppToken));
+            Assert.Equal("3|1", Cell("select concat(status, '|', (select count(*) from wh_delivery_batch_detail where pallet_nbr = @value)) from wh_pack_pallets where pallet_nbr = @value", pallet));
+        }
+
+        [Fact]
         public void OutSourceSavesIvDataOnce()
         {
             var serial = "O" + P.Id;

@@ -609,9 +609,8 @@ namespace One.MesGroup.Open
                         var datas = GetPalletsByCode(pallets).ToDictionary(a => a.pallet_nbr);
 
                         List<WhDeliveryBatchDetail> addInfo = new List<WhDeliveryBatchDetail>();
-                        // Unlike AddDeliveryPlan, this path neither moves the pallets to status 3
-                        // nor bulk-copies the detail rows. The details are only attached to
-                        // batch_detail.
+                        // The details are attached to batch_detail; as in AddDeliveryPlan, the
+                        // insert below moves their pallets to status 3 and bulk-copies them.
                         Apewer.CollectionUtility.ForEach(pallets, pallet =>
                         {
                             if (datas.TryGetValue(pallet, out var data))
@@ -665,6 +664,11 @@ namespace One.MesGroup.Open
                         if (WmsDB.Insert(item).NotEmpty())
                         {
                             return "成品发货通知单" + ord.ord_no + "明细行" + item.batch_no + "新增失败！";
+                        }
+                        if (item.batch_detail != null)
+                        {
+                            UpdatePalletStatus(string.Join("','", item.batch_detail.Select(x => x.pallet_key)), 3);
+                            WmsDB.BulkCopy(item.batch_detail);
                         }
                     }
                 }
