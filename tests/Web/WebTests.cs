@@ -549,6 +549,19 @@ namespace Tests
         }
 
         [Fact]
+        public void CustomerDeletesTheCustomerOfTheKeyGiven()
+        {
+            string first = "KA" + P.Id, second = "KB" + P.Id;
+            foreach (var code in new[] { first, second }) Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/AddOrEditCustomerByCode?code=" + code + "&name=一&country=CN", ticket: P.Ticket));
+            string Key(string code) => (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/GetCustomerByCode?code=" + code, ticket: P.Ticket)).SingleOrDefault()?["Key"];
+            // The key names the customer deleted, whatever code comes with it, and it may come alone.
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/DeleteCustomerByCode?key=" + Key(first) + "&code=" + second, ticket: P.Ticket));
+            Assert.Equal("|" + second, Key(first) + "|" + (Key(second) == null ? "" : second));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/DeleteCustomerByCode?key=" + Key(second), ticket: P.Ticket));
+            Assert.Null(Key(second));
+        }
+
+        [Fact]
         public void OpenUpdatesADeliveryPlanWithANewBatchThatTakesAPallet()
         {
             // As in a new plan, the pallet of a batch that the update adds leaves the stock (status 3) and is listed in the batch.

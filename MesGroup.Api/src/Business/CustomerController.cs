@@ -63,7 +63,7 @@ namespace One.MesGroup.Web.Business {
             //验证客户是否存在
             var customerInfo = service.Get<Customer>(key) ?? service.GetCustomerByNccPk(code);
             if (!customerInfo) return "不存在将要删除的记录。";
-            string result = service.DeleteWmsCustomer(code);
+            string result = service.DeleteWmsCustomer(customerInfo.Code);
             Response.SetData(result);
             return null;
 
