@@ -562,6 +562,15 @@ namespace Tests
         }
 
         [Fact]
+        public void OpenUpdatesAWmsSuppliersOaId()
+        {
+            var supplier = new { Code = "SU" + P.Id, Name = "供应商" + P.Id, OAId = "1" };
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddWmsSupplier?profile=" + P.Profile, new { data = supplier }, token: WebPrograms.AppToken));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/UpdateWmsSupplier?profile=" + P.Profile, new { data = supplier with { OAId = "2" } }, token: WebPrograms.AppToken));
+            Assert.Equal("2", (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Supplier/GetSupplierByCode?code=" + supplier.Code, ticket: P.Ticket)).Single()["Company"]["OAId"]);
+        }
+
+        [Fact]
         public void OpenUpdatesADeliveryPlanWithANewBatchThatTakesAPallet()
         {
             // As in a new plan, the pallet of a batch that the update adds leaves the stock (status 3) and is listed in the batch.

@@ -204,10 +204,10 @@ namespace One.MesGroup.Business
             response.Name = request.Name;
             response.Address = request.Address;
             response.OaId = request.OAId;
-            // The OA id is returned in the response but is not written to the company row.
             cInfo.Code = request.Code;
             cInfo.Name = request.Name;
             cInfo.Address = request.Address;
+            cInfo.OAId = request.OAId;
             oldSupplier.Status = request.Status;
             // Empty country or region in the request keeps the stored value, and the response
             // echoes whichever one is kept.
