@@ -73,37 +73,37 @@ namespace One.MesGroup.Report
             if (OneProgram.ProfileName == "测试") {
                 throw new InvalidOperationException("【" + OneProgram.ProfileName + "】已被禁止启动 Runner。");
             }
-            // Only the _alive check is under the lock. A second Start call made before any Listen
-            // thread has incremented _alive also gets past this check.
+            // The check, the reset and the watcher's start are under the lock, so a second Start
+            // call finds the watcher of the first one alive.
             var locked = false;
             try {
                 Monitor.Enter(_locker, ref locked);
-                // A non-zero count means workers from an earlier Start have not all left their
-                // loops yet. The caller gets the message, and nothing is reset.
-                if (_alive != 0) {
+                // A non-zero count, or a live watcher, means threads from an earlier Start have not
+                // all left their loops yet. The caller gets the message, and nothing is reset.
+                if (_alive != 0 || (_watcher != null && _watcher.IsAlive)) {
                     return string.Format("正在运行 {0} 个线程。", _alive);
                 }
+
+                // 中断标识归零。
+                _break = false;
+
+                // 清空已检测的任务序列。
+                _keys.Clear();
+
+                // 清空任务队列。
+                _queue.Clear();
+
+                // 启动读取线程。
+                _watcher = new Thread(Watcher);
+                // Background threads do not keep the process alive at shutdown.
+                _watcher.IsBackground = true;
+                _watcher.Start();
             }
             finally {
                 if (locked) {
                     Monitor.Exit(_locker);
                 }
             }
-
-            // 中断标识归零。
-            _break = false;
-
-            // 清空已检测的任务序列。
-            _keys.Clear();
-
-            // 清空任务队列。
-            _queue.Clear();
-
-            // 启动读取线程。
-            _watcher = new Thread(Watcher);
-            // Background threads do not keep the process alive at shutdown.
-            _watcher.IsBackground = true;
-            _watcher.Start();
 
             // 启动工作线程。
             _threads = new Thread[ThreadCount];
