@@ -16,7 +16,7 @@ namespace Warehouse.WebApi.NewReport
         // 碎片率日报表
         private static DbUtility dbhelp = new DbUtility(Dao.MesMain());
 
-        [Route("api/FragmentRateReport/FragmentRateReport")]
+        // Its route, api/FragmentRateReport/FragmentRateReport, is served by FragmentRateReportController.
         [HttpPost]
         public IHttpActionResult FragmentRateReport(dynamic para)
         {
