@@ -792,6 +792,22 @@ namespace Tests
         }
 
         [Fact]
+        public void StationInWorkListsEveryWorkOrderOfTheWorkshopThatDay()
+        {
+            Run("mes_main", "delete from wo_mfg where workorder like 'WT-SI%'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'WT-SI%'");
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'WT-SI%'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'WT-SIK'");
+            Run("mes_main", "insert into wo_mfg (workorder, area_code) values ('WT-SI1', '92'), ('WT-SI2', '93'), ('WT-SI3', '92')");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-SI1', 'WT-SI1'), ('WT-SI2', 'WT-SI2'), ('WT-SI3', 'WT-SI3')");
+            Run("mes_main", "insert into config_workstation (wks_id, area_code) values ('WT-SIK', '92')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('WT-SI1', 'WT-SIK', '2031-09-14 09:00'), ('WT-SI2', 'WT-SIK', '2031-09-14 09:10'), ('WT-SI3', 'WT-SIK', '2031-09-14 09:20')");
+
+            // Both work orders of workshop 92 visited that day, none of workshop 93.
+            Assert.Equal(new[] { "WT-SI1", "WT-SI3" }, new Warehouse.DAL.HomeBoard.HomeBoardDal().StationInWork(92, "2031-09-14").Select(x => (string)x.workorder));
+        }
+
+        [Fact]
         public void PeriodCapacityRunningTotalsKeepToTheirWorkshop()
         {
             Run("mes_main", "delete from rule_setcapacity");

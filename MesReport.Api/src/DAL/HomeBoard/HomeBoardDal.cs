@@ -780,8 +780,8 @@ GROUP BY a.workorder,
         /// <returns></returns>
         public List<dynamic> StationInWork(int areaCode, string time)
         {
-            // Work in process by next station. Only one work order from the day's list is used,
-            // and only modules whose work order belongs to this area are counted.
+            // Work in process by next station. Every work order from the day's list is used, and
+            // only modules whose work order belongs to this area are counted.
             string sql = string.Format(@"IF OBJECT_ID('tempdb..#goingnum') IS NOT NULL
     DROP TABLE #goingnum;
      
@@ -842,7 +842,7 @@ FROM
     WHERE 1 = 1
           AND f.workorder IN
               (
-                  @workorder
+                  select workorder from #zaizhiworkorder
               )
           AND f.area_code = '{1}'
     GROUP BY a.serial_nbr,
