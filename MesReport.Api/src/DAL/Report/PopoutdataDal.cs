@@ -85,7 +85,7 @@ namespace Warehouse.DAL.Report
                     case "中宇":
                     default:
                         var hh = mesModel.DynamicListFromSql(dal.ProduincGetFrontStation(workorder, station)).FirstOrDefault();
-                        sql = dal.ProduincSqlnewZY(workorder, hh.front, station);
+                        sql = dal.ProduincSqlnewZY(workorder, hh == null ? "" : hh.front, station);
                         break;
                 }
 
