@@ -683,6 +683,22 @@ namespace Tests
         }
 
         [Fact]
+        public void FinalPowerTestExportPutsEachFieldUnderItsOwnHeader()
+        {
+            var fields = new[] { "ContainerNum", "PalletNum", "PackRank", "WorkOrder", "OrderNum", "SerialNum", "TestTime", "TestMachineNum", "PowerGrade", "CurrentGrade", "AppearanceGrade", "ElGrade", "FinalGrade", "Pmax", "ISC", "VOC", "IPM", "VPM", "FF", "RS", "RSH", "EFF", "Envtmp", "Tmod",
+                "BatteryChipManufacturers", "SingleChipPower", "BatteryChipColor", "BatteryChipGrade", "BatteryChipType", "BatteryChipEfficiencyFile", "PalletStatus", "BatteryChipCount", "RatedPower", "ROI", "CrystalType", "BatteryChipSize" };
+            var record = new JObject(fields.Select(x => new JProperty(x, "v" + x))) { ["TestTime"] = "2035-01-01", ["Time"] = "10:00:00", ["Pmax"] = 551.2 };
+            var model = new JObject { ["DownloadDataList"] = new JArray(record) }.ToObject<DownloadFinalPowerTestReportModel>();
+
+            var content = new Warehouse.WebApi.Tools.ExcelDownload().DownloadFinalPowerTestReport(model).ExecuteAsync(CancellationToken.None).Result.Content;
+            var bytes = (byte[])typeof(HttpContent).GetMethod("ReadBytes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(content, null);
+            var row = new NPOI.HSSF.UserModel.HSSFWorkbook(new MemoryStream(bytes)).GetSheetAt(0).GetRow(1);
+
+            var expected = fields.Select(x => x == "TestTime" ? "2035-01-01 10:00:00" : x == "Pmax" ? "551.2" : "v" + x);
+            Assert.Equal(expected, Enumerable.Range(0, 36).Select(i => row.GetCell(i)?.StringCellValue ?? ""));
+        }
+
+        [Fact]
         public void IvTestSummaryGivesTheShareOfTheGearOfALastGroup()
         {
             Run("mes_main", "delete from NormalGear where WorkOrder = 'WT-GSW'");

@@ -51,37 +51,86 @@ namespace Warehouse.WebApi.Tools
                     row0.CreateCell(j).SetCellValue(titleName[j]);
                     row0.GetCell(j).CellStyle = cellStyle_Center;
                 }
-                // Only the first 12 of the 36 header columns get values, from cell 0 to cell 11;
-                // the remaining header columns stay empty on every record row. A null
-                // DownloadDataList throws here and ends up in the catch below.
+                // Each record is a row of the final power test query (QueryDataNewDH and its
+                // profile variants), its fields written under their headers from cell 0 to cell 35;
+                // the test date and time share one cell. A null DownloadDataList throws here and
+                // ends up in the catch below.
                 foreach (var item in model.DownloadDataList.ToList())
                 {
                     var num = sheet0.LastRowNum + 1;
                     row0 = sheet0.CreateRow(num);
-                    row0.CreateCell(0).SetCellValue(item.Name);
+                    row0.CreateCell(0).SetCellValue((string)item.ContainerNum);
                     row0.GetCell(0).CellStyle = cellStyle_Center;
-                    row0.CreateCell(1).SetCellValue(item.ManagerName);
+                    row0.CreateCell(1).SetCellValue((string)item.PalletNum);
                     row0.GetCell(1).CellStyle = cellStyle_Center;
-                    row0.CreateCell(2).SetCellValue(item.IndustryName);
+                    row0.CreateCell(2).SetCellValue((string)item.PackRank);
                     row0.GetCell(2).CellStyle = cellStyle_Center;
-                    row0.CreateCell(3).SetCellValue(item.TodayMessage);
+                    row0.CreateCell(3).SetCellValue((string)item.WorkOrder);
                     row0.GetCell(3).CellStyle = cellStyle_Center;
-                    row0.CreateCell(4).SetCellValue(item.TodayUseScore);
+                    row0.CreateCell(4).SetCellValue((string)item.OrderNum);
                     row0.GetCell(4).CellStyle = cellStyle_Center;
-                    row0.CreateCell(5).SetCellValue(item.MonthUseScore);
+                    row0.CreateCell(5).SetCellValue((string)item.SerialNum);
                     row0.GetCell(5).CellStyle = cellStyle_Center;
-                    row0.CreateCell(6).SetCellValue(item.AllUseScore);
+                    row0.CreateCell(6).SetCellValue((string)item.TestTime + " " + (string)item.Time);
                     row0.GetCell(6).CellStyle = cellStyle_Center;
-                    row0.CreateCell(7).SetCellValue(item.RemainScore);
+                    row0.CreateCell(7).SetCellValue((string)item.TestMachineNum);
                     row0.GetCell(7).CellStyle = cellStyle_Center;
-                    row0.CreateCell(8).SetCellValue(item.RemainMessage);
+                    row0.CreateCell(8).SetCellValue((string)item.PowerGrade);
                     row0.GetCell(8).CellStyle = cellStyle_Center;
-                    row0.CreateCell(9).SetCellValue(item.MonthGetScore);
+                    row0.CreateCell(9).SetCellValue((string)item.CurrentGrade);
                     row0.GetCell(9).CellStyle = cellStyle_Center;
-                    row0.CreateCell(10).SetCellValue(item.AllGetScore);
+                    row0.CreateCell(10).SetCellValue((string)item.AppearanceGrade);
                     row0.GetCell(10).CellStyle = cellStyle_Center;
-                    row0.CreateCell(11).SetCellValue(item.RemainNoPScore);
+                    row0.CreateCell(11).SetCellValue((string)item.ElGrade);
                     row0.GetCell(11).CellStyle = cellStyle_Center;
+                    row0.CreateCell(12).SetCellValue((string)item.FinalGrade);
+                    row0.GetCell(12).CellStyle = cellStyle_Center;
+                    row0.CreateCell(13).SetCellValue((string)item.Pmax);
+                    row0.GetCell(13).CellStyle = cellStyle_Center;
+                    row0.CreateCell(14).SetCellValue((string)item.ISC);
+                    row0.GetCell(14).CellStyle = cellStyle_Center;
+                    row0.CreateCell(15).SetCellValue((string)item.VOC);
+                    row0.GetCell(15).CellStyle = cellStyle_Center;
+                    row0.CreateCell(16).SetCellValue((string)item.IPM);
+                    row0.GetCell(16).CellStyle = cellStyle_Center;
+                    row0.CreateCell(17).SetCellValue((string)item.VPM);
+                    row0.GetCell(17).CellStyle = cellStyle_Center;
+                    row0.CreateCell(18).SetCellValue((string)item.FF);
+                    row0.GetCell(18).CellStyle = cellStyle_Center;
+                    row0.CreateCell(19).SetCellValue((string)item.RS);
+                    row0.GetCell(19).CellStyle = cellStyle_Center;
+                    row0.CreateCell(20).SetCellValue((string)item.RSH);
+                    row0.GetCell(20).CellStyle = cellStyle_Center;
+                    row0.CreateCell(21).SetCellValue((string)item.EFF);
+                    row0.GetCell(21).CellStyle = cellStyle_Center;
+                    row0.CreateCell(22).SetCellValue((string)item.Envtmp);
+                    row0.GetCell(22).CellStyle = cellStyle_Center;
+                    row0.CreateCell(23).SetCellValue((string)item.Tmod);
+                    row0.GetCell(23).CellStyle = cellStyle_Center;
+                    row0.CreateCell(24).SetCellValue((string)item.BatteryChipManufacturers);
+                    row0.GetCell(24).CellStyle = cellStyle_Center;
+                    row0.CreateCell(25).SetCellValue((string)item.SingleChipPower);
+                    row0.GetCell(25).CellStyle = cellStyle_Center;
+                    row0.CreateCell(26).SetCellValue((string)item.BatteryChipColor);
+                    row0.GetCell(26).CellStyle = cellStyle_Center;
+                    row0.CreateCell(27).SetCellValue((string)item.BatteryChipGrade);
+                    row0.GetCell(27).CellStyle = cellStyle_Center;
+                    row0.CreateCell(28).SetCellValue((string)item.BatteryChipType);
+                    row0.GetCell(28).CellStyle = cellStyle_Center;
+                    row0.CreateCell(29).SetCellValue((string)item.BatteryChipEfficiencyFile);
+                    row0.GetCell(29).CellStyle = cellStyle_Center;
+                    row0.CreateCell(30).SetCellValue((string)item.PalletStatus);
+                    row0.GetCell(30).CellStyle = cellStyle_Center;
+                    row0.CreateCell(31).SetCellValue((string)item.BatteryChipCount);
+                    row0.GetCell(31).CellStyle = cellStyle_Center;
+                    row0.CreateCell(32).SetCellValue((string)item.RatedPower);
+                    row0.GetCell(32).CellStyle = cellStyle_Center;
+                    row0.CreateCell(33).SetCellValue((string)item.ROI);
+                    row0.GetCell(33).CellStyle = cellStyle_Center;
+                    row0.CreateCell(34).SetCellValue((string)item.CrystalType);
+                    row0.GetCell(34).CellStyle = cellStyle_Center;
+                    row0.CreateCell(35).SetCellValue((string)item.BatteryChipSize);
+                    row0.GetCell(35).CellStyle = cellStyle_Center;
                 }
 
                 // The file name combines today's date with a random number from 0 to 99, so two
