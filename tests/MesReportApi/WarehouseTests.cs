@@ -683,6 +683,22 @@ namespace Tests
         }
 
         [Fact]
+        public void FinalPowerTestExportPutsEachFieldUnderItsOwnHeader()
+        {
+            var fields = new[] { "ContainerNum", "PalletNum", "PackRank", "WorkOrder", "OrderNum", "SerialNum", "TestTime", "TestMachineNum", "PowerGrade", "CurrentGrade", "AppearanceGrade", "ElGrade", "FinalGrade", "Pmax", "ISC", "VOC", "IPM", "VPM", "FF", "RS", "RSH", "EFF", "Envtmp", "Tmod",
+                "BatteryChipManufacturers", "SingleChipPower", "BatteryChipColor", "BatteryChipGrade", "BatteryChipType", "BatteryChipEfficiencyFile", "PalletStatus", "BatteryChipCount", "RatedPower", "ROI", "CrystalType", "BatteryChipSize" };
+            var record = new JObject(fields.Select(x => new JProperty(x, "v" + x))) { ["TestTime"] = "2035-01-01", ["Time"] = "10:00:00", ["Pmax"] = 551.2 };
+            var model = new JObject { ["DownloadDataList"] = new JArray(record) }.ToObject<DownloadFinalPowerTestReportModel>();
+
+            var content = new Warehouse.WebApi.Tools.ExcelDownload().DownloadFinalPowerTestReport(model).ExecuteAsync(CancellationToken.None).Result.Content;
+            var bytes = (byte[])typeof(HttpContent).GetMethod("ReadBytes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(content, null);
+            var row = new NPOI.HSSF.UserModel.HSSFWorkbook(new MemoryStream(bytes)).GetSheetAt(0).GetRow(1);
+
+            var expected = fields.Select(x => x == "TestTime" ? "2035-01-01 10:00:00" : x == "Pmax" ? "551.2" : "v" + x);
+            Assert.Equal(expected, Enumerable.Range(0, 36).Select(i => row.GetCell(i)?.StringCellValue ?? ""));
+        }
+
+        [Fact]
         public void IvTestSummaryGivesTheShareOfTheGearOfALastGroup()
         {
             Run("mes_main", "delete from NormalGear where WorkOrder = 'WT-GSW'");
@@ -789,6 +805,22 @@ namespace Tests
             Run("mes_main", "insert into defects (serial_nbr, defect_type_id) values ('WT-O1', 9701), ('WT-O1', 9702)");
 
             Assert.Equal(50.0, Convert.ToDouble(new Warehouse.DAL.HomeBoard.HomeBoardDal().GetOnceRate("2031-07-01", 97).result));
+        }
+
+        [Fact]
+        public void StationInWorkListsEveryWorkOrderOfTheWorkshopThatDay()
+        {
+            Run("mes_main", "delete from wo_mfg where workorder like 'WT-SI%'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'WT-SI%'");
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'WT-SI%'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'WT-SIK'");
+            Run("mes_main", "insert into wo_mfg (workorder, area_code) values ('WT-SI1', '92'), ('WT-SI2', '93'), ('WT-SI3', '92')");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-SI1', 'WT-SI1'), ('WT-SI2', 'WT-SI2'), ('WT-SI3', 'WT-SI3')");
+            Run("mes_main", "insert into config_workstation (wks_id, area_code) values ('WT-SIK', '92')");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr, wks_id, wks_visit_date) values ('WT-SI1', 'WT-SIK', '2031-09-14 09:00'), ('WT-SI2', 'WT-SIK', '2031-09-14 09:10'), ('WT-SI3', 'WT-SIK', '2031-09-14 09:20')");
+
+            // Both work orders of workshop 92 visited that day, none of workshop 93.
+            Assert.Equal(new[] { "WT-SI1", "WT-SI3" }, new Warehouse.DAL.HomeBoard.HomeBoardDal().StationInWork(92, "2031-09-14").Select(x => (string)x.workorder));
         }
 
         [Fact]

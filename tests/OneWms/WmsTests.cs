@@ -446,5 +446,76 @@ namespace Tests
                 Assert.Equal("该子批号的母批已经出库", service.DeleteWOStockOut(Profile, log.Key));
             Assert.Equal(2, RmRows<RStockOutLog>("select * from rm_stock_out_log where _key = @key and _flag = 1", new { key = log.Key }).Single().Status);
         }
+
+        [Fact]
+        public void CheckPlanAndItsDetailAreDeletedOnceEach()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+            {
+                var name = NewCode("PL");
+                Ok(service.AddWhCheckPlanInfo(new PlanApply { plan_name = name, plan_begin_time = "2026-12-01", plan_end_time = "2026-12-31", username = "u1" }));
+                var plan = service.Source.Query<WhCheckPlan>("select * from wh_checkplan where plan_name = @name", new { name }).Single();
+                Ok(service.AddPlanMessage(new AddPlanApplyMessage { plan_key = plan.Key, plan_name = name, stockList = new List<AddPlanApplyMessage.StockItem> { new AddPlanApplyMessage.StockItem { stock_key = NewCode("S"), stock_name = "成品一库", location_key = NewCode("L"), location_name = "A-01" } } }));
+                var detail = service.Source.Query<WhCheckPlanMessage>("select * from wh_checkplan_message where plan_key = @key", new { key = plan.Key }).Single();
+                // Each is deleted once; a second delete is told it is gone.
+                Ok(service.PlanMessageDelete(detail.Key));
+                Assert.Equal("该盘点计划不存在盘点明细，无法操作", service.PlanMessageDelete(detail.Key));
+                Ok(service.PlanDelete(plan.Key));
+                Assert.Equal("该盘点计划不存在，无法操作", service.PlanDelete(plan.Key));
+            }
+        }
+
+        [Fact]
+        public void OtherStockInImportedIntoItsBillIsConfirmedWithIt()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+            {
+                // The import takes the factory's company code, an other stock-in type (4A), a warehouse and its location.
+                using (var mesGroup = OneProgram.GetSource("mes_group"))
+                    Ok(mesGroup.Execute("update _poly_fectory set oa_companycode = 'C01' where _profile = @profile", new { profile = Profile }).Message);
+                Ok(service.Source.Initialize(typeof(ROptions)));
+                var type = new ROptions { Code = "4A-01", ncc_code = "4A", Profile = Profile };
+                Ok(service.Source.Insert(type));
+                var stock = new RStock { Code = "S02", Name = "成品二库", Profile = Profile };
+                var location = new RStockLocation { LocationName = "B-01", Profile = Profile };
+                using (var rm = poly.RmDB(Profile)) { Ok(rm.Insert(stock)); Ok(rm.Insert(location)); }
+                WhOtherStockIn Bill(string billNo) => new WhOtherStockIn { bill_no = billNo, bill_type = type.Key, stock_id = stock.Key, stock_id_loc_id = location.Key, bill_date = "2026-12-14" };
+                List<WhOtherStockInEntry> Entries() => new List<WhOtherStockInEntry> { new WhOtherStockInEntry { serial_nbr = NewCode("S"), pallet_nbr = NewCode("P"), product_code = "M-1", final_grade = "A" } };
+                using (var account = new One.MesGroup.Account.Service())
+                {
+                    var user = account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null);
+                    // A new bill, then a second pallet imported into it; confirming stocks in both.
+                    var bill = Bill("");
+                    Ok(service.WhOtherStockInImport(bill, Entries(), user));
+                    var more = Entries();
+                    Ok(service.WhOtherStockInImport(Bill(bill.bill_no), more, user));
+                    Assert.Equal(2, service.Get<WhOtherStockIn>(bill.Key).pallet_count);
+                    Ok(service.WhOtherStockIn(bill.bill_no, "2026-12-14 15:00:00", user));
+                    Assert.Equal(2, service.Source.Query("select count(*) from wh_pack_pallets where applyId = @no", new { no = bill.bill_no }).Int64());
+                }
+            }
+        }
+
+        [Fact]
+        public void OtherStockOutDeleteTellsAPalletNotPutBack()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+            using (var account = new One.MesGroup.Account.Service())
+            {
+                var user = account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null);
+                // The line's pallet is not in the warehouse's pallets, so it cannot be put back in stock.
+                var bill = new WhOtherStockOut { bill_no = NewCode("QC"), status = 1, Profile = Profile };
+                var entry = new WhOtherStockOutEntry { parent_key = bill.Key, pallet_key = NewCode("K"), pallet_nbr = NewCode("P"), Profile = Profile };
+                Ok(service.Source.Insert(bill));
+                Ok(service.Source.Insert(entry));
+                Assert.Equal("托盘退回失败", service.WhOtherStockOutEntryDelete(entry.Key, user));
+                Assert.Equal("托盘退回失败", service.WhOtherStockOutDelete(bill.Key, user));
+                Assert.Equal(1, service.Get<WhOtherStockOutEntry>(entry.Key).Flag);
+                Assert.Equal(1, service.Get<WhOtherStockOut>(bill.Key).Flag);
+            }
+        }
     }
 }

@@ -549,6 +549,39 @@ namespace Tests
         }
 
         [Fact]
+        public void CustomerDeletesTheCustomerOfTheKeyGiven()
+        {
+            string first = "KA" + P.Id, second = "KB" + P.Id;
+            foreach (var code in new[] { first, second }) Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/AddOrEditCustomerByCode?code=" + code + "&name=一&country=CN", ticket: P.Ticket));
+            string Key(string code) => (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/GetCustomerByCode?code=" + code, ticket: P.Ticket)).SingleOrDefault()?["Key"];
+            // The key names the customer deleted, whatever code comes with it, and it may come alone.
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/DeleteCustomerByCode?key=" + Key(first) + "&code=" + second, ticket: P.Ticket));
+            Assert.Equal("|" + second, Key(first) + "|" + (Key(second) == null ? "" : second));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Customer/DeleteCustomerByCode?key=" + Key(second), ticket: P.Ticket));
+            Assert.Null(Key(second));
+        }
+
+        [Fact]
+        public void OpenUpdatesAWmsSuppliersOaId()
+        {
+            var supplier = new { Code = "SU" + P.Id, Name = "供应商" + P.Id, OAId = "1" };
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddWmsSupplier?profile=" + P.Profile, new { data = supplier }, token: WebPrograms.AppToken));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/UpdateWmsSupplier?profile=" + P.Profile, new { data = supplier with { OAId = "2" } }, token: WebPrograms.AppToken));
+            Assert.Equal("2", (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "Supplier/GetSupplierByCode?code=" + supplier.Code, ticket: P.Ticket)).Single()["Company"]["OAId"]);
+        }
+
+        [Fact]
+        public void OpenUpdatesADeliveryPlanWithANewBatchThatTakesAPallet()
+        {
+            // As in a new plan, the pallet of a batch that the update adds leaves the stock (status 3) and is listed in the batch.
+            var pallet = StockIn();
+            var order = "U" + pallet;
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddDeliveryPlan?profile=" + P.Profile, new { data = new { OrdNo = order, Batches = new[] { new { BatchNo = "B1", Number = 5 } } } }, token: WebPrograms.AppToken));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/UpdateDeliveryPlan?profile=" + P.Profile, new { data = new { OrdNo = order, Batches = new[] { new { BatchNo = "B2", Number = 2, Pallets = new[] { pallet } } } } }, token: WebPrograms.AppToken));
+            Assert.Equal("3|1", Cell("select concat(status, '|', (select count(*) from wh_delivery_batch_detail where pallet_nbr = @value)) from wh_pack_pallets where pallet_nbr = @value", pallet));
+        }
+
+        [Fact]
         public void OutSourceSavesIvDataOnce()
         {
             var serial = "O" + P.Id;

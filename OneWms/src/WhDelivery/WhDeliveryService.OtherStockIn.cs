@@ -126,6 +126,8 @@ namespace One.Wms.WhDelivery
                     // The bill must already exist with flag 1, or the transaction is aborted by
                     // the exception.
                     if (!m.NotNull()) { throw new Exception(Lang.First(320411, "单据不存在")); }
+                    // The appended entries join the bill by its Key, as the confirmation loads them.
+                    whOtherStockInEntryList.ForEach(item => item.bill_key = m.Key);
                     m.bill_date = whOtherStockInModel.bill_date;
                     m.bill_type = whOtherStockInModel.bill_type;
                     m.pick_user = user.Key;
@@ -134,7 +136,7 @@ namespace One.Wms.WhDelivery
                     m.stock_id = whOtherStockInModel.stock_id;
                     m.stock_id_loc_id = whOtherStockInModel.stock_id_loc_id;
 
-                    var plist1 = oldEntryList.Select(v => v.pallet_nbr).ToList();//现有的托盘
+                    var plist1 = accessor.Query<WhOtherStockInEntry>("select * from wh_other_stockin_entry where _flag = 1 and bill_no = @billno", new { billno = m.bill_no }).Select(v => v.pallet_nbr).ToList();//现有的托盘
                     var plist2 = whOtherStockInEntryList.Select(v => v.pallet_nbr).ToList();//导入的托盘
                     var plist = new List<string>();//去重托盘
                     plist.AddRange(plist1);
@@ -170,8 +172,8 @@ namespace One.Wms.WhDelivery
                     {
                         item.bill_no = whOtherStockInModel.bill_no;
                         item.Profile = this.Profile;
-                        // Only new bills set bill_key here. Appended entries keep whatever
-                        // bill_key they arrived with.
+                        // New bills set bill_key here; appended entries take the existing
+                        // bill's Key above.
                         item.bill_key = whOtherStockInModel.Key;
                     }
                     Apewer.Source.Execute re = accessor.Insert<WhOtherStockInEntry>(whOtherStockInEntryList);
@@ -432,7 +434,7 @@ namespace One.Wms.WhDelivery
 
             // Pallets, apply header, serial inserts, status change and log are written together. A
             // failing pallet or apply insert returns a message; a failing log insert throws.
-            Dao.InTransaction(() =>
+            return Dao.InTransaction(() =>
 
             {
                 foreach (var outwarehousepallet in outpallet)
@@ -464,7 +466,6 @@ namespace One.Wms.WhDelivery
                 }
                 return null;
             });
-            return null;
         }
         #endregion
 
