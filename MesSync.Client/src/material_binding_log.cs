@@ -37,11 +37,11 @@ namespace One.MesSync
             // The resume point is the largest Created already stored for this profile. It should
             // be 0 when nothing is stored yet.
             var maxCreated = MaxCreated();
-            // A full batch holds back its last Created group, so the strict greater-than resumes
-            // at that group. Work orders with no order data are accepted for every
-            // profile.
+            // WITH TIES also takes the rows that share the last Created, so the strict
+            // greater-than skips none of them. Work orders with no order data are accepted for
+            // every profile.
             var sql = $@"
-SELECT top {Limit} mbl.Id,mbl.Created,mbl.Updated,wo.workorder,prd.product_code,prd.process_type,prd.process_type_value
+SELECT top {Limit} with ties mbl.Id,mbl.Created,mbl.Updated,wo.workorder,prd.product_code,prd.process_type,prd.process_type_value
 ,mbl.LotNbr,mbl.PartType,mbl.PartDetail,mbl.ProcessCode,pro.descriptions as processDesc,mbl.LogStamp,mbl.LogDate,mbl.LogTime
 ,mbl.AreaCode,area.descriptions as areaDesc,mbl.Line,li.descriptions as lineDesc,mbl.ShiftType,shift.descriptions as shiftDesc
 ,mbl.ChangeType

@@ -49,10 +49,10 @@ namespace One.MesSync
             // Single quotes are doubled so each workstation id stays one SQL string literal. If
             // the list is empty this becomes "in ('')", which matches no real id.
             syncWksId = " and ws.wks_id in ('" + string.Join("','", syncWksIdList.Select(x => x == null ? null : x.Replace("'", "''"))) + "')";
-            // Rows are ordered by Created with strict greater-than; a full batch holds back its
-            // last Created group, so the next pass resumes at that group.
+            // Rows are ordered by Created with strict greater-than; WITH TIES also takes the rows
+            // that share the last Created, so a full batch ends on a whole Created group.
             string syncSQL = string.Format(
-@"SELECT top {0} fi._key,fi.Id,fi.Created,fi.Updated,ws.wks_id,ws.wks_desc
+@"SELECT top {0} with ties fi._key,fi.Id,fi.Created,fi.Updated,ws.wks_id,ws.wks_desc
 ,fi.AreaCode,area.descriptions as areaDesc,fi.linecode,li.descriptions as lineDesc,fi.ShiftType,shift.descriptions as shiftDesc,fi.ShiftDate
 ,fi.modSize,source.source_desc,fi.cellSize,fi.celltype,fi.cellsupplier,sup.descriptions as supDesc
 ,fi.CellInput,fi.PurchaseDefect,fi.MachineDefect,fi.ArtificialDefect,fi.WeldBefore,fi.BunchBackDefect,fi.LaminateDefect,fi.WeldAfter,fi.TotalDefect

@@ -359,6 +359,23 @@ namespace Tests
             Assert.Equal("3", Cell("mes_group", "select status from biz_sale_order where _key = 'ms-order'"));
         }
 
+        // More than a batch of fragment records sharing one Created value are all copied.
+        [Fact]
+        public void FragmentsSharingOneCreatedPastABatchAreAllCopied()
+        {
+            Run("mes_main", "delete from defect_fragment_import where _key like 'ms-fi-%'");
+            Run("mes_factory", "delete from frag_import where _key like 'ms-fi-%'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'MS-W1'");
+            Run("mes_main", "insert into config_workstation (wks_id, wks_desc) values ('MS-W1', '碎片机台')");
+            Run("mes_factory", "delete from workstation where _key = 'ms-w1'");
+            Run("mes_factory", "insert into workstation (_key, _flag, _profile, wks_id) values ('ms-w1', 1, @p0, 'MS-W1')", Profile);
+            Run("mes_main", "insert into defect_fragment_import (_key, Id, Created, Updated, WksId) select concat('ms-fi-', seq), seq, 4000000000000, 4000000000000, 'MS-W1' from seq_1_to_1001");
+
+            new 碎片录入();
+
+            Assert.Equal("1001", Cell("mes_factory", "select count(*) from frag_import where _key like 'ms-fi-%'"));
+        }
+
         // A stock-in task of the finished-goods WMS goes through Wh/TaskList into the MES pallet, and is marked finished.
         [Fact]
         public void StockInTaskReachesTheMes()
