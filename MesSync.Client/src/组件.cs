@@ -176,8 +176,10 @@ namespace One.MesSync
             }
 
             // 查询数据库
-            var sql = "select serial_nbr, max(aiid) from trace_workstation_visit where serial_nbr in " + psn + " group by serial_nbr";
-            using (var q = MesDB.Query(sql))
+            // Only visits Trace has already passed count, so the serial_trace written here never
+            // moves Trace's resume point past visits it has not read.
+            var sql = "select serial_nbr, max(aiid) from trace_workstation_visit where serial_nbr in " + psn + " and aiid <= @max group by serial_nbr";
+            using (var q = MesDB.Query(sql, new Dictionary<string, object> { { "@max", Max(PolyDB) } }))
             {
                 for (int r = 0; r < q.Rows; r++)
                 {
@@ -385,10 +387,11 @@ order by p.end_time, a.serial_nbr
             // 最近过站 ID
             var ids = new long[s3.Length];
 
-            // Gets the latest visit id per serial so a packed row carries the same serial_trace
-            // that Trace would give it.
-            var sql10 = "select serial_nbr, max(aiid) from trace_workstation_visit where serial_nbr in " + '(' + "'" + Escape(s3).Join("', '") + "'" + ')' + " group by serial_nbr";
-            using (var q = MesDB.Query(sql10))
+            // Gets the latest visit id per serial among the visits Trace has already passed, so a
+            // packed row carries the same serial_trace that Trace would give it and never moves
+            // Trace's resume point past visits it has not read.
+            var sql10 = "select serial_nbr, max(aiid) from trace_workstation_visit where serial_nbr in " + '(' + "'" + Escape(s3).Join("', '") + "'" + ')' + " and aiid <= @max group by serial_nbr";
+            using (var q = MesDB.Query(sql10, new Dictionary<string, object> { { "@max", Max(PolyDB) } }))
             {
                 for (int r = 0; r < q.Rows; r++)
                 {

@@ -270,6 +270,30 @@ namespace Tests
             Assert.Single(Read<One.MesFactory.Serial>("mes_factory", "select * from serial where serial_nbr = 'MS-SN3'"));
         }
 
+        // Visits left past a full Trace batch are still synced when a pallet packs a serial with a later visit.
+        [Fact]
+        public void VisitsPastAFullBatchSurviveAPackedLaterSerial()
+        {
+            Run("mes_factory", "delete from serial where serial_nbr like 'MS-%'");
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'MS-T%'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'MS-T%'");
+            Run("mes_main", "delete from pack_pallets where pallet_nbr = 'MS-P5'");
+            Run("mes_main", "delete from wo_mfg where workorder = 'MS-WO6'");
+            Run("mes_main", "delete from OrderData where SaleOrder = 'MS-SO6'");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr) values ('MS-T0')");
+            Run("mes_factory", "insert into serial (_key, _flag, _profile, serial_nbr, serial_trace) values ('ms-t0', 1, @p0, 'MS-T0', @p1)", Profile, Cell("mes_main", "select max(aiid) from trace_workstation_visit").Int64());
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr) select 'MS-TA' from seq_1_to_1000");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr) values ('MS-TC'), ('MS-TB')");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder, pallet_nbr) values ('MS-TA', null, null), ('MS-TC', null, null), ('MS-TB', 'MS-WO6', 'MS-P5')");
+            Run("mes_main", "insert into wo_mfg (workorder, sale_order) values ('MS-WO6', 'MS-SO6')");
+            Run("mes_main", "insert into OrderData (SaleOrder, FactoryProfile) values ('MS-SO6', @p0)", Profile);
+            Run("mes_main", "insert into pack_pallets (pallet_nbr, workorder, pallet_status, end_time) values ('MS-P5', 'MS-WO6', 1, @p0)", DateTime.Now);
+
+            new 组件();
+
+            Assert.Equal("3", Cell("mes_factory", "select count(*) from serial where serial_nbr in ('MS-TA', 'MS-TB', 'MS-TC')"));
+        }
+
         // A defect with two mend visits reaches the poly DB once, and becomes MENDED there when the MES mends it.
         [Fact]
         public void DefectReachesThePolyDBAndFollowsItsMend()
