@@ -156,9 +156,10 @@ where  (od.FactoryProfile in ('{MatchedProfiles.Select(x => x == null ? x : x.Re
                     row.mat_unit = result.Text(i, "uom");
                     row.Profile = Profile;
                     row.Flag = 1;
-                    // The key depends only on workorder, product and material. Process, type and
+                    // The key depends on workorder, product, process, part type and material, since a
+                    // BOM can list one material in several processes or types. Descriptions and
                     // quantities feed the MD5 comparison, not the identity.
-                    row.Key = CalcKey(row.wo_code, row.prd_code, row.mat_code);
+                    row.Key = CalcKey(row.wo_code, row.prd_code, row.proc_code, row.type_code, row.mat_code);
                     list.Add(row);
                 }
                 return list.ToArray();
@@ -167,8 +168,7 @@ where  (od.FactoryProfile in ('{MatchedProfiles.Select(x => x == null ? x : x.Re
 
         private void SaveDst(string workorder, MBom[] records, MBom[] polyRecords = null)
         {
-            // Records are indexed by Key, so two rows of one workorder with the same product and
-            // material code give duplicate keys, which ToDictionary rejects with an exception.
+            // Records are indexed by Key, which tells each BOM row of the workorder apart.
             if (records == null) return;
             // 要保存的记录。
             var srcDict = records.ToDictionary(x => x.Key);
@@ -230,11 +230,11 @@ where  (od.FactoryProfile in ('{MatchedProfiles.Select(x => x == null ? x : x.Re
             }
         }
 
-        static string CalcKey(string wo_code, string prd_code, string mat_code)
+        static string CalcKey(string wo_code, string prd_code, string proc_code, string type_code, string mat_code)
         {
-            // Hashes "wo|prd|mat" as one string and returns hex text. For example, "W1|P1|M1"
-            // always maps to the same key, so deletes and saves line up across runs.
-            var md5 = BytesUtility.MD5($"{wo_code}|{prd_code}|{mat_code}".Bytes());
+            // Hashes "wo|prd|proc|type|mat" as one string and returns hex text. For example,
+            // "W1|P1|M10|EVA|M1" always maps to the same key, so deletes and saves line up across runs.
+            var md5 = BytesUtility.MD5($"{wo_code}|{prd_code}|{proc_code}|{type_code}|{mat_code}".Bytes());
             return md5.X2();
         }
 

@@ -400,6 +400,21 @@ namespace Tests
             Assert.Equal("1001", Cell("mes_factory", "select count(*) from frag_import where _key like 'ms-fi-%'"));
         }
 
+        // A material a workorder's BOM lists in two processes reaches the poly DB as two rows.
+        [Fact]
+        public void MaterialInTwoProcessesReachesTheMBomTwice()
+        {
+            Run("mes_main", "delete from config_bom_mfg where workorder = 'MS-WO5'");
+            Run("mes_main", "delete from wo_mfg where workorder = 'MS-WO5'");
+            Run("mes_main", "insert into wo_mfg (workorder, product_code, create_date) values ('MS-WO5', 'PRD-5', @p0)", DateTime.Now);
+            Run("mes_main", "insert into config_bom_mfg (product_code, workorder, process_code, part_type, bom_part_nbr) values ('PRD-5', 'MS-WO5', 'M10', 'EVA', 'MAT-1'), ('PRD-5', 'MS-WO5', 'M15', 'EVA', 'MAT-1')");
+            Run("mes_factory", "delete from mbom where wo_code = 'MS-WO5'");
+
+            new 制造物料清单();
+
+            Assert.Equal("M10,M15", Cell("mes_factory", "select group_concat(proc_code order by proc_code) from mbom where _flag = 1 and wo_code = 'MS-WO5'"));
+        }
+
         // A stock-in task of the finished-goods WMS goes through Wh/TaskList into the MES pallet, and is marked finished.
         [Fact]
         public void StockInTaskReachesTheMes()
