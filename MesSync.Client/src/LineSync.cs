@@ -48,8 +48,9 @@ left join df_areas a on l.area_code = a.area_code
                     line.line_desc = rs.Text(index, "line_desc").ToTrim();
                     line.active_flag = rs.Int64(index, "active_flag");
 
-                    // The key comes only from line_id.
-                    line.Key = One.OneExtensions.MD5(line.line_id);
+                    // The key comes from the profile and line_id, so profiles with the same line_id
+                    // keep a row each.
+                    line.Key = One.OneExtensions.MD5(this.Profile + "|" + line.line_id);
                     line.Flag = 1;
                     line.Profile = this.Profile;
                     list.Add(line);
@@ -71,15 +72,15 @@ left join df_areas a on l.area_code = a.area_code
 
             if (lines.IsEmpty()) return;
 
-            // Existing rows are matched on line_id over all profiles, not on _key or _profile.
-            var keyArray = PolyDB.Column($"select line_id from line", true);
+            // Existing rows are matched on _key, which holds the profile and line_id.
+            var keyArray = PolyDB.Column($"select _key from line", true);
             var keys = keyArray.ToList();
 
             for (int i = lines.Length, index = 0; index < i; index++) {
 
                 var line = lines[index];
 
-                if (keys.Contains(line.line_id)) {
+                if (keys.Contains(line.Key)) {
 
                     var e = PolyDB.Update(line);
                     if (e.NotEmpty()) throw new SqlException(e);
