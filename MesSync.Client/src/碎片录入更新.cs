@@ -53,7 +53,9 @@ namespace One.MesSync
 
             // This selects from defect_fragment_import alone, so joined columns such as wks_desc,
             // areaDesc and source_desc are absent and are read here without those values.
-            var syncSQL = $"select top {Limit} * from defect_fragment_import where created <> updated and updated > {maxUpdated} {syncWksId} order by updated";
+            // WITH TIES also takes the rows that share the last Updated, so the strict
+            // greater-than skips none of them.
+            var syncSQL = $"select top {Limit} with ties * from defect_fragment_import where created <> updated and updated > {maxUpdated} {syncWksId} order by updated";
             using (var table = MesDB.Query(syncSQL))
             {
                 if (!table.Success) throw new SqlException(table);
@@ -97,8 +99,9 @@ namespace One.MesSync
                     item.weld_after = table.Int64(r, "WeldAfter");
                     item.total_defect = table.Int64(r, "TotalDefect");
                     // updateUid: true matches the stored record by the MES key taken from _key;
-                    // the inserted copy was written under that same key.
-                    string result = PolyDB.Update(item, updateUid: true);
+                    // the inserted copy was written under that same key. adjust: false keeps the
+                    // MES Updated, which the watermark reads, instead of the time of the copy.
+                    string result = PolyDB.Update(item, adjust: false, updateUid: true);
                     if (result.NotEmpty()) throw new Exception(result);
                 }
                 return rowcount;

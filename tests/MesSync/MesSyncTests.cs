@@ -398,6 +398,11 @@ namespace Tests
             new 碎片录入();
 
             Assert.Equal("1001", Cell("mes_factory", "select count(*) from frag_import where _key like 'ms-fi-%'"));
+
+            // So are the edits of more than a batch sharing one Updated.
+            Run("mes_main", "update defect_fragment_import set Updated = 1700000000001 where _key like 'ms-fi-%'");
+            new 碎片录入更新();
+            Assert.Equal("1001", Cell("mes_factory", "select count(*) from frag_import where _key like 'ms-fi-%' and _updated = 1700000000001"));
         }
 
         // A material a workorder's BOM lists in two processes reaches the poly DB as two rows.
