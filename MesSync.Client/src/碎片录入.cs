@@ -3,6 +3,7 @@ using Apewer;
 using System.Data;
 using Apewer.Source;
 using System.Linq;
+using System.Collections.Generic;
 
 namespace One.MesSync
 {
@@ -128,9 +129,9 @@ order by fi.Created
         }
         private long MaxCreated()
         {
-            var sql = @"select max(_created) from frag_import";
-            var value = PolyDB.Cell(sql, false);
-            return value.Int64();
+            // Only this profile's rows count, since other profiles may share the store.
+            var sql = @"select max(_created) from frag_import where _profile = @profile";
+            using (var value = PolyDB.Query(sql, new Dictionary<string, object> { { "@profile", Profile } })) return value.Int64();
         }
 
     }

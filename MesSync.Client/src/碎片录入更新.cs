@@ -3,6 +3,7 @@ using Apewer;
 using System.Data;
 using Apewer.Source;
 using System.Linq;
+using System.Collections.Generic;
 
 namespace One.MesSync
 {
@@ -35,11 +36,10 @@ namespace One.MesSync
 
         private long PolyMaxUpdated()
         {
-            // Only edited rows count here, so the time a row was first inserted does not move the
-            // update watermark forward.
-            string sql = "select max(_updated) from frag_import where _created <> _updated";
-            var value = PolyDB.Cell(sql, true);
-            return value.Int64();
+            // Only edited rows of this profile count here, so the time a row was first inserted,
+            // or rows of other profiles sharing the store, do not move the update watermark forward.
+            string sql = "select max(_updated) from frag_import where _created <> _updated and _profile = @profile";
+            using (var value = PolyDB.Query(sql, new Dictionary<string, object> { { "@profile", Profile } })) return value.Int64();
         }
 
         private int Sync(long maxUpdated)

@@ -405,6 +405,28 @@ namespace Tests
             Assert.Equal("1001", Cell("mes_factory", "select count(*) from frag_import where _key like 'ms-fi-%' and _updated = 1700000000001"));
         }
 
+        // A newer fragment record of another profile sharing the poly DB moves neither watermark of this profile.
+        [Fact]
+        public void FragmentsOfAnotherProfileMoveNoWatermark()
+        {
+            Run("mes_main", "delete from defect_fragment_import where _key like 'ms-fj-%'");
+            Run("mes_factory", "delete from frag_import where _key like 'ms-fj-%'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'MS-W1'");
+            Run("mes_main", "insert into config_workstation (wks_id, wks_desc) values ('MS-W1', '碎片机台')");
+            Run("mes_factory", "delete from workstation where _key = 'ms-w1'");
+            Run("mes_factory", "insert into workstation (_key, _flag, _profile, wks_id) values ('ms-w1', 1, @p0, 'MS-W1')", Profile);
+            Run("mes_factory", "insert into frag_import (_key, _flag, _profile, _created, _updated) values ('ms-fj-other', 1, 'ms-other', 4000000000009, 4000000000019)");
+            Run("mes_main", "insert into defect_fragment_import (_key, Id, Created, Updated, WksId) values ('ms-fj-1', 1, 4000000000002, 4000000000002, 'MS-W1')");
+
+            new 碎片录入();
+            Run("mes_main", "update defect_fragment_import set Updated = 1750000000000 where _key = 'ms-fj-1'");
+            new 碎片录入更新();
+
+            Assert.Equal("1750000000000", Cell("mes_factory", "select _updated from frag_import where _key = 'ms-fj-1'"));
+            Run("mes_main", "delete from defect_fragment_import where _key like 'ms-fj-%'");
+            Run("mes_factory", "delete from frag_import where _key like 'ms-fj-%'");
+        }
+
         // A material a workorder's BOM lists in two processes reaches the poly DB as two rows.
         [Fact]
         public void MaterialInTwoProcessesReachesTheMBomTwice()
