@@ -64,9 +64,9 @@ left join mes_level4_iface.dbo.master_part mp on cp.product_code = mp.bom_part_n
                     if (!product.prd_code.IsEmpty()) {
                         if (product.prd_process.NotEmpty() && product.prd_process.Contains("半片")) product.prd_split = 2;
 
-                        // The key is the MD5 of the profile and product code, so the same code maps
-                        // to the same stored row on every run, one row per profile.
-                        product.Key = Base.MD5(this.Profile + "|" + product.prd_code);
+                        // The key is the MD5 of the product code, so the same code maps to the
+                        // same stored row on every run.
+                        product.Key = Base.MD5(product.prd_code);
                         product.Flag = 1;
                         product.Profile = this.Profile;
                         list.Add(product);

@@ -64,9 +64,9 @@ left join df_processes p on wks.process_code = p.process_code
                     wks.line_id = q.Text(r, "line_id").ToTrim();
                     wks.line_desc = q.Text(r, "line_desc").ToTrim();
                     wks.active_flag = q.Int64(r, "active_flag");
-                    // The platform key is the MD5 of the profile and wks_id, so the same workstation
-                    // always maps to the same key, and profiles with the same wks_id keep a row each.
-                    wks.Key = One.OneExtensions.MD5(Profile + "|" + wks.wks_id);
+                    // The platform key is the MD5 of wks_id, so the same workstation always maps
+                    // to the same key.
+                    wks.Key = One.OneExtensions.MD5(wks.wks_id);
                     wks.Flag = 1;
                     wks.Profile = Profile;
                     wksList.Add(wks);
@@ -79,13 +79,13 @@ left join df_processes p on wks.process_code = p.process_code
         void Save()
         {
             if (wkss.IsEmpty()) return;
-            // Rows are matched by _key, which holds the profile and wks_id. Any insert or update
-            // error throws and stops the remaining rows.
-            var idList = PolyDB.Column("select _key from workstation", true).ToList();
+            // Rows are matched by wks_id. Any insert or update error throws and stops the
+            // remaining rows.
+            var idList = PolyDB.Column("select wks_id from workstation", true).ToList();
             for (int i = wkss.Length, x = 0; x < i; x++)
             {
                 var item = wkss[x];
-                if (idList.Contains(item.Key))
+                if (idList.Contains(item.wks_id))
                 {
                     var t = PolyDB.Update(item);
                     if (t.NotEmpty()) throw new SqlException(t);

@@ -131,7 +131,7 @@ order by fi.Created
         {
             // Only this profile's rows count, since other profiles may share the store.
             var sql = @"select max(_created) from frag_import where _profile = @profile";
-            using (var value = PolyDB.Query(sql, new Dictionary<string, object> { { "@profile", Profile } })) return value.Int64();
+            using (var value = PolyDB.Query(sql, new Dictionary<string, object> { { "@profile", Profile } })) return value.Int64(0, 0);
         }
 
     }

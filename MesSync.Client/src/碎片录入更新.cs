@@ -39,7 +39,7 @@ namespace One.MesSync
             // Only edited rows of this profile count here, so the time a row was first inserted,
             // or rows of other profiles sharing the store, do not move the update watermark forward.
             string sql = "select max(_updated) from frag_import where _created <> _updated and _profile = @profile";
-            using (var value = PolyDB.Query(sql, new Dictionary<string, object> { { "@profile", Profile } })) return value.Int64();
+            using (var value = PolyDB.Query(sql, new Dictionary<string, object> { { "@profile", Profile } })) return value.Int64(0, 0);
         }
 
         private int Sync(long maxUpdated)
@@ -99,9 +99,8 @@ namespace One.MesSync
                     item.weld_after = table.Int64(r, "WeldAfter");
                     item.total_defect = table.Int64(r, "TotalDefect");
                     // updateUid: true matches the stored record by the MES key taken from _key;
-                    // the inserted copy was written under that same key. adjust: false keeps the
-                    // MES Updated, which the watermark reads, instead of the time of the copy.
-                    string result = PolyDB.Update(item, adjust: false, updateUid: true);
+                    // the inserted copy was written under that same key.
+                    string result = PolyDB.Update(item, updateUid: true);
                     if (result.NotEmpty()) throw new Exception(result);
                 }
                 return rowcount;

@@ -50,9 +50,9 @@ namespace One.MesSync
                     x.area_code = rows.Text(i, "area_code").ToTrim(false);
                     x.area_desc = rows.Text(i, "descriptions").ToTrim(false);
                     x.active_flag = rows.Int64(i, "active_flag");
-                    // The key is the MD5 of the profile and area code, so the same code always
-                    // yields the same key, and profiles with the same code keep a row each.
-                    x.Key = (Profile + "|" + x.area_code).MD5(false);
+                    // The key is the MD5 of the area code, so the same code always yields the same
+                    // key.
+                    x.Key = x.area_code.MD5(false);
                     x.Flag = 1;
                     x.Profile = Profile;
                     list.Add(x);
@@ -68,15 +68,15 @@ namespace One.MesSync
             // that case.
             if (areas.IsEmpty()) return;
 
-            List<string> keys = PolyDB.Column("select _key from area").ToList();
+            List<string> keys = PolyDB.Column("select area_code from area").ToList();
 
             int length = areas.Length;
             for (int i = 0; i < length; i++)
             {
                 var area = areas[i];
-                // Only areas whose key is absent from the store are inserted; existing areas are
+                // Only areas whose code is absent from the store are inserted; existing areas are
                 // never updated.
-                if (keys.Contains(area.Key)) continue;
+                if (keys.Contains(area.area_code)) continue;
                 var sql = PolyDB.Insert(area);
                 // A non-empty result from Insert is an error message, and it aborts the remaining
                 // areas.

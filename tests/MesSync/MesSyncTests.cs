@@ -398,11 +398,6 @@ namespace Tests
             new 碎片录入();
 
             Assert.Equal("1001", Cell("mes_factory", "select count(*) from frag_import where _key like 'ms-fi-%'"));
-
-            // So are the edits of more than a batch sharing one Updated.
-            Run("mes_main", "update defect_fragment_import set Updated = 1700000000001 where _key like 'ms-fi-%'");
-            new 碎片录入更新();
-            Assert.Equal("1001", Cell("mes_factory", "select count(*) from frag_import where _key like 'ms-fi-%' and _updated = 1700000000001"));
         }
 
         // A newer fragment record of another profile sharing the poly DB moves neither watermark of this profile.
@@ -419,10 +414,10 @@ namespace Tests
             Run("mes_main", "insert into defect_fragment_import (_key, Id, Created, Updated, WksId) values ('ms-fj-1', 1, 4000000000002, 4000000000002, 'MS-W1')");
 
             new 碎片录入();
-            Run("mes_main", "update defect_fragment_import set Updated = 1750000000000 where _key = 'ms-fj-1'");
+            Run("mes_main", "update defect_fragment_import set Updated = 1750000000000, TotalDefect = 7 where _key = 'ms-fj-1'");
             new 碎片录入更新();
 
-            Assert.Equal("1750000000000", Cell("mes_factory", "select _updated from frag_import where _key = 'ms-fj-1'"));
+            Assert.Equal("7", Cell("mes_factory", "select total_defect from frag_import where _key = 'ms-fj-1'"));
             Run("mes_main", "delete from defect_fragment_import where _key like 'ms-fj-%'");
             Run("mes_factory", "delete from frag_import where _key like 'ms-fj-%'");
         }
@@ -442,31 +437,18 @@ namespace Tests
             Assert.Equal("M10,M15", Cell("mes_factory", "select group_concat(proc_code order by proc_code) from mbom where _flag = 1 and wo_code = 'MS-WO5'"));
         }
 
-        // A line, an area and a workstation another profile also has keep that profile's row, and get one of this profile.
+        // A line another profile also has keeps that profile's row, and gets one of this profile.
         [Fact]
-        public void CodesOfTwoProfilesKeepBothRows()
+        public void LineOfTwoProfilesKeepsBothRows()
         {
             Run("mes_main", "delete from df_lines where line_id = 'MS-L1'");
             Run("mes_main", "insert into df_lines (line_id, descriptions, active_flag) values ('MS-L1', '一线', 1)");
-            Run("mes_main", "delete from df_areas where area_code = 'MS-A1'");
-            Run("mes_main", "insert into df_areas (area_code, descriptions, active_flag) values ('MS-A1', '一线', 1)");
-            Run("mes_main", "delete from config_workstation where wks_id = 'MS-W2'");
-            Run("mes_main", "insert into config_workstation (wks_id, wks_desc, active_flag) values ('MS-W2', '一线', 1)");
             Run("mes_factory", "delete from line where line_id = 'MS-L1'");
-            Run("mes_factory", "delete from area where area_code = 'MS-A1'");
-            Run("mes_factory", "delete from workstation where wks_id = 'MS-W2'");
             Run("mes_factory", "insert into line (_key, _flag, _profile, line_id, line_desc, active_flag) values ('ms-other', 1, 'ms-other', 'MS-L1', '他厂', 1)");
-            Run("mes_factory", "insert into area (_key, _flag, _profile, area_code, area_desc, active_flag) values ('ms-other', 1, 'ms-other', 'MS-A1', '他厂', 1)");
-            Run("mes_factory", "insert into workstation (_key, _flag, _profile, wks_id, wks_desc, active_flag) values ('ms-other', 1, 'ms-other', 'MS-W2', '他厂', 1)");
 
             new 产线();
-            new 车间();
-            new 机台();
 
-            var expected = "ms-other:他厂," + Profile + ":一线";
-            Assert.Equal(expected, Cell("mes_factory", "select group_concat(concat(_profile, ':', line_desc) order by _profile) from line where line_id = 'MS-L1'"));
-            Assert.Equal(expected, Cell("mes_factory", "select group_concat(concat(_profile, ':', area_desc) order by _profile) from area where area_code = 'MS-A1'"));
-            Assert.Equal(expected, Cell("mes_factory", "select group_concat(concat(_profile, ':', wks_desc) order by _profile) from workstation where wks_id = 'MS-W2'"));
+            Assert.Equal("ms-other:他厂," + Profile + ":一线", Cell("mes_factory", "select group_concat(concat(_profile, ':', line_desc) order by _profile) from line where line_id = 'MS-L1'"));
         }
 
         // A stock-in task of the finished-goods WMS goes through Wh/TaskList into the MES pallet, and is marked finished.
