@@ -270,6 +270,30 @@ namespace Tests
             Assert.Single(Read<One.MesFactory.Serial>("mes_factory", "select * from serial where serial_nbr = 'MS-SN3'"));
         }
 
+        // Visits left past a full Trace batch are still synced when a pallet packs a serial with a later visit.
+        [Fact]
+        public void VisitsPastAFullBatchSurviveAPackedLaterSerial()
+        {
+            Run("mes_factory", "delete from serial where serial_nbr like 'MS-%'");
+            Run("mes_main", "delete from trace_workstation_visit where serial_nbr like 'MS-T%'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'MS-T%'");
+            Run("mes_main", "delete from pack_pallets where pallet_nbr = 'MS-P5'");
+            Run("mes_main", "delete from wo_mfg where workorder = 'MS-WO6'");
+            Run("mes_main", "delete from OrderData where SaleOrder = 'MS-SO6'");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr) values ('MS-T0')");
+            Run("mes_factory", "insert into serial (_key, _flag, _profile, serial_nbr, serial_trace) values ('ms-t0', 1, @p0, 'MS-T0', @p1)", Profile, Cell("mes_main", "select max(aiid) from trace_workstation_visit").Int64());
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr) select 'MS-TA' from seq_1_to_1000");
+            Run("mes_main", "insert into trace_workstation_visit (serial_nbr) values ('MS-TC'), ('MS-TB')");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder, pallet_nbr) values ('MS-TA', null, null), ('MS-TC', null, null), ('MS-TB', 'MS-WO6', 'MS-P5')");
+            Run("mes_main", "insert into wo_mfg (workorder, sale_order) values ('MS-WO6', 'MS-SO6')");
+            Run("mes_main", "insert into OrderData (SaleOrder, FactoryProfile) values ('MS-SO6', @p0)", Profile);
+            Run("mes_main", "insert into pack_pallets (pallet_nbr, workorder, pallet_status, end_time) values ('MS-P5', 'MS-WO6', 1, @p0)", DateTime.Now);
+
+            new 组件();
+
+            Assert.Equal("3", Cell("mes_factory", "select count(*) from serial where serial_nbr in ('MS-TA', 'MS-TB', 'MS-TC')"));
+        }
+
         // A defect with two mend visits reaches the poly DB once, and becomes MENDED there when the MES mends it.
         [Fact]
         public void DefectReachesThePolyDBAndFollowsItsMend()
@@ -357,6 +381,74 @@ namespace Tests
 
             Assert.Equal(Profile, Cell("mes_main", "select FactoryProfile from OrderData where SaleOrder = 'MS-SO9'"));
             Assert.Equal("3", Cell("mes_group", "select status from biz_sale_order where _key = 'ms-order'"));
+        }
+
+        // More than a batch of fragment records sharing one Created value are all copied.
+        [Fact]
+        public void FragmentsSharingOneCreatedPastABatchAreAllCopied()
+        {
+            Run("mes_main", "delete from defect_fragment_import where _key like 'ms-fi-%'");
+            Run("mes_factory", "delete from frag_import where _key like 'ms-fi-%'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'MS-W1'");
+            Run("mes_main", "insert into config_workstation (wks_id, wks_desc) values ('MS-W1', '碎片机台')");
+            Run("mes_factory", "delete from workstation where _key = 'ms-w1'");
+            Run("mes_factory", "insert into workstation (_key, _flag, _profile, wks_id) values ('ms-w1', 1, @p0, 'MS-W1')", Profile);
+            Run("mes_main", "insert into defect_fragment_import (_key, Id, Created, Updated, WksId) select concat('ms-fi-', seq), seq, 4000000000000, 4000000000000, 'MS-W1' from seq_1_to_1001");
+
+            new 碎片录入();
+
+            Assert.Equal("1001", Cell("mes_factory", "select count(*) from frag_import where _key like 'ms-fi-%'"));
+        }
+
+        // A newer fragment record of another profile sharing the poly DB moves neither watermark of this profile.
+        [Fact]
+        public void FragmentsOfAnotherProfileMoveNoWatermark()
+        {
+            Run("mes_main", "delete from defect_fragment_import where _key like 'ms-fj-%'");
+            Run("mes_factory", "delete from frag_import where _key like 'ms-fj-%'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'MS-W1'");
+            Run("mes_main", "insert into config_workstation (wks_id, wks_desc) values ('MS-W1', '碎片机台')");
+            Run("mes_factory", "delete from workstation where _key = 'ms-w1'");
+            Run("mes_factory", "insert into workstation (_key, _flag, _profile, wks_id) values ('ms-w1', 1, @p0, 'MS-W1')", Profile);
+            Run("mes_factory", "insert into frag_import (_key, _flag, _profile, _created, _updated) values ('ms-fj-other', 1, 'ms-other', 4000000000009, 4000000000019)");
+            Run("mes_main", "insert into defect_fragment_import (_key, Id, Created, Updated, WksId) values ('ms-fj-1', 1, 4000000000002, 4000000000002, 'MS-W1')");
+
+            new 碎片录入();
+            Run("mes_main", "update defect_fragment_import set Updated = 1750000000000, TotalDefect = 7 where _key = 'ms-fj-1'");
+            new 碎片录入更新();
+
+            Assert.Equal("7", Cell("mes_factory", "select total_defect from frag_import where _key = 'ms-fj-1'"));
+            Run("mes_main", "delete from defect_fragment_import where _key like 'ms-fj-%'");
+            Run("mes_factory", "delete from frag_import where _key like 'ms-fj-%'");
+        }
+
+        // A material a workorder's BOM lists in two processes reaches the poly DB as two rows.
+        [Fact]
+        public void MaterialInTwoProcessesReachesTheMBomTwice()
+        {
+            Run("mes_main", "delete from config_bom_mfg where workorder = 'MS-WO5'");
+            Run("mes_main", "delete from wo_mfg where workorder = 'MS-WO5'");
+            Run("mes_main", "insert into wo_mfg (workorder, product_code, create_date) values ('MS-WO5', 'PRD-5', @p0)", DateTime.Now);
+            Run("mes_main", "insert into config_bom_mfg (product_code, workorder, process_code, part_type, bom_part_nbr) values ('PRD-5', 'MS-WO5', 'M10', 'EVA', 'MAT-1'), ('PRD-5', 'MS-WO5', 'M15', 'EVA', 'MAT-1')");
+            Run("mes_factory", "delete from mbom where wo_code = 'MS-WO5'");
+
+            new 制造物料清单();
+
+            Assert.Equal("M10,M15", Cell("mes_factory", "select group_concat(proc_code order by proc_code) from mbom where _flag = 1 and wo_code = 'MS-WO5'"));
+        }
+
+        // A line another profile also has keeps that profile's row, and gets one of this profile.
+        [Fact]
+        public void LineOfTwoProfilesKeepsBothRows()
+        {
+            Run("mes_main", "delete from df_lines where line_id = 'MS-L1'");
+            Run("mes_main", "insert into df_lines (line_id, descriptions, active_flag) values ('MS-L1', '一线', 1)");
+            Run("mes_factory", "delete from line where line_id = 'MS-L1'");
+            Run("mes_factory", "insert into line (_key, _flag, _profile, line_id, line_desc, active_flag) values ('ms-other', 1, 'ms-other', 'MS-L1', '他厂', 1)");
+
+            new 产线();
+
+            Assert.Equal("ms-other:他厂," + Profile + ":一线", Cell("mes_factory", "select group_concat(concat(_profile, ':', line_desc) order by _profile) from line where line_id = 'MS-L1'"));
         }
 
         // A stock-in task of the finished-goods WMS goes through Wh/TaskList into the MES pallet, and is marked finished.
