@@ -1043,7 +1043,7 @@ namespace One.Wms.Wh
             var Dao = new WhApplyAccessor(Source, Lang);
             var planInfo = Dao.Get<WhCheckPlan>(plankey, 1);
             // Deletion is refused when the lookup by key finds no live plan.
-            if (Dao.getPlanListbyKey(plankey).Count == 0)
+            if (Dao.getPlanListbyKey(planInfo?.Key).Count == 0)
             {
                 return "该盘点计划不存在，无法操作";
             }
@@ -1067,7 +1067,7 @@ namespace One.Wms.Wh
             var Dao = new WhApplyAccessor(Source, Lang);
             var planInfo = Dao.Get<WhCheckPlanMessage>(planmessagekey, 1);
             // Refused when the lookup by this key finds no live detail.
-            if (Dao.getPlanMessageListbykeylist(planmessagekey).Count == 0)
+            if (Dao.getPlanMessageListbykeylist(planInfo?.Key).Count == 0)
             {
                 return "该盘点计划不存在盘点明细，无法操作";
             }

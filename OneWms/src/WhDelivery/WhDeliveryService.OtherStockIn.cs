@@ -136,7 +136,7 @@ namespace One.Wms.WhDelivery
                     m.stock_id = whOtherStockInModel.stock_id;
                     m.stock_id_loc_id = whOtherStockInModel.stock_id_loc_id;
 
-                    var plist1 = accessor.Query<WhOtherStockInEntry>("select * from wh_other_stockin_entry where _flag = 1 and bill_no = @billno", new { billno = m.bill_no }).Select(v => v.pallet_nbr).ToList();//现有的托盘
+                    var plist1 = getWhOtherStockInEntryList(m.bill_no).Select(v => v.pallet_nbr).ToList();//现有的托盘
                     var plist2 = whOtherStockInEntryList.Select(v => v.pallet_nbr).ToList();//导入的托盘
                     var plist = new List<string>();//去重托盘
                     plist.AddRange(plist1);
