@@ -892,5 +892,14 @@ namespace Tests
             Assert.Equal(code, (string)Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/GetCustomer?token=<OA_API_TOKEN>&code=" + code))["code"]);
             Assert.Equal("请求令牌无效。", (string)Web.Call(WebPrograms.MesGroup, "oa/ListCustomer?token=bad")["message"]);
         }
+
+        [Fact]
+        public void OpenAddsADistributedAllocationLineWithoutABatchNumber()
+        {
+            var line = new { LineId = "1", MaterialCode = "M1", ApplyNumber = "5", CalloutStock = "CK02", CalloutOwnerCode = "O", CalloutInventoryStatus = "1", CallinStock = "CK01", CallinOwnerCode = "O", CallinInventoryStatus = "1" };
+            var bill = new { BillInCode = "1", AllotType = "A", BillNo = "DB" + P.Id, ApplyDate = "2026-12-17", ApplyOrg = "O", CalloutOwnerType = "T", CallinOwnerType = "T", Type = "1", WmsDistributeAllocationDetail = new[] { line } };
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddDistributedAllocation?profile=" + P.Profile, new { data = bill }, token: WebPrograms.AppToken));
+            Assert.Equal("1", Cell("select count(*) from rm_distribute_allocation where bill_no = @value", "DB" + P.Id));
+        }
     }
 }

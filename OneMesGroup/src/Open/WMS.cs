@@ -1492,8 +1492,8 @@ namespace One.MesGroup.Open
                     distributeallocationdetailinfo.astunit_id = item.AstUnitId;
                     distributeallocationdetailinfo.change_rate = item.ChangeRate;
                     distributeallocationdetailinfo.apply_number = Convert.ToDouble(item.ApplyNumber);
-                    // BatchNo is trimmed here, so a line without a batch number throws.
-                    distributeallocationdetailinfo.batch_no = item.BatchNo.Trim();
+                    // BatchNo is trimmed here; a line without a batch number keeps none.
+                    distributeallocationdetailinfo.batch_no = item.BatchNo?.Trim();
                     distributeallocationdetailinfo.valid_days = item.ValidDays;
                     distributeallocationdetailinfo.callout_org = item.CalloutOrg;
                     distributeallocationdetailinfo.callout_stock = item.CalloutStock;
