@@ -901,5 +901,15 @@ namespace Tests
             Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddDistributedAllocation?profile=" + P.Profile, new { data = bill }, token: WebPrograms.AppToken));
             Assert.Equal("1", Cell("select count(*) from rm_distribute_allocation where bill_no = @value", "DB" + P.Id));
         }
+
+        [Fact]
+        public void OpenUpdatesAnArrivalNoticeLineOfAnotherOrganisationInPlace()
+        {
+            var line = new { LineId = "L1", ContractNo = "HT", PurchaseOrderNo = "PO", MaterialCode = "M1", SupplierCode = "S1", PlanArrivalNumber = "10", PlanArrivalTime = "2026-12-17", UnitId = "PCS", Profile = "ORG" + P.Id, BuyerCode = "B1" };
+            var notice = new { DocumentNo = "DN" + P.Id, DocumentId = "1", Type = "1", DocumentDetail = new[] { line } };
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/AddPurChaseOrder?profile=" + P.Profile, new { data = notice }, token: WebPrograms.AppToken));
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/UpdatePurChaseOrder?profile=" + P.Profile, new { data = notice with { DocumentDetail = new[] { line with { PlanArrivalNumber = "20" } } } }, token: WebPrograms.AppToken));
+            Assert.Equal("20", Cell("select group_concat(cast(planArrivalNumber as signed)) from rm_notice_of_arrival_detail where document_no = @value", "DN" + P.Id));
+        }
     }
 }

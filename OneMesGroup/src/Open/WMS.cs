@@ -2387,8 +2387,7 @@ namespace One.MesGroup.Open
             // callers must handle both.
             if (CheckPurChaseOrderIsExisit(request.DocumentNo, out ord) == false) return "单据号：" + request.DocumentNo + "不存在，请检查！";
 
-            // Lines are loaded only for the current factory profile, so lines stored under another
-            // profile are treated as new.
+            // Lines are loaded by the document, whatever profile (organisation) each line was stored with.
             List<RmNoticeOfArrivalDetail> DetailList = GetRmNoticeOfArrivalDetails(ord.Key);
 
             if (request.DocumentNo.IsEmpty() || request.DocumentNo.IsNull())
@@ -2608,7 +2607,7 @@ namespace One.MesGroup.Open
         /// <returns></returns>
         public List<RmNoticeOfArrivalDetail> GetRmNoticeOfArrivalDetails(string docNoKey)
         {
-            string sql = "SELECT * from rm_notice_of_arrival_detail where _flag = 1 and document_key = '" + EscapeSql(docNoKey) + "' and _profile = '" + EscapeSql(Factory.Profile) + "'";
+            string sql = "SELECT * from rm_notice_of_arrival_detail where _flag = 1 and document_key = '" + EscapeSql(docNoKey) + "'";
 
             return WmsDB.Query<RmNoticeOfArrivalDetail>(sql).ToList();
         }
