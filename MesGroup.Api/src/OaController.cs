@@ -894,9 +894,9 @@ namespace One.MesGroup.Web
                 }
             }
            // Matches factories on the part of oa_code after the first '_'. For example, "12_3"
-           // matches product_factory_oa "3". Every oa_code must contain '_', otherwise indexing
-           // [1] throws.
-           var factory= Service.Business.ListFactory().FindAll(x => x.oa_code.Split('_')[1] == model.product_factory_oa);
+           // matches product_factory_oa "3". A factory whose oa_code is empty or has no '_' matches
+           // none.
+           var factory= Service.Business.ListFactory().FindAll(x => x.oa_code.NotEmpty() && x.oa_code.Contains('_') && x.oa_code.Split('_')[1] == model.product_factory_oa);
             if (factory.Count() == 0) return "当前提供的订单生产基地在WMS中不存在";
             // 创建要添加的记录。
             var add = new SaleOrder();
