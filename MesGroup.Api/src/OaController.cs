@@ -1032,12 +1032,13 @@ namespace One.MesGroup.Web
             update.workorder_num = model.workorder_num;
             update.product_factory_oa = model.product_factory_oa;
             update.delivery_factory_oa = model.delivery_factory_oa;
-            // A product factory oa_id that matches no factory is rejected. Both factory fields take
-            // the product factory's Profile.
+            // A product factory oa_id that matches no factory is rejected. Each factory field takes
+            // the Profile of the factory of its own oa_id (none for a delivery factory not
+            // given or not found).
             var productFactory = Service.Business.ListFactory().FirstOrDefault(x => x.oa_id == model.product_factory_oa);
             if (productFactory == null) return "当前提供的订单生产基地在WMS中不存在";
             update.product_factory = productFactory.Profile;
-            update.delivery_factory = Service.Business.ListFactory().FirstOrDefault(x => x.oa_id == model.product_factory_oa).Profile;
+            update.delivery_factory = Service.Business.ListFactory().FirstOrDefault(x => x.oa_id.NotEmpty() && x.oa_id == model.delivery_factory_oa)?.Profile;
             update.product_endtime = model.product_endtime;
             update.data_status = model.data_status;
             update.remarks = model.remarks;

@@ -911,5 +911,19 @@ namespace Tests
             Web.Ok(Web.Call(WebPrograms.MesGroup, "Open/UpdatePurChaseOrder?profile=" + P.Profile, new { data = notice with { DocumentDetail = new[] { line with { PlanArrivalNumber = "20" } } } }, token: WebPrograms.AppToken));
             Assert.Equal("20", Cell("select group_concat(cast(planArrivalNumber as signed)) from rm_notice_of_arrival_detail where document_no = @value", "DN" + P.Id));
         }
+
+        [Fact]
+        public void OaUpdatesASaleOrderWithItsOwnDeliveryFactory()
+        {
+            var delivery = "dv" + P.Id;
+            using (var poly = new One.MesGroup.Poly.Service()) Assert.Null(poly.AddFactory(new One.MesGroup.Poly.Factory { Profile = delivery, Alias = delivery }));
+            using (var db = OneProgram.GetSource("mes_group"))
+                foreach (var (id, profile) in new[] { (P.Id, P.Profile), ("D" + P.Id, delivery) }) db.Execute("update _poly_fectory set oa_id = @id where _profile = @profile", new { id, profile });
+            // The factory of the programs has the OA code ..._Id, the delivery factory (like others of the group) none.
+            var order = new { sale_nbr = "SO" + P.Id, product_code = "P1", product_factory_oa = P.Id, delivery_factory_oa = "D" + P.Id };
+            Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/AddSaleOrder?token=<OA_API_TOKEN>", order));
+            var updated = Web.Ok(Web.Call(WebPrograms.MesGroup, "oa/UpdateSaleOrder?token=<OA_API_TOKEN>", order));
+            Assert.Equal(P.Profile + "|" + delivery, (string)updated["product_factory"] + "|" + (string)updated["delivery_factory"]);
+        }
     }
 }
