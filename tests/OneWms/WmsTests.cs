@@ -517,5 +517,24 @@ namespace Tests
                 Assert.Equal(1, service.Get<WhOtherStockOut>(bill.Key).Flag);
             }
         }
+
+        [Fact]
+        public void PendingOtherStockOutIsDeletedUnderNcc()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+            using (var account = new One.MesGroup.Account.Service())
+            {
+                var user = account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null);
+                var bill = new WhOtherStockOut { bill_no = NewCode("QC"), status = 1, Profile = Profile };
+                Ok(service.Source.Insert(bill));
+                // Under telratra the NCC is asked to cancel only what a confirmation made; this bill was never confirmed.
+                var json = Path.Combine(Path.GetTempPath(), "wms-telratra.json");
+                File.WriteAllText(json, File.ReadAllText("One/One.json").Replace("\"test\"", "\"telratra\""));
+                OneProgram.Initialize(json);
+                Ok(service.WhOtherStockOutDelete(bill.Key, user));
+                Assert.Null(service.Get<WhOtherStockOut>(bill.Key));
+            }
+        }
     }
 }

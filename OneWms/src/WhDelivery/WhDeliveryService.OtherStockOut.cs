@@ -551,10 +551,10 @@ namespace One.Wms.WhDelivery
                 //对接NCC
                 Logger.Write( "开始对接成品其他出库单删除--WMS删除" );
 
-                if( MeltezaNccClient.Required )
+                // Only a finished bill has an ERP issue to cancel: a pending one was never
+                // confirmed (realInfo, the newest confirm log, is null) or was sent back.
+                if( MeltezaNccClient.Required && info.status == ( int )OtherStockOut.status.Finish )
                 {
-                    // realInfo is the newest confirm log and is null when the bill was never
-                    // confirmed, so this check needs a confirmed bill.
                     if( realInfo.NccCgeneralhid.IsNull() || realInfo.NccCgeneralhid.IsEmpty() )
                     {
                         return OneLanguageExtensions.First( this.Lang , 320618 , "单据{0}成品其他出库时未存储NCC其他出库单主键，不支持删除NCC{1}其他出库单。" , info.bill_no , realInfo.NccReturnNO );
