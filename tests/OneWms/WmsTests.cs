@@ -519,6 +519,31 @@ namespace Tests
         }
 
         [Fact]
+        public void OtherStockInImportRefusesASerialOfAnotherBill()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+            using (var account = new One.MesGroup.Account.Service())
+            {
+                using (var mesGroup = OneProgram.GetSource("mes_group"))
+                    Ok(mesGroup.Execute("update _poly_fectory set oa_companycode = 'C01' where _profile = @profile", new { profile = Profile }).Message);
+                Ok(service.Source.Initialize(typeof(ROptions)));
+                var type = new ROptions { Code = "4A-01", ncc_code = "4A", Profile = Profile };
+                Ok(service.Source.Insert(type));
+                var stock = new RStock { Code = "S02", Name = "成品二库", Profile = Profile };
+                var location = new RStockLocation { LocationName = "B-01", Profile = Profile };
+                using (var rm = poly.RmDB(Profile)) { Ok(rm.Insert(stock)); Ok(rm.Insert(location)); }
+                var user = account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null);
+                var serial = NewCode("S");
+                string Import() => service.WhOtherStockInImport(new WhOtherStockIn { bill_type = type.Key, stock_id = stock.Key, stock_id_loc_id = location.Key, bill_date = "2026-12-14" },
+                    new List<WhOtherStockInEntry> { new WhOtherStockInEntry { serial_nbr = serial, pallet_nbr = NewCode("P"), product_code = "M-1", final_grade = "A" } }, user);
+                // The module is on a new bill already; a second new bill is refused it.
+                Ok(Import());
+                Assert.Equal("组件号存在重复请检查", Assert.Throws<Exception>(Import).Message);
+            }
+        }
+
+        [Fact]
         public void PendingOtherStockOutIsDeletedUnderNcc()
         {
             using (var poly = new Service())

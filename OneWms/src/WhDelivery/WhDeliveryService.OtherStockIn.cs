@@ -62,7 +62,7 @@ namespace One.Wms.WhDelivery
                 throw new Exception(Lang.First(320404,"组件号存在重复请检查"));
             }
             //数据库检查组件号是否重复
-            List<WhOtherStockInEntry> oldEntryList = accessor.Query<WhOtherStockInEntry>($@"select * from wh_other_stockin_entry where _flag = 1 and bill_no = '{EscapeSqlValue(whOtherStockInModel.bill_no)}' and serial_nbr in ('{string.Join("','", serialnbr.Select(EscapeSqlValue))}')").ToList();
+            List<WhOtherStockInEntry> oldEntryList = accessor.Query<WhOtherStockInEntry>($@"select * from wh_other_stockin_entry where _flag = 1 and serial_nbr in ('{string.Join("','", serialnbr.Select(EscapeSqlValue))}')").ToList();
             if (oldEntryList.Count > 0)
             {
                 throw new Exception(Lang.First(320404, "组件号存在重复请检查"));
