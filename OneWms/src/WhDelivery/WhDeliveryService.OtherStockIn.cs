@@ -433,7 +433,8 @@ namespace One.Wms.WhDelivery
             #endregion
 
             // Pallets, apply header, serial inserts, status change and log are written together. A
-            // failing pallet or apply insert returns a message; a failing log insert throws.
+            // failing pallet, apply or serial insert or status change returns a message; a failing
+            // log insert throws.
             return Dao.InTransaction(() =>
 
             {
@@ -454,11 +455,13 @@ namespace One.Wms.WhDelivery
                 {
                     // Updated is refreshed at write time, not when the record was built.
                     item.Updated = DateTime.Now.Stamp().ToString();
-                    this.Dao.Insert<assembly_status>(item);
+                    string rsFlag2 = this.Dao.Insert<assembly_status>(item);
+                    if (rsFlag2.NotEmpty()) { return rsFlag2; }
                 }
                 // Status 2 marks the bill as confirmed, with the current time as the confirm date and the
                 // application's key.
-                Dao.Execute($@"update wh_other_stockin set `status`= '2',`confirm_date` = '{DateTime.Now}',`apply_id` = @apply where _flag = 1 and bill_no = '{EscapeSqlValue(WhOtherStockInOne.bill_no)}'", new Dictionary<string, object> { { "@apply", applymodel.Key } });
+                var rsStatus = Dao.Execute($@"update wh_other_stockin set `status`= '2',`confirm_date` = '{DateTime.Now}',`apply_id` = @apply where _flag = 1 and bill_no = '{EscapeSqlValue(WhOtherStockInOne.bill_no)}'", new Dictionary<string, object> { { "@apply", applymodel.Key } });
+                if (!rsStatus.Success) { return rsStatus.Message; }
                 string re= this.Dao.Insert<WhOtherStockInLog>(log, true);
                 if(re.NotEmpty())
                 {
