@@ -540,6 +540,11 @@ namespace Tests
                 // The module is on a new bill already; a second new bill is refused it.
                 Ok(Import());
                 Assert.Equal("组件号存在重复请检查", Assert.Throws<Exception>(Import).Message);
+                // A confirmed bill takes no more modules: its confirmation would never stock them in.
+                var bill = service.Source.Query<WhOtherStockIn>("select * from wh_other_stockin where _flag = 1 and bill_no = (select bill_no from wh_other_stockin_entry where serial_nbr = @serial)", new { serial }).Single();
+                Ok(service.WhOtherStockIn(bill.bill_no, "2026-12-14 15:00:00", user));
+                Assert.Equal("单据不存在", Assert.Throws<Exception>(() => service.WhOtherStockInImport(new WhOtherStockIn { bill_no = bill.bill_no, bill_type = type.Key, stock_id = stock.Key, stock_id_loc_id = location.Key },
+                    new List<WhOtherStockInEntry> { new WhOtherStockInEntry { serial_nbr = NewCode("S"), pallet_nbr = NewCode("P"), product_code = "M-1", final_grade = "A" } }, user)).Message);
             }
         }
 

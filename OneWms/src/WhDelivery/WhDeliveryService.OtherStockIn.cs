@@ -122,9 +122,9 @@ namespace One.Wms.WhDelivery
                         item.Profile = this.Profile;
                     }
                     // 检查完要修改的单据和托盘都没问题了 修改单据
-                    var m= accessor.Query<WhOtherStockIn>($@"select * from wh_other_stockin where _flag = 1 and bill_no = '{EscapeSqlValue(whOtherStockInModel.bill_no)}'").FirstOrDefault();
-                    // The bill must already exist with flag 1, or the transaction is aborted by
-                    // the exception.
+                    var m= accessor.Query<WhOtherStockIn>($@"select * from wh_other_stockin where _flag = 1 and status = 1 and bill_no = '{EscapeSqlValue(whOtherStockInModel.bill_no)}'").FirstOrDefault();
+                    // The bill must already exist with flag 1 and be unconfirmed (status 1, as the
+                    // confirmation reads it), or the transaction is aborted by the exception.
                     if (!m.NotNull()) { throw new Exception(Lang.First(320411, "单据不存在")); }
                     // The appended entries join the bill by its Key, as the confirmation loads them.
                     whOtherStockInEntryList.ForEach(item => item.bill_key = m.Key);
