@@ -517,5 +517,54 @@ namespace Tests
                 Assert.Equal(1, service.Get<WhOtherStockOut>(bill.Key).Flag);
             }
         }
+
+        [Fact]
+        public void OtherStockInImportRefusesASerialOfAnotherBill()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+            using (var account = new One.MesGroup.Account.Service())
+            {
+                using (var mesGroup = OneProgram.GetSource("mes_group"))
+                    Ok(mesGroup.Execute("update _poly_fectory set oa_companycode = 'C01' where _profile = @profile", new { profile = Profile }).Message);
+                Ok(service.Source.Initialize(typeof(ROptions)));
+                var type = new ROptions { Code = "4A-01", ncc_code = "4A", Profile = Profile };
+                Ok(service.Source.Insert(type));
+                var stock = new RStock { Code = "S02", Name = "成品二库", Profile = Profile };
+                var location = new RStockLocation { LocationName = "B-01", Profile = Profile };
+                using (var rm = poly.RmDB(Profile)) { Ok(rm.Insert(stock)); Ok(rm.Insert(location)); }
+                var user = account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null);
+                var serial = NewCode("S");
+                string Import() => service.WhOtherStockInImport(new WhOtherStockIn { bill_type = type.Key, stock_id = stock.Key, stock_id_loc_id = location.Key, bill_date = "2026-12-14" },
+                    new List<WhOtherStockInEntry> { new WhOtherStockInEntry { serial_nbr = serial, pallet_nbr = NewCode("P"), product_code = "M-1", final_grade = "A" } }, user);
+                // The module is on a new bill already; a second new bill is refused it.
+                Ok(Import());
+                Assert.Equal("组件号存在重复请检查", Assert.Throws<Exception>(Import).Message);
+                // A confirmed bill takes no more modules: its confirmation would never stock them in.
+                var bill = service.Source.Query<WhOtherStockIn>("select * from wh_other_stockin where _flag = 1 and bill_no = (select bill_no from wh_other_stockin_entry where serial_nbr = @serial)", new { serial }).Single();
+                Ok(service.WhOtherStockIn(bill.bill_no, "2026-12-14 15:00:00", user));
+                Assert.Equal("单据不存在", Assert.Throws<Exception>(() => service.WhOtherStockInImport(new WhOtherStockIn { bill_no = bill.bill_no, bill_type = type.Key, stock_id = stock.Key, stock_id_loc_id = location.Key },
+                    new List<WhOtherStockInEntry> { new WhOtherStockInEntry { serial_nbr = NewCode("S"), pallet_nbr = NewCode("P"), product_code = "M-1", final_grade = "A" } }, user)).Message);
+            }
+        }
+
+        [Fact]
+        public void PendingOtherStockOutIsDeletedUnderNcc()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhDeliveryService>(Profile, new OneLanguage(null)))
+            using (var account = new One.MesGroup.Account.Service())
+            {
+                var user = account.RegisterByUserPass(NewCode("u"), "secret-1", 1, null, "Keeper", "", "", null);
+                var bill = new WhOtherStockOut { bill_no = NewCode("QC"), status = 1, Profile = Profile };
+                Ok(service.Source.Insert(bill));
+                // Under telratra the NCC is asked to cancel only what a confirmation made; this bill was never confirmed.
+                var json = Path.Combine(Path.GetTempPath(), "wms-telratra.json");
+                File.WriteAllText(json, File.ReadAllText("One/One.json").Replace("\"test\"", "\"telratra\""));
+                OneProgram.Initialize(json);
+                Ok(service.WhOtherStockOutDelete(bill.Key, user));
+                Assert.Null(service.Get<WhOtherStockOut>(bill.Key));
+            }
+        }
     }
 }

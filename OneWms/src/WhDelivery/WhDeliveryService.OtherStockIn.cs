@@ -62,7 +62,7 @@ namespace One.Wms.WhDelivery
                 throw new Exception(Lang.First(320404,"组件号存在重复请检查"));
             }
             //数据库检查组件号是否重复
-            List<WhOtherStockInEntry> oldEntryList = accessor.Query<WhOtherStockInEntry>($@"select * from wh_other_stockin_entry where _flag = 1 and bill_no = '{EscapeSqlValue(whOtherStockInModel.bill_no)}' and serial_nbr in ('{string.Join("','", serialnbr.Select(EscapeSqlValue))}')").ToList();
+            List<WhOtherStockInEntry> oldEntryList = accessor.Query<WhOtherStockInEntry>($@"select * from wh_other_stockin_entry where _flag = 1 and serial_nbr in ('{string.Join("','", serialnbr.Select(EscapeSqlValue))}')").ToList();
             if (oldEntryList.Count > 0)
             {
                 throw new Exception(Lang.First(320404, "组件号存在重复请检查"));
@@ -122,9 +122,9 @@ namespace One.Wms.WhDelivery
                         item.Profile = this.Profile;
                     }
                     // 检查完要修改的单据和托盘都没问题了 修改单据
-                    var m= accessor.Query<WhOtherStockIn>($@"select * from wh_other_stockin where _flag = 1 and bill_no = '{EscapeSqlValue(whOtherStockInModel.bill_no)}'").FirstOrDefault();
-                    // The bill must already exist with flag 1, or the transaction is aborted by
-                    // the exception.
+                    var m= accessor.Query<WhOtherStockIn>($@"select * from wh_other_stockin where _flag = 1 and status = 1 and bill_no = '{EscapeSqlValue(whOtherStockInModel.bill_no)}'").FirstOrDefault();
+                    // The bill must already exist with flag 1 and be unconfirmed (status 1, as the
+                    // confirmation reads it), or the transaction is aborted by the exception.
                     if (!m.NotNull()) { throw new Exception(Lang.First(320411, "单据不存在")); }
                     // The appended entries join the bill by its Key, as the confirmation loads them.
                     whOtherStockInEntryList.ForEach(item => item.bill_key = m.Key);
@@ -433,7 +433,8 @@ namespace One.Wms.WhDelivery
             #endregion
 
             // Pallets, apply header, serial inserts, status change and log are written together. A
-            // failing pallet or apply insert returns a message; a failing log insert throws.
+            // failing pallet, apply or serial insert or status change returns a message; a failing
+            // log insert throws.
             return Dao.InTransaction(() =>
 
             {
@@ -454,11 +455,13 @@ namespace One.Wms.WhDelivery
                 {
                     // Updated is refreshed at write time, not when the record was built.
                     item.Updated = DateTime.Now.Stamp().ToString();
-                    this.Dao.Insert<assembly_status>(item);
+                    string rsFlag2 = this.Dao.Insert<assembly_status>(item);
+                    if (rsFlag2.NotEmpty()) { return rsFlag2; }
                 }
                 // Status 2 marks the bill as confirmed, with the current time as the confirm date and the
                 // application's key.
-                Dao.Execute($@"update wh_other_stockin set `status`= '2',`confirm_date` = '{DateTime.Now}',`apply_id` = @apply where _flag = 1 and bill_no = '{EscapeSqlValue(WhOtherStockInOne.bill_no)}'", new Dictionary<string, object> { { "@apply", applymodel.Key } });
+                var rsStatus = Dao.Execute($@"update wh_other_stockin set `status`= '2',`confirm_date` = '{DateTime.Now}',`apply_id` = @apply where _flag = 1 and bill_no = '{EscapeSqlValue(WhOtherStockInOne.bill_no)}'", new Dictionary<string, object> { { "@apply", applymodel.Key } });
+                if (!rsStatus.Success) { return rsStatus.Message; }
                 string re= this.Dao.Insert<WhOtherStockInLog>(log, true);
                 if(re.NotEmpty())
                 {
