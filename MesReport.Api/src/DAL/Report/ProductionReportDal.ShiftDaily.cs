@@ -302,16 +302,19 @@ namespace Warehouse.DAL.Report
                             //站综合数
                             var bznum_proSql = "SELECT a.workorder,b.product_code,c.process_idx,c.process_code from mes_main.dbo.wo_mfg a\r\n\t\t                                inner join mes_main.dbo.config_product_process b on b.product_code = a.product_code\r\n\t\t                                inner join mes_main.dbo.config_process c on c.process_group_id = b.process_group_id\r\n\t\t                                where a.workorder = '" + sqlWorkOrder + "' and c.process_idx= ((SELECT top 1 c.process_idx from mes_main.dbo.wo_mfg a\r\n\t\t                                inner join mes_main.dbo.config_product_process b on b.product_code = a.product_code\r\n\t\t                                inner join mes_main.dbo.config_process c on c.process_group_id = b.process_group_id\r\n\t\t                                where a.workorder = '" + sqlWorkOrder + "' and c.process_code='P100' )-1)";
                             var bznum_procodelist = context.DynamicListFromSql(bznum_proSql).ToList();
-                            // Indexing [0] throws when the routing has no P100 or nothing before
-                            // it. The catch block then ends the whole report with partial data.
-                            var processcode = Convert.ToString((object)bznum_procodelist[0].process_code).Replace("'", "''");
-                            var processidx = bznum_procodelist[0].process_idx;
-                            // Units waiting for packing are counted at that station's index or
-                            // code with no pallet yet, for the work order as a whole, regardless
-                            // of shift window or line.
-                            var cztogang = string.Format(@"SELECT count(distinct serial_nbr) as qty from mes_main.dbo.assembly_status where( process_idx= {0} or process_code='{1}') and workorder = '{2}' and (pallet_nbr is null or pallet_nbr='') ", processidx, processcode, sqlWorkOrder);
-                            var cztogangqty = context.DynamicListFromSql(cztogang).ToList();
-                            gy.BZZZQty = cztogangqty.Count <= 0 ? 0 : cztogangqty[0].qty;
+                            // A routing with no P100, or no station before it, has no station to wait at, so
+                            // no units are counted as waiting for packing (BZZZQty stays 0).
+                            if (bznum_procodelist.Count > 0)
+                            {
+                                var processcode = Convert.ToString((object)bznum_procodelist[0].process_code).Replace("'", "''");
+                                var processidx = bznum_procodelist[0].process_idx;
+                                // Units waiting for packing are counted at that station's index or
+                                // code with no pallet yet, for the work order as a whole, regardless
+                                // of shift window or line.
+                                var cztogang = string.Format(@"SELECT count(distinct serial_nbr) as qty from mes_main.dbo.assembly_status where( process_idx= {0} or process_code='{1}') and workorder = '{2}' and (pallet_nbr is null or pallet_nbr='') ", processidx, processcode, sqlWorkOrder);
+                                var cztogangqty = context.DynamicListFromSql(cztogang).ToList();
+                                gy.BZZZQty = cztogangqty.Count <= 0 ? 0 : cztogangqty[0].qty;
+                            }
 
 
 
