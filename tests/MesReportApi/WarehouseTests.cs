@@ -907,5 +907,18 @@ namespace Tests
 
             Assert.Equal("WT-C3", (string)new LCLreportDal().Tobeputinstorage(null, null, "WT-R1", null, null, null, null).Single().containerno);
         }
+
+        [Fact]
+        public void YieldIndexSearchCountsNoTargetForALineWithoutOne()
+        {
+            Run("mes_main", "delete from config_yield");
+            Run("mes_main", "delete from df_lines where line_id like 'WT-YL%'");
+            Run("mes_main", "insert into df_lines (line_id, descriptions, active_flag) values ('WT-YL1', 'WT-YL1', 1), ('WT-YL2', 'WT-YL2', 1)");
+            Run("mes_main", "insert into config_yield (LineName, LineValue) values ('WT-YL1', '98')");
+
+            var table = new YieldIndexController().SearchData("2031-05-02", "1");
+
+            Assert.Equal("98", table.Rows[table.Rows.Count - 2][1].ToString());
+        }
     }
 }

@@ -125,7 +125,8 @@ namespace Warehouse.WebApi
                 {
                     dr[i] = list[a].LineValue;
                 }
-                total6 += int.Parse(list[a].LineValue);
+                // A line without a saved target (null, or "" as the config answers it) adds none.
+                total6 += string.IsNullOrEmpty(list[a].LineValue) ? 0 : int.Parse(list[a].LineValue);
                 dt.Rows.Add(dr);
 
                 dr = dt.NewRow();
