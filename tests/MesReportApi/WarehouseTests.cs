@@ -909,6 +909,23 @@ namespace Tests
         }
 
         [Fact]
+        public void IvTestSummaryGivesEachRowTheSharesOfItsOwnGroup()
+        {
+            Run("mes_main", "delete from NormalGear where WorkOrder = 'WT-GTW'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'WT-GT%'");
+            Run("mes_main", "delete from config_workstation where wks_id like 'WT-GTK%'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr like 'WT-GT%'");
+            Run("mes_main", "insert into NormalGear (WorkOrder, Type, Gear, Min, Max) values ('WT-GTW', 'NormalPowerGear', '550', 550, 555), ('WT-GTW', 'NormalPowerGear', '555', 555, 560)");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-GT1', 'WT-GTW'), ('WT-GT2', 'WT-GTW'), ('WT-GT3', 'WT-GTW'), ('WT-GT4', 'WT-GTW')");
+            Run("mes_main", "insert into config_workstation (wks_id, line_id) values ('WT-GTK1', 'WT-GL1'), ('WT-GTK2', 'WT-GL2')");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, wks_id, pmax, wks_visit_date) values ('WT-GT1', 'WT-GTK1', 551, '2037-04-01 10:00'), ('WT-GT2', 'WT-GTK1', 556, '2037-04-01 10:00'), ('WT-GT3', 'WT-GTK2', 552, '2037-04-01 10:00'), ('WT-GT4', 'WT-GTK2', 553, '2037-04-01 10:00')");
+
+            var rows = Body(new Warehouse.WebApi.Warehouse.StockOutController().GetIvTestSummary(new IvTestSummaryModel { inboundDate = "2037-04-01", outboundDate = "2037-04-02" }));
+
+            Assert.Equal(new[] { ("WT-GL1", "1/2", "1/2"), ("WT-GL2", "2/2", null) }, rows.Select(x => ((string)x["产线"], (string)x["550占比"], (string)x["555占比"])).ToArray());
+        }
+
+        [Fact]
         public void YieldIndexSearchCountsNoTargetForALineWithoutOne()
         {
             Run("mes_main", "delete from config_yield");

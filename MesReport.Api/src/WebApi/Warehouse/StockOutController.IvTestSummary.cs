@@ -2,6 +2,7 @@ using Apewer.AspNetBridge;
 using Apewer;
 using System;
 using System.Data;
+using System.Linq;
 using Warehouse.WebApi.Model;
 
 namespace Warehouse.WebApi.Warehouse
@@ -87,18 +88,24 @@ namespace Warehouse.WebApi.Warehouse
                         dr[13] = "0";
                     }
 
-                    // The previous group's values (previousEffValue, previousLineId, previousSupplier) and the
-                    // first flag carry over between summary rows and are never reset per row.
-                    foreach (var item1 in groupTypeList)
+                    // Each summary row starts from its own group (line, supplier and efficiency) and
+                    // scans only that group's gear rows, so no share of another group reaches it.
+                    previousEffValue = GetText(item.effvalue);
+                    previousLineId = GetText(item.line_id);
+                    previousSupplier = GetText(item.supplier_code);
+                    var rowGroupList = groupTypeList.Where(g => GetText(g.effvalue) == previousEffValue && GetText(g.line_id) == previousLineId && GetText(g.supplier_code) == previousSupplier).ToList();
+                    foreach (var item1 in rowGroupList)
                     {
                         supplier = GetText(item1.supplier_code);
                         effValue = GetText(item1.effvalue);
                         lineId = GetText(item1.line_id);
-                        // Reference comparison with the last element; an empty groupTypeList never
-                        // enters the loop, so the row is then never added.
-                        if (item1 == groupTypeList[groupTypeList.Count - 1])
+                        // Reference comparison with the group's last gear row, which adds the row, also
+                        // when no gear of the group has a share column (gear 0: the power is in no gear
+                        // of its work order); a row without gear rows never enters the loop, so it is
+                        // then never added.
+                        if (item1 == rowGroupList[rowGroupList.Count - 1])
                         {
-                            if (effValue != previousEffValue || previousLineId != lineId || previousSupplier != supplier)
+                            if (dr.RowState == DataRowState.Detached)
                             {
                                 dr[newTable.Columns.Count-1] = item.supplier_code;
                                 newTable.Rows.Add(dr);
@@ -119,8 +126,8 @@ namespace Warehouse.WebApi.Warehouse
                             }
                         }else
                         {
-                            // The "-1" starting value of previousEffValue lets the first group match
-                            // regardless of its effvalue.
+                            // Every gear row scanned is of the row's own group, so it matches the
+                            // group the row starts from.
                             if ((effValue == previousEffValue || previousEffValue == "-1") && previousLineId == lineId && previousSupplier == supplier)
                             {
                                 for (int k = 10; k < newTable.Columns.Count; k++)
