@@ -926,6 +926,23 @@ namespace Tests
         }
 
         [Fact]
+        public void IvTestSummaryGivesNoTheoreticalPowerForModulesWithoutACellEfficiency()
+        {
+            Run("mes_main", "delete from wo_mfg where workorder = 'WT-GEW'");
+            Run("mes_main", "delete from config_products where product_code = 'WT-GEP'");
+            Run("mes_main", "delete from assembly_status where serial_nbr = 'WT-GE1'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr = 'WT-GE1'");
+            Run("mes_main", "insert into wo_mfg (workorder, product_code) values ('WT-GEW', 'WT-GEP')");
+            Run("mes_main", "insert into config_products (product_code, cell_qty) values ('WT-GEP', 144)");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-GE1', 'WT-GEW')");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, wks_id, pmax, wks_visit_date) values ('WT-GE1', 'WT-GEK', 551, '2037-05-01 10:00')");
+
+            var row = Assert.Single(Body(new Warehouse.WebApi.Warehouse.StockOutController().GetIvTestSummary(new IvTestSummaryModel { wks_id = "WT-GEK" })));
+
+            Assert.Equal("0", (string)row["理论功率"]);
+        }
+
+        [Fact]
         public void YieldIndexSearchCountsNoTargetForALineWithoutOne()
         {
             Run("mes_main", "delete from config_yield");

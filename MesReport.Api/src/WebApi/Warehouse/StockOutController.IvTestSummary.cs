@@ -70,9 +70,9 @@ namespace Warehouse.WebApi.Warehouse
                     dr[9] = item.vpm;
                     dr[10] = item.temp;
                     dr[11] = item.env_temp;                    
-                    // Theoretical power needs a cell count to divide by; without one, both derived
-                    // columns hold "0".
-                    if (!string.IsNullOrEmpty(chang))
+                    // Theoretical power needs a cell count to divide by and a cell efficiency; without
+                    // either (no cell lot traced or no efficiency on it), both derived columns hold "0".
+                    if (!string.IsNullOrEmpty(chang) && !string.IsNullOrEmpty(GetText(item.effvalue)))
                     {
                         // Example: effvalue 22, cell_qty 144 gives 22 * 330.15 / 144 / 2 / 1000 ≈
                         // 0.03. Parse throws on non-numeric text or a zero count, and the outer
