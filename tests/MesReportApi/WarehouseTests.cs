@@ -907,5 +907,52 @@ namespace Tests
 
             Assert.Equal("WT-C3", (string)new LCLreportDal().Tobeputinstorage(null, null, "WT-R1", null, null, null, null).Single().containerno);
         }
+
+        [Fact]
+        public void IvTestSummaryGivesEachRowTheSharesOfItsOwnGroup()
+        {
+            Run("mes_main", "delete from NormalGear where WorkOrder = 'WT-GTW'");
+            Run("mes_main", "delete from assembly_status where serial_nbr like 'WT-GT%'");
+            Run("mes_main", "delete from config_workstation where wks_id like 'WT-GTK%'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr like 'WT-GT%'");
+            Run("mes_main", "insert into NormalGear (WorkOrder, Type, Gear, Min, Max) values ('WT-GTW', 'NormalPowerGear', '550', 550, 555), ('WT-GTW', 'NormalPowerGear', '555', 555, 560)");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-GT1', 'WT-GTW'), ('WT-GT2', 'WT-GTW'), ('WT-GT3', 'WT-GTW'), ('WT-GT4', 'WT-GTW')");
+            Run("mes_main", "insert into config_workstation (wks_id, line_id) values ('WT-GTK1', 'WT-GL1'), ('WT-GTK2', 'WT-GL2')");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, wks_id, pmax, wks_visit_date) values ('WT-GT1', 'WT-GTK1', 551, '2037-04-01 10:00'), ('WT-GT2', 'WT-GTK1', 556, '2037-04-01 10:00'), ('WT-GT3', 'WT-GTK2', 552, '2037-04-01 10:00'), ('WT-GT4', 'WT-GTK2', 553, '2037-04-01 10:00')");
+
+            var rows = Body(new Warehouse.WebApi.Warehouse.StockOutController().GetIvTestSummary(new IvTestSummaryModel { inboundDate = "2037-04-01", outboundDate = "2037-04-02" }));
+
+            Assert.Equal(new[] { ("WT-GL1", "1/2", "1/2"), ("WT-GL2", "2/2", null) }, rows.Select(x => ((string)x["产线"], (string)x["550占比"], (string)x["555占比"])).ToArray());
+        }
+
+        [Fact]
+        public void IvTestSummaryGivesNoTheoreticalPowerForModulesWithoutACellEfficiency()
+        {
+            Run("mes_main", "delete from wo_mfg where workorder = 'WT-GEW'");
+            Run("mes_main", "delete from config_products where product_code = 'WT-GEP'");
+            Run("mes_main", "delete from assembly_status where serial_nbr = 'WT-GE1'");
+            Run("mes_level2_iface", "delete from iv where serial_nbr = 'WT-GE1'");
+            Run("mes_main", "insert into wo_mfg (workorder, product_code) values ('WT-GEW', 'WT-GEP')");
+            Run("mes_main", "insert into config_products (product_code, cell_qty) values ('WT-GEP', 144)");
+            Run("mes_main", "insert into assembly_status (serial_nbr, workorder) values ('WT-GE1', 'WT-GEW')");
+            Run("mes_level2_iface", "insert into iv (serial_nbr, wks_id, pmax, wks_visit_date) values ('WT-GE1', 'WT-GEK', 551, '2037-05-01 10:00')");
+
+            var row = Assert.Single(Body(new Warehouse.WebApi.Warehouse.StockOutController().GetIvTestSummary(new IvTestSummaryModel { wks_id = "WT-GEK" })));
+
+            Assert.Equal("0", (string)row["理论功率"]);
+        }
+
+        [Fact]
+        public void YieldIndexSearchCountsNoTargetForALineWithoutOne()
+        {
+            Run("mes_main", "delete from config_yield");
+            Run("mes_main", "delete from df_lines where line_id like 'WT-YL%'");
+            Run("mes_main", "insert into df_lines (line_id, descriptions, active_flag) values ('WT-YL1', 'WT-YL1', 1), ('WT-YL2', 'WT-YL2', 1)");
+            Run("mes_main", "insert into config_yield (LineName, LineValue) values ('WT-YL1', '98')");
+
+            var table = new YieldIndexController().SearchData("2031-05-02", "1");
+
+            Assert.Equal("98", table.Rows[table.Rows.Count - 2][1].ToString());
+        }
     }
 }
