@@ -143,6 +143,18 @@ namespace Tests
         }
 
         [Fact]
+        public void OutWarehouseDataIsFilteredByWorkOrderWithoutAProfile()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhWarehouseService>(Profile, new OneLanguage(null)))
+            {
+                var row = new assembly_status_out { serial_nbr = NewCode("S"), workorder = NewCode("W"), profile = Profile };
+                Ok(service.Source.Insert(row));
+                Assert.Equal(row.serial_nbr, service.getassemblystatusData("", row.workorder, "", "").Single().serial_nbr);
+            }
+        }
+
+        [Fact]
         public void ArrivalNoticeIsReceivedIntoABatchUpToItsPlan()
         {
             var documentNo = NewCode("N");

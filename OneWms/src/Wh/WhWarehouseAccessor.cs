@@ -714,27 +714,27 @@ where b.outorder_key = '" + orderKey + @"' and b._flag = 1
         }
 
         /// <summary>
-        /// The WHERE keyword is only written when profile is given. The other filters start with
-        /// "and" and no leading space, so callers are expected to always pass profile.
+        /// Each filter is left out when its value is empty; profile may be empty as well, and the
+        /// other filters still apply.
         /// </summary>
         public List<assembly_status_out> getoutwarehousedata(string profile, string workorder, string saleorder, string fectory)
         {
-            var where = "";
+            var where = "where 1 = 1";
             if (!profile.IsEmpty())
             {
-                where = where + "where profile = '" + profile.Escape() + "' and _flag = '1'";
+                where = where + " and profile = '" + profile.Escape() + "' and _flag = '1'";
             }
             if (!workorder.IsEmpty())
             {
-                where = where + "and workorder = '" + workorder.Escape() + "'";
+                where = where + " and workorder = '" + workorder.Escape() + "'";
             }
             if (!saleorder.IsEmpty())
             {
-                where = where + "and sale_order = '" + saleorder.Escape() + "'";
+                where = where + " and sale_order = '" + saleorder.Escape() + "'";
             }
             if (!fectory.IsEmpty())
             {
-                where = where + "and profile_oem = '" + fectory.Escape() + "'";
+                where = where + " and profile_oem = '" + fectory.Escape() + "'";
             }
             where = where + " order by _created desc";
             // "top" with a very large number exists so that "order by" is accepted. In effect,
