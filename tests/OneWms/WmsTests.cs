@@ -155,6 +155,29 @@ namespace Tests
         }
 
         [Fact]
+        public void StockReturnWithoutAWorkshopKeepsThePalletsWarehouse()
+        {
+            using (var poly = new Service())
+            using (var service = poly.NewWhService<WhApplyService>(Profile, new OneLanguage(null)))
+            {
+                // The return reads the stocks beside the pallets, in the one store a factory has.
+                Ok(service.Source.Initialize(typeof(RStock)));
+                var stock = new RStock { Name = "成品三库", Status = 1, Profile = "英利集团" };
+                Ok(service.Source.Insert(stock));
+                var apply = new WhApply { applyId = NewCode("A"), workshopId = "", applyType = "Mes", Profile = Profile };
+                Ok(service.Source.Insert(apply));
+                var pallet = new WhPackPallets { pallet_nbr = NewCode("P"), applyId = apply.applyId, applyKey = apply.Key, status = 2, warehouse_key = stock.Key, warehouse_name = stock.Name, Profile = Profile };
+                Ok(service.Source.Insert(pallet));
+
+                Ok(service.StockReturnOperation(new StockReturnOperationRequest { packpallet = pallet.pallet_nbr, remark = "r" }, "u1", "tester"));
+                Assert.Equal(stock.Key, service.Source.Query("select re_warehouse_key from wh_stock_return_record where pack_pallet_key = @key", new { key = pallet.Key }).Text(0, 0));
+                var returned = service.Get<WhPackPallets>(pallet.Key);
+                Assert.Equal(-1, returned.status);
+                Assert.Equal(stock.Key, returned.warehouse_key);
+            }
+        }
+
+        [Fact]
         public void ArrivalNoticeIsReceivedIntoABatchUpToItsPlan()
         {
             var documentNo = NewCode("N");

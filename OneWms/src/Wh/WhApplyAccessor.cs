@@ -980,15 +980,16 @@ where  a._flag = 1 and a.status > -1  and a.pallet_nbr = '" + EscapeText(packpal
                             from wh_pack_pallets  p
                             left join wh_apply a on p.applyId = a.applyId and a._flag=1
                             left join rm_stock r on r.Area = a.workshopId and r._flag=1 and r.rm_profile='英利集团'
-                            left join rm_stock s on s._key = p.warehouse_key and r._flag=1 and r.rm_profile='英利集团'
+                            left join rm_stock s on s._key = p.warehouse_key and s._flag=1 and s.rm_profile='英利集团'
                             where p.pallet_nbr in ('{4}') and p.status=2 and p._flag=1", EscapeText(key), EscapeText(name), EscapeText(data.remark), type, EscapeText(data.packpallet).Replace(",", "','"));
 
             // Returned pallets go to -2 for apply types WY and CG and lose their warehouse. All
-            // other types go to -1 and move to the workshop warehouse. Location is cleared in both
-            // cases.
+            // other types go to -1 and move to the workshop warehouse, or keep their own warehouse
+            // when the request names no workshop, as the return record says. Location is cleared
+            // in both cases.
             var upSql = @"update wh_pack_pallets set status =(case when a.applyType = 'WY' then -2 when a.applyType = 'CG' then -2 else -1 end),
-                            warehouse_key =(case when a.applyType = 'WY' then null when a.applyType = 'CG' then null else (select _key from rm_stock where Area = a.workshopId and _flag=1) end) 
-                            ,warehouse_name = (case when a.applyType = 'WY' then null when a.applyType = 'CG' then null else (select Name from rm_stock where Area = a.workshopId and _flag=1) end)
+                            warehouse_key =(case when a.applyType = 'WY' then null when a.applyType = 'CG' then null when a.workshopId = '' then p.warehouse_key else (select _key from rm_stock where Area = a.workshopId and _flag=1) end) 
+                            ,warehouse_name = (case when a.applyType = 'WY' then null when a.applyType = 'CG' then null when a.workshopId = '' then p.warehouse_name else (select Name from rm_stock where Area = a.workshopId and _flag=1) end)
                             ,location_key = null,location_name = null
                             from wh_pack_pallets  p
                             left join wh_apply a on p.applyId = a.applyId and a._flag=1
