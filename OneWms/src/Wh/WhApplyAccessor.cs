@@ -216,6 +216,13 @@ namespace One.Wms.Wh
             {
                 throw new Exception("申请单无效。");
             }
+            if (MeltezaNccClient.Required)
+            {
+                if (info.assembliesList.FindAll(x => !new string[] { "A", "B", "C" }.Contains(x.final_grade.Substring(0, 1))).Count() > 0)
+                {
+                    return $"申请单{apply.applyId}内的托盘号存在不在A、B、C等级中的另外等级，例如ZF。";
+                }
+            }
             // Keys are reset before linking so that each pallet's applyKey and each module's
             // pallet_key point at the freshly generated keys of this save.
             apply.ResetKey();
