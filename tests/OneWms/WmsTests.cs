@@ -178,6 +178,45 @@ namespace Tests
         }
 
         [Fact]
+        public void CrossRegionReceiptRefusedByItsNoticeLeavesTheSourcePlantAlone()
+        {
+            const string from = "wms-test-from";
+            using (var poly = new Service())
+            {
+                if (poly.GetFactoryByProfile(from) == null)
+                {
+                    var wh = new Source { Profile = from, Alias = "wh", Type = 1, Address = "127.0.0.1", Store = "wh_from", User = "one", Pass = "one" };
+                    Ok(poly.AddSource(wh));
+                    Ok(poly.AddFactory(new Factory { Profile = from, Alias = from, WhDB = wh.Key, RmDB = wh.Key }));
+                    using (var mesGroup = OneProgram.GetSource("mes_group"))
+                    using (var initializer = new One.MesGroup.Wms.Initializer(mesGroup)) initializer.InitWms();
+                }
+                var v = new { order = NewCode("YK"), moveIn = NewCode("mi"), moveOut = NewCode("mo"), log = NewCode("cr"), pallet = NewCode("p"), arrival = NewCode("n"), material = NewCode("R"), profile = Profile, from };
+                using (var service = poly.NewWhService<WhWarehouseService>(Profile, new OneLanguage(null)))
+                {
+                    foreach (var type in new[] { typeof(RmNoticeOfArrivalDetail), typeof(RMaterial), typeof(RStock), typeof(RStockLocation) }) Ok(service.Source.Initialize(type));
+                    // The notice plans 1 module, and the pallet holds 2.
+                    Assert.True(service.Source.Execute("insert into rm_notice_of_arrival_detail (_key, _flag, material_code, planArrivalNumber, receiveArrivalNumber) values (@arrival, 1, @material, 1, 0); insert into rm_material (_key, _flag, Code) values (@material, 1, @material); insert into rm_stock (_key, _flag, Name, Status) values (@arrival, 1, '成品一库', 1); insert into rm_stock_location (_key, _flag, LocationName) values (@arrival, 1, 'A-01'); insert into wh_move_order (_key, _flag, moveorder, rm_profile, type, status, out_factory, user_key) values (@moveIn, 1, @order, @profile, 1, 0, @from, 'u1'); insert into wh_cr_movepallet_log (_key, _flag, local_factory, receive_factory, pallet_key, pallet_nbr, crmoveorder_key, status, pallet_qty) values (@log, 1, @from, @profile, @pallet, @pallet, @moveIn, 0, 2)", v).Success);
+                    using (var wh = poly.GetSource(poly.GetFactoryByProfile(from).WhDB).Connect())
+                        Assert.True(wh.Execute("insert into wh_move_order (_key, _flag, moveorder, rm_profile, type, status) values (@moveOut, 1, @order, @from, 0, 0); insert into wh_cr_movepallet_log (_key, _flag, local_factory, pallet_key, crmoveorder_key, status, pallet_qty) values (@log, 1, @from, @pallet, @moveOut, 0, 2); insert into wh_pack_pallets (_key, _flag, _profile, pallet_nbr, status, pallet_qty) values (@pallet, 1, @from, @pallet, 21, 2); insert into wh_assembly_status (_key, _flag, pallet_key, pallet_nbr, serial_nbr) values (concat(@pallet, '1'), 1, @pallet, @pallet, concat(@pallet, '1')), (concat(@pallet, '2'), 1, @pallet, @pallet, concat(@pallet, '2'))", v).Success);
+                    string Receive() => service.ReciveCRMovePalletLogStatus(Profile, new[] { v.log }, v.arrival, v.arrival, new[] { v.order }, v.arrival, "u1", "tester", "", "2024-05-03 08:00:00");
+                    string SourceState()
+                    {
+                        using (var wh = poly.GetSource(poly.GetFactoryByProfile(from).WhDB).Connect())
+                            return wh.Query("select concat(p.status, '|', l.status, '|', o.status) from wh_pack_pallets p, wh_cr_movepallet_log l, wh_move_order o where p._key = @pallet and l._key = @log and o._key = @moveOut", v).Text(0, 0);
+                    }
+
+                    Assert.Contains("小于收货数量", Assert.ThrowsAny<Exception>(() => Receive()).Message);
+                    Assert.Equal("21|0|0", SourceState());
+                    // With room in the plan the receipt goes through, and the source plant's rows go with it.
+                    Assert.True(service.Source.Execute("update rm_notice_of_arrival_detail set planArrivalNumber = 10 where _key = @arrival", v).Success);
+                    Assert.Null(Receive());
+                    Assert.Equal("22|1|1", SourceState());
+                }
+            }
+        }
+
+        [Fact]
         public void ArrivalNoticeIsReceivedIntoABatchUpToItsPlan()
         {
             var documentNo = NewCode("N");

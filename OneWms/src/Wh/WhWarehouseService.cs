@@ -781,7 +781,25 @@ namespace One.Wms.Wh
             Logger.Write("移库接收", "开始事务。");
             string ncclog = string.Empty;
 
-            string ret = dstDao.InTransaction(() =>
+            // Each source plant's rows are changed on one connection of its store, in a
+            // transaction that is committed with the receipt and rolled back when it fails.
+            var fromDaos = new Dictionary<string, WhWarehouseAccessor>();
+            WhWarehouseAccessor FromDao(Factory factory)
+            {
+                if (!fromDaos.TryGetValue(factory.Profile, out var fromDao))
+                {
+                    fromDao = new WhWarehouseAccessor(Poly.GetSource(factory.WhDB).Connect(), Lang);
+                    fromDaos.Add(factory.Profile, fromDao);
+                    var begin = fromDao.Begin();
+                    if (begin.NotEmpty()) throw new Exception(begin);
+                }
+                return fromDao;
+            }
+
+            string ret;
+            try
+            {
+            ret = dstDao.InTransaction(() =>
             {
                 // --------------------------------
                 // 更新移库单状态到“已接收”
@@ -855,7 +873,7 @@ namespace One.Wms.Wh
                     pallets.CrKey = item.Key;
 
                     Factory fromFactory = Poly.GetFactoryByProfile(item.local_factory);
-                    using (var fromDao = new WhWarehouseAccessor(Poly.GetSource(fromFactory.WhDB).Connect(), Lang))
+                    var fromDao = FromDao(fromFactory);
                     {
                         fromDao.UpdateCRMovePalletLogStatus2(item.pallet_key, 1);
 
@@ -973,7 +991,7 @@ namespace One.Wms.Wh
                         {
                             throw new Exception($"出库账号【{moveOrder.user_name}】不存在。");
                         }
-                        using (var dstDao2 = new WhWarehouseAccessor(fromSource.Connect(), Lang))
+                        var dstDao2 = FromDao(fromFactory);
                         {
                             WhOADeliveryOrdDetail batchdata = dstDao2.GetDeliverDetailBykey(moveOrder.batch_key);
                             if (batchdata.IsNull())
@@ -1037,7 +1055,7 @@ namespace One.Wms.Wh
                                           where a._key in ('{plistkeys}') and a.status = 22
                                           group by b.product_code,b.materialCode,c.castunitid,c.cunitid,b.workorder,b.sale_order,c.vchangerate,d.code";
                             List<PalletData> palletList = null;
-                            using (var sdb = fromSource.Connect())
+                            var sdb = dstDao2.Source;
                             {
                                 palletList = sdb.Query<PalletData>(getAssemblSql).ToList();
                                 if (palletList.IsEmpty()) throw new Exception("准备 NCC 调用参数失败：源托盘未找到。");
@@ -1083,7 +1101,7 @@ namespace One.Wms.Wh
                                     ";
 
                                 List<PalletData> serialList = null;
-                                using (var dstDao2s = fromSource.Connect())
+                                var dstDao2s = dstDao2.Source;
                                 {
                                     serialList = dstDao2s.Query<PalletData>(sql).ToList();
                                 }
@@ -1347,9 +1365,19 @@ namespace One.Wms.Wh
                     }
                 }
 
+                foreach (var fromDao in fromDaos.Values)
+                {
+                    var commit = fromDao.Commit();
+                    if (commit.NotEmpty()) throw new Exception(commit);
+                }
                 Logger.Write("移库接收", "结束，提交事务。");
                 return null;
             });
+            }
+            finally
+            {
+                foreach (var fromDao in fromDaos.Values) fromDao.Dispose();
+            }
             if (ret.IsEmpty())
             {
                 string def = ", ";
