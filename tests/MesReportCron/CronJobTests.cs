@@ -539,5 +539,24 @@ namespace Tests
 
             Assert.Single(Read<OnceARateRecord>("mes_report", "select * from once_arate_record"));
         }
+
+        // A batch of states the report refuses ends the run and is copied whole at the next run; a later run adds none of them again.
+        [Fact]
+        public void ScadaStatesOfARefusedBatchAreCopiedAtTheNextRun()
+        {
+            Use("test");
+            Run("mes_report", "alter table device_status drop constraint if exists ss_refused");
+            Run("mes_report", "delete from device_status where _store = 'GalvevexSCADA'");
+            Run("GalvevexSCADA", "delete from scada2_equipmentstatelog");
+            Run("GalvevexSCADA", "insert into scada2_equipmentstatelog (Id, StartTime, EndTime) select seq, @p0, @p0 from seq_1_to_1001", Now);
+            Run("mes_report", "alter table device_status add constraint ss_refused check (_id <> '5')");
+            try { Assert.True(System.Threading.Tasks.Task.Run(() => new ScadaStatus()).Wait(TimeSpan.FromSeconds(30)), "ScadaStatus still syncing after 30 s."); }
+            finally { Run("mes_report", "alter table device_status drop constraint ss_refused"); }
+
+            new ScadaStatus();
+            new ScadaStatus();
+
+            Assert.Equal(1001, Read<DeviceStatus>("mes_report", "select * from device_status where _store = 'GalvevexSCADA'").Length);
+        }
     }
 }

@@ -104,17 +104,19 @@ namespace One.MesReport.Cron.Device
 
                 try
                 {
-                    report.BulkCopy(_array);
+                    // A failed copy may come back as an error text rather than an exception.
+                    var error = report.BulkCopy(_array);
+                    if (error.NotEmpty()) throw new SqlException(error);
 
-                    // The cursor advances only after a successful copy. When BulkCopy throws,
-                    // previous is unchanged and the same batch is fetched again, so the loop
-                    // repeats until CronBreaking is set.
+                    // The cursor advances only after a successful copy. When the copy fails, the
+                    // run ends and the next run fetches the batch again from the highest stored id.
                     previous = _array.Last().Id;
                     Logger.Write("ScadaStatus", $"已批量插入 {_array.Length} 行记录。", $"MaxID = {previous}");  
                 }
                 catch (Exception ex)
                 {
                     Logger.Write("ScadaStatus", $"批量插入 {_array.Length} 行记录失败。", ex.GetType().Name, ex.Message);
+                    break;
                 }
             }
         }
