@@ -47,15 +47,22 @@ namespace One.MesSync
             var syncWksIdList = GetSyncWksId();
             string syncWksId = string.Empty;
 
-            // Same quoting as the insert job. The filter uses the table's own WksId column because
-            // this query has no join.
-            syncWksId = " and WksId in ('" + string.Join("','", syncWksIdList.Select(x => x == null ? null : x.Replace("'", "''"))) + "')";
+            // Same quoting as the insert job. The filter uses the table's own WksId column.
+            syncWksId = " and fi.WksId in ('" + string.Join("','", syncWksIdList.Select(x => x == null ? null : x.Replace("'", "''"))) + "')";
 
-            // This selects from defect_fragment_import alone, so joined columns such as wks_desc,
-            // areaDesc and source_desc are absent and are read here without those values.
+            // The update writes every column of the stored record, so the description columns
+            // (wks_desc, areaDesc, source_desc, ...) come from the same joins as the insert job.
             // WITH TIES also takes the rows that share the last Updated, so the strict
             // greater-than skips none of them.
-            var syncSQL = $"select top {Limit} with ties * from defect_fragment_import where created <> updated and updated > {maxUpdated} {syncWksId} order by updated";
+            var syncSQL = $@"select top {Limit} with ties fi.*,ws.wks_desc,area.descriptions as areaDesc,li.descriptions as lineDesc,shift.descriptions as shiftDesc,source.source_desc,sup.descriptions as supDesc
+from defect_fragment_import fi
+left join mes_main.dbo.config_workstation ws on fi.wksId=ws.wks_id
+left join mes_main.dbo.df_areas area on fi.AreaCode=area.area_code
+left join mes_main.dbo.df_lines li on fi.LineCode= li.line_id 
+left join mes_main.dbo.df_shift_type shift on fi.ShiftType=shift.shift_type
+left join mes_main.dbo.df_source source on fi.modSize=source.source_id
+left join mes_level4_iface.dbo.master_supplier sup on fi.cellsupplier=sup.supplier_code and v_flag_cell=1
+where fi.created <> fi.updated and fi.updated > {maxUpdated} {syncWksId} order by fi.updated";
             using (var table = MesDB.Query(syncSQL))
             {
                 if (!table.Success) throw new SqlException(table);

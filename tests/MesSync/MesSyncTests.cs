@@ -466,5 +466,27 @@ namespace Tests
             Assert.Equal("3|A-01", Cell("mes_main", "select concat(pallet_status, '|', stock_in_location) from pack_pallets where pallet_nbr = 'MS-P2'"));
             Assert.Equal("4", Cell("wh", "select _stage from wh_task_record where _key = 'ms-task-2'"));
         }
+
+        // An edited fragment record keeps the descriptions the insert job stored from the joined tables.
+        [Fact]
+        public void EditedFragmentKeepsItsDescriptions()
+        {
+            Run("mes_main", "delete from defect_fragment_import where _key like 'ms-fk-%'");
+            Run("mes_factory", "delete from frag_import where _key like 'ms-fk-%'");
+            Run("mes_main", "delete from config_workstation where wks_id = 'MS-W1'");
+            Run("mes_main", "insert into config_workstation (wks_id, wks_desc) values ('MS-W1', '碎片机台')");
+            Run("mes_factory", "delete from workstation where _key = 'ms-w1'");
+            Run("mes_factory", "insert into workstation (_key, _flag, _profile, wks_id) values ('ms-w1', 1, @p0, 'MS-W1')", Profile);
+            Run("mes_main", "insert into defect_fragment_import (_key, Id, Created, Updated, WksId) values ('ms-fk-1', 1, 4000000000003, 4000000000003, 'MS-W1')");
+
+            new 碎片录入();
+            Run("mes_main", "update defect_fragment_import set Updated = 1760000000000, TotalDefect = 7 where _key = 'ms-fk-1'");
+            new 碎片录入更新();
+
+            var stored = Cell("mes_factory", "select concat(total_defect, '|', wks_desc) from frag_import where _key = 'ms-fk-1'");
+            Run("mes_main", "delete from defect_fragment_import where _key like 'ms-fk-%'");
+            Run("mes_factory", "delete from frag_import where _key like 'ms-fk-%'");
+            Assert.Equal("7|碎片机台", stored);
+        }
     }
 }
