@@ -17,6 +17,15 @@ namespace One.MesSync
 
         const int Limit = 1000;
 
+        /// <summary>The joins that give a fragment row its descriptions; 碎片录入更新 reads its rows with them too.</summary>
+        internal const string DescriptionJoins = @"left join mes_main.dbo.config_workstation ws on fi.wksId=ws.wks_id
+left join mes_main.dbo.df_areas area on fi.AreaCode=area.area_code
+left join mes_main.dbo.df_lines li on fi.LineCode= li.line_id 
+left join mes_main.dbo.df_shift_type shift on fi.ShiftType=shift.shift_type
+left join mes_main.dbo.df_source source on fi.modSize=source.source_id
+left join mes_level4_iface.dbo.master_supplier sup on fi.cellsupplier=sup.supplier_code and v_flag_cell=1
+";
+
         public 碎片录入()
         {
             Connect(() =>
@@ -58,13 +67,7 @@ namespace One.MesSync
 ,fi.modSize,source.source_desc,fi.cellSize,fi.celltype,fi.cellsupplier,sup.descriptions as supDesc
 ,fi.CellInput,fi.PurchaseDefect,fi.MachineDefect,fi.ArtificialDefect,fi.WeldBefore,fi.BunchBackDefect,fi.LaminateDefect,fi.WeldAfter,fi.TotalDefect
 from mes_main.dbo.defect_fragment_import fi
-left join mes_main.dbo.config_workstation ws on fi.wksId=ws.wks_id
-left join mes_main.dbo.df_areas area on fi.AreaCode=area.area_code
-left join mes_main.dbo.df_lines li on fi.LineCode= li.line_id 
-left join mes_main.dbo.df_shift_type shift on fi.ShiftType=shift.shift_type
-left join mes_main.dbo.df_source source on fi.modSize=source.source_id
-left join mes_level4_iface.dbo.master_supplier sup on fi.cellsupplier=sup.supplier_code and v_flag_cell=1
-where fi.Created > {1} {2}
+" + DescriptionJoins + @"where fi.Created > {1} {2}
 order by fi.Created 
 ", Limit, maxCreated, syncWksId);
 

@@ -56,13 +56,7 @@ namespace One.MesSync
             // greater-than skips none of them.
             var syncSQL = $@"select top {Limit} with ties fi.*,ws.wks_desc,area.descriptions as areaDesc,li.descriptions as lineDesc,shift.descriptions as shiftDesc,source.source_desc,sup.descriptions as supDesc
 from defect_fragment_import fi
-left join mes_main.dbo.config_workstation ws on fi.wksId=ws.wks_id
-left join mes_main.dbo.df_areas area on fi.AreaCode=area.area_code
-left join mes_main.dbo.df_lines li on fi.LineCode= li.line_id 
-left join mes_main.dbo.df_shift_type shift on fi.ShiftType=shift.shift_type
-left join mes_main.dbo.df_source source on fi.modSize=source.source_id
-left join mes_level4_iface.dbo.master_supplier sup on fi.cellsupplier=sup.supplier_code and v_flag_cell=1
-where fi.created <> fi.updated and fi.updated > {maxUpdated} {syncWksId} order by fi.updated";
+{碎片录入.DescriptionJoins}where fi.created <> fi.updated and fi.updated > {maxUpdated} {syncWksId} order by fi.updated";
             using (var table = MesDB.Query(syncSQL))
             {
                 if (!table.Success) throw new SqlException(table);
