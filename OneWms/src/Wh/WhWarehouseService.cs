@@ -981,7 +981,6 @@ namespace One.Wms.Wh
                         // 两边工厂
                         var fromFactory = Poly.GetFactoryByProfile(moveOrder.out_factory);
                         var toFactory = Poly.GetFactoryByProfile(moveOrder.Profile);
-                        var fromSource = Poly.GetSource(fromFactory.WhDB);
                         // 托盘
                         var moveOrderColl = plist.FindAll(x => x.crmoveorder_key == moveOrder.Key);
                         int countNum = 0;
